@@ -1,0 +1,691 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.Xml;
+using GalreTo.Model.Common;
+using GalreTo.Model.Common.Design;
+using GalreTo.Model.Common.Naming;
+using GalreTo.Runtime.Utilities;
+
+namespace GalreTo.Model
+{
+	/// <summary>
+	/// Represents a category.
+	/// </summary>
+	[DebuggerDisplay("{DisplayName}")]
+	public sealed class Category : KeyNode<string>, IDynamicDefaultValueProvider, IDisplayNamedObject, IEditableNamedObject, INamedObject, IComparable<Category>, IMessageValue, IComparable
+	{
+		/// <summary>
+		/// The category path separator.
+		/// </summary>
+		public const char CategorySeparator = '/';
+
+		/// <summary>
+		/// The alternate category path separator.
+		/// </summary>
+		public const char CategoryAlternateSeparator = '\\';
+
+		internal const string CategoryElementName = "category";
+
+		#region Constructors
+
+		private Category(Project project, XmlElement element) : base(project, 0, element)
+		{
+			Debug.Assert(project != null);
+			Debug.Assert(element != null);
+			// The name comes from the XML name attribute; when absent it stays null, and IsRoot
+			// treats a null name as the root.
+			_name = XmlUtilities.GetAttribute(this.Element, AttributeNames.Name, null);
+			// The project-level category is its own parent, so Path and AlternatePath rely on
+			// IsRoot being checked before Parent is followed.
+			Parent = this;
+			SubCategories = new CategoryCollection(this);
+			Entities = new EntityCollection(null);
+			Enumerations = new EnumerationCollection(null);
+		}
+
+		internal Category(Category parent, int index, XmlElement element)
+			: base(parent, index, element)
+        {
+            // The position in the parent becomes the sort order used whenever the XML carries no
+            // sortOrder attribute.
+            _defaultSortOrder = index;
+            _name = XmlUtilities.GetAttribute(this.Element, AttributeNames.Name, null);
+			Parent = parent;
+			SubCategories = new CategoryCollection(this);
+			Entities = new EntityCollection(null);
+			Enumerations = new EnumerationCollection(null);
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="Category"/> class.
+		/// </summary>
+		public Category()
+		{
+			// A category built with no XML gets the undefined name, not null, so it is never
+			// reported as the root.
+			_name = Node.UndefinedName;
+			SubCategories = new CategoryCollection(this);
+			Entities = new EntityCollection(null);
+			Enumerations = new EnumerationCollection(null);
+			Initialize();
+		}
+
+		#endregion
+
+		#region Methods
+
+		/// <summary>
+		/// Gets category's key.
+		/// </summary>
+		/// <value>Category's key.</value>
+		/// <returns>Category's key.</returns>
+		public override string Key => Name;
+
+        /// <summary>
+        /// Overrides base.AddingChildNode function and handles subcategories and entities creation.
+        /// </summary>
+        /// <param name="child"></param>
+        /// <returns></returns>
+        protected internal override bool AddingChildNode(Node child)
+        {
+            Category subCategory = child as Category;
+            if (subCategory != null)
+            {
+                // Subcategories and entities are kept in their own collections; any other kind of
+                // child goes to the base handling.
+                SubCategories.Add(subCategory);
+                return true;
+            }
+
+            Entity entity = child as Entity;
+            if (entity != null)
+            {
+                Entities.Add(entity);
+                return true;
+            }
+
+            return base.AddingChildNode(child);
+        }
+
+		/// <summary>
+		/// Notifies that an child node was removed from current node.
+		/// </summary>
+		/// <param name="child">The removed child node.</param>
+		/// <returns></returns>
+		protected internal override bool RemovingChildNode(Node child)
+		{
+			Category subCategory = child as Category;
+			if (subCategory != null)
+			{
+				// Mirrors AddingChildNode so the typed collections stay in step with the node's
+				// children.
+				SubCategories.Remove(subCategory);
+				return true;
+			}
+
+			Entity entity = child as Entity;
+			if (entity != null)
+			{
+				Entities.Remove(entity);
+				return true;
+			}
+
+			return base.RemovingChildNode(child);
+		}
+
+		int _nextIndex;
+
+		/// <summary>
+		/// Gets the next index number.
+		/// </summary>
+		/// <param name="child">The child.</param>
+		/// <returns>The next index number.</returns>
+		internal override int GetNextIndex(Node child)
+		{
+			// Indexes grow for each child asked about and are never reused after a removal.
+			return _nextIndex++;
+		}
+
+		internal static Category Create(Project p, XmlDocument inputDocument)
+		{
+			Debug.Assert(p != null);
+			Debug.Assert(inputDocument != null);
+			// Events are off while the category is built so that setting IsAutoGenerated on the
+			// new node raises no change notification; they are turned on again before returning.
+			p.EventSystem.TurnOffEvents();
+			XmlElement element = inputDocument.CreateElement(ElementNames.CodeFluent, ElementNames.Category, ElementNames.Namespace);
+			Category category = new Category(p, element);
+			category.IsAutoGenerated = true;
+			p.EventSystem.TurnOnEvents();
+			return category;
+		}
+
+		/// <summary>
+		/// Gets a sub category.
+		/// </summary>
+		/// <param name="path">The category path.</param>
+		/// <returns>The sub category.</returns>
+		public Category GetSubCategory(string path)
+		{
+			if (path == null)
+			{
+				throw new ArgumentNullException("path");
+			}
+
+			// Only one leading separator of either kind is removed, so "/x" and "\x" resolve
+			// alike, while "//x" leaves "/x" for the next check.
+			if (path.StartsWith(CategorySeparator.ToString()) || path.StartsWith(CategoryAlternateSeparator.ToString()))
+			{
+				path = path.Substring(1);
+			}
+
+			// After stripping, an empty string means the path named this category itself; e.g. "/"
+			// and "" both return this.
+			if (path == "/" || path.Length == 0)
+			{
+				return this;
+			}
+
+			int index = path.IndexOfAny(new[] { CategorySeparator, CategoryAlternateSeparator });
+			if (index < 0)
+			{
+				// A last segment with no separator is looked up directly, so a missing name yields
+				// whatever the collection indexer yields for an unknown key.
+				return SubCategories[path];
+			}
+			string name = path.Substring(0, index);
+            Category category = SubCategories[name];
+            // A missing intermediate segment ends the walk with null instead of recursing into
+            // nothing.
+            if (category == null)
+                return null;
+			// The remainder keeps its leading separator, so the recursive call strips it on entry;
+			// e.g. "a/b" looks up "a" here, then "b" from "/b".
+			return category.GetSubCategory(path.Substring(index));
+		}
+
+		bool IDynamicDefaultValueProvider.TryGetDefaultValue(string propertyName, out object value)
+		{
+			// SortOrder is the only property declared with a dynamic default; any other name
+			// reaching here is an internal error.
+			if (propertyName == AttributeNames.SortOrder)
+			{
+				value = _defaultSortOrder;
+			}
+			else
+			{
+				throw new CodeFluentInternalException("Unexpected dynamic default value. Unknow expected property value " + propertyName + " while calling props.IsDefaultValue().");
+			}
+			return true;
+		}
+
+        #region Fields
+
+        /// <summary>
+        /// Category name.
+        /// </summary>
+        /// <value>Category name.</value>
+        /// <returns>Category name.</returns>
+        private string _name;
+
+        /// <summary>
+        /// Parent category.
+        /// </summary>
+        /// <value>Parent category.</value>
+        /// <returns>Parent category.</returns>
+        private Category _parent;
+
+        /// <summary>
+        /// SubCategories.
+        /// </summary>
+        /// <value>SubCategories.</value>
+        /// <returns>SubCategories.</returns>
+        private CategoryCollection _subCategories;
+
+        /// <summary>
+        /// Entities.
+        /// </summary>
+        /// <value>Entities.</value>
+        /// <returns>Entities.</returns>
+        private EntityCollection _entities;
+
+        /// <summary>
+        /// Enumerations.
+        /// </summary>
+        /// <value>Enumerations.</value>
+        /// <returns>Enumerations.</returns>
+        private EnumerationCollection _enumerations;
+
+        #endregion
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets category's element name.
+        /// </summary>
+        /// <value>Category's element name.</value>
+        /// <returns>Category's element name.</returns>
+        public override string ElementName => CategoryElementName;
+
+		/// <summary>
+		/// Gets the identifier of the node. Note that an identifier does not necessarily uniquely identify one node.
+		/// </summary>
+		/// <value>The identifier.</value>
+		public override NodeType NodeType => NodeType.Category;
+
+		/// <summary>
+		/// Internal method that includes a namespace prefix to a category path.
+		/// </summary>
+		/// <param name="project"></param>
+		/// <param name="node"></param>
+		/// <param name="defaultCategoryPath"></param>
+		/// <remarks>
+		/// <para>A category path can include links to the model namespace model OR to stored procedures namespace. If just the name of the category has been provided, the namespace prefix will prependend to the category path.</para>
+		/// </remarks>
+		internal static string GetCategoryPath(Project project, Node node, string defaultCategoryPath)
+		{
+			string categoryPath = GetCategoryPath(node.Element, defaultCategoryPath);
+			if (categoryPath != null)
+			{
+				// The stored path is a composite format string: {0} is the project default
+				// namespace, {1} the node's origin name and {2} its relative origin name.
+				categoryPath = string.Format(CultureInfo.CurrentCulture, categoryPath, project.DefaultNamespace, node.OriginName, node.RelativeOriginName);
+			}
+			return categoryPath;
+		}
+
+		/// <summary>
+		/// Internal method that reads the categoryPath attribute of the given element, or returns the default value if it is not defined.
+		/// </summary>
+		internal static string GetCategoryPath(XmlElement element, string defaultCategoryPath)
+		{
+			// An attribute that is empty or only whitespace comes back as null, so callers see no
+			// path rather than an empty one.
+			return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "categoryPath", defaultCategoryPath), true);
+		}
+
+		/// <summary>
+		/// Gets the model identifier, which is the category name.
+		/// </summary>
+		/// <value>The model identifier.</value>
+		public override string ModelId
+		{
+			get { return Name; }
+		}
+
+        /// <summary>
+        /// Name of the category.
+        /// </summary>
+        /// <value>Name of the category.</value>
+        /// <returns>Name of the category.</returns>
+        [Description("The category name.")]
+        [DisplayName("Name")]
+        [DefaultValue(null)]
+        [Category("Model")]
+        [ModelLevel(ModelLevel.Required)]
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                // Setting the current name again is a no-op, so it neither rewrites the XML nor
+                // raises a key change.
+                if (Name == value)
+                {
+                    return;
+                }
+                // A null or empty name is rejected, which keeps a named category from turning into
+                // a root through this setter.
+                if (string.IsNullOrEmpty(value))
+                {
+                    throw new ArgumentNullException(AttributeNames.Name, VersionModule.Instance.GetExceptionMessage(ExceptionMessages.WrongCategoryName));
+                }
+                string oldValue = Name;
+                // The XML attribute and the field are updated before OnKeyChanged, so anything
+                // handling the key change already sees the new name through Key.
+                XmlUtilities.SetAttribute(this.Element, AttributeNames.Name, value);
+                _name = value;
+                Initialize();
+                // Key is Name, so collections keyed by name are told the old key to re-index this
+                // category.
+                OnKeyChanged(oldValue);
+            }
+        }
+
+		/// <summary>
+		/// Determines if the category is the root category.
+		/// </summary>
+		[Category("Model")]
+		[DisplayName("Is Root")]
+		[Description("Determines if the category is the root category.")]
+		[ModelLevel(ModelLevel.Required)]
+		public bool IsRoot => _name == null;
+
+		/// <summary>
+		/// Gets the category path.
+		/// </summary>
+		[DisplayName("Path")]
+		[Description("The category path.")]
+		[Category("Model")]
+		[ModelLevel(ModelLevel.Required)]
+		[ModelValue(NodeName = "categoryPath", AlwaysWrite = true)]
+		public string Path
+		{
+			get
+			{
+				// The root's path is the bare separator; its children are joined without a second
+				// separator, e.g. root "/" plus "Sales" gives "/Sales", and a grandchild gives
+				// "/Sales/Orders".
+				if (IsRoot)
+				{
+					return CategorySeparator.ToString();
+				}
+				if (Parent == null)
+				{
+					return CategorySeparator.ToString();
+				}
+				if (Parent.IsRoot)
+				{
+					return Parent.Path + Name;
+				}
+				return Parent.Path + CategorySeparator + Name;
+			}
+		}
+
+		/// <summary>
+		/// Gets the category with backslash path.
+		/// </summary>
+		[DisplayName("Alternate Path")]
+		[Description("The category path using the alternate separator character.")]
+		[Category("Model")]
+		[ModelLevel(ModelLevel.Advanced)]
+		public string AlternatePath
+		{
+			get
+			{
+				// Same rules as Path with the alternate separator, e.g. "\Sales\Orders".
+				if (IsRoot)
+				{
+					return CategoryAlternateSeparator.ToString();
+				}
+				if (Parent == null)
+				{
+					return CategoryAlternateSeparator.ToString();
+				}
+				if (Parent.IsRoot)
+				{
+					return Parent.AlternatePath + Name;
+				}
+				return Parent.AlternatePath + CategoryAlternateSeparator + Name;
+			}
+		}
+
+        /// <summary>
+        /// Parent category.
+        /// </summary>
+        /// <value>Parent category.</value>
+        /// <returns>Parent category.</returns>
+        [DisplayName("Parent")]
+        [Description("The parent category.")]
+        [Category("Model")]
+        [ModelLevel(ModelLevel.Required)]
+        public Category Parent
+        {
+			get { return _parent; }
+			private set { _parent = value; }
+		}
+
+        /// <summary>
+        /// Sub categories collection.
+        /// </summary>
+        /// <value>Sub categories collection.</value>
+        /// <returns>Sub categories collection.</returns>
+        [DisplayName("Child Categories")]
+        [Description("The child categories.")]
+        [Category("Model")]
+        [ModelLevel(ModelLevel.Required)]
+        public CategoryCollection SubCategories
+        {
+			get { return _subCategories; }
+			private set { _subCategories = value; }
+		}
+
+		/// <summary>
+		/// Gets the category display name. Used mostly for debugging purposes.
+		/// </summary>
+		[DisplayName("Display Name")]
+		[Description("Defines this category display name. Used mostly for debugging purposes.")]
+		[Category("Document Object Model")]
+		[ModelLevel(ModelLevel.Advanced)]
+		public string DisplayName => Path;
+
+		readonly int _defaultSortOrder;
+
+		/// <summary>
+		/// Gets the category sort order.
+		/// </summary>
+		[DisplayName("Sort Order")]
+		[Description("Defines this category sort order in the declaring collection.")]
+		[Category("Model")]
+		[ModelLevel(ModelLevel.Required)]
+		[ModelValue(DynamicDefaultValue = true)]
+		public int SortOrder
+		{
+			// The attribute is read with the current culture, while the setter writes with the
+			// current culture via ToString, so both sides format the number the same way.
+			get { return XmlUtilities.GetAttribute(Element, "sortOrder", _defaultSortOrder, CultureInfo.CurrentCulture); }
+			set { XmlUtilities.SetAttribute(Element, "sortOrder", value.ToString()); }
+		}
+
+        /// <summary>
+        /// Returns the list of base types (entities and enumerations) present in the category.
+        /// </summary>
+        /// <value>The list of base types (entities and enumerations) present in the category.</value>
+        /// <returns>The list of base types (entities and enumerations) present in the category.</returns>
+        [Description("The list of base types (Entity, Enumeration) declared in this category.")]
+        [Category("Model")]
+        [ModelLevel(ModelLevel.Required)]
+        [DisplayName("Types")]
+        public IEnumerable<BaseType> Types
+        {
+			get
+			{
+				// Only direct members are listed, entities first, then enumerations; AllTypes adds
+				// subcategories depth-first after these.
+				foreach (Entity entity in Entities)
+				{
+					yield return entity;
+				}
+				foreach (Enumeration enumeration in Enumerations)
+				{
+					yield return enumeration;
+				}
+			}
+		}
+
+        /// <summary>
+        /// Returns the list of all base types (entities and enumerations) in the category and all sub-categories.
+        /// </summary>
+        /// <value>The list of all base types (entities and enumerations) in the category and all sub-categories.</value>
+        /// <returns>The list of all base types (entities and enumerations) in the category and all sub-categories.</returns>
+        [Description("The list of all base types (Entity, Enumeration) declared in this category, including sub categories.")]
+        [Category("Model")]
+        [ModelLevel(ModelLevel.Required)]
+        [DisplayName("All Types")]
+		public IEnumerable<BaseType> AllTypes
+		{
+			get
+			{
+				foreach (Entity entity in Entities)
+				{
+					yield return entity;
+				}
+				foreach (Enumeration enumeration in Enumerations)
+				{
+					yield return enumeration;
+				}
+				foreach (Category category in SubCategories)
+				{
+					foreach (BaseType baseType in category.AllTypes)
+					{
+						yield return baseType;
+					}
+				}
+			}
+		}
+
+        /// <summary>
+        /// Returns all entities in the category.
+        /// </summary>
+        /// <value>All entities in the category.</value>
+        /// <returns>All entities in the category.</returns>
+        [DisplayName("All Entities")]
+        [Description("All entities in this category, including sub categories.")]
+        [ModelLevel(ModelLevel.Advanced)]
+        [Category("Model")]
+        public EntityCollection AllEntities
+        {
+			get
+			{
+				// A new collection is built on each read, so changes to it do not affect the
+				// category, and large trees are walked again every time.
+				EntityCollection entities = new EntityCollection(null);
+				// Add current category entities
+				foreach (Entity entity in Entities)
+				{
+					entities.Add(entity);
+				}
+				// Add sub categories entities
+				foreach (Category category in SubCategories)
+				{
+					foreach (Entity entity in category.AllEntities)
+					{
+						entities.Add(entity);
+					}
+				}
+				return entities;
+			}
+		}
+
+        /// <summary>
+        /// Entities present in this category.
+        /// </summary>
+        /// <value>Entities present in this category.</value>
+        /// <returns>Entities present in this category.</returns>
+        [DisplayName("Entities")]
+        [Description("Entities in this category.")]
+        [Category("Model")]
+        [ModelLevel(ModelLevel.Required)]
+        public EntityCollection Entities
+        {
+			get { return _entities; }
+			private set { _entities = value; }
+		}
+
+        /// <summary>
+        /// Returns all enumerations in the category.
+        /// </summary>
+        /// <value>All enumerations in the category.</value>
+        /// <returns>All enumerations in the category.</returns>
+        [DisplayName("All Enumerations")]
+        [Description("All enumerations in this category, including sub categories.")]
+        [ModelLevel(ModelLevel.Advanced)]
+        [Category("Model")]
+        public EnumerationCollection AllEnumerations
+        {
+			get
+			{
+				// Built afresh on each read, like AllEntities, with this category's enumerations
+				// before those of subcategories.
+				EnumerationCollection enumerations = new EnumerationCollection(null);
+				// Add current category enumerations
+				foreach (Enumeration entity in Enumerations)
+				{
+					enumerations.Add(entity);
+				}
+				// Add sub categories enumerations
+				foreach (Category category in SubCategories)
+				{
+					foreach (Enumeration enumeration in category.AllEnumerations)
+					{
+						enumerations.Add(enumeration);
+					}
+				}
+				return enumerations;
+			}
+		}
+
+        /// <summary>
+        /// Enumerations present in this category.
+        /// </summary>
+        /// <value>Enumerations present in this category.</value>
+        /// <returns>Enumerations present in this category.</returns>
+        [DisplayName("Enumerations")]
+        [Description("Enumerations in this category.")]
+        [Category("Model")]
+        [ModelLevel(ModelLevel.Required)]
+        public EnumerationCollection Enumerations
+        {
+			get { return _enumerations; }
+			private set { _enumerations = value; }
+		}
+
+		#endregion
+
+		#region IComparable Members
+
+		int IComparable.CompareTo(object obj)
+		{
+			if (Object.ReferenceEquals(obj, null))
+			{
+				throw new ArgumentNullException("obj");
+			}
+			// If we can cast...
+			Category category = obj as Category;
+			if (Object.ReferenceEquals(category, null))
+			{
+				// A non-null argument of another type is rejected rather than ordered.
+				throw new ArgumentException(null, "obj");
+			}
+			return CompareTo(category);
+		}
+
+		#endregion
+
+		#region IComparable<Category> Members
+
+		/// <summary>
+		/// Compares the current instance with another <see cref="Category"/> and determines their query.
+		/// </summary>
+		/// <param name="category">Another category to compare.</param>
+		/// <returns>A signed integer that indicates the relative query of attributes.</returns>
+		public int CompareTo(Category category)
+		{
+			if (category == null)
+			{
+				throw new ArgumentNullException(CategoryElementName);
+			}
+			// Categories are ordered by their full path with ordinary string comparison, so a
+			// parent sorts before its children, e.g. "/Sales" before "/Sales/Orders".
+			return Path.CompareTo(category.Path);
+		}
+
+		#endregion
+
+		#region IMessageValue Members
+
+		string IMessageValue.GetValue(string @class, CultureInfo culture)
+		{
+			// The message text is the name split into words, not the path.
+			return ConvertUtilities.Decamelize(Name);
+		}
+
+		#endregion
+	}
+}

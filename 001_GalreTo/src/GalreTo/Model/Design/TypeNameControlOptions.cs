@@ -1,0 +1,104 @@
+namespace GalreTo.Model.Design
+{
+    using System;
+
+    /// <summary>
+    /// Type Form List Options
+    /// </summary>
+    [Flags]
+    public enum TypeNameControlOptions
+    {
+        /// <summary>
+        /// None
+        /// </summary>
+        None = 0,
+        /// <summary>
+        /// Remove Standard types
+        /// </summary>
+        RemoveStandardTypes = 0x01,
+        /// <summary>
+        /// Derivable entities only
+        /// </summary>
+        DerivableEntitiesOnly = 0x02 | RemoveStandardTypes,
+        /// <summary>
+        /// Derivable types
+        /// </summary>
+        DerivableTypesOnly = 0x04 | RemoveStandardTypes,
+        /// <summary>
+        /// Namespaces
+        /// </summary>
+        NamespacesOnly = 0x08 | RemoveStandardTypes,
+        /// <summary>
+        /// Type name can be null or empty
+        /// </summary>
+        TypeNameCanBeNull = 0x10,
+        /// <summary>
+        /// Expand Standard types
+        /// </summary>
+        ExpandStandardTypes = 0x20,
+        /// <summary>
+        /// Expand project types
+        /// </summary>
+        ExpandProjectTypes = 0x40,
+        /// <summary>
+        /// Expand Favorite types
+        /// </summary>
+        ExpandFavoritesTypes = 0x80,
+        /// <summary>
+        /// Only simple key types.
+        /// </summary>
+        SimpleKeyTypesOnly = 0x100,
+        /// <summary>
+        /// Only key types.
+        /// </summary>
+        KeyTypesOnly = 0x200,
+        /// <summary>
+        /// Remove project types if none
+        /// </summary>
+        RemoveProjectTypesIfNone = 0x400,
+        /// <summary>
+        /// Remove favorite types
+        /// </summary>
+        RemoveFavoriteTypes = 0x800,
+        /// <summary>
+        /// Remove clr types
+        /// </summary>
+        RemoveClrTypes = 0x1000,
+        /// <summary>
+        /// Remove others types
+        /// </summary>
+        RemoveOtherTypes = 0x2000,
+        /// <summary>
+        /// Remove CLR objects
+        /// </summary>
+        RemoveExternalTypes = 0x4000,
+        /// <summary>
+        /// Remove Collections
+        /// </summary>
+        RemoveCollections = 0x8000,
+        /// <summary>
+        /// Display CLR enums only.
+        /// </summary>
+        ClrTypesOnlyEnums = 0x10000,
+        /// <summary>
+        /// Expand User Types
+        /// </summary>
+        ExpandUserTypes = 0x20000,
+        /// <summary>
+        /// Remove User Types If None
+        /// </summary>
+        RemoveUserTypesIfNone = 0x40000,
+        /// <summary>
+        /// Only Enums
+        /// </summary>
+        OnlyEnums = 0x80000,
+        /// <summary>
+        /// Remove Enumerations
+        /// </summary>
+        RemoveEnumerations = 0x100000,
+        /// <summary>
+        /// Remove Entities With No ID
+        /// </summary>
+        RemoveLightweightEntities = 0x200000,
+    }
+}

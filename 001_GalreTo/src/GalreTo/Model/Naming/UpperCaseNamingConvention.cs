@@ -1,0 +1,69 @@
+using System;
+using System.Collections;
+using GalreTo.Model.Persistence;
+using GalreTo.Model;
+using GalreTo.Model.Common.Naming;
+using GalreTo.Runtime.Design;
+
+namespace GalreTo.Model.Naming
+{
+	/// <summary>
+	/// Implements a dynamic naming convention based on names to upper case.
+	/// </summary>
+	public class UpperCaseNamingConvention : FormatNamingConvention
+	{
+		/// <summary>
+		/// Initializes a new instance of the UpperCaseNamingConvention class.
+		/// </summary>
+		public UpperCaseNamingConvention() : base()
+		{
+		}
+		
+		/// <summary>
+		/// Return the uppercase name of a persistence object based on the <see cref="BaseNamingConvention.BaseNameToken"/> context value.
+		/// </summary>
+		/// <param name="obj">The object to name.</param>
+		/// <param name="context">The context to use.</param>
+		/// <returns>Its name.</returns>
+		public override string GetName(INamedObject obj, IDictionary context)
+		{
+			// Uppercasing is applied last, after the format pattern, so the text the pattern adds
+			// is uppercased too.
+			string s = base.GetName(obj, context);
+			if (s == null)
+				return s;
+			return s.ToUpper();
+		}
+
+		/// <summary>
+		/// Return the uppercase short name of a persistence object based on the <see cref="BaseNamingConvention.BaseNameToken"/> context value.
+		/// </summary>
+		/// <param name="obj">The object to name.</param>
+		/// <param name="context">The context to use.</param>
+		/// <returns>Its short name.</returns>
+		public override string GetShortName(IShortNamedObject obj, IDictionary context)
+		{
+			// A null short name, for example from a non-constraint, is passed back unchanged.
+			string s = base.GetShortName(obj, context);
+			if (s == null)
+				return s;
+			return s.ToUpper();
+		}
+		
+		/// <summary>
+		/// Return the full name of a persistence object based on the <see cref="BaseNamingConvention.BaseNameToken"/> context value.
+		/// </summary>
+		/// <param name="obj">The object to name.</param>
+		/// <param name="context">The context to use.</param>
+		/// <returns>Its full name.</returns>
+		public override string GetFullName(IFullNamedObject obj, IDictionary context)
+		{
+			// ToUpper uses the current culture, so letters such as 'i' can map differently under
+			// some cultures.
+			string s = base.GetFullName(obj, context);
+			if (s == null)
+				return s;
+			return s.ToUpper();
+		}
+	}
+}

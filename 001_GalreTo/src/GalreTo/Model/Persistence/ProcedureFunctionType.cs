@@ -1,0 +1,49 @@
+namespace GalreTo.Model.Persistence
+{
+    /// <summary>
+    /// Types of functions
+    /// </summary>
+    public enum ProcedureFunctionType
+    {
+        /// <summary>
+        /// Undefined function
+        /// </summary>
+        Undefined = 0,
+        /// <summary>
+        /// Null
+        /// </summary>
+        Null = 1,
+        /// <summary>
+        /// Row count
+        /// </summary>
+        RowCount = 2,
+        /// <summary>
+        /// Last inserted id
+        /// </summary>
+        Identity = 3,
+        /// <summary>
+        /// Current username
+        /// </summary>
+        User = 4,         
+        /// <summary>
+        /// Current date
+        /// </summary>
+        GetDate = 5,
+        /// <summary>
+        /// Current UTC date
+        /// </summary>
+        GetUtcDate = 9,
+        /// <summary>
+        /// Last error
+        /// </summary>
+        Error = 6,
+        /// <summary>
+        /// SQL Assert
+        /// </summary>
+        Snippet = 7,
+        /// <summary>
+        /// default as defined in the <see cref="ProcedureOperationNode"/> instance.
+        /// </summary>
+        Default = 8
+    }
+}

@@ -1,0 +1,744 @@
+namespace GalreTo.Model;
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Data;
+using System.Data.Common;
+using System.Globalization;
+using System.Reflection;
+using System.Xml;
+using System.Xml.XPath;
+using System.Xml.Schema;
+using GalreTo.Model.Code;
+using GalreTo.Model.Common;
+using GalreTo.Model.Common.Naming;
+using GalreTo.Model.Design;
+using GalreTo.Model.Packaging;
+using GalreTo.Model.Security;
+using GalreTo.Model.UI;
+using GalreTo.Runtime;
+using GalreTo.Runtime.Utilities;
+using GalreTo.Model.Common.Design;
+using SytaRa.License;
+
+/// <summary>
+/// Represents a CodeFluent project.
+/// </summary>
+public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDisplayNamedObject, IServiceContainer, IDescribable, IMultiNodeSelector, IRuleCollectionNode
+{
+	private void LoadSurface(XmlElement element)
+	{
+		ProjectPart part = Node.GetProjectPart(this, element);
+		if (part == null || part.PartType != ProjectPartType.Surface)
+		{
+			return;
+		}
+		SurfaceCollection surfaces = this.QlolviUIlI;
+		Project project = this;
+		int indexGen;
+		// Each Load method takes the current counter as the node's index and increments it, giving
+		// 0, 1, 2 in load order per node kind.
+		this.IilUQQQlol = (indexGen = this.IilUQQQlol) + 1;
+		Surface item = new Surface(project, indexGen, element);
+		((Collection<Surface>)surfaces).Add(item);
+		return;
+	}
+
+	private void LoadPattern(XmlElement element)
+	{
+		Project project = this;
+		int indexGen;
+		this.UQuQoivOv = (indexGen = this.UQuQoivOv) + 1;
+		Pattern pattern = new Pattern(project, indexGen, element);
+		// Patterns without a namespace URI, or with one already registered, are ignored silently;
+		// the first definition wins.
+		if (pattern.NamespaceUri == null || this.Patterns[pattern.NamespaceUri] != null)
+		{
+			return;
+		}
+		((Collection<Pattern>)this.Patterns).Add(pattern);
+		return;
+	}
+
+	private void LoadReference(XmlElement element)
+	{
+		Project project = this;
+		int indexGen;
+		this.UOQUOliOO = (indexGen = this.UOQUOliOO) + 1;
+		Reference reference = new Reference(project, indexGen, element);
+		((Collection<Reference>)this.References).Add(reference);
+		// Reading ReferencedAssembly for references that cannot be a project forces the assembly
+		// to resolve at load time; the value itself is discarded.
+		if (!reference.CanBeProject)
+		{
+			_ = reference.ReferencedAssembly;
+		}
+		return;
+	}
+
+	private void LoadDescriptor(XmlElement element)
+	{
+		Project project = this;
+		int indexGen;
+		this.QUiIoiivI = (indexGen = this.QUiIoiivI) + 1;
+		Descriptor descriptor = new Descriptor(project, indexGen, element);
+		((Collection<Descriptor>)this.Descriptors).Add(descriptor);
+		return;
+	}
+
+	private void LoadRendererDescriptor(XmlElement element)
+	{
+		Project project = this;
+		int indexGen;
+		this.UiQllQivQ = (indexGen = this.UiQllQivQ) + 1;
+		RendererDescriptor descriptor = new RendererDescriptor(project, indexGen, element);
+		((Collection<RendererDescriptor>)this.RendererDescriptors).Add(descriptor);
+		return;
+	}
+
+	private void LoadHint(XmlElement element)
+	{
+		Hint.GetHintType(element);
+		Project project = this;
+		int indexGen;
+		this.UoiIoQuuIl = (indexGen = this.UoiIoQuuIl) + 1;
+		AutoPropertyTypeNameHint value = new AutoPropertyTypeNameHint(project, indexGen, element);
+		((Collection<Hint>)this.uiIQILQUO).Add(value);
+		OnLoadingEvent(Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(271, Assembly.GetExecutingAssembly()) + value.DisplayName + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
+	}
+
+	private void CreateAllMessagesAndAttributes()
+	{
+		this.CreateMessagesAndAttributes(this);
+	}
+
+	internal void CreateMessagesAndAttributes(Node instance)
+	{
+		Node node;
+		List<Node>.Enumerator enumerator;
+		OnLoadingEvent(Handler.GetValue<int>(1702, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2393, Assembly.GetExecutingAssembly()));
+		// Surfaces and detached nodes are skipped along with their whole subtree.
+		if (instance.NodeType == NodeType.Surface || instance.IsDetached)
+		{
+			return;
+		}
+		if (instance.ModelUniqueId == null)
+		{
+			throw new CodeFluentInternalException("User node require a model unique id: " + instance);
+		}
+		// The set of processed model unique ids stops a node reached twice from loading its
+		// messages again.
+		if (this.ILOlQLUvol.ContainsKey(instance.ModelUniqueId))
+		{
+			return;
+		}
+		instance.LoadMessages();
+		// Iterates a copy of the children because loading messages may change the child list.
+		using (enumerator = new List<Node>(instance.ChildNodes).GetEnumerator())
+		{
+			while (enumerator.MoveNext())
+			{
+				node = enumerator.Current;
+				this.CreateMessagesAndAttributes(node);
+			}
+		}
+		// The id is marked only after the children are done; only the key matters, the null value
+		// is unused.
+		this.ILOlQLUvol[instance.ModelUniqueId] = null;
+		return;
+	}
+
+	private void CreateDefaultApplication()
+	{
+		// Events are off while the default application is added so the addition raises no change
+		// notifications; they must be turned back on afterwards.
+		if (this.MustCreateDefaultApplication && this.Applications["Default Application"] == null)
+		{
+			EventSystem.TurnoffEvents();
+			OnLoadingEvent(Handler.GetValue<int>(1044, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1328, Assembly.GetExecutingAssembly()));
+			ApplicationCollection applications = this.Applications;
+			Project project = this;
+			int indexGen;
+			this.uUuovuIlil = (indexGen = this.uUuovuIlil) + 1;
+			((Collection<GalreTo.Model.UI.Application>)applications).Add(GalreTo.Model.UI.Application.CreateDefault(project, indexGen));
+			EventSystem.TurnonEvents();
+		}
+	}
+
+	internal XmlDocument ScanDocument(string assemblyName)
+	{
+		// Returns null when no reference contains the assembly.
+		Reference reference = this.References.GetContainingReference(assemblyName);
+		if (reference != null)
+		{
+			string fullName = AssemblyUtilities.GetFullName(assemblyName);
+			return ProjectPackage.LoadReferencedDocument(reference.ReferencedPath, fullName);
+		}
+		else
+		{
+			return null;
+		}
+	}
+
+	[Browsable(false)]
+	public int SearchEngineMaxTokenSize
+	{
+		get
+		{
+			return this.OQvouooIvl;
+		}
+		set
+		{
+			this.OQvouooIvl = value;
+		}
+	}
+
+	[Browsable(false)]
+	public int SearchEngineMinTokenSize
+	{
+		get
+		{
+			return this.loIuQIILil;
+		}
+		set
+		{
+			this.loIuQIILil = value;
+		}
+	}
+
+	[Browsable(false)]
+	public bool SearchEngineFullWords
+	{
+		get
+		{
+			return this.iUoiOuOiol;
+		}
+		set
+		{
+			this.iUoiOuOiol = value;
+		}
+	}
+
+	[Browsable(false)]
+	public SearchEngineOptions SearchEngineOptions
+	{
+		get
+		{
+			return this.LIOuuIIii;
+		}
+		set
+		{
+			this.LIOuuIIii = value;
+		}
+	}
+
+	public IEnumerable<Node> Search(string text)
+	{
+		// Uses default options, a value of 2 and no upper bound.
+		return Search(text, ProjectSearchOptions.Default, 2, int.MaxValue);
+	}
+
+	private void LoadDirectoryEntities()
+	{
+		DirectoryEntityType entityType;
+		// Child nodes are loaded first because the directory type is derived from them. When
+		// several entities have the same directory type, the last one wins.
+		foreach (Entity current in (Collection<Entity>)this.Entities)
+		{
+			current.LoadChildNodes();
+			entityType = current.GetDirectoryEntityType();
+			switch (entityType)
+			{
+				case DirectoryEntityType.User:
+				{
+					this.DirectoryUser = new DirectoryUser(current, false);
+					continue;
+				}
+				case DirectoryEntityType.Role:
+				{
+					this.DirectoryRole = new DirectoryRole(current);
+					continue;
+				}
+				case DirectoryEntityType.UserAndProfile:
+				{
+					this.DirectoryUser = new DirectoryUser(current, true);
+					continue;
+				}
+				case DirectoryEntityType.UserRole:
+				{
+					this.DirectoryUserRole = new DirectoryUserRole(current);
+					continue;
+				}
+				default:
+				{
+					continue;
+				}
+			}
+		}
+		// Writes the resolved kind back to the entity so it matches whether the user has a
+		// profile.
+		if (this.DirectoryUser != null)
+		{
+			if (this.DirectoryUser.HasProfile)
+			{
+				this.DirectoryUser.Entity.DirectoryEntityType = DirectoryEntityType.UserAndProfile;
+			}
+			else
+			{
+				this.DirectoryUser.Entity.DirectoryEntityType = DirectoryEntityType.User;
+			}
+		}
+		if (this.DirectoryRole != null)
+		{
+			this.DirectoryRole.Entity.DirectoryEntityType = DirectoryEntityType.Role;
+		}
+	}
+
+	private Node LoadTypeNode(XmlElement element, Hashtable persistenceNames)
+	{
+		Node node = null;
+		NodeType nodeType = Node.GetNodeType(element, NodeType.Entity);
+		NodeType nodeType2 = nodeType;
+		int indexGen;
+		switch (nodeType2)
+		{
+			case NodeType.Entity:
+			{
+				Entity entity = new Entity(this, this.OilLIUQIQl, element);
+				// The entity is built with the current counter value and the counter is advanced
+				// afterwards, so the first entity gets index 0.
+				this.OilLIUQIQl = (indexGen = this.OilLIUQIQl) + 1;
+				// An entity whose CLR full type name is already loaded is reported and returns
+				// null without being added; in collecting mode loading continues with the next
+				// element.
+				Entity entity2 = this.Entities[entity.ClrFullTypeName];
+				if (entity2 != null)
+				{
+					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorEntityAlreadyExists(entity.ClrFullTypeName)));
+					return node;
+				}
+				if (entity.IsPersistent && persistenceNames != null)
+				{
+					// The key is schema, a dot and persistence name, so an empty schema gives keys
+					// such as ".Customer"; two entities with no schema and the same table name
+					// collide here.
+					if (persistenceNames.ContainsKey(entity.Schema + "." + entity.PersistenceName))
+					{
+						if (string.IsNullOrEmpty(entity.Schema))
+						{
+							this.Throw(new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorPersistentNameFound(entity.ClrFullTypeName, entity.PersistenceName)));
+						}
+						else
+						{
+							this.Throw(new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorPersistentNameSchemaFound(entity.ClrFullTypeName, entity.PersistenceName, entity.Schema)));
+						}
+					}
+					else
+					{
+						// Only the first persistent entity with a given key is recorded; a later
+						// duplicate is reported but, if reporting collects instead of throwing,
+						// still added below.
+						persistenceNames.Add(entity.Schema + "." + entity.PersistenceName, null);
+					}
+				}
+				// Checks against all types, not just entities, so an entity cannot share a full
+				// name with an enumeration.
+				this.CheckTypeNotExists(entity);
+				((Collection<Entity>)this.Entities).Add(entity);
+				// The freshly loaded entity starts clean so loading itself does not mark the
+				// project as modified.
+				entity.IsDirty = false;
+				OnLoadingEvent(Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2486, Assembly.GetExecutingAssembly()) + entity.Name + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
+				node = entity;
+				return node;
+			}
+			case NodeType.Enumeration:
+			{
+				Enumeration enumeration = new Enumeration(this, this.UIOuvLolO, element);
+				this.UIOuvLolO = (indexGen = this.UIOuvLolO) + 1;
+				if (this.Enumerations[enumeration.ClrFullTypeName] != null)
+				{
+					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorEnumerationAlreadyExists(enumeration.ClrFullTypeName)));
+					return node;
+				}
+				this.CheckTypeNotExists(enumeration);
+				((Collection<Enumeration>)this.Enumerations).Add(enumeration);
+				enumeration.Project.SetNodeNamespace(enumeration, enumeration.Namespace, enumeration.NamespaceTypeName);
+				OnLoadingEvent(Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3132, Assembly.GetExecutingAssembly()) + enumeration.Name + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
+				node = enumeration;
+				return node;
+			}
+		}
+		// Producers load only when DisableProducers is not set and the loading-node event allows
+		// it; any other node type yields null.
+		if (nodeType2 == NodeType.Producer && (this.LoadOptions & ProjectLoadOptions.DisableProducers) != ProjectLoadOptions.DisableProducers && OnLoadingNodeEvent(element, this, NodeType.Producer))
+		{
+			Producer producer = new Producer(this, this.lUIvUIiQIl, element);
+			this.lUIvUIiQIl = (indexGen = this.lUIvUIiQIl) + 1;
+			((Collection<Producer>)this.Producers).Add(producer);
+			OnLoadingEvent(Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1193, Assembly.GetExecutingAssembly()) + producer.Name + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
+			node = producer;
+		}
+		return node;
+	}
+
+	private void LoadCategories()
+	{
+		string text;
+		OnLoadingEvent(Handler.GetValue<int>(2123, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3383, Assembly.GetExecutingAssembly()));
+		foreach (Entity entity in (Collection<Entity>)this.Entities)
+		{
+			if (entity.CategoryPath != null)
+			{
+				Category category = CategoryCollection.GetOrCreateCategory(this.RootCategory, entity.CategoryPath, null);
+				// An entity whose path resolves to null or to the root ends up in the root
+				// category but is not added to its entity list.
+				if (category != null && category != this.RootCategory)
+				{
+					((Collection<Entity>)category.Entities).Add(entity);
+					entity.Category = category;
+					continue;
+				}
+			}
+			entity.Category = this.RootCategory;
+		}
+		foreach (Enumeration enumeration in (Collection<Enumeration>)this.Enumerations)
+		{
+			if (enumeration.CategoryPath != null)
+			{
+				Category category2 = CategoryCollection.GetOrCreateCategory(this.RootCategory, enumeration.CategoryPath, null);
+				if (category2 != null && category2 != this.RootCategory)
+				{
+					((Collection<Enumeration>)category2.Enumerations).Add(enumeration);
+					enumeration.Category = category2;
+					continue;
+				}
+			}
+			enumeration.Category = this.RootCategory;
+		}
+		// Explicit category elements are processed after entity and enumeration categories, so
+		// they can attach settings to categories already created from paths.
+		foreach (XmlNode xmlNode in this.Element.ChildNodes)
+		{
+			XmlElement xmlElement = xmlNode as XmlElement;
+			if (xmlElement != null && IsDesignEnabled(this, xmlElement))
+			{
+				NodeType nodeType = Node.GetNodeType(xmlElement, NodeType.Undefined);
+				NodeType nodeType2 = nodeType;
+				if (nodeType2 == NodeType.Category)
+				{
+					text = Category.GetPath(xmlElement, null);
+					if (text == null)
+					{
+						// A category element without a path is reported using a shallow clone so
+						// the message shows only the element's own tag and attributes.
+						Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, xmlElement as IXmlLineInfo), Messages.ErrorCategoryPathAttribute(xmlElement.CloneNode(false).OuterXml)));
+					}
+					else
+					{
+						CategoryCollection.GetOrCreateCategory(this.RootCategory, text, xmlElement);
+					}
+				}
+			}
+		}
+	}
+
+	private void InferEntities()
+	{
+		OnLoadingEvent(Handler.GetValue<int>(485, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1284, Assembly.GetExecutingAssembly()));
+		if (!this.DisableInference)
+		{
+			foreach (Entity current in (Collection<Entity>)this.Entities)
+			{
+				current.FinishUserDefined(ImportStep.Tables);
+				current.CreateStandardLoadMethods();
+				// Default views are created only for entities that have no view at all.
+				if (((Collection<View>)current.Views).Count == 0 && this.MustCreateDefaultViews)
+				{
+					((Collection<View>)current.Views).Add(current.CreateDefaultView());
+				}
+			}
+		}
+		// Relations are loaded after standard load methods and default views exist, and before
+		// methods, rules, views and forms are loaded.
+		this.LoadEntityRelations();
+		List<Entity> list = new List<Entity>();
+		List<View> list2 = new List<View>();
+		foreach (Entity entity in (Collection<Entity>)this.Entities)
+		{
+			entity.FinishUserDefined(ImportStep.Tables);
+			entity.LoadMethodsRulesViewsForms();
+			entity.LoadTypedObjectsDeclaredFields();
+			entity.Project.SetNodeNamespace(entity, entity.Namespace, entity.NamespaceTypeName);
+			if (!this.DisableInference)
+			{
+				if (!entity.IsProjectDerived && entity.DefaultForm == null && this.MustCreateDefaultForms)
+				{
+					GalreTo.Model.UI.Form form = GalreTo.Model.UI.Form.CreateEntityForm(entity);
+					form.IsAutoGenerated = true;
+					((Collection<GalreTo.Model.UI.Form>)entity.Forms).Add(form);
+				}
+				if (!entity.IsProjectDerived)
+				{
+					// Reading DefaultView forces its lazy creation for non-derived entities.
+					_ = entity.DefaultView;
+				}
+				if (this.MustCreateDefaultMethodForms)
+				{
+					foreach (GalreTo.Model.Code.Method current in (Collection<GalreTo.Model.Code.Method>)entity.Methods)
+					{
+						if (current.CreateDefaultForm)
+						{
+							GalreTo.Model.UI.Form form2 = GalreTo.Model.UI.Form.CreateMethodForm(current);
+							form2.IsAutoGenerated = true;
+							((Collection<GalreTo.Model.UI.Form>)current.Forms).Add(form2);
+						}
+					}
+				}
+				if (this.MustCreateDefaultViewForms)
+				{
+					foreach (View view in (Collection<View>)entity.Views)
+					{
+						if (view.CreateDefaultForm)
+						{
+							GalreTo.Model.UI.Form form3 = GalreTo.Model.UI.Form.CreateViewForm(view);
+							form3.IsAutoGenerated = true;
+							((Collection<GalreTo.Model.UI.Form>)view.Forms).Add(form3);
+						}
+					}
+				}
+			}
+			// Lightweight entities from views are gathered in lists and added after the loop,
+			// because the entity collection cannot change while it is being enumerated.
+			foreach (View view2 in (Collection<View>)entity.Views)
+			{
+				if (view2.IsAutoLightWeight)
+				{
+					view2.CreateAutoLightWeight();
+					list2.Add(view2);
+					list.Add(view2.AutoLightWeightEntity);
+				}
+			}
+			if (this.DisableInference)
+			{
+				entity.InferenceStep = ImportStep.Methods;
+			}
+		}
+		((SortableBindingList<Entity>)this.Entities).AddRange(list);
+		// Entities generated from views missed the earlier set and interface pass, so they get it
+		// here before view properties are added.
+		foreach (Entity current2 in list)
+		{
+			this.Project.CreateUndefinedSetsAndInterfaces(current2);
+		}
+		foreach (View view3 in list2)
+		{
+			view3.AddAutoLightWeightProperties();
+		}
+		if (!this.DisableInference)
+		{
+			foreach (Entity current3 in (Collection<Entity>)this.Entities)
+			{
+				// Derived entities inherit methods, rules and views from their base before their
+				// forms are sorted; both branches end at the Methods step.
+				if (!current3.IsProjectDerived)
+				{
+					foreach (GalreTo.Model.UI.Form current4 in (Collection<GalreTo.Model.UI.Form>)current3.Forms)
+					{
+						current4.SortAll();
+					}
+					current3.InferenceStep = ImportStep.Methods;
+				}
+				else
+				{
+					current3.LoadInheritedMethods();
+					Entity.InheritBaseRules(current3);
+					Entity.InheritBaseViews(current3);
+					foreach (GalreTo.Model.UI.Form current5 in (Collection<GalreTo.Model.UI.Form>)current3.Forms)
+					{
+						current5.SortAll();
+					}
+					current3.InferenceStep = ImportStep.Methods;
+				}
+			}
+		}
+	}
+
+	internal void CreateUndefinedSetsAndInterfaces(Entity entity)
+	{
+		// Reading Set forces the entity's set to be created even when inference is disabled.
+		_ = entity.Set;
+		if (this.DisableInference)
+		{
+			return;
+		}
+		// Only the first interface flagged as service, or as proxy service, is kept; later ones
+		// lose the flag.
+		foreach (Interface item in (Collection<Interface>)entity.Interfaces)
+		{
+			if (item.IsService)
+			{
+				if (entity.ServiceInterface == null)
+				{
+					entity.ServiceInterface = item;
+				}
+				else
+				{
+					item.SetService(false);
+				}
+			}
+			if (item.IsProxyService)
+			{
+				if (entity.ProxyServiceInterface == null)
+				{
+					entity.ProxyServiceInterface = item;
+				}
+				else
+				{
+					item.SetProxyService(false);
+				}
+			}
+		}
+		// Generated interfaces take consecutive indexes 0, 1, 2 in the order service, proxy, set
+		// proxy, counting only those actually created.
+		int num = 0;
+		if (entity.ServiceInterface == null)
+		{
+			// Format arguments: {0} project default namespace, {1} entity namespace, {2} entity
+			// name, {3} CLR full type name.
+			string format = string.Format(CultureInfo.CurrentCulture, entity.ServiceInterfaceFormat, this.Project.DefaultNamespace, entity.Namespace, entity.Name, entity.ClrFullTypeName);
+			entity.ServiceInterface = Interface.CreateEntityInterface(entity, num++, format);
+			entity.ServiceInterface.IsAutoGenerated = true;
+			entity.ServiceInterface.ImplementationName = string.Format(CultureInfo.CurrentCulture, entity.ServiceImplementationFormat, this.Project.DefaultNamespace, entity.Namespace, entity.Name, entity.ClrFullTypeName);
+			entity.ServiceInterface.SetService(true);
+			entity.ServiceInterface.SetProxyService(false);
+			((Collection<Interface>)entity.Interfaces).Add(entity.ServiceInterface);
+			((Collection<Interface>)this.Interfaces).Add(entity.ServiceInterface);
+		}
+		if (entity.ProxyServiceInterface == null)
+		{
+			string format2 = string.Format(CultureInfo.CurrentCulture, entity.ProxyServiceInterfaceFormat, this.Project.DefaultNamespace, entity.Namespace, entity.Name, entity.ClrFullTypeName);
+			entity.ProxyServiceInterface = Interface.CreateEntityInterface(entity, num++, format2);
+			entity.ProxyServiceInterface.IsAutoGenerated = true;
+			entity.ProxyServiceInterface.SetService(false);
+			entity.ProxyServiceInterface.SetProxyService(true);
+			((Collection<Interface>)entity.Interfaces).Add(entity.ProxyServiceInterface);
+			((Collection<Interface>)this.Interfaces).Add(entity.ProxyServiceInterface);
+		}
+		if (entity.Set != null && entity.Set.ProxyServiceInterface == null)
+		{
+			string format3 = string.Format(CultureInfo.CurrentCulture, entity.ProxyServiceInterfaceFormat, this.Project.DefaultNamespace, entity.Set.Namespace, entity.Set.Name, entity.Set.ClrFullTypeName);
+			// The set proxy interface goes only into the project's interface list, not into the
+			// entity's.
+			entity.Set.ProxyServiceInterface = Interface.CreateSetInterface(entity.Set, num++, format3);
+			entity.Set.ProxyServiceInterface.IsAutoGenerated = true;
+			entity.Set.ProxyServiceInterface.SetService(false);
+			entity.Set.ProxyServiceInterface.SetProxyService(true);
+			((Collection<Interface>)this.Interfaces).Add(entity.Set.ProxyServiceInterface);
+		}
+	}
+
+	private void CreateAllUndefinedSetsAndInterfaces()
+	{
+		foreach (Entity current in (Collection<Entity>)this.Entities)
+		{
+			this.CreateUndefinedSetsAndInterfaces(current);
+		}
+	}
+
+	private void DetermineDerivedEntities()
+	{
+		foreach (Entity current in (Collection<Entity>)this.Entities)
+		{
+			current.DetermineIfDerived();
+		}
+	}
+
+	private void FindEntityKeys()
+	{
+		OnLoadingEvent(Handler.GetValue<int>(1318, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2607, Assembly.GetExecutingAssembly()));
+		// Non-derived entities find their keys first, so derived entities can rely on the keys of
+		// their base.
+		foreach (Entity current in (Collection<Entity>)this.Entities)
+		{
+			if (!current.IsProjectDerived)
+			{
+				current.FindKeys();
+			}
+		}
+		foreach (Entity current2 in (Collection<Entity>)this.Entities)
+		{
+			if (current2.IsProjectDerived)
+			{
+				current2.FindKeys();
+			}
+		}
+	}
+
+	private void PrepareEntityProperties()
+	{
+		OnLoadingEvent(Handler.GetValue<int>(2944, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(551, Assembly.GetExecutingAssembly()));
+		foreach (Entity current in (Collection<Entity>)this.Entities)
+		{
+			current.FindRoot();
+			current.CheckSpecialProperties();
+			current.HandleDerivedProperties();
+			current.BuildPropertiesPersistenceShortNames();
+		}
+	}
+
+	private void CheckTypeNotExists(BaseType type)
+	{
+		BaseType baseType = this.Types[type.ClrFullTypeName];
+		if (baseType != null)
+		{
+			string text;
+			// The conflicting type's kind is described with a generic word for entities and
+			// enumerations and as "object" for anything else.
+			if (baseType is Enumeration || baseType is Entity)
+			{
+				text = Handler.GetValue<string>(1291, Assembly.GetExecutingAssembly());
+			}
+			else
+			{
+				text = "object";
+			}
+			Throw(this, new CodeFluentException(baseType, Messages.ErrorTypeAlreadyExists(type.GetType().Name, type.ClrFullTypeName, text, baseType.GetType().Name)));
+		}
+	}
+
+	/// <summary>
+	/// Project must be the source of each CodeFluent exception occuring on it or under its hierarchy to respect the <see cref="Project.DisableInference"/> property behavior.
+	/// </summary>
+	/// <param name="project"></param>
+	/// <param name="exception"></param>
+	public static void Throw(Project project, CodeFluentException exception)
+	{
+		if (exception == null)
+		{
+			throw new ArgumentNullException("exception");
+		}
+		if (project != null)
+		{
+			if (project.DisableInference || (project.LoadOptions & ProjectLoadOptions.ThrowErrors) == ProjectLoadOptions.ThrowErrors)
+			{
+				foreach (System.Exception current in (Collection<System.Exception>)project.Errors)
+				{
+					if (current.Message == exception.Message)
+					{
+						return;
+					}
+				}
+				((Collection<System.Exception>)project.Errors).Add(exception);
+				return;
+			}
+		}
+		// A null project, or a project with neither condition set, always rethrows the exception
+		// to the caller.
+		throw exception;
+	}
+}

@@ -1,0 +1,137 @@
+namespace GalreTo.Model.Rules
+{
+    /// <summary>
+    /// Entity Event Type
+    /// </summary>
+    public enum EntityEventType
+    {
+        /// <summary>
+        /// Undefined
+        /// </summary>
+        Undefined,
+        /// <summary>
+        /// OnAction
+        /// </summary>
+        OnAction,
+        /// <summary>
+        /// OnAddDeleteParameters
+        /// </summary>
+        OnAddDeleteParameters,
+        /// <summary>
+        /// OnAddLoadParameters
+        /// </summary>
+        OnAddLoadParameters,
+        /// <summary>
+        /// OnAddSaveParameters
+        /// </summary>
+        OnAddSaveParameters,
+        /// <summary>
+        /// OnAfterCopyFrom
+        /// </summary>
+        OnAfterCopyFrom,
+        /// <summary>
+        /// OnAfterCopyTo
+        /// </summary>
+        OnAfterCopyTo,
+        /// <summary>
+        /// OnAfterCreate
+        /// </summary>
+        OnAfterCreate,
+        /// <summary>
+        /// OnAfterDelete
+        /// </summary>
+        OnAfterDelete,
+        /// <summary>
+        /// OnAfterReadRecord
+        /// </summary>
+        OnAfterReadRecord,
+        /// <summary>
+        /// OnAfterReadRecordOnSave
+        /// </summary>
+        OnAfterReadRecordOnSave,
+        /// <summary>
+        /// OnAfterSave
+        /// </summary>
+        OnAfterSave,
+        /// <summary>
+        /// OnAfterValidate
+        /// </summary>
+        OnAfterValidate,
+        /// <summary>
+        /// OnBeforeCopyFrom
+        /// </summary>
+        OnBeforeCopyFrom,
+        /// <summary>
+        /// OnBeforeCopyTo
+        /// </summary>
+        OnBeforeCopyTo,
+        /// <summary>
+        /// OnBeforeCreate
+        /// </summary>
+        OnBeforeCreate,
+        /// <summary>
+        /// OnBeforeDelete
+        /// </summary>
+        OnBeforeDelete,
+        /// <summary>
+        /// OnBeforeReadRecord
+        /// </summary>
+        OnBeforeReadRecord,
+        /// <summary>
+        /// OnBeforeReadRecordOnSave
+        /// </summary>
+        OnBeforeReadRecordOnSave,
+        /// <summary>
+        /// OnBeforeSave
+        /// </summary>
+        OnBeforeSave,
+        /// <summary>
+        /// OnBeforeValidate
+        /// </summary>
+        OnBeforeValidate,
+        /// <summary>
+        /// OnCreate
+        /// </summary>
+        OnCreate,
+        /// <summary>
+        /// OnPropertyChanged
+        /// </summary>
+        OnPropertyChanged,
+        /// <summary>
+        /// OnCollectionChanged
+        /// </summary>
+        OnCollectionChanged,
+        /// <summary>
+        /// OnBeforeValidateMember
+        /// </summary>
+        OnBeforeValidateMember,
+        /// <summary>
+        /// OnAfterValidateMember
+        /// </summary>
+        OnAfterValidateMember,
+        /// <summary>
+        /// OnAddNew
+        /// </summary>
+        OnAddNew,
+        /// <summary>
+        /// On Serialized
+        /// </summary>
+        OnSerialized,
+        /// <summary>
+        /// On Deserialized
+        /// </summary>
+        OnDeserialized,
+        /// <summary>
+        /// On Serializing
+        /// </summary>
+        OnSerializing,
+        /// <summary>
+        /// On Deserializing
+        /// </summary>
+        OnDeserializing,
+        /// <summary>
+        /// On Collection page add.
+        /// </summary>
+        OnCollectionPageAdd
+    }
+}

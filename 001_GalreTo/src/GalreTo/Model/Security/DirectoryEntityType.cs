@@ -1,0 +1,29 @@
+namespace GalreTo.Model.Security
+{
+    /// <summary>
+    /// CodeFluent Directory Entity Type
+    /// </summary>
+    public enum DirectoryEntityType
+    {
+        /// <summary>
+        /// Undefined
+        /// </summary>
+        Undefined,
+        /// <summary>
+        /// User
+        /// </summary>
+        User,
+        /// <summary>
+        /// Role
+        /// </summary>
+        Role,
+        /// <summary>
+        /// User
+        /// </summary>
+        UserAndProfile,
+        /// <summary>
+        /// UserRole
+        /// </summary>
+        UserRole
+    }
+}

@@ -1,0 +1,24 @@
+using System.ComponentModel;
+using GalreTo.Runtime.Design;
+using GalreTo.Runtime.Utilities;
+using Strings = GalreTo.Model.Resources.ResourceDesign;
+
+namespace GalreTo.Model
+{
+    /// <summary>
+    /// Represents a collection of <see cref="Setting"/> objects.
+    /// </summary>
+	[TypeConverter(typeof(CollectionTypeConverter))]
+    public sealed class SettingCollection : ChildNodeCollection<Setting>
+    {
+        internal SettingCollection(Node parent)
+            : base(parent)
+        {
+        }
+
+        protected override SortableBindingCollection<Setting, string> CloneEmptyCollection()
+        {
+            return new SettingCollection(null);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalreTo.Modeler.Controls
+{
+    enum EdgeBehavior
+    {
+        EaseIn,
+        EaseOut,
+        EaseInOut
+    }
+}

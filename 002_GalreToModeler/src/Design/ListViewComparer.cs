@@ -1,0 +1,41 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+
+namespace GalreTo.Modeler.Design
+{
+    /// <summary>
+    /// An IComparer instance used to sort list view items by their tags.
+    /// </summary>
+    public sealed class ListViewComparer<T> : IComparer
+        where T : IComparable<T>
+    {
+        /// <summary>
+        /// Both arguments must be ListViewItem or the cast throws; every non-null Tag must be a T.
+        /// </summary>
+        public int Compare(object x, object y)
+        {
+            var x1 = (ListViewItem)x;
+            var y1 = (ListViewItem)y;
+
+            // A null Tag sorts after any non-null Tag, and two null Tags compare equal.
+            if (x1.Tag == null)
+            {
+                if (y1.Tag == null)
+                {
+                    return 0;
+                }
+                else
+                {
+                    return 1;
+                }
+            }
+
+            // When x has a Tag and y does not, the cast gives a null T; the result then depends on
+            // T.CompareTo with a null argument, and for a value type T the unboxing throws.
+            var x2 = (T)x1.Tag;
+
+            return (x2.CompareTo((T)y1.Tag));
+        }
+    }
+}

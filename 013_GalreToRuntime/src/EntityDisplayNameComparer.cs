@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+
+namespace GalreTo.Runtime
+{
+    /// <summary>
+    /// Comparer that compares alphabetically <see cref="ICodeFluentEntity.EntityDisplayName"/>.
+    /// </summary>
+    public sealed class EntityDisplayNameComparer : IComparer<ICodeFluentEntity>
+    {
+        int IComparer<ICodeFluentEntity>.Compare(ICodeFluentEntity x, ICodeFluentEntity y)
+        {
+            return Compare(x, y);
+        }
+
+        /// <summary>
+        /// Compares <see cref="ICodeFluentEntity.EntityDisplayName"/> from two objects.
+        /// </summary>
+        /// <param name="x"></param>
+        /// <param name="y"></param>
+        /// <returns></returns>
+        public static int Compare(ICodeFluentEntity x, ICodeFluentEntity y)
+        {
+            // Nulls sort last, first as null entities and then as null display names. This keeps
+            // the ordering consistent so List.Sort gets a valid comparison.
+            if (x == null)
+            {
+                if (y == null)
+                {
+                    return 0;
+                }
+                else
+                {
+                    return 1;
+                }
+            }
+            else if (y == null)
+            {
+                return -1;
+            }
+            if (x.EntityDisplayName == null)
+            {
+                if (y.EntityDisplayName == null)
+                {
+                    return 0;
+                }
+                else
+                {
+                    return 1;
+                }
+            }
+            else if (y.EntityDisplayName == null)
+            {
+                return -1;
+            }
+            // Uses the current culture's ordering and is case-sensitive under it.
+            return x.EntityDisplayName.CompareTo(y.EntityDisplayName);
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using GalreTo.Runtime.Database.Management.SqlServer;
+using GalreTo.Runtime.Utilities;
+using System;
+using System.Diagnostics;
+using System.Reflection;
+
+namespace GalreTo.Runtime.Database.Client
+{
+    public enum ClientCommand
+    {
+        Unknown = 0,
+        RunPivot = 1
+    }
+
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            // With a debugger attached, exceptions propagate unhandled so the debugger breaks
+            // where they are thrown; otherwise they are printed and the process exits normally.
+            if (Debugger.IsAttached)
+            {
+                SafeMain(args);
+            }
+            else
+            {
+                try
+                {
+                    SafeMain(args);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex);
+                }
+            }
+        }
+
+        static void SafeMain(string[] args)
+        {
+            Console.WriteLine("CodeFluent Entities Database Tool - CLR2/64-bit - Build Number " + AssemblyUtilities.GetInformationalVersion(Assembly.GetExecutingAssembly()));
+            Console.WriteLine("Copyright (C) SytaRa S.A.S 2005-" + DateTime.Now.Year + ". All rights reserved.");
+            Console.WriteLine();
+
+            if (args.Length == 0 || CommandLineUtilities.HelpRequested)
+            {
+                ShowHelp();
+                return;
+            }
+
+            // Argument 0 is parsed as the command name; anything that does not map to a
+            // ClientCommand value falls back to Unknown and shows help.
+            var command = CommandLineUtilities.GetArgument<ClientCommand>(0, ClientCommand.Unknown);
+
+            switch (command)
+            {
+                case ClientCommand.RunPivot:
+                    RunPivot();
+                    break;
+
+                default:
+                    Console.WriteLine("Unknown command.");
+                    Console.WriteLine();
+                    ShowHelp();
+                    break;
+            }
+        }
+
+        private static void RunPivot()
+        {
+            string pivotFile = CommandLineUtilities.GetArgument<string>(1, null);
+            if (pivotFile == null)
+            {
+                Console.WriteLine("Pivot file must be specified.");
+                Console.WriteLine();
+                ShowHelp();
+                return;
+            }
+
+            string connectionString = CommandLineUtilities.GetArgument<string>(2, null);
+            if (connectionString == null)
+            {
+                Console.WriteLine("Connection string must be specified.");
+                Console.WriteLine();
+                ShowHelp();
+                return;
+            }
+
+            PivotRunner runner = new PivotRunner(pivotFile);
+
+            // Name comparison defaults to ordinal ignoring case, so identifiers differing only in
+            // casing are treated as the same unless /sc overrides it.
+            runner.StringComparison = CommandLineUtilities.GetArgument<StringComparison>("sc", StringComparison.OrdinalIgnoreCase);
+            // Dropping columns absent from the package is on by default; pass /duc:false to keep
+            // them.
+            runner.DropUnknownColumns = CommandLineUtilities.GetArgument<bool>("duc", true);
+
+            // The document version is read from the package when the runner is built, so it is
+            // known before anything touches the database.
+            Console.WriteLine("Pivot Runner Version: " + PivotRunner.Version);
+            Console.WriteLine("Pivot Runner Document Version: " + runner.DocumentVersion);
+            Console.WriteLine("Pivot Runner String Comparison: " + runner.StringComparison);
+            Console.WriteLine("Pivot Runner Drop Unknown Columns: " + runner.DropUnknownColumns);
+            Console.WriteLine();
+
+            // The logger must be set before Run so that progress messages reach the console.
+            runner.Logger = new Logger();
+            runner.ConnectionString = connectionString;
+            runner.Run();
+
+            // Temporary files are only cleaned after a successful Run; if Run throws, this line is
+            // skipped.
+            runner.CleanTempFiles();
+        }
+
+        /// <summary>
+        /// Forwards every logged value to the console as its string form.
+        /// </summary>
+        private class Logger : IServiceHost
+        {
+            public void Log(object value)
+            {
+                Console.WriteLine(value);
+            }
+        }
+
+        static void ShowHelp()
+        {
+            Console.WriteLine("Format is " + Assembly.GetExecutingAssembly().GetName().Name + ".exe <command> <parameters> [options]");
+            Console.WriteLine();
+
+            Console.WriteLine("Commands:");
+            Console.WriteLine(" runpivot                        runs the result generated by the pivot script producer.");
+            Console.WriteLine();
+
+            Console.WriteLine("Parameters for the 'runpivot' command:");
+            Console.WriteLine(" <pivot file>                    the input pivot file. May be a .xml file or a .parc file.");
+            Console.WriteLine(" <connection string>             the SQL Server database connection string.");
+            Console.WriteLine();
+
+            Console.WriteLine("Options for the 'runpivot' command:");
+            Console.WriteLine(" /sc:<string comparison>         the string comparison to use for diff operations.");
+            Console.WriteLine(" /duc:<true/false>               determines whether to drop unknown columns.");
+            Console.WriteLine();
+        }
+    }
+}

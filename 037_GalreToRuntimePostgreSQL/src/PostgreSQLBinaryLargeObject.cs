@@ -1,0 +1,17 @@
+using System.Diagnostics;
+using GalreTo.Runtime.BinaryServices;
+
+namespace GalreTo.Runtime.PostgreSQL
+{
+    /// <summary>
+    /// Adds no behaviour of its own; it only gives the PostgreSQL runtime its own binary large
+    /// object type.
+    /// </summary>
+    [DebuggerDisplay("FileName={FileName}, Size={Size}, LastWrite={LastWriteTimeUtc}")]
+	public class PostgreSQLBinaryLargeObject : BinaryLargeObject
+	{
+		public PostgreSQLBinaryLargeObject(CodeFluentContext context, ICodeFluentEntity entity) : base(context, entity)
+		{
+		}
+	}
+}

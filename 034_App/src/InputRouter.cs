@@ -2,21 +2,23 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using Numerics;
+using w;
+using x;
 
-partial class InputRouter : Form, IFormText
+partial class InputRouter : Form, f.IFormText
 {
     private static string AlphabetFilter;
 
     static InputRouter()
     {
         EnsureInitialized();
-        AlphabetFilter = StringTable.bpt(9648);
+        AlphabetFilter = StringTable.GetString(9648);
     }
 
     public InputRouter()
     {
         EnsureInitialized();
-        ama(this);
+        Bootstrapper.RegisterInstance(this);
         InitializeComponent();
     }
 
@@ -51,7 +53,7 @@ partial class InputRouter : Form, IFormText
 
     internal static void FormatLicenseText(TextBox textBox, Control button)
     {
-        if (StringTable.bps(224))
+        if (StringTable.GetFlag(224))
         {
             return;
         }
@@ -79,7 +81,7 @@ partial class InputRouter : Form, IFormText
         // The caret is counted in key characters only, so it survives regrouping. For example,
         // "ABCDEF-G" with the caret at 8 gives 7, and the re-inserted dash moves it back to 8.
         int caret = textBox.SelectionStart - dashes;
-        text = text.Replace(StringTable.bpt(8682), "");
+        text = text.Replace(StringTable.GetString(8682), "");
         dashes = 0;
         builder = new StringBuilder();
         int length = Math.Min(text.Length, 30);
@@ -108,7 +110,7 @@ partial class InputRouter : Form, IFormText
         FormatLicenseText(textBoxLicenseString, buttonOk);
     }
 
-    string IFormText.Text
+    string f.IFormText.Text
     {
         get
         {
@@ -118,6 +120,6 @@ partial class InputRouter : Form, IFormText
 
     internal static void EnsureInitialized()
     {
-        Bootstrapper.bsu();
+        Bootstrapper.Execute();
     }
 }

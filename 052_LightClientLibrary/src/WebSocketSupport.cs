@@ -11,6 +11,11 @@ public static class WebSocketSupport
     public static ClientWebSocket WebSocket { get; set; } = new()
         { Options = { KeepAliveInterval = TimeSpan.FromSeconds(15) } };
 
+    /// <summary>
+    /// Address of the storage server's websocket endpoint.
+    /// </summary>
+    public static Uri WebSocketUri { get; set; } = new Uri("wss://storage.example/riak/websocket");
+
     static private LoggingService loggingService { get; set; } = new LoggingService();
 
     static private IList<string> s_bucketIds;
@@ -147,7 +152,7 @@ public static class WebSocketSupport
     {
         using SocketsHttpHandler handler = new() { Credentials = CredentialCache.DefaultCredentials };
 
-        var webSocketUri = new Uri($"wss://storage.example/riak/websocket");
+        var webSocketUri = WebSocketUri;
 
         try
         {

@@ -34,9 +34,9 @@ namespace ELTATIX.Extensions;
 
         public static bool CreateThumbnail(string filepath, string pathToThumbnail)
         {
-            // The shell thumbnail is tried first, and ffmpeg runs only when the shell gives no
-            // bitmap.
-            return ThumbnailExists(filepath, pathToThumbnail) || MakeThumbnailFromVideo(filepath, pathToThumbnail);
+            // The shell thumbnail (Windows only: it goes through WPF) is tried first, and ffmpeg
+            // runs only when the shell gives no bitmap.
+            return (Environment.OSVersion.Platform == PlatformID.Win32NT && ThumbnailExists(filepath, pathToThumbnail)) || MakeThumbnailFromVideo(filepath, pathToThumbnail);
         }
 
         private static bool MakeThumbnailFromVideo(string video, string pathToThumbnail)
@@ -44,7 +44,7 @@ namespace ELTATIX.Extensions;
             var processInfo = new ProcessStartInfo
             {
                 FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.exe"),
-                ArgumentList = { "-i", video, "-ss", "00:00:01", "-frames:v", "1", pathToThumbnail },
+                Arguments = $"-i \"{video}\" -ss 00:00:01 -frames:v 1 \"{pathToThumbnail}\"",
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 CreateNoWindow = false

@@ -159,7 +159,7 @@ public static class SqlFileTreeHelpers
 
         // An object without a GUID marker in its alternate data stream is reported as Error before
         // any database is opened.
-        var guid = fullPath.ReadInAds(AdsStreamType.GUID);
+        var guid = fullPath.ReadInAds(AdsStreamType.FileGuid);
         ComparationItemResults result;
 
         if (string.IsNullOrEmpty(guid))

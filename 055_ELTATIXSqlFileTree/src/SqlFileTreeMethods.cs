@@ -358,7 +358,7 @@ public static class SqlFileTreeMethods
       {
         var serverNewdir = Path.Combine(dirPath, newDirectory.orig_name);
         
-        var tempPath = serverNewdir.ReadInAds(AdsStreamType.LocalPath);
+        var tempPath = serverNewdir.ReadInAds(AdsStreamType.LocalPathMarker);
         if (string.IsNullOrEmpty(tempPath) || tempPath == serverNewdir)
         {
           var newDirEvent = new FileSystemEventArgs(WatcherChangeTypes.Created, dirPath, newDirectory.orig_name);

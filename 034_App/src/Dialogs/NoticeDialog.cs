@@ -22,7 +22,7 @@ namespace Dialogs
 		public NoticeDialog()
 		{
 			Prepare();
-			wq(this);
+			x.Bootstrapper.RegisterInstance(this);
 			// Must run before the texts below are set, because it creates the group box and label
 			// they write to.
 			InitializeComponent();
@@ -31,13 +31,13 @@ namespace Dialogs
 			// pair.
 			if (activationMode == ActivationMode.Disabled)
 			{
-				messageGroupBox.Text = w.StringTable.bpt(3420);
-				messageLabel.Text = w.StringTable.bpt(3472);
+				messageGroupBox.Text = w.StringTable.GetString(3420);
+				messageLabel.Text = w.StringTable.GetString(3472);
 			}
 			else
 			{
-				messageGroupBox.Text = w.StringTable.bpt(3862);
-				messageLabel.Text = w.StringTable.bpt(3934);
+				messageGroupBox.Text = w.StringTable.GetString(3862);
+				messageLabel.Text = w.StringTable.GetString(3934);
 			}
 		}
 
@@ -55,7 +55,7 @@ namespace Dialogs
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializeComponent()
 		{
-			if (w.StringTable.bps(172))
+			if (w.StringTable.GetFlag(172))
 			{
 				return;
 			}
@@ -67,23 +67,23 @@ namespace Dialogs
 			SuspendLayout();
 			okButton.DialogResult = DialogResult.OK;
 			okButton.Location = new Point(155, 130);
-			okButton.Name = w.StringTable.bpt(4354);
+			okButton.Name = w.StringTable.GetString(4354);
 			okButton.Size = new Size(75, 23);
 			okButton.TabIndex = 1;
-			okButton.Text = w.StringTable.bpt(4374);
+			okButton.Text = w.StringTable.GetString(4374);
 			okButton.UseVisualStyleBackColor = true;
 			messageGroupBox.Controls.Add(messageLabel);
 			messageGroupBox.Location = new Point(12, 12);
-			messageGroupBox.Name = w.StringTable.bpt(4384);
+			messageGroupBox.Name = w.StringTable.GetString(4384);
 			messageGroupBox.Size = new Size(359, 112);
 			messageGroupBox.TabIndex = 0;
 			messageGroupBox.TabStop = false;
-			messageGroupBox.Text = w.StringTable.bpt(4406);
+			messageGroupBox.Text = w.StringTable.GetString(4406);
 			messageLabel.Location = new Point(6, 26);
-			messageLabel.Name = w.StringTable.bpt(4460);
+			messageLabel.Name = w.StringTable.GetString(4460);
 			messageLabel.Size = new Size(347, 75);
 			messageLabel.TabIndex = 1;
-			messageLabel.Text = w.StringTable.bpt(4476);
+			messageLabel.Text = w.StringTable.GetString(4476);
 			AcceptButton = okButton;
 			AutoScaleDimensions = new SizeF(6f, 13f);
 			AutoScaleMode = AutoScaleMode.Font;
@@ -91,12 +91,12 @@ namespace Dialogs
 			Controls.Add(okButton);
 			Controls.Add(messageGroupBox);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
-			Icon = (Icon)resources.GetObject(w.StringTable.bpt(4878));
+			Icon = (Icon)resources.GetObject(w.StringTable.GetString(4878));
 			MaximizeBox = false;
 			MinimizeBox = false;
-			Name = w.StringTable.bpt(4902);
+			Name = w.StringTable.GetString(4902);
 			StartPosition = FormStartPosition.CenterParent;
-			Text = w.StringTable.bpt(4932);
+			Text = w.StringTable.GetString(4932);
 			messageGroupBox.ResumeLayout(false);
 			ResumeLayout(false);
 		}
@@ -104,7 +104,7 @@ namespace Dialogs
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void Prepare()
 		{
-			x.Bootstrapper.bsu();
+			x.Bootstrapper.Execute();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

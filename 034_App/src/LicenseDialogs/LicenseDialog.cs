@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+using w;
+using x;
 
 namespace LicenseDialogs
 {
@@ -24,7 +26,7 @@ namespace LicenseDialogs
         public LicenseDialog()
         {
             LicenseDialog.VerifyLicenseState();
-            LicenseDialog.InitializeInstance(this);
+            Bootstrapper.RegisterInstance(this);
             // InitializeComponent returns early when the string table check fails, leaving
             // okButton, groupBox and MessageLabel null.
             this.InitializeComponent();
@@ -43,7 +45,7 @@ namespace LicenseDialogs
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
-            if (!StringTable.IsAvailable(168))
+            if (!StringTable.GetFlag(168))
             {
                 return;
             }
@@ -92,7 +94,7 @@ namespace LicenseDialogs
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void VerifyLicenseState()
         {
-            Bootstrapper.Initialize();
+            Bootstrapper.Execute();
         }
     }
 }

@@ -23,14 +23,14 @@ namespace Licensing
 
 		static LicenseClient()
 		{
-			x.Bootstrapper.Initialize();
+			x.Bootstrapper.Execute();
 			s_applicationIdentification = StringTable.GetString(1110);
 		}
 
 		internal LicenseClient()
 		{
-			x.Bootstrapper.Initialize();
-			RegisterInstance(this);
+			x.Bootstrapper.Execute();
+			x.Bootstrapper.RegisterInstance(this);
 		}
 
 		internal static byte[] DeriveKey()
@@ -255,7 +255,7 @@ namespace Licensing
 				using (MemoryStream packedStream = new MemoryStream())
 				{
 					p.StreamEncryptor encryptor = new p.StreamEncryptor(DeriveKey());
-					encryptor.ApplyTransform(plainStream, packedStream);
+					encryptor.Encrypt(plainStream, packedStream);
 					packedStream.Position = 0L;
 					EncryptStream(packedStream, encryptedStream, DeriveKey(), activationParameters);
 				}
@@ -299,7 +299,7 @@ namespace Licensing
 
 					decryptedStream.Position = 0L;
 					n.StreamDecryptor decryptor = new n.StreamDecryptor(clientCorrelationId.ToByteArray());
-					decryptor.Decompress(decryptedStream, resultStream);
+					decryptor.Decrypt(decryptedStream, resultStream);
 					actual = resultStream.ToArray();
 				}
 			}
@@ -318,7 +318,7 @@ namespace Licensing
 			parts[1] = StringTable.GetString(406);
 			parts[2] = ((string)process.Name).Replace(StringTable.GetString(436), StringTable.GetString(442));
 			parts[3] = StringTable.GetString(452);
-			parts[4] = product.VersionText;
+			parts[4] = (string)product.VersionText;
 			ProcessStartInfo psi = new ProcessStartInfo(string.Concat(parts));
 			psi.WindowStyle = ProcessWindowStyle.Normal;
 			psi.UseShellExecute = true;
@@ -473,8 +473,8 @@ namespace Licensing
 
 			public ConditionalWebClient()
 			{
-				x.Bootstrapper.Initialize();
-				RegisterInstance(this);
+				x.Bootstrapper.Execute();
+				x.Bootstrapper.RegisterInstance(this);
 				App.Settings.ProxySettings settings = App.Settings.ProxySettings.LoadSettings();
 				if (settings.UseProxy)
 				{

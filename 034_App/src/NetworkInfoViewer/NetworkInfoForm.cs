@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Windows.Forms;
-using m;
 using w;
 using x;
 using y;
@@ -36,8 +35,8 @@ namespace NetworkInfoViewer
 		/// </summary>
 		public NetworkInfoForm()
 		{
-			Bootstrapper.bsu();
-			mr(this);
+			Bootstrapper.Execute();
+			Bootstrapper.RegisterInstance(this);
 			this.InitializeComponent();
 			this.wb.Visible = false;
 			this.wb.Navigated += this.wb_Navigated;
@@ -49,7 +48,7 @@ namespace NetworkInfoViewer
 			// instance and later call gets the same object.
 			if (logoBitmap == null)
 			{
-				logoBitmap = new Bitmap(Type.GetTypeFromHandle(TokenResolver.bsx(33554441)).Assembly.GetManifestResourceStream(StringTable.bpt(1762)));
+				logoBitmap = new Bitmap(Type.GetTypeFromHandle(TokenResolver.bsx(33554441)).Assembly.GetManifestResourceStream(StringTable.GetString(1762)));
 			}
 			return logoBitmap;
 		}
@@ -63,7 +62,7 @@ namespace NetworkInfoViewer
 		{
 			// Navigating to this one URL keeps the loading state. Any other URL reveals the
 			// browser.
-			if (e.Url.ToString() != StringTable.bpt(1826))
+			if (e.Url.ToString() != StringTable.GetString(1826))
 			{
 				this.wb.Visible = true;
 				this.lbl_Loading.Visible = false;
@@ -94,14 +93,14 @@ namespace NetworkInfoViewer
 
 		internal static string BuildNetworkReport()
 		{
-			if (StringTable.bps(96))
+			if (StringTable.GetFlag(96))
 			{
 				throw new NullReferenceException();
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendLine(string.Concat(StringTable.bpt(1852), NetworkInterface.GetIsNetworkAvailable()));
+			stringBuilder.AppendLine(string.Concat(StringTable.GetString(1852), NetworkInterface.GetIsNetworkAvailable()));
 			// NetworkInterface.Speed is in bits per second, so 10000000 means 10 Mbit/s.
-			stringBuilder.AppendLine(string.Concat(StringTable.bpt(1906), HasFastActiveInterface(10000000L)));
+			stringBuilder.AppendLine(string.Concat(StringTable.GetString(1906), HasFastActiveInterface(10000000L)));
 			stringBuilder.AppendLine();
 			// The report lists every interface, including down, loopback and tunnel ones that
 			// HasFastActiveInterface skips.
@@ -109,11 +108,11 @@ namespace NetworkInfoViewer
 			for (int pNetworkInterfacesIdx = 0; pNetworkInterfacesIdx < allNetworkInterfaces.Length; pNetworkInterfacesIdx++)
 			{
 				NetworkInterface networkInterface = allNetworkInterfaces[pNetworkInterfacesIdx];
-				stringBuilder.AppendLine(string.Concat(networkInterface.Name, StringTable.bpt(1970)));
-				stringBuilder.AppendLine(string.Concat(StringTable.bpt(1976), networkInterface.Description));
-				stringBuilder.AppendLine(string.Concat(StringTable.bpt(2008), networkInterface.OperationalStatus));
-				stringBuilder.AppendLine(string.Concat(StringTable.bpt(2052), networkInterface.NetworkInterfaceType));
-				stringBuilder.AppendLine(string.Concat(StringTable.bpt(2102), networkInterface.Speed));
+				stringBuilder.AppendLine(string.Concat(networkInterface.Name, StringTable.GetString(1970)));
+				stringBuilder.AppendLine(string.Concat(StringTable.GetString(1976), networkInterface.Description));
+				stringBuilder.AppendLine(string.Concat(StringTable.GetString(2008), networkInterface.OperationalStatus));
+				stringBuilder.AppendLine(string.Concat(StringTable.GetString(2052), networkInterface.NetworkInterfaceType));
+				stringBuilder.AppendLine(string.Concat(StringTable.GetString(2102), networkInterface.Speed));
 				stringBuilder.AppendLine();
 			}
 			return stringBuilder.ToString();
@@ -156,12 +155,12 @@ namespace NetworkInfoViewer
 
 		private void inputTextBox_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			InputRouter.alu(e);
+			InputRouter.FilterKeyPress(e);
 		}
 
 		private void inputTextBox_TextChanged(object sender, EventArgs e)
 		{
-			InputRouter.alw(this.inputTextBox, this.btn_OK);
+			InputRouter.FormatLicenseText(this.inputTextBox, this.btn_OK);
 		}
 
 		/// <summary>
@@ -186,7 +185,7 @@ namespace NetworkInfoViewer
 
 		private void InitializeComponent()
 		{
-			if (!StringTable.bps(100))
+			if (!StringTable.GetFlag(100))
 			{
 				return;
 			}
@@ -219,7 +218,7 @@ namespace NetworkInfoViewer
 			this.tableLayoutPanel1.Controls.Add(this.btn_OK, 0, 1);
 			this.tableLayoutPanel1.Dock = DockStyle.Fill;
 			this.tableLayoutPanel1.Location = new Point(0, 0);
-			this.tableLayoutPanel1.Name = StringTable.bpt(2122);
+			this.tableLayoutPanel1.Name = StringTable.GetString(2122);
 			this.tableLayoutPanel1.RowCount = 2;
 			this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
 			this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 30f));
@@ -231,11 +230,11 @@ namespace NetworkInfoViewer
 			this.groupBox1.Controls.Add(this.tableLayoutPanel2);
 			this.groupBox1.Dock = DockStyle.Fill;
 			this.groupBox1.Location = new Point(3, 3);
-			this.groupBox1.Name = StringTable.bpt(2160);
+			this.groupBox1.Name = StringTable.GetString(2160);
 			this.groupBox1.Size = new Size(524, 531);
 			this.groupBox1.TabIndex = 4;
 			this.groupBox1.TabStop = false;
-			this.groupBox1.Text = StringTable.bpt(2182);
+			this.groupBox1.Text = StringTable.GetString(2182);
 			// tableLayoutPanel2
 			this.tableLayoutPanel2.ColumnCount = 1;
 			this.tableLayoutPanel2.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
@@ -243,7 +242,7 @@ namespace NetworkInfoViewer
 			this.tableLayoutPanel2.Controls.Add(this.browserPanel, 0, 0);
 			this.tableLayoutPanel2.Dock = DockStyle.Fill;
 			this.tableLayoutPanel2.Location = new Point(3, 16);
-			this.tableLayoutPanel2.Name = StringTable.bpt(2258);
+			this.tableLayoutPanel2.Name = StringTable.GetString(2258);
 			this.tableLayoutPanel2.RowCount = 2;
 			this.tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
 			this.tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.Absolute, 200f));
@@ -257,34 +256,34 @@ namespace NetworkInfoViewer
 			this.bottomPanel.Controls.Add(this.lbl_Input);
 			this.bottomPanel.Dock = DockStyle.Fill;
 			this.bottomPanel.Location = new Point(3, 315);
-			this.bottomPanel.Name = StringTable.bpt(2296);
+			this.bottomPanel.Name = StringTable.GetString(2296);
 			this.bottomPanel.Size = new Size(512, 194);
 			this.bottomPanel.TabIndex = 0;
 			// lbl_Header
 			this.lbl_Header.AutoSize = true;
 			this.lbl_Header.Location = new Point(3, 119);
-			this.lbl_Header.Name = StringTable.bpt(2312);
+			this.lbl_Header.Name = StringTable.GetString(2312);
 			this.lbl_Header.Size = new Size(154, 13);
 			this.lbl_Header.TabIndex = 15;
-			this.lbl_Header.Text = StringTable.bpt(2328);
-			this.lbl_Header.Font = new Font(StringTable.bpt(2396), 8.25f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+			this.lbl_Header.Text = StringTable.GetString(2328);
+			this.lbl_Header.Font = new Font(StringTable.GetString(2396), 8.25f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
 			// lbl_Status
 			this.lbl_Status.Location = new Point(3, 137);
-			this.lbl_Status.Name = StringTable.bpt(2410);
+			this.lbl_Status.Name = StringTable.GetString(2410);
 			this.lbl_Status.Size = new Size(339, 19);
 			this.lbl_Status.TabIndex = 13;
-			this.lbl_Status.Text = StringTable.bpt(2426);
+			this.lbl_Status.Text = StringTable.GetString(2426);
 			// noticeLabel
 			this.noticeLabel.Location = new Point(3, 5);
-			this.noticeLabel.Name = StringTable.bpt(2498);
+			this.noticeLabel.Name = StringTable.GetString(2498);
 			this.noticeLabel.Size = new Size(497, 92);
 			this.noticeLabel.TabIndex = 12;
-			this.noticeLabel.Text = componentResourceManager.GetString(StringTable.bpt(2514));
+			this.noticeLabel.Text = componentResourceManager.GetString(StringTable.GetString(2514));
 			// inputTextBox
 			this.inputTextBox.CharacterCasing = CharacterCasing.Upper;
-			this.inputTextBox.Font = new Font(StringTable.bpt(2540), 8.25f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+			this.inputTextBox.Font = new Font(StringTable.GetString(2540), 8.25f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
 			this.inputTextBox.Location = new Point(3, 173);
-			this.inputTextBox.Name = StringTable.bpt(2572);
+			this.inputTextBox.Name = StringTable.GetString(2572);
 			this.inputTextBox.Size = new Size(347, 18);
 			this.inputTextBox.TabIndex = 11;
 			this.inputTextBox.TextChanged += new EventHandler(this.inputTextBox_TextChanged);
@@ -292,24 +291,24 @@ namespace NetworkInfoViewer
 			// lbl_Input
 			this.lbl_Input.AutoSize = true;
 			this.lbl_Input.Location = new Point(3, 157);
-			this.lbl_Input.Name = StringTable.bpt(2596);
+			this.lbl_Input.Name = StringTable.GetString(2596);
 			this.lbl_Input.Size = new Size(239, 13);
 			this.lbl_Input.TabIndex = 14;
-			this.lbl_Input.Text = StringTable.bpt(2640);
+			this.lbl_Input.Text = StringTable.GetString(2640);
 			// browserPanel
 			this.browserPanel.BackColor = Color.White;
 			this.browserPanel.BorderStyle = BorderStyle.Fixed3D;
 			this.browserPanel.Controls.Add(this.wb);
 			this.browserPanel.Dock = DockStyle.Fill;
 			this.browserPanel.Location = new Point(3, 3);
-			this.browserPanel.Name = StringTable.bpt(2742);
+			this.browserPanel.Name = StringTable.GetString(2742);
 			this.browserPanel.Size = new Size(512, 306);
 			this.browserPanel.TabIndex = 1;
 			// wb
 			this.wb.Dock = DockStyle.Fill;
 			this.wb.Location = new Point(0, 0);
 			this.wb.MinimumSize = new Size(20, 20);
-			this.wb.Name = StringTable.bpt(2776);
+			this.wb.Name = StringTable.GetString(2776);
 			this.wb.ScriptErrorsSuppressed = true;
 			this.wb.Size = new Size(508, 302);
 			this.wb.TabIndex = 0;
@@ -318,20 +317,20 @@ namespace NetworkInfoViewer
 			this.btn_Cancel.Anchor = AnchorStyles.Left;
 			this.btn_Cancel.DialogResult = DialogResult.Cancel;
 			this.btn_Cancel.Location = new Point(268, 540);
-			this.btn_Cancel.Name = StringTable.bpt(2800);
+			this.btn_Cancel.Name = StringTable.GetString(2800);
 			this.btn_Cancel.Size = new Size(75, 23);
 			this.btn_Cancel.TabIndex = 3;
-			this.btn_Cancel.Text = StringTable.bpt(2828);
+			this.btn_Cancel.Text = StringTable.GetString(2828);
 			this.btn_Cancel.UseVisualStyleBackColor = true;
 			// btn_OK
 			this.btn_OK.Anchor = AnchorStyles.Right;
 			this.btn_OK.DialogResult = DialogResult.OK;
 			this.btn_OK.Enabled = false;
 			this.btn_OK.Location = new Point(187, 540);
-			this.btn_OK.Name = StringTable.bpt(2846);
+			this.btn_OK.Name = StringTable.GetString(2846);
 			this.btn_OK.Size = new Size(75, 23);
 			this.btn_OK.TabIndex = 2;
-			this.btn_OK.Text = StringTable.bpt(2866);
+			this.btn_OK.Text = StringTable.GetString(2866);
 			this.btn_OK.UseVisualStyleBackColor = true;
 			// form
 			this.AcceptButton = this.btn_OK;
@@ -340,12 +339,12 @@ namespace NetworkInfoViewer
 			this.CancelButton = this.btn_Cancel;
 			this.ClientSize = new Size(530, 567);
 			this.Controls.Add(this.tableLayoutPanel1);
-			this.Icon = (Icon)componentResourceManager.GetObject(StringTable.bpt(2888));
+			this.Icon = (Icon)componentResourceManager.GetObject(StringTable.GetString(2888));
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
-			this.Name = StringTable.bpt(2912);
+			this.Name = StringTable.GetString(2912);
 			this.StartPosition = FormStartPosition.CenterParent;
-			this.Text = StringTable.bpt(2936);
+			this.Text = StringTable.GetString(2936);
 			this.tableLayoutPanel1.ResumeLayout(false);
 			this.groupBox1.ResumeLayout(false);
 			this.tableLayoutPanel2.ResumeLayout(false);

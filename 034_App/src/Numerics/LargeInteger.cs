@@ -19,7 +19,7 @@ namespace Numerics {
             EnsureInitialized();
             keyLength = 26;
             groupLength = 6;
-            alphabet = w.StringTable.bpt(1174);
+            alphabet = w.StringTable.GetString(1174);
             alphabetLength = StringLength(alphabet);
         }
 
@@ -190,7 +190,7 @@ namespace Numerics {
             {
                 return defaultValue;
             }
-            text = ReplaceText(text, w.StringTable.bpt(1244), "");
+            text = ReplaceText(text, w.StringTable.GetString(1244), "");
             // FormatGuid writes keyLength (26) body characters, then a length character, a check
             // character and two random ones, for 30 = 5 * groupLength in all. Any other count is
             // rejected before decoding.
@@ -253,14 +253,14 @@ namespace Numerics {
         public LargeInteger()
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.data = new BigNumber(1, 1);
         }
 
         public LargeInteger(long value)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             // Capacity is 8 / GetWordBits() + 1 words, one more than a long needs. For a negative
             // value the arithmetic shift never reaches zero, so the loop stops at capacity with
             // every word filled with sign-extension bits.
@@ -277,7 +277,7 @@ namespace Numerics {
         public LargeInteger(ulong value)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.data = new BigNumber(8 / GetWordBits() + 1, 0);
             while (value != 0UL && GetDigitCount(this.data) < GetCapacity(this.data))
             {
@@ -291,21 +291,21 @@ namespace Numerics {
         public LargeInteger(byte[] value)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.LoadBytes(value, 0, value.Length);
         }
 
         public LargeInteger(byte[] value, int size)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.LoadBytes(value, 0, size);
         }
 
         public LargeInteger(byte[] value, int start, int size)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.LoadBytes(value, start, size);
         }
 
@@ -313,21 +313,21 @@ namespace Numerics {
         {
             if (value == null)
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1250));
+                throw new ArgumentNullException(w.StringTable.GetString(1250));
             }
             // Start, size and their sum are each checked against the array length. Negative start
             // or size is not rejected here.
             if (start > value.Length)
             {
-                throw new ArgumentOutOfRangeException(w.StringTable.bpt(1264));
+                throw new ArgumentOutOfRangeException(w.StringTable.GetString(1264));
             }
             if (size > value.Length)
             {
-                throw new ArgumentOutOfRangeException(w.StringTable.bpt(1264));
+                throw new ArgumentOutOfRangeException(w.StringTable.GetString(1264));
             }
             if (start + size > value.Length)
             {
-                throw new ArgumentOutOfRangeException(w.StringTable.bpt(1280));
+                throw new ArgumentOutOfRangeException(w.StringTable.GetString(1280));
             }
             // Bytes are read big-endian: the last four bytes become word 0, and any 1 to 3
             // leftover bytes at the start form the top word. {01,02,03,04,05} gives word 0 =
@@ -362,14 +362,14 @@ namespace Numerics {
         public LargeInteger(string str)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.ParseString(str, 10);
         }
 
         public LargeInteger(string str, int radix)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.ParseString(str, radix);
         }
 
@@ -377,7 +377,7 @@ namespace Numerics {
         {
             if (str == null)
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1296));
+                throw new ArgumentNullException(w.StringTable.GetString(1296));
             }
             LargeInteger multiplier = new LargeInteger(1L);
             LargeInteger result = new LargeInteger();
@@ -397,7 +397,7 @@ namespace Numerics {
                 {
                     if (digit < 65 || digit > 90)
                     {
-                        throw new ArgumentOutOfRangeException(w.StringTable.bpt(1312));
+                        throw new ArgumentOutOfRangeException(w.StringTable.GetString(1312));
                     }
                     // 'A' to 'Z' stand for 10 to 35, so "1F" in radix 16 gives 15 + 1·16 = 31. Any
                     // digit not below radix throws.
@@ -405,7 +405,7 @@ namespace Numerics {
                 }
                 if (digit >= radix)
                 {
-                    throw new ArgumentOutOfRangeException(w.StringTable.bpt(1328));
+                    throw new ArgumentOutOfRangeException(w.StringTable.GetString(1328));
                 }
                 result = (LargeInteger)Add(result, Multiply(multiplier, BoxInt(digit)));
                 multiplier = (LargeInteger)Multiply(multiplier, BoxInt(radix));
@@ -420,7 +420,7 @@ namespace Numerics {
         private LargeInteger(BigNumber bigInt)
         {
             EnsureInitialized();
-            InitializeInstance(this);
+            x.Bootstrapper.RegisterInstance(this);
             Normalize(bigInt);
             this.data = bigInt;
         }
@@ -492,7 +492,7 @@ namespace Numerics {
         {
             if (IsSameReference(value, null))
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1344));
+                throw new ArgumentNullException(w.StringTable.GetString(1344));
             }
             // IsNegativeObject is the zero test, so zero negates to a fresh zero.
             if (IsNegativeObject(value))
@@ -520,7 +520,7 @@ namespace Numerics {
         {
             if (IsSameReference(value, null))
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1364));
+                throw new ArgumentNullException(w.StringTable.GetString(1364));
             }
             // IsPositiveObject reports the sign bit, so this returns the magnitude. Values with
             // the sign bit set are negated, others come back unchanged.
@@ -535,11 +535,11 @@ namespace Numerics {
         {
             if (IsSameReference(left, null))
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1384));
+                throw new ArgumentNullException(w.StringTable.GetString(1384));
             }
             if (IsSameReference(right, null))
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1404));
+                throw new ArgumentNullException(w.StringTable.GetString(1404));
             }
             // Signs are captured before the operands are replaced by their magnitudes. The
             // schoolbook product is then negated when exactly one operand had the sign bit.
@@ -581,11 +581,11 @@ namespace Numerics {
         {
             if (left == null)
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1426));
+                throw new ArgumentNullException(w.StringTable.GetString(1426));
             }
             if (right == null)
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1446));
+                throw new ArgumentNullException(w.StringTable.GetString(1446));
             }
             // IsNegativeObject is the zero test, so a zero divisor throws here.
             if (IsNegativeObject(right))
@@ -767,11 +767,11 @@ namespace Numerics {
         {
             if (left == null)
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1468));
+                throw new ArgumentNullException(w.StringTable.GetString(1468));
             }
             if (right == null)
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1488));
+                throw new ArgumentNullException(w.StringTable.GetString(1488));
             }
             if (IsNegativeObject(right))
             {
@@ -799,7 +799,7 @@ namespace Numerics {
         {
             if (bigInt == null)
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1510));
+                throw new ArgumentNullException(w.StringTable.GetString(1510));
             }
             BigNumber leftTemp = new BigNumber(((LargeInteger)bigInt).data);
             SetDigitCount(leftTemp, ShiftWordsLeft(leftTemp, shift));
@@ -810,11 +810,11 @@ namespace Numerics {
         {
             if (IsSameReference(v, null))
             {
-                throw new ArgumentNullException(global::w.StringTable.bpt(1530));
+                throw new ArgumentNullException(global::w.StringTable.GetString(1530));
             }
             if (IsSameReference(w, null))
             {
-                throw new ArgumentNullException(global::w.StringTable.bpt(1550));
+                throw new ArgumentNullException(global::w.StringTable.GetString(1550));
             }
             // Sign bits differ, so v is greater exactly when w has its sign bit set. After that,
             // more words wins, and equal lengths are compared from the top word down. Equal values
@@ -841,11 +841,11 @@ namespace Numerics {
         {
             if (IsSameReference(v, null))
             {
-                throw new ArgumentNullException(global::w.StringTable.bpt(1572));
+                throw new ArgumentNullException(global::w.StringTable.GetString(1572));
             }
             if (IsSameReference(w, null))
             {
-                throw new ArgumentNullException(global::w.StringTable.bpt(1592));
+                throw new ArgumentNullException(global::w.StringTable.GetString(1592));
             }
             if (IsPositiveObject(v) != IsPositiveObject(w))
             {
@@ -908,16 +908,16 @@ namespace Numerics {
         {
             if (radix < 2)
             {
-                throw new ArgumentOutOfRangeException(w.StringTable.bpt(1614));
+                throw new ArgumentOutOfRangeException(w.StringTable.GetString(1614));
             }
             if (radix > 36)
             {
-                throw new ArgumentOutOfRangeException(w.StringTable.bpt(1614));
+                throw new ArgumentOutOfRangeException(w.StringTable.GetString(1614));
             }
             // Zero returns a fixed string from the table instead of entering the division loop.
             if (this.IsNegative())
             {
-                return w.StringTable.bpt(1628);
+                return w.StringTable.GetString(1628);
             }
             bool negative = IsPositiveObject(this);
             LargeInteger a = (LargeInteger)NormalizeObject(this);
@@ -930,14 +930,14 @@ namespace Numerics {
                 LargeInteger quotient;
                 LargeInteger remainder;
                 DivideWithRemainder(a, biRadix, out quotient, out remainder);
-                InsertItem(charArray, 0, CharAt(w.StringTable.bpt(1634), (int)GetWord(remainder.data, 0)));
+                InsertItem(charArray, 0, CharAt(w.StringTable.GetString(1634), (int)GetWord(remainder.data, 0)));
                 a = quotient;
             }
             string result = new string((char[])ToTypedArray(charArray, typeof(char)));
             // The minus prefix is only added for radix 10. Other radixes show the magnitude.
             if (radix == 10 && negative)
             {
-                return (string)ConcatText(w.StringTable.bpt(1710), result);
+                return (string)ConcatText(w.StringTable.GetString(1710), result);
             }
             return result;
         }
@@ -945,10 +945,10 @@ namespace Numerics {
         public string ToHexString()
         {
             StringBuilder sb = new StringBuilder();
-            AppendFormatted(sb, w.StringTable.bpt(1716), GetWord(this.data, GetDigitCount(this.data) - 1));
+            AppendFormatted(sb, w.StringTable.GetString(1716), GetWord(this.data, GetDigitCount(this.data) - 1));
             // The top word uses its own format. Every lower word uses a format containing the
             // width 2 * GetWordBits().
-            string format = (string)JoinText(w.StringTable.bpt(1730), 2 * GetWordBits(), w.StringTable.bpt(1742));
+            string format = (string)JoinText(w.StringTable.GetString(1730), 2 * GetWordBits(), w.StringTable.GetString(1742));
             for (int index = GetDigitCount(this.data) - 2; index >= 0; index--)
             {
                 AppendFormatted(sb, format, GetWord(this.data, index));
@@ -960,14 +960,14 @@ namespace Numerics {
         {
             if (IsSameReference(value, null))
             {
-                throw new ArgumentNullException(w.StringTable.bpt(1748));
+                throw new ArgumentNullException(w.StringTable.GetString(1748));
             }
             return ParseInteger(value.ToString(), NumberStyles.Integer, GetCulture());
         }
 
         internal static void EnsureInitialized()
         {
-            x.Bootstrapper.bsu();
+            x.Bootstrapper.Execute();
         }
 
         internal static int StringLength(object value)

@@ -12,21 +12,21 @@ namespace Numerics2 {
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal BigNumber(int size) {
             Checkpoint();
-            ld(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.AllocateWords(size, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal BigNumber(int size, int count) {
             Checkpoint();
-            ld(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.AllocateWords(size, count);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal BigNumber(uint[] source) {
             Checkpoint();
-            ld(this);
+            x.Bootstrapper.RegisterInstance(this);
             this.AllocateWords(source.Length);
             this.CopyFromArray(source, 0, 0, source.Length);
             this.TrimLeadingZeros();
@@ -35,7 +35,7 @@ namespace Numerics2 {
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal BigNumber(BigNumber other) {
             Checkpoint();
-            ld(this);
+            x.Bootstrapper.RegisterInstance(this);
             // The copy gets one more word than the other's capacity, so its new top word is zero.
             this.AllocateWords(GetCapacityOf(other), GetWordCountOf(other));
             // wordCount is taken from the other value rather than recomputed.
@@ -289,7 +289,7 @@ namespace Numerics2 {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void Checkpoint() {
-            x.Bootstrapper.bsu();
+            x.Bootstrapper.Execute();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

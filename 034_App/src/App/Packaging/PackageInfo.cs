@@ -149,7 +149,7 @@ namespace App.Packaging
 		internal static void ReadEntries(object package, object reader, out List<RecordKey> records)
 		{
 			PackageInfo info = (PackageInfo)package;
-			if (!w.StringTable.IsSet(380))
+			if (!w.StringTable.GetFlag(380))
 			{
 				records = null;
 				return;
@@ -303,7 +303,7 @@ namespace App.Packaging
 		}
 		internal void Save(string path, byte[] data, List<RecordKey> features)
 		{
-			if (w.StringTable.IsSet(384))
+			if (w.StringTable.GetFlag(384))
 			{
 				return;
 			}
@@ -360,7 +360,7 @@ namespace App.Packaging
 			Initialize();
 			Properties = new Dictionary<int, object>();
 			Files = new Dictionary<string, App.Versioning.PackageInfo>((IEqualityComparer<string>)GetNameComparer());
-			RegisterInstance(this);
+			x.Bootstrapper.RegisterInstance(this);
 		}
 		internal static bool IsNotSet(DateTime i, DateTime o)
 		{
@@ -416,7 +416,7 @@ namespace App.Packaging
 		}
 		internal static void EncryptStream(object i, object o, object iv, object key)
 		{
-			LicenseClient.DecryptStream(i, o, iv, key);
+			LicenseClient.DecryptStream((Stream)i, (Stream)o, (byte[])iv, (byte[])key);
 		}
 		internal static void SetPosition(object i, long o)
 		{
@@ -504,7 +504,7 @@ namespace App.Packaging
 		}
 		internal static void Initialize()
 		{
-			x.Bootstrapper.Run();
+			x.Bootstrapper.Execute();
 		}
 		internal static object GetNameComparer()
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using x;
 
 namespace SytaRa.License
 {
@@ -21,15 +22,15 @@ namespace SytaRa.License
             // Every constructor runs the license check first, so it happens whenever the attribute
             // is instantiated, including when reflection reads it from the assembly.
             LicensedAttribute.CheckLicense();
-            this.SetUIProviderTypeName(this);
+            Bootstrapper.RegisterInstance(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public LicensedAttribute(string productName, bool isInteractive)
         {
             LicensedAttribute.CheckLicense();
-            this.SetUIProviderTypeName(this);
-            // ProductName and IsInteractive are set only after the check and UI provider setup;
+            Bootstrapper.RegisterInstance(this);
+            // ProductName and IsInteractive are set only after the check and registration;
             // with the parameterless constructor they stay null and false.
             this.ProductName = productName;
             this.IsInteractive = isInteractive;
@@ -39,7 +40,7 @@ namespace SytaRa.License
         public LicensedAttribute(string productName, bool isInteractive, string productFeatures)
         {
             LicensedAttribute.CheckLicense();
-            this.SetUIProviderTypeName(this);
+            Bootstrapper.RegisterInstance(this);
             this.ProductName = productName;
             this.IsInteractive = isInteractive;
             // Only this overload sets ProductFeatures; the others leave it null unless the
@@ -105,12 +106,12 @@ namespace SytaRa.License
 
         /// <summary>
         /// Shared entry point for the constructors; the dialog reaches the same
-        /// Bootstrapper.Initialize through VerifyLicenseState.
+        /// Bootstrapper.Execute through VerifyLicenseState.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void CheckLicense()
         {
-            Bootstrapper.Initialize();
+            Bootstrapper.Execute();
         }
     }
 }

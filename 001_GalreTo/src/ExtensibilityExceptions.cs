@@ -1,10 +1,10 @@
 using GalreTo.Model.Common;
 
 /// <summary>
-/// Model-level error; shares GalreToException's constructors, so callers may omit or supply the
+/// Model-level error; shares CodeFluentException's constructors, so callers may omit or supply the
 /// node where it was found.
 /// </summary>
-internal class GalreToModelException : GalreToException
+internal class GalreToModelException : CodeFluentException
 {
     public GalreToModelException(string message) : base(message) { }
     public GalreToModelException(INodeInfo info, string message) : base(info, message) { }
@@ -13,7 +13,7 @@ internal class GalreToModelException : GalreToException
 /// <summary>
 /// Node-level error; the INodeInfo overload ties the message to the node in the model source.
 /// </summary>
-internal class GalreToNodeException : GalreToException
+internal class GalreToNodeException : CodeFluentException
 {
     public GalreToNodeException(string message) : base(message) { }
     public GalreToNodeException(INodeInfo info, string message) : base(info, message) { }

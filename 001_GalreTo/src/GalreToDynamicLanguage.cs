@@ -215,7 +215,7 @@ internal class GalreToDynamicLanguage : DynamicSyntaxLanguage
 
     private void OnCodeRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-        GalreToParserException parseException = null;
+        CodeFluentParserException parseException = null;
 
         #region Control Output
         if (_compilationErrorControl != null)
@@ -228,7 +228,7 @@ internal class GalreToDynamicLanguage : DynamicSyntaxLanguage
                 StringBuilder message = new StringBuilder();
 
                 Exception ex = e.Result as Exception;
-                parseException = ex as GalreToParserException;
+                parseException = ex as CodeFluentParserException;
                 if (parseException != null)
                 {
                     message.AppendLine(
@@ -263,7 +263,7 @@ internal class GalreToDynamicLanguage : DynamicSyntaxLanguage
 
             if (e.Result != null)
             {
-                parseException = e.Result as GalreToParserException;
+                parseException = e.Result as CodeFluentParserException;
                 if (parseException != null)
                 {
                     if (layer == null)
@@ -1019,7 +1019,7 @@ internal class GalreToDynamicLanguage : DynamicSyntaxLanguage
                 // underlined character.
                 if (e.HitTestResult.Token.TextRange.Contains(indicator.TextRange))
                 {
-                    GalreToParserException details = indicator.Tag as GalreToParserException;
+                    CodeFluentParserException details = indicator.Tag as CodeFluentParserException;
                     if (details != null)
                     {
                         if (details.ExpectedSymbols != null && details.ExpectedSymbols.Length > 0)

@@ -5,7 +5,7 @@ using GalreTo.Runtime.Utilities;
 
 /// <summary>Associates a member with a model <see cref="Property"/>.</summary>
 [AttributeUsage(AttributeTargets.All)]
-internal class IvoioLlLI : Attribute
+internal class IvoioLlLI : System.Attribute
 {
     #region Fields
     private Property modelProperty;

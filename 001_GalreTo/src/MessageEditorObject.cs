@@ -147,20 +147,20 @@ internal class MessageEditorObject : DynamicObject
     /// <summary>
     /// A null member name validates all rules; otherwise only the rule for that member runs.
     /// </summary>
-    public override void ValidateMember(CultureInfo culture, IList<CodeFluentValidationException> list, string memberName)
+    public override void ValidateMember(CultureInfo culture, IList<GalreToValidationException> list, string memberName)
     {
         if (NameRequired && (memberName == null || memberName == SytaRa.License.Handler.GetValue<string>(2211, System.Reflection.Assembly.GetExecutingAssembly())))
         {
             if (ConvertUtilities.Nullify(GetPropertyValue<string>(memberName ?? SytaRa.License.Handler.GetValue<string>(2211, System.Reflection.Assembly.GetExecutingAssembly()), null), true) == null)
             {
-                list.Add(new CodeFluentValidationException(SytaRa.License.Handler.GetValue<string>(2630, System.Reflection.Assembly.GetExecutingAssembly())));
+                list.Add(new GalreToValidationException(SytaRa.License.Handler.GetValue<string>(2630, System.Reflection.Assembly.GetExecutingAssembly())));
             }
         }
         if (memberName == null || memberName == SytaRa.License.Handler.GetValue<string>(1557, System.Reflection.Assembly.GetExecutingAssembly()))
         {
             if (GetPropertyValue<string>(memberName ?? SytaRa.License.Handler.GetValue<string>(1557, System.Reflection.Assembly.GetExecutingAssembly()), null) == null)
             {
-                list.Add(new CodeFluentValidationException(SytaRa.License.Handler.GetValue<string>(1220, System.Reflection.Assembly.GetExecutingAssembly())));
+                list.Add(new GalreToValidationException(SytaRa.License.Handler.GetValue<string>(1220, System.Reflection.Assembly.GetExecutingAssembly())));
             }
         }
     }

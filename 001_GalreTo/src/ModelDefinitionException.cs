@@ -3,7 +3,7 @@ using GalreTo.Model.Common;
 /// <summary>
 /// Represents an exception that might be thrown when a model file is loaded.
 /// </summary>
-internal class ModelDefinitionException : GalreToException {
+internal class ModelDefinitionException : CodeFluentException {
     /// <summary>
     /// Initializes a new instance of the ModelDefinitionException class with a specified error message.
     /// </summary>

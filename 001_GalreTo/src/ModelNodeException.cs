@@ -1,6 +1,6 @@
 using GalreTo.Model.Common;
 
-internal class ModelNodeException : GalreToException
+internal class ModelNodeException : CodeFluentException
 {
     public ModelNodeException(string message)
         : base(message)

@@ -1,7 +1,7 @@
 using GalreTo.Model.Common;
 
 
-internal class ModelNodeException3 : GalreToException
+internal class ModelNodeException3 : CodeFluentException
 {
     /// <summary>
     /// Message-only form, for failures not tied to an element.

@@ -12,7 +12,6 @@ namespace GalreTo.Producers.Cache
     using GalreTo.Runtime;
     using GalreTo.Producers;
     using GalreTo.Model;
-    using GalreTo.Runtime.Caching;
     using GalreTo.Producers.CodeDom;
     using GalreTo.Model.Design;
 	using Resources;
@@ -1179,7 +1178,7 @@ namespace GalreTo.Producers.Cache
             get
             {
                 if (this._subProducer == null)
-                    throw new CodeFluentCacheProducerException(SR.GetString("uninitializedSubProducer", this.GetType().FullName));
+                    throw new GalreToCacheProducerException(SR.GetString("uninitializedSubProducer", this.GetType().FullName));
 
                 return this._subProducer.Element;
             }

@@ -11,7 +11,7 @@ namespace GalreTo.Producers.Cache
     /// </summary>
     [System.Serializable()]
     public class GalreToCacheProducerException
-        : GalreToException
+        : CodeFluentException
     {
         /// <summary>
         /// Message comes from the "galreToCacheProducerException" resource; SR falls back to the

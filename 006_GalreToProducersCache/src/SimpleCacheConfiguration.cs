@@ -4,10 +4,8 @@ using System.Collections.Generic;
 
 using GalreTo.Model;
 using GalreTo.Model.Code;
-using GalreTo.Model.Utilities;
 
 using GalreTo.Runtime;
-using GalreTo.Runtime.Caching;
 using GalreTo.Runtime.Utilities;
 
 using Nullable = GalreTo.Model.Code.Nullable;

@@ -528,7 +528,7 @@ namespace GalreTo.Producers.CodeDom
 
             if ((flags & ProductionFlags.NoDateStamp) != ProductionFlags.NoDateStamp)
             {
-                comment += " Build: " + CodeFluentContext.CodeFluentVersion;
+                comment += " Build: " + GalreToContext.CodeFluentVersion;
             }
             return comment;
         }
@@ -765,7 +765,7 @@ namespace GalreTo.Producers.CodeDom
         {
             // The runtime entity assembly is referenced here, before Build, so every template run
             // through this method gets it, including ones not loaded by LoadTemplate.
-            template.AddReferenceDirective(typeof(ICodeFluentEntity));
+            template.AddReferenceDirective(typeof(IGalreToEntity));
 
             template.Build();
 
@@ -1850,7 +1850,7 @@ namespace GalreTo.Producers.CodeDom
             }
             catch (Exception ex)
             {
-                CodeFluentRuntimeException sex = IOUtilities.GetSharingViolationException(target, ex);
+                GalreToRuntimeException sex = IOUtilities.GetSharingViolationException(target, ex);
                 if (sex == null)
                 {
                     throw;
@@ -1919,7 +1919,7 @@ namespace GalreTo.Producers.CodeDom
                 }
                 catch (Exception ex)
                 {
-                    CodeFluentRuntimeException sex = IOUtilities.GetSharingViolationException(target, ex);
+                    GalreToRuntimeException sex = IOUtilities.GetSharingViolationException(target, ex);
                     if (sex == null)
                     {
                         throw;
@@ -2012,7 +2012,7 @@ namespace GalreTo.Producers.CodeDom
                 }
                 catch (Exception ex)
                 {
-                    CodeFluentRuntimeException sex = IOUtilities.GetSharingViolationException(target, ex);
+                    GalreToRuntimeException sex = IOUtilities.GetSharingViolationException(target, ex);
                     if (sex == null)
                     {
                         throw;
@@ -2625,7 +2625,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     // CodeBase is a file URI. LocalPath turns it into a file path, and the
                     // extension is forced to .dll.
-                    string value = new Uri(typeof(CodeFluentContext).Assembly.CodeBase).LocalPath;
+                    string value = new Uri(typeof(GalreToContext).Assembly.CodeBase).LocalPath;
                     value = Path.ChangeExtension(value, ".dll");
                     _runtimeAssemblyPath = XmlUtilities.GetAttribute(Element, "runtimeAssemblyPath", value);
                     // Inside ASP.NET, a configured file that does not exist is mapped under the
@@ -3448,6 +3448,18 @@ namespace GalreTo.Producers.CodeDom
             // The attribute is read in a fixed namespace rather than this producer's NamespaceUri,
             // and defaults to false. A null property gives false.
             return XmlUtilities.GetAttribute(property.Element, "serializePrivateMember", "http://www.sytara.com/codefluent/producers.model/2005/1", false);
+        }
+
+        /// <summary>
+        /// Determines whether code production must occur for a node, in this producer's namespace.
+        /// </summary>
+        /// <param name="node">The node.</param>
+        /// <returns>
+        /// Returns true if code production must occur, false otherwise.
+        /// </returns>
+        public bool MustProduce(Node node)
+        {
+            return MustProduce(node, NamespaceUri);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace GalreTo.Producers.CodeDom
 			// it is handled like a lightweight one.
 			Entity entity = (Entity)modelMethod.Project.Entities[entityVar.Type.BaseType];
 
-			// Lightweight entities are read through the ICodeFluentLightEntity cast and get no
+			// Lightweight entities are read through the IGalreToLightEntity cast and get no
 			// EntityState. Full entities read with default reload options and are then marked
 			// Unchanged, so a fresh load does not appear modified.
 			if (entity == null || entity.IsLightWeight)
@@ -53,7 +53,7 @@ namespace GalreTo.Producers.CodeDom
 				AddGetOutAndRefParametersValues(_codeDomProducer, method, ifData.TrueStatements, persistence.Name);
 
 				ifData.TrueStatements.Add(new CodeExpressionStatement(new CodeMethodInvokeExpression(
-					new CodeCastExpression(typeof(ICodeFluentLightEntity), new CodeVariableReferenceExpression(entityVar.Name)),
+					new CodeCastExpression(typeof(IGalreToLightEntity), new CodeVariableReferenceExpression(entityVar.Name)),
 					"ReadRecord",
 					new CodeVariableReferenceExpression(dataReader.Name))));
 			}
@@ -70,7 +70,7 @@ namespace GalreTo.Producers.CodeDom
 				// it.
 				ifData.TrueStatements.Add(new CodeAssignStatement(
 					new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityVar.Name), "EntityState"),
-					CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Unchanged")));
+					CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Unchanged")));
 			}
 
 			if (_codeDomProducer.MustAllowExternalCode)
@@ -231,7 +231,7 @@ namespace GalreTo.Producers.CodeDom
             UserData.SetTrace(traceMethod, false);
 
             // For VB.NET the explicit Trace method is hidden from the editor.
-            if (codeDomProducer.LanguageCode == LanguageCode.VbNet)
+            if (codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
 			{
                 CodeDomUtilities.AddBrowsableAttribute(traceMethod, false, EditorBrowsableState.Never);
             }
@@ -369,7 +369,7 @@ namespace GalreTo.Producers.CodeDom
                                     if (implementsObject)
                                     {
                                         cond.TrueStatements.Add(new CodeMethodInvokeExpression(
-                                            new CodeCastExpression(new CodeTypeReference(typeof(ICodeFluentObject)), cfre),
+                                            new CodeCastExpression(new CodeTypeReference(typeof(IGalreToObject)), cfre),
                                                 "Trace", new CodeArgumentReferenceExpression(SR.GetString("tokenWriter"))));
                                     }
                                     else

@@ -5,22 +5,12 @@ using System.ComponentModel;
 using System.Collections.Generic;
 
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Composition;
-using GalreTo.Runtime.Persistence;
 using GalreTo.Model.Code;
-using GalreTo.Model.Code.Expressions;
-using GalreTo.Model.Code.Statements;
 using GalreTo.Model.Common;
-using GalreTo.Model.Transfer;
-using GalreTo.Producers.CodeDom.Properties;
-using GalreTo.Runtime.Linq;
 using System.Linq;
-using GalreTo.Model.Validation;
-using GalreTo.Model.Persistence.Filters;
 
 namespace GalreTo.Producers.CodeDom
 {

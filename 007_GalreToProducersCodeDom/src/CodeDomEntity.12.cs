@@ -3,18 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using GalreTo.Runtime;
+using GalreTo.Runtime.ServiceModel;
 using System.CodeDom;
 using System.Runtime.CompilerServices;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime.Design;
 using GalreTo.Producers;
-using GalreTo.Producers.Properties;
-using GalreTo.Model.Validation;
-using GalreTo.Model.Workflow;
 using GalreTo.Model.Persistence;
 
 namespace GalreTo.Producers.CodeDom
@@ -42,7 +39,7 @@ namespace GalreTo.Producers.CodeDom
 
             method.Statements.Add(ifNullIdStatement);
             CodeVariableDeclarationStatement enumeratorStatement = CodeDomUtilities.GetUniqueVariable(method, typeof(IEnumerator), "enumerator"
-                , new CodeMethodInvokeExpression(new CodePropertyReferenceExpression(new CodeCastExpression(typeof(ICodeFluentSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), relation.Property.PrivateMemberName)), _codeDomProducer.RelationsPropertyName), "GetEnumerator"));
+                , new CodeMethodInvokeExpression(new CodePropertyReferenceExpression(new CodeCastExpression(typeof(IGalreToSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), relation.Property.PrivateMemberName)), _codeDomProducer.RelationsPropertyName), "GetEnumerator"));
             method.Statements.Add(enumeratorStatement);
 
             CodeVariableDeclarationStatement bStatement = CodeDomUtilities.GetUniqueVariable(method, typeof(bool), "b");
@@ -91,10 +88,10 @@ namespace GalreTo.Producers.CodeDom
             forEach.Statements.Add(whenAddOrRemove);
 
             // Always un-unlink
-            forEach.Statements.Add(new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(relatedStatement.Name), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "ToBeUnlinked")),
-                new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(relatedStatement.Name), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Unchanged"))));
+            forEach.Statements.Add(new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(relatedStatement.Name), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "ToBeUnlinked")),
+                new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(relatedStatement.Name), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Unchanged"))));
             whenAddOrRemove.Condition = new CodeBinaryOperatorExpression(new CodeBinaryOperatorExpression(new CodeVariableReferenceExpression(relationStatement.Name), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(parentType, "Added")),
-                CodeBinaryOperatorType.BooleanAnd, new CodeBinaryOperatorExpression(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(relatedStatement.Name), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "ToBeUnlinked")),
+                CodeBinaryOperatorType.BooleanAnd, new CodeBinaryOperatorExpression(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(relatedStatement.Name), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "ToBeUnlinked")),
                         CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.CreateCodePrimitiveExpression(false)));
 
             // The add branch runs only for entries marked Added whose related entity is not
@@ -135,7 +132,7 @@ namespace GalreTo.Producers.CodeDom
             Helpers.AddExecuteNonQuery(removeFromCommand, whenAddOrRemove.FalseStatements);
 
             // tell we saved 
-            method.Statements.Add(new CodeMethodInvokeExpression(new CodePropertyReferenceExpression(new CodeCastExpression(typeof(ICodeFluentSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), relation.Property.PrivateMemberName)), _codeDomProducer.RelationsPropertyName), "Clear"));
+            method.Statements.Add(new CodeMethodInvokeExpression(new CodePropertyReferenceExpression(new CodeCastExpression(typeof(IGalreToSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), relation.Property.PrivateMemberName)), _codeDomProducer.RelationsPropertyName), "Clear"));
         }
 
         /// <summary>
@@ -280,7 +277,7 @@ namespace GalreTo.Producers.CodeDom
             }
 
             // Loaded is raised after all values have been read, and AfterLoad rules run after it.
-            Helpers.AddRaiseAction(_codeDomProducer, _entity, readMethod.Statements, CodeFluentEntityAction.RaiseLoaded, false);
+            Helpers.AddRaiseAction(_codeDomProducer, _entity, readMethod.Statements, GalreToEntityAction.RaiseLoaded, false);
 
             if (_codeDomProducer.MustAllowExternalCode)
             {

@@ -12,8 +12,8 @@ using GalreTo.Model.Naming;
 using GalreTo.Model.Persistence;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime;
+using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Utilities.XmlStorage;
 using SR=GalreTo.Producers.CodeDom.Resources.SR;
 
 namespace GalreTo.Producers.CodeDom
@@ -146,7 +146,7 @@ namespace GalreTo.Producers.CodeDom
                         }
                         list.Add(new CodePrimitiveExpression(name2));
                         AddLightWeightEntityPropertyMappings(list, property);
-                        cond.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(CodeFluentLightWeightPersistence)), "ReadRecord", list.ToArray()));
+                        cond.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(GalreToLightWeightPersistence)), "ReadRecord", list.ToArray()));
                     }
                     else
                     {
@@ -232,7 +232,7 @@ namespace GalreTo.Producers.CodeDom
                     String.Format(_codeDomProducer.ShadowMethodFormat, "Commit")));
             }
 
-            Helpers.AddRaiseAction(_codeDomProducer, _entity, readRecord.Statements, CodeFluentEntityAction.ReadRecord, false);
+            Helpers.AddRaiseAction(_codeDomProducer, _entity, readRecord.Statements, GalreToEntityAction.ReadRecord, false);
 
             if (_codeDomProducer.MustAllowExternalCode)
             {
@@ -495,7 +495,7 @@ namespace GalreTo.Producers.CodeDom
                 }
             }
 
-            CodeMethodInvokeExpression readRecords = new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(CodeFluentLightWeightPersistence)), "ReadRecord", list.ToArray());
+            CodeMethodInvokeExpression readRecords = new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(GalreToLightWeightPersistence)), "ReadRecord", list.ToArray());
             if (isStruct)
                 statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName), new CodeCastExpression(new CodeTypeReference(property.ClrFullTypeName), readRecords)));
             else
@@ -511,7 +511,7 @@ namespace GalreTo.Producers.CodeDom
         {
             // Object, or any type the persistence layer cannot handle, takes the generic value
             // path.
-            return (String.Compare(fullTypeName, typeof(object).FullName, true, CultureInfo.InvariantCulture) == 0 || !CodeFluentPersistence.IsTypeHandled(fullTypeName));
+            return (String.Compare(fullTypeName, typeof(object).FullName, true, CultureInfo.InvariantCulture) == 0 || !GalreToPersistence.IsTypeHandled(fullTypeName));
         }
 
         private CodeStatement GetReaderGetValue(CodeExpression parameter, string persistenceName, string fullTypeName, CodeExpression defaultValue, bool cast, PersistenceSerializationMode serializationMode, CodeTypeReference modelNullableType, Property property, ref CodeVariableDeclarationStatement persistence)

@@ -6,11 +6,9 @@ using GalreTo.Model.Code;
 using GalreTo.Model.Common;
 using GalreTo.Model.Persistence;
 using GalreTo.Model.Rules;
-using GalreTo.Model.Services;
-using GalreTo.Model.Storages;
 using GalreTo.Producers.CodeDom.Resources;
 using GalreTo.Runtime;
-using GalreTo.Runtime.Persistence;
+using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
 using System.Data;
 
@@ -61,7 +59,7 @@ namespace GalreTo.Producers.CodeDom
 			{
 				// Types the persistence layer cannot handle natively are read as serialized
 				// objects, so the result must be cast back to the declared type.
-				if (!CodeFluentPersistence.IsTypeHandled(fullTypeName))
+				if (!GalreToPersistence.IsTypeHandled(fullTypeName))
 				{
 					cast = true;
 					serializable = true;
@@ -326,8 +324,8 @@ namespace GalreTo.Producers.CodeDom
 			{
 				Procedure deleteProcedure = _entity.DeleteProcedure;
 				CodeMemberMethod deletem = new CodeMemberMethod();
-				// The method implements ICodeFluentEntity.Delete in every case on this path.
-				deletem.ImplementationTypes.Add(typeof(ICodeFluentEntity));
+				// The method implements IGalreToEntity.Delete in every case on this path.
+				deletem.ImplementationTypes.Add(typeof(IGalreToEntity));
 
 				if (delete != null)
 				{
@@ -359,7 +357,7 @@ namespace GalreTo.Producers.CodeDom
 				// reports success is emitted. The public Delete stays absent.
 				if (delete == null)
 				{
-					deletem.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentEntity));
+					deletem.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToEntity));
 					deletem.Statements.Add(new CodeMethodReturnStatement(new CodePrimitiveExpression(true)));
 					return;
 				}
@@ -382,7 +380,7 @@ namespace GalreTo.Producers.CodeDom
 				CodeVariableDeclarationStatement cancelVariable;
 				// Deleting handlers can cancel the operation. The cancel path returns ret, which
 				// is still false.
-				Helpers.AddCancelableRaiseAction(_codeDomProducer, deletem, deletem.Statements, CodeFluentEntityAction.Deleting, null, new CodeVariableReferenceExpression(ret.Name), null, out cancelVariable);
+				Helpers.AddCancelableRaiseAction(_codeDomProducer, deletem, deletem.Statements, GalreToEntityAction.Deleting, null, new CodeVariableReferenceExpression(ret.Name), null, out cancelVariable);
 
 				// Non-persistent entities have nothing to remove from storage. Rules still run,
 				// but the method returns false.
@@ -405,7 +403,7 @@ namespace GalreTo.Producers.CodeDom
 
 				// An entity already marked Deleted returns false instead of issuing a second
 				// delete.
-				deletem.Statements.Add(new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeBinaryOperatorType.ValueEquality, new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(typeof(CodeFluentEntityState)), "Deleted")), new CodeStatement[] { new CodeMethodReturnStatement(new CodeVariableReferenceExpression(ret.Name)) }));
+				deletem.Statements.Add(new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeBinaryOperatorType.ValueEquality, new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(typeof(GalreToEntityState)), "Deleted")), new CodeStatement[] { new CodeMethodReturnStatement(new CodeVariableReferenceExpression(ret.Name)) }));
 
 				if (_rowVersionField != null)
 				{
@@ -459,9 +457,9 @@ namespace GalreTo.Producers.CodeDom
 
 				// The state is set to Deleted only after the command executed. If execution
 				// throws, the entity keeps its prior state.
-				deletem.Statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Deleted")));
+				deletem.Statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Deleted")));
 
-				Helpers.AddRaiseAction(_codeDomProducer, _entity, deletem.Statements, CodeFluentEntityAction.Deleted, false);
+				Helpers.AddRaiseAction(_codeDomProducer, _entity, deletem.Statements, GalreToEntityAction.Deleted, false);
 
 				if (_codeDomProducer.MustAllowExternalCode)
 				{

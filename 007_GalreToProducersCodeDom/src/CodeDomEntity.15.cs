@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using GalreTo.Model;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime;
+using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Producers;
 
@@ -320,7 +321,7 @@ namespace GalreTo.Producers.CodeDom
 
 				// OnCopied is raised only after every property has been copied, and AfterCopy
 				// rules run after that, so handlers see a fully copied target.
-				Helpers.AddRaiseAction(codeDomProducer, entity, codeMemberMethod6.Statements, CodeFluentEntityAction.OnCopied, new CodeArgumentReferenceExpression(entity.ParameterName));
+				Helpers.AddRaiseAction(codeDomProducer, entity, codeMemberMethod6.Statements, GalreToEntityAction.OnCopied, new CodeArgumentReferenceExpression(entity.ParameterName));
 				if (codeDomProducer.MustAllowExternalCode)
 				{
 					foreach (Rule current6 in entity.Rules.GetEntityEvents(EntityEventType.AfterCopy))
@@ -343,7 +344,7 @@ namespace GalreTo.Producers.CodeDom
 				{
 					// The dictionary CopyTo raises OnCopied with the dictionary as its argument,
 					// mirroring the typed CopyTo.
-					Helpers.AddRaiseAction(codeDomProducer, entity, codeMemberMethod7.Statements, CodeFluentEntityAction.OnCopied, new CodeArgumentReferenceExpression("dict"));
+					Helpers.AddRaiseAction(codeDomProducer, entity, codeMemberMethod7.Statements, GalreToEntityAction.OnCopied, new CodeArgumentReferenceExpression("dict"));
 					if (codeDomProducer.MustAllowExternalCode)
 					{
 						foreach (Rule current7 in entity.Rules.GetEntityEvents(EntityEventType.AfterCopy))
@@ -368,7 +369,7 @@ namespace GalreTo.Producers.CodeDom
 					// CopyFrom raises OnCopiedFrom instead of OnCopied and runs
 					// AfterCopyDictionary rules, so handlers can tell loading from a dictionary
 					// apart from copying out.
-					Helpers.AddRaiseAction(codeDomProducer, entity, codeMemberMethod5.Statements, CodeFluentEntityAction.OnCopiedFrom, new CodeArgumentReferenceExpression("dict"));
+					Helpers.AddRaiseAction(codeDomProducer, entity, codeMemberMethod5.Statements, GalreToEntityAction.OnCopiedFrom, new CodeArgumentReferenceExpression("dict"));
 					if (codeDomProducer.MustAllowExternalCode)
 					{
 						foreach (Rule current8 in entity.Rules.GetEntityEvents(EntityEventType.AfterCopyDictionary))

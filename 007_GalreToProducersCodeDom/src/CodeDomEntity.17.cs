@@ -8,11 +8,10 @@ using System.CodeDom.Compiler;
 using System.Globalization;
 
 using GalreTo.Runtime;
-using GalreTo.Runtime.Collections;
+using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Rules;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model;
-using GalreTo.Model.Collections;
 using GalreTo.Model.Rules;
 
 using GalreTo.Producers.CodeDom.Resources;
@@ -403,7 +402,7 @@ namespace GalreTo.Producers.CodeDom
             List<CodeMemberMethod> methods = new List<CodeMemberMethod>();
 
             // Bypass mode short-circuits all other validation: a non-lightweight entity gets only
-            // an explicit ICodeFluentValidator.Validate that always returns null, and a
+            // an explicit IGalreToValidator.Validate that always returns null, and a
             // lightweight one gets no methods at all.
             if ((entity.ValidationModes & ValidationMode.ByPass) == ValidationMode.ByPass)
             {
@@ -413,7 +412,7 @@ namespace GalreTo.Producers.CodeDom
                     method.Name = "Validate";
                     method.ReturnType = new CodeTypeReference(typeof(string));
                     method.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
-                    method.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentValidator));
+                    method.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToValidator));
                     method.Statements.Add(new CodeMethodReturnStatement(new CodePrimitiveExpression(null)));
                     methods.Add(method);
                 }
@@ -463,8 +462,8 @@ namespace GalreTo.Producers.CodeDom
             validateSummary.Name = "Validate";
             validateSummary.Attributes = MemberAttributes.Public;
             validateSummary.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
-            validateSummary.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<CodeFluentValidationException>), "results"));
-            validateSummary.ImplementationTypes.Add(typeof(ICodeFluentSummaryValidator));
+            validateSummary.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<GalreToValidationException>), "results"));
+            validateSummary.ImplementationTypes.Add(typeof(IGalreToSummaryValidator));
             methods.Add(validateSummary);
             // The returned throw statement is not added to the method body.
             CodeDomUtilities.CreateThrowIfNull(new CodeArgumentReferenceExpression("results"), "results");
@@ -484,7 +483,7 @@ namespace GalreTo.Producers.CodeDom
             if (!entity.IsLightWeight)
             {
                 CodeVariableDeclarationStatement result;
-                CodeConditionStatement condition = Helpers.AddCancelableRaiseAction(codeDomProducer, validateSummary, validateSummary.Statements, CodeFluentEntityAction.ForeignValidation, new CodeArgumentReferenceExpression("results"), null, new CodeArgumentReferenceExpression("culture"), out result);
+                CodeConditionStatement condition = Helpers.AddCancelableRaiseAction(codeDomProducer, validateSummary, validateSummary.Statements, GalreToEntityAction.ForeignValidation, new CodeArgumentReferenceExpression("results"), null, new CodeArgumentReferenceExpression("culture"), out result);
                 CodeVariableDeclarationStatement foreignErrorMessage = CodeDomUtilities.GetUniqueVariable(validateSummary, typeof(string), "externalValidate");
                 condition.TrueStatements.Add(foreignErrorMessage);
                 CodeConditionStatement foreignCondition = new CodeConditionStatement();
@@ -532,12 +531,12 @@ namespace GalreTo.Producers.CodeDom
             }
 
             // Raise a post-production event.
-            Helpers.AddRaiseAction(codeDomProducer, entity, validateSummary.Statements, CodeFluentEntityAction.PostValidation, new CodeArgumentReferenceExpression("results"));
+            Helpers.AddRaiseAction(codeDomProducer, entity, validateSummary.Statements, GalreToEntityAction.PostValidation, new CodeArgumentReferenceExpression("results"));
 
             // Add all other validate methods.
             CodeMemberMethod validateSummaryDerived = new CodeMemberMethod();
             // This parameterless overload validates with the current culture and throws
-            // CodeFluentValidationException when a message comes back.
+            // GalreToValidationException when a message comes back.
             validateSummaryDerived.Attributes = MemberAttributes.Final | MemberAttributes.Public;
             validateSummaryDerived.Name = validateSummary.Name;
             CodeVariableDeclarationStatement validateResult = CodeDomUtilities.GetUniqueVariable(validateSummaryDerived, typeof(string), "var", new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Validate", CodeDomUtilities.CreateCurrentCulture()));
@@ -546,7 +545,7 @@ namespace GalreTo.Producers.CodeDom
                 new CodeConditionStatement(
                     CodeDomUtilities.CreateIfNotNull(
                         new CodeVariableReferenceExpression(validateResult.Name)),
-                    CodeDomUtilities.CreateThrow(typeof(CodeFluentValidationException),
+                    CodeDomUtilities.CreateThrow(typeof(GalreToValidationException),
                         new CodeVariableReferenceExpression(validateResult.Name))));
             methods.Add(validateSummaryDerived);
 
@@ -554,9 +553,9 @@ namespace GalreTo.Producers.CodeDom
             validateResultDerived.Name = validateSummaryDerived.Name;
             validateResultDerived.ReturnType = new CodeTypeReference(typeof(string));
             validateResultDerived.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
-            // The explicit ICodeFluentValidator implementation forwards to the public
+            // The explicit IGalreToValidator implementation forwards to the public
             // Validate(culture) so both entry points give the same result.
-            validateResultDerived.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentValidator));
+            validateResultDerived.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToValidator));
             CodeVariableDeclarationStatement localValidateResult = CodeDomUtilities.GetUniqueVariable(validateResultDerived, typeof(string), "localValidate", new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Validate", new CodeArgumentReferenceExpression("culture")));
             validateResultDerived.Statements.Add(localValidateResult);
             validateResultDerived.Statements.Add(new CodeMethodReturnStatement(new CodeVariableReferenceExpression(localValidateResult.Name)));
@@ -566,10 +565,10 @@ namespace GalreTo.Producers.CodeDom
             methods.Add(validateMemberDerived);
             validateMemberDerived.Name = "Validate";
             // The member validator interface forwards to a ValidateMember method on the entity.
-            validateMemberDerived.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentMemberValidator));
+            validateMemberDerived.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToMemberValidator));
             validateMemberDerived.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
             validateMemberDerived.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "memberName"));
-            validateMemberDerived.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<CodeFluentValidationException>), "results"));
+            validateMemberDerived.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<GalreToValidationException>), "results"));
             validateMemberDerived.Statements.Add(
                 new CodeMethodInvokeExpression(
                     new CodeThisReferenceExpression(), "ValidateMember",

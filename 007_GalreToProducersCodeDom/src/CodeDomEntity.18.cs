@@ -6,16 +6,11 @@ namespace GalreTo.Producers.CodeDom
     using System.Globalization;
     using System.Xml;
 
-    using CodeFluent.Batch;
-    using CodeFluent.Batch.Build;
     using GalreTo.Model;
     using GalreTo.Model.Common;
     using GalreTo.Model.Common.Naming;
     using GalreTo.Model.Rules;
-    using GalreTo.Model.Utilities;
-    using GalreTo.Model.Validation;
     using GalreTo.Producers;
-    using GalreTo.Producers.CodeDom.Scripting;
     using GalreTo.Runtime;
     using GalreTo.Runtime.Design;
     using GalreTo.Runtime.Utilities;
@@ -90,7 +85,7 @@ namespace GalreTo.Producers.CodeDom
             methodValidate.Name = "Validate";
             methodValidate.Attributes = MemberAttributes.Public | MemberAttributes.Overloaded | MemberAttributes.Override;
             methodValidate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
-            methodValidate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<CodeFluentValidationException>), "results"));
+            methodValidate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<GalreToValidationException>), "results"));
             list.Add(methodValidate);
             
             // Rule calls are produced only when the producer allows external code; without that,
@@ -323,7 +318,7 @@ namespace GalreTo.Producers.CodeDom
                     {
                         // adding user defined member attribute
                         CodeAttributeDeclaration codeCodeFluentPersistenceIndexAttribute = new CodeAttributeDeclaration(
-                            new CodeTypeReference(typeof(CodeFluentPersistenceUserDefinedMemberAttribute)),
+                            new CodeTypeReference(typeof(GalreToPersistenceUserDefinedMemberAttribute)),
                             new CodeAttributeArgument(new CodePrimitiveExpression(int.MaxValue)));
 
                         CodeDomUtilities.EnsureAttribute(prop.PropertyGet, codeCodeFluentPersistenceIndexAttribute, false);
@@ -410,7 +405,7 @@ namespace GalreTo.Producers.CodeDom
                 codeType, 
                 null,
                 "EntityState",
-                new CodeTypeReference(typeof(CodeFluentEntityState)),
+                new CodeTypeReference(typeof(GalreToEntityState)),
                 null,
                 null, 
                 true,
@@ -426,7 +421,7 @@ namespace GalreTo.Producers.CodeDom
                 false,
                 null);
 
-            prop.PropertyGet.ImplementationTypes.Add(typeof(ICodeFluentEntity));
+            prop.PropertyGet.ImplementationTypes.Add(typeof(IGalreToEntity));
 
             UserData.SetEntityStateProperty(codeType, prop);
 
@@ -444,7 +439,7 @@ namespace GalreTo.Producers.CodeDom
                     ++checkChangedIndex;
                 }
 
-                // if ((this._state == CodeFluentEntityState.New) && (value == CodeFluentEntityState.Deleted)) return ;
+                // if ((this._state == GalreToEntityState.New) && (value == GalreToEntityState.Deleted)) return ;
                 CodeConditionStatement conditionAutomaticTransitionToNew = new CodeConditionStatement();
                 // The guard is inserted just after the changed-value check, or first when there is
                 // none, so a New entity never becomes Deleted through this setter; setting Deleted
@@ -455,12 +450,12 @@ namespace GalreTo.Producers.CodeDom
                     new CodeBinaryOperatorExpression(
                         new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), prop.PrivateField.Name),
                         CodeBinaryOperatorType.ValueEquality,
-                        CodeDomUtilities.GetEnumValueExpression(CodeFluentEntityState.New)),
+                        CodeDomUtilities.GetEnumValueExpression(GalreToEntityState.New)),
                     CodeBinaryOperatorType.BooleanAnd,
                     new CodeBinaryOperatorExpression(
                         new CodePropertySetValueReferenceExpression(),
                         CodeBinaryOperatorType.ValueEquality,
-                        CodeDomUtilities.GetEnumValueExpression(CodeFluentEntityState.Deleted)));
+                        CodeDomUtilities.GetEnumValueExpression(GalreToEntityState.Deleted)));
             }
 
             if ((entity.TrackingModes & TrackingModes.AutomaticTransitionToModified) == TrackingModes.AutomaticTransitionToModified)
@@ -475,7 +470,7 @@ namespace GalreTo.Producers.CodeDom
                     ++checkChangedIndex;
                 }
 
-                // if ((this._state == CodeFluentEntityState.Unchanged) && (value == CodeFluentEntityState.Deleted)) return ;
+                // if ((this._state == GalreToEntityState.Unchanged) && (value == GalreToEntityState.Deleted)) return ;
                 CodeConditionStatement conditionAutomaticTransitionToNew = new CodeConditionStatement();
                 // This second insert goes to the same index as the New guard, so when both
                 // tracking modes are on, the Unchanged guard ends up ahead of the New guard; their
@@ -486,12 +481,12 @@ namespace GalreTo.Producers.CodeDom
                     new CodeBinaryOperatorExpression(
                         new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), prop.PrivateField.Name),
                         CodeBinaryOperatorType.ValueEquality,
-                        CodeDomUtilities.GetEnumValueExpression(CodeFluentEntityState.Unchanged)),
+                        CodeDomUtilities.GetEnumValueExpression(GalreToEntityState.Unchanged)),
                     CodeBinaryOperatorType.BooleanAnd,
                     new CodeBinaryOperatorExpression(
                         new CodePropertySetValueReferenceExpression(),
                         CodeBinaryOperatorType.ValueEquality,
-                        CodeDomUtilities.GetEnumValueExpression(CodeFluentEntityState.Deleted)));
+                        CodeDomUtilities.GetEnumValueExpression(GalreToEntityState.Deleted)));
             }
 
             codeDomProducer.RaiseCodeDomProduction(codeDomProducer, new CodeDomProductionEventArgs(CodeDomProductionEventType.CreatePropertyDefinition, prop, false));
@@ -616,11 +611,11 @@ namespace GalreTo.Producers.CodeDom
             displayNameProperty.PropertyGet = propEntityDisplayName;
             codeDomProducer.RaiseCodeDomProduction(codeDomProducer, new CodeDomProductionEventArgs(CodeDomProductionEventType.CreatePropertyDefinition, displayNameProperty, false));
 
-            // Only the root entity declares the ICodeFluentEntity implementation; derived entities
+            // Only the root entity declares the IGalreToEntity implementation; derived entities
             // override the property they inherit.
             if (!entity.IsProjectDerived)
             {
-                propEntityDisplayName.ImplementationTypes.Add(typeof(ICodeFluentEntity));
+                propEntityDisplayName.ImplementationTypes.Add(typeof(IGalreToEntity));
             }
 
             return list.ToArray();

@@ -3,20 +3,13 @@ using System.CodeDom;
 using GalreTo.Model.Common;
 using GalreTo.Model;
 using GalreTo.Model.Code;
-using GalreTo.Model.Collections;
-using GalreTo.Model.Utilities;
-using GalreTo.Producers.Properties;
 using GalreTo.Runtime;
-using GalreTo.Runtime.Generation;
 using GalreTo.Runtime.Utilities;
 using System.Collections.Generic;
 using System.Drawing.Design;
-using GalreTo.Runtime.Serialization;
 using GalreTo.Model.Persistence;
 using System.ComponentModel.Design;
-using GalreTo.Model.Saveables;
 using GalreTo.Model.Rules;
-using GalreTo.Producers.DatabaseMappings;
 using System.Linq;
 
 namespace GalreTo.Producers.CodeDom

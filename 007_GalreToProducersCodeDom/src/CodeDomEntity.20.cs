@@ -7,10 +7,7 @@ using GalreTo.Runtime.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model;
-using GalreTo.Producers.CodeDom.Services;
-using GalreTo.Runtime.Design.Rules;
 using GalreTo.Model.Rules;
-using GalreTo.Runtime.Design.Validation;
 
 namespace GalreTo.Producers.CodeDom
 {
@@ -111,7 +108,7 @@ namespace GalreTo.Producers.CodeDom
                     // _ctor is null for structs, so the state assignment is skipped for them.
                     if (_ctor != null)
                     {
-                        _ctor.Statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _entityStateField.Name), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Created")));
+                        _ctor.Statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _entityStateField.Name), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Created")));
                     }
                 }
             }

@@ -423,9 +423,9 @@ namespace GalreTo.Producers.CodeDom {
                                         new CodeObjectCreateExpression(
                                                             property.ClrFullTypeName)));
                 }
-                catch (GalreTo.Model.Common.GalreToException ex)
+                catch (GalreTo.Model.Common.CodeFluentException ex)
                 {
-                    throw new GalreToCodeDomProducerException(Resources.SR.GetString("errorProducingProperty", property.Name, property.Entity.ClrFullTypeName), ex);
+                    throw new CodeFluentCodeDomProducerException(Resources.SR.GetString("errorProducingProperty", property.Name, property.Entity.ClrFullTypeName), ex);
                 }
             }
 

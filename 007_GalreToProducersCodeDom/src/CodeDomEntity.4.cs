@@ -8,8 +8,6 @@ using System.ComponentModel;
 using System.Reflection;
 using GalreTo.Model.Persistence;
 using GalreTo.Model;
-using GalreTo.Model.Common.Schemas;
-using GalreTo.Model.CustomAttributes;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;

@@ -1,7 +1,6 @@
 #pragma warning disable 0219
 
 using GalreTo.Model.Common;
-using GalreTo.Model.Updates;
 using System;
 using System.ComponentModel;
 using System.Reflection;
@@ -14,9 +13,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using GalreTo.Model;
 using GalreTo.Model.Code;
-using GalreTo.Model.Cache;
-using GalreTo.Model.Commands;
-using GalreTo.Model.Reports;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime;
 using GalreTo.Runtime.ServiceModel;
@@ -36,20 +32,15 @@ using System.CodeDom.Compiler;
 using System.Globalization;
 using System.Web.UI;
 using System.DirectoryServices;
-using GalreTo.Runtime.Utilities.Json;
 using System.ServiceModel;
 using System.Resources;
 using System.Web.Services.Protocols;
 
 using GalreTo.Runtime;
-using GalreTo.Runtime.Collections;
-using GalreTo.Runtime.Configuration;
 using GalreTo.Runtime.Design;
-using GalreTo.Runtime.Design.Integration;
 using GalreTo.Runtime.Rules;
 using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Producers.Implementations;
 
 #pragma warning restore 0219
 
@@ -494,7 +485,7 @@ namespace GalreTo.Producers.CodeDom
 			validateMemberError.Name = "ValidateMember";
 			validateMemberError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
 			validateMemberError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "memberName"));
-			validateMemberError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<CodeFluentValidationException>), "results"));
+			validateMemberError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<GalreToValidationException>), "results"));
 
 			foreach (Rule rule in entity.Rules.GetEntityEvents(EntityEventType.ValidateByMemberName))
 			{

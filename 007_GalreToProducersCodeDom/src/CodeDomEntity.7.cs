@@ -10,11 +10,9 @@ namespace GalreTo.Producers.CodeDom
     using GalreTo.Model.Rules;
     using GalreTo.Runtime;
     using System.Data;
-    using GalreTo.Runtime.Tracking;
     using GalreTo.Model.Common;
     using GalreTo.Producers.CodeDom.Resources;
     using GalreTo.Runtime.BinaryServices;
-    using GalreTo.Model.Updates;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime.Rules;
 
@@ -197,10 +195,10 @@ namespace GalreTo.Producers.CodeDom
             cond.Condition = new CodeBinaryOperatorExpression(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(reader.Name), "Read"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.CreateCodePrimitiveExpression(true));
 
             cond.TrueStatements.Add(new CodeExpressionStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "ReadRecord", new CodeVariableReferenceExpression(reader.Name), new CodeArgumentReferenceExpression("options"))));
-            cond.TrueStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Unchanged")));
+            cond.TrueStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Unchanged")));
 
             cond.TrueStatements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression(ret.Name), new CodePrimitiveExpression(true)));
-            cond.FalseStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Deleted")));
+            cond.FalseStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Deleted")));
 
             meth.Statements.Add(ctry);
 

@@ -16,26 +16,6 @@ namespace GalreTo.Producers.CodeDom
 {
     public sealed partial class CodeDomEntity
     {
-        private readonly Entity _entity;
-        private CodeTypeDeclaration _codeType;
-        private readonly CodeDomProducer _codeDomProducer;
-
-        public Entity Entity
-        {
-            get
-            {
-                return _entity;
-            }
-        }
-
-        public CodeDomProducer CodeDomProducer
-        {
-            get
-            {
-                return _codeDomProducer;
-            }
-        }
-
         private CodeMemberMethod CreateLoadMethod(Method method)
         {
             if (!_entity.IsPersistent && !_entity.IsLightWeight)

@@ -9,6 +9,7 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Persistence;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime;
+using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Producers.CodeDom
@@ -69,12 +70,12 @@ namespace GalreTo.Producers.CodeDom
 
             save.ReturnType = new CodeTypeReference(typeof(bool));
 
-            // With no Save method in the model, Save becomes an explicit ICodeFluentEntity
+            // With no Save method in the model, Save becomes an explicit IGalreToEntity
             // implementation that always returns true. It gets no events, cascades or persistence,
             // so the interface is still satisfied.
             if (saveMethod == null)
             {
-                save.PrivateImplementationType = new System.CodeDom.CodeTypeReference(typeof(Runtime.ICodeFluentEntity));
+                save.PrivateImplementationType = new System.CodeDom.CodeTypeReference(typeof(Runtime.IGalreToEntity));
                 save.Statements.Add(new CodeMethodReturnStatement(new CodePrimitiveExpression(true)));
                 return;
             }
@@ -159,7 +160,7 @@ namespace GalreTo.Producers.CodeDom
             }
             else
             {
-                save.ImplementationTypes.Add(typeof(Runtime.ICodeFluentEntity));
+                save.ImplementationTypes.Add(typeof(Runtime.IGalreToEntity));
             }
 
             // Without a stored procedure, the base save has nothing to persist and reports
@@ -176,11 +177,11 @@ namespace GalreTo.Producers.CodeDom
                 var deleteTest = new CodeConditionStatement();
                 deleteTest.Condition = new CodeBinaryOperatorExpression(
                     new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeBinaryOperatorType.ValueEquality,
-                    CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), CodeFluentEntityState.ToBeDeleted.ToString()));
+                    CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), GalreToEntityState.ToBeDeleted.ToString()));
 
                 // In C# the delete goes through the static type-qualified Delete(this) overload.
                 // Other languages use the instance Delete method.
-                if (_codeDomProducer.LanguageCode == LanguageCode.Cs)
+                if (_codeDomProducer.LanguageCode == LanguageCode.CSharp)
                 {
                     deleteTest.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(_entity.ClrFullTypeName), "Delete", new CodeThisReferenceExpression()));
                 }
@@ -200,7 +201,7 @@ namespace GalreTo.Producers.CodeDom
                 CodeVariableDeclarationStatement canceled;
                 // The Saving event can cancel the save, in which case the base save returns false
                 // before anything is persisted.
-                Helpers.AddCancelableRaiseAction(_codeDomProducer, baseSave, baseSave.Statements, CodeFluentEntityAction.Saving, null, CodeDomUtilities.CreateCodePrimitiveExpression(false), null, out canceled);
+                Helpers.AddCancelableRaiseAction(_codeDomProducer, baseSave, baseSave.Statements, GalreToEntityAction.Saving, null, CodeDomUtilities.CreateCodePrimitiveExpression(false), null, out canceled);
 
                 // This runs after the delete branch, so an entity that was already deleted cannot
                 // be saved again.
@@ -215,7 +216,7 @@ namespace GalreTo.Producers.CodeDom
                     baseSave.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Validate"));
                 }
 
-                // if (!force && this.EntityState == CodeFluentEntityState.Unchanged) { return false; }
+                // if (!force && this.EntityState == GalreToEntityState.Unchanged) { return false; }
                 baseSave.Statements.Add(new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeBinaryOperatorExpression(new CodeArgumentReferenceExpression("force"),
                     CodeBinaryOperatorType.ValueEquality,
                     CodeDomUtilities.CreateCodePrimitiveExpression(false)),
@@ -223,7 +224,7 @@ namespace GalreTo.Producers.CodeDom
                     new CodeBinaryOperatorExpression(
                     new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"),
                     CodeBinaryOperatorType.ValueEquality,
-                    CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), CodeFluentEntityState.Unchanged.ToString()))),
+                    CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), GalreToEntityState.Unchanged.ToString()))),
                     new CodeMethodReturnStatement(CodeDomUtilities.CreateCodePrimitiveExpression(false))));
 
                 // Content is loaded only after the early returns, so cancelled, deleted and
@@ -386,11 +387,11 @@ namespace GalreTo.Producers.CodeDom
 
                 // Saved is raised before the state is reset, so handlers still see the pre-save
                 // EntityState.
-                Helpers.AddRaiseAction(_codeDomProducer, _entity, baseSave.Statements, CodeFluentEntityAction.Saved, false);
+                Helpers.AddRaiseAction(_codeDomProducer, _entity, baseSave.Statements, GalreToEntityAction.Saved, false);
 
                 // Marking the entity Unchanged makes the next Save without force return false
                 // early.
-                baseSave.Statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), CodeFluentEntityState.Unchanged.ToString())));
+                baseSave.Statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), GalreToEntityState.Unchanged.ToString())));
 
                 if ((_entity.TrackingModes & TrackingModes.ShadowTracking) == TrackingModes.ShadowTracking)
                 {

@@ -13,8 +13,6 @@ namespace GalreTo.Producers.CodeDom
     using GalreTo.Model.Code;
     using GalreTo.Model.Persistence;
     using GalreTo.Model.Rules;
-    using GalreTo.Model.Utilities;
-    using GalreTo.Producers.Properties;
     using GalreTo.Runtime;
     using GalreTo.Runtime.Diagnostics;
     using GalreTo.Runtime.Utilities;
@@ -189,11 +187,11 @@ namespace GalreTo.Producers.CodeDom
                 }
                 else if (_entity.IsLightWeight)
                 {
-                    _codeType.BaseTypes.Add(typeof(ICodeFluentLightEntity));
+                    _codeType.BaseTypes.Add(typeof(IGalreToLightEntity));
                 }
                 else
                 {
-                    _codeType.BaseTypes.Add(typeof(ICodeFluentEntity));
+                    _codeType.BaseTypes.Add(typeof(IGalreToEntity));
                 }
             }
 
@@ -201,13 +199,13 @@ namespace GalreTo.Producers.CodeDom
             if ((_entity.ValidationModes & ValidationModes.ValidateErrors) != ValidationModes.ValidateErrors)
             {
                 _codeType.BaseTypes.Add(typeof(IDataErrorInfo));
-                _codeType.BaseTypes.Add(typeof(ICodeFluentMemberValidator));
-                _codeType.BaseTypes.Add(typeof(ICodeFluentSummaryValidator));
+                _codeType.BaseTypes.Add(typeof(IGalreToMemberValidator));
+                _codeType.BaseTypes.Add(typeof(IGalreToSummaryValidator));
             }
 
             if (_entity.IsLightWeight && ((_entity.ValidationModes & ValidationModes.ValidateErrors) != ValidationModes.ValidateErrors))
             {
-                _codeType.BaseTypes.Add(typeof(ICodeFluentValidator));
+                _codeType.BaseTypes.Add(typeof(IGalreToValidator));
             }
 
             if (_entity.IsLightWeight)
@@ -231,7 +229,7 @@ namespace GalreTo.Producers.CodeDom
 
             if (GetLoadContentProperties(_entity).Count > 0)
             {
-                _codeType.BaseTypes.Add(typeof(ICodeFluentGraph));
+                _codeType.BaseTypes.Add(typeof(IGalreToGraph));
             }
 
             if (_entity.IsSealed)
@@ -508,7 +506,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     ccs.TrueStatements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression(retcvd.Name),
                                                             new CodeMethodInvokeExpression(
-                                                                new CodeTypeReferenceExpression(typeof(CodeFluentPersistence)), "LoadDataSet", new CodeVariableReferenceExpression(reader.Name))));
+                                                                new CodeTypeReferenceExpression(typeof(GalreToPersistence)), "LoadDataSet", new CodeVariableReferenceExpression(reader.Name))));
                 }
                 else if (method.ReturnsLightWeightList)
                 {
@@ -541,7 +539,7 @@ namespace GalreTo.Producers.CodeDom
                                                 new CodeVariableReferenceExpression(retcvd.Name),
                                                 new CodeObjectCreateExpression(Helpers.NormalizeTypeName(_codeDomProducer.LanguageCode, method.ReturnTypeName))));
                     ccs.TrueStatements.Add(new CodeMethodInvokeExpression(
-                                                new CodeTypeReferenceExpression(typeof(CodeFluentLightWeightPersistence)), "ReadList",
+                                                new CodeTypeReferenceExpression(typeof(GalreToLightWeightPersistence)), "ReadList",
                                                 ces.ToArray()));
                 }
                 else
@@ -638,7 +636,7 @@ namespace GalreTo.Producers.CodeDom
                 CodeMemberEvent entityAction = new CodeMemberEvent();
                 CodeDomUtilities.AddNonSerializedAttribute(_codeDomProducer.LanguageCode, entityAction);
                 entityAction.Name = "EntityAction";
-                entityAction.ImplementationTypes.Add(new CodeTypeReference(typeof(ICodeFluentEntity)));
+                entityAction.ImplementationTypes.Add(new CodeTypeReference(typeof(IGalreToEntity)));
                 entityAction.Type = new CodeTypeReference(typeof(CodeFluentEntityActionEventHandler));
                 entityAction.Attributes = MemberAttributes.Public;
                 _codeType.Members.Add(entityAction);

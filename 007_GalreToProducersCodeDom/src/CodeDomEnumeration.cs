@@ -2,7 +2,6 @@ using GalreTo.Model;
 using System;
 using System.CodeDom;
 using System.Collections.Generic;
-using GalreTo.Producers.CodeDom.Services;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Producers.CodeDom

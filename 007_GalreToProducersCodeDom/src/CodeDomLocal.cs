@@ -203,7 +203,7 @@ namespace GalreTo.Producers.CodeDom
                         using (StreamWriter writer = new StreamWriter(target, append, _codeDomProducer.OutputEncoding))
                         {
                             IndentedTextWriter indentor;
-                            if ((this._codeDomProducer.ProductionFlags & CodeDomProductionFlags.NoDiff) == CodeDomProductionFlags.NoDiff)
+                            if ((this._codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
                             {
                                 indentor = new NoDiffIndentedTextWriter(writer);
                             }
@@ -446,7 +446,7 @@ namespace GalreTo.Producers.CodeDom
 
             string date;
 
-            if ((codeDomProducer.ProductionFlags & CodeDomProductionFlags.NoDiff) == CodeDomProductionFlags.NoDiff)
+            if ((codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
             {
                 date = null;
             }
@@ -466,7 +466,7 @@ namespace GalreTo.Producers.CodeDom
                 message = SR.GetString("generated", date);
             }
             
-            if ((codeDomProducer.ProductionFlags & CodeDomProductionFlags.NoDiff) != CodeDomProductionFlags.NoDiff)
+            if ((codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) != ProductionFlags.NoDiff)
             {
                 GalreToGeneratedAttributeOptions options = GalreToGeneratedAttributeOptions.None;
 
@@ -560,7 +560,7 @@ namespace GalreTo.Producers.CodeDom
         /// </summary>
         private static void WriterResources(CodeDomProducer codeDomProducer, List<IDisposable> disposables, CultureInfo culture, IResourceWriter writer, MessageNameTranslateCallBack nameTranslator)
         {
-            if ((codeDomProducer.ProductionFlags & CodeDomProductionFlags.NoDiff) == CodeDomProductionFlags.NoDiff)
+            if ((codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
             {
                 // The build marker key must always exist, since the generated loader probes it.
                 // Under NoDiff it is empty, so repeated builds produce identical resource files.
@@ -630,7 +630,7 @@ namespace GalreTo.Producers.CodeDom
                                 ProjectPart part = (ProjectPart)codeDomProducer.Project.Part.Package.Parts[message.Value];
                                 if (part == null)
                                 {
-                                    throw new GalreToException(SR.GetString("invalidResourcePath", message.Value));
+                                    throw new CodeFluentException(SR.GetString("invalidResourcePath", message.Value));
                                 }
 
                                 file = part.FilePath;
@@ -657,7 +657,7 @@ namespace GalreTo.Producers.CodeDom
                             }
                             catch (Exception e)
                             {
-                                throw new GalreToCodeDomProducerException(SR.GetString("invalidFileResource", message.Name, message.Value), e);
+                                throw new CodeFluentCodeDomProducerException(SR.GetString("invalidFileResource", message.Name, message.Value), e);
                             }
                             break;
                         }
@@ -702,7 +702,7 @@ namespace GalreTo.Producers.CodeDom
                                 }
                                 catch (Exception e)
                                 {
-                                    throw new GalreToCodeDomProducerException(SR.GetString("invalidFileResource", message.Name, message.Value), e);
+                                    throw new CodeFluentCodeDomProducerException(SR.GetString("invalidFileResource", message.Name, message.Value), e);
                                 }
                                 break;
                             }
@@ -758,7 +758,7 @@ namespace GalreTo.Producers.CodeDom
 
             if (targetName == null)
             {
-                throw new GalreToCodeDomProducerException(SR.GetString("undefinedOutputName", this._codeDomProducer.GetType().FullName));
+                throw new CodeFluentCodeDomProducerException(SR.GetString("undefinedOutputName", this._codeDomProducer.GetType().FullName));
             }
 
             // A relative OutputName is resolved against the target directory, so satellite DLLs
@@ -811,7 +811,7 @@ namespace GalreTo.Producers.CodeDom
                 // runs on it.
                 if (gf.HasBeenChanged)
                 {
-                    if ((codeDomProducer.ProductionFlags & CodeDomProductionFlags.Overwrite) != CodeDomProductionFlags.Overwrite)
+                    if ((codeDomProducer.ProductionFlags & ProductionFlags.Overwrite) != ProductionFlags.Overwrite)
                     {
                         codeDomProducer.Producer.OnInstanceProduction(codeDomProducer.Producer, gf.CreateFileSkipEvent("File has been changed and ProductionFlags.Overwrite is not set."));
 
@@ -894,7 +894,7 @@ namespace GalreTo.Producers.CodeDom
 
                 if (string.IsNullOrEmpty(regInfo.FileName))
                 {
-                    throw new GalreToCodeDomProducerException(SR.GetString("cannotFindAl"));
+                    throw new CodeFluentCodeDomProducerException(SR.GetString("cannotFindAl"));
                 }
 
                 // Each path is quoted so spaces in directories do not split al.exe arguments.
@@ -914,7 +914,7 @@ namespace GalreTo.Producers.CodeDom
                 }
                 catch (Exception ex)
                 {
-                    throw new GalreToCodeDomProducerException(SR.GetString("cannotExecuteProcess2", regInfo.FileName, regInfo.Arguments, SR.GetString("needSDK")), ex);
+                    throw new CodeFluentCodeDomProducerException(SR.GetString("cannotExecuteProcess2", regInfo.FileName, regInfo.Arguments, SR.GetString("needSDK")), ex);
                 }
 
                 // This waits for al.exe, but its exit code is not checked here.

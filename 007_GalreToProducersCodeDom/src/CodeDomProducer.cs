@@ -18,16 +18,11 @@ using GalreTo.Model.Common.Packaging;
 using GalreTo.Model.Common.Templating;
 using GalreTo.Model.Design;
 using GalreTo.Model.Packaging;
-using GalreTo.Model.Reporting;
-using GalreTo.Model.Utilities;
 using GalreTo.Producers.CodeDom.UI.Web;
 using GalreTo.Runtime;
-using GalreTo.Runtime.Activation;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Producers.CodeDom.Resources;
-using GalreTo.Producers.CodeDom.UI.Web.DesignTime;
 using System.Xml.Serialization;
-using GalreTo.Runtime.Configuration;
 
 namespace GalreTo.Producers.CodeDom
 {
@@ -139,7 +134,7 @@ namespace GalreTo.Producers.CodeDom
             base.Produce();
 
             // verify
-            if (this.LanguageCode == LanguageCode.Vb)
+            if (this.LanguageCode == LanguageCode.VisualBasic)
             {
                 CheckUnsupportedPatterns(this.LanguageCode, new string[] { "SytaRa.Localization" });
             }
@@ -1310,7 +1305,7 @@ namespace GalreTo.Producers.CodeDom
                 }
                 catch (Exception ex)
                 {
-                    CodeFluentRuntimeException exf = IOUtilities.GetSharingViolationException(target, ex);
+                    GalreToRuntimeException exf = IOUtilities.GetSharingViolationException(target, ex);
                     if (exf != null)
                     {
                         throw exf;

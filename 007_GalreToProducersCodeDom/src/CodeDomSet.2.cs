@@ -13,7 +13,6 @@ namespace GalreTo.Producers.CodeDom
     using GalreTo.Model;
     using GalreTo.Model.Persistence;
     using GalreTo.Model.Code;
-    using GalreTo.Model.Utilities;
     using GalreTo.Runtime;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Producers.CodeDom.Resources;

@@ -293,7 +293,7 @@ namespace GalreTo.Producers.CodeDom
                 initialIterationStatement.Statements.Add(new CodeMethodInvokeExpression(current, "Save"));
 
                 CodeConditionStatement ifDeletedThenAddToRemoveList = new CodeConditionStatement();
-                ifDeletedThenAddToRemoveList.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(current, "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Deleted"));
+                ifDeletedThenAddToRemoveList.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(current, "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Deleted"));
                 ifDeletedThenAddToRemoveList.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(removeList.Name), "Add", current));
                 initialIterationStatement.Statements.Add(ifDeletedThenAddToRemoveList);
 
@@ -338,7 +338,7 @@ namespace GalreTo.Producers.CodeDom
             codeIterationStatement.Statements.Add(new CodeMethodInvokeExpression(iitem, "Save"));
 
             CodeConditionStatement ifDeletedThenRemove = new CodeConditionStatement();
-            ifDeletedThenRemove.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(iitem, "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Deleted"));
+            ifDeletedThenRemove.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(iitem, "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Deleted"));
             ifDeletedThenRemove.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Remove", iitem));
 
             codeIterationStatement.Statements.Add(ifDeletedThenRemove);

@@ -7,7 +7,6 @@ using System.Data;
 using System.Runtime.CompilerServices;
 
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;

@@ -11,8 +11,6 @@ using System.ComponentModel;
 using GalreTo.Runtime;
 using GalreTo.Model;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Utilities;
-using GalreTo.Model.Validation;
 
 using GalreTo.Model.Persistence;
 using GalreTo.Runtime.Design;

@@ -8,18 +8,12 @@ using System.Configuration.Provider;
 using GalreTo.Model;
 using GalreTo.Model.Code;
 using GalreTo.Model.Common;
-using GalreTo.Model.DataAccess;
 using GalreTo.Producers;
-using GalreTo.Producers.ComponentModel;
 using GalreTo.Runtime;
-using GalreTo.Runtime.Configuration;
 using GalreTo.Runtime.Utilities;
 using Trans = System.Transactions;
 using System.Data;
 using GalreTo.Model.UI;
-using GalreTo.Model.Layers;
-using GalreTo.Model.Reporting;
-using GalreTo.Producers.Files;
 
 namespace GalreTo.Producers.CodeDom
 {
@@ -130,12 +124,12 @@ namespace GalreTo.Producers.CodeDom
 
             // For VB, an explicit non-generic IList.RemoveAt is also emitted, hidden from the
             // editor, forwarding to the public RemoveAt.
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
 
                 var implementation = new CodeMemberMethod();
                 // This repeats the outer VB test, so the attribute is always added here.
-                if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+                if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
                 {
                     CodeDomUtilities.AddBrowsableAttribute(implementation, false, EditorBrowsableState.Never);
                 }
@@ -218,7 +212,7 @@ namespace GalreTo.Producers.CodeDom
                 _codeType.Members.Add(implementation);
                 implementation.Name = insert.Name;
 
-                if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+                if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
                 {
                     CodeDomUtilities.AddBrowsableAttribute(implementation, false, EditorBrowsableState.Never);
                 }
@@ -229,7 +223,7 @@ namespace GalreTo.Producers.CodeDom
 
                 CodeVariableDeclarationStatement variable = CodeDomUtilities.GetUniqueVariable(implementation, _set.ItemEntity.ClrFullTypeName, _set.ItemEntity.ParameterName);
                 implementation.Statements.Add(variable);
-                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VB));
+                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VisualBasic));
 
                 // call Add(index, ItemType(value))
                 implementation.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), insert.Name, new CodeArgumentReferenceExpression("index"), new CodeVariableReferenceExpression(variable.Name)));
@@ -292,7 +286,7 @@ namespace GalreTo.Producers.CodeDom
                 _codeType.Members.Add(implementation);
                 implementation.Name = indexOf.Name;
                 implementation.ReturnType = indexOf.ReturnType;
-                if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+                if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
                 {
                     CodeDomUtilities.AddBrowsableAttribute(implementation, false, EditorBrowsableState.Never);
                 }
@@ -300,7 +294,7 @@ namespace GalreTo.Producers.CodeDom
                 implementation.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));
                 CodeVariableDeclarationStatement variable2 = CodeDomUtilities.GetUniqueVariable(implementation, _set.ItemEntity.ClrFullTypeName, _set.ItemEntity.ParameterName);
                 implementation.Statements.Add(variable2);
-                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VB));
+                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VisualBasic));
 
                 // call IndexOf(ItemType(value)) as Integer
                 implementation.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), indexOf.Name, new CodeVariableReferenceExpression(variable2.Name))));
@@ -363,7 +357,7 @@ namespace GalreTo.Producers.CodeDom
                 _codeType.Members.Add(implementation);
                 implementation.Name = contains.Name;
                 implementation.ReturnType = contains.ReturnType;
-                if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+                if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
                 {
                     CodeDomUtilities.AddBrowsableAttribute(implementation, false, EditorBrowsableState.Never);
                 }
@@ -371,7 +365,7 @@ namespace GalreTo.Producers.CodeDom
                 implementation.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));
                 CodeVariableDeclarationStatement variable2 = CodeDomUtilities.GetUniqueVariable(implementation, _set.ItemEntity.ClrFullTypeName, _set.ItemEntity.ParameterName);
                 implementation.Statements.Add(variable2);
-                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VB));
+                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VisualBasic));
 
                 // call Contains(ItemType(value)) as Boolean
                 implementation.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), contains.Name, new CodeVariableReferenceExpression(variable2.Name))));
@@ -392,19 +386,19 @@ namespace GalreTo.Producers.CodeDom
             property = AddSimplePropertyGet("Count", typeof(int), _baseTable, typeof(ICollection));
             property.ImplementationTypes.Add(CodeDomUtilities.GetGenericType(typeof(ICollection<>), _set.ItemEntity.ClrFullTypeName));
             // VB needs separate override members for Count to satisfy both ICollection and
-            // ICodeFluentSet.
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            // IGalreToSet.
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("Count", typeof(int), typeof(System.Collections.ICollection));
-                AddSimplePropertyOverride("Count", typeof(int), typeof(ICodeFluentSet));
+                AddSimplePropertyOverride("Count", typeof(int), typeof(IGalreToSet));
             }
             AddSimplePropertyGet("IsSynchronized", typeof(bool), _baseTable, typeof(ICollection));
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("IsSynchronized", typeof(bool), typeof(System.Collections.ICollection));
             }
             AddSimplePropertyGet("SyncRoot", typeof(object), _baseTable, typeof(ICollection));
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("SyncRoot", typeof(object), typeof(System.Collections.ICollection));
             }
@@ -420,18 +414,18 @@ namespace GalreTo.Producers.CodeDom
             // ICollection Member
             CodeMemberProperty property = AddSimplePropertyGet("Count", typeof(int), _baseList, typeof(IList));
             property.ImplementationTypes.Add(CodeDomUtilities.GetGenericType(typeof(ICollection<>), _set.ItemEntity.ClrFullTypeName));
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("Count", typeof(int), typeof(System.Collections.ICollection));
-                AddSimplePropertyOverride("Count", typeof(int), typeof(ICodeFluentSet));
+                AddSimplePropertyOverride("Count", typeof(int), typeof(IGalreToSet));
             }
             AddSimplePropertyGet("IsSynchronized", typeof(bool), _baseList, typeof(IList));
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("IsSynchronized", typeof(bool), typeof(System.Collections.ICollection));
             }
             AddSimplePropertyGet("SyncRoot", typeof(object), _baseList, typeof(IList));
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("SyncRoot", typeof(object), typeof(System.Collections.ICollection));
             }
@@ -439,7 +433,7 @@ namespace GalreTo.Producers.CodeDom
             // IList Members
 
             AddSimplePropertyGet("IsFixedSize", typeof(bool), _baseList, typeof(IList));
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("IsFixedSize", typeof(bool), typeof(IList));
             }
@@ -447,7 +441,7 @@ namespace GalreTo.Producers.CodeDom
             // both interfaces in C#; VB gets an extra IList override.
             property = AddSimplePropertyGet("IsReadOnly", typeof(bool), _baseList, typeof(IList));
             property.ImplementationTypes.Add(CodeDomUtilities.GetGenericType(typeof(ICollection<>), _set.ItemEntity.ClrFullTypeName));
-            if (_codeDomProducer.LanguageCode == LanguageCode.VB)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
                 AddSimplePropertyOverride("IsReadOnly", typeof(bool), typeof(IList));
             }

@@ -239,7 +239,7 @@ namespace GalreTo.Producers.CodeDom
 
                 // Visual Basic has no hidden explicit implementation, so the member is marked not
                 // browsable to keep it out of IntelliSense.
-                if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasicNet)
+                if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
                 {
                     CodeDomUtilities.AddBrowsableAttribute(remove3, false, EditorBrowsableState.Never);
                 }
@@ -364,15 +364,15 @@ namespace GalreTo.Producers.CodeDom
                 _codeDomProducer.RelationsPropertyName, new CodeTypeReference(typeof(IDictionary)),
                 new CodeTypeReference(typeof(Hashtable)), null, false, false, false, false, false, false, false, false, false, false, false, null);
 
-            // The relations getter implements ICodeFluentSet explicitly; Visual Basic expresses
+            // The relations getter implements IGalreToSet explicitly; Visual Basic expresses
             // that through an Implements clause rather than a private implementation type.
-            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasicNet)
+            if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
-                def.PropertyGet.ImplementationTypes.Add(new CodeTypeReference(typeof(ICodeFluentSet)));
+                def.PropertyGet.ImplementationTypes.Add(new CodeTypeReference(typeof(IGalreToSet)));
             }
             else
             {
-                def.PropertyGet.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentSet));
+                def.PropertyGet.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToSet));
             }
 
             def.PrivateField.InitExpression = new CodeObjectCreateExpression(typeof(Hashtable));
@@ -394,7 +394,7 @@ namespace GalreTo.Producers.CodeDom
         /// <summary>
         /// Relate records the latest relation type per item in the relations table, keyed by item,
         /// so adding then removing the same item leaves only Removed. The table is reached through
-        /// an ICodeFluentSet cast because the property is an explicit implementation.
+        /// an IGalreToSet cast because the property is an explicit implementation.
         /// </summary>
         public static CodeMemberMethod[] CreateRelateMethods(CodeDomProducer codeDomProducer, Set set)
         {
@@ -411,7 +411,7 @@ namespace GalreTo.Producers.CodeDom
             relate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CodeFluentRelationType), "relationType"));
             relate.Statements.Add(
                 new CodeAssignStatement(
-                    new CodeIndexerExpression(new CodePropertyReferenceExpression(new CodeCastExpression(typeof(ICodeFluentSet), new CodeThisReferenceExpression()), codeDomProducer.RelationsPropertyName), new CodeArgumentReferenceExpression("item")),
+                    new CodeIndexerExpression(new CodePropertyReferenceExpression(new CodeCastExpression(typeof(IGalreToSet), new CodeThisReferenceExpression()), codeDomProducer.RelationsPropertyName), new CodeArgumentReferenceExpression("item")),
                     new CodeArgumentReferenceExpression("relationType"))
                 );
 

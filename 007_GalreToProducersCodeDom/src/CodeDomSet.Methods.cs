@@ -8,7 +8,6 @@ using GalreTo.Runtime.Utilities;
 
 using GalreTo.Model.Code;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Metrics;
 using GalreTo.Model.Rules;
 
 namespace GalreTo.Producers.CodeDom

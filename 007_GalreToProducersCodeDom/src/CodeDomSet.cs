@@ -9,21 +9,15 @@ namespace GalreTo.Producers.CodeDom
 	using System.Transactions;
 	using GalreTo.Model;
 	using GalreTo.Model.Code;
-	using GalreTo.Model.Common.Generation;
 	using GalreTo.Model.Common;
     using GalreTo.Model.Security;
     using GalreTo.Model.Rules;
-    using GalreTo.Model.Files;
-    using GalreTo.Runtime.Configuration;
     using GalreTo.Runtime;
-    using GalreTo.Model.Orm;
-    using GalreTo.Runtime.Enterprise;
     using System.Web.Configuration;
     using System.Web.UI.WebControls;
     using System.Web.UI;
     using GalreTo.Runtime.Utilities;
     using System.Collections.Generic;
-    using GalreTo.Model.Actions;
     using System.Globalization;
 
 	public sealed partial class CodeDomSet
@@ -76,8 +70,8 @@ namespace GalreTo.Producers.CodeDom
 					// Captures the related entity's state before any row is read, defaulting to
 					// Unchanged so a null argument still leaves a valid value for the restore step
 					// after the loop.
-					CodeVariableDeclarationStatement stateVariableDeclaration = CodeDomUtilities.GetUniqueVariable(loadMethod, typeof(CodeFluentEntityState),
-						p.ProjectEntity.ParameterName + "State", CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Unchanged"));
+					CodeVariableDeclarationStatement stateVariableDeclaration = CodeDomUtilities.GetUniqueVariable(loadMethod, typeof(GalreToEntityState),
+						p.ProjectEntity.ParameterName + "State", CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Unchanged"));
 
 					ifIsInstanceOfStatement.TrueStatements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression(stateVariableDeclaration.Name),
 								new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(declarationParameter.Name), "EntityState")));
@@ -243,7 +237,7 @@ namespace GalreTo.Producers.CodeDom
 				{
 					CodeConditionStatement conditionStatement = new CodeConditionStatement();
 					conditionStatement.Condition = new CodeBinaryOperatorExpression(
-						new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(CodeFluentPersistence)), "CanAddEntity",
+						new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(GalreToPersistence)), "CanAddEntity",
 							new CodeArgumentReferenceExpression(codeDomProducer.IndexParameterName),
 							new CodeArgumentReferenceExpression(codeDomProducer.SizeParameterName),
 							new CodeArgumentReferenceExpression(codeDomProducer.PageOptionsParameterName),
@@ -279,17 +273,17 @@ namespace GalreTo.Producers.CodeDom
 					// Light persitence
 					List<CodeExpression> readRecordParameters = new List<CodeExpression>();
 					readRecordParameters.Add(new CodeArgumentReferenceExpression("reader"));
-					readRecordParameters.Add(new CodeCastExpression(typeof(ICodeFluentLightEntity), new CodeVariableReferenceExpression(entityVariableDeclaration.Name)));
+					readRecordParameters.Add(new CodeCastExpression(typeof(IGalreToLightEntity), new CodeVariableReferenceExpression(entityVariableDeclaration.Name)));
 					readRecordParameters.Add(new CodePrimitiveExpression(null));
 					AddReadRecordMappings(readRecordParameters, entity, method);
 
-					statements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(CodeFluentLightWeightPersistence)), "ReadRecord", readRecordParameters.ToArray()));
+					statements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(GalreToLightWeightPersistence)), "ReadRecord", readRecordParameters.ToArray()));
 				}
 				else
 				{
 					// Non-light persitence 
 					statements.Add(new CodeMethodInvokeExpression(new CodeCastExpression(
-						new CodeTypeReference(typeof(ICodeFluentEntity)),
+						new CodeTypeReference(typeof(IGalreToEntity)),
 						new CodeVariableReferenceExpression(entityVariableDeclaration.Name)), "ReadRecord", new CodeArgumentReferenceExpression("reader")));
 				}
 
@@ -319,7 +313,7 @@ namespace GalreTo.Producers.CodeDom
 					// seen as modified, whether or not it was added.
 					statements.Add(new CodeAssignStatement(
 						new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityVariableDeclaration.Name), "EntityState"),
-						CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Unchanged")));
+						CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Unchanged")));
 				}
 			}
 			else

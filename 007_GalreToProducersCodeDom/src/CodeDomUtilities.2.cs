@@ -4,7 +4,6 @@ using System.CodeDom.Compiler;
 using System.IO;
 using System.Text;
 using GalreTo.Model.Code;
-using GalreTo.Model.Utilities;
 
 namespace GalreTo.Producers.CodeDom
 {

@@ -325,7 +325,7 @@ namespace GalreTo.Producers.CodeDom {
                             case LanguageCode.CSharp:
                                 outputOptions |= AssemblyUtilities.ParsedType.OutputOptions.CSharp;
                                 break;
-                            case LanguageCode.VbNet:
+                            case LanguageCode.VisualBasic:
                                 outputOptions |= AssemblyUtilities.ParsedType.OutputOptions.VbNet;
                                 break;
                         }
@@ -342,7 +342,7 @@ namespace GalreTo.Producers.CodeDom {
                         case LanguageCode.CSharp:
                             writer.Write('<');
                             break;
-                        case LanguageCode.VbNet:
+                        case LanguageCode.VisualBasic:
                             writer.Write("(Of ");
                             break;
                     }
@@ -356,7 +356,7 @@ namespace GalreTo.Producers.CodeDom {
                         case LanguageCode.CSharp:
                             writer.Write('>');
                             break;
-                        case LanguageCode.VbNet:
+                        case LanguageCode.VisualBasic:
                             writer.Write(')');
                             break;
                     }

@@ -14,7 +14,7 @@ namespace GalreTo.Producers.CodeDom
     /// <summary>
     /// Provides a set of <see cref="CodeDomUtilities"/> objects and methods.
     /// </summary>
-    public sealed class CodeDomUtilities
+    public sealed partial class CodeDomUtilities
     {
         public class CodeStatementAndParent
         {

@@ -196,7 +196,7 @@ namespace GalreTo.Producers.CodeDom
             }
             catch (Exception ex)
             {
-                CodeFluentRuntimeException sharingViolationException = IOUtilities.GetSharingViolationException(path, ex);
+                GalreToRuntimeException sharingViolationException = IOUtilities.GetSharingViolationException(path, ex);
 
                 if (sharingViolationException != null)
                     throw sharingViolationException;

@@ -15,13 +15,11 @@ using System.Xml.Serialization;
 using GalreTo.Model;
 using GalreTo.Model.Code;
 using GalreTo.Model.Common;
-using GalreTo.Model.Dependencies;
 using GalreTo.Model.Persistence;
 using GalreTo.Model.Rules;
 using GalreTo.Model.UI;
-using GalreTo.Producers.CodeDom.BusinessComponents;
-using GalreTo.Producers.CodeDom.Model;
 using GalreTo.Runtime;
+using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Rules;
@@ -134,7 +132,7 @@ namespace GalreTo.Producers.CodeDom
                 return DefaultVersion;
             }
 
-            return CodeFluentContext.CodeFluentVersion;
+            return GalreToContext.CodeFluentVersion;
         }
 
         public static CodeAttributeDeclaration AddGeneratedCodeAttribute(CodeTypeDeclaration type, ProductionFlags flags)
@@ -164,7 +162,7 @@ namespace GalreTo.Producers.CodeDom
                 }
                 else
                 {
-                    toolVersion = CodeFluentContext.CodeFluentVersion;
+                    toolVersion = GalreToContext.CodeFluentVersion;
                 }
             }
 
@@ -1427,7 +1425,7 @@ namespace GalreTo.Producers.CodeDom
             return new CodePropertyReferenceExpression(targetObject, inner.ToString());
         }
 
-        public static CodeConditionStatement AddCancelableRaiseAction(CodeDomProducer codeDomProducer, CodeTypeMember member, CodeStatementCollection statements, CodeFluentEntityAction action, object argument, CodeExpression returnExpression, CodeExpression cultureExpression, out CodeVariableDeclarationStatement evt)
+        public static CodeConditionStatement AddCancelableRaiseAction(CodeDomProducer codeDomProducer, CodeTypeMember member, CodeStatementCollection statements, GalreToEntityAction action, object argument, CodeExpression returnExpression, CodeExpression cultureExpression, out CodeVariableDeclarationStatement evt)
         {
             if (member == null)
             {
@@ -1439,11 +1437,11 @@ namespace GalreTo.Producers.CodeDom
                 throw new ArgumentNullException("statements");
             }
 
-            // Generated shape: evt = new CodeFluentEntityActionEventArgs(this, action, true[,
+            // Generated shape: evt = new GalreToEntityActionEventArgs(this, action, true[,
             // argument]); [evt.Culture = culture;] this.OnEntityAction(evt); if (evt.Cancel ==
             // true) { return returnExpression; }. The returned if lets callers add to its body.
             // Without a returnExpression, that body starts empty.
-            evt = CodeDomUtilities.GetUniqueVariable(member, typeof(CodeFluentEntityActionEventArgs), "evt");
+            evt = CodeDomUtilities.GetUniqueVariable(member, typeof(GalreToEntityActionEventArgs), "evt");
             statements.Add(evt);
 
             if (cultureExpression != null)
@@ -1457,15 +1455,15 @@ namespace GalreTo.Producers.CodeDom
             // becomes a literal.
             if (argument == null)
             {
-                evt.InitExpression = new CodeObjectCreateExpression(typeof(CodeFluentEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(true));
+                evt.InitExpression = new CodeObjectCreateExpression(typeof(GalreToEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(true));
             }
             else if (argument is CodeExpression argumentAsExpr)
             {
-                evt.InitExpression = new CodeObjectCreateExpression(typeof(CodeFluentEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(true), argumentAsExpr);
+                evt.InitExpression = new CodeObjectCreateExpression(typeof(GalreToEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(true), argumentAsExpr);
             }
             else
             {
-                evt.InitExpression = new CodeObjectCreateExpression(typeof(CodeFluentEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(true), CodeDomUtilities.CreateCodePrimitiveExpression(argument));
+                evt.InitExpression = new CodeObjectCreateExpression(typeof(GalreToEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(true), CodeDomUtilities.CreateCodePrimitiveExpression(argument));
             }
 
             statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "OnEntityAction", new CodeVariableReferenceExpression(evt.Name)));
@@ -1484,15 +1482,15 @@ namespace GalreTo.Producers.CodeDom
 
         public static void AddRaiseCustomAction(CodeDomProducer producer, Entity entity, CodeStatementCollection statements, object customArgument)
         {
-            AddRaiseAction(producer, entity, statements, CodeFluentEntityAction.Custom, customArgument);
+            AddRaiseAction(producer, entity, statements, GalreToEntityAction.Custom, customArgument);
         }
 
-        public static void AddRaiseAction(CodeDomProducer producer, Entity entity, CodeStatementCollection statements, CodeFluentEntityAction action)
+        public static void AddRaiseAction(CodeDomProducer producer, Entity entity, CodeStatementCollection statements, GalreToEntityAction action)
         {
             AddRaiseAction(producer, entity, statements, action, null);
         }
 
-        public static void AddRaiseAction(CodeDomProducer producer, Entity entity, CodeStatementCollection statements, CodeFluentEntityAction action, object argument)
+        public static void AddRaiseAction(CodeDomProducer producer, Entity entity, CodeStatementCollection statements, GalreToEntityAction action, object argument)
         {
             if (statements == null)
             {
@@ -1509,17 +1507,17 @@ namespace GalreTo.Producers.CodeDom
 
             if (argument == null)
             {
-                statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "OnEntityAction", new CodeObjectCreateExpression(typeof(CodeFluentEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()))));
+                statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "OnEntityAction", new CodeObjectCreateExpression(typeof(GalreToEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()))));
                 return;
             }
 
             if (argument is CodeExpression argumentAsExpr)
             {
-                statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "OnEntityAction", new CodeObjectCreateExpression(typeof(CodeFluentEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(false), argumentAsExpr)));
+                statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "OnEntityAction", new CodeObjectCreateExpression(typeof(GalreToEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(false), argumentAsExpr)));
                 return;
             }
 
-            statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "OnEntityAction", new CodeObjectCreateExpression(typeof(CodeFluentEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(false), CodeDomUtilities.CreateCodePrimitiveExpression(argument))));
+            statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "OnEntityAction", new CodeObjectCreateExpression(typeof(GalreToEntityActionEventArgs), new CodeThisReferenceExpression(), CodeDomUtilities.GetEnumValueExpression(action.GetType().FullName, action.ToString()), CodeDomUtilities.CreateCodePrimitiveExpression(false), CodeDomUtilities.CreateCodePrimitiveExpression(argument))));
         }
 
         public static string GetSetDebuggerText(Entity entity)
@@ -2382,7 +2380,7 @@ namespace GalreTo.Producers.CodeDom
             }
 
             // The name always comes first: ("Foo", a, b) gives
-            // CodeFluentRuntimeException.Throw("Foo", a, b), and null parameters give
+            // GalreToRuntimeException.Throw("Foo", a, b), and null parameters give
             // Throw("Foo").
             CodeExpression[] es;
 
@@ -2405,7 +2403,7 @@ namespace GalreTo.Producers.CodeDom
                 }
             }
 
-            return new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(CodeFluentRuntimeException)), "Throw", es);
+            return new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(GalreToRuntimeException)), "Throw", es);
         }
 
         internal static CodeConditionStatement CreateThrowIfDefaultValue(CodeDomProducer producer, string parameterName, string fullTypeName)
@@ -3040,8 +3038,8 @@ namespace GalreTo.Producers.CodeDom
             }
 
             // Built-in types read the persistence defaults: System.Int32 gives
-            // CodeFluentPersistence.DefaultInt32Value, and System.Guid gives
-            // CodeFluentPersistence.DefaultGuidValue. The type is referenced by its short name, so
+            // GalreToPersistence.DefaultInt32Value, and System.Guid gives
+            // GalreToPersistence.DefaultGuidValue. The type is referenced by its short name, so
             // the generated file must import its namespace.
             return new CodePropertyReferenceExpression(GetPersistenceReferenceExpression(), "Default" + type + "Value");
         }
@@ -3062,10 +3060,10 @@ namespace GalreTo.Producers.CodeDom
         {
             if (entity.IsLightWeight || (method != null && method.ReturnsLightWeightList))
             {
-                return new CodeTypeReference(typeof(ICodeFluentLightEntity));
+                return new CodeTypeReference(typeof(IGalreToLightEntity));
             }
 
-            return new CodeTypeReference(typeof(ICodeFluentEntity));
+            return new CodeTypeReference(typeof(IGalreToEntity));
         }
 
         internal static CodeTypeReference GetTraceInterfaceType(Entity entity)
@@ -3075,7 +3073,7 @@ namespace GalreTo.Producers.CodeDom
                 return new CodeTypeReference(typeof(ITraceable));
             }
 
-            return new CodeTypeReference(typeof(ICodeFluentObject));
+            return new CodeTypeReference(typeof(IGalreToObject));
         }
 
         /// <summary>
@@ -3637,7 +3635,7 @@ namespace GalreTo.Producers.CodeDom
             {
                 if (dv.Value == null)
                 {
-                    if (!CodeFluentPersistence.CanValueBeNull(dbType))
+                    if (!GalreToPersistence.CanValueBeNull(dbType))
                     {
                         defaultValue = GetDefaultValue(producer, dbType);
                     }
@@ -3777,7 +3775,7 @@ namespace GalreTo.Producers.CodeDom
                                 if (property.IsEntity)
                                 {
                                     parameters = new CodeExpression[] { name, value };
-                                    // keeps the default behavior, see CodeFluentPersistence.AddParameter(string name, DbType dataType, object value)
+                                    // keeps the default behavior, see GalreToPersistence.AddParameter(string name, DbType dataType, object value)
                                 }
                                 else
                                 {
@@ -3944,7 +3942,7 @@ namespace GalreTo.Producers.CodeDom
             // The full name is passed only when it differs from the package key, separator and
             // intra-package name joined together. Otherwise null is returned, and
             // CreateStoredProcedureCommand gets three arguments.
-            string procedureNameToCompare = procedure.Package.KeyName + CodeFluentConfiguration.PackageSeparator + procedure.IntraPackageName;
+            string procedureNameToCompare = procedure.Package.KeyName + GalreToConfiguration.PackageSeparator + procedure.IntraPackageName;
             if (procedureNameToCompare != procedure.Name)
             {
                 return new CodePrimitiveExpression(procedure.Name);
@@ -4015,7 +4013,7 @@ namespace GalreTo.Producers.CodeDom
 
         internal static void AddCompleteCommand(CodeDomProducer producer, CodeStatementCollection statements, string store)
         {
-            statements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(CodeFluentPersistence)), "CompleteCommand",
+            statements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(GalreToPersistence)), "CompleteCommand",
                 new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetConstantsTypeName(producer.Project)),
                     CodeDomLocal.GetStoreFieldName(store))));
         }
@@ -4081,7 +4079,7 @@ namespace GalreTo.Producers.CodeDom
 
         internal static CodeTypeReferenceExpression GetPersistenceReferenceExpression()
         {
-            return new CodeTypeReferenceExpression(typeof(CodeFluentPersistence).Name);
+            return new CodeTypeReferenceExpression(typeof(GalreToPersistence).Name);
         }
 
         /// <summary>
@@ -4093,7 +4091,7 @@ namespace GalreTo.Producers.CodeDom
         {
             // Unlike GetPersistenceReferenceExpression, this is a full type reference, usable in
             // declarations without an import.
-            return new CodeTypeReference(typeof(CodeFluentPersistence));
+            return new CodeTypeReference(typeof(GalreToPersistence));
         }
 
         /// <summary>
@@ -4163,13 +4161,13 @@ namespace GalreTo.Producers.CodeDom
             }
 
             // A null or empty store means the project's default store. Emits
-            // CodeFluentContext.Get(<constants type>.<store field>).
+            // GalreToContext.Get(<constants type>.<store field>).
             if (string.IsNullOrEmpty(store))
             {
                 store = project.DefaultStore.Name;
             }
 
-            return new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("CodeFluentContext"), "Get", new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetConstantsTypeName(project)), CodeDomLocal.GetStoreFieldName(store)));
+            return new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("GalreToContext"), "Get", new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetConstantsTypeName(project)), CodeDomLocal.GetStoreFieldName(store)));
         }
 
         /// <summary>
@@ -4215,7 +4213,7 @@ namespace GalreTo.Producers.CodeDom
                 store = project.DefaultStore.Name;
             }
 
-            return new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("CodeFluentContext"), "Get", new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetConstantsProxyTypeName(project)), CodeDomLocal.GetStoreFieldName(store)));
+            return new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("GalreToContext"), "Get", new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetConstantsProxyTypeName(project)), CodeDomLocal.GetStoreFieldName(store)));
         }
 
         /// <summary>
@@ -4224,9 +4222,9 @@ namespace GalreTo.Producers.CodeDom
         /// <returns></returns>
         internal static CodePropertyReferenceExpression GetPersistencePropertyReference(Project project, string store)
         {
-            // Emits CodeFluentContext.Get(<constants type>.<store field>).Persistence, with
-            // CodeFluentContext written by its short name.
-            return new CodePropertyReferenceExpression(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(CodeFluentContext).Name), "Get", new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetConstantsTypeName(project)), CodeDomLocal.GetStoreFieldName(store))), "Persistence");
+            // Emits GalreToContext.Get(<constants type>.<store field>).Persistence, with
+            // GalreToContext written by its short name.
+            return new CodePropertyReferenceExpression(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(typeof(GalreToContext).Name), "Get", new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetConstantsTypeName(project)), CodeDomLocal.GetStoreFieldName(store))), "Persistence");
         }
 
         /// <summary>
@@ -4546,7 +4544,7 @@ namespace GalreTo.Producers.CodeDom
                     int tableTypeColumnIndex = GetTableTypeColumnIndex(property);
                     if (tableTypeColumnIndex >= 0)
                     {
-                        CodeAttributeDeclaration decl = new CodeAttributeDeclaration(new CodeTypeReference(typeof(CodeFluentPersistenceUserDefinedMemberAttribute)), new CodeAttributeArgument(new CodePrimitiveExpression(tableTypeColumnIndex)));
+                        CodeAttributeDeclaration decl = new CodeAttributeDeclaration(new CodeTypeReference(typeof(GalreToPersistenceUserDefinedMemberAttribute)), new CodeAttributeArgument(new CodePrimitiveExpression(tableTypeColumnIndex)));
                         CodeDomUtilities.EnsureAttribute(pd.PropertyGet, decl, false);
                     }
                 }
@@ -4799,7 +4797,7 @@ namespace GalreTo.Producers.CodeDom
 
                 if (setModified)
                 {
-                    statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Modified")));
+                    statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Modified")));
                 }
 
                 if (property != null && (property.Entity.TrackingModes & ObjectTrackingModes.TrackPropertiesChanged) == ObjectTrackingModes.TrackPropertiesChanged)

@@ -91,7 +91,7 @@ namespace GalreTo.Producers.CodeDom
             Search = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "searchExpression", null), true);
             if (Search == null)
             {
-                throw new GalreToCodeDomProducerException(SR.GetString("missingSearchAttribute", node.OuterXml));
+                throw new CodeFluentCodeDomProducerException(SR.GetString("missingSearchAttribute", node.OuterXml));
             }
 
             // Placeholder {0} in the attribute is replaced by the project's default namespace
@@ -105,7 +105,7 @@ namespace GalreTo.Producers.CodeDom
             Replace = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "replaceExpression", null), true);
             if (Replace == null)
             {
-                throw new GalreToCodeDomProducerException(SR.GetString("missingReplaceAttribute", node.OuterXml));
+                throw new CodeFluentCodeDomProducerException(SR.GetString("missingReplaceAttribute", node.OuterXml));
             }
 
             // The replace text goes through the same {0} formatting as the search text, so literal

@@ -311,12 +311,12 @@ namespace GalreTo.Producers.CodeDom
             string path = element.GetAttribute<string>("path", null);
             if (string.IsNullOrEmpty(path))
             {
-                throw new GalreToCodeDomProducerException(SR.GetString(SR.missingSarProducerAttribute, "path", element.OuterXml));
+                throw new CodeFluentCodeDomProducerException(SR.GetString(SR.missingSarProducerAttribute, "path", element.OuterXml));
             }
             string pattern = element.GetAttribute<string>("pattern", null);
             if (string.IsNullOrEmpty(pattern))
             {
-                throw new GalreToCodeDomProducerException(SR.GetString(SR.missingSarProducerAttribute, "pattern", element.OuterXml));
+                throw new CodeFluentCodeDomProducerException(SR.GetString(SR.missingSarProducerAttribute, "pattern", element.OuterXml));
             }
             // The pattern is only formatted on request because regex quantifiers such as {2,3}
             // would otherwise be read as format items and fail.
@@ -327,7 +327,7 @@ namespace GalreTo.Producers.CodeDom
             string replace = element.GetAttribute<string>("replace", null);
             if (string.IsNullOrEmpty(replace))
             {
-                throw new GalreToCodeDomProducerException(SR.GetString(SR.missingSarProducerAttribute, "replace", element.OuterXml));
+                throw new CodeFluentCodeDomProducerException(SR.GetString(SR.missingSarProducerAttribute, "replace", element.OuterXml));
             }
             // The replacement is always formatted, so any literal brace in it must be written
             // doubled.
@@ -457,7 +457,7 @@ namespace GalreTo.Producers.CodeDom
             }
             catch (Exception ex)
             {
-                throw new GalreToCodeDomProducerException(SR.GetString(SR.formatErrorSarProducer, arg), ex);
+                throw new CodeFluentCodeDomProducerException(SR.GetString(SR.formatErrorSarProducer, arg), ex);
             }
         }
 

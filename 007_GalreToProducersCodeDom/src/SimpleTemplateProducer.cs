@@ -256,7 +256,7 @@ namespace GalreTo.Producers.CodeDom
             string resourceName = this.GetStreamName();
             Stream res = this.GetType().Assembly.GetManifestResourceStream(resourceName);
             if (res == null)
-                throw new GalreToCodeDomProducerException(SR.GetString("cannotFindResource", resourceName, this.GetType().Assembly.FullName, this.Producer.LanguageCode, this.TargetName));
+                throw new CodeFluentCodeDomProducerException(SR.GetString("cannotFindResource", resourceName, this.GetType().Assembly.FullName, this.Producer.LanguageCode, this.TargetName));
             return res;
         }
 
@@ -346,7 +346,7 @@ namespace GalreTo.Producers.CodeDom
         protected virtual string FinalizeTargetPath()
         {
             if (this.TargetPath == null)
-                throw new GalreToCodeDomProducerException(SR.GetString("invalidProducerImplementation", this.GetType().FullName));
+                throw new CodeFluentCodeDomProducerException(SR.GetString("invalidProducerImplementation", this.GetType().FullName));
 
             string file;
             if (this.TargetPath.EndsWith(this.Producer.FileExtension))

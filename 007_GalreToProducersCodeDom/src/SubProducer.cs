@@ -158,7 +158,7 @@ namespace GalreTo.Producers.CodeDom
                     _typeName = ConvertUtilities.Nullify(_typeName, true);
                     if (_typeName == null)
                     {
-                        throw new GalreToCodeDomProducerException(SR.GetString("invalidSubProducerTypeName", Element.OuterXml));
+                        throw new CodeFluentCodeDomProducerException(SR.GetString("invalidSubProducerTypeName", Element.OuterXml));
                     }
                 }
 
@@ -184,7 +184,7 @@ namespace GalreTo.Producers.CodeDom
 
                     if (_instance == null)
                     {
-                        throw new GalreToCodeDomProducerException(SR.GetString("invalidSubProducerType", TypeName));
+                        throw new CodeFluentCodeDomProducerException(SR.GetString("invalidSubProducerType", TypeName));
                     }
                 }
 

@@ -241,7 +241,7 @@ namespace GalreTo.Producers.CodeDom
                     // condition without throwing.
                     if (sourceDirectory == null)
                     {
-                        throw new GalreToCodeDomProducerException(SR.GetString("invalidSourceDirectory"));
+                        throw new CodeFluentCodeDomProducerException(SR.GetString("invalidSourceDirectory"));
                     }
 
                     // Whether the path resolves against the model directory is set by

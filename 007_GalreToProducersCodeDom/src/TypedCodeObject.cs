@@ -12,7 +12,6 @@ using GalreTo.Model.Packaging;
 using GalreTo.Model.UI;
 using GalreTo.Runtime.UI;
 using GalreTo.Model.Common;
-using GalreTo.Model.OperatorNodes;
 
 namespace GalreTo.Producers.CodeDom
 {

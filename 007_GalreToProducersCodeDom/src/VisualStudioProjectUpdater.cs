@@ -65,7 +65,7 @@ namespace GalreTo.Producers.CodeDom
 
                 if (string.IsNullOrEmpty(_producer.Name))
                 {
-                    throw new GalreToCodeDomProducerException(Resources.SR.GetString("producerMustHaveAName", _producer.Element.OuterXml));                                
+                    throw new CodeFluentCodeDomProducerException(Resources.SR.GetString("producerMustHaveAName", _producer.Element.OuterXml));                                
                 }
 
                 _id = _producer.Name;
@@ -308,7 +308,7 @@ namespace GalreTo.Producers.CodeDom
             }
             catch (Exception ex)
             {
-                throw new GalreToCodeDomProducerException(Resources.SR.GetString("invalidVSProjectPath", this.ProjectPath), ex);
+                throw new CodeFluentCodeDomProducerException(Resources.SR.GetString("invalidVSProjectPath", this.ProjectPath), ex);
             }
 
             string directory = Path.GetDirectoryName(this.ProjectPath);
@@ -425,7 +425,7 @@ namespace GalreTo.Producers.CodeDom
 
             if (docElement == null)
             {
-                throw new GalreToCodeDomProducerException(Resources.SR.GetString("wrongVSProjectFile", this.ProjectPath));
+                throw new CodeFluentCodeDomProducerException(Resources.SR.GetString("wrongVSProjectFile", this.ProjectPath));
             }
 
             string directory = Path.GetDirectoryName(this.ProjectPath);

@@ -14,7 +14,6 @@ using GalreTo.Producers.CodeDom;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.BinaryServices;
-using GalreTo.Runtime.Data;
 using Microsoft.CSharp;
 using System.Runtime.Serialization.Json;
 
@@ -655,7 +654,7 @@ namespace GalreTo.Producers.ServiceModel
 
             CodeMemberMethod loadService = new CodeMemberMethod();
             serviceType.Members.Add(loadService);
-            loadService.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentBinaryService));
+            loadService.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToBinaryService));
             loadService.Name = "Load";
             loadService.Parameters.Add(new CodeParameterDeclarationExpression(typeof(BinaryLargeObjectMessage), "request"));
             loadService.ReturnType = new CodeTypeReference(typeof(BinaryLargeObjectMessage));
@@ -665,7 +664,7 @@ namespace GalreTo.Producers.ServiceModel
 
             CodeMemberMethod saveService = new CodeMemberMethod();
             serviceType.Members.Add(saveService);
-            saveService.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentBinaryService));
+            saveService.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToBinaryService));
             saveService.Name = "Save";
             saveService.Parameters.Add(new CodeParameterDeclarationExpression(typeof(BinaryLargeObjectMessage), "request"));
             saveService.ReturnType = new CodeTypeReference(typeof(BinaryLargeObjectMessage));

@@ -3,7 +3,6 @@ using System.CodeDom;
 using GalreTo.Producers.CodeDom;
 using GalreTo.Model;
 using GalreTo.Model.Design;
-using GalreTo.Model.Utilities;
 using System.ComponentModel;
 using GalreTo.Runtime.Model;
 using GalreTo.Runtime.UI;

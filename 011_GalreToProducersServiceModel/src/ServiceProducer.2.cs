@@ -8,7 +8,6 @@ using System.Globalization;
 using GalreTo.Model;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Diagnostics;
-using GalreTo.Runtime.Security;
 using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
@@ -18,7 +17,6 @@ using GalreTo.Producers.CodeDom;
 using GalreTo.Model.Rules;
 using System.ServiceModel;
 using System.CodeDom.Compiler;
-using GalreTo.Runtime.Utilities.Xml;
 using GalreTo.Runtime.BinaryServices;
 
 namespace GalreTo.Producers.ServiceModel
@@ -26,10 +24,7 @@ namespace GalreTo.Producers.ServiceModel
     /// <summary>
     /// Provides a service producer.
     /// </summary>
-    [Producer("http://www.vendor.example/producers.servicemodel/2007/1", "cfsm")]
-    [DisplayName("Service Object Model (SCOM, SLOM)")]
-    [Category("Business Layer Producers")]
-    public class ServiceProducer : CodeDomBaseProducer, ICodeDomSubProducer
+    public partial class ServiceProducer : CodeDomBaseProducer, ICodeDomSubProducer
     {
         /// <summary>
         /// Builds the proxy type for one entity: a partial type named after the entity that nests a
@@ -55,7 +50,7 @@ namespace GalreTo.Producers.ServiceModel
                 _innerClients.Add(entity.ProxyClrFullTypeName + "." + clientType.Name);
             }
             UserData.SetBaseType(clientType, entity);
-            clientType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(CodeFluentClient<>), entity.ProxyServiceInterface.ClrFullTypeName));
+            clientType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(GalreToClient<>), entity.ProxyServiceInterface.ClrFullTypeName));
             clientType.BaseTypes.Add(typeof(ISafeClosable));
 
             if (entity.IsProjectDerived)
@@ -85,16 +80,16 @@ namespace GalreTo.Producers.ServiceModel
 
                 // The member and summary validators are added unless the entity is lightweight
                 // with automatic validation. A lightweight entity without automatic validation
-                // also gets ICodeFluentValidator below.
+                // also gets IGalreToValidator below.
                 if ((entity.ValidationModes & ValidationModes.Automatic) != ValidationModes.Automatic || !entity.IsLightWeight)
                 {
-                    proxyType.BaseTypes.Add(typeof(ICodeFluentMemberValidator));
-                    proxyType.BaseTypes.Add(typeof(ICodeFluentSummaryValidator));
+                    proxyType.BaseTypes.Add(typeof(IGalreToMemberValidator));
+                    proxyType.BaseTypes.Add(typeof(IGalreToSummaryValidator));
                 }
 
                 if (entity.IsLightWeight && ((entity.ValidationModes & ValidationModes.Automatic) != ValidationModes.Automatic))
                 {
-                    proxyType.BaseTypes.Add(typeof(ICodeFluentValidator));
+                    proxyType.BaseTypes.Add(typeof(IGalreToValidator));
                 }
 
                 // Same condition as the validator interfaces above, so the explicit Validate
@@ -103,18 +98,18 @@ namespace GalreTo.Producers.ServiceModel
                 {
                     CodeMemberMethod validate = new CodeMemberMethod();
                     validate.Name = "Validate";
-                    validate.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentMemberValidator));
+                    validate.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToMemberValidator));
                     validate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
                     validate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "memberName"));
-                    validate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<CodeFluentValidationException>), "results"));
+                    validate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<GalreToValidationException>), "results"));
                     validate.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "ValidateMember", new CodeArgumentReferenceExpression("culture"), new CodeArgumentReferenceExpression("memberName"), new CodeArgumentReferenceExpression("results")));
                     proxyType.Members.Add(validate);
 
                     CodeMemberMethod validateSummary = new CodeMemberMethod();
                     validateSummary.Name = "Validate";
-                    validateSummary.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentSummaryValidator));
+                    validateSummary.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToSummaryValidator));
                     validateSummary.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
-                    validateSummary.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<CodeFluentValidationException>), "results"));
+                    validateSummary.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IList<GalreToValidationException>), "results"));
                     validateSummary.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "ValidateLocal", new CodeArgumentReferenceExpression("culture"), new CodeArgumentReferenceExpression("results")));
                     proxyType.Members.Add(validateSummary);
                 }
@@ -125,7 +120,7 @@ namespace GalreTo.Producers.ServiceModel
             {
                 if (IsEnabled(rule))
                 {
-                    string interfaceTypeName = XmlUtilities.GetAttribute(rule.Element, "interfaceTypeName", "http://www.vendor.example/producers.servicemodel/2007/1", ((ImplementsRule)rule.Instance).InterfaceClrFullTypeName);
+                    string interfaceTypeName = XmlUtilities.GetAttribute(rule.Element, "interfaceTypeName", "http://www.sytara.com/codefluent/producers.servicemodel/2007/1", ((ImplementsRule)rule.Instance).InterfaceClrFullTypeName);
                     // The attribute in the producer namespace overrides the rule's own interface
                     // name. The name may hold a format placeholder, which is filled with the proxy
                     // implementation name built from the default namespace.
@@ -216,7 +211,7 @@ namespace GalreTo.Producers.ServiceModel
                     _innerClients.Add(entity.ProxyClrFullTypeName + "." + binaryClientType.Name);
                 }
                 UserData.SetBaseType(binaryClientType, entity);
-                binaryClientType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(CodeFluentClient<>), typeof(ICodeFluentBinaryService).FullName));
+                binaryClientType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(GalreToClient<>), typeof(IGalreToBinaryService).FullName));
                 binaryClientType.BaseTypes.Add(typeof(ISafeClosable));
                 // New is needed only when the base entity also produced a binary client, since
                 // otherwise there is nothing to hide.
@@ -236,7 +231,7 @@ namespace GalreTo.Producers.ServiceModel
                 CodeMemberProperty clientProperty2 = new CodeMemberProperty();
                 binaryClientType.Members.Add(clientProperty2);
                 clientProperty2.Name = clientProperty.Name;
-                clientProperty2.Type = new CodeTypeReference(typeof(ICodeFluentBinaryService));
+                clientProperty2.Type = new CodeTypeReference(typeof(IGalreToBinaryService));
                 clientProperty2.Attributes = MemberAttributes.Public | MemberAttributes.New | MemberAttributes.Final;
                 clientProperty2.GetStatements.Add(new CodeMethodReturnStatement(new CodePropertyReferenceExpression(new CodeBaseReferenceExpression(), clientProperty2.Name)));
 
@@ -299,11 +294,11 @@ namespace GalreTo.Producers.ServiceModel
             }
             else if (entity.IsLightWeight)
             {
-                proxyType.BaseTypes.Add(typeof(ICodeFluentLightEntity));
+                proxyType.BaseTypes.Add(typeof(IGalreToLightEntity));
             }
             else
             {
-                proxyType.BaseTypes.Add(typeof(ICodeFluentEntity));
+                proxyType.BaseTypes.Add(typeof(IGalreToEntity));
             }
 
             if ((entity.ValidationModes & ValidationModes.Automatic) != ValidationModes.Automatic || !entity.IsLightWeight)
@@ -413,7 +408,7 @@ namespace GalreTo.Producers.ServiceModel
 
             // When the project does not set publicSerializationCallbacks, the callbacks are public
             // exactly when the entity is generated as a struct.
-            bool shouldMakeCallbacksPublic = XmlUtilities.GetAttribute(entity.Project.Element, "publicSerializationCallbacks", "http://www.vendor.example/producers.servicemodel/2007/1", CodeDomEntity.IsStruct(entity));
+            bool shouldMakeCallbacksPublic = XmlUtilities.GetAttribute(entity.Project.Element, "publicSerializationCallbacks", "http://www.sytara.com/codefluent/producers.servicemodel/2007/1", CodeDomEntity.IsStruct(entity));
 
             // The OnDeserializing method must exist before CopyConstructor runs, since it receives
             // that method. The ObjectConstructed rules are then appended after whatever

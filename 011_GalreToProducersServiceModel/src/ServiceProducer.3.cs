@@ -12,20 +12,13 @@ using System.Security;
 using System.Security.Authentication;
 
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Design;
-using GalreTo.Model.Advanced;
-using GalreTo.Model.Web;
 using GalreTo.Model.Common;
-using GalreTo.Model.Services;
 using CF = GalreTo.Model;
 using GalreTo.Producers.CodeDom;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Producers.Properties;
-using GalreTo.Producers.Logging;
 using GalreTo.Model.Code;
 using Entity = GalreTo.Model.Entity;
-using GalreTo.Model.Bundles;
 using GalreTo.Runtime;
 using GalreTo.Runtime.ServiceModel;
 using System.Security.Principal;
@@ -124,7 +117,7 @@ namespace GalreTo.Producers.ServiceModel
                         // implements the entity interface and no server Save exists; otherwise the
                         // placeholder stays a public member.
                         if (HasICodeFluentEntityType(proxyType.BaseTypes) && CodeDomEntity.GetWellKnownMethod(ParentProducer, entity, "Save") == null)
-                            method.PrivateImplementationType = new CodeTypeReference(typeof(GalreTo.Runtime.ServiceModel.ICodeFluentEntity));
+                            method.PrivateImplementationType = new CodeTypeReference(typeof(GalreTo.Runtime.ServiceModel.IGalreToEntity));
                         proxyType.Members.Add(method);
 
                         CodeMemberMethod method2 = new CodeMemberMethod();
@@ -157,7 +150,7 @@ namespace GalreTo.Producers.ServiceModel
                         method.Statements.Add(new CodeCommentStatement("Server side 'Delete' method is disabled by design"));
                         method.Statements.Add(new CodeThrowExceptionStatement(new CodeObjectCreateExpression(typeof(NotSupportedException))));
                         if (HasICodeFluentEntityType(proxyType.BaseTypes) && CodeDomEntity.GetWellKnownMethod(ParentProducer, entity, "Delete") == null)
-                            method.PrivateImplementationType = new CodeTypeReference(typeof(GalreTo.Runtime.ServiceModel.ICodeFluentEntity));
+                            method.PrivateImplementationType = new CodeTypeReference(typeof(GalreTo.Runtime.ServiceModel.IGalreToEntity));
                         proxyType.Members.Add(method);
                     }
                 }
@@ -172,7 +165,7 @@ namespace GalreTo.Producers.ServiceModel
         {
             foreach (CodeTypeReference type in types)
             {
-                if (CodeDomUtilities.IsSame(type, typeof(GalreTo.Runtime.ServiceModel.ICodeFluentEntity)))
+                if (CodeDomUtilities.IsSame(type, typeof(GalreTo.Runtime.ServiceModel.IGalreToEntity)))
                     return true;
                 if (type.BaseType == typeof(GalreTo.Runtime.ServiceModel.ICodeFluentCollectionEntity<>).FullName)
                     return true;
@@ -337,7 +330,7 @@ namespace GalreTo.Producers.ServiceModel
 
             CodeConditionStatement ifNotModifiedStatement = new CodeConditionStatement();
             proxyMethod.Statements.Add(ifNotModifiedStatement);
-            ifNotModifiedStatement.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(entity.ParameterName), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), CodeFluentEntityState.Unchanged.ToString()));
+            ifNotModifiedStatement.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(entity.ParameterName), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), GalreToEntityState.Unchanged.ToString()));
             ifNotModifiedStatement.TrueStatements.Add(new CodeMethodReturnStatement(new CodePrimitiveExpression(false)));
 
             CodeVariableDeclarationStatement variable = new CodeVariableDeclarationStatement(typeof(bool), "ret");

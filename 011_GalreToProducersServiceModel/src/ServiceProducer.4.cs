@@ -9,13 +9,9 @@ using GalreTo.Model;
 using GalreTo.Model.Design;
 using GalreTo.Producers.CodeDom;
 using ServiceModel = System.ServiceModel;
-using GalreTo.Producers.Services;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime.ServiceModel;
 using System.Collections.ObjectModel;
-using GalreTo.Runtime.Checks;
 using System.ComponentModel.Design.Serialization;
-using GalreTo.Model.Files;
 
 namespace GalreTo.Producers.ServiceModel
 {
@@ -234,7 +230,7 @@ namespace GalreTo.Producers.ServiceModel
 			else
 				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(CodeFluentEntityList<>), set.ItemEntity.ProxyClrFullTypeName));
 
-			proxyType.BaseTypes.Add(typeof(ICodeFluentSet));
+			proxyType.BaseTypes.Add(typeof(IGalreToSet));
 			proxyType.BaseTypes.Add(typeof(ITraceable));
 
 			foreach (Rule rule in set.ItemEntity.Rules.GetSetImplements())

@@ -325,11 +325,11 @@ namespace GalreTo.Producers.ServiceModel
         /// <param name="proxyType">Type of the proxy.</param>
         protected virtual void AddRelationsProperty(Set set, CodeTypeDeclaration proxyType)
         {
-            // The relations dictionary is exposed only through the explicit ICodeFluentSet getter.
+            // The relations dictionary is exposed only through the explicit IGalreToSet getter.
             // Clearing its attributes removes the ones AddProperty put on the getter.
             PropertyDefinition pd = Helpers.AddProperty(ParentProducer, proxyType, ((CodeDomBaseProducer)ParentProducer).RelationsPropertyName, new CodeTypeReference(typeof(IDictionary)), new CodeTypeReference(typeof(Hashtable)), false, false, false, null);
             pd.PropertyGet.CustomAttributes.Clear();
-            pd.PropertyGet.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentSet));
+            pd.PropertyGet.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToSet));
 
             // The backing Hashtable is created by the field initialiser. CopyConstructor copies
             // field initialisers into OnDeserializing, which also re-creates it after

@@ -8,25 +8,19 @@ using System.ServiceModel.Channels;
 using System.Runtime.Serialization;
 using System.Transactions;
 
-using CodeFluent;
 using GalreTo.Model;
 using GalreTo.Model.Common;
-using GalreTo.Model.Providers;
 using GalreTo.Model.Design;
 using GalreTo.Producers.CodeDom;
 
 using GalreTo.Model.Code;
 using GalreTo.Model.Rules;
-using GalreTo.Model.StoredProcedures;
 using GalreTo.Runtime;
 
 
 using ModelSetType = GalreTo.Model.SetType;
 using ModelMemberAttributes = GalreTo.Model.MemberAttributes;
 
-using GalreTo.Producers.CodeDom.Data;
-using GalreTo.Runtime.Services;
-using GalreTo.Runtime.Transactions;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.ServiceModel;
 using TypeMemberCallback = GalreTo.Producers.CodeDom.CodeDomBaseProducer.CodeTypeMemberCallback;
@@ -118,7 +112,7 @@ namespace GalreTo.Producers.ServiceModel
                     deserializedMethod.Statements.Add(new CodeAssignStatement(
                         new CodeVariableReferenceExpression(relationDico.Name),
                         new CodePropertyReferenceExpression(
-                            new CodeCastExpression(typeof(GalreTo.Runtime.ICodeFluentSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName)),
+                            new CodeCastExpression(typeof(GalreTo.Runtime.IGalreToSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName)),
                             ParentProducer.RelationsPropertyName)));
                     // relations.Clear()
                     deserializedMethod.Statements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(relationDico.Name), "Clear"));
@@ -137,7 +131,7 @@ namespace GalreTo.Producers.ServiceModel
                     ifNotNull.Condition = new CodeBinaryOperatorExpression(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName), CodeBinaryOperatorType.IdentityInequality, new CodePrimitiveExpression(null));
                     ifNotNull.TrueStatements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), mrField.Name), new CodeMethodInvokeExpression(
                         new CodeTypeReferenceExpression(typeof(ConvertUtilities)), "ToHashtable",
-                        new CodePropertyReferenceExpression(new CodeCastExpression(typeof(GalreTo.Runtime.ServiceModel.ICodeFluentSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName)),
+                        new CodePropertyReferenceExpression(new CodeCastExpression(typeof(GalreTo.Runtime.ServiceModel.IGalreToSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName)),
                               ParentProducer.RelationsPropertyName))));
                 }
             }

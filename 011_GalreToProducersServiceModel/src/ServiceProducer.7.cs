@@ -12,11 +12,7 @@ using System.CodeDom.Compiler;
 using GalreTo.Model.Common;
 using GalreTo.Producers;
 using GalreTo.Runtime.BinaryServices;
-using GalreTo.Runtime.Collections;
-using GalreTo.Model.Rules.Configuration;
 using GalreTo.Model.Rules;
-using GalreTo.Model.Cql;
-using GalreTo.Model.Cql.Configuration;
 
 namespace GalreTo.Producers.ServiceModel
 {
@@ -133,7 +129,7 @@ namespace GalreTo.Producers.ServiceModel
                             // Only the referenced object's state is changed here; the item itself
                             // is left as it is.
                             if (relation.RelationType == RelationType.ManyToOne)
-                                cond.TrueStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(relationField, "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), CodeFluentEntityState.Modified.ToString())));
+                                cond.TrueStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(relationField, "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), GalreToEntityState.Modified.ToString())));
 
                             if (relation.RelationType == RelationType.OneToOne)
                                 CreateRelationsEnforce(proxyType, cond.TrueStatements, parameterName, remove, relation);

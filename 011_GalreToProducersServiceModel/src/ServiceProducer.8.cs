@@ -11,25 +11,16 @@ using GalreTo.Model;
 using GalreTo.Model.Design;
 using GalreTo.Model.Code;
 using GalreTo.Model.Rules;
-using GalreTo.Model.Utilities;
 
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Persistence.SqlServer;
-using GalreTo.Model.ModelReader;
 
 using GalreTo.Producers;
 using GalreTo.Producers.CodeDom;
 
-using GalreTo.Runtime.Binary;
 
-using GalreTo.Runtime.Data;
-using GalreTo.Runtime.Cache;
 using GalreTo.Runtime.ServiceModel;
-using GalreTo.Runtime.Results;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Producers.Data;
 using System.ServiceModel;
-using GalreTo.Runtime.Shared;
 
 namespace GalreTo.Producers.ServiceModel
 {
@@ -353,7 +344,7 @@ namespace GalreTo.Producers.ServiceModel
                         // once, before any rule or validation runs.
                         CodeConditionStatement entityStateCheck = new CodeConditionStatement();
                         codeClonedMethod.Statements.Add(entityStateCheck);
-                        entityStateCheck.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentEntityState), "Unchanged"));
+                        entityStateCheck.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeBinaryOperatorType.ValueEquality, CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Unchanged"));
                         entityStateCheck.TrueStatements.Add(new CodeMethodReturnStatement(new CodePrimitiveExpression(false)));
 
                         // Statement order in the generated Save: state check, then BeforeSave

@@ -8,7 +8,6 @@ using System.ServiceModel;
 using GalreTo.Model;
 using GalreTo.Model.Code;
 using GalreTo.Model.Security;
-using GalreTo.Model.Data;
 using GalreTo.Model.Rules;
 using GalreTo.Model.Common;
 using GalreTo.Model.Design;
@@ -20,7 +19,6 @@ using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.ServiceModel;
-using GalreTo.Runtime.ServiceModel.Configuration;
 
 using GalreTo.Producers.ServiceModel.Resources;
 

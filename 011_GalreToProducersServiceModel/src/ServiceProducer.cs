@@ -11,10 +11,8 @@ using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Model.Design;
 using GalreTo.Model.Common.Templating;
-using GalreTo.Runtime.Descriptor;
 using GalreTo.Producers.CodeDom;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Common.Extensions;
 using GalreTo.Runtime;
 using GalreTo.Producers;
 
@@ -137,7 +135,7 @@ namespace GalreTo.Producers.ServiceModel
                                 }
                                 catch (Exception ex)
                                 {
-                                    CodeFluentRuntimeException sve =
+                                    GalreToRuntimeException sve =
                                         IOUtilities.GetSharingViolationException(target, ex);
                                     if (sve == null)
                                         throw;

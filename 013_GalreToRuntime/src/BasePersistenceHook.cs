@@ -8,9 +8,9 @@ namespace GalreTo.Runtime
     /// <summary>
     /// Base Persistence Hook class.
     /// </summary>
-    public class BasePersistenceHook : ICodeFluentPersistenceHook
+    public class BasePersistenceHook : IGalreToPersistenceHook
     {
-        private CodeFluentPersistence _persistence;
+        private GalreToPersistence _persistence;
 
         protected BasePersistenceHook()
         {
@@ -29,9 +29,9 @@ namespace GalreTo.Runtime
             set;
         }
 
-        public virtual CodeFluentConfiguration Configuration { get; set; }
+        public virtual GalreToConfiguration Configuration { get; set; }
 
-        public virtual CodeFluentPersistence Persistence
+        public virtual GalreToPersistence Persistence
         {
             get { return _persistence; }
             set
@@ -170,11 +170,11 @@ namespace GalreTo.Runtime
         {
         }
 
-        public virtual void BeforeClone(CodeFluentPersistence persistence)
+        public virtual void BeforeClone(GalreToPersistence persistence)
         {
         }
 
-        public virtual void AfterClone(CodeFluentPersistence persistence)
+        public virtual void AfterClone(GalreToPersistence persistence)
         {
         }
 

@@ -22,7 +22,7 @@ namespace GalreTo.Runtime
 	/// <summary>
 	/// Implements CodeFluent Runtime Persistence Layer.
 	/// </summary>
-	public partial class CodeFluentPersistence : IDisposable, INotifyPropertyChanged
+	public partial class GalreToPersistence : IDisposable, INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Serializes the Array Of Bytes type parameter object.
@@ -102,7 +102,7 @@ namespace GalreTo.Runtime
 							// A mode outside Xml, Soap and Binary is treated as an internal error,
 							// not an argument error.
 							default:
-								throw new CodeFluentRuntimeInternalException();
+								throw new GalreToRuntimeInternalException();
 						}
 
 						parameter.Value = stream.ToArray();
@@ -286,24 +286,24 @@ namespace GalreTo.Runtime
 		#endregion
 
 		/// <summary>
-		/// Loads all the content of any <see cref="CodeFluentGraph"/> that is within a reference.
+		/// Loads all the content of any <see cref="GalreToGraph"/> that is within a reference.
 		/// </summary>
-		/// <param name="obj">Either a reference to a <see cref="CodeFluentGraph"/>, a <see cref="CodeFluentSet"/>, or anything else.</param>
+		/// <param name="obj">Either a reference to a <see cref="GalreToGraph"/>, a <see cref="GalreToSet"/>, or anything else.</param>
 		public static void LoadContent(object obj)
 		{
-			// Values that are not ICodeFluentObject pass null and are ignored.
-			LoadContent(obj as ICodeFluentObject);
+			// Values that are not IGalreToObject pass null and are ignored.
+			LoadContent(obj as IGalreToObject);
 		}
 
 		/// <summary>
-		/// Loads all the content of any <see cref="CodeFluentGraph"/> that is within a reference.
+		/// Loads all the content of any <see cref="GalreToGraph"/> that is within a reference.
 		/// </summary>
-		/// <param name="obj">Either a reference to a <see cref="CodeFluentGraph"/>, a <see cref="CodeFluentSet"/>, or anything else.</param>
-		public static void LoadContent(ICodeFluentObject obj)
+		/// <param name="obj">Either a reference to a <see cref="GalreToGraph"/>, a <see cref="GalreToSet"/>, or anything else.</param>
+		public static void LoadContent(IGalreToObject obj)
 		{
 			// Graphs load their own content; sets load each entity in turn; anything else is
 			// ignored.
-			ICodeFluentGraph graph = obj as ICodeFluentGraph;
+			IGalreToGraph graph = obj as IGalreToGraph;
 
 			if (graph != null)
 			{
@@ -311,11 +311,11 @@ namespace GalreTo.Runtime
 			}
 			else
 			{
-				ICodeFluentSet set = obj as ICodeFluentSet;
+				IGalreToSet set = obj as IGalreToSet;
 
 				if (set != null)
 				{
-					foreach (ICodeFluentEntity entity in set)
+					foreach (IGalreToEntity entity in set)
 						LoadContent(entity);
 				}
 			}
@@ -391,7 +391,7 @@ namespace GalreTo.Runtime
 				// array gives an empty string.
 				if (sb.Length > 0)
 				{
-					sb.Append(CodeFluentConfiguration.StringArraySeparator);
+					sb.Append(GalreToConfiguration.StringArraySeparator);
 				}
 
 				sb.Append(v);
@@ -1177,12 +1177,12 @@ namespace GalreTo.Runtime
 		#region BuildDataTable
 
 		/// <summary>
-		/// Builds a DataTable given a collection of built-in type or CodeFluentEntity objects. This method is intended to be used for streaming DataTable objects as table-typed parameters to user-defined functions.
+		/// Builds a DataTable given a collection of built-in type or GalreToEntity objects. This method is intended to be used for streaming DataTable objects as table-typed parameters to user-defined functions.
 		/// </summary>
-		/// <param name="enumerable">An Enumerable collection of objects. This must be one of Byte, SByte, Int16, UInt16, Int32, UInt32, Int64, UInt64, String, Char, Bool, Guid or CodeFluentEntity.</param>
+		/// <param name="enumerable">An Enumerable collection of objects. This must be one of Byte, SByte, Int16, UInt16, Int32, UInt32, Int64, UInt64, String, Char, Bool, Guid or GalreToEntity.</param>
 		/// <returns>A DataTable with the records from the collection.</returns>
 		/// <remarks>
-		/// <para>See CodeFluent Runtime documentation for more information about CodeFluentEntity streaming.</para>
+		/// <para>See CodeFluent Runtime documentation for more information about GalreToEntity streaming.</para>
 		/// <para>See SQL Server 2005 Books Online for more information about user-defined functions.</para>
 		/// </remarks>
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "This complexity is required for code safety.")]
@@ -1214,7 +1214,7 @@ namespace GalreTo.Runtime
 					// For entities only properties carrying a non-negative user-defined ordinal
 					// become columns, sorted by that ordinal so column order matches the database
 					// type; other objects keep reflection order.
-					bool isUdt = (entity is ICodeFluentEntity);
+					bool isUdt = (entity is IGalreToEntity);
 
 					// ordinal order
 					List<PropertyInfo> props = new List<PropertyInfo>();
@@ -1227,7 +1227,7 @@ namespace GalreTo.Runtime
 							// be read with a null index list.
 							if (!pi.IsSpecialName && pi.GetIndexParameters().Length <= 0)
 							{
-								if (!isUdt || CodeFluentPersistenceUserDefinedMemberAttribute.GetOrdinal(pi) >= 0)
+								if (!isUdt || GalreToPersistenceUserDefinedMemberAttribute.GetOrdinal(pi) >= 0)
 									props.Add(pi);
 							}
 						}
@@ -1319,12 +1319,12 @@ namespace GalreTo.Runtime
 		}
 
 		/// <summary>
-		/// Builds a DataTable given an array of built-in type or CodeFluentEntity objects. This method is intended to be used for streaming DataTable objects as table-typed parameters to user-defined functions.
+		/// Builds a DataTable given an array of built-in type or GalreToEntity objects. This method is intended to be used for streaming DataTable objects as table-typed parameters to user-defined functions.
 		/// </summary>
-		/// <param name="array">An array of objects. This must be an array one of Byte, SByte, Int16, UInt16, Int32, UInt32, Int64, UInt64, String, Char, Bool, Guid or CodeFluentEntity.</param>
+		/// <param name="array">An array of objects. This must be an array one of Byte, SByte, Int16, UInt16, Int32, UInt32, Int64, UInt64, String, Char, Bool, Guid or GalreToEntity.</param>
 		/// <returns>A DataTable with the records from the collection.</returns>
 		/// <remarks>
-		/// <para>See CodeFluent Runtime documentation for more information about CodeFluentEntity streaming.</para>
+		/// <para>See CodeFluent Runtime documentation for more information about GalreToEntity streaming.</para>
 		/// <para>See SQL Server 2005 Books Online for more information about user-defined functions.</para>
 		/// </remarks>
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "This complexity is required for code safety.")]

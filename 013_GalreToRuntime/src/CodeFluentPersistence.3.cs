@@ -14,7 +14,7 @@ using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Runtime
 {
-    public partial class CodeFluentPersistence : IDisposable, INotifyPropertyChanged
+    public partial class GalreToPersistence : IDisposable, INotifyPropertyChanged
     {
         #region Database operations
 
@@ -215,17 +215,17 @@ namespace GalreTo.Runtime
                     // Concurrency and duplicate-key errors are turned into dedicated exceptions
                     // and never retried. Running the same statement again would hit the same
                     // conflict.
-                    if (CodeFluentConcurrencyException.IsConcurrencyException(e))
+                    if (GalreToConcurrencyException.IsConcurrencyException(e))
                     {
                         CompleteCommand();
 
-                        throw new CodeFluentConcurrencyException(e);
+                        throw new GalreToConcurrencyException(e);
                     }
-                    if (CodeFluentDuplicateException.IsDuplicateException(e))
+                    if (GalreToDuplicateException.IsDuplicateException(e))
                     {
                         CompleteCommand();
 
-                        throw new CodeFluentDuplicateException(e);
+                        throw new GalreToDuplicateException(e);
                     }
 
                     // Parameters that stream their value (an IDataReader or a sequence of
@@ -458,7 +458,7 @@ namespace GalreTo.Runtime
                         {
                             // A failure to join is wrapped with the context's slot name so the
                             // caller can tell which connection could not be enlisted.
-                            throw new CodeFluentRuntimeException(SR.GetString("automaticEnlistmentFailure", Context.SlotName), e);
+                            throw new GalreToRuntimeException(SR.GetString("automaticEnlistmentFailure", Context.SlotName), e);
                         }
                     }
                     else if (_enlisted)
@@ -672,17 +672,17 @@ namespace GalreTo.Runtime
             }
             catch (SqlException e)
             {
-                if (CodeFluentConcurrencyException.IsConcurrencyException(e))
+                if (GalreToConcurrencyException.IsConcurrencyException(e))
                 {
                     CompleteCommand();
 
-                    throw new CodeFluentConcurrencyException(e);
+                    throw new GalreToConcurrencyException(e);
                 }
-                if (CodeFluentDuplicateException.IsDuplicateException(e))
+                if (GalreToDuplicateException.IsDuplicateException(e))
                 {
                     CompleteCommand();
 
-                    throw new CodeFluentDuplicateException(e);
+                    throw new GalreToDuplicateException(e);
                 }
 
                 // streaming

@@ -22,7 +22,7 @@ using Microsoft.SqlServer.Server;
 namespace GalreTo.Runtime
 {
     /// <summary>Provides the base class for generated persistence code.</summary>
-    public partial class CodeFluentPersistence : IDisposable, INotifyPropertyChanged
+    public partial class GalreToPersistence : IDisposable, INotifyPropertyChanged
     {
         #region Constants
 
@@ -71,13 +71,13 @@ namespace GalreTo.Runtime
         /// <summary>
         /// This is never null, since the constructor rejects null and nothing else assigns it.
         /// </summary>
-        private readonly CodeFluentContext _context;
+        private readonly GalreToContext _context;
 
         #region Constructors
 
-        /// <summary>Initialize a new instance of the <see cref="CodeFluentPersistence"/> class.</summary>
+        /// <summary>Initialize a new instance of the <see cref="GalreToPersistence"/> class.</summary>
         /// <param name="context">CodeFluent context.</param>
-        protected internal CodeFluentPersistence(CodeFluentContext context)
+        protected internal GalreToPersistence(GalreToContext context)
         {
             if (context == null)
                 throw new ArgumentNullException("context");
@@ -258,7 +258,7 @@ namespace GalreTo.Runtime
 
             // The transaction runs on the persistence object of the named context slot, not on any
             // particular instance.
-            CodeFluentPersistence persistence = CodeFluentContext.Get(slotName).Persistence;
+            GalreToPersistence persistence = GalreToContext.Get(slotName).Persistence;
             persistence.BeginTransaction(level);
             try
             {
@@ -295,7 +295,7 @@ namespace GalreTo.Runtime
 
             T result;
 
-            CodeFluentPersistence persistence = CodeFluentContext.Get(slotName).Persistence;
+            GalreToPersistence persistence = GalreToContext.Get(slotName).Persistence;
             persistence.BeginTransaction(level);
             try
             {
@@ -314,7 +314,7 @@ namespace GalreTo.Runtime
 
         /// <summary>Save entities inside a transaction.</summary>
         /// <param name="entities">Array of entities to save.</param>
-        public void TransactedSave(params ICodeFluentEntity[] entities)
+        public void TransactedSave(params IGalreToEntity[] entities)
         {
             TransactedSave(IsolationLevel.ReadCommitted, entities);
         }
@@ -322,7 +322,7 @@ namespace GalreTo.Runtime
         /// <summary>Save entities inside a transaction.</summary>
         /// <param name="level">Specifies the transaction locking behavior for the connection.</param>
         /// <param name="entities">Array of entities to save.</param>
-        public virtual void TransactedSave(IsolationLevel level, params ICodeFluentEntity[] entities)
+        public virtual void TransactedSave(IsolationLevel level, params IGalreToEntity[] entities)
         {
             if (entities == null)
                 throw new ArgumentNullException("entities");
@@ -336,7 +336,7 @@ namespace GalreTo.Runtime
             BeginTransaction(level);
             try
             {
-                foreach (ICodeFluentEntity entity in entities)
+                foreach (IGalreToEntity entity in entities)
                 {
                     // The snapshot is taken before Save, so the entity whose Save threw is rolled
                     // back too.
@@ -364,7 +364,7 @@ namespace GalreTo.Runtime
         /// <summary>Save entities inside a transaction.</summary>
         /// <param name="slotName">Name of the current context.</param>
         /// <param name="entities">Array of entities to save.</param>
-        public static void TransactedSave(string slotName, params ICodeFluentEntity[] entities)
+        public static void TransactedSave(string slotName, params IGalreToEntity[] entities)
         {
             TransactedSave(slotName, IsolationLevel.ReadCommitted, entities);
         }
@@ -373,7 +373,7 @@ namespace GalreTo.Runtime
         /// <param name="slotName">Name of the current context.</param>
         /// <param name="level">Specifies the transaction locking behavior for the connection.</param>
         /// <param name="entities">Array of entities to save.</param>
-        public static void TransactedSave(string slotName, IsolationLevel level, params ICodeFluentEntity[] entities)
+        public static void TransactedSave(string slotName, IsolationLevel level, params IGalreToEntity[] entities)
         {
             if (slotName == null)
                 throw new ArgumentNullException("slotName");
@@ -386,11 +386,11 @@ namespace GalreTo.Runtime
 
             List<TransactedEntity> transactedEntities = new List<TransactedEntity>();
 
-            CodeFluentPersistence persistence = CodeFluentContext.Get(slotName).Persistence;
+            GalreToPersistence persistence = GalreToContext.Get(slotName).Persistence;
             persistence.BeginTransaction(level);
             try
             {
-                foreach (ICodeFluentEntity entity in entities)
+                foreach (IGalreToEntity entity in entities)
                 {
                     // The snapshot is taken before Save, so the entity whose Save threw is rolled
                     // back too.
@@ -480,7 +480,7 @@ namespace GalreTo.Runtime
 
         private static string _globalConnectionString;
 
-        /// <summary>Gets or sets the connection string used by all CodeFluentPersistence object that does not overrides it.</summary>
+        /// <summary>Gets or sets the connection string used by all GalreToPersistence object that does not overrides it.</summary>
         /// <remarks>If not <b>null</b>, this property value overrides the project connection string for all manager objects.</remarks>
         public static string GlobalConnectionString
         {
@@ -514,7 +514,7 @@ namespace GalreTo.Runtime
         #region Instance properties
 
         /// <summary>Gets the associated CodeFluent context.</summary>
-        public CodeFluentContext Context
+        public GalreToContext Context
         {
             get
             {
@@ -615,6 +615,24 @@ namespace GalreTo.Runtime
 
         #region Private methods
 
+        /// <summary>Closes the connection and releases the command; the persistence hook is told before and after.</summary>
+        public virtual void Dispose()
+        {
+            if (_context.Configuration.PersistenceHook != null)
+            {
+                _context.Configuration.PersistenceHook.Persistence = this;
+                _context.Configuration.PersistenceHook.BeforeDispose(_context.ThreadOwned, false);
+            }
+
+            CloseConnection();
+
+            if (_context.Configuration.PersistenceHook != null)
+            {
+                _context.Configuration.PersistenceHook.Persistence = this;
+                _context.Configuration.PersistenceHook.AfterDispose(_context.ThreadOwned, false);
+            }
+        }
+
         private void CloseConnection()
         {
             try
@@ -672,10 +690,10 @@ namespace GalreTo.Runtime
             {
                 // BadImageFormatException means the provider assembly cannot load into this
                 // process; the message is chosen by the process's own bitness.
-                if (CodeFluentContext.Is64BitsProcess)
-                    throw new CodeFluentRuntimeException(Resources.SR.GetString("not64Image", typeName), exception);
+                if (GalreToContext.Is64BitsProcess)
+                    throw new GalreToRuntimeException(Resources.SR.GetString("not64Image", typeName), exception);
 
-                throw new CodeFluentRuntimeException(Resources.SR.GetString("not32Image", typeName), exception);
+                throw new GalreToRuntimeException(Resources.SR.GetString("not32Image", typeName), exception);
             }
 
             // The type needs a public parameterless constructor. An instance that does not
@@ -685,7 +703,7 @@ namespace GalreTo.Runtime
             _baseConnection = data as IDbConnection;
 
             if (_baseConnection == null)
-                throw new CodeFluentRuntimeException(Resources.SR.GetString("invalidConnectionType", connectionType.FullName));
+                throw new GalreToRuntimeException(Resources.SR.GetString("invalidConnectionType", connectionType.FullName));
 
             // Parsing errors from the provider's connection string are wrapped together with the
             // connection's type name.
@@ -695,7 +713,7 @@ namespace GalreTo.Runtime
             }
             catch (Exception exception)
             {
-                throw new CodeFluentRuntimeException(Resources.SR.GetString("invalidConnectionString", _baseConnection.GetType().AssemblyQualifiedName), exception);
+                throw new GalreToRuntimeException(Resources.SR.GetString("invalidConnectionString", _baseConnection.GetType().AssemblyQualifiedName), exception);
             }
 
             if (_context.Configuration.PersistenceHook != null)
@@ -789,7 +807,7 @@ namespace GalreTo.Runtime
 
         private bool _serializing;
 
-        /// <summary>Gets or sets a value indicating whether we are in <see cref="CodeFluentPersistence.SerializeParameterXml"/>, <see cref="CodeFluentPersistence.SerializeStringTypeParameterObject"/>, or <see cref="CodeFluentPersistence.SerializeArrayOfBytesTypeParameterObject"/> method.</summary>
+        /// <summary>Gets or sets a value indicating whether we are in <see cref="GalreToPersistence.SerializeParameterXml"/>, <see cref="GalreToPersistence.SerializeStringTypeParameterObject"/>, or <see cref="GalreToPersistence.SerializeArrayOfBytesTypeParameterObject"/> method.</summary>
         public bool IsSerializing
         {
             get
@@ -831,7 +849,7 @@ namespace GalreTo.Runtime
             if (contextSlotName == null)
                 throw new ArgumentNullException("contextSlotName");
 
-            CodeFluentContext.Get(contextSlotName).Persistence.CompleteCommand();
+            GalreToContext.Get(contextSlotName).Persistence.CompleteCommand();
         }
 
         /// <summary>Complete pending database command.</summary>
@@ -931,7 +949,7 @@ namespace GalreTo.Runtime
                 commandText = intraPackageName;
 
                 if (package != null)
-                    commandText = package + CodeFluentConfiguration.PackageSeparator + commandText;
+                    commandText = package + GalreToConfiguration.PackageSeparator + commandText;
             }
 
             // Brackets are added unless the text already starts with "[" and ends with "]". A
@@ -944,7 +962,7 @@ namespace GalreTo.Runtime
                 if (!(schema.StartsWith("[") && schema.EndsWith("]")))
                     schema = "[" + schema + "]";
 
-                commandText = schema + CodeFluentConfiguration.SchemaSeparator + commandText;
+                commandText = schema + GalreToConfiguration.SchemaSeparator + commandText;
             }
 
             // This check runs after the text is built, so both command texts can appear in the
@@ -954,7 +972,7 @@ namespace GalreTo.Runtime
             if (IsBusy && _context.Configuration.MustTrackNestedCommand)
             {
                 IsBusy = false;
-                throw new CodeFluentRuntimeException(Resources.SR.GetString("nestedCommand", BaseCommand.CommandText, commandText));
+                throw new GalreToRuntimeException(Resources.SR.GetString("nestedCommand", BaseCommand.CommandText, commandText));
             }
 
             IDbCommand command = BaseCommand;
@@ -994,7 +1012,7 @@ namespace GalreTo.Runtime
             if (IsBusy && _context.Configuration.MustTrackNestedCommand)
             {
                 IsBusy = false;
-                throw new CodeFluentRuntimeException(Resources.SR.GetString("nestedCommand", BaseCommand.CommandText, text));
+                throw new GalreToRuntimeException(Resources.SR.GetString("nestedCommand", BaseCommand.CommandText, text));
 
             }
 
@@ -1083,7 +1101,7 @@ namespace GalreTo.Runtime
             }
         }
 
-        /// <summary>Add a Xml parameter to the current <see cref="CodeFluentPersistence.BaseCommand"/>.</summary>
+        /// <summary>Add a Xml parameter to the current <see cref="GalreToPersistence.BaseCommand"/>.</summary>
         /// <param name="name">The parameter name.</param>
         /// <param name="value">The value.</param>
         public virtual IDbDataParameter AddParameterXml(string name, object value)
@@ -1124,7 +1142,7 @@ namespace GalreTo.Runtime
             return dataParameter;
         }
 
-        /// <summary>Add an object parameter to the current <see cref="CodeFluentPersistence.BaseCommand"/>.</summary>
+        /// <summary>Add an object parameter to the current <see cref="GalreToPersistence.BaseCommand"/>.</summary>
         /// <param name="name">The parameter name.</param>
         /// <param name="value">The value.</param>
         public virtual IDbDataParameter AddParameterObject(string name, object value)
@@ -1197,7 +1215,7 @@ namespace GalreTo.Runtime
             return dataParameter;
         }
 
-        /// <summary>Add an object parameter to the current <see cref="CodeFluentPersistence.BaseCommand"/>.</summary>
+        /// <summary>Add an object parameter to the current <see cref="GalreToPersistence.BaseCommand"/>.</summary>
         /// <param name="name">The parameter name.</param>
         /// <param name="value">The value.</param>
         public virtual IDbDataParameter AddRawParameterObject(string name, object value)
@@ -1346,7 +1364,7 @@ namespace GalreTo.Runtime
                         }
                         break;
                     default:
-                        throw new CodeFluentRuntimeInternalException();
+                        throw new GalreToRuntimeInternalException();
                 }
             }
             finally
@@ -1389,12 +1407,12 @@ namespace GalreTo.Runtime
                 return;
             }
 
-            ICodeFluentSerializable serializable = value as ICodeFluentSerializable;
+            IGalreToSerializable serializable = value as IGalreToSerializable;
 
-            // A non-null value must implement ICodeFluentSerializable. It receives the full mode,
+            // A non-null value must implement IGalreToSerializable. It receives the full mode,
             // including the type bits.
             if (serializable == null)
-                throw new CodeFluentRuntimeException(GalreTo.Runtime.Resources.SR.GetString("typeNodeCodeFluentSerializable", value.GetType().FullName));
+                throw new GalreToRuntimeException(GalreTo.Runtime.Resources.SR.GetString("typeNodeCodeFluentSerializable", value.GetType().FullName));
 
             parameter.Value = serializable.Serialize(serializationMode);
         }
@@ -1460,7 +1478,7 @@ namespace GalreTo.Runtime
                             }
                             break;
                         default:
-                            throw new CodeFluentRuntimeInternalException();
+                            throw new GalreToRuntimeInternalException();
                     }
 
                     result = stream.ToArray();

@@ -9,7 +9,7 @@ using System.Drawing.Imaging;
 using Microsoft.Win32;
 using GalreTo.Runtime.Resources;
 
-namespace GalreTo.Runtime
+namespace GalreTo.Runtime.Utilities
 {
     /// <summary>
     /// Helps you to get system, registry or web-friendly content-type.
@@ -88,7 +88,7 @@ namespace GalreTo.Runtime
             catch (Exception e)
             {
                 // The message names the Windows account the read ran under.
-                throw new CodeFluentRuntimeException(SR.GetString("metabaseReadError", "IIS://localhost/MimeMap", WindowsIdentity.GetCurrent().Name), e);
+                throw new GalreToRuntimeException(SR.GetString("metabaseReadError", "IIS://localhost/MimeMap", WindowsIdentity.GetCurrent().Name), e);
             }
         }
 

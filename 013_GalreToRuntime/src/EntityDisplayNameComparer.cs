@@ -4,22 +4,22 @@ using System.Collections.Generic;
 namespace GalreTo.Runtime
 {
     /// <summary>
-    /// Comparer that compares alphabetically <see cref="ICodeFluentEntity.EntityDisplayName"/>.
+    /// Comparer that compares alphabetically <see cref="IGalreToEntity.EntityDisplayName"/>.
     /// </summary>
-    public sealed class EntityDisplayNameComparer : IComparer<ICodeFluentEntity>
+    public sealed class EntityDisplayNameComparer : IComparer<IGalreToEntity>
     {
-        int IComparer<ICodeFluentEntity>.Compare(ICodeFluentEntity x, ICodeFluentEntity y)
+        int IComparer<IGalreToEntity>.Compare(IGalreToEntity x, IGalreToEntity y)
         {
             return Compare(x, y);
         }
 
         /// <summary>
-        /// Compares <see cref="ICodeFluentEntity.EntityDisplayName"/> from two objects.
+        /// Compares <see cref="IGalreToEntity.EntityDisplayName"/> from two objects.
         /// </summary>
         /// <param name="x"></param>
         /// <param name="y"></param>
         /// <returns></returns>
-        public static int Compare(ICodeFluentEntity x, ICodeFluentEntity y)
+        public static int Compare(IGalreToEntity x, IGalreToEntity y)
         {
             // Nulls sort last, first as null entities and then as null display names. This keeps
             // the ordering consistent so List.Sort gets a valid comparison.

@@ -16,7 +16,7 @@ namespace GalreTo.Runtime.Azure
     /// </summary>
     public class AzureBinaryLargeObject : BinaryLargeObject
     {
-        public AzureBinaryLargeObject(CodeFluentContext context, ICodeFluentEntity entity)
+        public AzureBinaryLargeObject(GalreToContext context, IGalreToEntity entity)
             : base(context, entity)
         {
         }
@@ -47,7 +47,7 @@ namespace GalreTo.Runtime.Azure
 
             // The current user is passed as argument {3}, so a format that uses it gives each user
             // a separate blob name.
-            CodeFluentUser user = CodeFluentUser.Current;
+            GalreToUser user = GalreToUser.Current;
             string url = string.Format(AzureConfiguration.BlobUrlFormat, this.EntityClrFullTypeName, this.PropertyName, i, user);
             return url;
         }
@@ -83,13 +83,13 @@ namespace GalreTo.Runtime.Azure
             AzureConfiguration.BlobContainer.CreateIfNotExist();
         }
 
-        public override void Delete(CodeFluentContext context)
+        public override void Delete(GalreToContext context)
         {
             CloudBlob blob = AzureConfiguration.BlobContainer.GetBlobReference(GetBlobUrl());
             blob.DeleteIfExists();
         }
 
-        public override void Load(CodeFluentContext context, Stream outputStream)
+        public override void Load(GalreToContext context, Stream outputStream)
         {
             if (context == null)
             {
@@ -154,7 +154,7 @@ namespace GalreTo.Runtime.Azure
             OnAction(BinaryLargeObjectActionEventType.AfterLoad, context, false, outputStream);
         }
 
-        public override void LoadCache(CodeFluentContext context, bool refresh, bool deleteIfEmpty)
+        public override void LoadCache(GalreToContext context, bool refresh, bool deleteIfEmpty)
         {
             if (context == null)
             {
@@ -336,7 +336,7 @@ namespace GalreTo.Runtime.Azure
             blob.SetMetadata();
         }
 
-        public override Stream GetInputStream(CodeFluentContext context, long rangeStart, long rangeEnd)
+        public override Stream GetInputStream(GalreToContext context, long rangeStart, long rangeEnd)
         {
             // Without a valid range the whole stream is returned; otherwise it is wrapped in a
             // RangeStream.
@@ -389,12 +389,12 @@ namespace GalreTo.Runtime.Azure
             }
         }
 
-        public override Stream GetOutputStream(CodeFluentContext context, BinaryLargeObjectSaveOptions options)
+        public override Stream GetOutputStream(GalreToContext context, BinaryLargeObjectSaveOptions options)
         {
             return OpenWriteStream();
         }
 
-        public override void LoadMetaData(CodeFluentContext context, bool refresh)
+        public override void LoadMetaData(GalreToContext context, bool refresh)
         {
             CloudBlob blob = AzureConfiguration.BlobContainer.GetBlobReference(GetBlobUrl());
             LoadMetaData(blob);
@@ -403,7 +403,7 @@ namespace GalreTo.Runtime.Azure
         /// <summary>
         /// Metadata is written with each upload, so there is nothing extra to save here.
         /// </summary>
-        public override void SaveMetaData(CodeFluentContext context)
+        public override void SaveMetaData(GalreToContext context)
         {
         }
 
@@ -428,7 +428,7 @@ namespace GalreTo.Runtime.Azure
             SaveMetaData(blob);
         }
 
-        protected override void ProtectedSave(CodeFluentContext context, Stream inputStream, BinaryLargeObjectSaveOptions options)
+        protected override void ProtectedSave(GalreToContext context, Stream inputStream, BinaryLargeObjectSaveOptions options)
         {
             if (!OnAction(BinaryLargeObjectActionEventType.BeforeSave, context, true, inputStream))
             {

@@ -19,12 +19,12 @@ namespace GalreTo.Runtime.Azure
     {
         private CloudBlobClient _client;
 
-        public AzureBinaryServicesEntityConfiguration(CodeFluentContext context, string entityFullTypeName)
+        public AzureBinaryServicesEntityConfiguration(GalreToContext context, string entityFullTypeName)
             : base(context, entityFullTypeName)
         {
         }
 
-        protected override void Construct(CodeFluentContext context, string entityFullTypeName, XmlElement element)
+        protected override void Construct(GalreToContext context, string entityFullTypeName, XmlElement element)
         {
             base.Construct(context, entityFullTypeName, element);
 

@@ -7,7 +7,7 @@ namespace GalreTo.Runtime.Azure
     /// Raised for Azure configuration errors in binary services.
     /// </summary>
     [Serializable]
-    public class CodeFluentAzureRuntimeException : CodeFluentRuntimeException
+    public class CodeFluentAzureRuntimeException : GalreToRuntimeException
     {
         /// <summary>
         /// Uses the library's default localized message.

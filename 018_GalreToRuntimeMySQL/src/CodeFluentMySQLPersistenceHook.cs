@@ -167,7 +167,7 @@ namespace GalreTo.Runtime.MySQL
            }
 
            object defaultValue;
-           if (this.UseDefaultValue && (this.ContextData.TryGetValue("defaultValue", out defaultValue) || CodeFluentPersistence.TryGetDefaultValue(value.GetType().FullName, out defaultValue)) && value.Equals(defaultValue))
+           if (this.UseDefaultValue && (this.ContextData.TryGetValue("defaultValue", out defaultValue) || GalreToPersistence.TryGetDefaultValue(value.GetType().FullName, out defaultValue)) && value.Equals(defaultValue))
            {
                value = null;
            }
@@ -276,7 +276,7 @@ namespace GalreTo.Runtime.MySQL
        }
     }
     [Serializable()]
-    public class CodeFluentRuntimeMySQLException : GalreTo.Runtime.Database.CodeFluentRuntimeDatabaseException
+    public class CodeFluentRuntimeMySQLException : GalreTo.Runtime.Database.GalreToRuntimeDatabaseException
     {
        public CodeFluentRuntimeMySQLException() : base(GalreTo.Runtime.MySQL.Resources.SR.GetString("codeFluentRuntimeMySQLException"))
        {
@@ -287,7 +287,7 @@ namespace GalreTo.Runtime.MySQL
        public CodeFluentRuntimeMySQLException(string message, Exception innerException) : base(message, innerException)
        {
        }
-       public CodeFluentRuntimeMySQLException(Exception innerException) : base(null, innerException)
+       public CodeFluentRuntimeMySQLException(Exception innerException) : base(innerException)
        {
        }
 #if !NETCF

@@ -11,7 +11,7 @@ namespace GalreTo.Runtime.MySQL
     [DebuggerDisplay("FileName={FileName}, Size={Size}, LastWrite={LastWriteTimeUtc}")]
     class MySQLBinaryLargeObject : BinaryLargeObject
     {
-        public MySQLBinaryLargeObject(CodeFluentContext context, ICodeFluentEntity entity) : base(context, entity)
+        public MySQLBinaryLargeObject(GalreToContext context, IGalreToEntity entity) : base(context, entity)
         { }
     }
 }

@@ -14,28 +14,28 @@ namespace GalreTo.Runtime.SharePoint
     /// values.
     /// </summary>
     [XmlType("field")]
-    public sealed class CodeFluentField : IComparable, IComparable<CodeFluentField>
+    public sealed class GalreToField : IComparable, IComparable<GalreToField>
     {
         /// <summary>
         /// Created on first access to Properties, so a field that never touches its settings
         /// carries no property bag.
         /// </summary>
-        private CodeFluentFieldProperties _properties;
+        private GalreToFieldProperties _properties;
 
         /// <summary>
         /// Needed by XmlSerializer, which builds the field before it fills in the attributes and
         /// the properties element.
         /// </summary>
-        public CodeFluentField()
+        public GalreToField()
         {
         }
 
-        public CodeFluentField(string name, int index)
+        public GalreToField(string name, int index)
             : this(name, index, FieldOptions.None)
         {
         }
 
-        public CodeFluentField(string name, int index, FieldOptions options)
+        public GalreToField(string name, int index, FieldOptions options)
         {
             this.Name = name;
             this.Index = index;
@@ -45,7 +45,7 @@ namespace GalreTo.Runtime.SharePoint
         /// <summary>
         /// Copies only the name, display name and format; index and options stay at their defaults.
         /// </summary>
-        public CodeFluentField(CodeFluentFieldDescriptor field)
+        public GalreToField(GalreToFieldDescriptor field)
         {
             if (field == null)
                 throw new ArgumentNullException("field");
@@ -55,7 +55,7 @@ namespace GalreTo.Runtime.SharePoint
             this.Format = field.Format;
         }
 
-        public CodeFluentField(CodeFluentPropertyDescriptor property, string name)
+        public GalreToField(GalreToPropertyDescriptor property, string name)
         {
             if (property == null)
                 throw new ArgumentNullException("property");
@@ -65,13 +65,13 @@ namespace GalreTo.Runtime.SharePoint
             this.DisplayName = property.DisplayName;
         }
 
-        public CodeFluentFieldDescriptor ToDescriptor(CodeFluentEntityDescriptor entity)
+        public GalreToFieldDescriptor ToDescriptor(GalreToEntityDescriptor entity)
         {
             if (entity == null)
                 throw new ArgumentNullException("entity");
 
             // Name is passed for both constructor arguments.
-            CodeFluentFieldDescriptor descriptor = new CodeFluentFieldDescriptor(this.Name, Name);
+            GalreToFieldDescriptor descriptor = new GalreToFieldDescriptor(this.Name, Name);
             // The entity must be set before the format, label and renderers are applied below.
             descriptor.SetEntity(entity, true);
             descriptor.Format = this.Format;
@@ -91,29 +91,29 @@ namespace GalreTo.Runtime.SharePoint
             string xml = Properties.GetPropertyValue<string>("Create Renderer Xml", null);
             if (xml != null)
             {
-                descriptor.AddCustomRenderer(new CodeFluentRendererDescriptor(RendererType.FormFieldCreate, xml));
+                descriptor.AddCustomRenderer(new GalreToRendererDescriptor(RendererType.FormFieldCreate, xml));
             }
             xml = Properties.GetPropertyValue<string>("Parameter Renderer Xml", null);
             if (xml != null)
             {
-                descriptor.AddCustomRenderer(new CodeFluentRendererDescriptor(RendererType.FormFieldParameter, xml));
+                descriptor.AddCustomRenderer(new GalreToRendererDescriptor(RendererType.FormFieldParameter, xml));
             }
             xml = Properties.GetPropertyValue<string>("Read Renderer Xml", null);
             if (xml != null)
             {
-                descriptor.AddCustomRenderer(new CodeFluentRendererDescriptor(RendererType.FormFieldRead, xml));
+                descriptor.AddCustomRenderer(new GalreToRendererDescriptor(RendererType.FormFieldRead, xml));
             }
             xml = Properties.GetPropertyValue<string>("Write Renderer Xml", null);
             if (xml != null)
             {
-                descriptor.AddCustomRenderer(new CodeFluentRendererDescriptor(RendererType.FormFieldWrite, xml));
+                descriptor.AddCustomRenderer(new GalreToRendererDescriptor(RendererType.FormFieldWrite, xml));
             }
 
             return descriptor;
         }
 
         [XmlIgnore]
-        public CodeFluentColumn Column { get; set; }
+        public GalreToColumn Column { get; set; }
 
         [XmlAttribute("name")]
         public string Name { get; set; }
@@ -178,12 +178,12 @@ namespace GalreTo.Runtime.SharePoint
         }
 
         [XmlIgnore]
-        public CodeFluentFieldProperties Properties
+        public GalreToFieldProperties Properties
         {
             get
             {
                 if (_properties == null)
-                    _properties = new CodeFluentFieldProperties();
+                    _properties = new GalreToFieldProperties();
 
                 return _properties;
             }
@@ -237,7 +237,7 @@ namespace GalreTo.Runtime.SharePoint
             }
         }
 
-        public void SetSortable(CodeFluentPropertyDescriptor property)
+        public void SetSortable(GalreToPropertyDescriptor property)
         {
             if (property == null)
                 throw new ArgumentNullException("property");
@@ -291,7 +291,7 @@ namespace GalreTo.Runtime.SharePoint
         /// Returns null for null or empty text but an empty array for malformed XML, so callers can
         /// tell "nothing stored" apart from "unreadable".
         /// </summary>
-        public static CodeFluentField[] DeserializeArray(string text)
+        public static GalreToField[] DeserializeArray(string text)
         {
             return DeserializeArray(text, false);
         }
@@ -300,7 +300,7 @@ namespace GalreTo.Runtime.SharePoint
         /// Pass true for throwIfError to get the serializer exception instead of the empty
         /// fallback.
         /// </summary>
-        public static CodeFluentField[] DeserializeArray(string text, bool throwIfError)
+        public static GalreToField[] DeserializeArray(string text, bool throwIfError)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -309,10 +309,10 @@ namespace GalreTo.Runtime.SharePoint
 
             try
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(CodeFluentField[]));
+                XmlSerializer serializer = new XmlSerializer(typeof(GalreToField[]));
                 using (StringReader reader = new StringReader(text))
                 {
-                    return (CodeFluentField[])serializer.Deserialize(reader);
+                    return (GalreToField[])serializer.Deserialize(reader);
                 }
             }
             catch
@@ -320,11 +320,11 @@ namespace GalreTo.Runtime.SharePoint
                 if (throwIfError)
                     throw;
 
-                return new CodeFluentField[0];
+                return new GalreToField[0];
             }
         }
 
-        public static CodeFluentField Deserialize(string text)
+        public static GalreToField Deserialize(string text)
         {
             return Deserialize(text, false);
         }
@@ -333,7 +333,7 @@ namespace GalreTo.Runtime.SharePoint
         /// Malformed XML yields a blank field with no name rather than null unless throwIfError is
         /// true.
         /// </summary>
-        public static CodeFluentField Deserialize(string text, bool throwIfError)
+        public static GalreToField Deserialize(string text, bool throwIfError)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -342,10 +342,10 @@ namespace GalreTo.Runtime.SharePoint
 
             try
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(CodeFluentField));
+                XmlSerializer serializer = new XmlSerializer(typeof(GalreToField));
                 using (StringReader reader = new StringReader(text))
                 {
-                    return (CodeFluentField)serializer.Deserialize(reader);
+                    return (GalreToField)serializer.Deserialize(reader);
                 }
             }
             catch
@@ -353,13 +353,13 @@ namespace GalreTo.Runtime.SharePoint
                 if (throwIfError)
                     throw;
 
-                return new CodeFluentField();
+                return new GalreToField();
             }
         }
 
         public string Serialize()
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(CodeFluentField));
+            XmlSerializer serializer = new XmlSerializer(typeof(GalreToField));
             using (StringWriter writer = new StringWriter())
             {
                 serializer.Serialize(writer, this);
@@ -369,14 +369,14 @@ namespace GalreTo.Runtime.SharePoint
             }
         }
 
-        public static string SerializeArray(CodeFluentField[] fields)
+        public static string SerializeArray(GalreToField[] fields)
         {
             if (fields == null)
             {
                 return null;
             }
 
-            XmlSerializer serializer = new XmlSerializer(typeof(CodeFluentField[]));
+            XmlSerializer serializer = new XmlSerializer(typeof(GalreToField[]));
             using (StringWriter writer = new StringWriter())
             {
                 serializer.Serialize(writer, fields);
@@ -389,7 +389,7 @@ namespace GalreTo.Runtime.SharePoint
         /// with Custom1 and Custom2 taken it returns "Custom3"; names are matched
         /// case-insensitively.
         /// </summary>
-        public static string GetNewCustomFieldName(IEnumerable<CodeFluentField> fields)
+        public static string GetNewCustomFieldName(IEnumerable<GalreToField> fields)
         {
             if (fields == null)
                 throw new ArgumentNullException("fields");
@@ -399,7 +399,7 @@ namespace GalreTo.Runtime.SharePoint
             do
             {
                 found = false;
-                foreach (CodeFluentField field in fields)
+                foreach (GalreToField field in fields)
                 {
                     if (string.Compare(field.Name, "custom" + i, StringComparison.OrdinalIgnoreCase) == 0)
                     {
@@ -441,20 +441,20 @@ namespace GalreTo.Runtime.SharePoint
         /// every read, so changing its items does nothing.
         /// </summary>
         [XmlElement("properties", Order = 100)]
-        public CodeFluentFieldProperty[] Values
+        public GalreToFieldProperty[] Values
         {
             get
             {
-                List<CodeFluentFieldProperty> fields = new List<CodeFluentFieldProperty>();
+                List<GalreToFieldProperty> fields = new List<GalreToFieldProperty>();
 
                 foreach (PropertyDescriptor descriptor in ((ICustomTypeDescriptor)this.Properties).GetProperties())
                 {
-                    CodeFluentFieldProperty field = new CodeFluentFieldProperty();
-                    field.Name = descriptor.Name;
+                    GalreToFieldProperty @field = new GalreToFieldProperty();
+                    @field.Name = descriptor.Name;
                     // The descriptor ignores the component argument, so null is enough.
-                    field.Value = descriptor.GetValue(null);
+                    @field.Value = descriptor.GetValue(null);
 
-                    fields.Add(field);
+                    fields.Add(@field);
                 }
 
                 return fields.ToArray();
@@ -464,20 +464,20 @@ namespace GalreTo.Runtime.SharePoint
                 if (value != null)
                 {
                     PropertyDescriptor descriptor;
-                    foreach (CodeFluentFieldProperty field in value)
+                    foreach (GalreToFieldProperty @field in value)
                     {
                         // Known properties are converted to their registered type on set; unknown
                         // names are added typed by the incoming value, or as string when the value
                         // is null.
-                        descriptor = this.Properties.GetProperty(field.Name);
+                        descriptor = this.Properties.GetProperty(@field.Name);
                         if (descriptor != null)
                         {
-                            descriptor.SetValue(null, field.Value);
+                            descriptor.SetValue(null, @field.Value);
                         }
                         else
                         {
 
-                            this.Properties.AddProperty(field.Name, field.Value != null ? field.Value.GetType() : typeof(string), null, null, false, field.Value);
+                            this.Properties.AddProperty(@field.Name, @field.Value != null ? @field.Value.GetType() : typeof(string), null, null, false, @field.Value);
                         }
                     }
                 }
@@ -488,14 +488,14 @@ namespace GalreTo.Runtime.SharePoint
 
         int IComparable.CompareTo(object obj)
         {
-            return this.CompareTo(obj as CodeFluentField);
+            return this.CompareTo(obj as GalreToField);
         }
 
         /// <summary>
         /// Orders by Index only; a null, or a non-field passed through the object overload, throws
         /// instead of sorting first.
         /// </summary>
-        public int CompareTo(CodeFluentField other)
+        public int CompareTo(GalreToField other)
         {
             if (other == null)
                 throw new ArgumentNullException("other");

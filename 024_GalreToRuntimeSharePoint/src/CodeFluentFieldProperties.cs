@@ -10,11 +10,11 @@ namespace GalreTo.Runtime.SharePoint
     /// A case-insensitive bag of typed settings shown to designers as ordinary properties through
     /// ICustomTypeDescriptor.
     /// </summary>
-    public sealed class CodeFluentFieldProperties : ICustomTypeDescriptor
+    public sealed class GalreToFieldProperties : ICustomTypeDescriptor
     {
         internal Dictionary<string, PD> _properties = new Dictionary<string, PD>(StringComparer.OrdinalIgnoreCase);
 
-        public CodeFluentFieldProperties()
+        public GalreToFieldProperties()
         {
         }
 
@@ -165,7 +165,7 @@ namespace GalreTo.Runtime.SharePoint
         }
 
         /// <summary>
-        /// Exposes the current entries in dictionary order; CodeFluentField.Values serializes in
+        /// Exposes the current entries in dictionary order; GalreToField.Values serializes in
         /// this order.
         /// </summary>
         PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties()
@@ -236,7 +236,7 @@ namespace GalreTo.Runtime.SharePoint
 
             public override Type ComponentType
             {
-                get { return typeof(CodeFluentFieldProperties); }
+                get { return typeof(GalreToFieldProperties); }
             }
 
             public override object GetValue(object component)

@@ -20,7 +20,7 @@ namespace GalreTo.Runtime.SharePoint
     /// <summary>
     /// Represents a renderer descriptor.
     /// </summary>
-    public class CodeFluentRendererDescriptor : IFormattable, IProjectObject
+    public class GalreToRendererDescriptor : IFormattable, IProjectObject
     {
         /// <summary>
         /// Gets nammspace URI for fields.
@@ -76,7 +76,7 @@ namespace GalreTo.Runtime.SharePoint
         /// <value>The name of the control type name attribute.</value>
         public const string ControlTypeNameAttribute = "controlTypeName";
 
-        private CodeFluentProjectDescriptor _project;
+        private GalreToProjectDescriptor _project;
         private Type _dataFieldType;
         private Type _controlType;
         private string _dataFieldName;
@@ -94,7 +94,7 @@ namespace GalreTo.Runtime.SharePoint
         /// The custom overload passes a null resource key, so every custom renderer is also marked
         /// end-user created.
         /// </summary>
-        public CodeFluentRendererDescriptor(RendererType rendererType, string xml) : this("Custom", null, rendererType, xml) {
+        public GalreToRendererDescriptor(RendererType rendererType, string xml) : this("Custom", null, rendererType, xml) {
             IsCustom = true;
         }
 
@@ -103,7 +103,7 @@ namespace GalreTo.Runtime.SharePoint
         /// rejected. Null or empty XML becomes an empty renderer element, so DocumentElement is
         /// never null afterwards.
         /// </summary>
-        public CodeFluentRendererDescriptor(string name, string textResourceKey, RendererType rendererType, string xml)
+        public GalreToRendererDescriptor(string name, string textResourceKey, RendererType rendererType, string xml)
         {
             if (name == null) {
                 throw new ArgumentNullException("name");
@@ -122,7 +122,7 @@ namespace GalreTo.Runtime.SharePoint
                 } catch (XmlException ex) {
                     // The rejected XML is escaped before it goes into the message, so markup in it
                     // cannot break the message text.
-                    throw new CodeFluentRuntimeSharePointException(SR.GetString("wrongRendererXml", _name, ConvertUtilities.EscapeXml(xml)), ex);
+                    throw new GalreToRuntimeSharePointException(SR.GetString("wrongRendererXml", _name, ConvertUtilities.EscapeXml(xml)), ex);
                 }
             } else {
                 _doc.LoadXml("<renderer/>");
@@ -145,7 +145,7 @@ namespace GalreTo.Runtime.SharePoint
         /// Gets or sets the project.
         /// </summary>
         /// <value>The project.</value>
-        public CodeFluentProjectDescriptor Project
+        public GalreToProjectDescriptor Project
         {
             get
             {
@@ -237,7 +237,7 @@ namespace GalreTo.Runtime.SharePoint
             }
             catch (Exception ex)
             {
-                throw new CodeFluentRuntimeSharePointException(SR.GetString("cannotResolveRendererControl", Name, RendererType), ex);
+                throw new GalreToRuntimeSharePointException(SR.GetString("cannotResolveRendererControl", Name, RendererType), ex);
             }
 
             // Attributes are rebuilt here as well as in ResolveFieldType, so either entry point
@@ -357,7 +357,7 @@ namespace GalreTo.Runtime.SharePoint
             }
             catch (Exception ex)
             {
-                throw new CodeFluentRuntimeSharePointException(SR.GetString("cannotResolveRendererField", Name, RendererType, dataFieldTypeName), ex);
+                throw new GalreToRuntimeSharePointException(SR.GetString("cannotResolveRendererField", Name, RendererType, dataFieldTypeName), ex);
             }
 
             // The property that takes the data field name defaults to "DataField". It is dropped
@@ -396,7 +396,7 @@ namespace GalreTo.Runtime.SharePoint
         /// </summary>
         /// <param name="field">The field.</param>
         /// <returns></returns>
-        public virtual DataControlField GetColumnField(CodeFluentFieldDescriptor field)
+        public virtual DataControlField GetColumnField(GalreToFieldDescriptor field)
         {
             if (field == null)
             {
@@ -406,7 +406,7 @@ namespace GalreTo.Runtime.SharePoint
             // rejected.
             if (_rendererType != RendererType.ReadOnlyField && _rendererType != RendererType.Field)
             {
-                throw new CodeFluentRuntimeSharePointException(SR.GetString("invalidRendererType", _rendererType));
+                throw new GalreToRuntimeSharePointException(SR.GetString("invalidRendererType", _rendererType));
             }
 
             string dataFieldName = DataFieldName;
@@ -424,11 +424,11 @@ namespace GalreTo.Runtime.SharePoint
                 object obj2 = Activator.CreateInstance(_dataFieldType);
                 obj = obj2 as DataControlField;
                 if (obj == null) {
-                    throw new CodeFluentRuntimeSharePointException(SR.GetString("invalidFieldTypeName", _dataFieldType.AssemblyQualifiedName));
+                    throw new GalreToRuntimeSharePointException(SR.GetString("invalidFieldTypeName", _dataFieldType.AssemblyQualifiedName));
                 }
             }
             catch (Exception exception) {
-                throw new CodeFluentRuntimeSharePointException(SR.GetString("cannotResolveRendererField", Name, RendererType, GetFieldTypeName()), exception);
+                throw new GalreToRuntimeSharePointException(SR.GetString("cannotResolveRendererField", Name, RendererType, GetFieldTypeName()), exception);
             }
 
             // Along with the display name, the entity, the property and the project are passed as
@@ -459,7 +459,7 @@ namespace GalreTo.Runtime.SharePoint
                 }
                 catch (Exception ex)
                 {
-                    throw new CodeFluentRuntimeSharePointException(SR.GetString("cannotSetDataFieldProperty", dataFieldName, _dataFieldProperty.Name, _dataFieldType.FullName, Name, RendererType), ex);
+                    throw new GalreToRuntimeSharePointException(SR.GetString("cannotSetDataFieldProperty", dataFieldName, _dataFieldProperty.Name, _dataFieldType.FullName, Name, RendererType), ex);
                 }
             }
 
@@ -479,7 +479,7 @@ namespace GalreTo.Runtime.SharePoint
                     }
                     catch (Exception ex)
                     {
-                        throw new CodeFluentRuntimeSharePointException(SR.GetString("cannotSetDataFieldProperty", attribute.Value, attribute.Name, _dataFieldType.FullName, Name, RendererType), ex);
+                        throw new GalreToRuntimeSharePointException(SR.GetString("cannotSetDataFieldProperty", attribute.Value, attribute.Name, _dataFieldType.FullName, Name, RendererType), ex);
                     }
                 }
             }
@@ -507,7 +507,7 @@ namespace GalreTo.Runtime.SharePoint
                 }
                 catch (Exception ex)
                 {
-                    throw new CodeFluentRuntimeSharePointException(SR.GetString("cannotSetDataFieldProperty", field.Format, _dataFormatStringProperty.Name, _dataFieldType.FullName, Name, RendererType), ex);
+                    throw new GalreToRuntimeSharePointException(SR.GetString("cannotSetDataFieldProperty", field.Format, _dataFormatStringProperty.Name, _dataFieldType.FullName, Name, RendererType), ex);
                 }
             }
 
@@ -563,7 +563,7 @@ namespace GalreTo.Runtime.SharePoint
         /// property is a list, one item is created per grandchild, and the grandchild's attributes
         /// set the item's writable properties.
         /// </summary>
-        private void AddInnerHtml(CodeFluentFieldDescriptor field, object target, XmlNode parent)
+        private void AddInnerHtml(GalreToFieldDescriptor field, object target, XmlNode parent)
         {
             if (target == null)
                 return;
@@ -594,7 +594,7 @@ namespace GalreTo.Runtime.SharePoint
                         IList list = o as IList;
                         if (list != null)
                         {
-                            Type type = CodeFluentPersistence.GetItemType(list.GetType());
+                            Type type = GalreToPersistence.GetItemType(list.GetType());
                             if (type != null)
                             {
                                 foreach (XmlNode child in node.ChildNodes)
@@ -633,7 +633,7 @@ namespace GalreTo.Runtime.SharePoint
         /// Writes child elements back as markup. A prefixed element gets the tag prefix returned by
         /// RegisterType for its namespace; unprefixed elements are written without a prefix.
         /// </summary>
-        private void AddInnerHtml(CodeFluentFormDescriptor form, List<CodeFluentFormDescriptor.Register> registers, XmlNode parent, StringBuilder sb)
+        private void AddInnerHtml(GalreToFormDescriptor form, List<GalreToFormDescriptor.Register> registers, XmlNode parent, StringBuilder sb)
         {
             if (!parent.HasChildNodes)
                 return;
@@ -701,12 +701,12 @@ namespace GalreTo.Runtime.SharePoint
         /// <param name="field">The field.</param>
         /// <param name="sb">The sb.</param>
         /// <param name="id">The id.</param>
-        protected virtual bool AddControlDeclaration(CodeFluentFormDescriptor form, CodeFluentFieldDescriptor field, StringBuilder sb, string id)
+        protected virtual bool AddControlDeclaration(GalreToFormDescriptor form, GalreToFieldDescriptor field, StringBuilder sb, string id)
         {
             return false;
         }
 
-        internal void AddControlDeclaration(CodeFluentFormDescriptor form, CodeFluentFieldDescriptor field, List<CodeFluentFormDescriptor.Register> registers, StringBuilder sb, string id)
+        internal void AddControlDeclaration(GalreToFormDescriptor form, GalreToFieldDescriptor field, List<GalreToFormDescriptor.Register> registers, StringBuilder sb, string id)
         {
             if (AddControlDeclaration(form, field, sb, id))
                 return;
@@ -716,7 +716,7 @@ namespace GalreTo.Runtime.SharePoint
 
             string ns = form.RegisterType(registers, _controlType.AssemblyQualifiedName);
 
-            CodeFluentFormDescriptor.StartControl(sb, ns, _controlType.Name, id);
+            GalreToFormDescriptor.StartControl(sb, ns, _controlType.Name, id);
             // The counter only makes sure a separator goes between attributes and none before the
             // first one, since StartControl writes the opening part.
             int i = 0;
@@ -760,11 +760,11 @@ namespace GalreTo.Runtime.SharePoint
             {
                 sb.Append('>');
                 AddInnerHtml(form, registers, _doc.DocumentElement, sb);
-                CodeFluentFormDescriptor.EndControl(sb, ns, _controlType.Name);
+                GalreToFormDescriptor.EndControl(sb, ns, _controlType.Name);
             }
             else
             {
-                CodeFluentFormDescriptor.EndControl(sb);
+                GalreToFormDescriptor.EndControl(sb);
             }
         }
 
@@ -776,7 +776,7 @@ namespace GalreTo.Runtime.SharePoint
         /// <param name="uiType">Type of the UI.</param>
         /// <param name="descriptor">The descriptor.</param>
         /// <returns></returns>
-        public static CodeFluentRendererDescriptor GetDefaultRenderer(CodeFluentProjectDescriptor project, RendererType rendererType, UIType uiType, PropertyDescriptor descriptor)
+        public static GalreToRendererDescriptor GetDefaultRenderer(GalreToProjectDescriptor project, RendererType rendererType, UIType uiType, PropertyDescriptor descriptor)
         {
             if (project == null)
                 throw new ArgumentNullException("project");
@@ -786,8 +786,8 @@ namespace GalreTo.Runtime.SharePoint
             string attributes = null;
             string inner = null;
 
-            CodeFluentPropertyDescriptor cfProperty = descriptor as CodeFluentPropertyDescriptor;
-            CodeFluentParameterDescriptor cfParameter = descriptor as CodeFluentParameterDescriptor;
+            GalreToPropertyDescriptor cfProperty = descriptor as GalreToPropertyDescriptor;
+            GalreToParameterDescriptor cfParameter = descriptor as GalreToParameterDescriptor;
             bool required = false;
             string format = null;
 
@@ -846,8 +846,8 @@ namespace GalreTo.Runtime.SharePoint
                     }
                     break;
                 case UIType.Bool:
-                    fieldType = typeof(BoolField);
-                    controlType = typeof(BoolControl);
+                    fieldType = typeof(GalreTo.Runtime.Web.UI.WebControls.BoolField);
+                    controlType = typeof(GalreTo.Runtime.Web.UI.WebControls.BoolControl);
                     BoolControlType boolControlType = BoolControlType.CheckBox;
                     if (!IsWrite(rendererType))
                     {
@@ -1108,7 +1108,7 @@ namespace GalreTo.Runtime.SharePoint
                         if (enumeration != null)
                         {
                             cultures = new StringBuilder();
-                            foreach (CodeFluentEnumerationCultureMapping mapping in enumeration.CultureMappings)
+                            foreach (GalreToEnumerationCultureMapping mapping in enumeration.CultureMappings)
                             {
                                 // One EnumCulture element for each culture mapping. Its namespace
                                 // is the assembly-qualified control type, which RegisterType turns
@@ -1201,7 +1201,7 @@ namespace GalreTo.Runtime.SharePoint
 
             // The UI type name is used as both the name and the resource key, so default renderers
             // are never marked end-user created.
-            return new CodeFluentRendererDescriptor(uiType.ToString(), uiType.ToString(), rendererType, xml) { IsDefault = true };
+            return new GalreToRendererDescriptor(uiType.ToString(), uiType.ToString(), rendererType, xml) { IsDefault = true };
         }
 
         /// <summary>

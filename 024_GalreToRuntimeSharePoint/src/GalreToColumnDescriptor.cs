@@ -110,16 +110,16 @@ namespace GalreTo.Runtime.SharePoint
             internal set
             {
                 _tab = value;
-                foreach (GalreToFieldDescriptor field in _fields)
+                foreach (GalreToFieldDescriptor @field in _fields)
                 {
                     if (_tab.Form.Method != null)
                     {
-                        field.SetEntity(_tab.Form.Method.Entity, false);
-                        field.SetMethod(_tab.Form.Method, true);
+                        @field.SetEntity(_tab.Form.Method.Entity, false);
+                        @field.SetMethod(_tab.Form.Method, true);
                     }
                     else
                     {
-                        field.SetEntity(_tab.Form.Entity, true);
+                        @field.SetEntity(_tab.Form.Entity, true);
                     }
                 }
             }

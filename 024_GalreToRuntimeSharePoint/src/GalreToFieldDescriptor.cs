@@ -2,7 +2,6 @@ using System;
 using System.Web.UI.WebControls;
 using System.Collections.Generic;
 using GalreTo.Runtime.UI;
-using GalreTo.Runtime.SharePoint.Configuration;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.SharePoint.WebControls;
 using GalreTo.Runtime.Utilities;

@@ -47,7 +47,7 @@ namespace GalreTo.Runtime.SharePoint
                 }
                 // The message uses the owner's name, so a null owner turns this into a
                 // NullReferenceException.
-                throw new CodeFluentRuntimeSharePointException(Resources.SR.GetString("namedObjectNotFound", typeof(T).FullName, _owner.Name, name));
+                throw new GalreToRuntimeSharePointException(Resources.SR.GetString("namedObjectNotFound", typeof(T).FullName, _owner.Name, name));
             }
         }
     }

@@ -26,9 +26,9 @@ namespace GalreTo.Runtime.SharePoint
         /// </summary>
         private const int ErrorWebPageOrFolderAlreadyExists = unchecked((int)0x81020067);
 
-        private CodeFluentProjectDescriptor _project;
+        private GalreToProjectDescriptor _project;
 
-        public SiteCreator(CodeFluentProjectDescriptor project)
+        public SiteCreator(GalreToProjectDescriptor project)
         {
             if (project == null)
                 throw new ArgumentNullException("project");
@@ -54,7 +54,7 @@ namespace GalreTo.Runtime.SharePoint
         
         public bool UseAssemblyQualifiedTypeName { get; set; }
         
-        public CodeFluentProjectDescriptor Project
+        public GalreToProjectDescriptor Project
         {
             get
             {
@@ -191,7 +191,7 @@ namespace GalreTo.Runtime.SharePoint
             return docLib.ParentWeb.Url + "/" + docLib.RootFolder.Url + "/" + title + ".aspx";
         }
 
-        protected SPFolder EnsureFolderPath(SPDocumentLibrary docLib, CodeFluentEntityDescriptor entity)
+        protected SPFolder EnsureFolderPath(SPDocumentLibrary docLib, GalreToEntityDescriptor entity)
         {
             if (docLib == null)
                 throw new ArgumentNullException("docLib");
@@ -261,7 +261,7 @@ namespace GalreTo.Runtime.SharePoint
         {
         }
 
-        protected virtual string GetWebPartFilePath(CodeFluentWebPartPageType pageType, string zoneId, int zoneIndex)
+        protected virtual string GetWebPartFilePath(GalreToWebPartPageType pageType, string zoneId, int zoneIndex)
         {
             if (zoneId == null)
                 throw new ArgumentNullException("zoneId");
@@ -271,7 +271,7 @@ namespace GalreTo.Runtime.SharePoint
             return pageType + "." + zoneId + "." + zoneIndex + ".webpart";
         }
 
-        protected virtual WebPart ImportWebPart(SPLimitedWebPartManager mgr, CodeFluentEntityDescriptor entity, CodeFluentWebPartPageType pageType, string zoneId, int zoneIndex, string typeName)
+        protected virtual WebPart ImportWebPart(SPLimitedWebPartManager mgr, GalreToEntityDescriptor entity, GalreToWebPartPageType pageType, string zoneId, int zoneIndex, string typeName)
         {
             if (mgr == null)
                 throw new ArgumentNullException("mgr");
@@ -299,13 +299,13 @@ namespace GalreTo.Runtime.SharePoint
                 }
                 catch (WebPartPageUserException e)
                 {
-                    throw new CodeFluentRuntimeException(SR.GetString("cannotImportWebPart2", webPartMergedContent), e);
+                    throw new GalreToRuntimeException(SR.GetString("cannotImportWebPart2", webPartMergedContent), e);
                 }
                 // The import can fail without an exception by setting message, so a non-empty
                 // message is treated as an error too.
                 if (!string.IsNullOrEmpty(message))
                 {
-                    throw new CodeFluentRuntimeException(SR.GetString("cannotImportWebPart", message, webPartMergedContent));
+                    throw new GalreToRuntimeException(SR.GetString("cannotImportWebPart", message, webPartMergedContent));
                 }
 
                 // The part is added and saved at once, so later connection lookups find it on the
@@ -316,7 +316,7 @@ namespace GalreTo.Runtime.SharePoint
             }
         }
 
-        protected virtual string GetRelativeFolderPath(CodeFluentEntityDescriptor entity)
+        protected virtual string GetRelativeFolderPath(GalreToEntityDescriptor entity)
         {
             if (entity == null)
                 throw new ArgumentNullException("entity");
@@ -341,7 +341,7 @@ namespace GalreTo.Runtime.SharePoint
             return entity.EntityType.Namespace.Replace('.', Path.AltDirectorySeparatorChar);
         }
 
-        protected virtual string GetWebPartPageName(CodeFluentEntityDescriptor entity, CodeFluentWebPartPageType pageType)
+        protected virtual string GetWebPartPageName(GalreToEntityDescriptor entity, GalreToWebPartPageType pageType)
         {
             if (entity == null)
                 throw new ArgumentNullException("entity");
@@ -350,7 +350,7 @@ namespace GalreTo.Runtime.SharePoint
             return entity.EntityType.Name + pageType;
         }
 
-        protected virtual WebPartPageTemplate GetWebPartPageTemplate(CodeFluentEntityDescriptor entity, CodeFluentWebPartPageType pageType)
+        protected virtual WebPartPageTemplate GetWebPartPageTemplate(GalreToEntityDescriptor entity, GalreToWebPartPageType pageType)
         {
             if (entity== null)
                 throw new ArgumentNullException("entity");
@@ -358,7 +358,7 @@ namespace GalreTo.Runtime.SharePoint
             return WebPartPageTemplate.HeaderLeftColumnBody;
         }
 
-        protected virtual void CreatePages(SPDocumentLibrary docLib, CodeFluentEntityDescriptor entity)
+        protected virtual void CreatePages(SPDocumentLibrary docLib, GalreToEntityDescriptor entity)
         {
             if (docLib == null)
                 throw new ArgumentNullException("docLib");
@@ -367,10 +367,10 @@ namespace GalreTo.Runtime.SharePoint
 
             SPFolder folder = EnsureFolderPath(docLib, entity);
             string relativeFolderPath = this.GetRelativeFolderPath(entity);
-            CreatePage(docLib, folder, relativeFolderPath, entity, CodeFluentWebPartPageType.List);
+            CreatePage(docLib, folder, relativeFolderPath, entity, GalreToWebPartPageType.List);
         }
 
-        protected virtual void CreatePage(SPDocumentLibrary docLib, SPFolder folder, string relativeFolderPath, CodeFluentEntityDescriptor entity, CodeFluentWebPartPageType pageType)
+        protected virtual void CreatePage(SPDocumentLibrary docLib, SPFolder folder, string relativeFolderPath, GalreToEntityDescriptor entity, GalreToWebPartPageType pageType)
         {
             if (docLib == null)
                 throw new ArgumentNullException("docLib");
@@ -392,7 +392,7 @@ namespace GalreTo.Runtime.SharePoint
             AddWebParts(folder, entity, pageType, pageName, !existing);
         }
 
-        protected virtual void AddWebParts(SPFolder folder, CodeFluentEntityDescriptor entity, CodeFluentWebPartPageType pageType, string pageName, bool overwriteTitle)
+        protected virtual void AddWebParts(SPFolder folder, GalreToEntityDescriptor entity, GalreToWebPartPageType pageType, string pageName, bool overwriteTitle)
         {
             if (folder == null)
                 throw new ArgumentNullException("folder");
@@ -454,7 +454,7 @@ namespace GalreTo.Runtime.SharePoint
                 ProviderConnectionPoint provider = null;
                 switch (pageType)
                 {
-                    case CodeFluentWebPartPageType.List:
+                    case GalreToWebPartPageType.List:
                         if (list == null)
                         {
                             string typeName = this.WebPartsNamespace + "." + typeof(EntityGridPart).Name;
@@ -508,10 +508,10 @@ namespace GalreTo.Runtime.SharePoint
                 if (string.IsNullOrEmpty(siteUrl))
                 {
                     if (SPContext.Current == null)
-                        throw new CodeFluentRuntimeException(SR.GetString("missingSiteUrlArgument"));
+                        throw new GalreToRuntimeException(SR.GetString("missingSiteUrlArgument"));
 
                     if (SPContext.Current.Site == null)
-                        throw new CodeFluentRuntimeException(SR.GetString("missingSiteUrlArgument"));
+                        throw new GalreToRuntimeException(SR.GetString("missingSiteUrlArgument"));
                     
                     return CreateDocLib(SPContext.Current.Site, webUrl);
                 }
@@ -529,8 +529,8 @@ namespace GalreTo.Runtime.SharePoint
                 {
                     // Opening the site can throw FileNotFoundException. When the process token is
                     // UAC-limited, this reports that likely cause instead.
-                    if (CodeFluentContext.GetTokenElevationType() == GalreTo.Runtime.Utilities.TokenElevationType.Limited)
-                        throw new CodeFluentRuntimeSharePointException(SR.GetString("siteAccessErrorUac", siteUrl), e);
+                    if (GalreToContext.GetTokenElevationType() == GalreTo.Runtime.Utilities.TokenElevationType.Limited)
+                        throw new GalreToRuntimeSharePointException(SR.GetString("siteAccessErrorUac", siteUrl), e);
                     throw;
                 }
             }
@@ -538,13 +538,13 @@ namespace GalreTo.Runtime.SharePoint
             {
                 // Runtime exceptions pass through unchanged. Anything else is wrapped with the
                 // site URL when one was given.
-                if (e is CodeFluentRuntimeException)
+                if (e is GalreToRuntimeException)
                     throw;
 
                 if (!string.IsNullOrEmpty(siteUrl))
-                    throw new CodeFluentRuntimeSharePointException(SR.GetString("errorCreatingDocLib", siteUrl), e);
+                    throw new GalreToRuntimeSharePointException(SR.GetString("errorCreatingDocLib", siteUrl), e);
 
-                throw new CodeFluentRuntimeSharePointException(SR.GetString("errorCreatingDocLib2"), e);
+                throw new GalreToRuntimeSharePointException(SR.GetString("errorCreatingDocLib2"), e);
             }
         }
 
@@ -602,7 +602,7 @@ namespace GalreTo.Runtime.SharePoint
                 {
                     SPListTemplate listTemplate = GetDocLibTemplateByInternalName(web, "doclib");
                     if (listTemplate == null)
-                        throw new CodeFluentRuntimeException(SR.GetString("docLibListTemplateNotFound", web.Url));
+                        throw new GalreToRuntimeException(SR.GetString("docLibListTemplateNotFound", web.Url));
 
                     // find webpartpage doctype
                     SPDocTemplate docType = null;
@@ -617,7 +617,7 @@ namespace GalreTo.Runtime.SharePoint
                         }
                     }
                     if (docType == null)
-                        throw new CodeFluentRuntimeException(SR.GetString("webPartPageDocTemplateNotFound", web.Url));
+                        throw new GalreToRuntimeException(SR.GetString("webPartPageDocTemplateNotFound", web.Url));
 
                     // create the library with webpartpage as doctype
                     Guid id = web.Lists.Add(docLibName, null, null, listTemplate.FeatureId.ToString(), (int)listTemplate.Type, docType.Type.ToString(), SPListTemplate.QuickLaunchOptions.On);
@@ -631,7 +631,7 @@ namespace GalreTo.Runtime.SharePoint
                     // A list with the wanted name that is not a document library stops the run
                     // rather than being replaced.
                     if (lib == null)
-                        throw new CodeFluentRuntimeException(SR.GetString("docLibNotADocLib", web.Url));
+                        throw new GalreToRuntimeException(SR.GetString("docLibNotADocLib", web.Url));
                 }
 
                 Log("DocLib:" + lib.RootFolder.Name);
@@ -644,7 +644,7 @@ namespace GalreTo.Runtime.SharePoint
 
         protected virtual void CreateEntityPages(SPDocumentLibrary docLib)
         {
-            foreach (CodeFluentEntityDescriptor entity in Project.Entities)
+            foreach (GalreToEntityDescriptor entity in Project.Entities)
             {
                 if ((entity.Options & EntityOptions.LightWeight) == 0)
                 {

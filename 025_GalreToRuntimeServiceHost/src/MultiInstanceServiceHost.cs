@@ -18,7 +18,6 @@ using System.ServiceModel;
 
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.ServiceHost.Configuration;
-using GalreTo.Runtime.Serialization;
 using GalreTo.Runtime.Diagnostics;
 using System.Data.SqlClient;
 
@@ -45,6 +44,9 @@ namespace GalreTo.Runtime.ServiceHost
 
         public const string DefaultName = "CFSVCHOST";
         public const string DefaultDisplayName = "CodeFluent ServiceHost";
+
+        // The console and error-reporting functions exist only on Windows; elsewhere they are skipped.
+        private static readonly bool IsWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         private const int SEM_FAILCRITICALERRORS = 0x0001;
         private const int SEM_NOGPFAULTERRORBOX = 0x0002;
@@ -165,7 +167,7 @@ namespace GalreTo.Runtime.ServiceHost
             }
 
             Thread thread = new Thread(DetachedMain);
-            thread.Start();
+            thread.Start(args);
 
             if (waitForStartMilliseconds > 0 || waitForStartMilliseconds == -1)
             {
@@ -225,7 +227,7 @@ namespace GalreTo.Runtime.ServiceHost
         {
             // AllocConsole fails when the process already has a console; hasConsole is then false
             // and FreeConsole is skipped at the end, so an inherited console is not released.
-            bool hasConsole = AllocConsole();
+            bool hasConsole = IsWindows && AllocConsole();
             ConsoleControl.SetConsoleIcon(32512);
 
             OptionName = ServiceCommandLine.GetOption(args, "name", DefaultName);
@@ -270,7 +272,10 @@ namespace GalreTo.Runtime.ServiceHost
 
             // Turns off the system critical-error and fault dialogs so a failure cannot leave a
             // hidden service blocked on a message box.
-            SetErrorMode(SEM_FAILCRITICALERRORS | SEM_NOGPFAULTERRORBOX);
+            if (IsWindows)
+            {
+                SetErrorMode(SEM_FAILCRITICALERRORS | SEM_NOGPFAULTERRORBOX);
+            }
 
             AppDomain.CurrentDomain.UnhandledException += OnCurrentDomainUnhandledException;
 
@@ -357,7 +362,10 @@ namespace GalreTo.Runtime.ServiceHost
 
             // Excludes this executable from error reporting, in the same spirit as the error mode
             // set in Main.
-            AddERExcludedApplication(Process.GetCurrentProcess().MainModule.ModuleName);
+            if (IsWindows)
+            {
+                AddERExcludedApplication(Process.GetCurrentProcess().MainModule.ModuleName);
+            }
 
             Console.WriteLine("CodeFluent Entities ServiceHost - CLR2/32-bit - Build Number " + AssemblyUtilities.GetInformationalVersion(Assembly.GetExecutingAssembly()));
             Console.WriteLine("Copyright (C) SytaRa S.A.S 2005-" + DateTime.Now.Year + ". All rights reserved.");

@@ -43,7 +43,7 @@ namespace GalreTo.Runtime.SqlServerCe
 		/// Initializes a new instance of the <see cref="GalreToRuntimeSqlServerCeException"/> class.
 		/// </summary>
 		/// <param name="innerException">The inner exception.</param>
-		public GalreToRuntimeSqlServerCeException(Exception innerException) : base(null, innerException)
+		public GalreToRuntimeSqlServerCeException(Exception innerException) : base(innerException)
 		{
 		}
 

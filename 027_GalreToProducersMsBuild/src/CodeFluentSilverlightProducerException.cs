@@ -3,7 +3,6 @@ using System.Text;
 using System.Runtime.Serialization;
 using System.CodeDom.Compiler;
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Templating;

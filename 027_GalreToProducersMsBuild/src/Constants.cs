@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Templating;

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Templating;

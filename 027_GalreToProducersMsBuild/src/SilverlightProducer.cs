@@ -76,7 +76,7 @@ namespace GalreTo.Producers.MsBuild
 
                 // In a 64-bit process the 32-bit view of the registry is not seen by default, so
                 // the Wow6432Node path is tried as a fallback.
-                if (key == null && CodeFluentContext.Is64BitsProcess)
+                if (key == null && GalreToContext.Is64BitsProcess)
                 {
                     key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Silverlight");
                 }

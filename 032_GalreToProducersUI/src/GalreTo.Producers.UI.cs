@@ -22,7 +22,6 @@ using GalreTo.Producers.CodeDom.UI.Web;
 using GalreTo.Modeler.Design;
 using GalreTo.Producers.ServiceModel;
 using GalreTo.Producers.UI.Resources;
-using GalreTo.Producers.UI.Design;
 using System.Collections;
 
 namespace GalreTo.Producers.UI

@@ -850,7 +850,7 @@ namespace GalreTo.Model.Common
 			{
 				using (FileStream fs = new FileStream(tempFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
-					BinaryServices.BinaryServicesConfiguration.Copy(fs, m, 65536);
+					Runtime.BinaryServices.BinaryServicesConfiguration.Copy(fs, m, 65536);
 				}
 
 				return m.ToArray();
@@ -967,7 +967,7 @@ namespace GalreTo.Model.Common
 
 			try
 			{
-				using (ZipFile zip = new ZipFile(tempPath, ZipFile.Mode.Create))
+				using (ZipFile zip = new ZipFile(tempPath, ZipFile.Mode.Overwrite))
 				{
 					Manifest.Save(zip, removeSensitiveInformation);
 					ContentTypes.Save(zip, removeSensitiveInformation);

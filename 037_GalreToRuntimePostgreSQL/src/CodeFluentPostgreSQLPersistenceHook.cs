@@ -151,7 +151,7 @@ namespace GalreTo.Runtime.PostgreSQL
             NpgsqlCommand npgsqlCommand = Persistence.BaseCommand as NpgsqlCommand;
             if (npgsqlCommand == null)
             {
-                throw new CodeFluentRuntimeException("Invalid PostgreSQL Provider");
+                throw new GalreToRuntimeException("Invalid PostgreSQL Provider");
             }
 
             // With no explicit name the function name is package_intraPackageName, or just
@@ -371,7 +371,7 @@ namespace GalreTo.Runtime.PostgreSQL
 
             // A per-call default in context data takes precedence over the type-wide default. A
             // value equal to the default is sent as null.
-            if (ContextData.TryGetValue("defaultValue", out defaultValue) || CodeFluentPersistence.TryGetDefaultValue(value.GetType().FullName, out defaultValue))
+            if (ContextData.TryGetValue("defaultValue", out defaultValue) || GalreToPersistence.TryGetDefaultValue(value.GetType().FullName, out defaultValue))
             {
                 if (value.Equals(defaultValue))
                 {

@@ -10,7 +10,7 @@ namespace GalreTo.Runtime.PostgreSQL
     /// remoting boundaries.
     /// </summary>
     [Serializable]
-    public class CodeFluentRuntimePostgreSQLException : Database.CodeFluentRuntimeDatabaseException
+    public class CodeFluentRuntimePostgreSQLException : Database.GalreToRuntimeDatabaseException
     {
         #region Constructors
 
@@ -37,7 +37,7 @@ namespace GalreTo.Runtime.PostgreSQL
         /// The message is null, so the base class supplies its own default text.
         /// </summary>
         public CodeFluentRuntimePostgreSQLException(Exception innerException)
-            : base(null, innerException)
+            : base(innerException)
         {
         }
 

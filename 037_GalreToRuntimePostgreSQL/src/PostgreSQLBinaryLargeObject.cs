@@ -10,7 +10,7 @@ namespace GalreTo.Runtime.PostgreSQL
     [DebuggerDisplay("FileName={FileName}, Size={Size}, LastWrite={LastWriteTimeUtc}")]
 	public class PostgreSQLBinaryLargeObject : BinaryLargeObject
 	{
-		public PostgreSQLBinaryLargeObject(CodeFluentContext context, ICodeFluentEntity entity) : base(context, entity)
+		public PostgreSQLBinaryLargeObject(GalreToContext context, IGalreToEntity entity) : base(context, entity)
 		{
 		}
 	}

@@ -18,7 +18,6 @@ using GalreTo.Model.Design;
 namespace GalreTo.Producers.WebSite
 {
 	using Resources;
-	using GalreTo.Model.UI.Design;
 	using GalreTo.Runtime;
 	using GalreTo.Model.Common.Templating;
 	using GalreTo.Model.UI;

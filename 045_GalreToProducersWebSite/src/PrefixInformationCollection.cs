@@ -6,7 +6,6 @@ namespace GalreTo.Producers.WebSite
 	using Resources;
 	using GalreTo.Runtime;
 	using GalreTo.Model;
-	using GalreTo.Model.Utilities;
 	using GalreTo.Model.Design;
 	using GalreTo.Model.Common;
 

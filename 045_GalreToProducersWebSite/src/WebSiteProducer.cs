@@ -1,4 +1,3 @@
-using GalreTo.Model.UI.Containers;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using System;

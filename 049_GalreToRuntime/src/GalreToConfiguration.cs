@@ -6,7 +6,7 @@ namespace GalreTo.Runtime
     /// <summary>
     /// Provides runtime configuration for a GalreTo generated project.
     /// </summary>
-    public class GalreToConfiguration
+    public partial class GalreToConfiguration
     {
         /// <summary>
         /// Define the variable name used to define the default server within an environment or connection string
@@ -155,7 +155,7 @@ namespace GalreTo.Runtime
         {
             _context = context;
 
-            _binaryServices = new BinaryServicesConfiguration(this);
+            _binaryServices = new BinaryServicesConfiguration(this, BinaryServicesElement);
         }
 
         private BinaryServicesConfiguration _binaryServices;

@@ -6,7 +6,7 @@ namespace GalreTo.Runtime
 	/// <summary>
 	/// Provides a context for GalreTo runtime entities.
 	/// </summary>
-	public class GalreToContext : IDisposable
+	public partial class GalreToContext : IDisposable
 	{
         /// <summary>
         /// This lock is never taken; the slot dictionary below is used without any locking.

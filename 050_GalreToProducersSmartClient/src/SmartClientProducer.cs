@@ -22,7 +22,6 @@ using GalreTo.Model.Code;
 using GalreTo.Model.UI;
 using GalreTo.Runtime.UI;
 using GalreTo.Producers.SmartClient.Resources;
-using GalreTo.Producers.CodeDom.UI.Windows;
 using GalreTo.Model.Common.Templating;
 using GalreTo.Producers.CodeDom.UI.Web;
 using System.ServiceModel;

@@ -26,7 +26,7 @@ namespace GalreTo.Runtime.BinaryServices
     public abstract class BaseBinaryLargeObject : ITraceable, INotifyPropertyChanged, IFormattable, IBinarySerialize
     {
         /// <summary>
-        /// A specific file name, that when specified in the <see cref="Save(CodeFluent.Runtime.CodeFluentContext,string)"/> method, automatically delete the entity.
+        /// A specific file name, that when specified in the <see cref="Save(CodeFluent.Runtime.GalreToContext,string)"/> method, automatically delete the entity.
         /// </summary>
         public const string DeleteFileName = "$delete";
 
@@ -63,7 +63,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         public static readonly DateTime DefaultDateTime = DateTime.MinValue;
 
-        private readonly CodeFluentContext _configurationContext;
+        private readonly GalreToContext _configurationContext;
         private bool _isCacheEnabled;
         private List<object> _identifiersValues;
         private string _entityClrFullTypeName;
@@ -101,14 +101,14 @@ namespace GalreTo.Runtime.BinaryServices
         /// Notify to driver that the file should be deleted.
         /// </summary>
         /// <param name="context">The CodeFluent context.</param>
-        public abstract void Delete(CodeFluentContext context);
+        public abstract void Delete(GalreToContext context);
 
         /// <summary>
         /// Load the blob (file, input stream...) to output stream.
         /// </summary>
         /// <param name="context">The context.</param>
         /// <param name="outputStream">The output stream.</param>
-        public abstract void Load(CodeFluentContext context, Stream outputStream);
+        public abstract void Load(GalreToContext context, Stream outputStream);
 
         /// <summary>
         /// Load the blob (file, input stream...) to cache.
@@ -116,7 +116,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="context">The context.</param>
         /// <param name="refresh">If <c>true</c>, cache is refreshed.</param>
         /// <param name="deleteIfEmpty">If <c>true</c>, deleted file of zero byte length.</param>
-        public abstract void LoadCache(CodeFluentContext context, bool refresh, bool deleteIfEmpty);
+        public abstract void LoadCache(GalreToContext context, bool refresh, bool deleteIfEmpty);
 
         /// <summary>
         /// Get blob input stream.
@@ -125,27 +125,27 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="rangeStart">The start of the range.</param>
         /// <param name="rangeEnd">The end of the range.</param>
         /// <returns>The input stream.</returns>
-        public abstract Stream GetInputStream(CodeFluentContext context, long rangeStart, long rangeEnd);
+        public abstract Stream GetInputStream(GalreToContext context, long rangeStart, long rangeEnd);
 
         /// <summary>
         /// Save only the meta-data (not the file itself).
         /// </summary>
         /// <param name="context">The context.</param>
-        public abstract void SaveMetaData(CodeFluentContext context);
+        public abstract void SaveMetaData(GalreToContext context);
 
         /// <summary>
         /// Load the blob metadata (not the file itself).
         /// </summary>
         /// <param name="context">The context.</param>
         /// <param name="refresh">If <c>true</c>, metadata to reloaded. If false, load of metadata depends of the implementation of the inheriting class.</param>
-        public abstract void LoadMetaData(CodeFluentContext context, bool refresh);
+        public abstract void LoadMetaData(GalreToContext context, bool refresh);
 
         /// <summary>
         /// Notify to driver that a stream is available.
         /// </summary>
         /// <param name="context">The context.</param>
         /// <param name="inputStream">The input stream.</param>
-        public abstract void Save(CodeFluentContext context, Stream inputStream);
+        public abstract void Save(GalreToContext context, Stream inputStream);
 
         /// <summary>
         /// Occurs when a streaming operation is requested.
@@ -166,7 +166,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// Initializes a new instance of the <see cref="BaseBinaryLargeObject"/> class.
         /// </summary>
         /// <param name="configurationContext">The CodeFluent configuration context.</param>
-        protected BaseBinaryLargeObject(CodeFluentContext configurationContext)
+        protected BaseBinaryLargeObject(GalreToContext configurationContext)
         {
             if (configurationContext == null)
             {
@@ -183,7 +183,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// Gets the configuration context.
         /// </summary>
         /// <value>The configuration context.</value>
-        public CodeFluentContext ConfigurationContext
+        public GalreToContext ConfigurationContext
         {
             get { return _configurationContext; }
         }
@@ -304,7 +304,7 @@ namespace GalreTo.Runtime.BinaryServices
                         fileName = null;
                         extension = null;
                     }
-                    string partialPath = IOUtilities.PathToValidFileName(string.Format(CultureInfo.CurrentCulture, ConfigurationContext.Configuration.BinaryServices.CacheFilePathFormat, CodeFluentPersistence.BuildEntityKey(IdentifiersValues) + ".", PropertyName + ".", EntityClrFullTypeName, fileName, extension, CodeFluentPersistence.BuildEntityKey(IdentifiersValues), PropertyName));
+                    string partialPath = IOUtilities.PathToValidFileName(string.Format(CultureInfo.CurrentCulture, ConfigurationContext.Configuration.BinaryServices.CacheFilePathFormat, GalreToPersistence.BuildEntityKey(IdentifiersValues) + ".", PropertyName + ".", EntityClrFullTypeName, fileName, extension, GalreToPersistence.BuildEntityKey(IdentifiersValues), PropertyName));
                     partialPath = ConvertUtilities.SparseFilePath(partialPath, ConfigurationContext.Configuration.BinaryServices.CacheSparseLevel);
                     _cacheFilePath = Path.GetFullPath(Path.Combine(ConfigurationContext.Configuration.BinaryServices.CacheDirectoryPath, partialPath));
                 }
@@ -1009,7 +1009,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         /// <param name="context">The context.</param>
         /// <param name="writer">The writer.</param>
-        public void LoadRtf(CodeFluentContext context, TextWriter writer)
+        public void LoadRtf(GalreToContext context, TextWriter writer)
         {
             LoadRtf(context, writer, null);
         }
@@ -1020,12 +1020,12 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="context">The context.</param>
         /// <param name="writer">The writer.</param>
         /// <param name="controlWords">The control words.</param>
-        public virtual void LoadRtf(CodeFluentContext context, TextWriter writer, string controlWords)
+        public virtual void LoadRtf(GalreToContext context, TextWriter writer, string controlWords)
         {
             LoadRtf(context, writer, -1, -1, -1, -1, controlWords);
         }
 
-        private ChunkedMemoryStream ConvertImageToPng(CodeFluentContext context)
+        private ChunkedMemoryStream ConvertImageToPng(GalreToContext context)
         {
             try
             {
@@ -1054,7 +1054,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="widthGoal">The width goal.</param>
         /// <param name="heightGoal">The height goal.</param>
         /// <param name="controlWords">The control words.</param>
-        public virtual void LoadRtf(CodeFluentContext context, TextWriter writer, int horizontalScale, int verticalScale, int widthGoal, int heightGoal, string controlWords)
+        public virtual void LoadRtf(GalreToContext context, TextWriter writer, int horizontalScale, int verticalScale, int widthGoal, int heightGoal, string controlWords)
         {
             if (context == null)
             {
@@ -1099,7 +1099,7 @@ namespace GalreTo.Runtime.BinaryServices
                 converted = ConvertImageToPng(context);
                 if (converted == null)
                 {
-                    throw new CodeFluentRuntimeException(SR.GetString("imageFormatNotSupportedForRtf", format.ToString()));
+                    throw new GalreToRuntimeException(SR.GetString("imageFormatNotSupportedForRtf", format.ToString()));
                 }
                 format = ImageFormat.Png;
                 writer.Write("\\pngblip ");
@@ -1169,7 +1169,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="context">The context.</param>
         /// <param name="outputFilePath">The output file path.</param>
         /// <param name="deleteIfEmpty">If set to <c>true</c> delete if empty.</param>
-        public void Load(CodeFluentContext context, string outputFilePath, bool deleteIfEmpty)
+        public void Load(GalreToContext context, string outputFilePath, bool deleteIfEmpty)
         {
             if (context == null)
             {
@@ -1210,7 +1210,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         /// <param name="context">The context.</param>
         /// <param name="outputFilePath">The output file path.</param>
-        public virtual void Load(CodeFluentContext context, string outputFilePath)
+        public virtual void Load(GalreToContext context, string outputFilePath)
         {
             if (context == null)
             {
@@ -1225,7 +1225,7 @@ namespace GalreTo.Runtime.BinaryServices
             {
                 if (!Path.IsPathRooted(outputFilePath))
                 {
-                    throw new CodeFluentRuntimeException(SR.GetString("nonInteractiveRelativePathsRefused", outputFilePath));
+                    throw new GalreToRuntimeException(SR.GetString("nonInteractiveRelativePathsRefused", outputFilePath));
                 }
             }
             if (!OnAction(BinaryLargeObjectActionEventType.LoadingToFile, context, true, outputFilePath))
@@ -1306,10 +1306,10 @@ namespace GalreTo.Runtime.BinaryServices
         internal class OutputStream : System.IO.Stream
         {
             private ChunkedMemoryStream _stream;
-            private readonly CodeFluentContext _context;
+            private readonly GalreToContext _context;
             private BaseBinaryLargeObject _blob;
 
-            internal OutputStream(BaseBinaryLargeObject blob, CodeFluentContext context)
+            internal OutputStream(BaseBinaryLargeObject blob, GalreToContext context)
             {
                 _stream = new ChunkedMemoryStream();
                 _blob = blob;
@@ -1407,7 +1407,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         /// <param name="context">The CodeFluent configuration context.</param>
         /// <returns>The output stream.</returns>
-        public virtual Stream GetOutputStream(CodeFluentContext context)
+        public virtual Stream GetOutputStream(GalreToContext context)
         {
             if (context == null)
             {
@@ -1420,7 +1420,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// Loads the metadata.
         /// </summary>
         /// <param name="context">The context.</param>
-        public void LoadMetaData(CodeFluentContext context)
+        public void LoadMetaData(GalreToContext context)
         {
             LoadMetaData(context, false);
         }
@@ -1441,7 +1441,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <returns>
         /// 	<c>true</c> if should enforce full paths; otherwise, <c>false</c>.
         /// </returns>
-        protected virtual bool EnforceFullPaths(CodeFluentContext context)
+        protected virtual bool EnforceFullPaths(GalreToContext context)
         {
             if (context == null)
             {
@@ -1463,7 +1463,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         /// <param name="context">The context.</param>
         /// <param name="inputFilePath">The full path of the input file.</param>
-        public virtual void Save(CodeFluentContext context, string inputFilePath)
+        public virtual void Save(GalreToContext context, string inputFilePath)
         {
             if (context == null)
             {
@@ -1477,7 +1477,7 @@ namespace GalreTo.Runtime.BinaryServices
             {
                 if (!Path.IsPathRooted(inputFilePath))
                 {
-                    throw new CodeFluentRuntimeException(SR.GetString("nonInteractiveRelativePathsRefused", inputFilePath));
+                    throw new GalreToRuntimeException(SR.GetString("nonInteractiveRelativePathsRefused", inputFilePath));
                 }
             }
             SetFilePath(Path.GetFullPath(inputFilePath));
@@ -1508,7 +1508,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// The posted file. Could be a .NET <see cref="HttpPostedFile"/> instance, a byte array, a string fileName, a <see cref="Stream"/> instance of a <see cref="BaseBinaryLargeObject"/>.
         /// </param>
         /// <returns><c>true</c> if file has been identified, else <c>false</c>.</returns>
-        public virtual bool SavePostedFile(CodeFluentContext context, object input)
+        public virtual bool SavePostedFile(GalreToContext context, object input)
         {
             return SavePostedFile(context, input, true);
         }
@@ -1527,7 +1527,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         /// <param name="context">The CodeFluent configuration context.</param>
         /// <param name="bytes">The bytes.</param>
-        public void Save(CodeFluentContext context, byte[] bytes)
+        public void Save(GalreToContext context, byte[] bytes)
         {
             if (bytes == null)
             {
@@ -1561,7 +1561,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="lastAccessTimeUtc">Last access time UTC.</param>
         /// <param name="creationTimeUtc">Creation time UTC.</param>
         /// <param name="attributes">The attributes.</param>
-        public void Save(CodeFluentContext context, byte[] bytes, string fileName, long size, string contentType, DateTime lastWriteTimeUtc, DateTime lastAccessTimeUtc, DateTime creationTimeUtc, FileAttributes attributes)
+        public void Save(GalreToContext context, byte[] bytes, string fileName, long size, string contentType, DateTime lastWriteTimeUtc, DateTime lastAccessTimeUtc, DateTime creationTimeUtc, FileAttributes attributes)
         {
             if (bytes == null)
             {
@@ -1586,7 +1586,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="lastAccessTimeUtc">Last access time UTC.</param>
         /// <param name="creationTimeUtc">Creation time UTC.</param>
         /// <param name="attributes">The attributes.</param>
-        public void Save(CodeFluentContext context, Stream inputStream, string fileName, long size, string contentType, DateTime lastWriteTimeUtc, DateTime lastAccessTimeUtc, DateTime creationTimeUtc, FileAttributes attributes)
+        public void Save(GalreToContext context, Stream inputStream, string fileName, long size, string contentType, DateTime lastWriteTimeUtc, DateTime lastAccessTimeUtc, DateTime creationTimeUtc, FileAttributes attributes)
         {
             FileName = fileName;
             SetSize(size);
@@ -1613,7 +1613,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="context">The context.</param>
         /// <param name="loadMetaData">Load meta data.</param>
         /// <returns><c>true</c> if saved, else <c>false</c>.</returns>
-        public bool SaveContent(CodeFluentContext context, bool loadMetaData)
+        public bool SaveContent(GalreToContext context, bool loadMetaData)
         {
             if (_content == null)
             {
@@ -1631,7 +1631,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </param>
         /// <param name="loadMetaData">If <c>true</c>, load metadata of the binary object, waiting for infered metadata from the file to save it (metadata mask).</param>
         /// <returns><c>true</c> if file has been identified, else <c>false</c>.</returns>
-        public virtual bool SavePostedFile(CodeFluentContext context, object input, bool loadMetaData)
+        public virtual bool SavePostedFile(GalreToContext context, object input, bool loadMetaData)
         {
             if (context == null)
             {
@@ -1836,10 +1836,10 @@ namespace GalreTo.Runtime.BinaryServices
             {
                 throw new ArgumentNullException("message");
             }
-            CodeFluentContext context;
+            GalreToContext context;
             if (!string.IsNullOrEmpty(message.ContextName))
             {
-                context = CodeFluentContext.Get(message.ContextName);
+                context = GalreToContext.Get(message.ContextName);
             }
             else
             {
@@ -1900,7 +1900,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// Copies the file to a new buffer.
         /// </summary>
         /// <param name="context">The context.</param>
-        public byte[] ToArray(CodeFluentContext context)
+        public byte[] ToArray(GalreToContext context)
         {
             if (context == null)
             {
@@ -2035,7 +2035,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// <param name="context">The context.</param>
         /// <param name="isCancelable">If set to <c>true</c> is cancelable.</param>
         /// <param name="argument">The argument.</param>
-        protected bool OnAction(BinaryLargeObjectActionEventType eventType, CodeFluentContext context, bool isCancelable, object argument)
+        protected bool OnAction(BinaryLargeObjectActionEventType eventType, GalreToContext context, bool isCancelable, object argument)
         {
             if (context == null)
             {
@@ -2242,7 +2242,7 @@ namespace GalreTo.Runtime.BinaryServices
             {
                 return NameValueCollectionCollection.ToString(new NameValueCollectionCollection
                 {
-                    {"IdentifiersValues", CodeFluentPersistence.SerializeEntityKey(IdentifiersValues)},
+                    {"IdentifiersValues", GalreToPersistence.SerializeEntityKey(IdentifiersValues)},
                     {"EntityClrFullTypeName", EntityClrFullTypeName},
                     {"PropertyName", PropertyName},
                     {"FileName", FileName},

@@ -51,7 +51,7 @@ namespace GalreTo.Runtime.BinaryServices
         private BitsServer.Options _bitsServerOptions = BitsServer.Options.Undefined;
 	    private Type _type;
 
-        private readonly CodeFluentConfiguration _configuration;
+        private readonly GalreToConfiguration _configuration;
 
         /// <summary>
         /// The lock object is created lazily. CompareExchange keeps only the first instance that is
@@ -80,7 +80,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// Both arguments are required. The bitmap path cache belongs to this instance, while the
         /// entity configuration cache is static and shared by all instances.
         /// </summary>
-        protected internal BinaryServicesConfiguration(CodeFluentConfiguration configuration, XmlElement element)
+        protected internal BinaryServicesConfiguration(GalreToConfiguration configuration, XmlElement element)
         {
             if (configuration == null)
             {
@@ -102,7 +102,7 @@ namespace GalreTo.Runtime.BinaryServices
 		/// entry. The chosen blob type must have a constructor taking (context, entity) and must
 		/// derive from BinaryLargeObject, or the runtime exception below is thrown.
 		/// </summary>
-		public virtual BinaryLargeObject CreateObject(ICodeFluentEntity entity)
+		public virtual BinaryLargeObject CreateObject(IGalreToEntity entity)
 		{
 			BinaryServicesEntityConfiguration config;
 
@@ -119,7 +119,7 @@ namespace GalreTo.Runtime.BinaryServices
 
 			if (result == null)
 			{
-				throw new CodeFluentRuntimeException(GalreTo.Runtime.Resources.SR.GetString("invalidBlobType", BinaryLargeObjectType.FullName));
+				throw new GalreToRuntimeException(GalreTo.Runtime.Resources.SR.GetString("invalidBlobType", BinaryLargeObjectType.FullName));
 			}
 
 			return result;
@@ -161,7 +161,7 @@ namespace GalreTo.Runtime.BinaryServices
 
 					if (config == null)
 					{
-						throw new CodeFluentRuntimeException(GalreTo.Runtime.Resources.SR.GetString("invalidEntityConfigurationType", type.FullName));
+						throw new GalreToRuntimeException(GalreTo.Runtime.Resources.SR.GetString("invalidEntityConfigurationType", type.FullName));
 					}
 
 					// Only a successfully created configuration is cached. After a failure the
@@ -449,7 +449,8 @@ namespace GalreTo.Runtime.BinaryServices
                 _dontUseWebMimeTypes = true;
             }
 
-            return ContentType.GetRegistryContentType(fileName);
+            // Without a registry entry (other systems than Windows) the framework's own table is used.
+            return ContentType.GetRegistryContentType(fileName) ?? MimeMapping.GetMimeMapping(fileName);
         }
 
         public virtual string GetContentType(string fileName)
@@ -1072,7 +1073,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// yet resolved is still read lazily from the same element. The clone starts with its own
         /// empty bitmap path cache.
         /// </summary>
-        public virtual BinaryServicesConfiguration Clone(CodeFluentConfiguration configuration)
+        public virtual BinaryServicesConfiguration Clone(GalreToConfiguration configuration)
         {
             if (configuration == null)
             {

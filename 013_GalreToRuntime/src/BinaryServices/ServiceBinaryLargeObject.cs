@@ -571,6 +571,42 @@ namespace GalreTo.Runtime.BinaryServices
 		}
 
 		/// <summary>
+		/// Fills the cache file from the service.
+		/// </summary>
+		/// <param name="context">The context.</param>
+		/// <param name="refresh">if set to <c>true</c> the cache file is filled again even when it exists.</param>
+		/// <param name="deleteIfEmpty">if set to <c>true</c> an empty cache file is deleted.</param>
+		public override void LoadCache(GalreToContext context, bool refresh, bool deleteIfEmpty)
+		{
+			if (context == null)
+				throw new ArgumentNullException("context");
+
+			FileInfo f = new FileInfo(CacheFilePath);
+			if (f.Exists && f.Length > 0 && !refresh)
+				return;
+
+			LoadMetaData(context);
+			IOUtilities.PathCreateDirectory(CacheFilePath);
+			IOUtilities.PathUnprotect(CacheFilePath);
+			IOUtilities.WrapSharingViolations(delegate()
+			{
+				using (FileStream cacheOutputFileStream = new FileStream(CacheFilePath, FileMode.Create, FileAccess.Write, FileShare.Read))
+				{
+					Load(context, cacheOutputFileStream);
+				}
+			}, context.Configuration.BinaryServices.RetryCountOnSharingViolation, context.Configuration.BinaryServices.WaitTimeOnSharingViolation);
+
+			f.Refresh();
+			if (f.Exists && f.Length == 0 && deleteIfEmpty)
+			{
+				f.Delete();
+				return;
+			}
+			if (f.Exists && LastWriteTimeUtc != DefaultDateTime)
+				File.SetLastWriteTimeUtc(CacheFilePath, LastWriteTimeUtc);
+		}
+
+		/// <summary>
 		/// Gets the input stream of this binary large object using the specified context.
 		/// </summary>
 		/// <param name="context">The context.</param>

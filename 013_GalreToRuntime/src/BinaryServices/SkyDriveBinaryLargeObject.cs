@@ -10,7 +10,6 @@ namespace GalreTo.Runtime.BinaryServices
     using System.Collections.Generic;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime.Design;
-    using GalreTo.Runtime.Activation;
 
     /// <summary>
     /// Defines a SkyDrive binary stream (also called BLOB).
@@ -46,7 +45,7 @@ namespace GalreTo.Runtime.BinaryServices
             GetCurrentMethodName(2, out name);
             // The category joins the caller's method name and the managed thread id, for example
             // "Load/7", so interleaved traces from several threads can be told apart.
-            Trace.WriteLine(value, name + "/" + Thread.CurrentThread.ManagedThreadId);
+            System.Diagnostics.Trace.WriteLine(value, name + "/" + Thread.CurrentThread.ManagedThreadId);
         }
 
         private static void GetCurrentMethodName(int skipFrames, out string name)

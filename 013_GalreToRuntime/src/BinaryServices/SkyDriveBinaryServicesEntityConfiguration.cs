@@ -6,8 +6,6 @@ namespace GalreTo.Runtime.BinaryServices
     using System.Net;
     using System.Text;
     using System.Xml;
-    using GalreTo.Runtime.Configuration;
-    using GalreTo.Runtime.CodeAnalysis;
     using GalreTo.Runtime.Utilities;
     using System.Collections.Generic;
     using GalreTo.Runtime.Web.Utilities;

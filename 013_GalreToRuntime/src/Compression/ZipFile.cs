@@ -29,17 +29,17 @@ namespace GalreTo.Runtime.Compression
 		/// <summary>
 		/// The legacy native runtime name.
 		/// </summary>
-		public const String NativeRuntimeLegacy = "CodeFluent.Runtime.Compression.dll";
+		public const String NativeRuntimeLegacy = "GalreTo.Runtime.Compression.dll";
 
 		/// <summary>
 		/// The native runtime name for x86 architecture.
 		/// </summary>
-		public const String NativeRuntimeX86 = "CodeFluent.Runtime.Compression.x86.dll";
+		public const String NativeRuntimeX86 = "GalreTo.Runtime.Compression.x86.dll";
 
 		/// <summary>
 		/// The native runtime name for x64 architecture.
 		/// </summary>
-		public const String NativeRuntimeX64 = "CodeFluent.Runtime.Compression.x64.dll";
+		public const String NativeRuntimeX64 = "GalreTo.Runtime.Compression.x64.dll";
 
 		// Holds 1 when loaded with NativeRuntimeLegacy, 2 when loaded with native x86 runtime, and 3 when loaded with x64 native runtime.
 		private static int _nativeRuntimeLoaded;
@@ -434,7 +434,7 @@ namespace GalreTo.Runtime.Compression
 				// Loading the library by full path up front lets the later DllImport calls, which
 				// use only the file name, bind to this already loaded module.
 				if (LoadLibrary(filePath) == IntPtr.Zero)
-					throw new CodeFluentRuntimeException(SR.GetString("compressionAssemblyMissing3", filePath), new Win32Exception(Marshal.GetLastWin32Error()));
+					throw new GalreToRuntimeException(SR.GetString("compressionAssemblyMissing3", filePath), new Win32Exception(Marshal.GetLastWin32Error()));
 
 				// The architecture is inferred only from the file suffix. A custom path with any
 				// other suffix is dispatched through the legacy imports.
@@ -532,6 +532,9 @@ namespace GalreTo.Runtime.Compression
 
 			// legacy.
 			String arch = IntPtr.Size == 8 ? "x64" : "Modeler";
+			if (SystemUtilities.X86ProgramFiles == null)
+				return null;
+
 			String path = Path.Combine(SystemUtilities.X86ProgramFiles, "SytaRa\\CodeFluent\\" + arch);
 			path = Path.Combine(path, ZipFile.NativeRuntimeLegacy);
 			if (IOUtilities.FileExists(path))
@@ -620,9 +623,9 @@ namespace GalreTo.Runtime.Compression
 				}
 
 				if (name != null)
-					throw new CodeFluentRuntimeException(SR.GetString("compressionAssemblyWrongVersion2", name), ex);
+					throw new GalreToRuntimeException(SR.GetString("compressionAssemblyWrongVersion2", name), ex);
 
-				throw new CodeFluentRuntimeException(SR.GetString("compressionAssemblyWrongVersion"), ex);
+				throw new GalreToRuntimeException(SR.GetString("compressionAssemblyWrongVersion"), ex);
 			}
 			catch (DllNotFoundException ex)
 			{
@@ -636,16 +639,16 @@ namespace GalreTo.Runtime.Compression
 				}
 
 				if (name != null)
-					throw new CodeFluentRuntimeException(SR.GetString("compressionAssemblyMissing2", name), ex);
+					throw new GalreToRuntimeException(SR.GetString("compressionAssemblyMissing2", name), ex);
 
-				throw new CodeFluentRuntimeException(SR.GetString("compressionAssemblyMissing"), ex);
+				throw new GalreToRuntimeException(SR.GetString("compressionAssemblyMissing"), ex);
 			}
 			catch (BadImageFormatException ex)
 			{
 				if (IntPtr.Size == 8)
-					throw new CodeFluentRuntimeException(SR.GetString("compressionAssembly64Needed"), ex);
+					throw new GalreToRuntimeException(SR.GetString("compressionAssembly64Needed"), ex);
 
-				throw new CodeFluentRuntimeException(SR.GetString("compressionAssembly32Needed"), ex);
+				throw new GalreToRuntimeException(SR.GetString("compressionAssembly32Needed"), ex);
 			}
 
 			ZipException.Check(hr);
@@ -789,7 +792,7 @@ namespace GalreTo.Runtime.Compression
 			// This rejects names that climb out of the archive root with backslash-style "..".
 			// Forward-slash forms are not matched here.
 			if (path.IndexOf("..\\") >= 0 || path.IndexOf("\\..") >= 0)
-				throw new CodeFluentRuntimeException(SR.GetString("invalidZipPath", path));
+				throw new GalreToRuntimeException(SR.GetString("invalidZipPath", path));
 		}
 
 		/// <summary>
@@ -856,7 +859,7 @@ namespace GalreTo.Runtime.Compression
 			// The event handler may have changed the path, file path, buffer size or password, and
 			// the values from e are the ones used.
 			Int32 flags = IsZip64Format ? ZIP_FLAGS_ZIP64 : 0;
-			Byte[] bytes = Encoding.UTF8.GetBytes(e.Path);
+			Byte[] bytes = Encoding.UTF8.GetBytes(e.Path + '\0');
 			Int32 hr = ZipAddFileW(this._handle, e.FilePath, bytes, flags, e.BufferSize, e.Password);
 
 			ZipException.Check(hr);
@@ -1146,7 +1149,7 @@ namespace GalreTo.Runtime.Compression
 				// Entry names come from the archive. The resolved target must stay under
 				// directoryPath, otherwise the whole extraction stops with invalidZipPath.
 				if (!IsInDirectory(directoryPath, fileName))
-					throw new CodeFluentRuntimeException(SR.GetString("invalidZipPath", entryPath));
+					throw new GalreToRuntimeException(SR.GetString("invalidZipPath", entryPath));
 
 				ZipFileEventArgs e = new ZipFileEventArgs(entryPath, fileName, bufferSize, password);
 				ZipFileEventHandler handler = OnGetFile;

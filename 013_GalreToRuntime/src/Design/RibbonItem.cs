@@ -359,13 +359,14 @@ namespace GalreTo.Runtime.Design
         {
             if (this.Ribbon == null) return;
 
+            int w;
             switch (this.ComputedMode)
             {
                 case RibbonItemMode.SmallIcon:
                 case RibbonItemMode.SmallIconNoText:
                     int miniWidth = 16;
                     Padding padding = this.Ribbon.SmallItemsPadding;
-                    int w = miniWidth + padding.Horizontal;
+                    w = miniWidth + padding.Horizontal;
 
                     this.Height = this.Ribbon.SmallItemsHeight;
                     

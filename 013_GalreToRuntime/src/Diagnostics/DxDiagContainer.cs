@@ -330,3 +330,15 @@ namespace GalreTo.Runtime.Diagnostics
         }
     }
 }
+
+namespace GalreTo.Runtime.Diagnostics
+{
+    /// <summary>
+    /// The DirectX diagnostic provider COM class (Windows only).
+    /// </summary>
+    [System.Runtime.InteropServices.ComImport]
+    [System.Runtime.InteropServices.Guid("A65B8071-3BFE-4213-9A5B-491DA4461CA7")]
+    internal class DxDiagProvider
+    {
+    }
+}

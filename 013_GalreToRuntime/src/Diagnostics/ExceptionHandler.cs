@@ -263,7 +263,7 @@ namespace GalreTo.Runtime.Diagnostics
                     if (f != null)
                     {
                         Label l = (Label)f.GetValue(dialog);
-                        string exceptionMessages = CodeFluentRuntimeException.GetAllMessages(exception);
+                        string exceptionMessages = GalreToRuntimeException.GetAllMessages(exception);
                         if (!string.IsNullOrEmpty(exceptionMessages))
                         {
                             // The caller's message comes first, then a blank line, then all
@@ -570,7 +570,7 @@ namespace GalreTo.Runtime.Diagnostics
                 _writer.Write("</td></tr>");
 
                 _writer.Write("<tr><td>CodeFluent Version</td><td>");
-                _writer.Write(CodeFluentContext.CodeFluentVersion);
+                _writer.Write(GalreToContext.GalreToVersion);
                 _writer.Write("</td></tr>");
 
                 _writer.Write("<tr><td>.NET Framework Current Version</td><td>");

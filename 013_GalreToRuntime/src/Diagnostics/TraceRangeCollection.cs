@@ -64,7 +64,7 @@ namespace GalreTo.Runtime.Diagnostics
             return sb.ToString();
         }
 
-        public static string Trace(ICodeFluentObject obj)
+        public static string Trace(IGalreToObject obj)
         {
             StringBuilder sb = new StringBuilder();
             Trace(sb, obj);
@@ -78,7 +78,7 @@ namespace GalreTo.Runtime.Diagnostics
             return sb.ToString();
         }
 
-        public static void Trace(StringBuilder sb, ICodeFluentObject obj)
+        public static void Trace(StringBuilder sb, IGalreToObject obj)
         {
             if (sb == null)
             {
@@ -132,7 +132,7 @@ namespace GalreTo.Runtime.Diagnostics
                 return;
             }
 
-            ICodeFluentObject codeFluentObject = obj as ICodeFluentObject;
+            IGalreToObject codeFluentObject = obj as IGalreToObject;
             if (codeFluentObject != null)
             {
                 Trace(sb, codeFluentObject);
@@ -386,7 +386,7 @@ namespace GalreTo.Runtime.Diagnostics
                         }
                         catch
                         {
-                            throw new CodeFluentRuntimeException(SR.GetString("invalidTraceRangeMin", token));
+                            throw new GalreToRuntimeException(SR.GetString("invalidTraceRangeMin", token));
                         }
                     }
                 }
@@ -408,7 +408,7 @@ namespace GalreTo.Runtime.Diagnostics
                     }
                     catch
                     {
-                        throw new CodeFluentRuntimeException(SR.GetString("invalidTraceRangeMax", token));
+                        throw new GalreToRuntimeException(SR.GetString("invalidTraceRangeMax", token));
                     }
                 }
 

@@ -78,7 +78,7 @@ namespace GalreTo.Runtime.Model
             {
                 RelatedEntityDescriptor r = null;
 
-                if (typeof(ICodeFluentEntity).IsAssignableFrom(p.PropertyType))
+                if (typeof(IGalreToEntity).IsAssignableFrom(p.PropertyType))
                 {
                     if (!p.CanWrite)
                     {
@@ -103,10 +103,10 @@ namespace GalreTo.Runtime.Model
 
                     r = NewRelatedEntityDescriptor(this, e, p, RelatedEntityOptions.None);
                 }
-                else if (typeof(ICodeFluentSet).IsAssignableFrom(p.PropertyType))
+                else if (typeof(IGalreToSet).IsAssignableFrom(p.PropertyType))
                 {
                     // Sets whose item type cannot be found are not listed.
-                    Type t = CodeFluentPersistence.GetItemType(p.PropertyType);
+                    Type t = GalreToPersistence.GetItemType(p.PropertyType);
 
                     if (t != null)
                     {
@@ -234,12 +234,12 @@ namespace GalreTo.Runtime.Model
         /// Creates an new instance of the associated entity.
         /// </summary>
         /// <returns></returns>
-        public virtual ICodeFluentEntity CreateInstance()
+        public virtual IGalreToEntity CreateInstance()
         {
-            ICodeFluentEntity instance = Activator.CreateInstance(EntityType) as ICodeFluentEntity;
+            IGalreToEntity instance = Activator.CreateInstance(EntityType) as IGalreToEntity;
             if (instance == null)
             {
-                throw new CodeFluentRuntimeException(SR.GetString(SR.mdlNotAnEntity, EntityType.FullName));
+                throw new GalreToRuntimeException(SR.GetString(SR.mdlNotAnEntity, EntityType.FullName));
             }
             return instance;
         }
@@ -253,7 +253,7 @@ namespace GalreTo.Runtime.Model
         /// <remarks>
         /// An exception is thrown if <c>entity</c> is <b>null</b> or if the propety cannot be found.
         /// </remarks>
-        public virtual BaseBinaryLargeObject GetBlob(ICodeFluentEntity entity, string propertyName)
+        public virtual BaseBinaryLargeObject GetBlob(IGalreToEntity entity, string propertyName)
         {
             if (entity == null)
             {
@@ -292,7 +292,7 @@ namespace GalreTo.Runtime.Model
         ///			An exception is thrown if <c>entity</c> is <b>null</b> or if the propety cannot be found.
         ///		</para>
         /// </remarks>
-        public virtual bool SaveBlob(ICodeFluentEntity entity, string propertyName, object data)
+        public virtual bool SaveBlob(IGalreToEntity entity, string propertyName, object data)
         {
             return GetBlob(entity, propertyName).SavePostedFile(data);
         }
@@ -304,7 +304,7 @@ namespace GalreTo.Runtime.Model
         /// <param name="rowVersion">The row version.</param>
         /// <param name="values">The values.</param>
         /// <returns></returns>
-        public virtual ICodeFluentEntity SaveByEntityKey(string entityKey, byte[] rowVersion, IDictionary values)
+        public virtual IGalreToEntity SaveByEntityKey(string entityKey, byte[] rowVersion, IDictionary values)
         {
             return SaveByEntityKey(entityKey, rowVersion, values, true, null);
         }
@@ -318,14 +318,14 @@ namespace GalreTo.Runtime.Model
         /// <param name="deep">A value indicating whether to save subentities (if any).</param>
         /// <param name="createInstanceTypeMappings">The create instance type mappings.</param>
         /// <returns></returns>
-        public virtual ICodeFluentEntity SaveByEntityKey(string entityKey, byte[] rowVersion, IDictionary values, bool deep, IDictionary<Type, Type> createInstanceTypeMappings)
+        public virtual IGalreToEntity SaveByEntityKey(string entityKey, byte[] rowVersion, IDictionary values, bool deep, IDictionary<Type, Type> createInstanceTypeMappings)
         {
             // A record is treated as new when the key is empty, or when the entity has a row
             // version but none was posted; a posted version on an existing key means an update
             // that must match the stored one.
             bool create = ((RowVersionPropertyInfo != null) && ((rowVersion == null) || (rowVersion.Length == 0))) || (string.IsNullOrEmpty(entityKey));
 
-            ICodeFluentEntity entity;
+            IGalreToEntity entity;
             if (create)
             {
                 entity = CreateInstance();
@@ -342,7 +342,7 @@ namespace GalreTo.Runtime.Model
                         // any value is copied.
                         if (!ConvertUtilities.IsSame(GetRowVersion(entity), rowVersion))
                         {
-                            throw new CodeFluentConcurrencyException();
+                            throw new GalreToConcurrencyException();
                         }
                     }
                 }
@@ -401,7 +401,7 @@ namespace GalreTo.Runtime.Model
                 }
             }
 
-            ICodeFluentEntity entity;
+            IGalreToEntity entity;
             if (loadFirst)
             {
                 entity = LoadByEntityKey(entityKey);
@@ -431,9 +431,9 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="dictionary">The dictionary.</param>
         /// <returns></returns>
-        public virtual ICodeFluentEntity LoadOrCreateInstance(IDictionary dictionary)
+        public virtual IGalreToEntity LoadOrCreateInstance(IDictionary dictionary)
         {
-            ICodeFluentEntity entity = null;
+            IGalreToEntity entity = null;
 
             if (dictionary != null)
             {
@@ -457,14 +457,14 @@ namespace GalreTo.Runtime.Model
         }
 
         /// <summary>
-        /// Loads the instance of an entity corresponding to the specified entity key value (<see cref="ICodeFluentEntity.EntityKey"/>).
+        /// Loads the instance of an entity corresponding to the specified entity key value (<see cref="IGalreToEntity.EntityKey"/>).
         /// </summary>
         /// <param name="entityKey">The entity key.</param>
         /// <returns></returns>
         /// <remarks>
         /// The returned instance is <b>null</b> if no record match the entity key.
         /// </remarks>
-        public virtual ICodeFluentEntity LoadByEntityKey(string entityKey)
+        public virtual IGalreToEntity LoadByEntityKey(string entityKey)
         {
             if (string.IsNullOrEmpty(entityKey))
             {
@@ -485,7 +485,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="obj">The object.</param>
         /// <returns></returns>
-        public static ICodeFluentEntity CoerceEntity(object obj)
+        public static IGalreToEntity CoerceEntity(object obj)
         {
             return CoerceEntity(obj, true);
         }
@@ -496,14 +496,14 @@ namespace GalreTo.Runtime.Model
         /// <param name="obj">The object.</param>
         /// <param name="throwIfNotPossible">if set to <c>true</c> [throw if not possible].</param>
         /// <returns></returns>
-        public static ICodeFluentEntity CoerceEntity(object obj, bool throwIfNotPossible)
+        public static IGalreToEntity CoerceEntity(object obj, bool throwIfNotPossible)
         {
             if (obj == null)
             {
                 return null;
             }
 
-            ICodeFluentEntity entity = obj as ICodeFluentEntity;
+            IGalreToEntity entity = obj as IGalreToEntity;
             if (entity != null)
             {
                 return entity;
@@ -516,7 +516,7 @@ namespace GalreTo.Runtime.Model
                 // is not an entity.
                 foreach (object o in enumerable)
                 {
-                    return o as ICodeFluentEntity;
+                    return o as IGalreToEntity;
                 }
 
                 return null;
@@ -524,7 +524,7 @@ namespace GalreTo.Runtime.Model
 
             if (throwIfNotPossible)
             {
-                throw new CodeFluentCoercionException(SR.GetString(SR.mdlCannotCoerceEntity, obj.GetType().FullName), typeof(ICodeFluentEntity), obj);
+                throw new GalreToCoercionException(SR.GetString(SR.mdlCannotCoerceEntity, obj.GetType().FullName), typeof(IGalreToEntity), obj);
             }
             return null;
         }
@@ -534,7 +534,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <param name="values">The values.</param>
-        public void CopyFrom(ICodeFluentEntity entity, IDictionary values)
+        public void CopyFrom(IGalreToEntity entity, IDictionary values)
         {
             CopyFrom(entity, values, true, null);
         }
@@ -545,7 +545,7 @@ namespace GalreTo.Runtime.Model
         /// <param name="entity">The entity.</param>
         /// <param name="values">The values.</param>
         /// <param name="throwOnError">if set to <c>true</c> [throw on error].</param>
-        public void CopyFrom(ICodeFluentEntity entity, IDictionary values, bool throwOnError)
+        public void CopyFrom(IGalreToEntity entity, IDictionary values, bool throwOnError)
         {
             CopyFrom(entity, values, true, throwOnError, null);
         }
@@ -557,7 +557,7 @@ namespace GalreTo.Runtime.Model
         /// <param name="values">The values.</param>
         /// <param name="deep">A value indicating whether to save subentities (if any).</param>
         /// <param name="createInstanceTypeMappings">The create instance type mappings.</param>
-        public void CopyFrom(ICodeFluentEntity entity, IDictionary values, bool deep, IDictionary<Type, Type> createInstanceTypeMappings)
+        public void CopyFrom(IGalreToEntity entity, IDictionary values, bool deep, IDictionary<Type, Type> createInstanceTypeMappings)
         {
             CopyFrom(entity, values, deep, true, createInstanceTypeMappings);
         }
@@ -570,7 +570,7 @@ namespace GalreTo.Runtime.Model
         /// <param name="deep">A value indicating whether to save subentities (if any).</param>
         /// <param name="throwOnError">if set to <c>true</c> [throw on error].</param>
         /// <param name="createInstanceTypeMappings">The create instance type mappings.</param>
-        public virtual void CopyFrom(ICodeFluentEntity entity, IDictionary values, bool deep, bool throwOnError, IDictionary<Type, Type> createInstanceTypeMappings)
+        public virtual void CopyFrom(IGalreToEntity entity, IDictionary values, bool deep, bool throwOnError, IDictionary<Type, Type> createInstanceTypeMappings)
         {
             if (entity == null)
             {
@@ -579,7 +579,7 @@ namespace GalreTo.Runtime.Model
 
             if (CopyFromMethod == null)
             {
-                throw new CodeFluentRuntimeException(SR.GetString(SR.copyFromMethodRequired, EntityType.FullName));
+                throw new GalreToRuntimeException(SR.GetString(SR.copyFromMethodRequired, EntityType.FullName));
             }
 
             if ((values == null) || (values.Count == 0))
@@ -644,7 +644,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <returns></returns>
-        public virtual IDictionary<string, string> ReadRelatedEntityPropertyKeys(ICodeFluentEntity entity)
+        public virtual IDictionary<string, string> ReadRelatedEntityPropertyKeys(IGalreToEntity entity)
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
             
@@ -658,18 +658,18 @@ namespace GalreTo.Runtime.Model
                         {
                             if (p.Value.SetCollectionMethod != null)
                             {
-                                ICodeFluentSet set = p.Value.Property.GetValue(entity, null) as ICodeFluentSet;
+                                IGalreToSet set = p.Value.Property.GetValue(entity, null) as IGalreToSet;
                                 if (set != null)
                                 {
                                     StringBuilder keys = new StringBuilder();
                                     foreach (object item in set)
                                     {
-                                        ICodeFluentEntity itemEntity = item as ICodeFluentEntity;
+                                        IGalreToEntity itemEntity = item as IGalreToEntity;
                                         if ((itemEntity != null) && (!string.IsNullOrEmpty(itemEntity.EntityKey)))
                                         {
                                             if (keys.Length > 0)
                                             {
-                                                keys.Append(CodeFluentConfiguration.EntityKeySeparator);
+                                                keys.Append(GalreToConfiguration.EntityKeySeparator);
                                             }
                                             keys.Append(itemEntity.EntityKey);
                                         }
@@ -687,7 +687,7 @@ namespace GalreTo.Runtime.Model
                         }
                         else
                         {
-                            ICodeFluentEntity rep = p.Value.Property.GetValue(entity, null) as ICodeFluentEntity;
+                            IGalreToEntity rep = p.Value.Property.GetValue(entity, null) as IGalreToEntity;
                             if (rep != null)
                             {
                                 if (!string.IsNullOrEmpty(rep.EntityKey))
@@ -704,12 +704,12 @@ namespace GalreTo.Runtime.Model
         }
 
         /// <summary>
-        /// Copies the values in the <see cref="ICodeFluentEntity.EntityKey"/> of the related entity properties.
+        /// Copies the values in the <see cref="IGalreToEntity.EntityKey"/> of the related entity properties.
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <param name="values">The values.</param>
         /// <param name="throwOnError">if set to <c>true</c> [throw on error].</param>
-        public virtual void CopyToRelatedEntityProperties(ICodeFluentEntity entity, IDictionary values, bool throwOnError)
+        public virtual void CopyToRelatedEntityProperties(IGalreToEntity entity, IDictionary values, bool throwOnError)
         {
             if (entity == null)
             {
@@ -773,7 +773,7 @@ namespace GalreTo.Runtime.Model
             return Activator.CreateInstance(type);
         }
 
-        private void SetPropertyValue(ICodeFluentEntity instance, string propertyPath, object value, IDictionary<Type, Type> createInstanceTypeMappings, bool throwOnError)
+        private void SetPropertyValue(IGalreToEntity instance, string propertyPath, object value, IDictionary<Type, Type> createInstanceTypeMappings, bool throwOnError)
         {
             List<PropertyInfo> members = GetProperties(EntityType, propertyPath, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, throwOnError);
             if (members.Count == 0)
@@ -859,7 +859,7 @@ namespace GalreTo.Runtime.Model
                 {
                     if (throwOnError)
                     {
-                        throw new CodeFluentRuntimeException(SR.GetString(SR.mdlPropertyNotFound, propertyName, searchedType.FullName));
+                        throw new GalreToRuntimeException(SR.GetString(SR.mdlPropertyNotFound, propertyName, searchedType.FullName));
                     }
                     return;
                 }
@@ -910,7 +910,7 @@ namespace GalreTo.Runtime.Model
                 {
                     return null;
                 }
-                throw new CodeFluentRuntimeException(SR.GetString(SR.mdlNoCollectionType, EntityType.FullName));
+                throw new GalreToRuntimeException(SR.GetString(SR.mdlNoCollectionType, EntityType.FullName));
             }
 
             // The cache key joins the option flags, the name and each argument type name behind a
@@ -947,9 +947,9 @@ namespace GalreTo.Runtime.Model
                     }
                     if (isOnCollection)
                     {
-                        throw new CodeFluentRuntimeException(SR.GetString(SR.mdlMethodNotFound, name, CollectionType.FullName));
+                        throw new GalreToRuntimeException(SR.GetString(SR.mdlMethodNotFound, name, CollectionType.FullName));
                     }
-                    throw new CodeFluentRuntimeException(SR.GetString(SR.mdlMethodNotFound, name, EntityType.FullName));
+                    throw new GalreToRuntimeException(SR.GetString(SR.mdlMethodNotFound, name, EntityType.FullName));
                 }
 
                 md = NewMethodDescriptor(this, mi, filter);
@@ -1082,7 +1082,7 @@ namespace GalreTo.Runtime.Model
             {
                 if (throwIfNotFound)
                 {
-                    throw new CodeFluentRuntimeException(SR.GetString(SR.mdlMethodNotFound, name, EntityType.FullName));
+                    throw new GalreToRuntimeException(SR.GetString(SR.mdlMethodNotFound, name, EntityType.FullName));
                 }
             }
             return mi;
@@ -1248,7 +1248,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <returns></returns>
-        public virtual byte[] GetRowVersion(ICodeFluentEntity entity)
+        public virtual byte[] GetRowVersion(IGalreToEntity entity)
         {
             if (entity == null)
             {
@@ -1264,7 +1264,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <param name="dictionary">The dictionary.</param>
-        public virtual void SetRowVersion(ICodeFluentEntity entity, IDictionary dictionary)
+        public virtual void SetRowVersion(IGalreToEntity entity, IDictionary dictionary)
         {
             if (entity == null)
             {
@@ -1310,7 +1310,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <param name="rowVersion">The row version.</param>
-        public virtual void SetRowVersion(ICodeFluentEntity entity, byte[] rowVersion)
+        public virtual void SetRowVersion(IGalreToEntity entity, byte[] rowVersion)
         {
             if (entity == null)
             {
@@ -1329,7 +1329,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <returns></returns>
-        public virtual string Trace(ICodeFluentEntity entity)
+        public virtual string Trace(IGalreToEntity entity)
         {
             if (entity == null)
             {
@@ -1372,7 +1372,7 @@ namespace GalreTo.Runtime.Model
 
                 if (throwIfNotFound)
                 {
-                    throw new CodeFluentRuntimeException(SR.GetString(SR.mdlNoView, EntityType.FullName, name));
+                    throw new GalreToRuntimeException(SR.GetString(SR.mdlNoView, EntityType.FullName, name));
                 }
                 return null;
             }

@@ -24,7 +24,6 @@ using System.Net.Mail;
 using System.Data.Common;
 using GalreTo.Runtime.ServiceModel;
 using System.ServiceProcess;
-using GalreTo.Runtime.Services;
 using System.Security.Permissions;
 using System.Globalization;
 using GalreTo.Runtime.Resources;

@@ -42,8 +42,8 @@ namespace GalreTo.Runtime.Model
             // IDictionary; it stays null when absent, which SetRelatedEntities rejects.
             this.SetCollectionMethod = entity.GetMethodDescriptor("Set" + property.Name, MethodDescriptorOptions.None, new Type[] { typeof(IDictionary) }, false);
 
-            // Only properties whose type implements ICodeFluentSet count as collections.
-            this.IsCollection = typeof(ICodeFluentSet).IsAssignableFrom(property.PropertyType);
+            // Only properties whose type implements IGalreToSet count as collections.
+            this.IsCollection = typeof(IGalreToSet).IsAssignableFrom(property.PropertyType);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace GalreTo.Runtime.Model
         /// </summary>
         /// <param name="entity">The entity.</param>
         /// <param name="input">The input.</param>
-        public virtual void SetRelatedEntities(ICodeFluentEntity entity, object input)
+        public virtual void SetRelatedEntities(IGalreToEntity entity, object input)
         {
             if (entity == null)
             {
@@ -146,7 +146,7 @@ namespace GalreTo.Runtime.Model
                                     continue;
                                 }
 
-                                ICodeFluentEntity entity = o as ICodeFluentEntity;
+                                IGalreToEntity entity = o as IGalreToEntity;
                                 if (entity != null)
                                 {
                                     // Entities without a key are skipped, and duplicate keys
@@ -174,7 +174,7 @@ namespace GalreTo.Runtime.Model
                     if (dic == null)
                     {
                         // split a list of entity keys from a string with "," separator
-                        dic = Utilities.ConvertUtilities.SplitToDistinctDictionary<string>(string.Format("{0}", input), null, CodeFluentConfiguration.EntityKeyListSeparator);
+                        dic = Utilities.ConvertUtilities.SplitToDistinctDictionary<string>(string.Format("{0}", input), null, GalreToConfiguration.EntityKeyListSeparator);
                     }
                 }
             }

@@ -148,7 +148,7 @@ namespace GalreTo.Runtime.Utilities
 			{
 				if (!AllowReplaceOnInsert)
 				{
-					throw new ArgumentException(CodeFluentRuntimeException.GetUserMessage(null, UserExceptionType.ItemAlreadyAdded, key), "item");
+					throw new ArgumentException(GalreToRuntimeException.GetUserMessage(null, UserExceptionType.ItemAlreadyAdded, key), "item");
 				}
 
 				int i = this.IndexOf(oldValue); // index !

@@ -10,7 +10,7 @@ namespace GalreTo.Runtime.Utilities
     /// <summary>
     /// Contains utility operations for the Xml framework.
     /// </summary>
-    public sealed class XmlUtilities
+    public static class XmlUtilities
     {
         /// <summary>
         /// Default XML namespace URI.
@@ -21,13 +21,6 @@ namespace GalreTo.Runtime.Utilities
         /// Default XML namespace prefix.
         /// </summary>
         public const string XmlNamespacePrefix = "xmlns";
-
-        /// <summary>
-        /// No constructor.
-        /// </summary>
-        private XmlUtilities()
-        {
-        }
 
         #region · GetVsXxxxxSchemasDirectory ·
 
@@ -471,7 +464,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="node">The XML node containing the attribute.</param>
         /// <param name="name">The name of the attribute.</param>
         /// <param name="value">The new value of the attribute; null to remove the attribute.</param>
-        public static void SetAttribute(XmlNode node, string name, string value)
+        public static void SetAttribute(this XmlNode node, string name, string value)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -513,7 +506,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="namespaceURI">The namespace URI of the attribute.</param>
         /// <param name="value">The new value of the attribute; null to remove the attribute.</param>
         /// <remarks>If the namespace is already defined, it will use that namespace.</remarks>
-        public static void SetAttribute(XmlNode node, string localName, string namespaceURI, string value)
+        public static void SetAttribute(this XmlNode node, string localName, string namespaceURI, string value)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -553,7 +546,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="name">The attribute name.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static string GetAttribute(XmlNode node, string name, string defaultValue)
+        public static string GetAttribute(this XmlNode node, string name, string defaultValue)
         {
             // This shortcut always expands environment variables.
             return XmlUtilities.GetAttribute(node, name, true, defaultValue);
@@ -567,7 +560,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand environment variables.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static string GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, string defaultValue)
+        public static string GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, string defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -605,7 +598,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="namespaceURI">The attribute namespace URI.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static string GetAttribute(XmlNode node, string localName, string namespaceURI, string defaultValue)
+        public static string GetAttribute(this XmlNode node, string localName, string namespaceURI, string defaultValue)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue);
         }
@@ -619,7 +612,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand environment variables.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static string GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, string defaultValue)
+        public static string GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, string defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -657,7 +650,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="name">The attribute name.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static Guid GetAttribute(XmlNode node, string name, Guid defaultValue)
+        public static Guid GetAttribute(this XmlNode node, string name, Guid defaultValue)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue);
         }
@@ -670,7 +663,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand environment variables.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static Guid GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, Guid defaultValue)
+        public static Guid GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, Guid defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -712,7 +705,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="namespaceURI">The attribute namespace URI.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static Guid GetAttribute(XmlNode node, string localName, string namespaceURI, Guid defaultValue)
+        public static Guid GetAttribute(this XmlNode node, string localName, string namespaceURI, Guid defaultValue)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue);
         }
@@ -726,7 +719,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand environment variables.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static Guid GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, Guid defaultValue)
+        public static Guid GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, Guid defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -766,7 +759,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="name">The attribute name.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static bool GetAttribute(XmlNode node, string name, bool defaultValue)
+        public static bool GetAttribute(this XmlNode node, string name, bool defaultValue)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue);
         }
@@ -779,7 +772,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand environment variables.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static bool GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, bool defaultValue)
+        public static bool GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, bool defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -828,7 +821,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="namespaceURI">The attribute namespace URI.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static bool GetAttribute(XmlNode node, string localName, string namespaceURI, bool defaultValue)
+        public static bool GetAttribute(this XmlNode node, string localName, string namespaceURI, bool defaultValue)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue);
         }
@@ -842,7 +835,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand the environment variables</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static bool GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, bool defaultValue)
+        public static bool GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, bool defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -887,7 +880,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="name">The attribute name.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static char GetAttribute(XmlNode node, string name, char defaultValue)
+        public static char GetAttribute(this XmlNode node, string name, char defaultValue)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue);
         }
@@ -900,7 +893,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand environment variables.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static char GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, char defaultValue)
+        public static char GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, char defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -941,7 +934,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="namespaceURI">The attribute namespace URI.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static char GetAttribute(XmlNode node, string localName, string namespaceURI, char defaultValue)
+        public static char GetAttribute(this XmlNode node, string localName, string namespaceURI, char defaultValue)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue);
         }
@@ -955,7 +948,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand the environment variables</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static char GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, char defaultValue)
+        public static char GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, char defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -995,7 +988,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static decimal GetAttribute(XmlNode node, string name, decimal defaultValue, IFormatProvider provider)
+        public static decimal GetAttribute(this XmlNode node, string name, decimal defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1009,7 +1002,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static decimal GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, decimal defaultValue, IFormatProvider provider)
+        public static decimal GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, decimal defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1057,7 +1050,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static decimal GetAttribute(XmlNode node, string localName, string namespaceURI, decimal defaultValue, IFormatProvider provider)
+        public static decimal GetAttribute(this XmlNode node, string localName, string namespaceURI, decimal defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1072,7 +1065,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static decimal GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, decimal defaultValue, IFormatProvider provider)
+        public static decimal GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, decimal defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1117,7 +1110,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static double GetAttribute(XmlNode node, string name, double defaultValue, IFormatProvider provider)
+        public static double GetAttribute(this XmlNode node, string name, double defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1131,7 +1124,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static double GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, double defaultValue, IFormatProvider provider)
+        public static double GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, double defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1178,7 +1171,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static DateTime GetAttribute(XmlNode node, string localName, string namespaceURI, DateTime defaultValue, IFormatProvider provider)
+        public static DateTime GetAttribute(this XmlNode node, string localName, string namespaceURI, DateTime defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1193,7 +1186,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static DateTime GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, DateTime defaultValue, IFormatProvider provider)
+        public static DateTime GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, DateTime defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1239,7 +1232,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static double GetAttribute(XmlNode node, string localName, string namespaceURI, double defaultValue, IFormatProvider provider)
+        public static double GetAttribute(this XmlNode node, string localName, string namespaceURI, double defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1254,7 +1247,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static double GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, double defaultValue, IFormatProvider provider)
+        public static double GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, double defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1299,7 +1292,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static float GetAttribute(XmlNode node, string name, float defaultValue, IFormatProvider provider)
+        public static float GetAttribute(this XmlNode node, string name, float defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1313,7 +1306,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static float GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, float defaultValue, IFormatProvider provider)
+        public static float GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, float defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1359,7 +1352,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static float GetAttribute(XmlNode node, string localName, string namespaceURI, float defaultValue, IFormatProvider provider)
+        public static float GetAttribute(this XmlNode node, string localName, string namespaceURI, float defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1374,7 +1367,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static float GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, float defaultValue, IFormatProvider provider)
+        public static float GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, float defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1419,7 +1412,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static short GetAttribute(XmlNode node, string name, short defaultValue, IFormatProvider provider)
+        public static short GetAttribute(this XmlNode node, string name, short defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1433,7 +1426,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static short GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, short defaultValue, IFormatProvider provider)
+        public static short GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, short defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1479,7 +1472,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static uint GetAttribute(XmlNode node, string name, uint defaultValue, IFormatProvider provider)
+        public static uint GetAttribute(this XmlNode node, string name, uint defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1494,7 +1487,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static uint GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, uint defaultValue, IFormatProvider provider)
+        public static uint GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, uint defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1542,7 +1535,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static uint GetAttribute(XmlNode node, string localName, string namespaceURI, uint defaultValue, IFormatProvider provider)
+        public static uint GetAttribute(this XmlNode node, string localName, string namespaceURI, uint defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1558,7 +1551,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static uint GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, uint defaultValue, IFormatProvider provider)
+        public static uint GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, uint defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1604,7 +1597,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ulong GetAttribute(XmlNode node, string name, ulong defaultValue, IFormatProvider provider)
+        public static ulong GetAttribute(this XmlNode node, string name, ulong defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1619,7 +1612,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ulong GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, ulong defaultValue, IFormatProvider provider)
+        public static ulong GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, ulong defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1667,7 +1660,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ulong GetAttribute(XmlNode node, string localName, string namespaceURI, ulong defaultValue, IFormatProvider provider)
+        public static ulong GetAttribute(this XmlNode node, string localName, string namespaceURI, ulong defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1683,7 +1676,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ulong GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, ulong defaultValue, IFormatProvider provider)
+        public static ulong GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, ulong defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1729,7 +1722,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ushort GetAttribute(XmlNode node, string name, ushort defaultValue, IFormatProvider provider)
+        public static ushort GetAttribute(this XmlNode node, string name, ushort defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1744,7 +1737,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ushort GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, ushort defaultValue, IFormatProvider provider)
+        public static ushort GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, ushort defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1791,7 +1784,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ushort GetAttribute(XmlNode node, string localName, string namespaceURI, ushort defaultValue, IFormatProvider provider)
+        public static ushort GetAttribute(this XmlNode node, string localName, string namespaceURI, ushort defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1807,7 +1800,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static ushort GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, ushort defaultValue, IFormatProvider provider)
+        public static ushort GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, ushort defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1853,7 +1846,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static sbyte GetAttribute(XmlNode node, string name, sbyte defaultValue, IFormatProvider provider)
+        public static sbyte GetAttribute(this XmlNode node, string name, sbyte defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1868,7 +1861,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static sbyte GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, sbyte defaultValue, IFormatProvider provider)
+        public static sbyte GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, sbyte defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -1915,7 +1908,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static sbyte GetAttribute(XmlNode node, string localName, string namespaceURI, sbyte defaultValue, IFormatProvider provider)
+        public static sbyte GetAttribute(this XmlNode node, string localName, string namespaceURI, sbyte defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -1931,7 +1924,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
         [CLSCompliant(false)]
-        public static sbyte GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, sbyte defaultValue, IFormatProvider provider)
+        public static sbyte GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, sbyte defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -1976,7 +1969,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static byte GetAttribute(XmlNode node, string name, byte defaultValue, IFormatProvider provider)
+        public static byte GetAttribute(this XmlNode node, string name, byte defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -1990,7 +1983,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static byte GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, byte defaultValue, IFormatProvider provider)
+        public static byte GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, byte defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -2036,7 +2029,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static byte GetAttribute(XmlNode node, string localName, string namespaceURI, byte defaultValue, IFormatProvider provider)
+        public static byte GetAttribute(this XmlNode node, string localName, string namespaceURI, byte defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -2051,7 +2044,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static byte GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, byte defaultValue, IFormatProvider provider)
+        public static byte GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, byte defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -2097,7 +2090,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static short GetAttribute(XmlNode node, string localName, string namespaceURI, short defaultValue, IFormatProvider provider)
+        public static short GetAttribute(this XmlNode node, string localName, string namespaceURI, short defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -2112,7 +2105,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static short GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, short defaultValue, IFormatProvider provider)
+        public static short GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, short defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -2157,7 +2150,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static long GetAttribute(XmlNode node, string name, long defaultValue, IFormatProvider provider)
+        public static long GetAttribute(this XmlNode node, string name, long defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -2171,7 +2164,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static long GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, long defaultValue, IFormatProvider provider)
+        public static long GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, long defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -2217,7 +2210,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static long GetAttribute(XmlNode node, string localName, string namespaceURI, long defaultValue, IFormatProvider provider)
+        public static long GetAttribute(this XmlNode node, string localName, string namespaceURI, long defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -2232,7 +2225,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static long GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, long defaultValue, IFormatProvider provider)
+        public static long GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, long defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -2277,7 +2270,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static int GetAttribute(XmlNode node, string name, int defaultValue, IFormatProvider provider)
+        public static int GetAttribute(this XmlNode node, string name, int defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -2291,7 +2284,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static int GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, int defaultValue, IFormatProvider provider)
+        public static int GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, int defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -2337,7 +2330,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static int GetAttribute(XmlNode node, string localName, string namespaceURI, int defaultValue, IFormatProvider provider)
+        public static int GetAttribute(this XmlNode node, string localName, string namespaceURI, int defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -2352,7 +2345,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static int GetAttribute(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, int defaultValue, IFormatProvider provider)
+        public static int GetAttribute(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, int defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -2397,7 +2390,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static DateTime GetAttribute(XmlNode node, string name, DateTime defaultValue, IFormatProvider provider)
+        public static DateTime GetAttribute(this XmlNode node, string name, DateTime defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -2411,7 +2404,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static DateTime GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, DateTime defaultValue, IFormatProvider provider)
+        public static DateTime GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, DateTime defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -2451,7 +2444,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="name">The attribute name.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static Enum GetAttribute(XmlNode node, string name, Enum defaultValue)
+        public static Enum GetAttribute(this XmlNode node, string name, Enum defaultValue)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue);
         }
@@ -2464,7 +2457,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="expandEnvironmentVariables">Whether to expand environment variables.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static Enum GetAttribute(XmlNode node, string name, bool expandEnvironmentVariables, Enum defaultValue)
+        public static Enum GetAttribute(this XmlNode node, string name, bool expandEnvironmentVariables, Enum defaultValue)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -2505,7 +2498,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="namespaceURI">The attribute namespace URI.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static Enum GetAttribute(XmlNode node, string localName, string namespaceURI, Enum defaultValue)
+        public static Enum GetAttribute(this XmlNode node, string localName, string namespaceURI, Enum defaultValue)
         {
             // This overload has the flag after the default, unlike the other typed overloads, so
             // argument order matters when calling it directly.
@@ -2521,7 +2514,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="expandEnvironmentVariables">Whether to expand the environment variables</param>
         /// <returns>The attribute value.</returns>
-        public static Enum GetAttribute(XmlNode node, string localName, string namespaceURI, Enum defaultValue, bool expandEnvironmentVariables)
+        public static Enum GetAttribute(this XmlNode node, string localName, string namespaceURI, Enum defaultValue, bool expandEnvironmentVariables)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");
@@ -2561,7 +2554,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static T GetAttribute<T>(XmlNode node, string name, T defaultValue, IFormatProvider provider)
+        public static T GetAttribute<T>(this XmlNode node, string name, T defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, provider);
         }
@@ -2574,7 +2567,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="name">The attribute name.</param>
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <returns>The attribute value.</returns>
-        public static T GetAttribute<T>(XmlNode node, string name, T defaultValue)
+        public static T GetAttribute<T>(this XmlNode node, string name, T defaultValue)
         {
             return XmlUtilities.GetAttribute(node, name, true, defaultValue, null);
         }
@@ -2586,7 +2579,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="node">The node containing the attribute.</param>
         /// <param name="name">The attribute name.</param>
         /// <returns>The attribute value.</returns>
-        public static T GetAttribute<T>(XmlNode node, string name)
+        public static T GetAttribute<T>(this XmlNode node, string name)
         {
             // The default is whatever ChangeType yields for null for T.
             return XmlUtilities.GetAttribute(node, name, true, ConvertUtilities.ChangeType<T>(null), null);
@@ -2637,7 +2630,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static T GetAttribute<T>(XmlNode node, string name, bool expandEnvironmentVariables, T defaultValue, IFormatProvider provider)
+        public static T GetAttribute<T>(this XmlNode node, string name, bool expandEnvironmentVariables, T defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (name == null) throw new ArgumentNullException("name");
@@ -2677,7 +2670,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static T GetAttribute<T>(XmlNode node, string localName, string namespaceURI, T defaultValue, IFormatProvider provider)
+        public static T GetAttribute<T>(this XmlNode node, string localName, string namespaceURI, T defaultValue, IFormatProvider provider)
         {
             return XmlUtilities.GetAttribute(node, localName, namespaceURI, true, defaultValue, provider);
         }
@@ -2693,7 +2686,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
         /// <param name="provider">The provider.</param>
         /// <returns>The attribute value.</returns>
-        public static T GetAttribute<T>(XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, T defaultValue, IFormatProvider provider)
+        public static T GetAttribute<T>(this XmlNode node, string localName, string namespaceURI, bool expandEnvironmentVariables, T defaultValue, IFormatProvider provider)
         {
             if (node == null) throw new ArgumentNullException("node");
             if (localName == null) throw new ArgumentNullException("localName");

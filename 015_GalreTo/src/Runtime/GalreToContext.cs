@@ -4,7 +4,7 @@ using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Runtime
 {
-    internal class GalreToContext
+    public partial class GalreToContext
     {
         static string _galreToVersion;
 
@@ -20,6 +20,31 @@ namespace GalreTo.Runtime
                 
                 return _galreToVersion;
             }
+        }
+
+        public static bool Is64BitsProcess
+        {
+            get { return SystemUtilities.Is64BitsProcess; }
+        }
+
+        public static bool IsWow64
+        {
+            get { return Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess; }
+        }
+
+        public static System.Reflection.ProcessorArchitecture SystemProcessorArchitecture
+        {
+            get { return Environment.Is64BitOperatingSystem ? System.Reflection.ProcessorArchitecture.Amd64 : System.Reflection.ProcessorArchitecture.X86; }
+        }
+
+        public static bool IsAutomated
+        {
+            get { return !Environment.UserInteractive || Environment.GetEnvironmentVariable("CI") != null; }
+        }
+
+        public static string BitnessDescription
+        {
+            get { return SystemUtilities.BitnessDescription; }
         }
 
         public static int GalreToMajorVersion

@@ -110,7 +110,7 @@ namespace GalreTo.Runtime.Database.Design
 
                 if (propertyName != null)
                 {
-                    base.SetProperty(propertyName, pair.Value);
+                    base.SetProperty(propertyName, (object)pair.Value);
                 }
             }
         }

@@ -60,13 +60,13 @@ namespace GalreTo.Runtime.Database.Design
 				// Both are shown as an error built from LastError rather than as an exception.
 				if (!database.Exists)
 				{
-					MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(database.LastError), base.Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(database.LastError), Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 				else
 				{
 					// Unlike the two error boxes, this call passes no owner window, so the success
 					// message is not parented to the owner that was given.
-					MessageBox.Show(ConnectionStringObject.Success, base.Caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+					MessageBox.Show(ConnectionStringObject.Success, Caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
 				}
 			}
 			catch (Exception ex)
@@ -74,7 +74,7 @@ namespace GalreTo.Runtime.Database.Design
 				// Every exception is caught and shown, so a failed test never propagates to the
 				// caller. The caller gets no return value either way; the message box is the only
 				// result.
-				MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(ex), base.Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(ex), Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -370,7 +370,7 @@ namespace GalreTo.Runtime.Database.Design
 				// Unlike every other setter, this one passes the key explicitly. The attribute
 				// above gives null as the key and "pwd" only as an alias, so the stored name comes
 				// from PasswordKey ("Password") rather than from the attribute.
-				this.SetProperty(PasswordKey, value);
+				this.SetProperty(PasswordKey, (object)value);
 			}
 		}
 

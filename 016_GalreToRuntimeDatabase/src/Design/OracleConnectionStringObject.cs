@@ -1,5 +1,4 @@
 using System;
-using GalreTo.Runtime.Management;
 using GalreTo.Runtime.Database.Management.Oracle;
 using System.Windows.Forms;
 
@@ -55,19 +54,19 @@ namespace GalreTo.Runtime.Database.Design
                 if (!lDatabase.Exists)
                 {
                     // Return here so the success message is not shown after the error.
-                    MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(lDatabase.LastError), this.Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(lDatabase.LastError), Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
 
                 // Unlike the error boxes, this call passes no owner, so the box is not parented to
                 // the owner window.
-                MessageBox.Show("Connected to server successfully.", this.Caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show("Connected to server successfully.", Caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception e)
             {
                 // Every exception is caught and shown as a message, so a test failure never
                 // propagates to the designer.
-                MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(e), this.Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(owner, GalreToRuntimeException.GetInterestingExceptionMessage(e), Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

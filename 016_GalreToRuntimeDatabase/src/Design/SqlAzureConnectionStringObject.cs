@@ -38,8 +38,8 @@ namespace GalreTo.Runtime.Database.Design
         /// </summary>
         public static new string GetDefaultConnectionString(string defaultNamespace)
         {
-            string database = CodeFluentConfiguration.EscapeDatabaseName(defaultNamespace);
-            string defaultCodeFluentConfigurationServer = CodeFluentConfiguration.DefaultPersistenceServer;
+            string database = GalreToConfiguration.EscapeDatabaseName(defaultNamespace);
+            string defaultCodeFluentConfigurationServer = GalreToConfiguration.DefaultPersistenceServer;
 
             return "Server=tcp:<Server>.database.windows.net,1433;Database=" + database + ";User ID=<UserName>;Password=<Password>;Trusted_Connection=False;Encrypt=True;";
         }

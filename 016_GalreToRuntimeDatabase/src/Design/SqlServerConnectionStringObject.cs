@@ -22,7 +22,7 @@ namespace GalreTo.Runtime.Database.Design
             // Only fills an empty database name, so a name the user already set is kept.
             if (String.IsNullOrEmpty(DatabaseName))
             {
-                DatabaseName = CodeFluentConfiguration.EscapeDatabaseName(defaultNamespace);
+                DatabaseName = GalreToConfiguration.EscapeDatabaseName(defaultNamespace);
             }
         }
 
@@ -98,8 +98,8 @@ namespace GalreTo.Runtime.Database.Design
         /// </summary>
         public static new string GetDefaultConnectionString(string defaultNamespace)
         {
-            string database = CodeFluentConfiguration.EscapeDatabaseName(defaultNamespace);
-            string defaultCodeFluentConfigurationServer = CodeFluentConfiguration.DefaultPersistenceServer;
+            string database = GalreToConfiguration.EscapeDatabaseName(defaultNamespace);
+            string defaultCodeFluentConfigurationServer = GalreToConfiguration.DefaultPersistenceServer;
 
             // With no configured default server, the local instance is used; both forms use
             // Windows authentication and the namespace as the application name.

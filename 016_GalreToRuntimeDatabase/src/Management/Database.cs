@@ -335,6 +335,16 @@ namespace GalreTo.Runtime.Database.Management
             return GetConnectionStringValue(_parsedConnectionString, name, defaultValue);
         }
 
+        protected T GetConnectionStringValue<T>(string name)
+        {
+            return GetConnectionStringValue(_parsedConnectionString, name, default(T));
+        }
+
+        protected static T GetConnectionStringValue<T>(IDictionary<string, string> parsedConnectionString, string name)
+        {
+            return GetConnectionStringValue(parsedConnectionString, name, default(T));
+        }
+
         protected IDictionary<string, string> ParsedConnectionString
         {
             [DebuggerStepThrough]
@@ -680,7 +690,7 @@ namespace GalreTo.Runtime.Database.Management
         }
 
         [SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities")]
-        public virtual DataTable GetSchema(string collectionName, string[] restrictionValues)
+        public virtual DataTable GetSchema(string collectionName, params string[] restrictionValues)
         {
             using (DbConnection connection = NewConnection() as DbConnection)
             {
@@ -737,6 +747,11 @@ namespace GalreTo.Runtime.Database.Management
         public virtual T ExecuteScalar<T>(string commandText, T defaultValue, params IDbDataParameter[] parameters)
         {
             return ExecuteScalar<T>(CommandType.Text, commandText, defaultValue, parameters);
+        }
+
+        public T ExecuteScalar<T>(CommandType commandType, string commandText, params IDbDataParameter[] parameters)
+        {
+            return ExecuteScalar<T>(commandType, commandText, default(T), parameters);
         }
 
         public virtual T ExecuteScalar<T>(CommandType commandType, string commandText, T defaultValue, params IDbDataParameter[] parameters)

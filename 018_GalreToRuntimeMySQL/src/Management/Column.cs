@@ -83,7 +83,7 @@ namespace GalreTo.Runtime.MySQL.Management
         protected override object ConvertTypedDefaultValue(object value)
         {
             string s = value as string;
-            if (s != null && this.CodeFluentType.ClrType == typeof(DateTime))
+            if (s != null && this.GalreToType.ClrType == typeof(DateTime))
             {
                 if (String.Compare(s, @"(CURRENT_TIMESTAMP)", StringComparison.OrdinalIgnoreCase) == 0)
                     return DateTime.Now;
@@ -99,7 +99,7 @@ namespace GalreTo.Runtime.MySQL.Management
         /// </summary>
         private object GetCoercedValueOrFormula(string value)
         {
-            if (this.CodeFluentType.ClrType == typeof(DateTime))
+            if (this.GalreToType.ClrType == typeof(DateTime))
             {
                 if (String.Compare(value, @"CURRENT_TIMESTAMP", StringComparison.OrdinalIgnoreCase) == 0
                     || String.Compare(value, @"(CURRENT_TIMESTAMP)", StringComparison.OrdinalIgnoreCase) == 0)
@@ -116,11 +116,11 @@ namespace GalreTo.Runtime.MySQL.Management
             // with the invariant culture; "1.5" then gives 1.5 even where the current culture uses
             // a comma. Other values use the current culture.
             CultureInfo culture = CultureInfo.CurrentCulture;
-            if (IsFloatingType(this.CodeFluentType.ClrType) && value.IndexOf('.') >= 0)
+            if (IsFloatingType(this.GalreToType.ClrType) && value.IndexOf('.') >= 0)
             {
                 culture = CultureInfo.InvariantCulture;
             }
-            return ConvertUtilities.ChangeType(value, this.CodeFluentType.ClrType, culture);
+            return ConvertUtilities.ChangeType(value, this.GalreToType.ClrType, culture);
         }
 
         private static bool IsFloatingType(Type type)
@@ -152,9 +152,9 @@ namespace GalreTo.Runtime.MySQL.Management
             }
         }
 
-        public override CodeFluentMapType GetCodeFluentType(DataRow columnRow, object dataType)
+        public override GalreToMapType GetGalreToType(DataRow columnRow, object dataType)
         {
-            CodeFluentMapType codeFluentMapType = GetMySQLCodeFluentType(dataType);
+            GalreToMapType codeFluentMapType = GetMySQLCodeFluentType(dataType);
             return codeFluentMapType;
         }
 
@@ -162,9 +162,9 @@ namespace GalreTo.Runtime.MySQL.Management
         /// Maps a MySQL type name, compared without case, to CLR, DbType and UI types. A non-string
         /// input returns null. Types not listed fall to Object and Binary and are marked unmapped.
         /// </summary>
-        public static CodeFluentMapType GetMySQLCodeFluentType(object dataType)
+        public static GalreToMapType GetMySQLCodeFluentType(object dataType)
         {
-            CodeFluentMapType codeFluentMapType = new CodeFluentMapType();
+            GalreToMapType codeFluentMapType = new GalreToMapType();
             String dataTypeName = dataType as string;
             if (dataTypeName == null)
                 return null;

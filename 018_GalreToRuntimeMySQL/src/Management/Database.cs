@@ -77,7 +77,7 @@ namespace GalreTo.Runtime.MySQL.Management
         public override void Create()
         {
             if (this.Exists)
-                throw new GalreTo.Runtime.Database.CodeFluentRuntimeDatabaseException("The database already exists");
+                throw new GalreTo.Runtime.Database.GalreToRuntimeDatabaseException("The database already exists");
 
             MySqlConnectionStringBuilder stringBuilder = new MySqlConnectionStringBuilder(this.ConnectionString);
             string connectionStringDatabaseName = stringBuilder.Database;
@@ -99,6 +99,28 @@ namespace GalreTo.Runtime.MySQL.Management
             this.ClearPools();
         }
 
+        public override void Remove()
+        {
+            MySqlConnectionStringBuilder stringBuilder = new MySqlConnectionStringBuilder(this.ConnectionString);
+            string connectionStringDatabaseName = stringBuilder.Database;
+
+            stringBuilder.Database = null;
+            this.ConnectionString = stringBuilder.ConnectionString;
+            try
+            {
+                this.ExecuteNonQuery("DROP DATABASE `" + (this.Name == null ? null : this.Name.Replace("`", "``")) + "`");
+            }
+            finally
+            {
+                stringBuilder.Database = connectionStringDatabaseName;
+                this.ConnectionString = stringBuilder.ConnectionString;
+            }
+
+            this._exists = false;
+            this._variables = null;
+            this.ClearPools();
+        }
+
         private bool _exists;
         /// <summary>
         /// Any MySqlException other than "Unknown database '&lt;Name&gt;'" becomes a connection
@@ -115,7 +137,9 @@ namespace GalreTo.Runtime.MySQL.Management
                 catch (MySqlException ex)
                 {
                     this.LastError = ex;
-                    if (!String.Equals(String.Format(UnknownDatabaseMessageFormat, this.Name), ex.Message, StringComparison.InvariantCultureIgnoreCase))
+                    // The connector may report the server's "Unknown database" inside an
+                    // authentication error, so the innermost message is the one compared.
+                    if (!String.Equals(String.Format(UnknownDatabaseMessageFormat, this.Name), (ex.InnerException ?? ex).Message, StringComparison.InvariantCultureIgnoreCase))
                         throw new CodeFluentRuntimeMySQLException(GalreTo.Runtime.MySQL.Resources.SR.GetString("invalidCnx"), ex);
                 }
                 return this._exists;
@@ -141,6 +165,39 @@ namespace GalreTo.Runtime.MySQL.Management
         /// Keys are matched on schema, table and index name without case; an index that is not
         /// found counts as not unique.
         /// </summary>
+        /// <summary>
+        /// The connector builds its "Indexes" collection from SHOW INDEX with casts that fail on
+        /// MariaDB's column types, so that collection is read here from
+        /// information_schema.STATISTICS with the same columns and restrictions (catalog, schema,
+        /// table, index); other collections come from the connector.
+        /// </summary>
+        public override DataTable GetSchema(string collectionName, params string[] restrictionValues)
+        {
+            if (String.Compare(collectionName, "Indexes", StringComparison.OrdinalIgnoreCase) != 0)
+                return base.GetSchema(collectionName, restrictionValues);
+
+            return this.ToDataTable(
+                "SELECT TABLE_CATALOG AS INDEX_CATALOG, INDEX_SCHEMA, INDEX_NAME, TABLE_NAME, NON_UNIQUE = 0 AS `UNIQUE`, INDEX_NAME = 'PRIMARY' AS `PRIMARY`, INDEX_TYPE AS `TYPE`, INDEX_COMMENT AS `COMMENT` " +
+                "FROM information_schema.STATISTICS WHERE SEQ_IN_INDEX = 1 AND (@schema IS NULL OR INDEX_SCHEMA = @schema) AND (@table IS NULL OR TABLE_NAME = @table) AND (@name IS NULL OR INDEX_NAME = @name) " +
+                "ORDER BY INDEX_SCHEMA, TABLE_NAME, INDEX_NAME",
+                new MySqlParameter("@schema", GetRestriction(restrictionValues, 1)),
+                new MySqlParameter("@table", GetRestriction(restrictionValues, 2)),
+                new MySqlParameter("@name", GetRestriction(restrictionValues, 3)));
+        }
+
+        public override DataTable GetSchema(string collectionName)
+        {
+            return this.GetSchema(collectionName, (string[])null);
+        }
+
+        private static object GetRestriction(string[] restrictionValues, int index)
+        {
+            if (restrictionValues == null || restrictionValues.Length <= index || restrictionValues[index] == null)
+                return DBNull.Value;
+
+            return restrictionValues[index];
+        }
+
         internal bool IsUnique(string schema, string table, string name)
         {
             this.LoadKeys();

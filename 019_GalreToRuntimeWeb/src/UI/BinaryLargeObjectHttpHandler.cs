@@ -14,7 +14,6 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Diagnostics;
-using GalreTo.Runtime.Resources;
 using GalreTo.Runtime.Web;
 using GalreTo.Runtime.Web.Resources;
 using GalreTo.Runtime.Web.Utilities;

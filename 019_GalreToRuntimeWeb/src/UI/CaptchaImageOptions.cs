@@ -5,7 +5,6 @@ namespace GalreTo.Runtime.Web.UI
    using System.Web;
    using System.Security.Cryptography;
 
-   using GalreTo.Runtime.Security;
    using GalreTo.Runtime.Design;
 
    /// <summary>

@@ -10,7 +10,7 @@ namespace GalreTo.Runtime.Utilities
     /// <summary>
     /// Several utilities for managing I/O.
     /// </summary>
-    public sealed class IOUtilities
+    public static partial class IOUtilities
     {
         /// <summary>
         /// 65536 bytes.
@@ -25,10 +25,6 @@ namespace GalreTo.Runtime.Utilities
 
         /// <summary>Same as System.IO.PathInternal.MaxPath</summary>
         public const int MaxPath = 260;
-
-        private IOUtilities()
-        {
-        }
 
         /// <summary>
         /// Convers ExtractFileText

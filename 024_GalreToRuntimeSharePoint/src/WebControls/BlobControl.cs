@@ -9,7 +9,6 @@ using System.IO;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.BinaryServices;
-using GalreTo.Runtime.Design.SharePoint;
 using GalreTo.Runtime.UI;
 using GalreTo.Runtime.Web.UI;
 using GalreTo.Runtime.Web;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Reflection;
@@ -55,6 +56,33 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         /// Returns a copy so the caller's options are never changed; a null options value passes
         /// through as null.
         /// </summary>
+        /// <summary>
+        /// Selects the owner's method (its entity's LoadAll method when none is set) with the owner's values, one page of
+        /// the arguments' maximum rows at a time.
+        /// </summary>
+        protected override IEnumerable ExecuteSelect(DataSourceSelectArguments arguments)
+        {
+            if (Owner == null || Owner.Entity == null)
+                return null;
+
+            GalreToMethodDescriptor method = Owner.Method ?? Owner.Entity.LoadAllMethod;
+            int pageIndex = 0;
+            int pageSize = int.MaxValue;
+            if (arguments != null && arguments.MaximumRows > 0)
+            {
+                pageSize = arguments.MaximumRows;
+                pageIndex = arguments.StartRowIndex / pageSize;
+            }
+
+            int count;
+            IGalreToSet set = GetDataSource(Owner, Owner.Entity, method, Owner.Values, pageIndex, pageSize, null, false, out count);
+            if (arguments != null && arguments.RetrieveTotalRowCount)
+            {
+                arguments.TotalRowCount = count;
+            }
+            return set;
+        }
+
         private static PageOptions Normalize(GalreToEntityDescriptor entity, PageOptions options)
         {
             if (options == null)

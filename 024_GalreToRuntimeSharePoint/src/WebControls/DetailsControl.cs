@@ -1,6 +1,5 @@
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalreTo.Runtime.SharePoint.Design.WebControls;
 
 namespace GalreTo.Runtime.SharePoint.WebControls
 {

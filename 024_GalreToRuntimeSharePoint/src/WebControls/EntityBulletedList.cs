@@ -19,7 +19,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             this.MethodPageSize = int.MaxValue;
         }
 
-        public abstract CodeFluentProjectDescriptor Project { get; }
+        public abstract GalreToProjectDescriptor Project { get; }
 
         public IComparer Comparer { get; set; }
 

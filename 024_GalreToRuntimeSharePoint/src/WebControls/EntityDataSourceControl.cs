@@ -7,10 +7,8 @@ using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Web.UI;
 using System.ComponentModel.Design;
-using GalreTo.Runtime.Web.Design.WebControls;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using GalreTo.Runtime.Caching;
 
 namespace GalreTo.Runtime.SharePoint.WebControls
 {

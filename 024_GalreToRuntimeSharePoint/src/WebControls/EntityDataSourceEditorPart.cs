@@ -5,7 +5,6 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using System.Web;
 using System.Web.Caching;
-using System.Web.HtmlControls;
 using System.Web.Security;
 using System.Web.SessionState;
 using System.Web.UI;
@@ -13,8 +12,6 @@ using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Web.UI.WebControls.WebParts;
-using GalreTo.Runtime.Activities;
-using GalreTo.Runtime.Configuration;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Web.UI.WebControls;
 

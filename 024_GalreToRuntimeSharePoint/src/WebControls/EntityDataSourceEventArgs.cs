@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Caching;
-using System.Web.HtmlControls;
 using System.Web.Security;
 using System.Web.SessionState;
 using System.Web.UI;
@@ -11,8 +10,6 @@ using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Web.UI.WebControls.WebParts;
-using GalreTo.Runtime.Activities;
-using GalreTo.Runtime.Configuration;
 using GalreTo.Runtime.Design;
 
 namespace GalreTo.Runtime.SharePoint.WebControls

@@ -17,7 +17,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
 
     public class EntityDataSourceView : BaseDataSourceView {
         internal const string RowVersionDictionaryEntryName = "RowVersion";
-        private ICodeFluentEntity _instance;
+        private IGalreToEntity _instance;
 
         internal EntityDataSourceView(EntityDataSourceControl owner, string viewName)
             : base(owner, viewName) {
@@ -158,7 +158,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
             }
         }
 
-        public ICodeFluentEntity CreateInstance(DataSourceOperation operation) {
+        public IGalreToEntity CreateInstance(DataSourceOperation operation) {
             if (this.Owner == null) {
                 throw new InvalidOperationException();
             }
@@ -174,13 +174,13 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
             // entity type. In that case the factory is bypassed and Created is never raised.
             if (arguments.EntityInstance != null) {
                 if (!this.Owner.Entity.EntityType.IsAssignableFrom(arguments.EntityInstance.GetType())) {
-                    throw new CodeFluentRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("unexpectedType", arguments.EntityInstance.GetType().FullName, this.Owner.Entity.EntityType.FullName));
+                    throw new GalreToRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("unexpectedType", arguments.EntityInstance.GetType().FullName, this.Owner.Entity.EntityType.FullName));
                 }
 
                 return arguments.EntityInstance;
             }
 
-            ICodeFluentEntity instance = this.Owner.EntityPart.CreateInstance(this);
+            IGalreToEntity instance = this.Owner.EntityPart.CreateInstance(this);
             arguments.EntityInstance = instance;
             OnCreated(arguments);
             return instance;
@@ -190,7 +190,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
         /// The entity handled by the last insert, update, delete or select on this view, or null
         /// before any of them.
         /// </summary>
-        public ICodeFluentEntity Instance {
+        public IGalreToEntity Instance {
             get {
                 return _instance;
             }
@@ -221,11 +221,11 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
             return 1;
         }
 
-        public static ICodeFluentEntity Load(Control caller, CodeFluentEntityDescriptor entity, IDictionary arguments) {
+        public static IGalreToEntity Load(Control caller, GalreToEntityDescriptor entity, IDictionary arguments) {
             return Load(caller, entity, null, arguments);
         }
 
-        public static ICodeFluentEntity Load(Control caller, CodeFluentEntityDescriptor entity, CodeFluentMethodDescriptor method, IDictionary arguments) {
+        public static IGalreToEntity Load(Control caller, GalreToEntityDescriptor entity, GalreToMethodDescriptor method, IDictionary arguments) {
             if (entity == null) {
                 throw new ArgumentNullException("entity");
             }
@@ -257,14 +257,14 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
                     value = arguments[method.MethodInfoParameters[i].Name];
                 }
 
-                CodeFluentEntityDescriptor entityDescriptor = entity.Project.GetEntity(method.MethodInfoParameters[i].ParameterType.FullName);
+                GalreToEntityDescriptor entityDescriptor = entity.Project.GetEntity(method.MethodInfoParameters[i].ParameterType.FullName);
 
                 // A parameter whose type is a project entity accepts either an entity or its
                 // entity key as a string. The string is resolved through LoadByEntityKey, and an
                 // empty string resolves to null. Other parameters are converted using the current
                 // UI culture, so numbers and dates are parsed as the user's culture formats them.
                 if (entityDescriptor != null && value != null) {
-                    ICodeFluentEntity paramEntity = value as ICodeFluentEntity;
+                    IGalreToEntity paramEntity = value as IGalreToEntity;
 
                     if (paramEntity == null) {
                         paramEntity = LoadByEntityKey(caller, entityDescriptor, value.ToString());
@@ -286,12 +286,12 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
         /// For a collection, only the first item is checked; if that item is not an entity the
         /// result is null, even when later items are. Any other type throws.
         /// </summary>
-        public static ICodeFluentEntity CoerceEntity(object obj) {
+        public static IGalreToEntity CoerceEntity(object obj) {
             if (obj == null) {
                 return null;
             }
 
-            ICodeFluentEntity entity = obj as ICodeFluentEntity;
+            IGalreToEntity entity = obj as IGalreToEntity;
 
             if (entity != null) {
                 return entity;
@@ -301,16 +301,16 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
 
             if (enumerable != null) {
                 foreach (object item in enumerable) {
-                    return item as ICodeFluentEntity;
+                    return item as IGalreToEntity;
                 }
 
                 return null;
             }
 
-            throw new CodeFluentRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("cannotCoerceAsEntity", obj.GetType().FullName));
+            throw new GalreToRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("cannotCoerceAsEntity", obj.GetType().FullName));
         }
 
-        public static ICodeFluentEntity LoadByEntityKey(Control caller, CodeFluentEntityDescriptor entity, string entityKey) {
+        public static IGalreToEntity LoadByEntityKey(Control caller, GalreToEntityDescriptor entity, string entityKey) {
             if (entity == null) {
                 throw new ArgumentNullException("entity");
             }
@@ -324,7 +324,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
             return CoerceEntity(entity.EntityType.InvokeMember("LoadByEntityKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.InvokeMethod, null, null, new object[] { entityKey }));
         }
 
-        public static bool Delete(Control caller, CodeFluentEntityDescriptor entity, IDictionary keys) {
+        public static bool Delete(Control caller, GalreToEntityDescriptor entity, IDictionary keys) {
             if (entity == null) {
                 throw new ArgumentNullException("entity");
             }
@@ -335,7 +335,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
 
             // The delete runs on a new instance that only holds the key fields and row version. It
             // is not loaded first, so no Deleting or Deleted events are raised here.
-            ICodeFluentEntity instance = (ICodeFluentEntity)Activator.CreateInstance(entity.EntityType);
+            IGalreToEntity instance = (IGalreToEntity)Activator.CreateInstance(entity.EntityType);
 
             entity.CopyFrom(instance, keys);
 
@@ -479,7 +479,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
                         buffer.Append(entry.Key + "=" + entry.Value);
                     }
 
-                    throw new CodeFluentRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("entityNotFound", this.Owner.Entity.EntityType.FullName, buffer.ToString()));
+                    throw new GalreToRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("entityNotFound", this.Owner.Entity.EntityType.FullName, buffer.ToString()));
                 }
             }
 
@@ -554,11 +554,11 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
                         entityType = this.Owner.Entity.EntityType.FullName;
                     }
 
-                    throw new CodeFluentRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("cannotInvokeMethod", "Load(" + buffer + ")", entityType), ex);
+                    throw new GalreToRuntimeSharePointException(GalreTo.Runtime.SharePoint.Resources.SR.GetString("cannotInvokeMethod", "Load(" + buffer + ")", entityType), ex);
                 }
             }
 
-            CodeFluentSet list = new CodeFluentSet();
+            GalreToSet list = new GalreToSet();
 
             if (_instance != null) {
                 list.Add(_instance);

@@ -19,7 +19,6 @@ namespace GalreTo.Runtime.SharePoint.WebControls
     using GalreTo.Runtime.SharePoint.Utilities;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime.UI;
-    using GalreTo.Runtime.Security.Services;
 
     /// <summary>
     /// Represents an entity part for form editing.

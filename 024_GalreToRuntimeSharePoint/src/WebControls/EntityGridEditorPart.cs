@@ -16,7 +16,6 @@ using SR = GalreTo.Runtime.SharePoint.Resources.SR;
 using GalreTo.Runtime.Web;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.SharePoint.Utilities;
-using GalreTo.Runtime.SharePoint.CodeAccessSecurity;
 using System.Web.UI.WebControls;
 
 namespace GalreTo.Runtime.SharePoint.WebControls

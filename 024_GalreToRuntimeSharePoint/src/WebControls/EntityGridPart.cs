@@ -20,7 +20,6 @@ using Microsoft.SharePoint.WebControls;
 
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.UI;
-using GalreTo.Runtime.SharePoint.WebControls.Design;
 using GalreTo.Runtime.SharePoint.Resources;
 using GalreTo.Runtime.SharePoint;
 using System.Drawing;

@@ -21,11 +21,6 @@ namespace GalreTo.Runtime.SharePoint.WebControls
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime.UI;
     using GalreTo.Runtime.Design;
-    using GalreTo.Runtime.Design.GalreTo;
-    using GalreTo.Runtime.Design.Html;
-    using GalreTo.Runtime.Design.Html.Forms;
-    using GalreTo.Model;
-    using GalreTo.Runtime.WebServices;
     using System.Web.Security;
 
     using Res = GalreTo.Runtime.SharePoint.Resources.SR;

@@ -15,7 +15,6 @@ using System.Security.Principal;
 using System.Threading;
 using GalreTo.Runtime.Web;
 using GalreTo.Runtime.Web.Utilities;
-using GalreTo.Runtime.Web.WebControls;
 using Microsoft.SharePoint;
 using System.Security.Permissions;
 using GalreTo.Runtime.Utilities;

@@ -108,7 +108,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
             switch (value)
             {
-                case (int)EntityPartAccess.None:
+                case (int)EntityPartAccess.Unset:
                 case (int)EntityPartAccess.Allow:
                 case (int)EntityPartAccess.Deny:
                     EntityPartAccess access = (EntityPartAccess)value;

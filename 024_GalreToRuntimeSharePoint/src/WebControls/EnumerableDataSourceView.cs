@@ -6,10 +6,7 @@ using System.Security.Permissions;
 using System.Web;
 using System.Web.UI;
 using GalreTo.Runtime;
-using GalreTo.Runtime.Binding;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Search;
-using GalreTo.Runtime.Activation;
 
 #endregion
 

@@ -84,9 +84,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         {
             get
             {
-                object field = ViewState["DataField"];
-                if (field != null)
-                    return (string)field;
+                object @field = ViewState["DataField"];
+                if (@field != null)
+                    return (string)@field;
                 return string.Empty;
             }
             set
@@ -189,9 +189,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         {
             get
             {
-                object field = ViewState["DataField"];
-                if (field != null)
-                    return (string)field;
+                object @field = ViewState["DataField"];
+                if (@field != null)
+                    return (string)@field;
                 return string.Empty;
             }
             set

@@ -1,9 +1,7 @@
 using System;
 using System.Text;
 using System.Web.UI.WebControls;
-using GalreTo.Runtime.Options;
 using GalreTo.Runtime.SharePoint.Resources;
-using GalreTo.Runtime.SharePoint.Design.WebControls;
 
 namespace GalreTo.Runtime.SharePoint.WebControls
 {

@@ -1,27 +1,21 @@
 using System;
-using GalreTo.Runtime.Web.Configuration;
 using System.Web.UI.WebControls;
 using System.Web;
 using GalreTo.Runtime.Web.UI.WebControls;
 using GalreTo.Runtime.Utilities;
 using System.Reflection;
 using System.ComponentModel;
-using GalreTo.Runtime.Activities;
 using System.Xml.XPath;
-using GalreTo.Runtime.Config;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
-using GalreTo.Runtime.Web.Design;
 using System.Web.UI;
 using GalreTo.Runtime.UI;
 using System.ComponentModel.Design;
 using GalreTo.Runtime.SharePoint.WebControls;
-using GalreTo.Runtime.SharePoint.Configuration;
 using GalreTo.Runtime.Web.Utilities;
 using GalreTo.Runtime.Web;
-using GalreTo.Runtime.Data;
 using GalreTo.Runtime.SharePoint.Resources;
 using GalreTo.Runtime.Design;
 

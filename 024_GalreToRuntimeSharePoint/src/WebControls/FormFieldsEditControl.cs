@@ -37,10 +37,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         private const string _rightColumnCommand = "RightColumn";
 
         private List<GalreToForm> _customForms;
-        private DropDownList _formsDropDown;
+        private System.Web.UI.WebControls.DropDownList _formsDropDown;
         private CheckBoxList _availableFields;
-        private DropDownList _targetTab;
-        private DropDownList _targetColumn;
+        private System.Web.UI.WebControls.DropDownList _targetTab;
+        private System.Web.UI.WebControls.DropDownList _targetColumn;
 
         private Button _addNewForm;
         private Button _deleteForm;
@@ -62,7 +62,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             // read straight from Request using the controls' UniqueID values.
             EnableViewState = false;
 
-            _formsDropDown = new DropDownList();
+            _formsDropDown = new System.Web.UI.WebControls.DropDownList();
             _formsDropDown.ID = "forms";
             _formsDropDown.AutoPostBack = true;
 
@@ -92,11 +92,11 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             _availableFields = new CheckBoxList();
             _availableFields.ID = "availableFields";
 
-            _targetTab = new DropDownList();
+            _targetTab = new System.Web.UI.WebControls.DropDownList();
             _targetTab.AutoPostBack = true;
             _targetTab.ID = "targetTab";
 
-            _targetColumn = new DropDownList();
+            _targetColumn = new System.Web.UI.WebControls.DropDownList();
             _targetColumn.AutoPostBack = false;
             _targetColumn.ID = "targetColumn";
         }
@@ -704,7 +704,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                         // properties.
                         foreach (PropertyGridLine line in PropertyGridLine.Deserialize(_fieldChangedValue).Values)
                         {
-                            if ((line.Options & PropertyGridLineOptions.ReadOnly) == 0)
+                            if ((line.Options & PropertyGridLineOptions.IsReadOnly) == 0)
                             {
                                 field.Properties.SetPropertyValue(line.PropertyPath, line.Value);
                             }

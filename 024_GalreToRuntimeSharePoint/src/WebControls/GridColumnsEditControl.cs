@@ -75,9 +75,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
                     if (_fields != null)
                     {
-                        foreach (GalreToField field in _fields)
+                        foreach (GalreToField @field in _fields)
                         {
-                            if ((field.Options & FieldOptions.Action) != 0)
+                            if ((@field.Options & FieldOptions.Action) != 0)
                             {
                                 _actionsCount++;
                             }

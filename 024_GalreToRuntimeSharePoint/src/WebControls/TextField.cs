@@ -85,7 +85,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                     }
                     textBox.TextChanged += new EventHandler(OnTextBoxTextChanged);
                     // Handlers may change the control before it is added to the cell.
-                    OnInitializing(this, new ControlEventArgs(textBox));
+                    OnInitializing(this, new ControlEventArgs(textBox, null));
                     cell.Controls.Add(textBox);
                 }
                 else
@@ -94,7 +94,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                     // The label is refilled on every data binding, so its text need not travel in
                     // view state.
                     label.EnableViewState = false;
-                    OnInitializing(this, new ControlEventArgs(label));
+                    OnInitializing(this, new ControlEventArgs(label, null));
                     cell.Controls.Add(label);
                 }
 
@@ -106,7 +106,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
         protected virtual void OnTextBoxTextChanged(object sender, EventArgs e)
         {
-            OnTextChanged(this, new ControlEventArgs(sender as Control));
+            OnTextChanged(this, new ControlEventArgs(sender as Control, null));
         }
 
         protected virtual void OnTextChanged(object sender, ControlEventArgs e)

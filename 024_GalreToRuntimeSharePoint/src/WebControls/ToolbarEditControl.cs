@@ -9,8 +9,6 @@ using GalreTo.Runtime.Web.Utilities;
 using Microsoft.SharePoint.WebControls;
 using System.Web;
 using GalreTo.Runtime.Web;
-using GalreTo.Runtime.Web.Configuration;
-using GalreTo.Runtime.SharePoint.Configuration;
 
 namespace GalreTo.Runtime.SharePoint.WebControls
 {
@@ -336,7 +334,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             if (e.Row.Cells.Count > 3 && e.Row.Cells[3].Controls.Count > 0)
             {
                 // read posted position
-                DropDownList ddl = (DropDownList)e.Row.Cells[3].Controls[0];
+                System.Web.UI.WebControls.DropDownList ddl = (System.Web.UI.WebControls.DropDownList)e.Row.Cells[3].Controls[0];
                 if (this.Page.IsPostBack)
                 {
                     // The dropdown posts a 1-based position, so choosing 2 gives index 1.
@@ -365,12 +363,12 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                 if (!String.IsNullOrEmpty(str))
                 {
                     button.AddToolbarButtonProperties();
-                    PropertyGridLineCollection lines = PropertyGridLine.Deserialize(str);
+                    var lines = PropertyGridLine.Deserialize(str);
                     foreach (PropertyGridLine line in lines.Values)
                     {
                         // Read-only lines are skipped, so values the grid showed but does not
                         // allow to change are never written back.
-                        if ((int)(line.Options & PropertyGridLineOptions.ReadOnly) == 0)
+                        if ((int)(line.Options & PropertyGridLineOptions.IsReadOnly) == 0)
                         {
                             button.Properties.SetPropertyValue(line.PropertyPath, line.Value);
                         }

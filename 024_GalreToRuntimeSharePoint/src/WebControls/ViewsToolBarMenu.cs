@@ -9,7 +9,6 @@ namespace GalreTo.Runtime.SharePoint.WebControls
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.WebControls;
     using GalreTo.Runtime;
-    using GalreTo.Runtime.Activation;
     using GalreTo.Runtime.SharePoint.Resources;
     using GalreTo.Runtime.Web.Utilities;
 

@@ -13,7 +13,7 @@ namespace GalreTo.Runtime.ServiceHost.Resources {
         ResourceManager _resources;
 
         SR() {
-            _resources = new ResourceManager("CodeFluent.Runtime.ServiceHost.Resources.Strings", this.GetType().Module.Assembly);
+            _resources = new ResourceManager("GalreTo.Runtime.ServiceHost.Resources.Strings", this.GetType().Module.Assembly);
         }
 
         static SR GetLoader() {

@@ -61,7 +61,7 @@ namespace GalreTo.Producers.UI.Utilities
         /// <summary>
         /// Ensures a section named after defaultNamespace exists, adds only the attributes it does
         /// not already have, and always resets its handler type to
-        /// CodeFluentConfigurationSectionHandler.
+        /// GalreToConfigurationSectionHandler.
         /// </summary>
         public static void AddModelSection(Configuration config, string defaultNamespace, params Pair<string, string>[] attributes)
         {
@@ -124,7 +124,7 @@ namespace GalreTo.Producers.UI.Utilities
                 }
             }
 
-            endpointSection.SectionInformation.Type = typeof(CodeFluentConfigurationSectionHandler).AssemblyQualifiedName;
+            endpointSection.SectionInformation.Type = typeof(GalreToConfigurationSectionHandler).AssemblyQualifiedName;
             endpointSection.SectionInformation.SetRawXml(section.OuterXml);
         }
 

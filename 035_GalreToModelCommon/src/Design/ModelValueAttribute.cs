@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
-using GalreTo.Model.Common.Utilities;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model.Common.Design

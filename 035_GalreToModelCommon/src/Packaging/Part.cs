@@ -7,6 +7,7 @@ namespace GalreTo.Model.Common.Packaging
     using System.Xml;
     using System.ComponentModel;
     using System.Runtime.InteropServices;
+    using GalreTo.Runtime;
     using GalreTo.Runtime.Compression;
     using GalreTo.Runtime.Utilities;
     using System.Diagnostics;
@@ -838,7 +839,7 @@ namespace GalreTo.Model.Common.Packaging
         {
             get
             {
-                return ContentType.IsXml(this.ContentType) || Part.IsPartModelExtension(Path.GetExtension(this.RelativePath));
+                return GalreTo.Runtime.Utilities.ContentType.IsXml(this.ContentType) || Part.IsPartModelExtension(Path.GetExtension(this.RelativePath));
             }
         }
 

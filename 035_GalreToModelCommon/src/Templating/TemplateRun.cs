@@ -205,12 +205,12 @@ namespace GalreTo.Model.Common.Templating
                     template.Run(w, ht);
                 }
 			}
-			catch (GalreToTemplateRuntimeException ex)
+			catch (CodeFluentTemplateRuntimeException ex)
 			{
 				LogError(template, ex.Message);
 				return false;
 			}
-			catch (GalreToTemplateException ex)
+			catch (CodeFluentTemplateException ex)
 			{
 				LogError(template, ex.Message);
 				return false;

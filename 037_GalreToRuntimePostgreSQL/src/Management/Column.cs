@@ -10,7 +10,7 @@ using GalreTo.Runtime.Design;
 
 namespace GalreTo.Runtime.PostgreSQL.Management
 {
-    public class Column : Database.Management.Column
+    public class Column : GalreTo.Runtime.Database.Management.Column
     {
         public Column(Table table)
             : this(table, null, 0)
@@ -69,7 +69,7 @@ namespace GalreTo.Runtime.PostgreSQL.Management
             string text = value as string;
             // Any text containing "now" on a DateTime column becomes the current local time when
             // read.
-            if (text != null && CodeFluentType.ClrType == typeof(DateTime) && text.IndexOf("now", StringComparison.OrdinalIgnoreCase) >= 0)
+            if (text != null && GalreToType.ClrType == typeof(DateTime) && text.IndexOf("now", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return DateTime.Now;
             }
@@ -125,7 +125,7 @@ namespace GalreTo.Runtime.PostgreSQL.Management
         {
             // DateTime defaults are always kept as formulas, never parsed; "now" is normalized to
             // "now()".
-            if (CodeFluentType.ClrType == typeof(DateTime))
+            if (GalreToType.ClrType == typeof(DateTime))
             {
                 if (string.Compare(value, "now", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(value, "now()", StringComparison.OrdinalIgnoreCase) == 0)
                 {
@@ -147,12 +147,12 @@ namespace GalreTo.Runtime.PostgreSQL.Management
 
             // PostgreSQL writes decimals with '.', so these are parsed with the invariant culture.
             // Other values use the current culture.
-            if (IsFloatingType(CodeFluentType.ClrType) && value.IndexOf('.') >= 0)
+            if (IsFloatingType(GalreToType.ClrType) && value.IndexOf('.') >= 0)
             {
                 culture = CultureInfo.InvariantCulture;
             }
 
-            return ConvertUtilities.ChangeType(value, CodeFluentType.ClrType, culture);
+            return ConvertUtilities.ChangeType(value, GalreToType.ClrType, culture);
         }
 
         static bool IsFloatingType(Type type)
@@ -160,9 +160,9 @@ namespace GalreTo.Runtime.PostgreSQL.Management
             return type == typeof(decimal) || type == typeof(double) || type == typeof(float);
         }
 
-        public override CodeFluentMapType GetCodeFluentType(DataRow columnRow, object dataType)
+        public override GalreToMapType GetGalreToType(DataRow columnRow, object dataType)
         {
-            CodeFluentMapType codeFluentType = GetPostgreSQLCodeFluentType(dataType);
+            GalreToMapType codeFluentType = GetPostgreSQLCodeFluentType(dataType);
             return codeFluentType;
         }
 
@@ -170,9 +170,9 @@ namespace GalreTo.Runtime.PostgreSQL.Management
         /// Maps a PostgreSQL type name, matched without regard to case, to CLR, DbType and UI
         /// types. A non-string input returns null.
         /// </summary>
-        public static CodeFluentMapType GetPostgreSQLCodeFluentType(object dataType)
+        public static GalreToMapType GetPostgreSQLCodeFluentType(object dataType)
         {
-            var sqlCodeFluentType = new CodeFluentMapType();
+            var sqlCodeFluentType = new GalreToMapType();
             string clrType = dataType as string;
             if (clrType == null)
             {

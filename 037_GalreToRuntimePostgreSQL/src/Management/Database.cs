@@ -165,11 +165,11 @@ namespace GalreTo.Runtime.PostgreSQL.Management
                 catch (NpgsqlException ex)
                 {
                     this.LastError = ex;
-                    if (ex.Code == null)
+                    if ((ex as PostgresException)?.SqlState == null)
                     {
                         throw;
                     }
-                    else if (string.Compare(ex.Code, "3d000", StringComparison.OrdinalIgnoreCase) != 0)
+                    else if (string.Compare(((PostgresException)ex).SqlState, "3d000", StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         throw new CodeFluentRuntimePostgreSQLException(SR.GetString("invalidCnx"), ex);
                     }
@@ -374,6 +374,28 @@ namespace GalreTo.Runtime.PostgreSQL.Management
             this.ClearPools();
         }
 
+        public override void Remove()
+        {
+            // Pooled connections to the database would make the DROP fail, so they go first.
+            this.ClearPools();
+
+            var builder = new NpgsqlConnectionStringBuilder(base.ConnectionString);
+            var database = builder.Database;
+            builder.Database = null;
+            base.ConnectionString = builder.ConnectionString;
+            try
+            {
+                this.ExecuteNonQuery("DROP DATABASE \"" + EscapeIdentifierDouble(this.Name) + "\";");
+            }
+            finally
+            {
+                builder.Database = database;
+                base.ConnectionString = builder.ConnectionString;
+            }
+
+            this.ClearPools();
+        }
+
 		protected override GalreTo.Runtime.Database.Management.Table NewTable(DataRow row)
 		{
 			return new Table(this, row);
@@ -393,31 +415,30 @@ namespace GalreTo.Runtime.PostgreSQL.Management
             catch (Exception ex)
             {
                 CodeFluentRuntimePostgreSQLException detailed = null;
-                var npgsql = ex.InnerException as NpgsqlException;
+                var npgsql = ex.InnerException as PostgresException;
                 if (npgsql != null)
                 {
                     try
                     {
-                        // Npgsql reports the error as a 1-based character position in ErrorSql;
+                        // Npgsql reports the error as a 1-based character position in the statement SQL;
                         // this loop finds the line that holds it.
-                        var start = int.Parse(npgsql.Position);
+                        var start = npgsql.Position;
                         int? length = null;
                         int characters = 0;
                         int lines = 0;
                         int pos = 0;
-                        using (var p = new StringReader(npgsql.ErrorSql))
+                        using (var p = new StringReader(npgsql.Statement.SQL))
                         {
                             string line;
                             while ((line = p.ReadLine()) != null)
                             {
-                                // Each line is assumed to end in two characters; with LF-only SQL
-                                // the column drifts by one for each earlier line.
-                                pos += line.Length + "\r\n".Length;
+                                // Lines were joined with NewLineToken when the script was read.
+                                pos += line.Length + this.NewLineToken.Length;
                                 if (!length.HasValue && pos >= start)
                                 {
-                                    // This is the column within the matching line; for example
-                                    // lines of 10 and 8 characters with start 15 give pos 22 and
-                                    // length 8-(22-15)=1.
+                                    // This is the column within the matching line; for example, with
+                                    // one-character line ends, lines of 10 and 8 characters with
+                                    // start 15 give pos 11 then 20 and length 8-(20-15)=3.
                                     length = line.Length - (pos - start);
                                 }
 
@@ -434,7 +455,7 @@ namespace GalreTo.Runtime.PostgreSQL.Management
 
                         if (length.HasValue)
                         {
-                            detailed = new CodeFluentRuntimePostgreSQLException(ConvertUtilities.ExtractText(npgsql.ErrorSql, length.Value, characters, lines, npgsql.BaseMessage), npgsql);
+                            detailed = new CodeFluentRuntimePostgreSQLException(ConvertUtilities.ExtractText(npgsql.Statement.SQL, length.Value, characters + 1, lines, npgsql.MessageText), npgsql);
                         }
                     }
                     catch

@@ -22,7 +22,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         /// <param name="configurationContext">The configuration context (can't be <c>null</c>).</param>
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Guid.Parse(System.String)")]
-        public BaseBinaryLargeObject(CodeFluentContext configurationContext)
+        public BaseBinaryLargeObject(GalreToContext configurationContext)
         {
             if (configurationContext == null)
                 throw new ArgumentNullException("configurationContext");
@@ -37,7 +37,7 @@ namespace GalreTo.Runtime.BinaryServices
 
         #region Properties
 
-        public CodeFluentContext ConfigurationContext
+        public GalreToContext ConfigurationContext
         {
             get
             {
@@ -206,12 +206,12 @@ namespace GalreTo.Runtime.BinaryServices
             return ToArray(ConfigurationContext);
         }
 
-        public byte[] ToArray(CodeFluentContext context)
+        public byte[] ToArray(GalreToContext context)
         {
             return null;
         }
 
-        private readonly CodeFluentContext _configurationContext;
+        private readonly GalreToContext _configurationContext;
 
         #region Events
 

@@ -19,7 +19,7 @@ namespace GalreTo.Runtime.BinaryServices
 
         [SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Guid.Parse(System.String)")]
-        public ServiceBinaryLargeObject(CodeFluentContext configurationContext, ICodeFluentEntity entity, string propertyName, BinaryLargeObjectMetaDatas metaDatasMask, ICodeFluentBinaryService binaryService)
+        public ServiceBinaryLargeObject(GalreToContext configurationContext, IGalreToEntity entity, string propertyName, BinaryLargeObjectMetaDatas metaDatasMask, IGalreToBinaryService binaryService)
             : base(configurationContext)
         {
             if (binaryService == null)
@@ -623,8 +623,8 @@ namespace GalreTo.Runtime.BinaryServices
                 }
             }
         }
-        private readonly ICodeFluentEntity _entity;
-        private readonly ICodeFluentBinaryService _binaryService;
+        private readonly IGalreToEntity _entity;
+        private readonly IGalreToBinaryService _binaryService;
         private readonly string _propertyName;
     }
 }

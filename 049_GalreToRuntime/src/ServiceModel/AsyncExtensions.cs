@@ -31,7 +31,7 @@ namespace GalreTo.Runtime.ServiceModel
             if (target == null)
                 throw new ArgumentNullException("target");
 
-            target.Dispatcher.BeginInvoke(delegate
+            target.Dispatcher.BeginInvoke((Action)delegate
             {
                 action();
             });

@@ -38,7 +38,7 @@ namespace GalreTo.Runtime.SQLite.Management {
 
                 // Only the single column named in this row is added; the referenced table is only
                 // known by name.
-                string columnName = row.GetValue<string>("FKEY_TO_COLUMN", null);
+                string columnName = row.GetValue<string>("FKEY_FROM_COLUMN", null);
 
                 if (columnName != null) {
                     GalreTo.Runtime.Database.Management.Column col = this.Parent.Columns.GetItem(columnName);

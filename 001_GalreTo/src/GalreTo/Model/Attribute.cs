@@ -13,7 +13,6 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Design;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.ComponentModel;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model

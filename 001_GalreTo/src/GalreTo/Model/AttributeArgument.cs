@@ -9,7 +9,6 @@ using GalreTo.Model.Common;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.ComponentModel;
 using GalreTo.Model.Design;
 
 namespace GalreTo.Model

@@ -5,8 +5,6 @@ using System.ComponentModel;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Utilities;
-using GalreTo.Model.Common.Generation;
 using SytaRa.License;
 
 namespace GalreTo.Model

@@ -8,17 +8,13 @@ using System.IO;
 using System.Reflection;
 using System.Xml;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.CodeModel;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Common.Templating;
 using GalreTo.Model.Design;
 using GalreTo.Model.Packaging;
 using GalreTo.Model.UI;
-using GalreTo.Model.UI.Design;
-using GalreTo.Runtime.Design.Serialization;
 using GalreTo.Runtime.Utilities;
-using SytaRa.Design.Utilities;
 
 namespace GalreTo.Model
 {
@@ -214,7 +210,7 @@ namespace GalreTo.Model
 				// element does not raise change notifications for a value that has not really
 				// changed.
 				if (Project != null)
-					Project.EventSystem.TurnoffEvents();
+					Project.EventsController.Disable();
 				// An attribute holding a comma carries an assembly signature that ExistingType
 				// reads later, so it is kept as written rather than overwritten with the resolved
 				// namespace.
@@ -222,7 +218,7 @@ namespace GalreTo.Model
 				if (currentNamespace == null || currentNamespace.IndexOf(',') < 0)
 					XmlUtilities.SetAttribute(Element, "namespace", _namespace);
 				if (Project != null)
-					Project.EventSystem.TurnonEvents();
+					Project.EventsController.Enable();
 			}
 		}
 

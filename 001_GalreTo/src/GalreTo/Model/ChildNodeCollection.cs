@@ -281,7 +281,7 @@ namespace GalreTo.Model
                         // invalid item aborts the list notification.
                         node.Validate();
                     }
-                    catch (CodeFluentValidationException ex)
+                    catch (GalreToValidationException ex)
                     {
                         throw new CodeFluentException(node, MessageFormatter.Format(Handler.GetValue<string>(3006, Assembly.GetExecutingAssembly()), node.NodeType), ex);
                     }

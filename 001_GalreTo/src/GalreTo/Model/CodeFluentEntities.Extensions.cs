@@ -170,7 +170,7 @@ namespace GalreTo.Model
             string name = SytaRa.License.Handler.GetValue<string>(123, Assembly.GetExecutingAssembly());
             // The property is built against this entity's document and then removed from
             // ChildNodes, so it stays outside the entity's property list.
-            Property property = new Property(this, LIQQUIQlul, Element.OwnerDocument.CreateElement(name));
+            Property property = new Property(this, _propertySortOrder, Element.OwnerDocument.CreateElement(name));
             property.Name = SytaRa.License.Handler.GetValue<string>(123, Assembly.GetExecutingAssembly());
             ChildNodes.InternalRemove(property);
             return property;
@@ -183,21 +183,21 @@ namespace GalreTo.Model
             {
                 // The cache uses -1 for not computed, 0 for none and 1 for found. A detached
                 // entity never fills the cache and returns false each time.
-                if (OLQLviOQQl == -1 && !IsDetached)
+                if (_hasManyToManyRelations == -1 && !IsDetached)
                 {
-                    OLQLviOQQl = 0;
+                    _hasManyToManyRelations = 0;
                     foreach (Relation relation in Relations)
                     {
                         if (relation.RelationType == RelationType.ManyToMany)
                         {
                             // One many-to-many relation is enough, so the scan stops at the first
                             // match.
-                            OLQLviOQQl = 1;
+                            _hasManyToManyRelations = 1;
                             break;
                         }
                     }
                 }
-                return OLQLviOQQl == 1;
+                return _hasManyToManyRelations == 1;
             }
         }
 
@@ -268,18 +268,18 @@ namespace GalreTo.Model
                 // The list is built once and kept. Methods added later do not appear unless the
                 // cached field is cleared. It stays null while the entity is detached or has no
                 // methods.
-                if (OOOOILQuol == null && !IsDetached && Methods != null)
+                if (_loadMethods == null && !IsDetached && Methods != null)
                 {
-                    OOOOILQuol = new MethodCollection(null);
+                    _loadMethods = new MethodCollection(null);
                     foreach (Method method in Methods)
                     {
                         if (method.MethodType == MethodType.SetLoad || method.MethodType == MethodType.Load)
                         {
-                            OOOOILQuol.Add(method);
+                            _loadMethods.Add(method);
                         }
                     }
                 }
-                return OOOOILQuol;
+                return _loadMethods;
             }
         }
 
@@ -431,11 +431,11 @@ namespace GalreTo.Model
             get
             {
                 // Any negative value is replaced by 1, so once computed this always returns true.
-                if (IUUvIIolLI < 0)
+                if (_manyToManyFullNames < 0)
                 {
-                    IUUvIIolLI = 1;
+                    _manyToManyFullNames = 1;
                 }
-                return IUUvIIolLI == 1;
+                return _manyToManyFullNames == 1;
             }
         }
 
@@ -632,13 +632,13 @@ namespace GalreTo.Model
                 // The default view is found or created only once and then cached. Nothing is
                 // looked up while the entity is detached or inference is disabled. Project must
                 // not be null here.
-                if (lloIuuuIil == null && !IsDetached && Views != null && !Project.DisableInference)
+                if (createView == null && !IsDetached && Views != null && !Project.DisableInference)
                 {
                     foreach (View view in Views)
                     {
                         if (view.IsDefault)
                         {
-                            lloIuuuIil = view;
+                            createView = view;
                             break;
                         }
                     }
@@ -646,17 +646,17 @@ namespace GalreTo.Model
                     // Events are switched off while the view is created and added, so that adding
                     // it does not fire model change events. If CreateDefaultView throws, events
                     // are not switched back on.
-                    if (lloIuuuIil == null && Project.MustCreateDefaultViews)
+                    if (createView == null && Project.MustCreateDefaultViews)
                     {
-                        Project.EventSystem.TurnoffEvents();
-                        lloIuuuIil = View.CreateDefaultView(this);
-                        Views.Add(lloIuuuIil);
+                        Project.EventsController.Disable();
+                        createView = View.CreateDefaultView(this);
+                        Views.Add(createView);
                         // The flag is set after the view is added, while events are still off.
-                        lloIuuuIil.IsAutoGenerated = true;
-                        Project.EventSystem.TurnonEvents();
+                        createView.IsAutoGenerated = true;
+                        Project.EventsController.Enable();
                     }
                 }
-                return lloIuuuIil;
+                return createView;
             }
         }
 
@@ -674,7 +674,7 @@ namespace GalreTo.Model
                 if (IsDetached)
                     return new FormCollection((Entity)null);
 
-                return loiLoiliU;
+                return forms;
             }
         }
 
@@ -687,10 +687,10 @@ namespace GalreTo.Model
         {
             get
             {
-                if (loiLoiliU == null)
+                if (forms == null)
                     return null;
 
-                Form form = loiLoiliU[SytaRa.License.Handler.GetValue<string>(657, Assembly.GetExecutingAssembly())];
+                Form form = forms[SytaRa.License.Handler.GetValue<string>(657, Assembly.GetExecutingAssembly())];
                 // If there is no form with this specific name, the default form is used instead.
                 if (form == null)
                     return DefaultForm;
@@ -711,23 +711,23 @@ namespace GalreTo.Model
                 // Uses the first form that reports itself as default. If there is none, it falls
                 // back to the first form in the list. The result is cached. Project must not be
                 // null.
-                if (LlUlUIuQol == null && !IsDetached && Project.MustCreateDefaultForms && Forms != null && !Project.DisableInference)
+                if (createForm == null && !IsDetached && Project.MustCreateDefaultForms && Forms != null && !Project.DisableInference)
                 {
                     foreach (Form form in Forms)
                     {
                         if (form.IsDefaultForm())
                         {
-                            LlUlUIuQol = form;
+                            createForm = form;
                             break;
                         }
                     }
 
-                    if (LlUlUIuQol == null && Forms.Count > 0)
+                    if (createForm == null && Forms.Count > 0)
                     {
-                        LlUlUIuQol = Forms[0];
+                        createForm = Forms[0];
                     }
                 }
-                return LlUlUIuQol;
+                return createForm;
             }
         }
 
@@ -735,12 +735,12 @@ namespace GalreTo.Model
         {
             // The schema node is resolved only once and only when a schema name is set. It reuses
             // an existing store schema with that name, or else creates one.
-            if (UovIilUuol == null && !string.IsNullOrEmpty(Schema))
+            if (schema == null && !string.IsNullOrEmpty(Schema))
             {
-                UovIilUuol = Store.Schemas[Schema];
-                if (UovIilUuol == null)
+                schema = Store.Schemas[Schema];
+                if (schema == null)
                 {
-                    UovIilUuol = Store.CreateSchema(Schema);
+                    schema = Store.CreateSchema(Schema);
                 }
             }
         }
@@ -757,11 +757,11 @@ namespace GalreTo.Model
                     return null;
 
                 EnsureSchemaNode();
-                return UovIilUuol;
+                return schema;
             }
             set
             {
-                UovIilUuol = value;
+                schema = value;
             }
         }
 
@@ -829,7 +829,7 @@ namespace GalreTo.Model
             {
                 // The cached schema node is cleared so the next read resolves it again from the
                 // new name.
-                UovIilUuol = null;
+                schema = null;
                 XmlUtilities.SetAttribute(Element, "schema", ConvertUtilities.Nullify(value, true));
             }
         }

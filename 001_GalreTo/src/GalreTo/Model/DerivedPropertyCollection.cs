@@ -5,7 +5,6 @@ namespace GalreTo.Model
     using GalreTo.Model.Common;
     using GalreTo.Model.Common.Design;
     using GalreTo.Model.Common.Naming;
-    using GalreTo.Model.Utilities;
     using GalreTo.Runtime.Design;
     using GalreTo.Runtime.Utilities;
 

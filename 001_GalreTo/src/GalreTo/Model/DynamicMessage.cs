@@ -160,7 +160,7 @@ namespace GalreTo.Model
             }
         }
 
-        public override void ValidateMember(CultureInfo culture, IList<CodeFluentValidationException> list, string memberName)
+        public override void ValidateMember(CultureInfo culture, IList<GalreToValidationException> list, string memberName)
         {
             if (IsNameRequired)
             {
@@ -170,7 +170,7 @@ namespace GalreTo.Model
                     // Nullify with trimming makes a blank or whitespace-only name count as
                     // missing.
                     if (ConvertUtilities.Nullify(this.GetPropertyValue<string>(memberName ?? "EditorName", null), true) == null)
-                        list.Add(new CodeFluentValidationException(Res.GetString(culture, Res.MessageNameIsRequired)));
+                        list.Add(new GalreToValidationException(Res.GetString(culture, Res.MessageNameIsRequired)));
                 }
             }
             
@@ -178,7 +178,7 @@ namespace GalreTo.Model
             {
                 // Only null fails here; an empty value is accepted, unlike the name.
                 if (this.GetPropertyValue<string>(memberName ?? "EditorValue", null) == null)
-                    list.Add(new CodeFluentValidationException(Res.GetString(culture, Res.ValueIsRequired)));
+                    list.Add(new GalreToValidationException(Res.GetString(culture, Res.ValueIsRequired)));
             }
         }
 

@@ -19,20 +19,13 @@ namespace GalreTo.Model
 	using System.Xml.Serialization;
 	using System.Xml.Schema;
 	using GalreTo.Model.Common;
-	using GalreTo.Model.Storage;
 	using GalreTo.Model.Persistence;
 	using GalreTo.Model.UI;
-	using GalreTo.Model.Development;
-	using GalreTo.Model.Dynamic;
 	using GalreTo.Model.Code;
-	using GalreTo.Model.History;
 	using GalreTo.Runtime;
 	using GalreTo.Runtime.Utilities;
-	using GalreTo.Runtime.BusinessRules;
-	using GalreTo.Runtime.Activities;
 	using GalreTo.Model.Security;
 	using GalreTo.Model.Packaging;
-	using GalreTo.Model.Utilities;
 
 	#endregion
 
@@ -656,7 +649,7 @@ namespace GalreTo.Model
 
 					// A declared relation with no inverse gets an implicit system relation created
 					// and linked here.
-					if (relation != null && relation.Inverse == null)
+					if (relation != null && relation.SymmetricRelation == null)
 					{
 						relation.CreateSystemRelationAndLink(RelationOrigin.Implicit);
 					}
@@ -689,9 +682,9 @@ namespace GalreTo.Model
 		protected internal override void LoadChildNodes()
 		{
             // This lookup is keyed case-insensitively using the current culture.
-            this.uUoiIlOi = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
+            this._uniqueConstraints = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
 
-            this.LIQQUIQlul = this.ProjectDefaults.DefaultSortOrderStep;
+            this._propertySortOrder = this.ProjectDefaults.DefaultSortOrderStep;
 
             #region New lists
 
@@ -701,7 +694,7 @@ namespace GalreTo.Model
 
 			#region UI
 
-            this.loiLoiliU = new GalreTo.Model.UI.FormCollection(this);
+            this.forms = new GalreTo.Model.UI.FormCollection(this);
 
 			#endregion
 
@@ -780,7 +773,7 @@ namespace GalreTo.Model
 
             if (!this.IsExisting)
 			{
-                this.lluQOLviIl = GetInternalErrorEntityName();
+                this._internalErrorEntityName = GetInternalErrorEntityName();
 			}
 		}
 

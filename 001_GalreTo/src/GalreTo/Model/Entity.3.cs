@@ -261,7 +261,7 @@ namespace GalreTo.Model
 
             // Forms are keyed by name. A later form with the same name is merged into the earlier
             // one rather than replacing it.
-            var formExist = loiLoiliU[node.Name];
+            var formExist = forms[node.Name];
 
             if (formExist != null)
             {
@@ -270,7 +270,7 @@ namespace GalreTo.Model
             else
             {
 
-                loiLoiliU.Add(node);
+                forms.Add(node);
             }
         }
 
@@ -486,13 +486,13 @@ namespace GalreTo.Model
             // Inflation properties advance the sort counter by two steps, versus one for ordinary
             // properties. For example, with a step of 10, the counter goes from 0 to 20 instead of
             // 10.
-            if (TryAddInflationProperty(LIQQUIQlul, element))
+            if (TryAddInflationProperty(_propertySortOrder, element))
             {
-                LIQQUIQlul += CodeFluentModel.DefaultSortOrderStep * 2;
+                _propertySortOrder += CodeFluentModel.DefaultSortOrderStep * 2;
                 return;
             }
 
-            var property = new Property(this, LIQQUIQlul, element);
+            var property = new Property(this, _propertySortOrder, element);
 
             // Duplicate property names are reported, and the second property is not added.
             if (Properties[property.Name] != null)
@@ -517,7 +517,7 @@ namespace GalreTo.Model
                 // before the replacement is built.
                 ChildNodes.InternalRemove(property);
 
-                property = new Property(this, LIQQUIQlul, element, pi);
+                property = new Property(this, _propertySortOrder, element, pi);
             }
             else if (ExistingBaseType != null)
             {
@@ -527,11 +527,11 @@ namespace GalreTo.Model
 
                     ChildNodes.InternalRemove(property);
 
-                    property = new Property(this, LIQQUIQlul, element, pi);
+                    property = new Property(this, _propertySortOrder, element, pi);
                 }
             }
 
-            LIQQUIQlul += CodeFluentModel.DefaultSortOrderStep;
+            _propertySortOrder += CodeFluentModel.DefaultSortOrderStep;
             Properties.Add(property);
 
             // File metadata properties are added right after their owner, so they take the
@@ -542,7 +542,7 @@ namespace GalreTo.Model
                 KeyProperties.Add(property);
 
             if (property.IsComparer)
-                UIvQoOvQUl = property;
+                _displayProperty = property;
 
             if (property.IsCollectionKey)
                 AddCollectionKeyProperty(property);
@@ -552,12 +552,12 @@ namespace GalreTo.Model
                 {
                     // Properties that share a constraint name are grouped into one collection,
                     // ordered by each constraint's position.
-                    PropertyCollection properties = (PropertyCollection)this.uUoiIlOi[constraint.Name];
+                    PropertyCollection properties = (PropertyCollection)this._uniqueConstraints[constraint.Name];
                     if (properties == null)
                     {
                         properties = new PropertyCollection(null, false);
 
-                        this.uUoiIlOi.Add(constraint.Name, properties);
+                        this._uniqueConstraints.Add(constraint.Name, properties);
                     }
 
                     // The persistence name is overwritten by each property in the group, so the
@@ -573,13 +573,13 @@ namespace GalreTo.Model
             if (property.IsTypeUnique)
             {
                 string usconstraintname = Constraint.GetUniqueConstraintName(property, true);
-                PropertyCollection properties = (PropertyCollection)this.uUoiIlOi[usconstraintname];
+                PropertyCollection properties = (PropertyCollection)this._uniqueConstraints[usconstraintname];
                 if (properties == null)
                 {
                     properties = new PropertyCollection(null, false);
                     properties.IsTypeUniqueConstraint = true;
 
-                    this.uUoiIlOi.Add(usconstraintname, properties);
+                    this._uniqueConstraints.Add(usconstraintname, properties);
                 }
 
                 properties.Add(property);

@@ -3,24 +3,17 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Diagnostics;
 using GalreTo.Model.Code;
-using GalreTo.Model.Code.CodeElements;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Data;
 using GalreTo.Model.Design;
-using GalreTo.Model.Expressions;
 using GalreTo.Model.UI;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using System.Collections;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Templating;
-using GalreTo.Model.Converters;
 using System.Collections.Generic;
-using GalreTo.Model.Common.Templating.Design;
 using SytaRa.License;
 using System.Windows.Forms;
-using GalreTo.Runtime.Shared;
-using GalreTo.Model.CodeGeneration;
 
 namespace GalreTo.Model
 {
@@ -138,8 +131,8 @@ namespace GalreTo.Model
 
       // The comparer property falls back to the collection key only when none was chosen;
       // ComparerProperty later falls back further to the first key.
-      if (UIvQoOvQUl == null && CollectionKeyProperty != null)
-        UIvQoOvQUl = CollectionKeyProperty;
+      if (_displayProperty == null && CollectionKeyProperty != null)
+        _displayProperty = CollectionKeyProperty;
     }
 
     /// <summary>
@@ -151,7 +144,7 @@ namespace GalreTo.Model
       if (!entity.IsProjectDerived)
         return entity;
 
-      return GetRootEntity(entity.voovvQvULI);
+      return GetRootEntity(entity._baseEntity);
     }
 
     /// <summary>
@@ -224,7 +217,7 @@ namespace GalreTo.Model
       else
       {
         // to hold cyclic inheritance.
-        Entity cur = voovvQvULI;
+        Entity cur = _baseEntity;
         // Each base entity seen on the walk is recorded; meeting one a second time means the chain
         // loops.
         Hashtable bases = new Hashtable();
@@ -237,7 +230,7 @@ namespace GalreTo.Model
           }
 
           bases.Add(cur, null);
-          cur = cur.voovvQvULI;
+          cur = cur._baseEntity;
         }
 
         // cur is now the root. A lightweight root requires the derived entity to be lightweight
@@ -272,8 +265,8 @@ namespace GalreTo.Model
         return;
 
       // The base is cleared first so a stale link never survives a failed lookup on re-attach.
-      voovvQvULI = null;
-      if (lluQOLviIl != null)
+      _baseEntity = null;
+      if (_internalErrorEntityName != null)
       {
         // search by type name.
         string name = this.GetRealClrBaseTypeName();
@@ -282,16 +275,16 @@ namespace GalreTo.Model
           if (entity.ClrFullTypeName == name)
           {
             UpdateBaseEntityLevel(this, entity);
-            voovvQvULI = entity;
-            if (voovvQvULI.Descendants[ClrFullTypeName] == null)
+            _baseEntity = entity;
+            if (_baseEntity.Descendants[ClrFullTypeName] == null)
             {
-              voovvQvULI.Descendants.Add(this);
+              _baseEntity.Descendants.Add(this);
             }
             break;
           }
         }
 
-        if (voovvQvULI == null)
+        if (_baseEntity == null)
         {
           // Not by type name, by class name (should not be)
           foreach (Entity ent in Project.Entities)
@@ -299,10 +292,10 @@ namespace GalreTo.Model
             if (ent.Name == name)
             {
               UpdateBaseEntityLevel(this, ent);
-              voovvQvULI = ent;
-              if (voovvQvULI.Descendants[ClrFullTypeName] == null)
+              _baseEntity = ent;
+              if (_baseEntity.Descendants[ClrFullTypeName] == null)
               {
-                voovvQvULI.Descendants.Add(this);
+                _baseEntity.Descendants.Add(this);
               }
               break;
             }
@@ -311,26 +304,26 @@ namespace GalreTo.Model
 
         // IsDerived is set to true when a base type name exists but no project entity matches it,
         // meaning the base is an external type.
-        IsDerived = voovvQvULI == null;
+        IsDerived = _baseEntity == null;
 
         // The link is undone when this entity is lightweight but its base is not. A non-derived
         // entity always points to itself as its base.
-        if ((voovvQvULI != null) && (this.IsLightWeight) && (!voovvQvULI.IsLightWeight))
+        if ((_baseEntity != null) && (this.IsLightWeight) && (!_baseEntity.IsLightWeight))
         {
-          Project.Throw(new CodeFluentException(this, CodeFluentModelResources.FormatMustBeLightWeightBecauseBaseEntityIsLightWeight(ClrFullTypeName, this.voovvQvULI.ClrFullTypeName)));
-          voovvQvULI = this;
+          Project.Throw(new CodeFluentException(this, CodeFluentModelResources.FormatMustBeLightWeightBecauseBaseEntityIsLightWeight(ClrFullTypeName, this._baseEntity.ClrFullTypeName)));
+          _baseEntity = this;
           IsDerived = false;
           IsProjectDerived = false;
           return;
         }
 
-        IsProjectDerived = voovvQvULI != null;
+        IsProjectDerived = _baseEntity != null;
       }
       else
       {
         // A non-derived entity's base is itself; other members compare this == BaseEntity to
         // detect that case.
-        voovvQvULI = this;
+        _baseEntity = this;
         IsDerived = false;
         IsProjectDerived = false;
       }
@@ -397,20 +390,20 @@ namespace GalreTo.Model
       {
         // Built once and cached; the ascendants' relations are added first, then the local ones. A
         // detached entity returns null when nothing is cached.
-        if (OIIQIuiuOl == null && !IsDetached)
+        if (allRelations == null && !IsDetached)
         {
-          OIIQIuiuOl = new RelationCollection();
+          allRelations = new RelationCollection();
           foreach (Entity entity in Ascendants)
           {
             foreach (Relation relation in entity.AllRelations)
-              OIIQIuiuOl.Add(relation);
+              allRelations.Add(relation);
           }
 
           foreach (Relation relation in Relations)
-            OIIQIuiuOl.Add(relation);
+            allRelations.Add(relation);
         }
 
-        return OIIQIuiuOl;
+        return allRelations;
       }
     }
 
@@ -497,15 +490,15 @@ namespace GalreTo.Model
       // A display property that belongs to another entity gives a chained expression: the property
       // name, the separator, then that entity's own display expression. The display property then
       // becomes that entity's display property.
-      ouLQvuuOUl = displayProp.Name;
+      _displayPropertyExpression = displayProp.Name;
       if (displayProp.ProjectEntity != null && displayProp.ProjectEntity != this)
       {
-        ouLQvuuOUl += CodeFluentModelResources.PropertyListSeparator + displayProp.ProjectEntity.DisplayPropertyExpression;
-        QOuLQlivll = displayProp.ProjectEntity.DisplayProperty;
+        _displayPropertyExpression += CodeFluentModelResources.PropertyListSeparator + displayProp.ProjectEntity.DisplayPropertyExpression;
+        _displayPropertyValue = displayProp.ProjectEntity.DisplayProperty;
       }
       else
       {
-        QOuLQlivll = displayProp;
+        _displayPropertyValue = displayProp;
       }
 
       if (raise)
@@ -555,7 +548,7 @@ namespace GalreTo.Model
         MicrosoftTryUpdateDisplayProperties(false, false);
         // Reading this triggers display-property resolution, so the default format comes from the
         // resolved property when no attribute is set.
-        return XmlUtilities.GetAttribute(Element, "displayPropertyFormat", QOuLQlivll != null ? QOuLQlivll.Format : null);
+        return XmlUtilities.GetAttribute(Element, "displayPropertyFormat", _displayPropertyValue != null ? _displayPropertyValue.Format : null);
       }
       set
       {
@@ -572,7 +565,7 @@ namespace GalreTo.Model
       get
       {
         MicrosoftTryUpdateDisplayProperties(false, false);
-        return ouLQvuuOUl;
+        return _displayPropertyExpression;
       }
     }
 
@@ -588,14 +581,14 @@ namespace GalreTo.Model
       get
       {
         MicrosoftTryUpdateDisplayProperties(false, false);
-        return QOuLQlivll;
+        return _displayPropertyValue;
       }
     }
 
     // find a property marked as an entity display, name or first key... otherwise throw an exception.
     internal void MicrosoftTryUpdateDisplayProperties(bool force, bool raise)
     {
-      if ((QOuLQlivll != null) && (!force))
+      if ((_displayPropertyValue != null) && (!force))
         return;
 
       if (IsDetached)
@@ -637,10 +630,10 @@ namespace GalreTo.Model
         return;
       }
 
-      if (UIvQoOvQUl != null && !UIvQoOvQUl.IsSet && UIvQoOvQUl.ClrFullTypeName == typeof(string).FullName &&
-        Property.CanBeEntityDisplay(UIvQoOvQUl.UIType))
+      if (_displayProperty != null && !_displayProperty.IsSet && _displayProperty.ClrFullTypeName == typeof(string).FullName &&
+        Property.CanBeEntityDisplay(_displayProperty.UIType))
       {
-        UpdateDisplayProperty(UIvQoOvQUl, raise);
+        UpdateDisplayProperty(_displayProperty, raise);
         return;
       }
 
@@ -660,9 +653,9 @@ namespace GalreTo.Model
         return;
       }
 
-      if (UIvQoOvQUl != null && !UIvQoOvQUl.IsSet && Property.CanBeEntityDisplay(UIvQoOvQUl.UIType))
+      if (_displayProperty != null && !_displayProperty.IsSet && Property.CanBeEntityDisplay(_displayProperty.UIType))
       {
-        UpdateDisplayProperty(UIvQoOvQUl, raise);
+        UpdateDisplayProperty(_displayProperty, raise);
         return;
       }
 
@@ -691,20 +684,20 @@ namespace GalreTo.Model
       {
         // The comparer property is resolved lazily. Derived entities use their base's choice, and
         // others use the first key; with no keys the result is null and nothing is cached.
-        if (UIvQoOvQUl == null && !IsDetached)
+        if (_displayProperty == null && !IsDetached)
         {
           if (IsProjectDerived)
-            UIvQoOvQUl = BaseEntity.ComparerProperty;
+            _displayProperty = BaseEntity.ComparerProperty;
           else
           {
             if (KeyProperties.Count == 0)
               return null;
 
-            UIvQoOvQUl = KeyProperties[0];
+            _displayProperty = KeyProperties[0];
           }
         }
 
-        return UIvQoOvQUl;
+        return _displayProperty;
       }
     }
 
@@ -789,9 +782,9 @@ namespace GalreTo.Model
         if (this == BaseEntity)
           return Methods;
 
-        if (lioLiLQQo == null && !IsDetached)
+        if (_allMethods == null && !IsDetached)
         {
-          lioLiLQQo = new MethodCollection(null);
+          _allMethods = new MethodCollection(null);
 
           // Copy all methods from base type. (Could be improved).
           if (BaseEntity != null)
@@ -800,20 +793,20 @@ namespace GalreTo.Model
             {
               // Methods are de-duplicated by signature key, so a local method with the same
               // signature as an inherited one is not added.
-              if (lioLiLQQo[method.SignatureKey] == null)
-                lioLiLQQo.Add(method);
+              if (_allMethods[method.SignatureKey] == null)
+                _allMethods.Add(method);
             }
           }
 
           // add the derived properties at the end since they override the base properties
           foreach (Method method in Methods)
           {
-            if (lioLiLQQo[method.SignatureKey] == null)
-              lioLiLQQo.Add(method);
+            if (_allMethods[method.SignatureKey] == null)
+              _allMethods.Add(method);
           }
         }
 
-        return lioLiLQQo;
+        return _allMethods;
       }
     }
 
@@ -828,9 +821,9 @@ namespace GalreTo.Model
         if (this == BaseEntity)
           return Views;
 
-        if (LuoUUUOiU == null && !IsDetached)
+        if (_allViews == null && !IsDetached)
         {
-          LuoUUUOiU = new ViewCollection(null);
+          _allViews = new ViewCollection(null);
 
           // Copy all views from base type. (Could be improved).
           if (BaseEntity != null)
@@ -838,20 +831,20 @@ namespace GalreTo.Model
             foreach (View view in BaseEntity.AllViews)
             {
               // Unnamed views are left out because they cannot be keyed by name.
-              if (view.Name != null && LuoUUUOiU[view.Name] == null)
-                LuoUUUOiU.Add(view);
+              if (view.Name != null && _allViews[view.Name] == null)
+                _allViews.Add(view);
             }
           }
 
           // add the derived properties at the end since they override the base properties
           foreach (View view in Views)
           {
-            if (view.Name != null && LuoUUUOiU[view.Name] == null)
-              LuoUUUOiU.Add(view);
+            if (view.Name != null && _allViews[view.Name] == null)
+              _allViews.Add(view);
           }
         }
 
-        return LuoUUUOiU;
+        return _allViews;
       }
     }
 
@@ -865,14 +858,14 @@ namespace GalreTo.Model
       {
         // The base type is resolved only for non-project bases. The loaded assemblies are searched
         // first, then the template types; the result is cached once found.
-        if (OvLOioQiUl == null && !IsProjectDerived && BaseTypeName != null && !IsDetached)
+        if (_clrBaseType == null && !IsProjectDerived && BaseTypeName != null && !IsDetached)
         {
-          OvLOioQiUl = AssemblyUtilities.GetType(this.GetRealClrBaseTypeName(), false);
-          if (OvLOioQiUl == null)
-            OvLOioQiUl = Template.GetTemplateType(this.GetRealClrBaseTypeName());
+          _clrBaseType = AssemblyUtilities.GetType(this.GetRealClrBaseTypeName(), false);
+          if (_clrBaseType == null)
+            _clrBaseType = Template.GetTemplateType(this.GetRealClrBaseTypeName());
         }
 
-        return OvLOioQiUl;
+        return _clrBaseType;
       }
     }
 

@@ -8,25 +8,16 @@ using System.Globalization;
 using System.ComponentModel;
 using System.Resources;
 using System.Windows.Forms.Design;
-using GalreTo.Model.Templates;
 using System.Drawing.Design;
 using System.Linq;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Utilities;
-using GalreTo.Model.Conditions;
 using GalreTo.Model.Design;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.CodeDom;
-using GalreTo.Model.History;
 using GalreTo.Model.Common.Design;
 using StringUtilities = GalreTo.Runtime.Utilities.StringUtilities;
 using ConvertUtilities = GalreTo.Runtime.Utilities.ConvertUtilities;
 using SecurityUtilities = GalreTo.Runtime.Utilities.SecurityUtilities;
-using GalreTo.Model.Common.Design.Converter;
-using GalreTo.Model.Common.Collections;
-using GalreTo.Model.Common.Finders;
-using GalreTo.Model.Common.Nodes.Serialization;
 using GalreTo.Model.UI;
 using GalreTo.Model.Security;
 
@@ -140,7 +131,7 @@ namespace GalreTo.Model
 
             // The comparison uses the shortened form, so setting "Sales.Person" when "[ns]Person"
             // is stored does nothing and raises no change events.
-            if (lluQOLviIl == value)
+            if (_internalErrorEntityName == value)
             {
                 return;
             }
@@ -155,8 +146,8 @@ namespace GalreTo.Model
 
             // Nullify turns an empty string into null, so an empty value clears the base type and
             // removes the attribute.
-            lluQOLviIl = ConvertUtilities.Nullify(value, true);
-            XmlUtilities.SetAttribute(this.Element, SytaRaValues.BaseTypeName_0, lluQOLviIl);
+            _internalErrorEntityName = ConvertUtilities.Nullify(value, true);
+            XmlUtilities.SetAttribute(this.Element, SytaRaValues.BaseTypeName_0, _internalErrorEntityName);
             // The field must be updated before the change handler runs, because the handler reads
             // the new base name. ClrFullTypeName is also announced because it depends on the base
             // type.
@@ -173,7 +164,7 @@ namespace GalreTo.Model
             [DebuggerStepThrough]
             get
             {
-                return voovvQvULI;
+                return _baseEntity;
             }
             set
             {
@@ -197,7 +188,7 @@ namespace GalreTo.Model
             [DebuggerStepThrough]
             get
             {
-                return lluQOLviIl;
+                return _internalErrorEntityName;
             }
             set
             {
@@ -513,12 +504,12 @@ namespace GalreTo.Model
             {
                 // Computed once and cached, and never rebuilt here, so later changes to the
                 // hierarchy are not reflected. A detached entity gives null.
-                if (QLoiULlQi == null && !IsDetached && this.Descendants != null)
+                if (allDerivedEntities == null && !IsDetached && this.Descendants != null)
                 {
-                    QLoiULlQi = new EntityCollection(null);
-                    FillRecursively(QLoiULlQi, this);
+                    allDerivedEntities = new EntityCollection(null);
+                    FillRecursively(allDerivedEntities, this);
                 }
-                return QLoiULlQi;
+                return allDerivedEntities;
             }
         }
 
@@ -542,19 +533,19 @@ namespace GalreTo.Model
         {
             get
             {
-                if (iQiQQQuoO == null && !IsDetached)
+                if (_ascendants == null && !IsDetached)
                 {
-                    iQiQQQuoO = new EntityCollection(null);
+                    _ascendants = new EntityCollection(null);
                     // Collects the bases nearest first and stops at the first one that is not
                     // project-derived. That last base is still added, so an external base ends the
                     // list.
                     for (Entity entity = this; entity.IsProjectDerived; entity = entity.BaseEntity)
                     {
-                        iQiQQQuoO.Add(entity.BaseEntity);
+                        _ascendants.Add(entity.BaseEntity);
                     }
                 }
 
-                return iQiQQQuoO;
+                return _ascendants;
             }
         }
         #endregion
@@ -596,23 +587,23 @@ namespace GalreTo.Model
             {
                 // Read from XML on first access. The setter changes only this cache and not the
                 // XML attribute, and setting null makes the next read load from XML again.
-                if (iOoIuoUIul == null)
+                if (_implementsInterfaces == null)
                 {
-                    iOoIuoUIul = ReadImplementsInterfaces(this.Element, this.Project == null ? null : this.Project.DefaultNamespace);
+                    _implementsInterfaces = ReadImplementsInterfaces(this.Element, this.Project == null ? null : this.Project.DefaultNamespace);
                 }
                 // Returns a copy, so changes to the array the caller gets do not alter the cached
                 // list.
-                return iOoIuoUIul.ToArray();
+                return _implementsInterfaces.ToArray();
             }
             set
             {
                 if (value == null)
                 {
-                    iOoIuoUIul = null;
+                    _implementsInterfaces = null;
                     return;
                 }
 
-                iOoIuoUIul = new List<string>(value);
+                _implementsInterfaces = new List<string>(value);
             }
         }
         #endregion
@@ -647,28 +638,28 @@ namespace GalreTo.Model
             {
                 // Falls back from persistenceName to the other name attribute and then to Name.
                 // The result is cached, and a detached entity reads null each time.
-                if (ULlluoUio == null && !IsDetached)
+                if (_persistenceName == null && !IsDetached)
                 {
-                    ULlluoUio = XmlUtilities.GetAttribute(this.Element, SytaRaValues.PersistenceName_0, null);
-                    if (ULlluoUio == null)
+                    _persistenceName = XmlUtilities.GetAttribute(this.Element, SytaRaValues.PersistenceName_0, null);
+                    if (_persistenceName == null)
                     {
-                        ULlluoUio = XmlUtilities.GetAttribute(this.Element, SytaRaValues.Name_2, null);
+                        _persistenceName = XmlUtilities.GetAttribute(this.Element, SytaRaValues.Name_2, null);
                     }
 
-                    if (ULlluoUio == null)
+                    if (_persistenceName == null)
                     {
-                        ULlluoUio = Name;
+                        _persistenceName = Name;
                     }
                 }
 
-                return ULlluoUio;
+                return _persistenceName;
             }
             set
             {
                 // The setter updates the cache directly, so a value set here takes priority over
                 // the fallbacks. Setting null clears the cache and the next read resolves the
                 // fallbacks again.
-                ULlluoUio = value;
+                _persistenceName = value;
                 XmlUtilities.SetAttribute(this.Element, "persistenceName", value);
             }
         }

@@ -17,13 +17,11 @@ namespace GalreTo.Model
 
     using GalreTo.Runtime;
 
-    using GalreTo.Runtime.Randomizers;
 
     using System.Security.Principal;
 
     using GalreTo.Runtime.Utilities;
 
-    using GalreTo.Model.Templating;
 
     using GalreTo.Model.Persistence;
 
@@ -31,9 +29,7 @@ namespace GalreTo.Model
 
     using GalreTo.Model.Common.Templating;
 
-    using GalreTo.Model.Binding;
 
-    using GalreTo.Model.Customization;
 
     using GalreTo.Model.Design;
 
@@ -71,15 +67,15 @@ namespace GalreTo.Model
                     return this.BaseEntity.Store;
                 }
 
-                // The resolved store is cached in ovolIULlv until the setter runs; a null cache
+                // The resolved store is cached in store until the setter runs; a null cache
                 // means resolution has not happened yet or failed.
-                if (this.ovolIULlv == null)
+                if (this.store == null)
                 {
                     string storeName = XmlUtilities.GetAttribute(this.Element, VI.Lic, this.Project.DefaultStoreName);
 
                     if (storeName == null)
                     {
-                        this.ovolIULlv = this.Project.DefaultStore;
+                        this.store = this.Project.DefaultStore;
                     }
                     else
                     {
@@ -87,22 +83,22 @@ namespace GalreTo.Model
                         // Project.Throw; the cache stays null, so the lookup runs again on the
                         // next read.
                         storeName = string.Format(CultureInfo.CurrentCulture, storeName, this.Project.DefaultNamespace, this.OriginName, this.RelativeOriginName);
-                        this.ovolIULlv = this.Project.Stores[storeName];
+                        this.store = this.Project.Stores[storeName];
 
-                        if (this.ovolIULlv == null)
+                        if (this.store == null)
                         {
                             Project.Throw(this.Project, new Common.CodeFluentException(this, LM.UiUoiUIvLI(VI.Lic, storeName, this.ClrFullTypeName)));
                         }
                     }
                 }
 
-                return this.ovolIULlv;
+                return this.store;
             }
             set
             {
                 // The cache is cleared first so that assigning null falls back to resolving from
                 // the project defaults on the next read.
-                this.ovolIULlv = null;
+                this.store = null;
 
                 // Assigning null removes the attribute instead of storing an empty name.
                 if (ReferenceEquals(value, null))
@@ -111,7 +107,7 @@ namespace GalreTo.Model
                     return;
                 }
 
-                this.ovolIULlv = value;
+                this.store = value;
                 XmlUtilities.SetAttribute(this.Element, VI.Lic, value.Name);
             }
         }
@@ -168,17 +164,17 @@ namespace GalreTo.Model
             {
                 // The value is read from XML lazily while the field still holds the unread marker;
                 // detached entities skip the read and return the field as is.
-                if ((this.vuiuQuiull == VI.Lic) && !this.IsDetached)
+                if ((this._maxCount == VI.Lic) && !this.IsDetached)
                 {
-                    this.vuiuQuiull = XmlUtilities.GetAttribute(this.Element, VI.Lic, this.Project.DefaultMaxCount, CultureInfo.CurrentCulture);
+                    this._maxCount = XmlUtilities.GetAttribute(this.Element, VI.Lic, this.Project.DefaultMaxCount, CultureInfo.CurrentCulture);
                 }
-                return this.vuiuQuiull;
+                return this._maxCount;
             }
             set
             {
                 // The setter updates both the cached field and the attribute, so later reads do
                 // not go back to XML.
-                this.vuiuQuiull = value;
+                this._maxCount = value;
                 XmlUtilities.SetAttribute(this.Element, "maxCount", value.ToString());
             }
         }
@@ -303,9 +299,9 @@ namespace GalreTo.Model
         {
             get
             {
-                // vLiOoOilIl records that resolution was attempted, so a failed lookup is not
+                // _existingBaseTypeResolved records that resolution was attempted, so a failed lookup is not
                 // repeated on every read.
-                if ((this.IIUlvUuvQl == null) && !this.vLiOoOilIl)
+                if ((this._existingBaseType == null) && !this._existingBaseTypeResolved)
                 {
                     string existingBaseType = this.iOoILIOUI();
 
@@ -314,29 +310,29 @@ namespace GalreTo.Model
                     if (!this.IsProjectDerived && !string.IsNullOrEmpty(existingBaseType))
                     {
                         // Lookup is by type name first, then among template types.
-                        this.IIUlvUuvQl = AssemblyUtilities.GetType(existingBaseType, false);
+                        this._existingBaseType = AssemblyUtilities.GetType(existingBaseType, false);
 
-                        if (this.IIUlvUuvQl == null)
+                        if (this._existingBaseType == null)
                         {
                             // try with templates
-                            this.IIUlvUuvQl = Common.Templating.Template.GetTemplateType(existingBaseType);
+                            this._existingBaseType = Common.Templating.Template.GetTemplateType(existingBaseType);
                         }
 
                         // An unusable type is reported and null returned; the resolved type stays
                         // cached but the attempt flag is not set, so the check runs and reports
                         // again on the next read.
-                        if (this.IIUlvUuvQl != null && !CheckAbstractType(this.IIUlvUuvQl))
+                        if (this._existingBaseType != null && !CheckAbstractType(this._existingBaseType))
                         {
-                            Project.Throw(this.Project, new Common.CodeFluentException(this, LM.LLOIiIoovl(VI.Lic, this.IIUlvUuvQl.AssemblyQualifiedName)));
+                            Project.Throw(this.Project, new Common.CodeFluentException(this, LM.LLOIiIoovl(VI.Lic, this._existingBaseType.AssemblyQualifiedName)));
 
                             return null;
                         }
                     }
 
-                    this.vLiOoOilIl = true;
+                    this._existingBaseTypeResolved = true;
                 }
 
-                return this.IIUlvUuvQl;
+                return this._existingBaseType;
             }
         }
 
@@ -462,7 +458,7 @@ namespace GalreTo.Model
             get
             {
                 this.UpdateKeyValues();
-                return this.QOooLvLLOl;
+                return this._allKeyPropertiesNames;
             }
         }
 
@@ -472,7 +468,7 @@ namespace GalreTo.Model
             get
             {
                 this.UpdateKeyValues();
-                return this.IvlOLQoLil;
+                return this.defaultValues;
             }
         }
 
@@ -482,7 +478,7 @@ namespace GalreTo.Model
             get
             {
                 this.UpdateKeyValues();
-                return this.IooIQvuIlI;
+                return this._allKeyPropertiesClrFullTypeNames;
             }
         }
 
@@ -521,7 +517,7 @@ namespace GalreTo.Model
             }
 
             // The names array doubles as the built flag; once set, the arrays are never rebuilt.
-            if (QOooLvLLOl != null)
+            if (_allKeyPropertiesNames != null)
             {
                 return;
             }
@@ -533,14 +529,14 @@ namespace GalreTo.Model
 
             GetAllKeyProperties(names, defaultValues, clrFullTypeNames, properties, this, null);
 
-            this.QOooLvLLOl = new string[names.Count];
-            names.CopyTo(this.QOooLvLLOl);
+            this._allKeyPropertiesNames = new string[names.Count];
+            names.CopyTo(this._allKeyPropertiesNames);
 
-            this.IvlOLQoLil = new object[defaultValues.Count];
-            defaultValues.CopyTo(this.IvlOLQoLil);
+            this.defaultValues = new object[defaultValues.Count];
+            defaultValues.CopyTo(this.defaultValues);
 
-            this.IooIQvuIlI = new string[clrFullTypeNames.Count];
-            clrFullTypeNames.CopyTo(this.IooIQvuIlI);
+            this._allKeyPropertiesClrFullTypeNames = new string[clrFullTypeNames.Count];
+            clrFullTypeNames.CopyTo(this._allKeyPropertiesClrFullTypeNames);
 
             this.oUuUiQioo = properties.ToArray();
         }
@@ -570,7 +566,7 @@ namespace GalreTo.Model
             }
         }
 
-        public override void Validate(CultureInfo culture, string memberName, IList<CodeFluentValidationException> results)
+        public override void Validate(CultureInfo culture, string memberName, IList<GalreToValidationException> results)
         {
             base.Validate(culture, memberName, results);
 
@@ -578,7 +574,7 @@ namespace GalreTo.Model
             // after the base checks.
             if (this.Name == UndefinedName)
             {
-                results.Add(new CodeFluentValidationException(LM.LLOIiIoovl(VI.Lic, this.Name)));
+                results.Add(new GalreToValidationException(LM.LLOIiIoovl(VI.Lic, this.Name)));
             }
         }
 

@@ -309,7 +309,7 @@ namespace GalreTo.Model
                 nextKeys[i] = GetNextKeyValue(keys[i], index);
                 if (nextKeys[i] == null)
                 {
-                    throw new GalreToException(string.Format(InnerResources.MaxReachedForKeyProperty, ClrFullTypeName));
+                    throw new CodeFluentException(string.Format(InnerResources.MaxReachedForKeyProperty, ClrFullTypeName));
                 }
             }
             return nextKeys;
@@ -319,7 +319,7 @@ namespace GalreTo.Model
         /// Proposes the value that follows key for key types the generator can increment. On
         /// overflow of a numeric key it falls back to the attempt counter index, so callers looping
         /// with index = 1, 2, 3... still get fresh candidates. Null means no further value is
-        /// possible and callers turn it into a GalreToException. A key of any other type throws
+        /// possible and callers turn it into a CodeFluentException. A key of any other type throws
         /// NotSupportedException.
         /// </summary>
         private object GetNextKeyValue(object key, int index)
@@ -535,7 +535,7 @@ namespace GalreTo.Model
                 key = GetNextKeyValue(key, index++);
                 if (key == null)
                 {
-                    throw new GalreToException(string.Format(InnerResources.MaxReachedForKeyProperty, ClrFullTypeName));
+                    throw new CodeFluentException(string.Format(InnerResources.MaxReachedForKeyProperty, ClrFullTypeName));
                 }
                 validKeyFound = true;
                 if (keys.Contains(key))
@@ -570,7 +570,7 @@ namespace GalreTo.Model
             this.GetAllDeclaredKeyPropertiesRecursively(dictionary);
             if (throwIfNone && dictionary.Count == 0)
             {
-                Project.Throw(this.Project, new GalreToException(this, string.Format(InnerResources.EntityDoNotContainKeyProperty, this.ClrFullTypeName)));
+                Project.Throw(this.Project, new CodeFluentException(this, string.Format(InnerResources.EntityDoNotContainKeyProperty, this.ClrFullTypeName)));
             }
             return dictionary;
         }

@@ -315,7 +315,7 @@ namespace GalreTo.Model
 
             // Events are suspended while the element is built and the node constructed, so no
             // change events fire for a node that is still incomplete.
-            parent.Project.EventSystem.TurnOffEvents();
+            parent.Project.EventsController.Disable();
             
             XmlElement element = parent.Project.Element.OwnerDocument.CreateElement(Handler.GetValue<string>(1439, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3302, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()));
             XmlUtilities.SetAttribute(element, Handler.GetValue<string>(1750, Assembly.GetExecutingAssembly()), clrFullTypeName);
@@ -323,7 +323,7 @@ namespace GalreTo.Model
             Interface node = new Interface(parent, index, element);
 
             // If the constructor throws, this line is skipped and events remain off.
-            parent.Project.EventSystem.TurnOnEvents();
+            parent.Project.EventsController.Enable();
             return node;
         }
 
@@ -337,14 +337,14 @@ namespace GalreTo.Model
                 throw new ArgumentNullException(Handler.GetValue<string>(992, Assembly.GetExecutingAssembly()));
             }
 
-            parent.Project.EventSystem.TurnOffEvents();
+            parent.Project.EventsController.Disable();
             
             XmlElement element = parent.Project.Element.OwnerDocument.CreateElement(Handler.GetValue<string>(1439, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3302, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()));
             XmlUtilities.SetAttribute(element, Handler.GetValue<string>(1750, Assembly.GetExecutingAssembly()), clrFullTypeName);
 
             Interface node = new Interface(parent, index, element);
 
-            parent.Project.EventSystem.TurnOnEvents();
+            parent.Project.EventsController.Enable();
             return node;
         }
 

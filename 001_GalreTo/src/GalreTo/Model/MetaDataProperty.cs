@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Xml;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Common.Edam;
-using GalreTo.Model.Common.Globalization;
 using GalreTo.Runtime.Utilities;
 using SytaRa.License;
 

@@ -42,7 +42,7 @@ namespace GalreTo.Model
         [Category("Document Object Model")]
         public Node ModelParent
         {
-            get { return this.OUivUIlLQl; }
+            get { return this._modelParent; }
         }
         #endregion
 
@@ -429,7 +429,7 @@ namespace GalreTo.Model
         {
             QUpdateModeUniqueIdParameters p = (QUpdateModeUniqueIdParameters)state;
             uint crc = uint.MaxValue;
-            crc = Crc32.UpdateCrc32(p.safeNode.iIQllLulIl.Name, crc);
+            crc = Crc32.UpdateCrc32(p.safeNode._element.Name, crc);
             foreach (XmlAttribute attribute in p.xmlAttributes)
             {
                 crc = Crc32.UpdateCrc32(attribute.Name + '\0' + attribute.Value, crc);
@@ -513,7 +513,7 @@ namespace GalreTo.Model
                 {
                     return false;
                 }
-                return IiiuLllUul == null;
+                return _project == null;
             }
         }
         #endregion
@@ -550,7 +550,7 @@ namespace GalreTo.Model
         /// </summary>
         internal void ExtractXmlAttributes(StringBuilder sb, params string[] exceptions)
         {
-            foreach (XmlAttribute attribute in iIQllLulIl.Attributes)
+            foreach (XmlAttribute attribute in _element.Attributes)
             {
                 if (!string.IsNullOrEmpty(attribute.NamespaceURI) && attribute.NamespaceURI != Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()))
                 {
@@ -591,12 +591,12 @@ namespace GalreTo.Model
         /// </summary>
         internal void ExtractXmlChildNodes(StringBuilder sb)
         {
-            if (!iIQllLulIl.HasChildNodes)
+            if (!_element.HasChildNodes)
             {
                 return;
             }
 
-            foreach (XmlNode node in iIQllLulIl.ChildNodes)
+            foreach (XmlNode node in _element.ChildNodes)
             {
                 XmlCharacterData cdata = node as XmlCharacterData;
                 if (cdata == null)
@@ -623,7 +623,7 @@ namespace GalreTo.Model
         {
             get
             {
-                if (iIQllLulIl == null)
+                if (_element == null)
                 {
                     return null;
                 }
@@ -631,7 +631,7 @@ namespace GalreTo.Model
                 StringBuilder sb = new StringBuilder();
                 if (this.SyntaxType == PackageSaveOption.Free)
                 {
-                    sb.Append(iIQllLulIl.LocalName);
+                    sb.Append(_element.LocalName);
                 }
 
                 this.ExtractXmlAttributes(sb);
@@ -649,12 +649,12 @@ namespace GalreTo.Model
         /// </summary>
         protected internal virtual void XmlChanged(XmlNodeChangedEventArgs e)
         {
-            if (IiiuLllUul == null)
+            if (_project == null)
             {
                 return;
             }
 
-            if(IiiuLllUul._dataSearcher == null)
+            if(_project.modelState == null)
             {
                 return;
             }
@@ -668,23 +668,23 @@ namespace GalreTo.Model
         /// </summary>
         private void BuildSearchEngine(bool remove)
         {
-            if(IiiuLllUul == null)
+            if(_project == null)
             {
                 return;
             }
 
-            if(IiiuLllUul._dataSearcher == null)
+            if(_project.modelState == null)
             {
                 return;
             }
 
             if(remove)
             {
-                IiiuLllUul._dataSearcher.RemoveData(this.PermanentModelId.ToString(Handler.GetValue<string>(2525, Assembly.GetExecutingAssembly())), null);
+                _project.modelState.RemoveData(this.PermanentModelId.ToString(Handler.GetValue<string>(2525, Assembly.GetExecutingAssembly())), null);
             }
             else
             {
-                IiiuLllUul._dataSearcher.RemoveData(this.PermanentModelId.ToString(Handler.GetValue<string>(2525, Assembly.GetExecutingAssembly())), this.SearchEngineExtract);
+                _project.modelState.RemoveData(this.PermanentModelId.ToString(Handler.GetValue<string>(2525, Assembly.GetExecutingAssembly())), this.SearchEngineExtract);
             }
         }
 
@@ -734,20 +734,20 @@ namespace GalreTo.Model
             [DebuggerStepThrough()]
             get
             {
-                return LQUQLIvUOl;
+                return _version;
             }
         }
 
         /// <summary>
-        /// Also increments the version of the node held in iQOioQOvi, so that one changes whenever
+        /// Also increments the version of the node held in _part, so that one changes whenever
         /// this one does.
         /// </summary>
         internal void IncrementVersion()
         {
-            ++LQUQLIvUOl;
-            if (iQOioQOvi != null)
+            ++_version;
+            if (_part != null)
             {
-                iQOioQOvi.IncrementVersion();
+                _part.IncrementVersion();
             }
         }
         #endregion
@@ -760,7 +760,7 @@ namespace GalreTo.Model
             [DebuggerStepThrough()]
             get
             {
-                return vlIuUIvllI;
+                return _isDirty;
             }
             // Clearing the flag also clears it on the children. Setting it spreads it up the
             // parents, stopping at the project and at a node that is its own parent. Each real
@@ -768,21 +768,21 @@ namespace GalreTo.Model
             // above.
             set
             {
-                if (vlIuUIvllI != value)
+                if (_isDirty != value)
                 {
                     if (!value)
                     {
                         NodeCollection.SetIsDirtyFalse(this.ChildNodes, value);
                     }
-                    else if (((OUivUIlLQl != null) && (OUivUIlLQl != this)) && (!(OUivUIlLQl is Project)))
+                    else if (((_modelParent != null) && (_modelParent != this)) && (!(_modelParent is Project)))
                     {
-                        OUivUIlLQl.IsDirty = value;
+                        _modelParent.IsDirty = value;
                     }
-                    vlIuUIvllI = value;
-                    LQUQLIvUOl++;
-                    if (value && (iQOioQOvi != null))
+                    _isDirty = value;
+                    _version++;
+                    if (value && (_part != null))
                     {
-                        iQOioQOvi.IncrementVersion();
+                        _part.IncrementVersion();
                     }
                     this.OnPropertyChanged(Handler.GetValue<string>(1849, Assembly.GetExecutingAssembly()));
                 }
@@ -931,23 +931,23 @@ namespace GalreTo.Model
             get
             {
                 Guid id = this.GetPermanentModelId();
-                if(id != UvuouOuill)
+                if(id != _modelUniqueId)
                 {
-                    if (this.IiiuLllUul != null)
+                    if (this._project != null)
                     {
-                        IiiuLllUul._modelsById.Remove(UvuouOuill);
-                        IiiuLllUul._modelsById[id] = this;
+                        _project._modelsById.Remove(_modelUniqueId);
+                        _project._modelsById[id] = this;
                     }
-                    UvuouOuill = id;
+                    _modelUniqueId = id;
                 }
-                return UvuouOuill;
+                return _modelUniqueId;
             }
         }
         #endregion
 
         internal void SRCH_DelModelUniqueId()
         {
-            uQvuULQQI = null;
+            _modelUniqueIdText = null;
         }
 
         #region ModelUniqueId
@@ -961,26 +961,26 @@ namespace GalreTo.Model
             // is retried later. SRCH_DelModelUniqueId clears the cache and forces a rebuild.
             get
             {
-                if (uQvuULQQI == null)
+                if (_modelUniqueIdText == null)
                 {
                     if (!this.IsDetached)
                     {
-                        if(ReferenceEquals(OUivUIlLQl, this))
+                        if(ReferenceEquals(_modelParent, this))
                         {
-                            uQvuULQQI = this.ModelId;
+                            _modelUniqueIdText = this.ModelId;
                         }
                         else
                         {
-                            if (OUivUIlLQl == null)
+                            if (_modelParent == null)
                             {
                                 // A non-root attached node must have a parent.
                                 throw new CodeFluentInternalException(); // should not occur
                             }
-                            uQvuULQQI = OUivUIlLQl.ModelUniqueId + Handler.GetValue<string>(398, Assembly.GetExecutingAssembly()) + Node.GetNodeTypeId(this.NodeType) + Handler.GetValue<string>(2347, Assembly.GetExecutingAssembly()) + this.ModelId + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly());
+                            _modelUniqueIdText = _modelParent.ModelUniqueId + Handler.GetValue<string>(398, Assembly.GetExecutingAssembly()) + Node.GetNodeTypeId(this.NodeType) + Handler.GetValue<string>(2347, Assembly.GetExecutingAssembly()) + this.ModelId + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly());
                         }
                     }
                 }
-                return uQvuULQQI;
+                return _modelUniqueIdText;
             }
         }
         #endregion
@@ -993,18 +993,18 @@ namespace GalreTo.Model
         {
             get
             {
-                if (UlIuulUIO == null)
+                if (_modelUniqueShortId == null)
                 {
                     // Without an explicit short id, double quotes are swapped for single quotes,
                     // for example a"b becomes a'b.
                     return this.ModelUniqueId.Replace('"', '\'');
                 }
 
-                return UlIuulUIO;
+                return _modelUniqueShortId;
             }
             internal set
             {
-                UlIuulUIO = value;
+                _modelUniqueShortId = value;
             }
         }
         #endregion
@@ -1061,11 +1061,11 @@ namespace GalreTo.Model
                     return false;
                 }
 
-                return IsUIEnabled(iIQllLulIl);
+                return IsUIEnabled(_element);
             }
             set
             {
-                XmlUtilities.SetAttribute(iIQllLulIl, Handler.GetValue<string>(2433, Assembly.GetExecutingAssembly()), value.ToString().ToLowerInvariant());
+                XmlUtilities.SetAttribute(_element, Handler.GetValue<string>(2433, Assembly.GetExecutingAssembly()), value.ToString().ToLowerInvariant());
                 this.OnPropertyChanged(Handler.GetValue<string>(2673, Assembly.GetExecutingAssembly()));
             }
         }
@@ -1086,11 +1086,11 @@ namespace GalreTo.Model
                     return false;
                 }
 
-                return IsEnabled(iIQllLulIl);
+                return IsEnabled(_element);
             }
             set
             {
-                XmlUtilities.SetAttribute(iIQllLulIl, Handler.GetValue<string>(189, Assembly.GetExecutingAssembly()), value.ToString().ToLowerInvariant());
+                XmlUtilities.SetAttribute(_element, Handler.GetValue<string>(189, Assembly.GetExecutingAssembly()), value.ToString().ToLowerInvariant());
                 this.OnPropertyChanged(Handler.GetValue<string>(2714, Assembly.GetExecutingAssembly()));
             }
         }
@@ -1139,7 +1139,7 @@ namespace GalreTo.Model
         {
             [DebuggerStepThrough()]get
             {
-                return this.IiiuLllUul;
+                return this._project;
             }
         }
         #endregion
@@ -1215,16 +1215,16 @@ namespace GalreTo.Model
                     return new MessageCollection(this, false, false);
                 }
 
-                if (uUlolOvio == null)
+                if (_messages == null)
                 {
                     this.LoadingMessages();
 
-                    uUlolOvio = new MessageCollection(this, true, false);
+                    _messages = new MessageCollection(this, true, false);
 
                     this.MessagesLoaded();
                 }
 
-                return uUlolOvio;
+                return _messages;
             }
         }
 

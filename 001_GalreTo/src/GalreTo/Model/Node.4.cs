@@ -174,16 +174,16 @@ namespace GalreTo.Model
             [DebuggerStepThrough]
             get
             {
-                return iIQllLulIl;
+                return _element;
             }
             internal set
             {
                 // Assigning the same element does nothing and raises no PropertyChanged
                 // notification.
-                if (value != iIQllLulIl)
+                if (value != _element)
                 {
-                    XmlElement oldElement = iIQllLulIl;
-                    iIQllLulIl = value;
+                    XmlElement oldElement = _element;
+                    _element = value;
 
                     // The previous element's attributes and text are merged shallowly into the new
                     // element, so values set on the old XML are preserved unless the new element
@@ -192,13 +192,13 @@ namespace GalreTo.Model
                     {
                         // This dereferences the new element, so assigning null while an old
                         // element exists relies on MixElements returning early on a null target.
-                        MixElements(oldElement, iIQllLulIl, false);
+                        MixElements(oldElement, _element, false);
                     }
 
-                    var project = JoufsobmQspkfdu;
+                    var project = InternalProject;
                     if (project != null)
                     {
-                        project.FwfouTztufn.IQiliioUul(value, this);
+                        project.EventsController.Register(value, this);
                     }
 
                     OnPropertyChanged("Element");
@@ -492,9 +492,9 @@ namespace GalreTo.Model
             // written as 000000FF, so that distinct instances with equal names can be told apart.
             writer.Write(GetHashCode().ToString("X8"));
             writer.Write(' ');
-            if (UlIuulUIO != null)
+            if (_modelUniqueShortId != null)
             {
-                writer.Write(UlIuulUIO);
+                writer.Write(_modelUniqueShortId);
                 writer.Write(' ');
             }
             writer.Write(NodeType);
@@ -630,12 +630,12 @@ namespace GalreTo.Model
                 // The value is cached once it is computed. Because a null result is not
                 // remembered, the value is recomputed on each read while it stays null, and
                 // nothing here refreshes it when Part changes.
-                if (QUIQUIuOil == null && !IsDetached)
+                if (_relativeOriginName == null && !IsDetached)
                 {
-                    QUIQUIuOil = GetRelativeOriginName(Project, OriginName);
+                    _relativeOriginName = GetRelativeOriginName(Project, OriginName);
                 }
 
-                return QUIQUIuOil;
+                return _relativeOriginName;
             }
         }
 
@@ -649,12 +649,12 @@ namespace GalreTo.Model
             {
                 // The value is cached on first read while the node is attached, so later changes
                 // to Part are not reflected by this getter.
-                if (olvLvQuIi == null && !IsDetached)
+                if (_originName == null && !IsDetached)
                 {
-                    olvLvQuIi = GetOriginName(Project, Part);
+                    _originName = GetOriginName(Project, Part);
                 }
 
-                return olvLvQuIi;
+                return _originName;
             }
         }
 
@@ -670,7 +670,7 @@ namespace GalreTo.Model
             [DebuggerStepThrough]
             get
             {
-                return iQOioQOvi;
+                return _part;
             }
 
             set
@@ -710,7 +710,7 @@ namespace GalreTo.Model
                 // surface is rejected.
                 if (GetType() == typeof(Surface))
                 {
-                    if (value != iQOioQOvi)
+                    if (value != _part)
                     {
                         if (value != null)
                         {
@@ -721,8 +721,8 @@ namespace GalreTo.Model
                                     // When the part already contains this surface, only the field
                                     // and the XML storage are updated. The surface is not removed
                                     // from or re-added to any part's node list.
-                                    iQOioQOvi = value;
-                                    UuiLiUQQO(Project, Element, iQOioQOvi);
+                                    _part = value;
+                                    UuiLiUQQO(Project, Element, _part);
                                     OnPropertyChanged("Part");
                                     return;
                                 }
@@ -736,20 +736,20 @@ namespace GalreTo.Model
                         // The old part is detached before the field changes and the new part is
                         // attached after it. The version of each part is bumped so that both are
                         // seen as modified.
-                        if (iQOioQOvi != null)
+                        if (_part != null)
                         {
-                            iQOioQOvi.SfnpwfOpef(this);
-                            iQOioQOvi.JodsfnfouWfstjpo();
+                            _part.SfnpwfOpef(this);
+                            _part.JodsfnfouWfstjpo();
                         }
 
-                        iQOioQOvi = value;
+                        _part = value;
 
-                        UuiLiUQQO(Project, Element, iQOioQOvi);
+                        UuiLiUQQO(Project, Element, _part);
 
-                        if (iQOioQOvi != null)
+                        if (_part != null)
                         {
-                            iQOioQOvi.JodsfnfouWfstjpo();
-                            iQOioQOvi.BeeOpef(this);
+                            _part.JodsfnfouWfstjpo();
+                            _part.BeeOpef(this);
                         }
 
                         OnPropertyChanged("Part");
@@ -757,26 +757,26 @@ namespace GalreTo.Model
                 }
                 else
                 {
-                    if (value != iQOioQOvi)
+                    if (value != _part)
                     {
-                        if (iQOioQOvi != null)
+                        if (_part != null)
                         {
-                            iQOioQOvi.SfnpwfOpef(this);
-                            iQOioQOvi.JodsfnfouWfstjpo();
+                            _part.SfnpwfOpef(this);
+                            _part.JodsfnfouWfstjpo();
                         }
 
-                        iQOioQOvi = value;
+                        _part = value;
 
-                        if (iQOioQOvi != null)
+                        if (_part != null)
                         {
-                            iQOioQOvi.JodsfnfouWfstjpo();
+                            _part.JodsfnfouWfstjpo();
 
                             // The node is listed in the new part only when its parent is the
                             // project, or when its parent is an entity whose own part differs from
                             // the new part. Otherwise the node is covered by its parent's part.
-                            if (OUivUIlLQl is Project || (OUivUIlLQl is Entity && OUivUIlLQl.Part != null && (value != OUivUIlLQl.Part)))
+                            if (_modelParent is Project || (_modelParent is Entity && _modelParent.Part != null && (value != _modelParent.Part)))
                             {
-                                iQOioQOvi.BeeOpef(this);
+                                _part.BeeOpef(this);
                             }
                         }
 
@@ -808,7 +808,7 @@ namespace GalreTo.Model
         /// </summary>
         internal void SetPartField(ProjectPart part)
         {
-            iQOioQOvi = part;
+            _part = part;
         }
 
         #endregion
@@ -938,7 +938,7 @@ namespace GalreTo.Model
                 if (CompatibilityFlags != value)
                 {
                     XmlUtilities.SetAttribute(Element, "compatibilityFlags", value);
-                    oiuUuLQLQ = null;
+                    _ids = null;
                 }
             }
         }
@@ -950,18 +950,18 @@ namespace GalreTo.Model
         /// <param name="enabled">if set to <c>true</c> [enabled].</param>
         void ICompatible.SetCompatibilityFlag(int code, bool enabled)
         {
-            if (oiuUuLQLQ == null)
+            if (_ids == null)
             {
                 // The cached flags are parsed with '|' as the separator, but they are written back
                 // joined with ';'. A value written with more than one flag may therefore not
                 // re-parse the same way.
-                oiuUuLQLQ = ConvertUtilities.SplitToDistinctDictionary<int>(CompatibilityFlags, default(IEqualityComparer<int>), '|');
+                _ids = ConvertUtilities.SplitToDistinctDictionary<int>(CompatibilityFlags, default(IEqualityComparer<int>), '|');
             }
 
-            if (enabled) oiuUuLQLQ.Add(code);
-            else oiuUuLQLQ.Remove(code);
+            if (enabled) _ids.Add(code);
+            else _ids.Remove(code);
 
-            XmlUtilities.SetAttribute(Element, "compatibilityFlags", ConvertUtilities.Concatenate(oiuUuLQLQ, ";"));
+            XmlUtilities.SetAttribute(Element, "compatibilityFlags", ConvertUtilities.Concatenate(_ids, ";"));
         }
 
         /// <summary>
@@ -974,12 +974,12 @@ namespace GalreTo.Model
         /// </returns>
         bool ICompatible.IsCompatibilityFlagEnabled(int code, bool checkAscendency)
         {
-            if (oiuUuLQLQ == null)
+            if (_ids == null)
             {
-                oiuUuLQLQ = ConvertUtilities.SplitToDistinctDictionary<int>(CompatibilityFlags, default(IEqualityComparer<int>), '|');
+                _ids = ConvertUtilities.SplitToDistinctDictionary<int>(CompatibilityFlags, default(IEqualityComparer<int>), '|');
             }
 
-            if (oiuUuLQLQ.Contains(code))
+            if (_ids.Contains(code))
             {
                 return true;
             }
@@ -1036,23 +1036,23 @@ namespace GalreTo.Model
             {
                 // ProductionFlags.None doubles as the not-loaded marker, so a node whose flags
                 // really are None re-reads the XML attribute on every access.
-                if (QLQLOlQOU == ProductionFlags.None && !IsDetached)
+                if (_productionFlags == ProductionFlags.None && !IsDetached)
                 {
                     // The attribute is first parsed through the Enum overload and, if that yields
                     // None, parsed again through the generic overload as a second attempt.
-                    QLQLOlQOU = (ProductionFlags)XmlUtilities.GetAttribute(iIQllLulIl, "productionFlags", (string)null, (Enum)ProductionFlags.None);
-                    if (QLQLOlQOU == ProductionFlags.None)
+                    _productionFlags = (ProductionFlags)XmlUtilities.GetAttribute(_element, "productionFlags", (string)null, (Enum)ProductionFlags.None);
+                    if (_productionFlags == ProductionFlags.None)
                     {
-                        QLQLOlQOU = XmlUtilities.GetAttribute<ProductionFlags>(iIQllLulIl, "productionFlags", ProductionFlags.None);
+                        _productionFlags = XmlUtilities.GetAttribute<ProductionFlags>(_element, "productionFlags", ProductionFlags.None);
                     }
                 }
 
-                return QLQLOlQOU;
+                return _productionFlags;
             }
             set
             {
                 XmlUtilities.SetAttribute(Element, "productionFlags", value.ToString());
-                QLQLOlQOU = value;
+                _productionFlags = value;
             }
         }
 

@@ -15,12 +15,9 @@ using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime;
 using GalreTo.Model.Design;
-using GalreTo.Runtime.Models;
 using GalreTo.Model.UI;
 using GalreTo.Runtime.Utilities;
 using System.Reflection;
-using GalreTo.Model.Utilities;
-using GalreTo.Model.DataAccess;
 using System.Collections;
 
 namespace GalreTo.Model
@@ -533,12 +530,12 @@ namespace GalreTo.Model
         /// <summary>
         /// Checks if the current object is valid according to its settings.
         /// </summary>
-        /// <exception cref="CodeFluentValidationException">Validation exception</exception>
+        /// <exception cref="GalreToValidationException">Validation exception</exception>
         public void Validate()
         {
             string result = Validate((System.Globalization.CultureInfo)null);
             if (result != null)
-                throw new CodeFluentValidationException(result);
+                throw new GalreToValidationException(result);
         }
 
         /// <summary>
@@ -561,13 +558,13 @@ namespace GalreTo.Model
         {
             // Every error is collected first and then joined, one message per line, so callers see
             // all problems at once. No errors gives null rather than an empty string.
-            var errors = new System.Collections.Generic.List<CodeFluentValidationException>();
+            var errors = new System.Collections.Generic.List<GalreToValidationException>();
             Validate(culture, memberName, errors);
             if (errors.Count == 0)
                 return null;
 
             StringBuilder sb = new StringBuilder();
-            foreach (CodeFluentValidationException e in errors)
+            foreach (GalreToValidationException e in errors)
             {
                 if (sb.Length > 0)
                     sb.AppendLine();
@@ -584,7 +581,7 @@ namespace GalreTo.Model
         /// <param name="memberName">Name of the member to validate.</param>
         /// <param name="results">The validation results.</param>
         /// <exception cref="ArgumentNullException"><paramref name="results"/> is <c>null</c>.</exception>
-		public virtual void Validate(System.Globalization.CultureInfo culture, string memberName, IList<CodeFluentValidationException> results)
+		public virtual void Validate(System.Globalization.CultureInfo culture, string memberName, IList<GalreToValidationException> results)
 		{
 			// The base implementation only checks its argument. Derived nodes add their own errors
 			// to results.
@@ -731,14 +728,14 @@ namespace GalreTo.Model
         {
             get
             {
-                // LIOlUuvvo guards against re-entering this getter while PermanentModelId is being
+                // _computingPermanentModelId guards against re-entering this getter while PermanentModelId is being
                 // computed. A nested call returns Guid.Empty instead of recursing.
-                if (LIOlUuvvo)
+                if (_computingPermanentModelId)
                 {
                     return Guid.Empty;
                 }
 
-                LIOlUuvvo = true;
+                _computingPermanentModelId = true;
                 try
                 {
                     return this.PermanentModelId;
@@ -747,7 +744,7 @@ namespace GalreTo.Model
                 {
                     // The flag is cleared in finally, so an exception from PermanentModelId cannot
                     // leave later calls stuck returning Guid.Empty.
-                    LIOlUuvvo = false;
+                    _computingPermanentModelId = false;
                 }
             }
         }

@@ -13,19 +13,13 @@ namespace GalreTo.Model
     using System.Xml.XPath;
 
     using GalreTo.Model.Common;
-    using GalreTo.Model.Common.Converters;
     using GalreTo.Model.Common.Design;
     using GalreTo.Model.Common.Naming;
     using GalreTo.Model.Design;
-    using GalreTo.Model.Serializer;
-    using GalreTo.Model.Validators;
-    using GalreTo.Model.History;
     using GalreTo.Runtime;
     using GalreTo.Runtime.Design;
     using GalreTo.Runtime.Diagnostics;
     using GalreTo.Runtime.Utilities;
-    using GalreTo.Runtime.Utilities.Soap;
-    using GalreTo.Model.Utilities;
     using GalreTo.Model.Packaging;
 
     #endregion

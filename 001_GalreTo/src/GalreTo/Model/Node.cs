@@ -474,12 +474,12 @@ namespace GalreTo.Model
             {
                 // Project events are suspended only while the element is swapped, so replacing the
                 // DOM element does not raise model change events.
-                _scopeProject.EventSystem.TurnoffEvents();
+                _scopeProject.EventsController.Disable();
             }
             Element = element;
             if (_scopeProject != null)
             {
-                _scopeProject.EventSystem.TurnonEvents();
+                _scopeProject.EventsController.Enable();
             }
 
             ChildNodes = new NodeCollection(this);

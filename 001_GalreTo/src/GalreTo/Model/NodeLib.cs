@@ -15,7 +15,6 @@ using GalreTo.Model.Design;
 using GalreTo.Model.Import;
 using GalreTo.Model.Packaging;
 using GalreTo.Model.Rules;
-using GalreTo.Model.Search;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
@@ -68,7 +67,7 @@ namespace GalreTo.Model
 
         #endregion
 
-        internal Project InternalProject => (IiiuLllUul != null) ? IiiuLllUul : (this as Project);
+        internal Project InternalProject => (_project != null) ? _project : (this as Project);
 
         [Category("Document Object Model")]
         [Browsable(false)]
@@ -107,8 +106,8 @@ namespace GalreTo.Model
 
             // Passes the change up to another node, with this node as sender, only when the
             // project asks for propagation.
-            if (OUivUIlLQl != null && IiiuLllUul != null && IiiuLllUul.PropagateEvents)
-                OUivUIlLQl.OnPropertyChanged(this, name);
+            if (_modelParent != null && _project != null && _project.PropagateEvents)
+                _modelParent.OnPropertyChanged(this, name);
         }
 
         [Category("Document Object Model")]
@@ -483,7 +482,7 @@ namespace GalreTo.Model
                 throw new ArgumentNullException("writer");
 
             if (Project == null)
-                throw new GalreToInternalException("Project is null." + this.Trace());
+                throw new CodeFluentInternalException("Project is null." + this.Trace());
 
             PropertyInfo[] infos = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
@@ -531,7 +530,7 @@ namespace GalreTo.Model
                             }
                             catch (ArgumentException ex)
                             {
-                                throw new GalreToInternalException(
+                                throw new CodeFluentInternalException(
                                     "Unable to write attribute " + (value != null ? value.GetType().FullName : "?") +
                                     " value=" + value +
                                     " default=" + (defaultValue != null ? defaultValue.GetType().FullName : "?") +

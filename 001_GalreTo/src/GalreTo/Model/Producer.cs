@@ -783,7 +783,7 @@ namespace GalreTo.Model
             if (propertyName == Handler.GetValue<string>(2293, Assembly.GetExecutingAssembly()))
                 value = this.creationIndex;
             else
-                throw new GalreToInternalException(Handler.GetValue<string>(1916, Assembly.GetExecutingAssembly()) + propertyName + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
+                throw new CodeFluentInternalException(Handler.GetValue<string>(1916, Assembly.GetExecutingAssembly()) + propertyName + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
 
             return true;
         }
@@ -858,7 +858,7 @@ namespace GalreTo.Model
             if (string.IsNullOrEmpty(this.TypeName))
             {
                 if (throwIfNotFound)
-                    throw new GalreToException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml));
+                    throw new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml));
 
                 return null;
             }
@@ -888,7 +888,7 @@ namespace GalreTo.Model
             if (pr == null)
             {
                 if (throwIfNotFound)
-                    throw new GalreToException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName));
+                    throw new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName));
 
                 return null;
             }
@@ -914,7 +914,7 @@ namespace GalreTo.Model
             if (this.instance == null)
             {
                 if (throwOnError)
-                    Project.Throw(this.Project, new GalreToException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName)));
+                    Project.Throw(this.Project, new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName)));
 
                 return;
             }
@@ -1301,7 +1301,7 @@ namespace GalreTo.Model
                     // Project.Throw; the cache stays null, so the check runs again on the next
                     // access.
                     if (this.cachedTypeName == null)
-                        Project.Throw(this.Project, new GalreToException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml)));
+                        Project.Throw(this.Project, new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml)));
                 }
 
                 return this.cachedTypeName;
@@ -1376,7 +1376,7 @@ namespace GalreTo.Model
 
             // Every production event reaches the project, including the warnings already written
             // to the console.
-            this.Project.PoQspevdfsFwfou(sender, e);
+            this.Project.OnProducerEvent(sender, e);
         }
 
         #endregion

@@ -248,7 +248,7 @@ namespace GalreTo.Model
         {
             // The exception is stored as its ToString text and not as the object, because an
             // Exception instance has no serialization tag.
-            return new ProductionEventArgs(ProductionEventType.Exception, "exception", exception != null ? exception.ToString() : null, "message", CodeFluentRuntimeException.GetAllMessages(exception, Environment.NewLine), "source", source, "sourceType", sourceType);
+            return new ProductionEventArgs(ProductionEventType.Exception, "exception", exception != null ? exception.ToString() : null, "message", GalreToRuntimeException.GetAllMessages(exception, Environment.NewLine), "source", source, "sourceType", sourceType);
         }
 
         /// <summary>

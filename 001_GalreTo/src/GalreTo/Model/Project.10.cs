@@ -15,21 +15,16 @@ namespace GalreTo.Model
     using System.Design;
     using GalreTo.Model.Common.Naming;
     using GalreTo.Runtime;
-    using GalreTo.Runtime.InfoPath;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Model.Common;
     using GalreTo.Model.Design;
-    using GalreTo.Model.Preview.Actipro;
     using GalreTo.Model.Common.Design;
     using GalreTo.Model.Common.Templating;
-    using GalreTo.Model.Cf;
     using GalreTo.Model.Naming;
     using GalreTo.Model.Packaging;
     using GalreTo.Model.Common.Packaging;
-    using GalreTo.Model.Utilities;
     using GalreTo.Runtime.Design;
     using System.Drawing.Design;
-    using GalreTo.Model.Dependencies.PluralEnglishNoun;
     using Package=GalreTo.Model.Packaging.Package;
     #region Project
 
@@ -306,15 +301,15 @@ namespace GalreTo.Model
                 // The application setting is read once per process and cached in a static
                 // nullable. A missing or unconvertible value becomes false, and assigning through
                 // the setter overrides the configuration for every project.
-                if (uIUvQovILI == null)
+                if (_cfqlAllowsNonLatinCharacters == null)
                 {
-                    uIUvQovILI = ConvertUtilities.ChangeType<bool>(ConfigurationManager.AppSettings["cfqlAllowsNonLatinCharacters"], false);
+                    _cfqlAllowsNonLatinCharacters = ConvertUtilities.ChangeType<bool>(ConfigurationManager.AppSettings["cfqlAllowsNonLatinCharacters"], false);
                 }
-                return (bool)uIUvQovILI;
+                return (bool)_cfqlAllowsNonLatinCharacters;
             }
             set
             {
-                uIUvQovILI = value;
+                _cfqlAllowsNonLatinCharacters = value;
             }
         }
 
@@ -436,11 +431,11 @@ namespace GalreTo.Model
             {
                 // The relation collection is created lazily on first access, so this never returns
                 // null.
-                if (uovUUvlQv == null)
+                if (relations == null)
                 {
-                    uovUUvlQv = new RelationCollection();
+                    relations = new RelationCollection();
                 }
-                return uovUUvlQv;
+                return relations;
             }
         }
 
@@ -463,7 +458,7 @@ namespace GalreTo.Model
                 XmlUtilities.SetAttribute(Element, "namingConventionTypeName", value);
                 // Dropping the cached instance makes the next NamingConvention read rebuild it
                 // from the new type name.
-                iiovvvUoll = null;
+                namingConvention = null;
             }
         }
 
@@ -476,7 +471,7 @@ namespace GalreTo.Model
         {
             get
             {
-                if (iiovvvUoll == null)
+                if (namingConvention == null)
                 {
                     // An empty attribute counts as unset and falls back to BaseNamingConvention.
                     string @namingConventionTypeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(Element, "namingConventionTypeName"), true);
@@ -513,8 +508,8 @@ namespace GalreTo.Model
                     // type needs a public parameterless constructor; a type that does not
                     // implement INamingConvention yields null here and is reported as not
                     // creatable.
-                    iiovvvUoll = namingConventionType.Assembly.CreateInstance(namingConventionType.FullName) as INamingConvention;
-                    if (iiovvvUoll == null)
+                    namingConvention = namingConventionType.Assembly.CreateInstance(namingConventionType.FullName) as INamingConvention;
+                    if (namingConvention == null)
                     {
                         Throw(Project, new CodeFluentException(this, GalreTo.Model.ErrorResources.NamingConventionTypeCouldNotBeCreated(
                                 "namingConventionTypeName", namingConventionType.FullName)));
@@ -523,13 +518,13 @@ namespace GalreTo.Model
 
                     // Conventions that need the project get it injected once, at creation. A
                     // convention assigned through the setter is not given the project here.
-                    IProjectNamingConvention pnc = iiovvvUoll as IProjectNamingConvention;
+                    IProjectNamingConvention pnc = namingConvention as IProjectNamingConvention;
                     if (pnc != null)
                     {
                         pnc.Project = this;
                     }
                 }
-                return iiovvvUoll;
+                return namingConvention;
             }
             set
             {
@@ -545,7 +540,7 @@ namespace GalreTo.Model
                 }
                 // The cache is set directly, so the getter returns this exact instance and does
                 // not build a new one from the stored name.
-                iiovvvUoll = value;
+                namingConvention = value;
             }
         }
 
@@ -573,7 +568,7 @@ namespace GalreTo.Model
             {
                 // The cached CultureInfo is cleared, not updated, so the next Culture read parses
                 // the new name.
-                LOvUvLoUl = null;
+                culture = null;
                 XmlUtilities.SetAttribute(Element, "cultureName", value);
                 XmlUtilities.SetAttribute(Element, "editor:cultureName", null);
             }
@@ -587,7 +582,7 @@ namespace GalreTo.Model
         {
             get
             {
-                if (LOvUvLoUl == null)
+                if (culture == null)
                 {
                     // "editor:cultureName" takes precedence over "cultureName" when both are
                     // present, matching EditorCulture. The result is cached until a setter clears
@@ -600,9 +595,9 @@ namespace GalreTo.Model
                     // A missing culture name, or one that cannot be converted, falls back to the
                     // thread's current culture at the time of the first read. Later changes to the
                     // current culture are not seen because of the cache.
-                    LOvUvLoUl = ConvertUtilities.ToCultureInfo(c, CultureInfo.CurrentCulture);
+                    culture = ConvertUtilities.ToCultureInfo(c, CultureInfo.CurrentCulture);
                 }
-                return LOvUvLoUl;
+                return culture;
             }
             set
             {
@@ -610,7 +605,7 @@ namespace GalreTo.Model
                 // attributes. Assigning a culture equal to the current one then writes nothing.
                 if (value != Culture)
                 {
-                    LOvUvLoUl = value;
+                    culture = value;
                     if (value == null)
                     {
                         XmlUtilities.SetAttribute(Element, "cultureName", null);
@@ -635,7 +630,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return QlolviUIlI;
+                return surfaces;
             }
         }
 
@@ -648,11 +643,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return uLvoIULuQl;
+                return patterns;
             }
             private set
             {
-                uLvoIULuQl = value;
+                patterns = value;
             }
         }
 
@@ -665,11 +660,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return vUOQQLUlOl;
+                return references;
             }
             private set
             {
-                vUOQQLUlOl = value;
+                references = value;
             }
         }
 
@@ -681,11 +676,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return UOLvIIQli;
+                return rules;
             }
             private set
             {
-                UOLvIIQli = value;
+                rules = value;
             }
         }
 
@@ -733,11 +728,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return UUOQouiiU;
+                return loadOptions;
             }
             private set
             {
-                UUOQouiiU = value;
+                loadOptions = value;
             }
         }
 
@@ -749,11 +744,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return uvUuIvOUl;
+                return _designMode;
             }
             private set
             {
-                uvUuIvOUl = value;
+                _designMode = value;
             }
         }
 
@@ -766,11 +761,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return vuIUiUvoI;
+                return descriptors;
             }
             private set
             {
-                vuIUiUvoI = value;
+                descriptors = value;
             }
         }
 
@@ -784,11 +779,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return UuOuLUvLQl;
+                return rendererDescriptors;
             }
             private set
             {
-                UuOuLUvLQl = value;
+                rendererDescriptors = value;
             }
         }
 
@@ -801,11 +796,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return UOiOOIluvl;
+                return designOptions;
             }
             private set
             {
-                UOiOOIluvl = value;
+                designOptions = value;
             }
         }
 
@@ -894,19 +889,4 @@ namespace GalreTo.Model
 
     #endregion
 
-    /// <summary>
-    /// Specified behaviors for the <see cref="Project"/> class.
-    /// </summary>
-    public enum ProjectDesignOptions
-    {
-        /// <summary>
-        /// None.
-        /// </summary>
-        None = 0,
-
-        /// <summary>
-        /// Determines if modifications propagate to the parent.
-        /// </summary>
-        BubbleEvents = 0x00000001,
-    }
 }

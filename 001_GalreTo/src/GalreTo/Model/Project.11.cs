@@ -70,7 +70,7 @@ namespace GalreTo.Model
         public Node GetNode(Guid permanentModelId)
         {
             // Missing ids yield null rather than throwing.
-            return this.OLuivouvil.TryGetValue(permanentModelId, out var value) ? value : null;
+            return this._modelsById.TryGetValue(permanentModelId, out var value) ? value : null;
         }
 
         #endregion
@@ -155,46 +155,46 @@ namespace GalreTo.Model
         /// </summary>
         void IServiceContainer.AddService(Type serviceType, ServiceCreatorCallback callback, bool promote)
         {
-            if (IIuULUIvUl == null)
+            if (serviceContainer == null)
             {
                 // We don't need to pass declaring node since the service is added in a limited scope. The service will be removed at the end of the step.
-                IIuULUIvUl = new System.ComponentModel.Design.ServiceContainer();
+                serviceContainer = new System.ComponentModel.Design.ServiceContainer();
             }
 
-            IIuULUIvUl.AddService(serviceType, callback, promote);
+            serviceContainer.AddService(serviceType, callback, promote);
         }
 
         void IServiceContainer.AddService(Type serviceType, ServiceCreatorCallback callback)
         {
-            if (IIuULUIvUl == null)
+            if (serviceContainer == null)
             {
                 // We don't need to pass declaring node since the service is added in a limited scope. The service will be removed at the end of the step.
-                IIuULUIvUl = new System.ComponentModel.Design.ServiceContainer();
+                serviceContainer = new System.ComponentModel.Design.ServiceContainer();
             }
 
-            IIuULUIvUl.AddService(serviceType, callback);
+            serviceContainer.AddService(serviceType, callback);
         }
 
         void IServiceContainer.AddService(Type serviceType, object serviceInstance, bool promote)
         {
-            if (IIuULUIvUl == null)
+            if (serviceContainer == null)
             {
                 // We don't need to pass declaring node since the service is added in a limited scope. The service will be removed at the end of the step.
-                IIuULUIvUl = new System.ComponentModel.Design.ServiceContainer();
+                serviceContainer = new System.ComponentModel.Design.ServiceContainer();
             }
 
-            IIuULUIvUl.AddService(serviceType, serviceInstance, promote);
+            serviceContainer.AddService(serviceType, serviceInstance, promote);
         }
 
         void IServiceContainer.AddService(Type serviceType, object serviceInstance)
         {
-            if (IIuULUIvUl == null)
+            if (serviceContainer == null)
             {
                 // We don't need to pass declaring node since the service is added in a limited scope. The service will be removed at the end of the step.
-                IIuULUIvUl = new System.ComponentModel.Design.ServiceContainer();
+                serviceContainer = new System.ComponentModel.Design.ServiceContainer();
             }
 
-            IIuULUIvUl.AddService(serviceType, serviceInstance);
+            serviceContainer.AddService(serviceType, serviceInstance);
         }
 
         /// <summary>
@@ -203,22 +203,22 @@ namespace GalreTo.Model
         /// </summary>
         void IServiceContainer.RemoveService(Type serviceType, bool promote)
         {
-            if (IIuULUIvUl == null)
+            if (serviceContainer == null)
             {
                 return;
             }
 
-            IIuULUIvUl.RemoveService(serviceType, promote);
+            serviceContainer.RemoveService(serviceType, promote);
         }
 
         void IServiceContainer.RemoveService(Type serviceType)
         {
-            if (IIuULUIvUl == null)
+            if (serviceContainer == null)
             {
                 return;
             }
 
-            IIuULUIvUl.RemoveService(serviceType);
+            serviceContainer.RemoveService(serviceType);
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace GalreTo.Model
         /// </summary>
         public object GetService(Type serviceType)
         {
-            return IIuULUIvUl == null ? null : IIuULUIvUl.GetService(serviceType);
+            return serviceContainer == null ? null : serviceContainer.GetService(serviceType);
         }
 
         #endregion

@@ -49,7 +49,7 @@ namespace GalreTo.Model
                 throw new CodeFluentLicenseException(Handler.GetValue<string>(711, Assembly.GetExecutingAssembly()));
             }
             bool wasVerified;
-            if (!voIuuLUIv(licenseAssembly.Location, false, out wasVerified))
+            if (!StrongNameSignatureVerificationEx(licenseAssembly.Location, false, out wasVerified))
             {
                 throw new CodeFluentLicenseException(Handler.GetValue<string>(747, Assembly.GetExecutingAssembly()));
             }
@@ -160,16 +160,16 @@ namespace GalreTo.Model
         {
             // Defaults are set before the collections are created, and the tracker is wired to
             // OnNodeDirty so that node changes are raised from the project.
-            this.SearchEngineMaxTokenSize = oIOOoiQQvl.UIvlQoOIQ;
-            this.SearchEngineMinTokenSize = oIOOoiQQvl.lloUlLOuOl;
-            this.SearchEngineFullWords = oIOOoiQQvl.uLOOlUuoil;
+            this.SearchEngineMaxTokenSize = ModelSearchIndex.DefaultMaxTokenSize;
+            this.SearchEngineMinTokenSize = ModelSearchIndex.DefaultMinTokenSize;
+            this.SearchEngineFullWords = ModelSearchIndex.DefaultFullWords;
             this.SyntaxType = PackageSaveOption.Normalized;
-            this.FwfouTztufn = new UiLouuolu();
-            this.FwfouTztufn.NodeDirty += new EventHandler<NodeChangedEventArgs>(this.OnNodeDirty);
-            this.IiiuLllUul = this;
-            this.IiiuLllUul.OUivUIlLQl = this;
+            this.EventsController = new NotifyXmlPropertyDescriptorCollection();
+            this.EventsController.NodeDirty += new EventHandler<NodeChangedEventArgs>(this.OnNodeDirty);
+            this._project = this;
+            this._project._modelParent = this;
             this.UserTypes = new UserTypeCollection(this);
-            this.oIIuIOLvLI = new StoreCollection(this);
+            this.stores = new StoreCollection(this);
             this.Producers = new ProducerCollection(this);
             this.Types = new BaseTypeCollection(this);
             // Interfaces is the only collection created without the project as its owner.
@@ -180,13 +180,13 @@ namespace GalreTo.Model
             this.Applications = new ApplicationCollection(this);
             this.Database = new Database(this);
             this.Rules = new RuleCollection(this);
-            this.QlolviUIlI = new SurfaceCollection(this);
+            this.surfaces = new SurfaceCollection(this);
             this.References = new ReferenceCollection(this);
             this.Patterns = new PatternCollection(this);
             this.Descriptors = new DescriptorCollection(this);
             this.RendererDescriptors = new RendererDescriptorCollection(this);
             this.MetaDataFiles = new MetaDataFileCollection();
-            this.ILOlQLUvol = new Hashtable();
+            this.lookupTable = new Hashtable();
             // The license period is checked after all collections are created. Construction throws
             // once the used days reach the maximum, or when the maximum is negative.
             if (MaximumDays < 0 || UsedDays >= MaximumDays)
@@ -201,7 +201,7 @@ namespace GalreTo.Model
 
         internal void OnNamespaceChange(Namespace changedNamespace)
         {
-            EventHandler<NamespaceChangedEventArgs> handler = this.LLulvUolvl;
+            EventHandler<NamespaceChangedEventArgs> handler = this.NamespaceChanged;
             if (handler != null)
             {
                 handler(this, new NamespaceChangedEventArgs(changedNamespace));
@@ -214,7 +214,7 @@ namespace GalreTo.Model
 
         internal void OnNodeDirty(object sender, NodeChangedEventArgs e)
         {
-            EventHandler<NodeChangedEventArgs> handler = this.OiovQUQlOl;
+            EventHandler<NodeChangedEventArgs> handler = this.NodeChanged;
             if (handler != null)
             {
                 handler(this, e);
@@ -246,7 +246,7 @@ namespace GalreTo.Model
                 throw new ArgumentNullException("fileName");
             }
             ProjectPackage package = new ProjectPackage();
-            package.Pqfo(this, fileName, options);
+            package.OpenProject(this, fileName, options);
         }
 
         internal void Load(ProjectPackage package, ProjectLoadOptions options)
@@ -268,13 +268,13 @@ namespace GalreTo.Model
                 }
                 throw new CodeFluentException(vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1317, Assembly.GetExecutingAssembly()), package.FilePath));
             }
-            this.OQIQiQlUO = this.Part.ModelDocument;
-            if (this.OQIQiQlUO == null)
+            this.document = this.Part.ModelDocument;
+            if (this.document == null)
             {
                 throw new CodeFluentException(vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1317, Assembly.GetExecutingAssembly()), package.FilePath));
             }
             // The document is handed to the tracker only after it is known to be non-null.
-            this.FwfouTztufn.iUlvIQuvl(this.OQIQiQlUO);
+            this.EventsController.iUlvIQuvl(this.document);
             this.LoadOptions = options;
             ProjectLoadOptions documentOptions = XmlUtilities.GetAttribute<ProjectLoadOptions>((XmlNode)this.Element, Handler.GetValue<string>(2222, Assembly.GetExecutingAssembly()), ProjectLoadOptions.None);
             if (documentOptions != ProjectLoadOptions.None)
@@ -351,7 +351,7 @@ namespace GalreTo.Model
             // fails with an internal exception.
             this.OnProducerEvent(this, ProductionEventArgs.CreateModelLoadEvent(filePath, options, runTemplate, imported));
             this.LoadOptions = options;
-            if (this.OQIQiQlUO == null)
+            if (this.document == null)
             {
                 throw new CodeFluentInternalException();
             }
@@ -359,21 +359,21 @@ namespace GalreTo.Model
             // when the option bits are all set. Imported documents reuse the root's state.
             if (parent == null && ((int)options & Handler.GetValue<int>(2950, Assembly.GetExecutingAssembly())) == Handler.GetValue<int>(2950, Assembly.GetExecutingAssembly()))
             {
-                this.olUIQOllU = new oIOOoiQQvl();
-                this.olUIQOllU.ovilOiiuul = this.SearchEngineFullWords;
-                this.olUIQOllU.QuQUoIiQ = this.SearchEngineMaxTokenSize;
-                this.olUIQOllU.liULULiLO = this.SearchEngineMinTokenSize;
+                this.modelState = new ModelSearchIndex();
+                this.modelState.FullWords = this.SearchEngineFullWords;
+                this.modelState.MaxTokenSize = this.SearchEngineMaxTokenSize;
+                this.modelState.MinTokenSize = this.SearchEngineMinTokenSize;
                 SearchEngineOptions searchOptions = this.SearchEngineOptions;
                 // The FullWords flag in SearchEngineOptions forces full-word mode on, even if
                 // SearchEngineFullWords is false. It never turns full-word mode off.
                 if ((searchOptions & SearchEngineOptions.FullWords) == SearchEngineOptions.FullWords)
                 {
-                    this.olUIQOllU.ovilOiiuul = true;
+                    this.modelState.FullWords = true;
                 }
             }
             // Categories are read from the document before any template output replaces its
             // content. Do not move this line below the template block.
-            this.OliOvUuuo = Category.iooviuoIl(this, this.OQIQiQlUO);
+            this.rootCategory = Category.iooviuoIl(this, this.document);
             // A template import runs the file as a template. The Project and the import element
             // are passed as parameters, and the generated XML replaces the document's content.
             if (runTemplate)
@@ -384,7 +384,7 @@ namespace GalreTo.Model
                 template.AddNamespaceDirective(typeof(Entity).Namespace);
                 template.AddNamespaceDirective(typeof(Application).Namespace);
                 template.AddReferenceDirective(typeof(Entity));
-                template.AddReferenceDirective(typeof(CodeFluentContext));
+                template.AddReferenceDirective(typeof(GalreToContext));
                 template.AddReferenceDirective(typeof(System.Diagnostics.Trace));
                 template.AddReferenceDirective(typeof(System.Xml.XmlDocument));
                 template.Load(filePath, (TemplateOptions)Handler.GetValue<int>(604, Assembly.GetExecutingAssembly()));
@@ -399,7 +399,7 @@ namespace GalreTo.Model
                 try
                 {
                     xml = template.Run(parameters);
-                    this.OQIQiQlUO.LoadXml(xml);
+                    this.document.LoadXml(xml);
                 }
                 catch (XmlException ex)
                 {
@@ -420,24 +420,24 @@ namespace GalreTo.Model
             }
             // The tracker brackets the two load passes; keep this begin/end pair around them. The
             // first pass must finish before the second, which also receives the imported flag.
-            this.FwfouTztufn.UvsopggFwfout();
+            this.EventsController.Disable();
             this.IUvQvOOQvl(options);
             this.QOOiIvvUQl(options, imported);
-            this.FwfouTztufn.UvsopoFwfout();
+            this.EventsController.Enable();
         }
 
         internal void Design(ProjectPackage package, string xmlNamespace, ProjectDesignOptions designOptions)
         {
             // Design mode starts from a new, empty document with only a root element and the
             // namespace attribute, not from a file.
-            this.OQIQiQlUO = new XmlLineInfoDocument();
+            this.document = new XmlLineInfoDocument();
             this.DesignMode = true;
             this.DesignOptions = designOptions;
-            XmlElement root = this.OQIQiQlUO.CreateElement(Handler.GetValue<string>(1439, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1414, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()));
+            XmlElement root = this.document.CreateElement(Handler.GetValue<string>(1439, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1414, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()));
             XmlUtilities.SetAttribute(root, Handler.GetValue<string>(1997, Assembly.GetExecutingAssembly()), xmlNamespace);
-            this.OQIQiQlUO.AppendChild(root);
+            this.document.AppendChild(root);
             this.TfuQbsu(package.RootModelPart);
-            this.FwfouTztufn.iUlvIQuvl(this.OQIQiQlUO);
+            this.EventsController.iUlvIQuvl(this.document);
         }
 
         #endregion
@@ -459,7 +459,7 @@ namespace GalreTo.Model
             XmlElement element = Producer.vuUiloolU(this, typeName, name, false);
             // Producer ids come from a counter that increases on every call and is never reused,
             // even if a producer is later removed.
-            Producer producer = new Producer(this, this.lUIvUIiQIl++, element);
+            Producer producer = new Producer(this, this.producerIndex++, element);
             this.Producers.Add(producer);
             return producer;
         }
@@ -644,7 +644,7 @@ namespace GalreTo.Model
 
         internal bool OnLoadingNodeEvent(XmlElement element, Node node, NodeType nodeType)
         {
-            OnLoadNodeEventHandler handler = this.ULLoQQLou;
+            OnLoadNodeEventHandler handler = this.LoadingNode;
             // With no listener the node loads. A listener cancels by setting Cancel.
             if (handler == null)
             {
@@ -657,7 +657,7 @@ namespace GalreTo.Model
 
         private void OnStepChangeEvent(ImportStep step)
         {
-            OnStepChangeEventHandler handler = this.QiUUUQvuLl;
+            OnStepChangeEventHandler handler = this.StepChanging;
             if (handler == null)
             {
                 return;
@@ -668,7 +668,7 @@ namespace GalreTo.Model
 
         internal bool OnImportingEvent(XmlElement element)
         {
-            OnImportEventHandler handler = this.OIlluQvIul;
+            OnImportEventHandler handler = this.Importing;
             // With no listener the import proceeds. Setting Cancel skips it.
             if (handler == null)
             {
@@ -681,7 +681,7 @@ namespace GalreTo.Model
 
         internal void OnImportedEvent(XmlElement element)
         {
-            OnImportEventHandler handler = this.oiUlvIoLol;
+            OnImportEventHandler handler = this.Imported;
             if (handler == null)
             {
                 return;
@@ -692,7 +692,7 @@ namespace GalreTo.Model
 
         private void OnLoadEvent(LoadEventArgs e)
         {
-            OnLoadEventHandler handler = this.lOUvlvOLol;
+            OnLoadEventHandler handler = this.Loading;
             if (handler == null)
             {
                 return;
@@ -702,7 +702,7 @@ namespace GalreTo.Model
 
         internal void OnProducerEvent(object sender, ProductionEventArgs e)
         {
-            Producer.OnProductionEventHandler handler = this.QIvUiluoi;
+            Producer.OnProductionEventHandler handler = this.Producing;
             if (handler == null)
             {
                 return;
@@ -759,7 +759,7 @@ namespace GalreTo.Model
         /// <param name="refresh">Forces the identifiers build.</param>
         public void CreateNodesShortIds(bool refresh)
         {
-            if (this.llOIIoQuul && !refresh)
+            if (this._nodesShortIdsCreated && !refresh)
             {
                 return;
             }
@@ -784,7 +784,7 @@ namespace GalreTo.Model
             }
             // This flag is set only after every node has been stamped. A later call without
             // refresh then does nothing, even if nodes were added since.
-            this.llOIIoQuul = true;
+            this._nodesShortIdsCreated = true;
         }
 
         private static void CollectNodes(Dictionary<string, Node> nodes, Node node)

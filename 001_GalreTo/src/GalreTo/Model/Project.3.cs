@@ -4,11 +4,9 @@ using System.Xml;
 using System.Xml.Schema;
 using System.ComponentModel;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Xml;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
 using System.Text;
-using GalreTo.Model.Common.Resources;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using System.ComponentModel.Design;
@@ -21,9 +19,6 @@ using GalreTo.Runtime;
 using System.Diagnostics;
 using GalreTo.Model.Design;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Bindings;
-using GalreTo.Model.Channels;
-using GalreTo.Model.WebUserControls;
 using GalreTo.Model.Production;
 using GalreTo.Model.Packaging;
 
@@ -40,11 +35,11 @@ namespace GalreTo.Model
 		{
 			get
 			{
-				return vQOLUQQlU;
+				return _isOutOfProcessMode;
 			}
 			set
 			{
-				vQOLUQQlU = value;
+				_isOutOfProcessMode = value;
 			}
 		}
 
@@ -246,7 +241,7 @@ namespace GalreTo.Model
 				throw new CodeFluentLicenseException("Your license does not permit the production of models having more than " + MaximumEntities + " entities.");
 			}
 
-			if (CodeFluentContext.Is64BitsProcess)
+			if (GalreToContext.Is64BitsProcess)
 			{
 				CheckLicense(1, 8, LicenseHelper.Model64, LicenseHelper.Model);
 				CheckLicense(1, 8, LicenseHelper.Model64, LicenseHelper.Studio);
@@ -336,7 +331,7 @@ namespace GalreTo.Model
                             }
                             catch (Exception inner)
                             {
-                                ex = "Instance cannot be created: " + CodeFluentRuntimeException.GetAllMessages(inner);
+                                ex = "Instance cannot be created: " + GalreToRuntimeException.GetAllMessages(inner);
                             }
 
                             this.OnProductionEvent(this, ProductionEventArgs.CreateWarningEvent(string.Concat("The XML producer '", producer.TypeName, "' was skipped: ", ex), producer.TypeName));
@@ -525,11 +520,11 @@ namespace GalreTo.Model
 		{
 			get
 			{
-				return IOIuvQQlI;
+				return metaDataFiles;
 			}
 			private set
 			{
-				IOIuvQQlI = value;
+				metaDataFiles = value;
 			}
 		}
 
@@ -550,7 +545,7 @@ namespace GalreTo.Model
 
 			#region Indicators
 
-			XmlNodeList nodes = OQIQiQlUO.SelectNodes("cf:Indicators", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
+			XmlNodeList nodes = document.SelectNodes("cf:Indicators", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
 			if (nodes != null)
 			{
 				foreach (XmlElement element in nodes)
@@ -563,7 +558,7 @@ namespace GalreTo.Model
 
 			#region Indicators Modelling
 
-			nodes = OQIQiQlUO.SelectNodes("cf:IndicatorsModelling", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
+			nodes = document.SelectNodes("cf:IndicatorsModelling", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
 			if (nodes != null)
 			{
 				foreach (XmlElement element in nodes)
@@ -577,7 +572,7 @@ namespace GalreTo.Model
 
 		private void LoadOptionsNodes(ProjectLoadOptions op)
 		{
-			XmlNodeList nodes = OQIQiQlUO.SelectNodes("cf:Options", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
+			XmlNodeList nodes = document.SelectNodes("cf:Options", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
 			if (nodes != null)
 			{
 				foreach (XmlElement element in nodes)
@@ -696,7 +691,7 @@ namespace GalreTo.Model
 
 			#region Indicators
 
-			XmlNodeList nodes = OQIQiQlUO.SelectNodes("cf:Indicators", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
+			XmlNodeList nodes = document.SelectNodes("cf:Indicators", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
 			if (nodes != null)
 			{
 				foreach (XmlElement element in nodes)
@@ -708,7 +703,7 @@ namespace GalreTo.Model
 
 			#region Indicators Modelling
 
-			nodes = OQIQiQlUO.SelectNodes("cf:IndicatorsModelling", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
+			nodes = document.SelectNodes("cf:IndicatorsModelling", GalreTo.Model.Common.Constants.CodeFluentNamespaceManager);
 			if (nodes != null)
 			{
 				foreach (XmlElement element in nodes)

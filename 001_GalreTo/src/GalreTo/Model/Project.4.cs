@@ -10,7 +10,6 @@ using System.Globalization;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Packaging;
 using GalreTo.Runtime;
@@ -84,7 +83,7 @@ namespace GalreTo.Model
                 XmlDocument document = template.Run(parameters);
 
                 importedProject = new Project();
-                importedProject.OQIQiQlUO = document;
+                importedProject.document = document;
                 importedProject.TfuQbsu(Part);
 
                 // A generated document has no file, so its children are not imported and href is
@@ -168,12 +167,12 @@ namespace GalreTo.Model
                 importedProject.Part.IsEnabled = XmlUtilities.GetAttribute(importNode, "enabled", true);
 
                 if (importedProject.Part.IsModel)
-                    importedProject.OQIQiQlUO = importedProject.Part.ModelDocument;
+                    importedProject.document = importedProject.Part.ModelDocument;
 
                 // When no model document exists, the import stops here. An error is reported only
                 // when the part could hold a model and missing models are not ignored; the part's
                 // load error is attached when there is one.
-                if (importedProject.OQIQiQlUO == null)
+                if (importedProject.document == null)
                 {
                     if (importedProject.Part.CanBeModel && !ignoreMissingModel)
                     {
@@ -190,7 +189,7 @@ namespace GalreTo.Model
                 }
             }
 
-            FwfouTztufn.iUlvIQuvl(importedProject.OQIQiQlUO);
+            EventsController.iUlvIQuvl(importedProject.document);
 
             // The imported project must be loaded before its element is read below.
             importedProject.lIIiulOUQl(this, href, options, importChildren, true, importNode as XmlElement);
@@ -330,7 +329,7 @@ namespace GalreTo.Model
                 try
                 {
 					IOUtilities.PathCreateDirectory(path);
-                    OQIQiQlUO.Save(path);
+                    document.Save(path);
                 }
                 catch (Exception e)
                 {
@@ -398,8 +397,8 @@ namespace GalreTo.Model
 					{
 						// The imported node is registered in the collection before its default
 						// part is assigned.
-						Entities.BuubdiUpDpmmfdujpo(entity);
-                        Entities.TfuEfgbvmuQbsu(entity);
+						Entities.AttachToCollection(entity);
+                        Entities.SetDefaultPart(entity);
 					}
 
 					return true;
@@ -429,8 +428,8 @@ namespace GalreTo.Model
 					Enumeration enumeration = (Enumeration)iuQuIIOUl(element, null);
 					if (enumeration != null)
 					{
-						Enumerations.BuubdiUpDpmmfdujpo(enumeration);
-                        Enumerations.TfuEfgbvmuQbsu(enumeration);
+						Enumerations.AttachToCollection(enumeration);
+                        Enumerations.SetDefaultPart(enumeration);
 					}
 
 					return true;

@@ -37,12 +37,12 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		{
 			return;
 		}
-		SurfaceCollection surfaces = this.QlolviUIlI;
+		SurfaceCollection surfaces = this.surfaces;
 		Project project = this;
 		int indexGen;
 		// Each Load method takes the current counter as the node's index and increments it, giving
 		// 0, 1, 2 in load order per node kind.
-		this.IilUQQQlol = (indexGen = this.IilUQQQlol) + 1;
+		this.surfaceIndex = (indexGen = this.surfaceIndex) + 1;
 		Surface item = new Surface(project, indexGen, element);
 		((Collection<Surface>)surfaces).Add(item);
 		return;
@@ -52,7 +52,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		Project project = this;
 		int indexGen;
-		this.UQuQoivOv = (indexGen = this.UQuQoivOv) + 1;
+		this.patternIndex = (indexGen = this.patternIndex) + 1;
 		Pattern pattern = new Pattern(project, indexGen, element);
 		// Patterns without a namespace URI, or with one already registered, are ignored silently;
 		// the first definition wins.
@@ -68,7 +68,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		Project project = this;
 		int indexGen;
-		this.UOQUOliOO = (indexGen = this.UOQUOliOO) + 1;
+		this.referenceIndex = (indexGen = this.referenceIndex) + 1;
 		Reference reference = new Reference(project, indexGen, element);
 		((Collection<Reference>)this.References).Add(reference);
 		// Reading ReferencedAssembly for references that cannot be a project forces the assembly
@@ -84,7 +84,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		Project project = this;
 		int indexGen;
-		this.QUiIoiivI = (indexGen = this.QUiIoiivI) + 1;
+		this.descriptorIndex = (indexGen = this.descriptorIndex) + 1;
 		Descriptor descriptor = new Descriptor(project, indexGen, element);
 		((Collection<Descriptor>)this.Descriptors).Add(descriptor);
 		return;
@@ -94,7 +94,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		Project project = this;
 		int indexGen;
-		this.UiQllQivQ = (indexGen = this.UiQllQivQ) + 1;
+		this.rendererDescriptorIndex = (indexGen = this.rendererDescriptorIndex) + 1;
 		RendererDescriptor descriptor = new RendererDescriptor(project, indexGen, element);
 		((Collection<RendererDescriptor>)this.RendererDescriptors).Add(descriptor);
 		return;
@@ -105,9 +105,9 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		Hint.GetHintType(element);
 		Project project = this;
 		int indexGen;
-		this.UoiIoQuuIl = (indexGen = this.UoiIoQuuIl) + 1;
+		this.hintIndex = (indexGen = this.hintIndex) + 1;
 		AutoPropertyTypeNameHint value = new AutoPropertyTypeNameHint(project, indexGen, element);
-		((Collection<Hint>)this.uiIQILQUO).Add(value);
+		((Collection<Hint>)this.hints).Add(value);
 		OnLoadingEvent(Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(271, Assembly.GetExecutingAssembly()) + value.DisplayName + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
 	}
 
@@ -132,7 +132,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		}
 		// The set of processed model unique ids stops a node reached twice from loading its
 		// messages again.
-		if (this.ILOlQLUvol.ContainsKey(instance.ModelUniqueId))
+		if (this.lookupTable.ContainsKey(instance.ModelUniqueId))
 		{
 			return;
 		}
@@ -148,7 +148,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		}
 		// The id is marked only after the children are done; only the key matters, the null value
 		// is unused.
-		this.ILOlQLUvol[instance.ModelUniqueId] = null;
+		this.lookupTable[instance.ModelUniqueId] = null;
 		return;
 	}
 
@@ -158,14 +158,14 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		// notifications; they must be turned back on afterwards.
 		if (this.MustCreateDefaultApplication && this.Applications["Default Application"] == null)
 		{
-			EventSystem.TurnoffEvents();
+			EventsController.Disable();
 			OnLoadingEvent(Handler.GetValue<int>(1044, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1328, Assembly.GetExecutingAssembly()));
 			ApplicationCollection applications = this.Applications;
 			Project project = this;
 			int indexGen;
-			this.uUuovuIlil = (indexGen = this.uUuovuIlil) + 1;
+			this.applicationIndex = (indexGen = this.applicationIndex) + 1;
 			((Collection<GalreTo.Model.UI.Application>)applications).Add(GalreTo.Model.UI.Application.CreateDefault(project, indexGen));
-			EventSystem.TurnonEvents();
+			EventsController.Enable();
 		}
 	}
 
@@ -189,11 +189,11 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		get
 		{
-			return this.OQvouooIvl;
+			return this._searchEngineMaxTokenSize;
 		}
 		set
 		{
-			this.OQvouooIvl = value;
+			this._searchEngineMaxTokenSize = value;
 		}
 	}
 
@@ -202,11 +202,11 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		get
 		{
-			return this.loIuQIILil;
+			return this._searchEngineMinTokenSize;
 		}
 		set
 		{
-			this.loIuQIILil = value;
+			this._searchEngineMinTokenSize = value;
 		}
 	}
 
@@ -215,11 +215,11 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		get
 		{
-			return this.iUoiOuOiol;
+			return this._searchEngineFullWords;
 		}
 		set
 		{
-			this.iUoiOuOiol = value;
+			this._searchEngineFullWords = value;
 		}
 	}
 
@@ -228,11 +228,11 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		get
 		{
-			return this.LIOuuIIii;
+			return this.searchEngineOptions;
 		}
 		set
 		{
-			this.LIOuuIIii = value;
+			this.searchEngineOptions = value;
 		}
 	}
 
@@ -308,10 +308,10 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		{
 			case NodeType.Entity:
 			{
-				Entity entity = new Entity(this, this.OilLIUQIQl, element);
+				Entity entity = new Entity(this, this.entityIndex, element);
 				// The entity is built with the current counter value and the counter is advanced
 				// afterwards, so the first entity gets index 0.
-				this.OilLIUQIQl = (indexGen = this.OilLIUQIQl) + 1;
+				this.entityIndex = (indexGen = this.entityIndex) + 1;
 				// An entity whose CLR full type name is already loaded is reported and returns
 				// null without being added; in collecting mode loading continues with the next
 				// element.
@@ -358,8 +358,8 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 			}
 			case NodeType.Enumeration:
 			{
-				Enumeration enumeration = new Enumeration(this, this.UIOuvLolO, element);
-				this.UIOuvLolO = (indexGen = this.UIOuvLolO) + 1;
+				Enumeration enumeration = new Enumeration(this, this.enumerationIndex, element);
+				this.enumerationIndex = (indexGen = this.enumerationIndex) + 1;
 				if (this.Enumerations[enumeration.ClrFullTypeName] != null)
 				{
 					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorEnumerationAlreadyExists(enumeration.ClrFullTypeName)));
@@ -377,8 +377,8 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		// it; any other node type yields null.
 		if (nodeType2 == NodeType.Producer && (this.LoadOptions & ProjectLoadOptions.DisableProducers) != ProjectLoadOptions.DisableProducers && OnLoadingNodeEvent(element, this, NodeType.Producer))
 		{
-			Producer producer = new Producer(this, this.lUIvUIiQIl, element);
-			this.lUIvUIiQIl = (indexGen = this.lUIvUIiQIl) + 1;
+			Producer producer = new Producer(this, this.producerIndex, element);
+			this.producerIndex = (indexGen = this.producerIndex) + 1;
 			((Collection<Producer>)this.Producers).Add(producer);
 			OnLoadingEvent(Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1193, Assembly.GetExecutingAssembly()) + producer.Name + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
 			node = producer;

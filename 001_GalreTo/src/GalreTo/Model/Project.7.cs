@@ -68,7 +68,7 @@ namespace GalreTo.Model
         {
             // The collection is rebuilt on every call. The shown code never adds to it directly,
             // so it is expected to be filled as a side effect of the preparation calls below.
-            uovUUvlQv = new RelationCollection();
+            relations = new RelationCollection();
             foreach (Entity entity in Entities)
             {
                 OnLoadingEvent(Handler.GetValue<int>(2314, Assembly.GetExecutingAssembly()), "Entity: " + entity.Name + ".");
@@ -92,14 +92,14 @@ namespace GalreTo.Model
                 // rules.
                 Hashtable implicitRelations = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
                 // Then we add implicit relations.
-                foreach (Relation relation in uovUUvlQv)
+                foreach (Relation relation in relations)
                 {
                     OnLoadingEvent(Handler.GetValue<int>(791, Assembly.GetExecutingAssembly()), "Relation: " + relation.DisplayName + ".");
                     if (relation.RelationType == RelationType.ManyToMany)
                     {
                         // M:N forward and reverse add reverse for missing.
                         bool done = false;
-                        foreach (Relation rrelation in uovUUvlQv)
+                        foreach (Relation rrelation in relations)
                         {
                             // A reverse candidate must mirror this relation exactly: its property
                             // is our related property and its entity is our related entity, and
@@ -144,7 +144,7 @@ namespace GalreTo.Model
                     {
                         // 1:N forward add reverse for missing.
                         bool done = false;
-                        foreach (Relation rrelation in uovUUvlQv)
+                        foreach (Relation rrelation in relations)
                         {
                             if (rrelation.Property.IsEquivalent(relation.RelatedProperty) && rrelation.RelatedProperty.IsEquivalent(relation.Property) && rrelation.Entity.IsEquivalent(relation.RelatedEntity) && rrelation.RelatedEntity.IsEquivalent(relation.Entity))
                             {
@@ -187,16 +187,16 @@ namespace GalreTo.Model
                         }
                     }
                 }
-                // Implicit relations are added only after the loop over uovUUvlQv ends, because
+                // Implicit relations are added only after the loop over relations ends, because
                 // adding to a collection while enumerating it would break the enumeration. It also
                 // keeps new relations from being matched again in this pass.
                 foreach (Relation irelation in implicitRelations.Values)
                 {
-                    uovUUvlQv.Add(irelation);
+                    relations.Add(irelation);
                 }
                 // This runs after the implicit relations are merged, so it sees both the explicit
                 // and the inferred relations.
-                Relation.SetType(uovUUvlQv, RelationOrigin.Implicit);
+                Relation.SetType(relations, RelationOrigin.Implicit);
             }
         }
 
@@ -225,8 +225,8 @@ namespace GalreTo.Model
         [Category("Production")]
         public DateTime Now
         {
-            get { return luQIoIOuQl; }
-            private set { luQIoIOuQl = value; }
+            get { return timestamp; }
+            private set { timestamp = value; }
         }
 
         /// <summary>
@@ -243,21 +243,21 @@ namespace GalreTo.Model
                 // Any element already set is reused.
                 if (base.Element == null)
                 {
-                    if (OQIQiQlUO == null)
+                    if (document == null)
                     {
                         // Accessing Element before the document is loaded is an error.
                         throw new CodeFluentException(Resources.XmlMergeableDocumentNotLoaded);
                     }
-                    XmlElement element = OQIQiQlUO.SelectSingleNode("/p:project", Constants.CodeFluentNamespaceManager) as XmlElement;
+                    XmlElement element = document.SelectSingleNode("/p:project", Constants.CodeFluentNamespaceManager) as XmlElement;
                     if (element == null)
                     {
                         throw new CodeFluentException(Resources.NodeExpectedForXmlElement, "/" + Constants.RootElementName + ":" + Constants.ProjectElementName);
                     }
                     // Events are suspended so that attaching the element raises no change
                     // notifications. Nothing here turns them back on if the setter throws.
-                    EventSystem.TurnOffEvents();
+                    EventsController.Disable();
                     base.Element = element;
-                    EventSystem.TurnOnEvents();
+                    EventsController.Enable();
                 }
                 return base.Element;
             }
@@ -335,8 +335,8 @@ namespace GalreTo.Model
         [Browsable(false)]
         public bool IsServiceMode
         {
-            get { return vlvULIuLQ; }
-            set { vlvULIuLQ = value; }
+            get { return _isServiceMode; }
+            set { _isServiceMode = value; }
         }
 
         /// <summary>
@@ -402,7 +402,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return (oLUiUluvQl != null);
+                return (_defaultNamespaceName != null);
             }
         }
 
@@ -443,13 +443,13 @@ namespace GalreTo.Model
                 // The namespace is read, validated and cached on first access. The default
                 // assemblies below are registered only then. IsDefaultNamespaceLoaded reports
                 // whether this has happened.
-                if (oLUiUluvQl == null)
+                if (_defaultNamespaceName == null)
                 {
                     // Nullify turns an empty value into null, so an empty attribute counts as
                     // missing and throws below.
-                    oLUiUluvQl = XmlUtilities.GetAttribute<string>(Element, "defaultNamespace", null).Nullify(true);
+                    _defaultNamespaceName = XmlUtilities.GetAttribute<string>(Element, "defaultNamespace", null).Nullify(true);
 
-                    if (oLUiUluvQl == null)
+                    if (_defaultNamespaceName == null)
                     {
                         throw new CodeFluentException(this, Resources.ProjectDefaultNamespaceAttributeMissingInProject, Part.FilePath, Node.GetXPath(Element));
                     }
@@ -457,12 +457,12 @@ namespace GalreTo.Model
                     // A single "." is accepted even though it is not a valid identifier. Other
                     // invalid names are reported through Throw rather than thrown here, so the
                     // value is still cached.
-                    if (!oLUiUluvQl.IsValidNamespaceIdentifier() && oLUiUluvQl != ".")
+                    if (!_defaultNamespaceName.IsValidNamespaceIdentifier() && _defaultNamespaceName != ".")
                     {
-                        Throw(this.Project, new CodeFluentException(this, Resources.InvalidDefaultNamespace, oLUiUluvQl));
+                        Throw(this.Project, new CodeFluentException(this, Resources.InvalidDefaultNamespace, _defaultNamespaceName));
                     }
 
-                    OolOIIILI = GetOrCreateNamespace(oLUiUluvQl);
+                    defaultNamespace = GetOrCreateNamespace(_defaultNamespaceName);
 
                     // load assemblies that must be referenced in order to build.
                     IEnumerable<string> assemblies = GetDefaultAssemblies();
@@ -476,7 +476,7 @@ namespace GalreTo.Model
                         object referencedAssembly = asm.ReferencedAssembly;
                     }
                 }
-                return oLUiUluvQl;
+                return _defaultNamespaceName;
             }
         }
 
@@ -593,7 +593,7 @@ namespace GalreTo.Model
                 {
                     string path;
                     // A 64-bit process first looks for the build tool next to this assembly.
-                    if (GalreTo.Runtime.CodeFluentContext.Is64BitsProcess)
+                    if (GalreTo.Runtime.GalreToContext.Is64BitsProcess)
                     {
                         path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Handler.GetValue<string>(2304, Assembly.GetExecutingAssembly()));
                         if (File.Exists(path))
@@ -829,7 +829,7 @@ namespace GalreTo.Model
                     string path;
                     // The tool next to this assembly is preferred in WOW64 processes and on x86
                     // systems.
-                    if (GalreTo.Runtime.CodeFluentContext.IsWow64 || GalreTo.Runtime.CodeFluentContext.SystemProcessorArchitecture == ProcessorArchitecture.X86)
+                    if (GalreTo.Runtime.GalreToContext.IsWow64 || GalreTo.Runtime.GalreToContext.SystemProcessorArchitecture == ProcessorArchitecture.X86)
                     {
                         path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Handler.GetValue<string>(2304, Assembly.GetExecutingAssembly()));
                         if (File.Exists(path))

@@ -5,13 +5,9 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Generation;
 using GalreTo.Model.Rules;
-using GalreTo.Model.Services;
-using GalreTo.Model.Validation;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
-using GalreTo.Model.Utilities;
 using System.Collections.ObjectModel;
 using System.Drawing.Design;
 using System.Globalization;
@@ -21,10 +17,8 @@ using System.Text;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Design;
-using GalreTo.Model.Generation.Inference;
 using System.Reflection;
 using System.ComponentModel.Design;
-using GalreTo.Model.Migrations;
 
 using LicenseHandler = SytaRa.License.Handler;
 #endregion
@@ -163,7 +157,7 @@ namespace GalreTo.Model
 
 				// This lookup uses the bitness of the current process. It is the first real
 				// attempt outside Visual Studio.
-				path = GetLocalCodeFluentInstallationPath(CodeFluentContext.Is64BitsProcess, LicenseHandler.GetValue<string>(1116, Assembly.GetExecutingAssembly()));
+				path = GetLocalCodeFluentInstallationPath(GalreToContext.Is64BitsProcess, LicenseHandler.GetValue<string>(1116, Assembly.GetExecutingAssembly()));
 
 				if (Directory.Exists(path))
 				{
@@ -703,17 +697,17 @@ namespace GalreTo.Model
 
 		internal static string GetFormattedCopyName(Project project, string name)
 		{
-			// When project is null, the built-in format LvvlQIUiv is used. The name is inserted
+			// When project is null, the built-in format CopyNameFormat is used. The name is inserted
 			// through string.Format, so a CopyFormat with unbalanced braces throws FormatException
 			// here.
-			return string.Format(project != null ? project.CopyFormat : LvvlQIUiv, name);
+			return string.Format(project != null ? project.CopyFormat : CopyNameFormat, name);
 		}
 
 		/// <summary>
 		/// Gets or sets the name of the copied concepts.
 		/// </summary>
 		/// <value>The name of the copied concepts.</value>
-		[ModelValue(LvvlQIUiv)]
+		[ModelValue(CopyNameFormat)]
 		[ModelLevel(ModelLevel.Advanced)]
 		[DisplayName("Copy Format")]
 		[Description("Defines the name of copied concepts.")]
@@ -724,7 +718,7 @@ namespace GalreTo.Model
 			{
 				// Whatever is stored here is used as a composite format string by
 				// GetFormattedCopyName.
-				return XmlUtilities.GetAttribute(this.Element, "copyFormat", LvvlQIUiv);
+				return XmlUtilities.GetAttribute(this.Element, "copyFormat", CopyNameFormat);
 			}
 
 			set
@@ -847,7 +841,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets or sets the persistence concurrency error number.
 		/// </summary>
-		/// <value>The persistence concurrency error number. The default value is <see cref="CodeFluentConcurrencyException.ConcurrencyErrorNumber"/>.</value>
+		/// <value>The persistence concurrency error number. The default value is <see cref="GalreToConcurrencyException.ConcurrencyErrorNumber"/>.</value>
 		[ModelValue(50001)]
 		[Category("Persistence")]
 		public int PersistenceConcurrencyErrorNumber
@@ -855,9 +849,9 @@ namespace GalreTo.Model
 			get
 			{
 				// When the attribute is missing, the default comes from
-				// CodeFluentConcurrencyException.ConcurrencyErrorNumber, not from the ModelValue
+				// GalreToConcurrencyException.ConcurrencyErrorNumber, not from the ModelValue
 				// attribute.
-				return XmlUtilities.GetAttribute(this.Element, "persistenceConcurrencyErrorNumber", CodeFluentConcurrencyException.ConcurrencyErrorNumber, CultureInfo.CurrentCulture);
+				return XmlUtilities.GetAttribute(this.Element, "persistenceConcurrencyErrorNumber", GalreToConcurrencyException.ConcurrencyErrorNumber, CultureInfo.CurrentCulture);
 			}
 
 			set

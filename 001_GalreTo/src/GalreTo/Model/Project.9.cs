@@ -348,11 +348,11 @@ namespace GalreTo.Model
             get
             {
                 // The value can only be set from inside Project, through the private setter.
-                return this.oolOQuQOUl;
+                return this.version;
             }
             private set
             {
-                this.oolOQuQOUl = value;
+                this.version = value;
             }
         }
 

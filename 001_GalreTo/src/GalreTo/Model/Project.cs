@@ -20,11 +20,8 @@ using GalreTo.Model.Security;
 using GalreTo.Model.UI;
 using GalreTo.Model.Design;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.UI.Design;
 using GalreTo.Model.Packaging;
 using System.Text;
-using GalreTo.Model.Utilities;
-using GalreTo.Model.Reporting;
 using GalreTo.Model.Production;
 
 namespace GalreTo.Model
@@ -41,7 +38,7 @@ namespace GalreTo.Model
         /// Pending entity items collected during loading; kept internal so loading code in other
         /// classes can fill and drain it.
         /// </summary>
-        internal List<Entity.QvllIvliLI> pendingEntityItems = new List<Entity.QvllIvliLI>();
+        internal List<Entity.EntityRelation> pendingEntityItems = new List<Entity.EntityRelation>();
 
         #region Model Loading Description
 
@@ -155,7 +152,7 @@ namespace GalreTo.Model
             // Captures the creation time before the instance setup call that follows, so that
             // setup can already read it.
             Now = DateTime.Now;
-            LvLiQLoOll();
+            Initialize();
         }
 
         #region License management
@@ -483,7 +480,8 @@ namespace GalreTo.Model
         private Hashtable lookupTable;
         private ServiceContainer serviceContainer;
         private bool stateFlag1;
-        internal oIOOoiQQvl modelState;
+        internal ModelSearchIndex modelState;
+        internal Dictionary<Guid, Node> _modelsById = new Dictionary<Guid, Node>();
         private string sourcePath;
         private ProjectPart firstPart;
         private ProjectPart secondPart;
@@ -509,12 +507,12 @@ namespace GalreTo.Model
         private int rendererDescriptorIndex;
 
         private int otherIndex;
-        private UiLouuolu eventsController;
+        private NotifyXmlPropertyDescriptorCollection eventsController;
 
         /// <summary>
         /// The setter is private, so the controller can only be replaced from inside this class.
         /// </summary>
-        internal UiLouuolu EventsController
+        internal NotifyXmlPropertyDescriptorCollection EventsController
         {
             get
             {
@@ -531,24 +529,24 @@ namespace GalreTo.Model
         {
             get
             {
-                return EventsController.FwfoutPo;
+                return EventsController.DirtyFlag;
             }
             // Setting the same value again does nothing, so the controller's switch methods are
             // only called on a real change.
             set
             {
-                if(EventsController.FwfoutPo == value)
+                if(EventsController.DirtyFlag == value)
                 {
                     return;
                 }
                 
                 if(value)
                 {
-                    EventsController.UvsopoFwfout();
+                    EventsController.Enable();
                 }
                 else
                 {
-                    EventsController.UvsopggFwfout();
+                    EventsController.Disable();
                 }
             }
         }

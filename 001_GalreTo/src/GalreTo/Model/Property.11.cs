@@ -31,7 +31,7 @@ namespace GalreTo.Model
             // model change notifications; the finally block turns them back on even when parsing
             // or construction throws.
             if (project != null)
-                project.EventSystem.TurnoffEvents();
+                project.EventsController.Disable();
 
             var document = new XmlDocument();
             // A new token on every call keeps the temporary element name from matching any name
@@ -86,7 +86,7 @@ namespace GalreTo.Model
             finally
             {
                 if (project != null)
-                    project.EventSystem.TurnonEvents();
+                    project.EventsController.Enable();
             }
         }
 
@@ -469,13 +469,13 @@ namespace GalreTo.Model
                 // Own renderers always win when present. Otherwise the first non-empty source is
                 // used, in this order: entity, set item entity, enumeration. The returned
                 // collection then belongs to that source, not to this property.
-                if (ProjectEntity != null && _renderers.Count == 0 && ProjectEntity.Renderers != null && ProjectEntity.Renderers.Count > 0)
+                if (ProjectEntity != null && _uiRenderers.Count == 0 && ProjectEntity.Renderers != null && ProjectEntity.Renderers.Count > 0)
                     return ProjectEntity.Renderers;
-                if (ProjectSet != null && _renderers.Count == 0 && ProjectSet.ItemEntity != null && ProjectSet.ItemEntity.SetRenderers != null && ProjectSet.ItemEntity.SetRenderers.Count > 0)
+                if (ProjectSet != null && _uiRenderers.Count == 0 && ProjectSet.ItemEntity != null && ProjectSet.ItemEntity.SetRenderers != null && ProjectSet.ItemEntity.SetRenderers.Count > 0)
                     return ProjectSet.ItemEntity.SetRenderers;
-                if (ProjectEnumeration != null && _renderers.Count == 0 && ProjectEnumeration.Renderers != null && ProjectEnumeration.Renderers.Count > 0)
+                if (ProjectEnumeration != null && _uiRenderers.Count == 0 && ProjectEnumeration.Renderers != null && ProjectEnumeration.Renderers.Count > 0)
                     return ProjectEnumeration.Renderers;
-                return _renderers;
+                return _uiRenderers;
             }
         }
 
@@ -487,7 +487,7 @@ namespace GalreTo.Model
                 if (this.IsDetached)
                     return new Model.UI.RendererCollection(null);
 
-                this.Project.EventSystem.TurnoffEvents();
+                this.Project.EventsController.Disable();
 
                 Model.UI.Application application;
                 if (this.Project.Applications.Count > 0)
@@ -511,7 +511,7 @@ namespace GalreTo.Model
                 renderers.Add(field.GetRenderer(RendererType.Hyperlink, null));
                 renderers.Add(field.GetRenderer(RendererType.Label, null));
 
-                this.Project.EventSystem.TurnonEvents();
+                this.Project.EventsController.Enable();
                 return renderers;
             }
         }
@@ -658,7 +658,7 @@ namespace GalreTo.Model
         /// <param name="culture">the Culture used during validation.</param>
         /// <param name="memberName">Relation property name to validate. If null, all properties are validated.</param>
         /// <param name="results">CodeFluentValidation Exception generated.</param>
-        public override void Validate(CultureInfo culture, string memberName, IList<CodeFluentValidationException> results)
+        public override void Validate(CultureInfo culture, string memberName, IList<GalreToValidationException> results)
         {
             base.Validate(culture, memberName, results);
 
@@ -666,7 +666,7 @@ namespace GalreTo.Model
             // validated.
             if (memberName == "TypeName" && IsUnspecified)
             {
-                results.Add(new CodeFluentValidationException(LocalizableResourceManager.GetString("err0010", Name), memberName));
+                results.Add(new GalreToValidationException(LocalizableResourceManager.GetString("err0010", Name), memberName));
             }
         }
         #endregion

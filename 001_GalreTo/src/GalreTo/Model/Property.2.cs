@@ -9,12 +9,10 @@ namespace GalreTo.Model
 
     using GalreTo.Runtime;
     using GalreTo.Runtime.Utilities;
-    using GalreTo.Runtime.Design.ProgrammingLanguages;
     using GalreTo.Model.UI;
     using GalreTo.Model.Common;
     using GalreTo.Model.Common.Design;
     using GalreTo.Model.Common.Naming;
-    using GalreTo.Model.Facets;
 
     using Design = GalreTo.Model.CodeFluentSemanticDesign;
 
@@ -214,7 +212,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return IvvUOiulUl;
+                return _relations;
             }
         }
         // the relation type of the property

@@ -44,7 +44,7 @@ namespace GalreTo.Model
 			string foreignName = null;
 			foreignName = XmlUtilities.GetAttribute(Element, Import.PersistenceForeignName, (string) null);
 
-			RelationType relationType = this.SfmbujpoUzqf;
+			RelationType relationType = this.RelationType;
 			Property foreignProperty = null;
 
 			if (ProjectEntity != null)
@@ -118,7 +118,7 @@ namespace GalreTo.Model
 							{
 								// The prop != this test keeps a self-referencing entity from
 								// pairing a property with itself as its own foreign side.
-								if ((prop.ProjectEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.SfmbujpoUzqf != RelationType.None) && (prop.SfmbujpoUzqf != RelationType.Embedded) && (prop != this))
+								if ((prop.ProjectEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.RelationType != RelationType.None) && (prop.RelationType != RelationType.Embedded) && (prop != this))
 								{
 									foreignProperty = prop;
 									relationType = RelationType.OneToOne;
@@ -131,7 +131,7 @@ namespace GalreTo.Model
 						{
 							if ((relationType == RelationType.Undefined) || (relationType == RelationType.ManyToOne))
 							{
-								if ((prop.ProjectSet.ItemEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.SfmbujpoUzqf != RelationType.None) && (prop.SfmbujpoUzqf != RelationType.Embedded))
+								if ((prop.ProjectSet.ItemEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.RelationType != RelationType.None) && (prop.RelationType != RelationType.Embedded))
 								{
 									foreignProperty = prop;
 									relationType = RelationType.ManyToOne;
@@ -238,7 +238,7 @@ namespace GalreTo.Model
 						{
 							if ((relationType == RelationType.Undefined) || (relationType == RelationType.OneToMany))
 							{
-								if ((prop.ProjectEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.SfmbujpoUzqf != RelationType.None) && (prop.SfmbujpoUzqf != RelationType.Embedded))
+								if ((prop.ProjectEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.RelationType != RelationType.None) && (prop.RelationType != RelationType.Embedded))
 								{
 									foreignProperty = prop;
 									relationType = RelationType.OneToMany;
@@ -247,7 +247,7 @@ namespace GalreTo.Model
 							}
 							else if ((relationType == RelationType.Undefined) || (relationType == RelationType.ManyToMany))
 							{
-								if ((prop.ProjectEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.SfmbujpoUzqf != RelationType.None) && (prop.SfmbujpoUzqf != RelationType.Embedded))
+								if ((prop.ProjectEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.RelationType != RelationType.None) && (prop.RelationType != RelationType.Embedded))
 								{
 									foreignProperty = prop;
 									relationType = RelationType.ManyToMany;
@@ -260,7 +260,7 @@ namespace GalreTo.Model
 						{
 							if ((relationType == RelationType.Undefined) || (relationType == RelationType.ManyToMany))
 							{
-								if ((prop.ProjectSet.ItemEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.SfmbujpoUzqf != RelationType.None) && (prop.SfmbujpoUzqf != RelationType.Embedded))
+								if ((prop.ProjectSet.ItemEntity.ClrFullTypeName == this.Entity.ClrFullTypeName) && (prop.RelationType != RelationType.None) && (prop.RelationType != RelationType.Embedded))
 								{
 									foreignProperty = prop;
 									relationType = RelationType.ManyToMany;
@@ -357,7 +357,7 @@ namespace GalreTo.Model
                     }
 
                     relation = new Relation(this, foreignProperty, relationType, personEnforce.Value, list.ToArray());
-                    relation.SetNodeOrigin(RelationOrigin.Declared);
+                    relation.SetOrigin(RelationOrigin.Declared);
 
                     string physical = XmlUtilities.GetAttribute(Element, Import.PersistenceDatabaseConstraintName, (string)null);
 
@@ -422,9 +422,9 @@ namespace GalreTo.Model
 
                     // A property that targets an entity but gets no relation cannot persist as
                     // Object, so it falls back to Binary.
-                    if (iIIOUOoQQ == DbType.Object)
+                    if (_dbType == DbType.Object)
                     {
-                        iIIOUOoQQ = DbType.Binary;
+                        _dbType = DbType.Binary;
                     }
                 }
 
@@ -704,17 +704,17 @@ namespace GalreTo.Model
 		{
 			get
 			{
-				return iIIOUOoQQ;
+				return _dbType;
 			}
 
 			set
 			{
 				// The XML attribute is written only on a real change, so setting the same value
 				// leaves the element untouched.
-				if (iIIOUOoQQ != value)
+				if (_dbType != value)
 				{
 					XmlUtilities.SetAttribute(Element, Import.PersistenceDatabaseType, value.ToString());
-					iIIOUOoQQ = value;
+					_dbType = value;
 				}
 			}
 		}

@@ -146,7 +146,7 @@ namespace GalreTo.Model
                 // Enumerations are checked first, then entities, then sets, so an
                 // enumeration-typed property never gets an entity control. If none of these match,
                 // UserDefined is returned as is.
-                if (OQQilOlOo == UIType.UserDefined)
+                if (_uiType == UIType.UserDefined)
                 {
                     if (ProjectEnumeration != null)
                     {
@@ -169,16 +169,16 @@ namespace GalreTo.Model
                         return UIType.DropDownList_StaticItemsFromEntityCollection;
                     }
                 }
-                return OQQilOlOo;
+                return _uiType;
             }
             set
             {
                 // The element is written only on a real change. Assigning UserDefined stores
                 // UserDefined, even though the getter may report an inferred type.
-                if (OQQilOlOo != value)
+                if (_uiType != value)
                 {
                     XmlUtilities.SetAttribute(Element, ConstAttributeNames.UIType, value.ToString());
-                    this.OQQilOlOo = value;
+                    this._uiType = value;
                 }
             }
         }

@@ -3,24 +3,16 @@ using System.ComponentModel;
 using System.Xml;
 using GalreTo.Model.Common;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Reporting;
-using GalreTo.Model.Common.Logic;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Caching;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Design;
-using GalreTo.Runtime.Design.Serialization;
 using System.Data;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.Conditional;
-using GalreTo.Runtime.BatchProcessing;
 using GalreTo.Model.UI;
 using GalreTo.Runtime.UI;
 using System.Reflection;
-using GalreTo.Runtime.Options;
 using System.Globalization;
-using GalreTo.Model.Utilities;
 
 namespace GalreTo.Model
 {
@@ -32,22 +24,22 @@ namespace GalreTo.Model
         /// <summary>
         /// Derives the CLR type, database type, editor kind, sizes, nullability boundary and
         /// assembly name from the declared type, in a fixed order where later steps may override
-        /// earlier ones: switch mapping, enum or native reflection correction, user-login override,
+        /// earlier ones: type-name mapping, enum or native reflection correction, user-login override,
         /// explicit "dbtype" attribute, native or fixed editor kind, explicit "uitype" attribute,
         /// then boundary.
         /// </summary>
         private void LoadType()
         {
-            this.mClrAssemblyName = ResolveClrShortAssemblyName(TypeName, GetAttribute(global::SytaRa.License.Handler.STR3110, (string)null));
+            this._clrAssemblyName = ResolveClrShortAssemblyName(TypeName, GetAttribute(global::SytaRa.License.Handler.GetValue<string>(3110, Assembly.GetExecutingAssembly()), (string)null));
 
             // An unspecified type becomes an Object column with the default editor, and only the
             // value size is computed; none of the integrity, enum or override steps below run.
             if (IsUnspecified)
             {
-                this.mClrName = global::SytaRa.License.Handler.STR2590;
-                this.mClrFullTypeName = this.mClrName;
-                this.mDbType = DbType.Object;
-                this.mUIType = UIType.Default;
+                this._clrName = global::SytaRa.License.Handler.GetValue<string>(2590, Assembly.GetExecutingAssembly());
+                this._clrFullTypeName = this._clrName;
+                this._dbType = DbType.Object;
+                this._uiType = UIType.Default;
                 this.mIsLengthIndependentOfType = false;
 
                 GetValueSize();
@@ -56,590 +48,540 @@ namespace GalreTo.Model
             {
                 LoadClrName(Element);
                 // The integrity check runs on the declared name before it is lowered, and the
-                // switch compares against lower-invariant text, so matching ignores case and
+                // type-name tests compare against lower-invariant text, so matching ignores case and
                 // culture.
-                CheckIntegrity(this.mClrName);
+                CheckIntegrity(this._clrName);
 
-                string lowerType = this.mClrName.ToLower(CultureInfo.InvariantCulture);
+                string lowerType = this._clrName.ToLower(CultureInfo.InvariantCulture);
 
                 Type declaringType;
 
-                switch (lowerType)
+                if (lowerType == global::SytaRa.License.Handler.GetValue<string>(498, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2317, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2772, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1759, Assembly.GetExecutingAssembly()))
                 {
-                    case global::SytaRa.License.Handler.STR498:
-                    case global::SytaRa.License.Handler.STR2317:
-                    case global::SytaRa.License.Handler.STR2772:
-                    case global::SytaRa.License.Handler.STR1759:
-                        // Durations map to TimeSpan but are stored as an Int64 column, so the size
-                        // is eight bytes rather than the size of a TimeSpan.
-                        this.mClrName = typeof(TimeSpan).Name;
-                        this.mClrFullTypeName = typeof(TimeSpan).FullName;
-                        this.mDbType = DbType.Int64;
-                        this.mUIType = UIType.Duration;
-                        this.mClrAssemblyName = typeof(TimeSpan).Assembly.FullName;
+                    // Durations map to TimeSpan but are stored as an Int64 column, so the size
+                    // is eight bytes rather than the size of a TimeSpan.
+                    this._clrName = typeof(TimeSpan).Name;
+                    this._clrFullTypeName = typeof(TimeSpan).FullName;
+                    this._dbType = DbType.Int64;
+                    this._uiType = UIType.Duration;
+                    this._clrAssemblyName = typeof(TimeSpan).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
-                        break;
-                    case global::SytaRa.License.Handler.STR3027:
-                    case global::SytaRa.License.Handler.STR1769:
-                        this.mClrName = typeof(DateTimeOffset).Name;
-                        this.mClrFullTypeName = typeof(DateTimeOffset).FullName;
-                        this.mUIType = UIType.DateTime;
-                        this.mDbType = DbType.DateTimeOffset;
-                        this.mClrAssemblyName = typeof(DateTimeOffset).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(3027, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1769, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(DateTimeOffset).Name;
+                    this._clrFullTypeName = typeof(DateTimeOffset).FullName;
+                    this._uiType = UIType.DateTime;
+                    this._dbType = DbType.DateTimeOffset;
+                    this._clrAssemblyName = typeof(DateTimeOffset).Assembly.FullName;
 
-                        // Ten bytes is the estimated size kept for a DateTimeOffset column.
-                        this.mBaseSize = this.mEstimatedSize = 10;
-                        break;
-                    case global::SytaRa.License.Handler.STR2409:
-                    case global::SytaRa.License.Handler.STR1998:
-                    case global::SytaRa.License.Handler.STR2272:
-                    case global::SytaRa.License.Handler.STR663:
-                    case global::SytaRa.License.Handler.STR691:
-                        this.mClrName = typeof(DateTime).Name;
-                        this.mClrFullTypeName = typeof(DateTime).FullName;
-                        // The date/time aliases share one CLR type, DateTime; only the column type
-                        // and editor differ, with the last else covering every alias not named in
-                        // the tests.
-                        if (lowerType == global::SytaRa.License.Handler.STR2409)
-                        {
-                            this.mUIType = UIType.Date;
-                            this.mDbType = DbType.Date;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR1998)
-                        {
-                            this.mUIType = UIType.Time;
-                            this.mDbType = DbType.Time;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR691)
-                        {
-                            this.mUIType = UIType.DateTime;
-                            this.mDbType = DbType.DateTime2;
-                        }
-                        else
-                        {
-                            this.mUIType = UIType.DateTime;
-                            this.mDbType = DbType.DateTime;
-                        }
-                        this.mClrAssemblyName = typeof(DateTime).Assembly.FullName;
-                        this.mIsLengthIndependentOfType = true;
+                    // Ten bytes is the estimated size kept for a DateTimeOffset column.
+                    this.mBaseSize = this.mEstimatedSize = 10;
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2409, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1998, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2272, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(663, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(691, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(DateTime).Name;
+                    this._clrFullTypeName = typeof(DateTime).FullName;
+                    // The date/time aliases share one CLR type, DateTime; only the column type
+                    // and editor differ, with the last else covering every alias not named in
+                    // the tests.
+                    if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2409, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.Date;
+                        this._dbType = DbType.Date;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(1998, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.Time;
+                        this._dbType = DbType.Time;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(691, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.DateTime;
+                        this._dbType = DbType.DateTime2;
+                    }
+                    else
+                    {
+                        this._uiType = UIType.DateTime;
+                        this._dbType = DbType.DateTime;
+                    }
+                    this._clrAssemblyName = typeof(DateTime).Assembly.FullName;
+                    this.mIsLengthIndependentOfType = true;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
-                        break;
-                    case global::SytaRa.License.Handler.STR1913:
-                    case global::SytaRa.License.Handler.STR3380:
-                    case global::SytaRa.License.Handler.STR1191:
-                    case global::SytaRa.License.Handler.STR616:
-                        this.mClrName = typeof(Int32).Name;
-                        this.mClrFullTypeName = typeof(Int32).FullName;
-                        this.mDbType = DbType.Int32;
-                        this.mUIType = UIType.Integer;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mIsUnsigned = false;
-                        this.mClrAssemblyName = typeof(Int32).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(1913, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3380, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1191, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(616, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Int32).Name;
+                    this._clrFullTypeName = typeof(Int32).FullName;
+                    this._dbType = DbType.Int32;
+                    this._uiType = UIType.Integer;
+                    this.mIsLengthIndependentOfType = true;
+                    this.mIsUnsigned = false;
+                    this._clrAssemblyName = typeof(Int32).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Int32);
-                        break;
-                    case global::SytaRa.License.Handler.STR1341:
-                    case global::SytaRa.License.Handler.STR1900:
-                    case global::SytaRa.License.Handler.STR1887:
-                        // The unsigned integer branches still leave the unsigned flag false.
-                        this.mClrName = typeof(UInt32).Name;
-                        this.mClrFullTypeName = typeof(UInt32).FullName;
-                        this.mDbType = DbType.UInt32;
-                        this.mUIType = UIType.Integer;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mIsUnsigned = false;
-                        this.mClrAssemblyName = typeof(UInt32).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Int32);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(1341, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1900, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1887, Assembly.GetExecutingAssembly()))
+                {
+                    // The unsigned integer branches still leave the unsigned flag false.
+                    this._clrName = typeof(UInt32).Name;
+                    this._clrFullTypeName = typeof(UInt32).FullName;
+                    this._dbType = DbType.UInt32;
+                    this._uiType = UIType.Integer;
+                    this.mIsLengthIndependentOfType = true;
+                    this.mIsUnsigned = false;
+                    this._clrAssemblyName = typeof(UInt32).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(UInt32);
-                        break;
-                    case global::SytaRa.License.Handler.STR3294:
-                    case global::SytaRa.License.Handler.STR2103:
-                    case global::SytaRa.License.Handler.STR419:
-                        this.mClrName = typeof(Int64).Name;
-                        this.mClrFullTypeName = typeof(Int64).FullName;
-                        this.mDbType = DbType.Int64;
-                        this.mUIType = UIType.Integer;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mIsUnsigned = false;
-                        this.mClrAssemblyName = typeof(Int64).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(UInt32);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(3294, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2103, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(419, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Int64).Name;
+                    this._clrFullTypeName = typeof(Int64).FullName;
+                    this._dbType = DbType.Int64;
+                    this._uiType = UIType.Integer;
+                    this.mIsLengthIndependentOfType = true;
+                    this.mIsUnsigned = false;
+                    this._clrAssemblyName = typeof(Int64).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
-                        break;
-                    case global::SytaRa.License.Handler.STR2825:
-                    case global::SytaRa.License.Handler.STR2816:
-                    case global::SytaRa.License.Handler.STR995:
-                        this.mClrName = typeof(UInt64).Name;
-                        this.mClrFullTypeName = typeof(UInt64).FullName;
-                        this.mDbType = DbType.UInt64;
-                        this.mUIType = UIType.Integer;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mIsUnsigned = false;
-                        this.mClrAssemblyName = typeof(UInt64).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2825, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2816, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(995, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(UInt64).Name;
+                    this._clrFullTypeName = typeof(UInt64).FullName;
+                    this._dbType = DbType.UInt64;
+                    this._uiType = UIType.Integer;
+                    this.mIsLengthIndependentOfType = true;
+                    this.mIsUnsigned = false;
+                    this._clrAssemblyName = typeof(UInt64).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
-                        break;
-                    case global::SytaRa.License.Handler.STR2682:
-                    case global::SytaRa.License.Handler.STR290:
-                    case global::SytaRa.License.Handler.STR598:
-                    case global::SytaRa.License.Handler.STR2354:
-                    case global::SytaRa.License.Handler.STR950:
-                    case global::SytaRa.License.Handler.STR2436:
-                    case global::SytaRa.License.Handler.STR699:
-                    case global::SytaRa.License.Handler.STR3377:
-                    case global::SytaRa.License.Handler.STR1930:
-                    case global::SytaRa.License.Handler.STR784:
-                    case global::SytaRa.License.Handler.STR1480:
-                        this.mClrName = typeof(String).Name;
-                        this.mClrFullTypeName = typeof(String).FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Int64);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2682, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(290, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(598, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2354, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(950, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2436, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(699, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3377, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1930, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(784, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1480, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(String).Name;
+                    this._clrFullTypeName = typeof(String).FullName;
 
-                        // Every string alias follows the unicode persistence setting, choosing a
-                        // String or an AnsiString column.
-                        if (IsPersistenceUnicode)
-                        {
-                            this.mDbType = DbType.String;
-                        }
-                        else
-                        {
-                            this.mDbType = DbType.AnsiString;
-                        }
+                    // Every string alias follows the unicode persistence setting, choosing a
+                    // String or an AnsiString column.
+                    if (IsPersistenceUnicode)
+                    {
+                        this._dbType = DbType.String;
+                    }
+                    else
+                    {
+                        this._dbType = DbType.AnsiString;
+                    }
 
-                        if (lowerType == global::SytaRa.License.Handler.STR1930 || lowerType == global::SytaRa.License.Handler.STR950)
-                        {
-                            this.mUIType = UIType.MultiLines;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR2354)
-                        {
-                            this.mUIType = UIType.Multimedia;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR598 || lowerType == global::SytaRa.License.Handler.STR290)
-                        {
-                            this.mUIType = UIType.OneLine;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR2682)
-                        {
-                            this.mUIType = UIType.Xml;
-                        }
-                        else
-                        {
-                            this.mUIType = UIType.Text;
-                        }
+                    if (lowerType == global::SytaRa.License.Handler.GetValue<string>(1930, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(950, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.MultiLines;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2354, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.Multimedia;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(598, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(290, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.OneLine;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2682, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.Xml;
+                    }
+                    else
+                    {
+                        this._uiType = UIType.Text;
+                    }
 
-                        // The prefix test runs after the editor choice above and overrides it for
-                        // every alias that starts with that prefix.
-                        if (lowerType.StartsWith(global::SytaRa.License.Handler.STR2265))
-                        {
-                            this.mUIType = UIType.Password;
-                        }
+                    // The prefix test runs after the editor choice above and overrides it for
+                    // every alias that starts with that prefix.
+                    if (lowerType.StartsWith(global::SytaRa.License.Handler.GetValue<string>(2265, Assembly.GetExecutingAssembly())))
+                    {
+                        this._uiType = UIType.Password;
+                    }
 
-                        // Only four aliases are length-independent, and the unsigned flag simply
-                        // copies that result for strings.
-                        this.mIsLengthIndependentOfType = lowerType == global::SytaRa.License.Handler.STR1480 || lowerType == global::SytaRa.License.Handler.STR784 || lowerType == global::SytaRa.License.Handler.STR290 || lowerType == global::SytaRa.License.Handler.STR598;
-                        this.mIsUnsigned = this.mIsLengthIndependentOfType;
-                        this.mClrAssemblyName = typeof(String).Assembly.FullName;
-                        break;
-                    case global::SytaRa.License.Handler.STR2213:
-                    case global::SytaRa.License.Handler.STR1276:
-                    case global::SytaRa.License.Handler.STR2467:
-                    case global::SytaRa.License.Handler.STR2399:
-                        this.mClrName = typeof(Boolean).Name;
-                        this.mClrFullTypeName = typeof(Boolean).FullName;
-                        this.mClrAssemblyName = typeof(Boolean).Assembly.FullName;
+                    // Only four aliases are length-independent, and the unsigned flag simply
+                    // copies that result for strings.
+                    this.mIsLengthIndependentOfType = lowerType == global::SytaRa.License.Handler.GetValue<string>(1480, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(784, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(290, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(598, Assembly.GetExecutingAssembly());
+                    this.mIsUnsigned = this.mIsLengthIndependentOfType;
+                    this._clrAssemblyName = typeof(String).Assembly.FullName;
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2213, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1276, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2467, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2399, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Boolean).Name;
+                    this._clrFullTypeName = typeof(Boolean).FullName;
+                    this._clrAssemblyName = typeof(Boolean).Assembly.FullName;
 
-                        this.mDbType = DbType.Boolean;
-                        this.mUIType = UIType.Boolean;
+                    this._dbType = DbType.Boolean;
+                    this._uiType = UIType.Boolean;
 
-                        // A boolean is counted as one byte.
-                        this.mBaseSize = this.mEstimatedSize = sizeof(byte);
-                        break;
-                    case global::SytaRa.License.Handler.STR2762:
-                    case global::SytaRa.License.Handler.STR2983:
-                    case global::SytaRa.License.Handler.STR1773:
-                    case global::SytaRa.License.Handler.STR2663:
-                    case global::SytaRa.License.Handler.STR1311:
-                    case global::SytaRa.License.Handler.STR3314:
-                    case global::SytaRa.License.Handler.STR1576:
-                    case global::SytaRa.License.Handler.STR3312:
-                    case global::SytaRa.License.Handler.STR1484:
-                    case global::SytaRa.License.Handler.STR2403:
-                    case global::SytaRa.License.Handler.STR3364:
-                    case global::SytaRa.License.Handler.STR19:
-                    case global::SytaRa.License.Handler.STR572:
-                    case global::SytaRa.License.Handler.STR2655:
-                    case global::SytaRa.License.Handler.STR3067:
-                    case global::SytaRa.License.Handler.STR1352:
-                    case global::SytaRa.License.Handler.STR2597:
-                    case global::SytaRa.License.Handler.STR1060:
-                        this.mClrName = typeof(Byte[]).Name;
-                        this.mClrFullTypeName = typeof(Byte[]).FullName;
-                        this.mClrAssemblyName = typeof(Byte[]).Assembly.FullName;
+                    // A boolean is counted as one byte.
+                    this.mBaseSize = this.mEstimatedSize = sizeof(byte);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2762, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2983, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1773, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2663, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1311, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3314, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1576, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3312, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1484, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2403, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3364, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(19, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(572, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2655, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3067, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1352, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2597, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1060, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Byte[]).Name;
+                    this._clrFullTypeName = typeof(Byte[]).FullName;
+                    this._clrAssemblyName = typeof(Byte[]).Assembly.FullName;
 
-                        this.mDbType = DbType.Binary;
+                    this._dbType = DbType.Binary;
 
-                        // Media and document kinds get a max length of -1 and are marked
-                        // unbounded; the remaining binary aliases fall to the plain file editor
-                        // with their length left unchanged.
-                        if (lowerType == global::SytaRa.License.Handler.STR3364 || lowerType == global::SytaRa.License.Handler.STR1484 || lowerType == global::SytaRa.License.Handler.STR2403)
-                        {
-                            this.mUIType = UIType.RTF;
-                            this.mMaxLength = -1;
-                            this.mIsUnbounded = true;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR2663 || lowerType == global::SytaRa.License.Handler.STR1311 || lowerType == global::SytaRa.License.Handler.STR2762)
-                        {
-                            this.mUIType = UIType.Image;
-                            this.mMaxLength = -1;
-                            this.mIsUnbounded = true;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR2983 || lowerType == global::SytaRa.License.Handler.STR1773)
-                        {
-                            this.mUIType = UIType.Sound;
-                            this.mMaxLength = -1;
-                            this.mIsUnbounded = true;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR1576 || lowerType == global::SytaRa.License.Handler.STR3314 || lowerType == global::SytaRa.License.Handler.STR3312)
-                        {
-                            this.mUIType = UIType.Video;
-                            this.mMaxLength = -1;
-                            this.mIsUnbounded = true;
-                        }
-                        else if (lowerType == global::SytaRa.License.Handler.STR19 || lowerType == global::SytaRa.License.Handler.STR2655)
-                        {
-                            this.mMaxLength = -1;
-                            this.mIsUnbounded = true;
-                            this.mUIType = UIType.Document;
-                        }
-                        else
-                        {
-                            this.mUIType = UIType.File;
-                        }
-                        break;
-                    case global::SytaRa.License.Handler.STR2026:
-                    case global::SytaRa.License.Handler.STR2025:
-                        this.mClrName = typeof(Byte).Name;
-                        this.mClrFullTypeName = typeof(Byte).FullName;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mDbType = DbType.Byte;
-                        this.mUIType = UIType.Integer;
-                        this.mClrAssemblyName = typeof(Byte).Assembly.FullName;
+                    // Media and document kinds get a max length of -1 and are marked
+                    // unbounded; the remaining binary aliases fall to the plain file editor
+                    // with their length left unchanged.
+                    if (lowerType == global::SytaRa.License.Handler.GetValue<string>(3364, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1484, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2403, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.RTF;
+                        this._maxLength = -1;
+                        this.mIsUnbounded = true;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2663, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1311, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2762, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.Image;
+                        this._maxLength = -1;
+                        this.mIsUnbounded = true;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2983, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1773, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.Sound;
+                        this._maxLength = -1;
+                        this.mIsUnbounded = true;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(1576, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3314, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3312, Assembly.GetExecutingAssembly()))
+                    {
+                        this._uiType = UIType.Video;
+                        this._maxLength = -1;
+                        this.mIsUnbounded = true;
+                    }
+                    else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(19, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2655, Assembly.GetExecutingAssembly()))
+                    {
+                        this._maxLength = -1;
+                        this.mIsUnbounded = true;
+                        this._uiType = UIType.Document;
+                    }
+                    else
+                    {
+                        this._uiType = UIType.File;
+                    }
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2026, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2025, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Byte).Name;
+                    this._clrFullTypeName = typeof(Byte).FullName;
+                    this.mIsLengthIndependentOfType = true;
+                    this._dbType = DbType.Byte;
+                    this._uiType = UIType.Integer;
+                    this._clrAssemblyName = typeof(Byte).Assembly.FullName;
 
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Byte);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(889, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(584, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(SByte).Name;
+                    this._clrFullTypeName = typeof(SByte).FullName;
+                    this.mIsLengthIndependentOfType = true;
+                    this._dbType = DbType.SByte;
+                    this._uiType = UIType.Integer;
+                    this._clrAssemblyName = typeof(SByte).Assembly.FullName;
+
+                    this.mBaseSize = this.mEstimatedSize = sizeof(SByte);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(195, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2414, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Char).Name;
+                    this._clrFullTypeName = typeof(Char).FullName;
+                    // A char is stored as a two-byte Int16 when persistence is unicode,
+                    // otherwise as a one-byte Byte, and its size follows that column choice.
+                    if (IsPersistenceUnicode)
+                    {
+                        this._dbType = DbType.Int16;
+                        this.mBaseSize = this.mEstimatedSize = sizeof(Char);
+                    }
+                    else
+                    {
+                        this._dbType = DbType.Byte;
                         this.mBaseSize = this.mEstimatedSize = sizeof(Byte);
-                        break;
-                    case global::SytaRa.License.Handler.STR889:
-                    case global::SytaRa.License.Handler.STR584:
-                        this.mClrName = typeof(SByte).Name;
-                        this.mClrFullTypeName = typeof(SByte).FullName;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mDbType = DbType.SByte;
-                        this.mUIType = UIType.Integer;
-                        this.mClrAssemblyName = typeof(SByte).Assembly.FullName;
+                    }
+                    this._uiType = UIType.Character;
+                    this._clrAssemblyName = typeof(Char).Assembly.FullName;
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(327, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2849, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1297, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3428, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1760, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(824, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Decimal).Name;
+                    this._clrFullTypeName = typeof(Decimal).FullName;
+                    this._dbType = DbType.Decimal;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(SByte);
-                        break;
-                    case global::SytaRa.License.Handler.STR195:
-                    case global::SytaRa.License.Handler.STR2414:
-                        this.mClrName = typeof(Char).Name;
-                        this.mClrFullTypeName = typeof(Char).FullName;
-                        // A char is stored as a two-byte Int16 when persistence is unicode,
-                        // otherwise as a one-byte Byte, and its size follows that column choice.
-                        if (IsPersistenceUnicode)
-                        {
-                            this.mDbType = DbType.Int16;
-                            this.mBaseSize = this.mEstimatedSize = sizeof(Char);
-                        }
-                        else
-                        {
-                            this.mDbType = DbType.Byte;
-                            this.mBaseSize = this.mEstimatedSize = sizeof(Byte);
-                        }
-                        this.mUIType = UIType.Character;
-                        this.mClrAssemblyName = typeof(Char).Assembly.FullName;
-                        break;
-                    case global::SytaRa.License.Handler.STR327:
-                    case global::SytaRa.License.Handler.STR2849:
-                    case global::SytaRa.License.Handler.STR1297:
-                    case global::SytaRa.License.Handler.STR3428:
-                    case global::SytaRa.License.Handler.STR1760:
-                    case global::SytaRa.License.Handler.STR824:
-                        this.mClrName = typeof(Decimal).Name;
-                        this.mClrFullTypeName = typeof(Decimal).FullName;
-                        this.mDbType = DbType.Decimal;
+                    // Currency-like aliases keep Decimal in the CLR but use a Currency column
+                    // and the Numeric editor; the others use a Decimal column and the Number
+                    // editor.
+                    if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2849, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3428, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1297, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(327, Assembly.GetExecutingAssembly()))
+                    {
+                        this._dbType = DbType.Currency;
+                        this._uiType = UIType.Numeric;
+                    }
+                    else
+                    {
+                        this._uiType = UIType.Number;
+                    }
+                    this._clrAssemblyName = typeof(Decimal).Assembly.FullName;
 
-                        // Currency-like aliases keep Decimal in the CLR but use a Currency column
-                        // and the Numeric editor; the others use a Decimal column and the Number
-                        // editor.
-                        if (lowerType == global::SytaRa.License.Handler.STR2849 || lowerType == global::SytaRa.License.Handler.STR3428 || lowerType == global::SytaRa.License.Handler.STR1297 || lowerType == global::SytaRa.License.Handler.STR327)
-                        {
-                            this.mDbType = DbType.Currency;
-                            this.mUIType = UIType.Numeric;
-                        }
-                        else
-                        {
-                            this.mUIType = UIType.Number;
-                        }
-                        this.mClrAssemblyName = typeof(Decimal).Assembly.FullName;
+                    // The Decimal size is four ints, so 4 × 4 = 16 bytes.
+                    this.mBaseSize = this.mEstimatedSize = sizeof(int) * 4;
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2225, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(147, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2464, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Double).Name;
+                    this._clrFullTypeName = typeof(Double).FullName;
+                    this._dbType = DbType.Double;
+                    this._uiType = UIType.Number;
+                    this._clrAssemblyName = typeof(Double).Assembly.FullName;
 
-                        // The Decimal size is four ints, so 4 × 4 = 16 bytes.
-                        this.mBaseSize = this.mEstimatedSize = sizeof(int) * 4;
-                        break;
-                    case global::SytaRa.License.Handler.STR2225:
-                    case global::SytaRa.License.Handler.STR147:
-                    case global::SytaRa.License.Handler.STR2464:
-                        this.mClrName = typeof(Double).Name;
-                        this.mClrFullTypeName = typeof(Double).FullName;
-                        this.mDbType = DbType.Double;
-                        this.mUIType = UIType.Number;
-                        this.mClrAssemblyName = typeof(Double).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Double);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(3065, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2861, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2263, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Single).Name;
+                    this._clrFullTypeName = typeof(Single).FullName;
+                    this._dbType = DbType.Single;
+                    this._uiType = UIType.Number;
+                    this._clrAssemblyName = typeof(Single).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Double);
-                        break;
-                    case global::SytaRa.License.Handler.STR3065:
-                    case global::SytaRa.License.Handler.STR2861:
-                    case global::SytaRa.License.Handler.STR2263:
-                        this.mClrName = typeof(Single).Name;
-                        this.mClrFullTypeName = typeof(Single).FullName;
-                        this.mDbType = DbType.Single;
-                        this.mUIType = UIType.Number;
-                        this.mClrAssemblyName = typeof(Single).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Single);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2594, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1489, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(253, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Int16).Name;
+                    this._clrFullTypeName = typeof(Int16).FullName;
+                    this._dbType = DbType.Int16;
+                    this._uiType = UIType.Integer;
+                    this.mIsLengthIndependentOfType = true;
+                    this.mIsUnsigned = false;
+                    this._clrAssemblyName = typeof(Int16).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Single);
-                        break;
-                    case global::SytaRa.License.Handler.STR2594:
-                    case global::SytaRa.License.Handler.STR1489:
-                    case global::SytaRa.License.Handler.STR253:
-                        this.mClrName = typeof(Int16).Name;
-                        this.mClrFullTypeName = typeof(Int16).FullName;
-                        this.mDbType = DbType.Int16;
-                        this.mUIType = UIType.Integer;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mIsUnsigned = false;
-                        this.mClrAssemblyName = typeof(Int16).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(Int16);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(730, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2375, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2589, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(UInt16).Name;
+                    this._clrFullTypeName = typeof(UInt16).FullName;
+                    this._dbType = DbType.UInt16;
+                    this._uiType = UIType.Integer;
+                    this.mIsLengthIndependentOfType = true;
+                    this.mIsUnsigned = false;
+                    this._clrAssemblyName = typeof(UInt16).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(Int16);
-                        break;
-                    case global::SytaRa.License.Handler.STR730:
-                    case global::SytaRa.License.Handler.STR2375:
-                    case global::SytaRa.License.Handler.STR2589:
-                        this.mClrName = typeof(UInt16).Name;
-                        this.mClrFullTypeName = typeof(UInt16).FullName;
-                        this.mDbType = DbType.UInt16;
-                        this.mUIType = UIType.Integer;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mIsUnsigned = false;
-                        this.mClrAssemblyName = typeof(UInt16).Assembly.FullName;
+                    this.mBaseSize = this.mEstimatedSize = sizeof(UInt16);
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(3239, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(1261, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2485, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2615, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Object).Name;
+                    this._clrFullTypeName = typeof(Object).FullName;
+                    this._dbType = DbType.Object;
+                    this._uiType = UIType.Object;
+                    this._clrAssemblyName = typeof(Object).Assembly.FullName;
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(2215, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3445, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(2447, Assembly.GetExecutingAssembly()) || lowerType == global::SytaRa.License.Handler.GetValue<string>(3005, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Guid).Name;
+                    this._clrFullTypeName = typeof(Guid).FullName;
+                    this._dbType = DbType.Guid;
+                    this._uiType = UIType.Identifier;
+                    this.mIsLengthIndependentOfType = true;
+                    this.mIsUnsigned = false;
+                    this._clrAssemblyName = typeof(Guid).Assembly.FullName;
 
-                        this.mBaseSize = this.mEstimatedSize = sizeof(UInt16);
-                        break;
-                    case global::SytaRa.License.Handler.STR3239:
-                    case global::SytaRa.License.Handler.STR1261:
-                    case global::SytaRa.License.Handler.STR2485:
-                    case global::SytaRa.License.Handler.STR2615:
-                        this.mClrName = typeof(Object).Name;
-                        this.mClrFullTypeName = typeof(Object).FullName;
-                        this.mDbType = DbType.Object;
-                        this.mUIType = UIType.Object;
-                        this.mClrAssemblyName = typeof(Object).Assembly.FullName;
-                        break;
-                    case global::SytaRa.License.Handler.STR2215:
-                    case global::SytaRa.License.Handler.STR3445:
-                    case global::SytaRa.License.Handler.STR2447:
-                    case global::SytaRa.License.Handler.STR3005:
-                        this.mClrName = typeof(Guid).Name;
-                        this.mClrFullTypeName = typeof(Guid).FullName;
-                        this.mDbType = DbType.Guid;
-                        this.mUIType = UIType.Identifier;
-                        this.mIsLengthIndependentOfType = true;
-                        this.mIsUnsigned = false;
-                        this.mClrAssemblyName = typeof(Guid).Assembly.FullName;
-
-                        // A Guid is sixteen bytes.
-                        this.mBaseSize = this.mEstimatedSize = 16;
-                        break;
+                    // A Guid is sixteen bytes.
+                    this.mBaseSize = this.mEstimatedSize = 16;
                     // This alias shares the byte array type and Binary column with the blob branch
                     // but uses the signature editor and sets no length or unbounded flag.
-                    case global::SytaRa.License.Handler.STR1168:
-                        this.mClrName = typeof(Byte[]).Name;
-                        this.mClrFullTypeName = typeof(Byte[]).FullName;
-                        this.mDbType = DbType.Binary;
-                        this.mUIType = UIType.Signature;
-                        this.mClrAssemblyName = typeof(Byte[]).Assembly.FullName;
-                        break;
-                    default:
+                }
+                else if (lowerType == global::SytaRa.License.Handler.GetValue<string>(1168, Assembly.GetExecutingAssembly()))
+                {
+                    this._clrName = typeof(Byte[]).Name;
+                    this._clrFullTypeName = typeof(Byte[]).FullName;
+                    this._dbType = DbType.Binary;
+                    this._uiType = UIType.Signature;
+                    this._clrAssemblyName = typeof(Byte[]).Assembly.FullName;
+                }
+                else
+                {
+                    {
+                        // Unrecognised names are first checked against enumerations declared
+                        // in the project, whose column type, flags editor and estimated size
+                        // come from that declaration; the CLR names are left as loaded.
+                        if (ProjectEnumeration != null)
                         {
-                            // Unrecognised names are first checked against enumerations declared
-                            // in the project, whose column type, flags editor and estimated size
-                            // come from that declaration; the CLR names are left as loaded.
-                            if (ProjectEnumeration != null)
-                            {
-                                this.mDbType = ProjectEnumeration.EnumDbType;
+                            this._dbType = ProjectEnumeration.EnumDbType;
 
-                                if (ProjectEnumeration.IsFlags)
+                            if (ProjectEnumeration.IsFlags)
+                            {
+                                this._uiType = UIType.FlagsEnumeration;
+                            }
+                            else
+                            {
+                                this._uiType = UIType.Enumeration;
+                            }
+
+                            this.mIsLengthIndependentOfType = true;
+                            this.mIsUnsigned = false;
+                            this.mBaseSize = this.mEstimatedSize = ProjectEnumeration.EstimatedSize;
+                        }
+                        else
+                        {
+                            // Otherwise the name is resolved as a runtime enum type; when
+                            // found, the column type and size follow its underlying integer
+                            // type and the CLR names and assembly are replaced by the resolved
+                            // type's own.
+                            declaringType = Enumeration.GetEnumDeclaringType(this._clrFullTypeName, this._clrAssemblyName);
+
+                            if (declaringType != null)
+                            {
+                                this._dbType = Enumeration.GetEnumDbType(Enum.GetUnderlyingType(declaringType));
+
+                                if (ConvertUtilities.IsFlagsEnum(declaringType))
                                 {
-                                    this.mUIType = UIType.FlagsEnumeration;
+                                    this._uiType = UIType.FlagsEnumeration;
                                 }
                                 else
                                 {
-                                    this.mUIType = UIType.Enumeration;
+                                    this._uiType = UIType.Enumeration;
                                 }
 
                                 this.mIsLengthIndependentOfType = true;
                                 this.mIsUnsigned = false;
-                                this.mBaseSize = this.mEstimatedSize = ProjectEnumeration.EstimatedSize;
+                                this.mBaseSize = this.mEstimatedSize = Enumeration.GetEstimatedSize(Enum.GetUnderlyingType(declaringType).FullName);
+
+                                this._clrName = declaringType.Name;
+                                this._clrFullTypeName = declaringType.FullName;
+                                this._clrAssemblyName = declaringType.Assembly.FullName;
                             }
                             else
                             {
-                                // Otherwise the name is resolved as a runtime enum type; when
-                                // found, the column type and size follow its underlying integer
-                                // type and the CLR names and assembly are replaced by the resolved
-                                // type's own.
-                                declaringType = Enumeration.GetEnumDeclaringType(this.mClrFullTypeName, this.mClrAssemblyName);
+                                // A type that is neither a project nor a runtime enum is
+                                // stored as Object; an XmlDocument gets the XML editor and a
+                                // CultureInfo the integer editor, compared by lower-cased full
+                                // name.
+                                this._dbType = DbType.Object;
 
-                                if (declaringType != null)
+                                if (lowerType == typeof(XmlDocument).FullName.ToLowerInvariant())
                                 {
-                                    this.mDbType = Enumeration.GetEnumDbType(Enum.GetUnderlyingType(declaringType));
-
-                                    if (ConvertUtilities.IsFlagsEnum(declaringType))
-                                    {
-                                        this.mUIType = UIType.FlagsEnumeration;
-                                    }
-                                    else
-                                    {
-                                        this.mUIType = UIType.Enumeration;
-                                    }
-
-                                    this.mIsLengthIndependentOfType = true;
-                                    this.mIsUnsigned = false;
-                                    this.mBaseSize = this.mEstimatedSize = Enumeration.GetEstimatedSize(Enum.GetUnderlyingType(declaringType).FullName);
-
-                                    this.mClrName = declaringType.Name;
-                                    this.mClrFullTypeName = declaringType.FullName;
-                                    this.mClrAssemblyName = declaringType.Assembly.FullName;
+                                    this._uiType = UIType.Xml;
+                                }
+                                else if (lowerType == typeof(CultureInfo).FullName.ToLowerInvariant())
+                                {
+                                    this._uiType = UIType.Integer;
                                 }
                                 else
                                 {
-                                    // A type that is neither a project nor a runtime enum is
-                                    // stored as Object; an XmlDocument gets the XML editor and a
-                                    // CultureInfo the integer editor, compared by lower-cased full
-                                    // name.
-                                    this.mDbType = DbType.Object;
-
-                                    if (lowerType == typeof(XmlDocument).FullName.ToLowerInvariant())
-                                    {
-                                        this.mUIType = UIType.Xml;
-                                    }
-                                    else if (lowerType == typeof(CultureInfo).FullName.ToLowerInvariant())
-                                    {
-                                        this.mUIType = UIType.Integer;
-                                    }
-                                    else
-                                    {
-                                        this.mUIType = UIType.Object;
-                                    }
+                                    this._uiType = UIType.Object;
                                 }
                             }
                         }
-                        break;
+                    }
                 }
 
                 // When no branch fixed an assembly, a native member's assembly is preferred,
                 // otherwise the name is resolved from the full type name; the resolution gets the
                 // still-null field as its second argument.
-                if (this.mClrAssemblyName == null)
+                if (this._clrAssemblyName == null)
                 {
                     if (this.mNativeMemberInfo != null)
                     {
-                        this.mClrAssemblyName = this.mNativeMemberInfo.GetType().Assembly.FullName;
+                        this._clrAssemblyName = this.mNativeMemberInfo.GetType().Assembly.FullName;
                     }
                     else
                     {
-                        this.mClrAssemblyName = ResolveClrShortAssemblyName(this.mClrFullTypeName, this.mClrAssemblyName);
+                        this._clrAssemblyName = ResolveClrShortAssemblyName(this._clrFullTypeName, this._clrAssemblyName);
                     }
                 }
 
                 // The lookup key is the full type name, with ":" and the assembly name appended
                 // only when an assembly is known; for example a full name "A.B" in assembly "X"
                 // gives "A.B:X".
-                string key = this.mClrFullTypeName;
+                string key = this._clrFullTypeName;
 
-                if (this.mClrAssemblyName != null)
+                if (this._clrAssemblyName != null)
                 {
-                    key += ":" + this.mClrAssemblyName;
+                    key += ":" + this._clrAssemblyName;
                 }
 
-                // This second pass runs for every branch of the switch, so a type registered as an
-                // enumeration gets its column type from the enum even when the switch already
+                // This second pass runs for every branch of the type-name tests, so a type registered as an
+                // enumeration gets its column type from the enum even when those tests already
                 // assigned one; only an UnknownBoolean.True answer counts, so False and Unknown
                 // fall through to the native or other-type checks.
                 if (key != null && Enumeration.IsEnumType(key) == UnknownBoolean.True)
                 {
-                    this.mDbType = Enumeration.GetEnumDbType(AssemblyUtilities.GetType(key));
+                    this._dbType = Enumeration.GetEnumDbType(AssemblyUtilities.GetType(key));
                 }
                 else if (this.mNativeMemberInfo != null)
                 {
-                    this.mDbType = CodeFluentPersistence.GetDbType(this.mNativeMemberInfo.PropertyType);
+                    this._dbType = CodeFluentPersistence.GetDbType(this.mNativeMemberInfo.PropertyType);
                 }
                 else if (IsOtherType)
                 {
                     if (lowerType == typeof(CultureInfo).FullName.ToLowerInvariant())
                     {
-                        this.mDbType = DbType.Int32;
+                        this._dbType = DbType.Int32;
                     }
                     else
                     {
-                        this.mDbType = DbType.Binary;
+                        this._dbType = DbType.Binary;
                     }
                 }
 
                 GetValueSize();
                 
                 // A user-login property is always stored as a string column, whatever type the
-                // switch or enum detection chose, and the column follows the unicode persistence
+                // type-name tests or enum detection chose, and the column follows the unicode persistence
                 // setting; the explicit "dbtype" attribute below can still replace it.
                 if ((this.mPropertyCategory & PropertyCategory.UserLogin) == PropertyCategory.UserLogin)
                 {
                     if (this.IsPersistenceUnicode)
                     {
-                        this.mDbType = DbType.String;
+                        this._dbType = DbType.String;
                     }
                     else
                     {
-                        this.mDbType = DbType.AnsiString;
+                        this._dbType = DbType.AnsiString;
                     }
                 }
 
                 // An explicit "dbtype" attribute is applied after every derived rule, so it takes
-                // precedence over the switch, enum detection, native reflection and the user-login
+                // precedence over the type-name tests, enum detection, native reflection and the user-login
                 // override; moving any of those below this line would silently ignore the
                 // attribute.
-                this.mDbType = LoadEnum<DbType>("dbtype", mDbType);
+                this._dbType = LoadEnum<DbType>("dbtype", _dbType);
 
                 // With a native member the editor kind is recomputed from its real property type,
-                // replacing the switch result; an empty type full name is reported as an error
+                // replacing the type-name result; an empty type full name is reported as an error
                 // rather than used.
                 if (this.mNativeMemberInfo != null)
                 {
                     if (string.IsNullOrEmpty(this.mNativeMemberInfo.PropertyType.FullName))
                     {
-                        Project.Throw(this.Project, new CodeFluentException(this, Project.LanguageProvider.CreateText(global::SytaRa.License.Handler.STR14, Name, this.Entity.ClrFullTypeName)));
+                        Project.Throw(this.Project, new CodeFluentException(this, Project.LanguageProvider.CreateText(global::SytaRa.License.Handler.GetValue<string>(14, Assembly.GetExecutingAssembly()), Name, this.Entity.ClrFullTypeName)));
                     }
                     else
                     {
-                        this.mUIType = GetUIType(this.mNativeMemberInfo.PropertyType.FullName);
+                        this._uiType = GetUIType(this.mNativeMemberInfo.PropertyType.FullName);
                     }
                 }
                 else if ((this.mPropertyCategory & PropertyCategory.Fixed) == PropertyCategory.Fixed)
                 {
-                    if (this.mDbType == DbType.AnsiString || this.mDbType == DbType.String)
+                    if (this._dbType == DbType.AnsiString || this._dbType == DbType.String)
                     {
-                        this.mUIType = UIType.Xml;
+                        this._uiType = UIType.Xml;
                     }
                 }
 
-                // Likewise an explicit "uitype" attribute wins over both the switch result and the
+                // Likewise an explicit "uitype" attribute wins over both the type-name result and the
                 // editor kind recomputed from native reflection or the fixed category, because it
                 // is read last.
-                this.mUIType = LoadEnum<UIType>("uitype", this.mUIType); 
+                this._uiType = LoadEnum<UIType>("uitype", this._uiType); 
 
                 // A value type is forced nullable when its entity turns on automatic nullable
                 // properties and the property is nullable; otherwise a native member is nullable
@@ -660,14 +602,14 @@ namespace GalreTo.Model
                     boundary = this.mBoundary;
                 }
 
-                this.mBoundary = XmlUtilities.GetAttribute(Element, global::SytaRa.License.Handler.STR2656, boundary);
+                this.mBoundary = XmlUtilities.GetAttribute(Element, global::SytaRa.License.Handler.GetValue<string>(2656, Assembly.GetExecutingAssembly()), boundary);
 
                 // Unbounded values such as RTF, image, sound, video and document blobs are
                 // rejected on a lightweight entity, and the error is raised only after every other
                 // setting has been loaded.
                 if (this.mIsUnbounded && this.Entity != null && this.Entity.IsLightWeight)
                 {
-                    Project.Throw(this.Project, new CodeFluentException(this, Project.LanguageProvider.CreateText(global::SytaRa.License.Handler.STR1093, this.Entity.ClrFullTypeName)));
+                    Project.Throw(this.Project, new CodeFluentException(this, Project.LanguageProvider.CreateText(global::SytaRa.License.Handler.GetValue<string>(1093, Assembly.GetExecutingAssembly()), this.Entity.ClrFullTypeName)));
                 }
             }
         }

@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.Data;
 using System.Globalization;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Common.Design.Collections;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
@@ -79,9 +77,9 @@ namespace GalreTo.Model
             {
                 // Once a type has been resolved, its name takes precedence over the declared type
                 // name.
-                if (this._resolvedType != null)
+                if (this._clrType != null)
                 {
-                    return this._resolvedType.Name;
+                    return this._clrType.Name;
                 }
                 return GetDefaultTypeName(this);
             }
@@ -145,11 +143,11 @@ namespace GalreTo.Model
             this._typeName = null;
             this._resolvedTypeName = null;
             this._clrFullTypeName = null;
-            this._clrTypeName = null;
+            this._clrName = null;
             this._persistenceTypeName = null;
             this._userTypeName = null;
             this._dbType = System.Data.DbType.AnsiString;
-            this._isTypeResolved = false;
+            this._typeResolved = false;
             // Type-dependent caches go back to their unresolved state, so the next read of any of
             // them re-derives it from the new type name rather than serving values computed for
             // the old type.
@@ -168,7 +166,7 @@ namespace GalreTo.Model
             this._scale = SytaRa.License.Handler.GetValue<int>(203, System.Reflection.Assembly.GetExecutingAssembly());
             this._persistenceSize = -1;
             this._typeValue = null;
-            this._resolvedType = null;
+            this._clrType = null;
             OnTypeInformationReset();
         }
 

@@ -609,21 +609,21 @@ namespace GalreTo.Model
             // DistinctDictionary keeps each relation once. One relation can match both tests
             // below, and it can also come back as another relation's QUIUvLllu partner.
             DistinctDictionary<Relation> relationsToRemove = new DistinctDictionary<Relation>();
-            foreach (Relation relation in IvvUOiulUl)
+            foreach (Relation relation in _relations)
             {
                 // A relation is taken whichever end this property is on, and so is its QUIUvLllu
                 // partner, so both directions of a link go together.
                 if (relation.Property == this)
                 {
                     relationsToRemove.Add(relation);
-                    if (relation.QUIUvLllu != null)
-                        relationsToRemove.Add(relation.QUIUvLllu);
+                    if (relation.SymmetricRelation != null)
+                        relationsToRemove.Add(relation.SymmetricRelation);
                 }
                 if (relation.RelatedProperty == this)
                 {
                     relationsToRemove.Add(relation);
-                    if (relation.QUIUvLllu != null)
-                        relationsToRemove.Add(relation.QUIUvLllu);
+                    if (relation.SymmetricRelation != null)
+                        relationsToRemove.Add(relation.SymmetricRelation);
                 }
             }
             // Removal runs in three passes: property relation lists, then entity relation lists,
@@ -633,17 +633,17 @@ namespace GalreTo.Model
             {
                 foreach (Relation relationToRemove in relationsToRemove)
                 {
-                    IvvUOiulUl.Remove(relationToRemove);
+                    _relations.Remove(relationToRemove);
                     // Only the far end is touched here. This property's own list was handled just
                     // above, and its attributes are cleared at the end.
                     if (relationToRemove.RelatedProperty != null && relationToRemove.RelatedProperty != this)
                     {
-                        relationToRemove.RelatedProperty.IvvUOiulUl.Remove(relationToRemove);
+                        relationToRemove.RelatedProperty._relations.Remove(relationToRemove);
                         relationToRemove.RelatedProperty.ClearRelationAttributes();
                     }
                     else if (relationToRemove.Property != null && relationToRemove.Property != this)
                     {
-                        relationToRemove.Property.IvvUOiulUl.Remove(relationToRemove);
+                        relationToRemove.Property._relations.Remove(relationToRemove);
                         relationToRemove.Property.ClearRelationAttributes();
                     }
                 }
@@ -696,7 +696,7 @@ namespace GalreTo.Model
                 throw new ArgumentNullException("relatedEntity");
             // The entity is turned into one of its properties, and the property overload does all
             // the work.
-            Property relatedProperty = relatedEntity.DsfbufVotqfdjgjfeQspqfsuz();
+            Property relatedProperty = relatedEntity.CreateUnspecifiedProperty();
             return SetRelation(relatedProperty, type, persistenceEnforce);
         }
 
@@ -793,19 +793,19 @@ namespace GalreTo.Model
             // unspecified.
             if (!relatedProperty.IsUnspecified)
             {
-                foreach (Relation relation in IvvUOiulUl)
+                foreach (Relation relation in _relations)
                 {
                     if (relation.Property == this && relation.RelatedProperty == relatedProperty)
                     {
                         relationsToRemove.Add(relation);
-                        if (relation.QUIUvLllu != null)
-                            relationsToRemove.Add(relation.QUIUvLllu);
+                        if (relation.SymmetricRelation != null)
+                            relationsToRemove.Add(relation.SymmetricRelation);
                     }
                     if (relation.Property == relatedProperty && relation.RelatedProperty == this)
                     {
                         relationsToRemove.Add(relation);
-                        if (relation.QUIUvLllu != null)
-                            relationsToRemove.Add(relation.QUIUvLllu);
+                        if (relation.SymmetricRelation != null)
+                            relationsToRemove.Add(relation.SymmetricRelation);
                     }
                 }
             }
@@ -813,8 +813,8 @@ namespace GalreTo.Model
             {
                 foreach (Relation relationToRemove in relationsToRemove)
                 {
-                    IvvUOiulUl.Remove(relationToRemove);
-                    relatedProperty.IvvUOiulUl.Remove(relationToRemove);
+                    _relations.Remove(relationToRemove);
+                    relatedProperty._relations.Remove(relationToRemove);
                 }
                 foreach (Relation relationToRemove in relationsToRemove)
                 {
@@ -829,8 +829,8 @@ namespace GalreTo.Model
 
             // persistenceEnforce always has a value here because of the defaulting above.
             Relation relation2 = new Relation(this, relatedProperty, type, persistenceEnforce.Value, elements.ToArray());
-            this.IvvUOiulUl.Add(relation2);
-            relation2.DsfbufTznnfusjdSfmbujpoBoeFomjtu(RelationOrigin.Implicit);
+            this._relations.Add(relation2);
+            relation2.CreateSystemRelationAndLink(RelationOrigin.Implicit);
             relation2.Entity.Relations.Add(relation2);
             this.OnPropertyChanged("Relation");
             // After the add, every relation from this entity to the related entity with a
@@ -857,7 +857,7 @@ namespace GalreTo.Model
             {
                 if (this.ProjectEntity != null)
                 {
-                    foreach (Relation relation in this.IvvUOiulUl)
+                    foreach (Relation relation in this._relations)
                     {
                         // For an entity reference, the relation must point at that entity and be
                         // owned by this property. The same rule applies to a set through the
@@ -869,7 +869,7 @@ namespace GalreTo.Model
                 }
                 else if (ProjectSet != null)
                 {
-                    foreach (Relation relation in this.IvvUOiulUl)
+                    foreach (Relation relation in this._relations)
                     {
                         if (relation.RelatedEntity.Set == this.ProjectSet && relation.Property == this)
                             return relation;
@@ -880,8 +880,8 @@ namespace GalreTo.Model
                 {
                     // When the property references neither an entity nor a set, the first relation
                     // in the list is returned, if there is one.
-                    if (this.IvvUOiulUl.Count > 0)
-                        return this.IvvUOiulUl[0];
+                    if (this._relations.Count > 0)
+                        return this._relations[0];
                     else
                         return null;
                 }

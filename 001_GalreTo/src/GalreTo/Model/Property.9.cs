@@ -65,15 +65,15 @@ namespace GalreTo.Model
 
                         if (QlIQuliQol != null)
                         {
-                            iIIOUOoQQ = QlIQuliQol.EnumDbType;
+                            _dbType = QlIQuliQol.EnumDbType;
 
                             if (QlIQuliQol.IsFlags)
                             {
-                                OQQilOlOo = (UIType)Handler.GetValue<int>(1754, Assembly.GetExecutingAssembly());
+                                _uiType = (UIType)Handler.GetValue<int>(1754, Assembly.GetExecutingAssembly());
                             }
                             else
                             {
-                                OQQilOlOo = (UIType)Handler.GetValue<int>(1238, Assembly.GetExecutingAssembly());
+                                _uiType = (UIType)Handler.GetValue<int>(1238, Assembly.GetExecutingAssembly());
                             }
                         }
                     }

@@ -7,7 +7,6 @@ namespace GalreTo.Model
     using GalreTo.Runtime.BinaryServices;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime.UI;
-    using Utilities;
 
     partial class Property : IDynamicDefaultValueProvider
     {

@@ -10,12 +10,9 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Model;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Signature;
-using GalreTo.Model.Common.Internal;
 using GalreTo.Model.Common.Packaging;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Utilities;
 
 namespace GalreTo.Model
 {

@@ -7,10 +7,7 @@ using System.Reflection;
 using System.IO;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Designer;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Common.Translation;
-using GalreTo.Model.Common.Internal;
 using GalreTo.Model.Common.Naming;
 using System.Globalization;
 

@@ -8,7 +8,6 @@ using GalreTo.Runtime.Utilities;
 using System.ComponentModel.Design.Serialization;
 using System.Drawing.Design;
 using GalreTo.Runtime;
-using GalreTo.Model.Common.Utilities;
 
 namespace GalreTo.Model
 {

@@ -8,15 +8,12 @@ using System.Diagnostics;
 
 using GalreTo.Model.Persistence;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Construct;
 using GalreTo.Model.Common.Naming;
 using System.Windows.Forms;
 using System.Globalization;
 using GalreTo.Model.Design;
-using GalreTo.Model.Persistence.Construct;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Construct;
 using System.Collections.Generic;
 
 namespace GalreTo.Model

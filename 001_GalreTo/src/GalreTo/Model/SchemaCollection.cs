@@ -1,12 +1,10 @@
 #if Product
-using GalreTo.Model.Code.Construct;
 using GalreTo.Model.Common;
 using GalreTo.Model.Persistence;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Design;
-using GalreTo.Model.Design.Construct;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime;
 

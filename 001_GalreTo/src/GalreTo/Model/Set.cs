@@ -9,7 +9,6 @@ using GalreTo.Model.Common.Naming;
 using GalreTo.Model.UI;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
-using GalreTo.Runtime.Serialization;
 using GalreTo.Runtime.Utilities;
 using Strings = GalreTo.Model.Resources.ResourceDesign;
 
@@ -286,13 +285,13 @@ namespace GalreTo.Model
         /// <param name="culture">Causes validation to apply culture-sensitive comparisons.</param>
         /// <param name="memberName">The name of the member being validated if any; null otherwise.</param>
         /// <param name="results">The results list.</param>
-        public override void Validate(CultureInfo culture, string memberName, IList<CodeFluentValidationException> results)
+        public override void Validate(CultureInfo culture, string memberName, IList<GalreToValidationException> results)
         {
             if (ItemEntity is null)
             {
                 // A set without an item entity cannot be generated; it is reported with the
                 // "_internal" code.
-                results.Add(new CodeFluentValidationException("_internal"));
+                results.Add(new GalreToValidationException("_internal"));
             }
         }
         #endregion

@@ -690,12 +690,12 @@ namespace GalreTo.Model
         /// <returns>The validation error or null.</returns>
         public string Validate(CultureInfo culture, string memberName)
         {
-            List<CodeFluentValidationException> list = new List<CodeFluentValidationException>();
+            List<GalreToValidationException> list = new List<GalreToValidationException>();
             this.Validate(culture, memberName, list);
             if (list.Count == 0)
                 return null;
             StringBuilder message = new StringBuilder();
-            foreach (CodeFluentValidationException validationException in list)
+            foreach (GalreToValidationException validationException in list)
             {
                 if (message.Length > 0)
                     message.AppendLine();
@@ -708,7 +708,7 @@ namespace GalreTo.Model
         /// <param name="culture">The culture to use for validation.</param>
         /// <param name="memberName">The member name for validation or null.</param>
         /// <param name="results">The results.</param>
-        public void Validate(CultureInfo culture, string memberName, IList<CodeFluentValidationException> results)
+        public void Validate(CultureInfo culture, string memberName, IList<GalreToValidationException> results)
         {
             // No rules are checked beyond the argument, so validation always reports no errors.
             if (results == null)

@@ -584,7 +584,33 @@ namespace GalreTo.Model
 		SubProducer,
 		Command,
 		Zone,
-		All
+		All,
+		// an element in a namespace the model does not handle
+		Unsupported,
+		// XML Schema elements (nodes of an imported schema)
+		Element,
+		Restriction,
+		Sequence,
+		Annotation,
+		Documentation,
+		ComplexType,
+		SimpleType,
+		MaxLength,
+		Extension,
+		Selector,
+		AppInfo,
+		Key,
+		Unique,
+		KeyReference,
+		FractionDigits,
+		TotalDigits,
+		Group,
+		MaxExclusive,
+		MaxInclusive,
+		MinExclusive,
+		MinInclusive,
+		Choice,
+		MinLength
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]

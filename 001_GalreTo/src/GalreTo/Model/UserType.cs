@@ -14,7 +14,6 @@ using GalreTo.Model.UI;
 using System.Diagnostics;
 using GalreTo.Model.Design;
 using GalreTo.Runtime.Design;
-using GalreTo.Model.Common.Configuration;
 
 #pragma warning disable 1591
 
@@ -207,7 +206,7 @@ namespace GalreTo.Model
 
                 // Any other element is reported through the project; if Throw returns, the loop
                 // stops and the remaining children are not loaded.
-                Project.Throw(this.Project, new GalreToException(
+                Project.Throw(this.Project, new CodeFluentException(
                     GetNodeInfo(this, element as IXmlLineInfo),
                     ExceptionResources.XmlElementNotSupported(TypeName, element.Name, element.CloneNode(false).OuterXml)));
 
@@ -299,7 +298,7 @@ namespace GalreTo.Model
                     {
                         // A missing name is reported through the project; if Throw returns, _name
                         // stays null and the attribute is read again on the next access.
-                        Project.Throw(this.Project, new GalreToException(this, ExceptionResources.AttributeCanNotBeEmpty("name", Node.GetName(this.Element))));
+                        Project.Throw(this.Project, new CodeFluentException(this, ExceptionResources.AttributeCanNotBeEmpty("name", Node.GetName(this.Element))));
                     }
 
                     RecomputeUniqueIds();

@@ -1,7 +1,6 @@
 using GalreTo.Runtime.Utilities;
 using System.ComponentModel;
 using GalreTo.Runtime.Design;
-using GalreTo.Model.Common.Configuration;
 
 namespace GalreTo.Model
 {
@@ -27,7 +26,7 @@ namespace GalreTo.Model
             // inserted, while a null item is passed on to the base.
             if (item != null && item.Name == null)
             {
-                throw new Common.GalreToException(item, ExceptionResources.AttributeCanNotBeEmpty("name", Node.GetName(item.Element)));
+                throw new Common.CodeFluentException(item, ExceptionResources.AttributeCanNotBeEmpty("name", Node.GetName(item.Element)));
             }
 
             base.InsertItem(index, item);

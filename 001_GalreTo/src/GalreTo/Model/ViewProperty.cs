@@ -12,16 +12,13 @@ namespace GalreTo.Model
 
 	using GalreTo.Runtime;
 	using GalreTo.Runtime.Utilities;
-	using GalreTo.Runtime.Design.Data;
 	using GalreTo.Runtime.Design;
 	using Forms = System.Windows.Forms;
-	using GalreTo.Runtime.ComponentModel;
 	using GalreTo.Model;
 	using Drawing = System.Drawing;
 	using DrawingDesign = System.Drawing.Design;
 	using GalreTo.Model.Resources;
 	using GalreTo.Model.Code;
-	using GalreTo.Runtime.Design.ComponentModel;
 	using GalreTo.Model.UI;
 	using GalreTo.Model.Common.Design;
 	using GalreTo.Model.Common;

@@ -1,14 +1,8 @@
 using System.CodeDom;
 
-using GalreTo.Model.Utilities;
 using GalreTo.Model;
-using GalreTo.Model.Services;
-using GalreTo.Model.Services.Members;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Transactions;
-using GalreTo.Runtime.Activation;
-using GalreTo.Runtime.Linq;
 using CodeDomUtilities = GalreTo.Model.Utilities.CodeDomUtilities;
 
 namespace GalreTo.Producers.CodeDom.UI.Web

@@ -47,7 +47,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             AddSortingProperties();
 
             // ParentEntity
-            PropertyDefinition parentEntityPropertyDefinition = AddPropertyDefinition(Configuration.GetMapping("ParentEntity"), typeof(ICodeFluentEntity), false);
+            PropertyDefinition parentEntityPropertyDefinition = AddPropertyDefinition(Configuration.GetMapping("ParentEntity"), typeof(IGalreToEntity), false);
             // Hidden from the property grid and from designer serialization, so the parent entity
             // is set only in code and never written into page markup.
             CodeDomUtilities.AddBrowsableAttribute(parentEntityPropertyDefinition.PropertyGet, false);

@@ -3,14 +3,12 @@ using GalreTo.Runtime.Utilities;
 using GalreTo.Model;
 using System.Collections;
 using GalreTo.Model.Common.Templating;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Security;
 using System.Web;
 using System.Web.UI;
 using System.Web.Security;
 using System.Web.Profile;
 using GalreTo.Runtime.Web.UI.WebControls;
-using GalreTo.Runtime.Web.Metadata;
 
 namespace GalreTo.Producers.CodeDom.UI.Web
 {

@@ -465,9 +465,9 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                     catch (Exception ex)
                     {
                         // A sharing failure on the temporary file is turned into a
-                        // CodeFluentRuntimeException that names the path. Any other exception is
+                        // GalreToRuntimeException that names the path. Any other exception is
                         // rethrown with "throw;" so its original stack trace is kept.
-                        CodeFluentRuntimeException ex2 = IOUtilities.GetSharingViolationException(tempPath, ex);
+                        GalreToRuntimeException ex2 = IOUtilities.GetSharingViolationException(tempPath, ex);
 
                         if (ex2 == null)
                         {
@@ -790,7 +790,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
                 // In VB a delegate to a method must be written with AddressOf. Because the handler
                 // is emitted as a plain name, the keyword is put into the name text itself.
-                if (Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet)
+                if (Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic)
                 {
                     serverHandler = "AddressOf " + serverHandler;
                 }
@@ -935,7 +935,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 // then drives CommandDataBind through a new CommandEventArgs with a null argument.
                 ifExpression.Condition = new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), Configuration.GetMapping("CommandName")), CodeBinaryOperatorType.IdentityInequality, CodeDomUtilities.CreateCodePrimitiveExpression(null));
                 meth.Statements.Add(ifExpression);
-                ifExpression.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeCastExpression(typeof(ICodeFluentSetSource), new CodeThisReferenceExpression()), "LoadSet", new CodePropertyReferenceExpression(new CodeCastExpression("IDictionaryValuesControl", new CodeThisReferenceExpression()), "Values"), pageIndex, pageSize, pageOptions));
+                ifExpression.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeCastExpression(typeof(IGalreToSetSource), new CodeThisReferenceExpression()), "LoadSet", new CodePropertyReferenceExpression(new CodeCastExpression("IDictionaryValuesControl", new CodeThisReferenceExpression()), "Values"), pageIndex, pageSize, pageOptions));
                 ifExpression.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), Configuration.GetMapping("CommandDataBind"), new CodeThisReferenceExpression(), new CodeObjectCreateExpression(typeof(CommandEventArgs), new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), Configuration.GetMapping("CommandName")), CodeDomUtilities.CreateCodePrimitiveExpression(null))));
             }
 
@@ -1061,9 +1061,9 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             ifDataSourceNull.TrueStatements.Add(new CodeMethodReturnStatement());
             meth.Statements.Add(ifDataSourceNull);
 
-            // DataSource is converted to ICodeFluentSet with an "as"-style conversion, so a source
+            // DataSource is converted to IGalreToSet with an "as"-style conversion, so a source
             // of another kind leaves the set field null and data binding still goes ahead.
-            meth.Statements.Add(Helpers.CreateAsStatement(Configuration.WebControlsProducer, meth, meth.Parameters, new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), setField.Name), new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "DataSource"), new CodeTypeReference(typeof(ICodeFluentSet))));
+            meth.Statements.Add(Helpers.CreateAsStatement(Configuration.WebControlsProducer, meth, meth.Parameters, new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), setField.Name), new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "DataSource"), new CodeTypeReference(typeof(IGalreToSet))));
 
             meth.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "DataBind"));
 
@@ -1098,23 +1098,23 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         }
 
         /// <summary>
-        /// Implements ICodeFluentEntitySource
+        /// Implements IGalreToEntitySource
         /// </summary>
-        /// <returns>Return ICodeFluentEntitySource CodeFieldDef</returns>
+        /// <returns>Return IGalreToEntitySource CodeFieldDef</returns>
         protected virtual CodeMemberField ImplementICodeFluentEntitySource()
         {
-            CodeType.BaseTypes.Add(typeof(ICodeFluentEntitySource));
+            CodeType.BaseTypes.Add(typeof(IGalreToEntitySource));
             CodeMemberProperty prop = new CodeMemberProperty();
             prop.Attributes = MemberAttributes.Public;
-            prop.Type = new CodeTypeReference(typeof(ICodeFluentEntity));
+            prop.Type = new CodeTypeReference(typeof(IGalreToEntity));
             prop.Name = "Entity";
             prop.Attributes = MemberAttributes.Public;
 
             // Only VB gets the explicit interface implementation. In C#, the public Entity
             // property with the matching name and type satisfies the interface implicitly.
-            if (Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet)
+            if (Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic)
             {
-                prop.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentEntitySource));
+                prop.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToEntitySource));
             }
 
             CodeType.Members.Add(prop);
@@ -1122,7 +1122,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             CodeDomUtilities.AddBrowsableAttribute(prop, false);
             CodeDomUtilities.AddDesignerSerializationVisibilityAttribute(prop, DesignerSerializationVisibility.Hidden);
 
-            CodeMemberField field = new CodeMemberField(typeof(ICodeFluentEntity), ConvertUtilities.PrivateMemberCamel(prop.Name));
+            CodeMemberField field = new CodeMemberField(typeof(IGalreToEntity), ConvertUtilities.PrivateMemberCamel(prop.Name));
             // The entity field starts as null. Load, new and save code treat null as "no entity
             // yet".
             field.InitExpression = CodeDomUtilities.CreateCodePrimitiveExpression(null);
@@ -1134,25 +1134,25 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         }
 
         /// <summary>
-        /// Implements ICodeFluentSetSource
+        /// Implements IGalreToSetSource
         /// </summary>
-        /// <returns>Return ICodeFluentSetSource CodeFieldDef</returns>
+        /// <returns>Return IGalreToSetSource CodeFieldDef</returns>
         protected virtual CodeMemberField ImplementICodeFluentSetSource()
         {
-            CodeType.BaseTypes.Add(typeof(ICodeFluentSetSource));
+            CodeType.BaseTypes.Add(typeof(IGalreToSetSource));
             CodeMemberProperty prop = new CodeMemberProperty();
             prop.Attributes = MemberAttributes.Public;
-            prop.Type = new CodeTypeReference(typeof(ICodeFluentSet));
+            prop.Type = new CodeTypeReference(typeof(IGalreToSet));
             prop.Name = "Set";
             // Set is always an explicit implementation, in every language, so generated code must
-            // reach it through an ICodeFluentSetSource cast.
-            prop.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentSetSource));
+            // reach it through an IGalreToSetSource cast.
+            prop.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToSetSource));
             CodeType.Members.Add(prop);
 
             CodeDomUtilities.AddBrowsableAttribute(prop, false);
             CodeDomUtilities.AddDesignerSerializationVisibilityAttribute(prop, DesignerSerializationVisibility.Hidden);
 
-            CodeMemberField field = new CodeMemberField(typeof(ICodeFluentSet), ConvertUtilities.PrivateMemberCamel(prop.Name));
+            CodeMemberField field = new CodeMemberField(typeof(IGalreToSet), ConvertUtilities.PrivateMemberCamel(prop.Name));
             field.InitExpression = CodeDomUtilities.CreateCodePrimitiveExpression(null);
             CodeType.Members.Add(field);
 
@@ -1190,7 +1190,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return CodePropertyReferenceExpression</returns>
         protected virtual CodeExpression BuildGetInterfaceProperty(string typeName, CodeExpression targetObject, string propertyName)
         {
-            return BuildGetInterfaceProperty(typeName, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet, targetObject, propertyName);
+            return BuildGetInterfaceProperty(typeName, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic, targetObject, propertyName);
         }
 
         /// <summary>
@@ -1202,7 +1202,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return CodePropertyReferenceExpression</returns>
         protected virtual CodeExpression BuildGetInterfaceProperty(Type type, CodeExpression targetObject, string propertyName)
         {
-            return BuildGetInterfaceProperty(type, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet, targetObject, propertyName);
+            return BuildGetInterfaceProperty(type, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic, targetObject, propertyName);
         }
 
         /// <summary>
@@ -1253,7 +1253,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return CodeExpression</returns>
         protected virtual CodeExpression BuildInvokeInterfaceCall(Type type, CodeExpression targetObject, string methodName, params CodeExpression[] parameters)
         {
-            return BuildInvokeInterfaceCall(type, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet, targetObject, methodName, parameters);
+            return BuildInvokeInterfaceCall(type, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic, targetObject, methodName, parameters);
         }
 
         /// <summary>
@@ -1266,7 +1266,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return CodeExpression</returns>
         protected virtual CodeExpression BuildInvokeInterfaceCall(string typeName, CodeExpression targetObject, string methodName, params CodeExpression[] parameters)
         {
-            return BuildInvokeInterfaceCall(typeName, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet, targetObject, methodName, parameters);
+            return BuildInvokeInterfaceCall(typeName, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic, targetObject, methodName, parameters);
         }
 
         /// <summary>
@@ -1317,7 +1317,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <param name="empty">Empty</param>
         protected virtual void AddLoadEntity(bool @override, bool empty)
         {
-            AddLoadEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet);
+            AddLoadEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic);
         }
 
         /// <summary>
@@ -1349,7 +1349,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
             if (privateImplementation)
             {
-                meth.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentEntitySource));
+                meth.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToEntitySource));
             }
 
             meth.Name = "LoadEntity";
@@ -1449,7 +1449,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         {
             CodeMemberMethod meth = new CodeMemberMethod();
             meth.Name = Configuration.GetMapping("SetSet");
-            meth.Parameters.Add(new CodeParameterDeclarationExpression(typeof(ICodeFluentSet), "set"));
+            meth.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IGalreToSet), "set"));
             CodeType.Members.Add(meth);
 
             meth.Statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), field.Name), new CodeArgumentReferenceExpression("set")));
@@ -1466,7 +1466,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         {
             CodeMemberMethod meth = new CodeMemberMethod();
             meth.Attributes = MemberAttributes.Family;
-            meth.Parameters.Add(new CodeParameterDeclarationExpression(typeof(ICodeFluentEntity), "entity"));
+            meth.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IGalreToEntity), "entity"));
             meth.Name = Configuration.GetMapping("SetEntity");
             CodeType.Members.Add(meth);
 
@@ -1485,7 +1485,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return LoadSet CodeMemberMethod</returns>
         protected virtual CodeMemberMethod AddLoadSet(bool @override, bool defaultOnCollection, string commandNameName, bool setEntitySetsSet)
         {
-            return AddLoadSet(@override, defaultOnCollection, commandNameName, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet, setEntitySetsSet);
+            return AddLoadSet(@override, defaultOnCollection, commandNameName, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic, setEntitySetsSet);
         }
 
         /// <summary>
@@ -1514,7 +1514,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
             if (privateImplementation)
             {
-                meth.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentSetSource));
+                meth.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToSetSource));
             }
 
             meth.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IDictionary), "values"));
@@ -1818,7 +1818,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return NewEntity CodeMemberMethod </returns>
         protected virtual CodeMemberMethod AddNewEntity(bool @override, bool empty)
         {
-            return AddNewEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet);
+            return AddNewEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic);
         }
 
         /// <summary>
@@ -1842,7 +1842,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
             if (privateImplementation)
             {
-                meth.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentEntitySource));
+                meth.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToEntitySource));
             }
 
             CodeType.Members.Add(meth);
@@ -2005,7 +2005,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return SaveEntity CodeMemberMethod</returns>
         protected virtual CodeMemberMethod AddSaveEntity(bool @override, bool empty)
         {
-            return AddSaveEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet);
+            return AddSaveEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic);
         }
 
         /// <summary>
@@ -2029,7 +2029,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
             if (privateImplementation)
             {
-                meth.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentEntitySource));
+                meth.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToEntitySource));
             }
 
             CodeType.Members.Add(meth);
@@ -2051,17 +2051,17 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
             // The entity is reloaded from the current values through the interface, then read back
             // from Entity. When none exists, NewEntity is called and returns.
-            meth.Statements.Add(BuildInvokeInterfaceCall(typeof(ICodeFluentEntitySource), new CodeThisReferenceExpression(), "LoadEntity", new CodePropertyReferenceExpression(new CodeCastExpression("IDictionaryValuesControl", new CodeThisReferenceExpression()), "Values")));
+            meth.Statements.Add(BuildInvokeInterfaceCall(typeof(IGalreToEntitySource), new CodeThisReferenceExpression(), "LoadEntity", new CodePropertyReferenceExpression(new CodeCastExpression("IDictionaryValuesControl", new CodeThisReferenceExpression()), "Values")));
 
             CodeVariableDeclarationStatement objVariableDeclaration = CodeDomUtilities.GetUniqueVariable(meth, BaseType.ClrFullTypeName, ((Entity)BaseType).ParameterName);
             meth.Statements.Add(objVariableDeclaration);
 
-            objVariableDeclaration.InitExpression = new CodeCastExpression(BaseType.ClrFullTypeName, BuildGetInterfaceProperty(typeof(ICodeFluentEntitySource), new CodeThisReferenceExpression(), "Entity"));
+            objVariableDeclaration.InitExpression = new CodeCastExpression(BaseType.ClrFullTypeName, BuildGetInterfaceProperty(typeof(IGalreToEntitySource), new CodeThisReferenceExpression(), "Entity"));
 
             CodeConditionStatement ifObjNull = new CodeConditionStatement();
             meth.Statements.Add(ifObjNull);
             ifObjNull.Condition = new CodeBinaryOperatorExpression(new CodeVariableReferenceExpression(objVariableDeclaration.Name), CodeBinaryOperatorType.IdentityEquality, CodeDomUtilities.CreateCodePrimitiveExpression(null));
-            ifObjNull.TrueStatements.Add(BuildInvokeInterfaceCall(typeof(ICodeFluentEntitySource), new CodeThisReferenceExpression(), "NewEntity"));
+            ifObjNull.TrueStatements.Add(BuildInvokeInterfaceCall(typeof(IGalreToEntitySource), new CodeThisReferenceExpression(), "NewEntity"));
             ifObjNull.TrueStatements.Add(new CodeMethodReturnStatement());
 
             meth.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), Configuration.GetMapping("SetEntity"), new CodeVariableReferenceExpression(objVariableDeclaration.Name)));
@@ -2084,7 +2084,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <returns>Return DeleteEntity CodeMemberMethod</returns>
         protected virtual CodeMemberMethod AddDeleteEntity(bool @override, bool empty)
         {
-            return AddDeleteEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VBNet);
+            return AddDeleteEntity(@override, empty, Configuration.WebControlsProducer.LanguageCode == LanguageCode.VisualBasic);
         }
 
         /// <summary>
@@ -2108,7 +2108,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
             if (privateImplementation)
             {
-                meth.PrivateImplementationType = new CodeTypeReference(typeof(ICodeFluentEntitySource));
+                meth.PrivateImplementationType = new CodeTypeReference(typeof(IGalreToEntitySource));
             }
 
             CodeType.Members.Add(meth);
@@ -2127,12 +2127,12 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
             // The entity to delete is found the same way as in SaveEntity: LoadEntity with the
             // control's values, then the Entity property.
-            meth.Statements.Add(BuildInvokeInterfaceCall(typeof(ICodeFluentEntitySource), new CodeThisReferenceExpression(), "LoadEntity", new CodePropertyReferenceExpression(new CodeCastExpression("IDictionaryValuesControl", new CodeThisReferenceExpression()), "Values")));
+            meth.Statements.Add(BuildInvokeInterfaceCall(typeof(IGalreToEntitySource), new CodeThisReferenceExpression(), "LoadEntity", new CodePropertyReferenceExpression(new CodeCastExpression("IDictionaryValuesControl", new CodeThisReferenceExpression()), "Values")));
 
             CodeVariableDeclarationStatement objVariableDeclaration = CodeDomUtilities.GetUniqueVariable(meth, BaseType.ClrFullTypeName, ((Entity)BaseType).ParameterName);
             meth.Statements.Add(objVariableDeclaration);
 
-            objVariableDeclaration.InitExpression = new CodeCastExpression(BaseType.ClrFullTypeName, BuildGetInterfaceProperty(typeof(ICodeFluentEntitySource), new CodeThisReferenceExpression(), "Entity"));
+            objVariableDeclaration.InitExpression = new CodeCastExpression(BaseType.ClrFullTypeName, BuildGetInterfaceProperty(typeof(IGalreToEntitySource), new CodeThisReferenceExpression(), "Entity"));
 
             CodeConditionStatement ifObjNull = new CodeConditionStatement();
             meth.Statements.Add(ifObjNull);

@@ -15,7 +15,6 @@ using System.Web;
 
 using GalreTo.Model;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Data;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Design;
 using GalreTo.Model.UI;

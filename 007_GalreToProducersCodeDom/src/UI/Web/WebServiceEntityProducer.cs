@@ -189,7 +189,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
                             // The NoDiff production flag picks a writer variant; both write the
                             // same CodeDom output to the same stream.
-                            if ((_producer.ProductionFlags & CodeProductionFlags.NoDiff) == CodeProductionFlags.NoDiff)
+                            if ((_producer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
                             {
                                 iwriter = new NoDiffIndentedTextWriter(writer);
                             }
@@ -206,7 +206,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 {
                     // Sharing violations on the temporary file are rethrown as the runtime's own
                     // exception. Any other error is rethrown unchanged.
-                    CodeFluentRuntimeException sharingViolation = IOUtilities.GetSharingViolationException(tempPath, ex);
+                    GalreToRuntimeException sharingViolation = IOUtilities.GetSharingViolationException(tempPath, ex);
                     if (sharingViolation == null)
                         throw;
 

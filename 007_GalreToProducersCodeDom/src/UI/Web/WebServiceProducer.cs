@@ -517,7 +517,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         {
             foreach (CodeTypeDeclaration typeDeclaration in this.ModelProducer.AllTypes.Values)
             {
-                if (this.UserData.GetBaseType(typeDeclaration) == entity)
+                if (UserData.GetBaseType(typeDeclaration) == entity)
                     return typeDeclaration;
             }
             return null;
@@ -532,10 +532,10 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 		internal CodeMemberMethod GetSaveMethod(CodeTypeDeclaration type)
 		{
 			// A set uses its own save method directly.
-			Set modelSet = this.UserData.GetBaseType(type) as Set;
+			Set modelSet = UserData.GetBaseType(type) as Set;
 			if (modelSet != null)
-				return this.UserData.GetSave(type);
-			Entity modelEntity = this.UserData.GetBaseType(type) as Entity;
+				return UserData.GetSave(type);
+			Entity modelEntity = UserData.GetBaseType(type) as Entity;
 			if (modelEntity == null)
 				return null;
 			// Entities derived within the project save through the save method of their base
@@ -546,7 +546,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 CodeTypeDeclaration base_type = this.GetTypeDeclaration(modelEntity.BaseEntity);
                 return this.GetSaveMethod(base_type);
             }
-            return this.UserData.GetSave(type);
+            return UserData.GetSave(type);
 		}
 
 		private CodeMemberMethod GetLoadByKeyMethod(Entity entity)
@@ -558,7 +558,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 		    CodeTypeDeclaration typeDeclaration = this.GetTypeDeclaration(entity);
 			if (typeDeclaration == null)
 				return null;
-			return this.UserData.GetLoadByKey(typeDeclaration);
+			return UserData.GetLoadByKey(typeDeclaration);
 		}
 
 		/// <include file="include.xml" path="documentation/doc/producer[@name='WebServiceProducer']/members/member[@name='CreateMethods']/*" />
@@ -572,7 +572,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             types.Sort(new Helpers.CodeTypeDeclarationComparer());
             foreach (CodeTypeDeclaration type in types)
             {
-                BaseType modelType = this.UserData.GetBaseType(type);
+                BaseType modelType = UserData.GetBaseType(type);
                 // A type with no model type skips the enabled check. Whether it gets methods then
                 // depends only on MustProduce.
                 if (modelType != null && !IsEnabled(modelType))
@@ -581,7 +581,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                     continue;
 
                 List<CodeMemberMethod> loadByMethods = new List<CodeMemberMethod>();
-                foreach (CodeMemberMethod loadByMethod in this.UserData.GetLoadBy(type).Values)
+                foreach (CodeMemberMethod loadByMethod in UserData.GetLoadBy(type).Values)
                     loadByMethods.Add(loadByMethod);
                 // Sorted for the same reason as the types: MessageName counters depend on the
                 // order of generation.
@@ -590,9 +590,9 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                     this.CreateLoadByMethod(this.OneType, type, loadByMethod, false, true);
                 // Delete and delete-by-key share the same model method. The by-key variant loads
                 // the entity first and then deletes it.
-                this.CreateDeleteMethod(this.OneType, type, this.UserData.GetDelete(type), true);
-                this.CreateDeleteByKeyMethod(this.OneType, type, this.UserData.GetDelete(type), true);
-                this.CreateValidateMethod(this.OneType, type, this.UserData.GetValidate(type), true);
+                this.CreateDeleteMethod(this.OneType, type, UserData.GetDelete(type), true);
+                this.CreateDeleteByKeyMethod(this.OneType, type, UserData.GetDelete(type), true);
+                this.CreateValidateMethod(this.OneType, type, UserData.GetValidate(type), true);
                 this.CreateSaveMethods(this.OneType, type, this.GetSaveMethod(type), true);
                 // External rules are collected first and generated after all static methods of the
                 // type. Only rules with a CLR type name are kept.
@@ -602,7 +602,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                     CodeMemberMethod member = typeMember as CodeMemberMethod;
                     if (member == null)
                         continue;
-                    Method method = this.UserData.GetMethod(member);
+                    Method method = UserData.GetMethod(member);
                     if (method == null)
                         continue;
                     switch (method.MethodType)
@@ -633,7 +633,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         /// <include file="include.xml" path="documentation/doc/producer[@name='WebServiceProducer']/members/member[@name='CreateBinaryLargeObjectMethods']/*" />
         internal void CreateBinaryLargeObjectMethods(CodeTypeDeclaration targetType, CodeTypeDeclaration type, bool appendTypeName)
         {
-            Entity entity = this.UserData.GetBaseType(type) as Entity;
+            Entity entity = UserData.GetBaseType(type) as Entity;
             // Nothing is produced for non-entities or for entities without public blob properties.
             if (entity == null || !entity.HasPublicBinaryLargeObjectProperties)
                 return;
@@ -784,7 +784,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 			// Controlled by the Produce External Rule Methods switch.
 			if (!this.MustProduceRuleMethods)
 				return;
-			BaseType modelType = this.UserData.GetBaseType(type);
+			BaseType modelType = UserData.GetBaseType(type);
 			CodeMemberMethod newCodeMethod = new CodeMemberMethod();
 			targetType.Members.Add(newCodeMethod);
 			// Unlike the other methods, no MessageName is set and the name is not reserved, so
@@ -834,13 +834,13 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             if (!this.MustProduceSaveMethods || modelSave == null)
                 return;
             // A set gets its own save path, which passes the set to the model save method.
-            if (this.UserData.GetBaseType(type) is Set set)
+            if (UserData.GetBaseType(type) is Set set)
             {
                 this.CreateSaveMethod(targetType, type, this.GetSaveMethod(type), set, appendTypeName);
             }
             else
             {
-                if (!(this.UserData.GetBaseType(type) is Entity entity))
+                if (!(UserData.GetBaseType(type) is Entity entity))
                     return;
                 CodeMemberMethod saveMethod = CodeDomUtilities.CopySignature(this.ModelProducer.LanguageCode, modelSave);
                 // The transaction store is attached only when the entity has a store.
@@ -913,7 +913,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 				return;
 			if (modelDelete == null)
 				return;
-			var modelEntity = this.UserData.GetBaseType(type) as Entity;
+			var modelEntity = UserData.GetBaseType(type) as Entity;
 			if (modelEntity == null)
 				return;
 			CodeMemberMethod codeMethod = new CodeMemberMethod();
@@ -939,7 +939,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 				return;
 			if (modelValidate == null)
 				return;
-			var modelEntity = this.UserData.GetBaseType(type) as Entity;
+			var modelEntity = UserData.GetBaseType(type) as Entity;
 			if (modelEntity == null)
 				return;
 
@@ -981,7 +981,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 		internal void CreateSetStaticMethod(CodeTypeDeclaration targetType, CodeTypeDeclaration type, CodeMemberMethod modelMethod, bool appendTypeName, bool transaction)
 		{
 			// The cast assumes the type maps to a set; any other model type throws here.
-			Set modelSet = (Set)this.UserData.GetBaseType(type);
+			Set modelSet = (Set)UserData.GetBaseType(type);
 			CodeMemberMethod codeMethod = new CodeMemberMethod();
 			codeMethod.ReturnType = modelMethod.ReturnType;
 			// With a transaction, the item entity must have a store.
@@ -1021,7 +1021,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 		{
 			// The cast assumes the type maps to an entity. With a transaction, the entity must
 			// have a store.
-			Entity modelEntity = (Entity)this.UserData.GetBaseType(type);
+			Entity modelEntity = (Entity)UserData.GetBaseType(type);
 			CodeMemberMethod codeMethod = new CodeMemberMethod();
 			codeMethod.ReturnType = modelMethod.ReturnType;
 			if (transaction)
@@ -1086,7 +1086,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 			// switch is not checked here.
 			if (modelDelete == null)
 				return;
-			if (!(this.UserData.GetBaseType(type) is Entity entity))
+			if (!(UserData.GetBaseType(type) is Entity entity))
 				return;
 			CodeMemberMethod loadByKeyMethod = this.GetLoadByKeyMethod(entity);
 			if (loadByKeyMethod == null)
@@ -1186,7 +1186,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             if (!this.MustProduceLoadMethods)
                 return;
             // Page-specific load methods are skipped unless producePageMethods is set.
-            if (this.UserData.IsPageMethod(type, modelLoadBy) && !this.MustProducePageMethods)
+            if (UserData.IsPageMethod(type, modelLoadBy) && !this.MustProducePageMethods)
                 return;
             CodeMemberMethod codeMethod = CodeDomUtilities.CopySignature(this.ModelProducer.LanguageCode, modelLoadBy);
             if (appendTypeName)
@@ -1201,7 +1201,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             // CreateMethodKeyParameter instead.
             this.SetStandardWebMethodCharacteristics(targetType, codeMethod);
             string parameterName = null;
-            BaseType baseType = this.UserData.GetBaseType(type);
+            BaseType baseType = UserData.GetBaseType(type);
             if (baseType != null)
             {
                 // When the load method has an entity-typed parameter, a second variant is
@@ -1223,7 +1223,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 // Returns the model type by default. A lightweight-list method, or a set of
                 // lightweight items, returns its declared return type instead.
                 codeMethod.ReturnType = new CodeTypeReference(baseType.ClrFullTypeName);
-                Method method = this.UserData.GetMethod(modelLoadBy);
+                Method method = UserData.GetMethod(modelLoadBy);
                 if (method != null && method.ReturnsLightWeightList)
                     codeMethod.ReturnType = new CodeTypeReference(Helpers.NormalizeTypeName(this.LanguageCode, method.ReturnTypeName));
             }
@@ -1235,7 +1235,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             {
                 parameterName = modelSet.ParameterName;
                 if (modelSet.ItemEntity.IsLightWeight)
-                    codeMethod.ReturnType = new CodeTypeReference(Helpers.NormalizeTypeName(this.LanguageCode, this.UserData.GetMethod(modelLoadBy).ReturnTypeName));
+                    codeMethod.ReturnType = new CodeTypeReference(Helpers.NormalizeTypeName(this.LanguageCode, UserData.GetMethod(modelLoadBy).ReturnTypeName));
             }
             // Only entities and sets get a body.
             if (parameterName == null)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Globalization;
-using GalreTo.Runtime.Configuration;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Runtime.Rules

@@ -237,7 +237,11 @@ namespace GalreTo.Runtime.Utilities
             get
             {
                 // A new instance is built on every read, from the user's geo setting rather than
-                // from the thread culture.
+                // from the thread culture. Without the Windows geo setting the thread culture's
+                // country is used.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    return Current;
+
                 return new Country(GetUserGeoID(SYSGEOCLASS.GEOCLASS_NATION));
             }
         }

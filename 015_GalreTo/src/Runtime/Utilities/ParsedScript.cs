@@ -20,6 +20,12 @@ namespace GalreTo.Runtime.Utilities
             this._dispatch = Marshal.GetObjectForIUnknown(dispatch);
         }
 
+        internal ParsedScript(ScriptEngine engine, object dispatch)
+        {
+            this._engine = engine;
+            this._dispatch = dispatch;
+        }
+
         /// <summary>
         /// Creates a new ParsedScript object which is a copy of the current instance.
         /// </summary>
@@ -62,8 +68,7 @@ namespace GalreTo.Runtime.Utilities
 
             try
             {
-                Type type = _dispatch.GetType();
-                return type.InvokeMember(methodName, BindingFlags.InvokeMethod, null, _dispatch, arguments);
+                return _engine.CallMethod(_dispatch, methodName, arguments);
             }
             catch
             {
@@ -95,8 +100,7 @@ namespace GalreTo.Runtime.Utilities
 
             try
             {
-                Type type = _dispatch.GetType();
-                returnValue = type.InvokeMember(methodName, BindingFlags.InvokeMethod, null, _dispatch, arguments);
+                returnValue = _engine.CallMethod(_dispatch, methodName, arguments);
                 error = null;
                 return true;
             }
@@ -122,7 +126,8 @@ namespace GalreTo.Runtime.Utilities
             // throw.
             if (_dispatch == null)
                 return;
-            Marshal.ReleaseComObject(_dispatch);
+            if (Marshal.IsComObject(_dispatch))
+                Marshal.ReleaseComObject(_dispatch);
             _dispatch = null;
         }
     }

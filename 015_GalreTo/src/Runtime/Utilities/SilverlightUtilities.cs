@@ -17,7 +17,7 @@ namespace GalreTo.Runtime.Utilities
         /// <returns>CodeFluent Runtime path.</returns>
         public static string GetCodeFluentRuntimePath(SilverlightVersion slVersion)
         {
-            string directory = Path.GetDirectoryName(typeof(CodeFluentRuntimeException).Assembly.Location);
+            string directory = Path.GetDirectoryName(typeof(GalreToRuntimeException).Assembly.Location);
 
             // Flags are tested from newest to oldest; a Windows Phone 7.0 SDK that also carries
             // the Silverlight 4 flag gets the Silverlight 3 runtime.

@@ -440,7 +440,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
                 {
                     // If the copy fails, the temporary column is removed and the method returns.
                     // The original column is then left as it was, with its data.
-                    this.Log("Error trying to copy column '" + column.Name + "' of table " + column.Table.FullName + " data: " + CodeFluentRuntimeException.GetAllMessages(e));
+                    this.Log("Error trying to copy column '" + column.Name + "' of table " + column.Table.FullName + " data: " + GalreToRuntimeException.GetAllMessages(e));
                     this.DropColumn(column.Table.Schema, column.Table.Name, column.Name + "__temp");
                     isIdentity = false;
                     return;
@@ -900,7 +900,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             }
             catch (Exception ex)
             {
-                this.Log("Error running '" + filePath + "' script: " + CodeFluentRuntimeException.GetAllMessages(ex));
+                this.Log("Error running '" + filePath + "' script: " + GalreToRuntimeException.GetAllMessages(ex));
 
                 // The duplicate-key check walks the whole InnerException chain. A unique violation
                 // wrapped by the script runner is still recognised.
@@ -924,7 +924,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
 
             // The "as" cast turns any non-SqlException into null for the duplicate check. The walk
             // then goes on to the inner exception.
-            if (CodeFluentDuplicateException.IsDuplicateException(e as SqlException))
+            if (GalreToDuplicateException.IsDuplicateException(e as SqlException))
                 return true;
 
             return HasUniqueViolation(e.InnerException);
@@ -952,7 +952,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             doc.Load(filePath);
             // The context name is derived from the database name. For example, database "Shop"
             // gives "Pivot_Shop". The context is pointed at this runner's connection string.
-            CodeFluentContext context = CodeFluentContext.Get("Pivot_" + this.Database.Name);
+            GalreToContext context = GalreToContext.Get("Pivot_" + this.Database.Name);
             context.Configuration.ConnectionString = this.ConnectionString;
             this.RunBinaryLargeObjectScript(System.IO.Path.GetDirectoryName(this._pivotFilePath), doc, context);
         }
@@ -1327,7 +1327,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
         /// <param name="basePath">The base path.</param>
         /// <param name="doc">The document.</param>
         /// <param name="context">The context.</param>
-        public virtual void RunBinaryLargeObjectScript(string basePath, XmlDocument doc, CodeFluentContext context)
+        public virtual void RunBinaryLargeObjectScript(string basePath, XmlDocument doc, GalreToContext context)
         {
             if (basePath == null)
                 throw new ArgumentNullException("basePath");
@@ -1346,103 +1346,103 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             foreach (XmlNode node in doc.SelectNodes("./Blobs/Blob"))
             {
                 // A Blob element with no or an empty Value has no file to load and is skipped.
-                string filePath = node.GetAttribute("Value", null).Nullify(true);
+                string filePath = node.GetAttribute("Value", (string)null).Nullify(true);
                 if (filePath == null)
                     continue;
 
                 filePath = NormalizeBlobFilePath(basePath, filePath);
 
-                SqlServerBinaryLargeObject blob = new SqlServerBinaryLargeObject(context);
+                SqlServerBinaryLargeObject blob = new SqlServerBinaryLargeObject(context, null);
                 // Each persistence option is overridden only when its attribute is present and not
                 // empty. Otherwise the SqlServerBinaryLargeObject default stays.
-                string attributesColumnName = node.GetAttribute("AttributesColumnName", null).Nullify(true);
+                string attributesColumnName = node.GetAttribute("AttributesColumnName", (string)null).Nullify(true);
                 if (attributesColumnName != null)
                     blob.PersistenceOptions.AttributesColumnName = attributesColumnName;
-                string contentTypeColumnName = node.GetAttribute("ContentTypeColumnName", null).Nullify(true);
+                string contentTypeColumnName = node.GetAttribute("ContentTypeColumnName", (string)null).Nullify(true);
                 if (contentTypeColumnName != null)
                     blob.PersistenceOptions.ContentTypeColumnName = contentTypeColumnName;
-                string creationTimeUtcColumnName = node.GetAttribute("CreationTimeUtcColumnName", null).Nullify(true);
+                string creationTimeUtcColumnName = node.GetAttribute("CreationTimeUtcColumnName", (string)null).Nullify(true);
                 if (creationTimeUtcColumnName != null)
                     blob.PersistenceOptions.CreationTimeUtcColumnName = creationTimeUtcColumnName;
-                string dataColumnName = node.GetAttribute("DataColumnName", null).Nullify(true);
+                string dataColumnName = node.GetAttribute("DataColumnName", (string)null).Nullify(true);
                 if (dataColumnName != null)
                     blob.PersistenceOptions.DataColumnName = dataColumnName;
-                string fileNameColumnName = node.GetAttribute("FileNameColumnName", null).Nullify(true);
+                string fileNameColumnName = node.GetAttribute("FileNameColumnName", (string)null).Nullify(true);
                 if (fileNameColumnName != null)
                     blob.PersistenceOptions.FileNameColumnName = fileNameColumnName;
-                string lastAccessTimeUtcColumnName = node.GetAttribute("LastAccessTimeUtcColumnName", null).Nullify(true);
+                string lastAccessTimeUtcColumnName = node.GetAttribute("LastAccessTimeUtcColumnName", (string)null).Nullify(true);
                 if (lastAccessTimeUtcColumnName != null)
                     blob.PersistenceOptions.LastAccessTimeUtcColumnName = lastAccessTimeUtcColumnName;
-                string lastWriteTimeUtcColumnName = node.GetAttribute("LastWriteTimeUtcColumnName", null).Nullify(true);
+                string lastWriteTimeUtcColumnName = node.GetAttribute("LastWriteTimeUtcColumnName", (string)null).Nullify(true);
                 if (lastWriteTimeUtcColumnName != null)
                     blob.PersistenceOptions.LastWriteTimeUtcColumnName = lastWriteTimeUtcColumnName;
-                string packageName = node.GetAttribute("PackageName", null).Nullify(true);
+                string packageName = node.GetAttribute("PackageName", (string)null).Nullify(true);
                 if (packageName != null)
                     blob.PersistenceOptions.PackageName = packageName;
-                string schema = node.GetAttribute("Schema", null).Nullify(true);
+                string schema = node.GetAttribute("Schema", (string)null).Nullify(true);
                 if (schema != null)
                     blob.PersistenceOptions.Schema = schema;
-                string loadChunkProcedureName = node.GetAttribute("LoadChunkProcedureName", null).Nullify(true);
+                string loadChunkProcedureName = node.GetAttribute("LoadChunkProcedureName", (string)null).Nullify(true);
                 if (loadChunkProcedureName != null)
                     blob.PersistenceOptions.LoadChunkProcedureName = loadChunkProcedureName;
-                string loadChunkProcedureFullName = node.GetAttribute("LoadChunkProcedureFullName", null).Nullify(true);
+                string loadChunkProcedureFullName = node.GetAttribute("LoadChunkProcedureFullName", (string)null).Nullify(true);
                 if (loadChunkProcedureFullName != null)
                     blob.PersistenceOptions.LoadChunkProcedureFullName = loadChunkProcedureFullName;
-                string loadMetaDataProcedureName = node.GetAttribute("LoadMetaDataProcedureName", null).Nullify(true);
+                string loadMetaDataProcedureName = node.GetAttribute("LoadMetaDataProcedureName", (string)null).Nullify(true);
                 if (loadMetaDataProcedureName != null)
                     blob.PersistenceOptions.LoadMetaDataProcedureName = loadMetaDataProcedureName;
-                string loadMetaDataProcedureFullName = node.GetAttribute("LoadMetaDataProcedureFullName", null).Nullify(true);
+                string loadMetaDataProcedureFullName = node.GetAttribute("LoadMetaDataProcedureFullName", (string)null).Nullify(true);
                 if (loadMetaDataProcedureFullName != null)
                     blob.PersistenceOptions.LoadMetaDataProcedureFullName = loadMetaDataProcedureFullName;
-                string loadProcedureName = node.GetAttribute("LoadProcedureName", null).Nullify(true);
+                string loadProcedureName = node.GetAttribute("LoadProcedureName", (string)null).Nullify(true);
                 if (loadProcedureName != null)
                     blob.PersistenceOptions.LoadProcedureName = loadProcedureName;
-                string loadProcedureFullName = node.GetAttribute("LoadProcedureFullName", null).Nullify(true);
+                string loadProcedureFullName = node.GetAttribute("LoadProcedureFullName", (string)null).Nullify(true);
                 if (loadProcedureFullName != null)
                     blob.PersistenceOptions.LoadProcedureFullName = loadProcedureFullName;
                 // Without a MetaDatasMask attribute, all seven metadata items are stored: length,
                 // file name, content type, the three UTC times and attributes.
                 blob.PersistenceOptions.MetaDatasMask = node.GetAttribute("MetaDatasMask", BinaryLargeObjectMetaDatas.Length | BinaryLargeObjectMetaDatas.FileName | BinaryLargeObjectMetaDatas.ContentType | BinaryLargeObjectMetaDatas.CreationTimeUtc | BinaryLargeObjectMetaDatas.LastWriteTimeUtc | BinaryLargeObjectMetaDatas.LastAccessTimeUtc | BinaryLargeObjectMetaDatas.Attributes);
-                string saveChunkProcedureName = node.GetAttribute("SaveChunkProcedureName", null).Nullify(true);
+                string saveChunkProcedureName = node.GetAttribute("SaveChunkProcedureName", (string)null).Nullify(true);
                 if (saveChunkProcedureName != null)
                     blob.PersistenceOptions.SaveChunkProcedureName = saveChunkProcedureName;
-                string saveChunkProcedureFullName = node.GetAttribute("SaveChunkProcedureFullName", null).Nullify(true);
+                string saveChunkProcedureFullName = node.GetAttribute("SaveChunkProcedureFullName", (string)null).Nullify(true);
                 if (saveChunkProcedureFullName != null)
                     blob.PersistenceOptions.SaveChunkProcedureFullName = saveChunkProcedureFullName;
-                string saveMetaDataProcedureName = node.GetAttribute("SaveMetaDataProcedureName", null).Nullify(true);
+                string saveMetaDataProcedureName = node.GetAttribute("SaveMetaDataProcedureName", (string)null).Nullify(true);
                 if (saveMetaDataProcedureName != null)
                     blob.PersistenceOptions.SaveMetaDataProcedureName = saveMetaDataProcedureName;
-                string saveMetaDataProcedureFullName = node.GetAttribute("SaveMetaDataProcedureFullName", null).Nullify(true);
+                string saveMetaDataProcedureFullName = node.GetAttribute("SaveMetaDataProcedureFullName", (string)null).Nullify(true);
                 if (saveMetaDataProcedureFullName != null)
                     blob.PersistenceOptions.SaveMetaDataProcedureFullName = saveMetaDataProcedureFullName;
-                string saveProcedureName = node.GetAttribute("SaveProcedureName", null).Nullify(true);
+                string saveProcedureName = node.GetAttribute("SaveProcedureName", (string)null).Nullify(true);
                 if (saveProcedureName != null)
                     blob.PersistenceOptions.SaveProcedureName = saveProcedureName;
-                string saveProcedureFullName = node.GetAttribute("SaveProcedureFullName", null).Nullify(true);
+                string saveProcedureFullName = node.GetAttribute("SaveProcedureFullName", (string)null).Nullify(true);
                 if (saveProcedureFullName != null)
                     blob.PersistenceOptions.SaveProcedureFullName = saveProcedureFullName;
-                string sizeColumnName = node.GetAttribute("SizeColumnName", null).Nullify(true);
+                string sizeColumnName = node.GetAttribute("SizeColumnName", (string)null).Nullify(true);
                 if (sizeColumnName != null)
                     blob.PersistenceOptions.SizeColumnName = sizeColumnName;
 
                 // The XPath filters skip child elements with an empty Name, so only real names are
                 // added.
                 foreach (XmlNode child in node.SelectNodes("./IdentifierColumnName[@Name != '']"))
-                    blob.PersistenceOptions.AddIdentifierColumnName(child.GetAttribute("Name", null).Nullify(true));
+                    blob.PersistenceOptions.AddIdentifierColumnName(child.GetAttribute("Name", (string)null).Nullify(true));
 
                 foreach (XmlNode child in node.SelectNodes("./LoadMetaDataParameterName[@Name != '']"))
-                    blob.PersistenceOptions.AddLoadMetaDataParameterName(child.GetAttribute("Name", null).Nullify(true));
+                    blob.PersistenceOptions.AddLoadMetaDataParameterName(child.GetAttribute("Name", (string)null).Nullify(true));
 
                 foreach (XmlNode child in node.SelectNodes("./LoadParameterName[@Name != '']"))
-                    blob.PersistenceOptions.AddLoadParameterName(child.GetAttribute("Name", null).Nullify(true));
+                    blob.PersistenceOptions.AddLoadParameterName(child.GetAttribute("Name", (string)null).Nullify(true));
 
                 foreach (XmlNode child in node.SelectNodes("./SaveParameterName[@Name != '']"))
-                    blob.PersistenceOptions.AddSaveParameterName(child.GetAttribute("Name", null).Nullify(true));
+                    blob.PersistenceOptions.AddSaveParameterName(child.GetAttribute("Name", (string)null).Nullify(true));
 
                 // Each identifier value is converted to the type named in its Type attribute, with
                 // System.String as the fallback.
                 foreach (XmlNode child in node.SelectNodes("./IdentifierValue[@Name != '' and @Value != '']"))
-                    blob.AddIdentifierValue(child.GetAttribute("Value", null).ChangeType(child.GetAttribute("Type", typeof(string).FullName).Nullify(true)));
+                    blob.AddIdentifierValue(child.GetAttribute("Value", (string)null).ChangeType(child.GetAttribute("Type", typeof(string).FullName).Nullify(true)));
 
                 try
                 {
@@ -1451,7 +1451,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
                 }
                 catch (Exception e)
                 {
-                    this.Log("Error during blob save: " + CodeFluentRuntimeException.GetAllMessages(e));
+                    this.Log("Error during blob save: " + GalreToRuntimeException.GetAllMessages(e));
                 }
             }
         }
@@ -1462,7 +1462,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
         public virtual void Run()
         {
             if (string.IsNullOrEmpty(this.ConnectionString))
-                throw new CodeFluentSqlException(SR.GetString("pivotNoConnectionStrings"));
+                throw new GalreToSqlException(SR.GetString("pivotNoConnectionStrings"));
 
             // A document written for a newer format than Version is refused with only a log line.
             // Nothing in the database is touched.
@@ -1940,13 +1940,13 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             {
                 // Any load failure is reported as one invalid-document error, with the cause kept
                 // as the inner exception.
-                throw new CodeFluentSqlException(SR.GetString("pivotInvalidDocument"), ex);
+                throw new GalreToSqlException(SR.GetString("pivotInvalidDocument"), ex);
             }
 
             // A document that loads but has no root element is rejected, because every member
             // reads from DocumentElement.
             if (this.PivotDocument.DocumentElement == null)
-                throw new CodeFluentSqlException(SR.GetString("pivotInvalidDocument"));
+                throw new GalreToSqlException(SR.GetString("pivotInvalidDocument"));
         }
 
         private static string GetEntryPath(string basePath, string entryName)
@@ -1961,7 +1961,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             // An entry resolving outside the base, such as "..\evil.dll", throws instead of being
             // written.
             if (!path.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase))
-                throw new CodeFluentSqlException(SR.GetString("pivotInvalidDocument"));
+                throw new GalreToSqlException(SR.GetString("pivotInvalidDocument"));
 
             return path;
         }

@@ -557,7 +557,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 ListItem item = new ListItem(GetMember(culture, this.TextMemberName), GetMember(culture, ValueMemberName));
                 Items.Add(item);
 
-                if (TitleMemberName != CultureMemberName.None)
+                if (TitleMemberName != CultureMemberName.Undefined)
                 {
                     string title = GetMember(culture, TitleMemberName);
 

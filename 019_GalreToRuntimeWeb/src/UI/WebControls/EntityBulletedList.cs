@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using GalreTo.Runtime.Data;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 

@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Model;
-using GalreTo.Runtime.Data;
 
 namespace GalreTo.Runtime.Web.UI.WebControls
 {

@@ -9,7 +9,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using GalreTo.Runtime.Services;
 using GalreTo.Runtime.UI;
 using GalreTo.Runtime.Web;
 using GalreTo.Runtime.Utilities;
@@ -24,7 +23,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 	/// </summary>
 	[ParseChildren(false), ControlBuilder(typeof(FormControlBuilder))]
 	[DefaultProperty("Text"), ToolboxData("<{0}:FormControl runat='server'></{0}:FormControl>")]
-	public class FormControl : WebControl, IDictionaryValuesControl, ICommandControl, GalreTo.Runtime.ICodeFluentSetSource, GalreTo.Runtime.ICodeFluentEntitySource
+	public class FormControl : WebControl, IDictionaryValuesControl, ICommandControl, GalreTo.Runtime.IGalreToSetSource, GalreTo.Runtime.IGalreToEntitySource
 	{
 		private const string _idPrefix = "_cf";
 
@@ -37,14 +36,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 		[WebCategory("attributeCategoryCodeFluentBinding"), WebDescription("attributeDescriptionCommand")]
 		public event CommandEventHandler Command;
-		public event CodeFluentEntityActionEventHandler EntityAction;
+		public event GalreToEntityActionEventHandler EntityAction;
 
 		#region Constructors
 		private Hashtable _cases;
 		private Hashtable _redirects;
 		private LoadType _loadType;
-		private ICodeFluentSet _set;
-		private ICodeFluentEntity _entity;
+		private IGalreToSet _set;
+		private IGalreToEntity _entity;
 
 		private FormCaseControl _defaultCaseControl;
 		private FormCaseControl _currentCaseControl;
@@ -361,7 +360,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 							break;
 
 						case LoadType.Entity:
-							FormControl.LoadEntity(this.Page, (GalreTo.Runtime.ICodeFluentEntitySource)(this), c.Values);
+							FormControl.LoadEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this), c.Values);
 							// Loading is expected to fill Entity through SetEntity. If it does
 							// not, DataSource stays null.
 							this.DataSource = this.Entity;
@@ -373,7 +372,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 							break;
 
 						default:
-							throw new CodeFluentRuntimeInternalException();
+							throw new GalreToRuntimeInternalException();
 					}
 				}
 			}
@@ -572,13 +571,13 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				throw new ArgumentNullException("control");
 			}
 
-			ICodeFluentSet set = (value as ICodeFluentSet);
+			IGalreToSet set = (value as IGalreToSet);
 
 			if (set != null)
 			{
 				control.ClearSelection();
 
-				foreach (ICodeFluentEntity item in set)
+				foreach (IGalreToEntity item in set)
 				{
 					ListItem li = control.Items.FindByValue(item.EntityKey);
 
@@ -889,7 +888,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 					return;
 				}
 
-				throw new CodeFluentDesignException(SR.GetString("noActionFound", this.ID));
+				throw new GalreToDesignException(SR.GetString("noActionFound", this.ID));
 			}
 
 			foreach (string id in this.ActionIds)
@@ -898,12 +897,12 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 				if ((c == null))
 				{
-					throw new CodeFluentDesignException(SR.GetString("controlNotFound", id));
+					throw new GalreToDesignException(SR.GetString("controlNotFound", id));
 				}
 
 				if ((!this.BindAction(c)))
 				{
-					throw new CodeFluentDesignException(SR.GetString("noActionFound", this.ID));
+					throw new GalreToDesignException(SR.GetString("noActionFound", this.ID));
 				}
 			}
 		}
@@ -1029,7 +1028,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		/// <param name="keysDefaultValues"></param>
 		/// <remarks>
 		/// This method is used to copy entity key values stored as a string. It share the same
-		/// API that <see cref="CodeFluentEntity.EntityKeyName"/> but is slightly more generic.
+		/// API that <see cref="GalreToEntity.EntityKeyName"/> but is slightly more generic.
 		/// </remarks>
 		public static void CopyKeyValues(IDictionary values, string entityKeyValueName, string[] keyValuesNames, Type[] keysTypes, object[] keysDefaultValues)
 		{
@@ -1077,7 +1076,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				throw new ArgumentException(null, "keysDefaultValues");
 			}
 
-			object[] keyValue = ((CodeFluentPersistence.ParseEntityKey(entityKeyValue.ToString(), keysTypes, keysDefaultValues)));
+			object[] keyValue = ((GalreToPersistence.ParseEntityKey(entityKeyValue.ToString(), keysTypes, keysDefaultValues)));
 
 			for (int i = 0; (i < keyValue.Length); i++)
 			{
@@ -1280,7 +1279,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			{
 				case GalreTo.Runtime.UI.CommandType.New:
 
-					save = FormControl.NewEntity(this.Page, (GalreTo.Runtime.ICodeFluentEntitySource)(this));
+					save = FormControl.NewEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this));
 
 					if (save
 								&& (this.Command != null))
@@ -1291,7 +1290,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 					break;
 
 				case GalreTo.Runtime.UI.CommandType.Update:
-					save = FormControl.SaveEntity(this.Page, (GalreTo.Runtime.ICodeFluentEntitySource)(this));
+					save = FormControl.SaveEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this));
 
 					if (save
 								&& (this.Command != null))
@@ -1305,7 +1304,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 				case GalreTo.Runtime.UI.CommandType.Delete:
 
-					save = FormControl.DeleteEntity(this.Page, (GalreTo.Runtime.ICodeFluentEntitySource)(this));
+					save = FormControl.DeleteEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this));
 
 					if (save
 								&& (this.Command != null))
@@ -1337,7 +1336,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 					break;
 
 				default:
-					throw new CodeFluentRuntimeInternalException(("UICommandType=" + this.UICommandType));
+					throw new GalreToRuntimeInternalException(("UICommandType=" + this.UICommandType));
 			}
 
 			if (save)
@@ -1375,30 +1374,30 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			}
 		}
 
-		protected void SetSet(ICodeFluentSet set)
+		protected void SetSet(IGalreToSet set)
 		{
 			this._set = set;
 		}
 
-		protected void SetEntity(ICodeFluentEntity entity)
+		protected void SetEntity(IGalreToEntity entity)
 		{
 			this.SetEntity(entity, false);
 		}
 
-		protected void SetEntity(ICodeFluentEntity entity, bool setSet)
+		protected void SetEntity(IGalreToEntity entity, bool setSet)
 		{
 			// EntityAction is raised before the entity is stored, so handlers still see the
 			// previous Entity.
 			if ((this.EntityAction != null))
 			{
-				this.EntityAction(this, new CodeFluentEntityActionEventArgs(entity, CodeFluentEntityAction.Defined));
+				this.EntityAction(this, new GalreToEntityActionEventArgs(entity, GalreToEntityAction.Defined));
 			}
 
 			if (setSet)
 			{
 				// With setSet, Set is replaced by a one-item set, or an empty one for a null
 				// entity.
-				CodeFluentSet set = new CodeFluentSet();
+				GalreToSet set = new GalreToSet();
 				this._set = set;
 
 				if ((entity != null))
@@ -1418,7 +1417,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		{
 		}
 
-		public static bool LoadSet(System.Web.UI.Page page, GalreTo.Runtime.ICodeFluentSetSource source, IDictionary values, int index, int size, PageOptions options)
+		public static bool LoadSet(System.Web.UI.Page page, GalreTo.Runtime.IGalreToSetSource source, IDictionary values, int index, int size, PageOptions options)
 		{
 			if ((page == null))
 			{
@@ -1438,15 +1437,15 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				source.LoadSet(values, index, size, options);
 				return true;
 			}
-			catch (CodeFluentConcurrencyException ex1)
+			catch (GalreToConcurrencyException ex1)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Concurrency error: " + ex1.Message));
 			}
-			catch (CodeFluentValidationException ex2)
+			catch (GalreToValidationException ex2)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Validation error: " + ex2.Message));
 			}
-			catch (CodeFluentDuplicateException ex3)
+			catch (GalreToDuplicateException ex3)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Duplicate error: " + ex3.Message));
 			}
@@ -1465,7 +1464,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		{
 		}
 
-		public static bool NewEntity(System.Web.UI.Page page, GalreTo.Runtime.ICodeFluentEntitySource source)
+		public static bool NewEntity(System.Web.UI.Page page, GalreTo.Runtime.IGalreToEntitySource source)
 		{
 			if ((page == null))
 			{
@@ -1483,15 +1482,15 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				source.NewEntity();
 				return true;
 			}
-			catch (CodeFluentConcurrencyException ex1)
+			catch (GalreToConcurrencyException ex1)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Concurrency error: " + ex1.Message));
 			}
-			catch (CodeFluentValidationException ex2)
+			catch (GalreToValidationException ex2)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Validation error: " + ex2.Message));
 			}
-			catch (CodeFluentDuplicateException ex3)
+			catch (GalreToDuplicateException ex3)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Duplicate error: " + ex3.Message));
 			}
@@ -1507,7 +1506,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		{
 		}
 
-		public static bool LoadEntity(System.Web.UI.Page page, GalreTo.Runtime.ICodeFluentEntitySource source, IDictionary values)
+		public static bool LoadEntity(System.Web.UI.Page page, GalreTo.Runtime.IGalreToEntitySource source, IDictionary values)
 		{
 			if ((page == null))
 			{
@@ -1525,15 +1524,15 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				source.LoadEntity(values);
 				return true;
 			}
-			catch (CodeFluentConcurrencyException ex1)
+			catch (GalreToConcurrencyException ex1)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Concurrency error: " + ex1.Message));
 			}
-			catch (CodeFluentValidationException ex2)
+			catch (GalreToValidationException ex2)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Validation error: " + ex2.Message));
 			}
-			catch (CodeFluentDuplicateException ex3)
+			catch (GalreToDuplicateException ex3)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Duplicate error: " + ex3.Message));
 			}
@@ -1549,7 +1548,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		{
 		}
 
-		public static bool DeleteEntity(System.Web.UI.Page page, GalreTo.Runtime.ICodeFluentEntitySource source)
+		public static bool DeleteEntity(System.Web.UI.Page page, GalreTo.Runtime.IGalreToEntitySource source)
 		{
 			if ((page == null))
 			{
@@ -1567,15 +1566,15 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				source.DeleteEntity();
 				return true;
 			}
-			catch (CodeFluentConcurrencyException ex1)
+			catch (GalreToConcurrencyException ex1)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Concurrency error: " + ex1.Message));
 			}
-			catch (CodeFluentValidationException ex2)
+			catch (GalreToValidationException ex2)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Validation error: " + ex2.Message));
 			}
-			catch (CodeFluentDuplicateException ex3)
+			catch (GalreToDuplicateException ex3)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Duplicate error: " + ex3.Message));
 			}
@@ -1591,7 +1590,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		{
 		}
 
-		public static bool SaveEntity(System.Web.UI.Page page, GalreTo.Runtime.ICodeFluentEntitySource source)
+		public static bool SaveEntity(System.Web.UI.Page page, GalreTo.Runtime.IGalreToEntitySource source)
 		{
 			if ((page == null))
 			{
@@ -1609,15 +1608,15 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				source.SaveEntity();
 				return true;
 			}
-			catch (CodeFluentConcurrencyException ex1)
+			catch (GalreToConcurrencyException ex1)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Concurrency error: " + ex1.Message));
 			}
-			catch (CodeFluentValidationException ex2)
+			catch (GalreToValidationException ex2)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Validation error: " + ex2.Message));
 			}
-			catch (CodeFluentDuplicateException ex3)
+			catch (GalreToDuplicateException ex3)
 			{
 				WebUtilities.ReportError(page, FormControl.GetErrorId(source as Control), ("Duplicate error: " + ex3.Message));
 			}
@@ -1654,7 +1653,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 					if ((control == null))
 					{
-						throw new CodeFluentDesignException(SR.GetString("controlNotFound", id));
+						throw new GalreToDesignException(SR.GetString("controlNotFound", id));
 					}
 
 					ICommandControl c = (control as ICommandControl);
@@ -1665,7 +1664,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 						if ((c == null))
 						{
-							throw new CodeFluentDesignException(SR.GetString("notACommandControl", id, control.GetType().FullName));
+							throw new GalreToDesignException(SR.GetString("notACommandControl", id, control.GetType().FullName));
 						}
 					}
 
@@ -1704,7 +1703,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			return null;
 		}
 
-		public static ICodeFluentSet GetSet(Control subscriber, IList sourceIds, IDictionary values, int index, int size, PageOptions options)
+		public static IGalreToSet GetSet(Control subscriber, IList sourceIds, IDictionary values, int index, int size, PageOptions options)
 		{
 			if ((subscriber == null))
 			{
@@ -1727,10 +1726,10 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 					if ((control == null))
 					{
-						throw new CodeFluentDesignException(SR.GetString("controlNotFound", id));
+						throw new GalreToDesignException(SR.GetString("controlNotFound", id));
 					}
 
-					GalreTo.Runtime.ICodeFluentSetSource source = FormControl.GetSetSource(control);
+					GalreTo.Runtime.IGalreToSetSource source = FormControl.GetSetSource(control);
 
 					if ((source == null))
 					{
@@ -1745,10 +1744,10 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			return null;
 		}
 
-		private static GalreTo.Runtime.ICodeFluentSetSource GetSetSource(Control control)
+		private static GalreTo.Runtime.IGalreToSetSource GetSetSource(Control control)
 		{
 			// The control itself is checked first, then its descendants depth-first.
-			GalreTo.Runtime.ICodeFluentSetSource source = (control as GalreTo.Runtime.ICodeFluentSetSource);
+			GalreTo.Runtime.IGalreToSetSource source = (control as GalreTo.Runtime.IGalreToSetSource);
 
 			if ((source != null))
 			{
@@ -1768,14 +1767,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			return null;
 		}
 
-		public static ICodeFluentSet GetSet(object sender, EventArgs e, int index, int size, PageOptions options)
+		public static IGalreToSet GetSet(object sender, EventArgs e, int index, int size, PageOptions options)
 		{
 			if ((e == null))
 			{
 				throw new ArgumentNullException("e");
 			}
 
-			GalreTo.Runtime.ICodeFluentSetSource setSource = (sender as GalreTo.Runtime.ICodeFluentSetSource);
+			GalreTo.Runtime.IGalreToSetSource setSource = (sender as GalreTo.Runtime.IGalreToSetSource);
 
 			if ((setSource == null))
 			{
@@ -1785,14 +1784,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			return setSource.Set;
 		}
 
-		internal static ICodeFluentEntity GetEntity(object sender, EventArgs e)
+		internal static IGalreToEntity GetEntity(object sender, EventArgs e)
 		{
 			if ((e == null))
 			{
 				throw new ArgumentNullException("e");
 			}
 
-			GalreTo.Runtime.ICodeFluentEntitySource entitySource = (sender as GalreTo.Runtime.ICodeFluentEntitySource);
+			GalreTo.Runtime.IGalreToEntitySource entitySource = (sender as GalreTo.Runtime.IGalreToEntitySource);
 
 			if ((entitySource != null))
 			{
@@ -1874,7 +1873,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				{
 					if ((this.CommandParameterName != null))
 					{
-						this._commandName = WebUtilities.GetInheritedAttribute(this, this.CommandParameterName, null);
+						this._commandName = WebUtilities.GetInheritedAttribute(this, this.CommandParameterName, (string)null);
 					}
 				}
 
@@ -1926,7 +1925,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			{
 				if ((this._sourceIdList == null))
 				{
-					this._sourceIdList = WebUtilities.GetInheritedAttribute(this, "SourceIdList", null);
+					this._sourceIdList = WebUtilities.GetInheritedAttribute(this, "SourceIdList", (string)null);
 				}
 
 				return this._sourceIdList;
@@ -2070,7 +2069,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		}
 
 		[Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		public ICodeFluentEntity Entity
+		public IGalreToEntity Entity
 		{
 			get
 			{
@@ -2137,7 +2136,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		}
 
 		[Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		public ICodeFluentSet Set
+		public IGalreToSet Set
 		{
 			get
 			{
@@ -2145,7 +2144,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				// the next access tries again.
 				if ((this._set == null))
 				{
-					FormControl.LoadSet(this.Page, (GalreTo.Runtime.ICodeFluentSetSource)(this), this.Values, this.PageIndex, this.PageSize, FormControl.GetPageOptions(this.PageOptions));
+					FormControl.LoadSet(this.Page, (GalreTo.Runtime.IGalreToSetSource)(this), this.Values, this.PageIndex, this.PageSize, FormControl.GetPageOptions(this.PageOptions));
 				}
 
 				return this._set;

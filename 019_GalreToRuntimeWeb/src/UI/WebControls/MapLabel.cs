@@ -68,7 +68,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 if (!_enumType.IsEnum)
                 {
                     // Any resolved type that is not an enum is rejected at load time.
-                    throw new CodeFluentRuntimeException(Resources.SR.GetString("notAnEnum", this.EnumTypeName));
+                    throw new GalreToRuntimeException(Resources.SR.GetString("notAnEnum", this.EnumTypeName));
                 }
                 _isFlagsEnum = ConvertUtilities.IsFlagsEnum(_enumType);
             }

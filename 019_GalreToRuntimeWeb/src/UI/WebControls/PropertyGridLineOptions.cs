@@ -17,5 +17,6 @@ namespace GalreTo.Runtime.Web.UI.WebControls
       MultiValued = 0x2,
       Password = 0x4,
       Color = 0x8,
+      CustomField = 0x10,
    }
 }

@@ -8,7 +8,7 @@ using System.Net;
 using System.Text;
 using GalreTo.Runtime.Resources;
 using GalreTo.Runtime.Utilities;
-using TypeCode = GalreTo.Runtime.Utilities.TypeCode;
+using TypeCode = System.TypeCode;
 
 namespace GalreTo.Runtime.Web.Utilities
 {

@@ -5,8 +5,6 @@ namespace GalreTo.Model.Code
     using GalreTo.Model;
     using GalreTo.Model.Common;
     using GalreTo.Model.Common.Naming;
-    using GalreTo.Model.History;
-    using GalreTo.Model.Utilities;
     using GalreTo.Runtime;
     using GalreTo.Runtime.Design;
     using GalreTo.Runtime.Diagnostics;

@@ -1,8 +1,6 @@
 namespace GalreTo.Model.Design
 {
     using GalreTo.Model.Common.Design;
-    using GalreTo.Model.Reverse;
-    using GalreTo.Model.Utilities;
     using GalreTo.Runtime.Design;
     using GalreTo.Runtime.Diagnostics;
     using GalreTo.Runtime.Utilities;

@@ -137,7 +137,7 @@ private void AddStandardAssemblies()
             this.AddAssembly(global::SytaRa.License.Handler.GetValue<string>(2984, global::System.Reflection.Assembly.GetExecutingAssembly()));
             this.AddAssembly(typeof(System.Web.HttpContext).Assembly);
             this.AddAssembly(typeof(System.Xml.XmlDocument).Assembly);
-            this.AddAssembly(typeof(GalreTo.Runtime.CodeFluentContext).Assembly);
+            this.AddAssembly(typeof(GalreTo.Runtime.GalreToContext).Assembly);
         }
 
         /// <summary>

@@ -916,9 +916,9 @@ namespace GalreTo.Model.Design
                 return true;
             }
 
-            public static Attribute[] GetAttributes(Node node)
+            public static System.Attribute[] GetAttributes(Node node)
             {
-                List<Attribute> list = new List<Attribute>();
+                List<System.Attribute> list = new List<System.Attribute>();
                 CategoryAttribute attribute = new CategoryAttribute("Model");
                 list.Add(attribute);
                 DescriptionAttribute attribute2 = new DescriptionAttribute("Defines the descriptor xml namespaces.");

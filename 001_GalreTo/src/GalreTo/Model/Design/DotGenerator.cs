@@ -7,7 +7,6 @@ using System.IO;
 using System.Drawing;
 using System.Reflection;
 using GalreTo.Model.Common;
-using ActiproSoftware.Shared;
 using GalreTo.Runtime;
 using Microsoft.Win32;
 using System.Globalization;
@@ -57,7 +56,7 @@ throw new ArgumentNullException(License.Handler.GetValue<string>(1414, Assembly.
 
 if (IsGraphvizInstalled == false)
 {
-throw new GalreToException(ModelResources.GetMessage(License.Handler.GetValue<string>(1032, Assembly.GetExecutingAssembly())));
+throw new CodeFluentException(ModelResources.GetMessage(License.Handler.GetValue<string>(1032, Assembly.GetExecutingAssembly())));
 }
 
 _project = project;
@@ -659,7 +658,7 @@ p.WaitForExit();
 // error stream passes silently. Standard output is redirected but never read.
 if (p.ExitCode != 0 && string.IsNullOrEmpty(error) == false)
 {
-throw new GalreToException(ModelResources.FormatMessage(License.Handler.GetValue<string>(217, Assembly.GetExecutingAssembly()), error, filePath));
+throw new CodeFluentException(ModelResources.FormatMessage(License.Handler.GetValue<string>(217, Assembly.GetExecutingAssembly()), error, filePath));
 }
 }
 }

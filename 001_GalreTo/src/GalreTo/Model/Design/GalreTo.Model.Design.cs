@@ -12,7 +12,6 @@ using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Packaging;
-using GalreTo.Model.Design.Resources;
 using GalreTo.Runtime;
 using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Design;

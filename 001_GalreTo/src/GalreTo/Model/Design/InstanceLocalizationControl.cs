@@ -486,7 +486,7 @@ namespace GalreTo.Model.Design
         /// </summary>
         private class LocalizedValueDescriptor : PropertyDescriptor
         {
-            public LocalizedValueDescriptor(CultureInfo culture) : base(culture.Name, new Attribute[0]) { }
+            public LocalizedValueDescriptor(CultureInfo culture) : base(culture.Name, new System.Attribute[0]) { }
 
             public override bool CanResetValue(object component)
             {

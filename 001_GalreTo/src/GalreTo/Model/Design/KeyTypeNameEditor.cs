@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing.Design;
 using System.ComponentModel;
 using System.ComponentModel.Design;
-using GalreTo.Runtime.Serialization;
 using GalreTo.Model.Design;
 
 namespace GalreTo.Model.Design

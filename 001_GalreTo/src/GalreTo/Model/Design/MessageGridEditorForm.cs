@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
-using GalreTo.Model.Design.Grid;
 using GalreTo.Model.Resources;
 using System.Collections.Generic;
 using System.Windows.Forms;

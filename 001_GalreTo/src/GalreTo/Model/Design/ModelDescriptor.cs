@@ -26,7 +26,7 @@ namespace GalreTo.Model.Design
 		/// </summary>
 		/// <param name="descriptor"><see cref="Descriptor"/> element.</param>
 		/// <param name="attributes">Additionnals attributes.</param>
-		public ModelDescriptor(Descriptor descriptor, params Attribute[] attributes)
+		public ModelDescriptor(Descriptor descriptor, params System.Attribute[] attributes)
 			: this(descriptor, true, attributes)
 		{
 		}
@@ -37,7 +37,7 @@ namespace GalreTo.Model.Design
 		/// <param name="descriptor"><see cref="Descriptor"/> element.</param>
 		/// <param name="throwOnError">Indicates if the method should throw an exception if it fails.</param>
 		/// <param name="attributes">Additionnals attributes.</param>
-		public ModelDescriptor(Descriptor descriptor, bool throwOnError, params Attribute[] attributes)
+		public ModelDescriptor(Descriptor descriptor, bool throwOnError, params System.Attribute[] attributes)
 			: base(GetName(descriptor), GetAttributes(descriptor, throwOnError, attributes))
 		{
 			// Reached only when GetName in the base initializer did not already throw, so this
@@ -146,7 +146,7 @@ namespace GalreTo.Model.Design
         /// <param name="element"><see cref="Descriptor"/> element.</param>
         /// <param name="additionalAttributes">Additionnals attributes.</param>
         /// <returns>The attributes from the <see cref="Descriptor"/>.</returns>
-        public static Attribute[] GetAttributes(Descriptor element, params Attribute[] additionalAttributes)
+        public static System.Attribute[] GetAttributes(Descriptor element, params System.Attribute[] additionalAttributes)
         {
             return GetAttributes(element, true, additionalAttributes);
         }
@@ -157,7 +157,7 @@ namespace GalreTo.Model.Design
         /// <param name="throwOnError">Indicates if the method should throw an exception if it fails.</param>
         /// <param name="additionalAttributes">Additionnals attributes.</param>
         /// <returns>The attributes from the <see cref="Descriptor"/>.</returns>
-        public static Attribute[] GetAttributes(Descriptor element, bool throwOnError, params Attribute[] additionalAttributes)
+        public static System.Attribute[] GetAttributes(Descriptor element, bool throwOnError, params System.Attribute[] additionalAttributes)
         {
             if (element == null)
             {
@@ -166,7 +166,7 @@ namespace GalreTo.Model.Design
 
             // Caller-supplied attributes go first, and the descriptor-derived ones are appended
             // after them.
-            List<Attribute> attributes = new List<Attribute>();
+            List<System.Attribute> attributes = new List<System.Attribute>();
             if (additionalAttributes != null)
             {
                 attributes.AddRange(additionalAttributes);

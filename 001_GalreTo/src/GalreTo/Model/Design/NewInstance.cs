@@ -226,7 +226,7 @@ namespace GalreTo.Model.Design
 
             DescriptionAttribute description = new DescriptionAttribute(desc.ToString());
 
-            List<Attribute> attributes = new List<Attribute>();
+            List<System.Attribute> attributes = new List<System.Attribute>();
             attributes.Add(category);
             attributes.Add(browsable);
             attributes.Add(readOnly);

@@ -2,7 +2,6 @@ using GalreTo.Runtime.Utilities;
 
 
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Common.Helpers;
 
 namespace GalreTo.Model.Design
 {

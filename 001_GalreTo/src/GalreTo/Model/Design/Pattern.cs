@@ -9,12 +9,9 @@ namespace GalreTo.Model.Design
 	using System.Xml.Serialization;
 	using GalreTo.Runtime.Utilities;
 	using GalreTo.Model.Common;
-	using GalreTo.Model.Images;
 	using GalreTo.Model.Common.Design;
 	using GalreTo.Model.Common.Naming;
-	using GalreTo.Model.Common.Converters;
 	using GalreTo.Model.Packaging;
-	using SytaRa.Localization;
 	using GalreTo.Runtime.Design;
 	using GalreTo.Runtime;
 

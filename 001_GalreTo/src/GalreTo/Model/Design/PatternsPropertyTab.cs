@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using GalreTo.Model;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Design.Resources;
 using System.Windows.Forms.Design;
 using System.Windows.Forms;
 

@@ -6,7 +6,6 @@ using System.Xml;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Packaging;
-using GalreTo.Model.Design.Resources;
 using GalreTo.Runtime.Utilities;
 using ComponentModel = System.ComponentModel;
 using System.Collections.Generic;
@@ -325,7 +324,7 @@ namespace GalreTo.Model.Design
 
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                throw new CodeFluentValidationException(errorMessage);
+                throw new GalreToValidationException(errorMessage);
             }
 
 			Package package = new Package();

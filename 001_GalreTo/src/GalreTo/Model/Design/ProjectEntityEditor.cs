@@ -11,8 +11,6 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Model.Common.Design;
 using System.Reflection;
-using GalreTo.Model.Common.Serialization;
-using GalreTo.Runtime.Serialization;
 using GalreTo.Runtime.Diagnostics;
 
 namespace GalreTo.Model.Design

@@ -7,8 +7,6 @@ using System.Collections;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Common.Serialization;
-using GalreTo.Runtime.Serialization;
 using GalreTo.Runtime.Diagnostics;
 
 namespace GalreTo.Model.Design

@@ -9,8 +9,6 @@ using GalreTo.Model.Common.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.Common.Serialization;
-using GalreTo.Runtime.Serialization;
 using System.Reflection;
 using SytaRa.License;
 

@@ -7,10 +7,8 @@ namespace GalreTo.Model.Design
     using System.Xml;
 	using GalreTo.Runtime;
     using GalreTo.Runtime.Diagnostics;
-    using GalreTo.Runtime.Generation;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Model.Common;
-    using GalreTo.Model.Common.Utilities;
 
     /// <summary>
 	/// Describes a shape element embedded in the CodeFluent Modeler configuration file as a CDATA portion.

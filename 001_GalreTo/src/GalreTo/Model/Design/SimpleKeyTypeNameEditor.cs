@@ -1,6 +1,5 @@
 namespace GalreTo.Model.Design
 {
-	using GalreTo.Model.Common.Reflection;
 	using System;
 	using System.ComponentModel;
 	using System.Windows.Forms;

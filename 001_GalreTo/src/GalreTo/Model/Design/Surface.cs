@@ -10,7 +10,6 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Packaging;
-using GalreTo.Model.Xmi;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
 
@@ -661,7 +660,7 @@ namespace GalreTo.Model.Design
 
         #endregion
 
-        public override void Validate(CultureInfo culture, string memberName, IList<CodeFluentValidationException> results)
+        public override void Validate(CultureInfo culture, string memberName, IList<GalreToValidationException> results)
         {
             base.Validate(culture, memberName, results);
 
@@ -669,7 +668,7 @@ namespace GalreTo.Model.Design
             // a real one.
             if (Name == Node.UndefinedName)
             {
-                results.Add(new CodeFluentValidationException(SR.GetString("nameHasToBeFilled", Name)));
+                results.Add(new GalreToValidationException(SR.GetString("nameHasToBeFilled", Name)));
             }
         }
 

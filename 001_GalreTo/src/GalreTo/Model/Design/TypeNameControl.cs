@@ -6,7 +6,6 @@ using System.Windows.Forms;
 namespace GalreTo.Model.Design
 {
 	using GalreTo.Model.Common;
-	using GalreTo.Model.Utilities;
 	using System.ComponentModel;
 	using System.Drawing;
 	using GalreTo.Runtime.Utilities;

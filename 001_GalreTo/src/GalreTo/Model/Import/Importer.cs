@@ -12,7 +12,6 @@ namespace GalreTo.Model.Import {
     using System.Xml.Schema;
 
     using GalreTo.Model.Common;
-    using GalreTo.Model.Common.Logging;
     using GalreTo.Model.Packaging;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime;

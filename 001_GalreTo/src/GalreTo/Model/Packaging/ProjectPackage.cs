@@ -134,7 +134,7 @@ namespace GalreTo.Model.Packaging
             }
         }
 
-        List<GalreToException> _warnings;
+        List<CodeFluentException> _warnings;
 
         protected override void OnPartsListChanged(object sender, ListChangedEventArgs e)
         {
@@ -148,7 +148,7 @@ namespace GalreTo.Model.Packaging
         			Part part = this.Parts[e.NewIndex];
                     if (!(part is ProjectPart) && !part.IsSystem)
                     {
-                        throw new GalreToException(MessageFormatter.Format(Handler.GetValue<string>(1076, Assembly.GetExecutingAssembly()), part.AbsoluteFilePath));
+                        throw new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(1076, Assembly.GetExecutingAssembly()), part.AbsoluteFilePath));
                     }
         			break;
         	}
@@ -163,7 +163,7 @@ namespace GalreTo.Model.Packaging
         	{
         		if (_warnings == null)
         		{
-        			_warnings = new List<GalreToException>();
+        			_warnings = new List<CodeFluentException>();
         		}
         		_warnings.Add(warning);
         	}
@@ -267,7 +267,7 @@ namespace GalreTo.Model.Packaging
         /// <param name="filePath">The location of the new Package file.</param>
         /// <param name="defaultNamespace">The default model namespace.</param>
         /// <exception cref="System.ArgumentNullException">filePath is null.</exception>
-        /// <exception cref="GalreTo.Model.Common.GalreToException">A model being already loaded into the package.</exception>
+        /// <exception cref="GalreTo.Model.Common.CodeFluentException">A model being already loaded into the package.</exception>
         /// <exception cref="System.IO.IOException">File already exists.</exception>
         public void CreateNew(string filePath, string defaultNamespace)
         {
@@ -281,7 +281,7 @@ namespace GalreTo.Model.Packaging
         /// <param name="defaultNamespace">The default model namespace.</param>
         /// <param name="options">A bitwise combination of the ProjectDesignOptions values.</param>
         /// <exception cref="System.ArgumentNullException">filePath is null.</exception>
-        /// <exception cref="GalreTo.Model.Common.GalreToException">A model being already loaded into the package.</exception>
+        /// <exception cref="GalreTo.Model.Common.CodeFluentException">A model being already loaded into the package.</exception>
         /// <exception cref="System.IO.IOException">File already exists.</exception>
         public void CreateNew(string filePath, string defaultNamespace, ProjectDesignOptions options)
         {
@@ -336,7 +336,7 @@ namespace GalreTo.Model.Packaging
         /// <param name="filePath">The path to the GalreTo package file to open. This parameter cannot be null.</param>
         /// <param name="options">A bitwise combination of the ProjectLoadOptions values.</param>
         /// <exception cref="System.ArgumentNullException">filePath is null.</exception>
-        /// <exception cref="GalreTo.Model.Common.GalreToException">A model being already loaded into the package.</exception>
+        /// <exception cref="GalreTo.Model.Common.CodeFluentException">A model being already loaded into the package.</exception>
         /// <exception cref="System.IO.IOException">File access error.</exception>
         /// <exception cref="System.IO.FileNotFoundException">The file does not exist.</exception>
         public void Open(string filePath, ProjectLoadOptions options)
@@ -521,7 +521,7 @@ namespace GalreTo.Model.Packaging
 
 		internal static Assembly ProjectAssemblyResolver(object sender, ResolveEventArgs args)
         {
-            Assembly asm = FetchAssemblyDependencies(args.Name, typeof(GalreToException));
+            Assembly asm = FetchAssemblyDependencies(args.Name, typeof(CodeFluentException));
             if (asm == null)
             {
                 asm = FetchAssemblyDependencies(args.Name, typeof(Project));

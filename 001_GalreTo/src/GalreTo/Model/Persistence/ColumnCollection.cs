@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Text;
 using GalreTo.Model.Common;
-using GalreTo.Model.Persistence.Common;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model.Persistence

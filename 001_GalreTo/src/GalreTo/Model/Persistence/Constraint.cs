@@ -87,7 +87,7 @@ namespace GalreTo.Model.Persistence
             if (columns != null)
             {
                 if (columns.Count == 0)
-                    throw new GalreToInternalException();
+                    throw new CodeFluentInternalException();
                 // Items are copied into a collection owned by this constraint, so later changes to
                 // the caller's collection do not affect it.
                 columns.CopyItemsTo(this.Columns);
@@ -97,31 +97,31 @@ namespace GalreTo.Model.Persistence
                     // filled; the instance is not returned in that case.
                     if (!table.IsEquivalent(column.Table))
                     {
-                        throw new GalreToInternalException();
+                        throw new CodeFluentInternalException();
                     }
                 }
             }
             // Checked against the copied collection, so a null collection for a foreign key fails
             // here rather than above.
             if ((constraintType == ConstraintType.ForeignKey) && (this.Columns.Count == 0))
-                throw new GalreToInternalException();
+                throw new CodeFluentInternalException();
 
             this.ReferencedColumns = new ColumnCollection(null);
             if (referencedColumns != null)
             {
                 if (referencedColumns.Count == 0)
-                    throw new GalreToInternalException();
+                    throw new CodeFluentInternalException();
                 referencedColumns.CopyItemsTo(this.ReferencedColumns);
                 foreach (Column column in referencedColumns)
                 {
                     if (!referencedTable.IsEquivalent(column.Table))
                     {
-                        throw new GalreToInternalException();
+                        throw new CodeFluentInternalException();
                     }
                 }
             }
             if ((constraintType == ConstraintType.ForeignKey) && (this.ReferencedColumns.Count == 0))
-                throw new GalreToInternalException();
+                throw new CodeFluentInternalException();
 
             // Registration is done last because FullName depends on Table, the columns and the
             // referenced table set above; computing it earlier would cache a name built from
@@ -189,7 +189,7 @@ namespace GalreTo.Model.Persistence
                 // returned if that call comes back, so callers must handle a null name.
                 if (this.Columns.Count == 0)
                 {
-                    Project.Throw(this.Table.Database.Project, new GalreToException(this, Messages.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table.Name, this.ReferencedTable.Name)));
+                    Project.Throw(this.Table.Database.Project, new CodeFluentException(this, Messages.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table.Name, this.ReferencedTable.Name)));
                     return null;
                 }
                 foreach (Column column in this.Columns)
@@ -583,7 +583,7 @@ namespace GalreTo.Model.Persistence
             {
                 // Placeholder names are used for missing tables so the error can be reported even
                 // for a detached constraint.
-                Project.Throw(project, new GalreToException(this, Messages.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table != null ? this.Table.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()), this.ReferencedTable != null ? this.ReferencedTable.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()))));
+                Project.Throw(project, new CodeFluentException(this, Messages.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table != null ? this.Table.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()), this.ReferencedTable != null ? this.ReferencedTable.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()))));
                 return null;
             }
 
@@ -594,7 +594,7 @@ namespace GalreTo.Model.Persistence
                 // reads DisplayName and ShortName, and ShortName may compute and cache a name.
                 if (names.ContainsKey(column.Name))
                 {
-                    Project.Throw(project, new GalreToException(this, Messages.Format(Handler.GetValue<string>(3035, System.Reflection.Assembly.GetExecutingAssembly()), column.DisplayName, this.DisplayName, this.ShortName)));
+                    Project.Throw(project, new CodeFluentException(this, Messages.Format(Handler.GetValue<string>(3035, System.Reflection.Assembly.GetExecutingAssembly()), column.DisplayName, this.DisplayName, this.ShortName)));
                     return null;
                 }
                 else
@@ -701,7 +701,7 @@ namespace GalreTo.Model.Persistence
                         break;
 
                     default:
-                        throw new GalreToInternalException();
+                        throw new CodeFluentInternalException();
                 }
 
                 // Table names are appended only when a table exists, or for a constraint that is

@@ -8,9 +8,7 @@ using System.Diagnostics;
 using GalreTo.Model.Code;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Common.Messages;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.Common.Proxies;
 using GalreTo.Model.Design;
 using GalreTo.Runtime.Utilities;
 

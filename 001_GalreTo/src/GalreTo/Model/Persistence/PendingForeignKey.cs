@@ -69,7 +69,7 @@ namespace GalreTo.Model.Persistence
             // The copy path below reads ForeignKey at once, so null is refused here.
             if (foreignKey == null)
             {
-                throw new GalreToInternalException();
+                throw new CodeFluentInternalException();
             }
             ForeignKey = foreignKey;
         }
@@ -105,7 +105,7 @@ namespace GalreTo.Model.Persistence
             // internal error.
             if (columns.Count == 0)
             {
-                throw new GalreToInternalException();
+                throw new CodeFluentInternalException();
             }
             // Always adds CreateWithNoCheck to the source flags, and passes no pending list.
             keyColumns[0].Table.DsfbufGpsfjhoLfz(level, null, foreignKey.ForeignKeyFlags | ForeignKeyFlags.CreateWithNoCheck, foreignKey.Relation, foreignKey.Relation, foreignKey.ReferencedTable, columns, foreignKey.ReferencedColumns);
@@ -200,7 +200,7 @@ namespace GalreTo.Model.Persistence
                 // A descendant with no matching key column is treated as an internal error.
                 if (columns.Count == 0)
                 {
-                    throw new GalreToInternalException();
+                    throw new CodeFluentInternalException();
                 }
                 descendant.Table.DsfbufGpsfjhoLfz(level + 1, pending, ForeignKey.ForeignKeyFlags, ForeignKey.Relation, ForeignKey.Relation, ForeignKey.ReferencedTable, columns, ForeignKey.ReferencedColumns);
             }

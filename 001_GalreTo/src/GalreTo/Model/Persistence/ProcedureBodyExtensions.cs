@@ -1,8 +1,6 @@
 using GalreTo.Model.Code;
 using GalreTo.Model.Common;
-using GalreTo.Model.Messages;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using System;

@@ -1,6 +1,4 @@
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.LinqToAnything;
-using GalreTo.Runtime.Collections;
 using GalreTo.Runtime.Utilities;
 using SytaRa.License;
 using System;
@@ -10,7 +8,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Common.Collections;
 
 namespace GalreTo.Model.Persistence
 {

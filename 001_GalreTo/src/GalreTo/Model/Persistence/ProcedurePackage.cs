@@ -6,7 +6,6 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Design;
-using GalreTo.Model.Persistence.Resources;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model.Persistence

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Persistence.Resources;
 using SF = GalreTo.Runtime.SF;
 
 namespace GalreTo.Model.Persistence

@@ -11,7 +11,6 @@ using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Common.Extensions;
 using SytaRa.License;
 
 namespace GalreTo.Model.Persistence

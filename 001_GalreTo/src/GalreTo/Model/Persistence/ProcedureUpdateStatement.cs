@@ -4,7 +4,6 @@ using System.Text;
 using System.Data;
 using System.Reflection;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Extensions;
 using GalreTo.Model.Common.Design;
 using System.ComponentModel;
 using SytaRa.License;

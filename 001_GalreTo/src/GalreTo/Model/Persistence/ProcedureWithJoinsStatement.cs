@@ -651,11 +651,11 @@ namespace GalreTo.Model.Persistence
 				
 				if(View != null)
 				{
-					throw new GalreToException(Lang.Format(Handler.GetValue<string>(2912, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
+					throw new CodeFluentException(Lang.Format(Handler.GetValue<string>(2912, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
 				}
 				else
 				{
-					throw new GalreToException(Lang.Format(Handler.GetValue<string>(1902, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
+					throw new CodeFluentException(Lang.Format(Handler.GetValue<string>(1902, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
 				}
 			}
 

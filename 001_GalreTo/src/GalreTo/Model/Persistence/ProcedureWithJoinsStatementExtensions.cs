@@ -5,9 +5,7 @@ using System.Globalization;
 using System.Reflection;
 using GalreTo.Model.Code;
 using GalreTo.Model.Common;
-using GalreTo.Model.Messages;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime;
 
 namespace GalreTo.Model.Persistence

@@ -81,7 +81,7 @@ namespace GalreTo.Model.Persistence
 		/// other relation type and when the relation property is not set. The tables hashtable,
 		/// keyed by persistence name, is shared across the whole recursive build.
 		/// </summary>
-		internal static Table vUuiIlULU(Database database, int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys, Relation relation)
+		internal static Table vUuiIlULU(Database database, int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, Relation relation)
 		{
 			if (database == null)
 				throw new ArgumentNullException(Handler.GetValue<string>(640, typeof(Table).Assembly));
@@ -136,7 +136,7 @@ namespace GalreTo.Model.Persistence
 			// Short names are computed only after every column exists, because each one must be
 			// unique among all the column names.
 			table.BuildColumnShortNames();
-			relation.LUUiUuQUUl = table;
+			relation.Table = table;
 			// The flag is cleared only once the key exists, so any re-entry before this point
 			// counts as a cycle.
 			table._isCreating = false;
@@ -148,7 +148,7 @@ namespace GalreTo.Model.Persistence
 		/// Both entity tables must exist before this runs, because each key column here is copied
 		/// from their primary key columns.
 		/// </summary>
-		private void CreateRelationTableColumns(int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys)
+		private void CreateRelationTableColumns(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys)
 		{
 			Table entityTable = UlOoviOuil(Database, depth + 1, tables, foreignKeys, Relation.Entity);
 			Table relatedTable = UlOoviOuil(Database, depth + 1, tables, foreignKeys, Relation.RelatedEntity);
@@ -198,7 +198,7 @@ namespace GalreTo.Model.Persistence
 		/// Builds or reuses the table of an entity. For a derived entity, the root entity table is
 		/// resolved first. The same cycle rule applies as for relation tables.
 		/// </summary>
-		internal static Table UlOoviOuil(Database database, int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys, Entity entity)
+		internal static Table UlOoviOuil(Database database, int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, Entity entity)
 		{
 			if (database == null)
 				throw new ArgumentNullException(Handler.GetValue<string>(640, typeof(Table).Assembly));
@@ -345,7 +345,7 @@ namespace GalreTo.Model.Persistence
 		/// </summary>
 		private int _identifierNamingSuffix = 2;
 
-		private void CreateKeyColumns(int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys)
+		private void CreateKeyColumns(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys)
 		{
 			foreach (Property property in _entity.Properties)
 			{
@@ -374,7 +374,7 @@ namespace GalreTo.Model.Persistence
 					CreateRelationColumns(depth + 1, tables, foreignKeys, indirectRelations, relation);
 			}
 			foreach (Relation relation in indirectRelations)
-				relation.DsfbufTznnfusjdSfmbujpoBoeFomjtu(RelationOrigin.Indirect);
+				relation.CreateSystemRelationAndLink(RelationOrigin.Indirect);
 		}
 
 		/// <summary>
@@ -430,7 +430,7 @@ namespace GalreTo.Model.Persistence
 			}
 		}
 
-		private void CreateNonKeyColumns(int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys)
+		private void CreateNonKeyColumns(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys)
 		{
 			foreach (Property property in _entity.Properties)
 			{
@@ -463,7 +463,7 @@ namespace GalreTo.Model.Persistence
 					CreateRelationColumns(depth + 1, tables, foreignKeys, indirectRelations, relation);
 			}
 			foreach (Relation relation in indirectRelations)
-				relation.DsfbufTznnfusjdSfmbujpoBoeFomjtu(RelationOrigin.Indirect);
+				relation.CreateSystemRelationAndLink(RelationOrigin.Indirect);
 
 			CreateSystemColumns();
 		}
@@ -472,7 +472,7 @@ namespace GalreTo.Model.Persistence
 		/// Only one-to-one and many-to-one relations put columns in this table. A one-to-one whose
 		/// related property is a key adds nothing here.
 		/// </summary>
-		private void CreateRelationColumns(int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys, List<Relation> indirectRelations, Relation relation)
+		private void CreateRelationColumns(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, List<Relation> indirectRelations, Relation relation)
 		{
 			switch (relation.RelationType)
 			{
@@ -491,7 +491,7 @@ namespace GalreTo.Model.Persistence
 					RelationCollection relations = new RelationCollection();
 					relations.Add(relation);
 					CreateReferencingColumns(depth + 2, tables, foreignKeys, indirectRelations, keyColumns, relations, relation, relation);
-					OILoUoLIvl foreignKey = new OILoUoLIvl(depth + 1, ForeignKeyFlags.None, relation, keyColumns);
+					PendingForeignKey foreignKey = new PendingForeignKey(depth + 1, ForeignKeyFlags.None, relation, keyColumns);
 					foreignKeys.Add(foreignKey);
 					break;
 			}
@@ -503,7 +503,7 @@ namespace GalreTo.Model.Persistence
 		/// it always describes the current path. Each recursion level restarts its own sort
 		/// counter.
 		/// </summary>
-		private void CreateReferencingColumns(int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys, List<Relation> indirectRelations,
+		private void CreateReferencingColumns(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, List<Relation> indirectRelations,
 			ColumnCollection keyColumns, RelationCollection relationPath, Relation rootRelation, Relation currentRelation)
 		{
 			int sortOrder = 0;
@@ -526,9 +526,9 @@ namespace GalreTo.Model.Persistence
 
 					// Each nested key relation produces an indirect many-to-one relation. These
 					// are registered by the caller only after all columns are built.
-					Relation indirectRelation = new Relation(rootRelation.Property, keyProperty.ProjectEntity.DsfbufVotqfdjgjfeQspqfsuz(),
+					Relation indirectRelation = new Relation(rootRelation.Property, keyProperty.ProjectEntity.CreateUnspecifiedProperty(),
 						RelationType.ManyToOne, currentRelation.MustPersistenceEnforce, currentRelation.Elements);
-					indirectRelation.TfuPsjhjo(RelationOrigin.Indirect);
+					indirectRelation.SetOrigin(RelationOrigin.Indirect);
 					indirectRelations.Add(indirectRelation);
 
 					relationPath.Add(keyProperty.ProjectRelation);
@@ -543,7 +543,7 @@ namespace GalreTo.Model.Persistence
 						column.SortOrder = rootRelation.Property.PersistenceSortOrder + sortOrder++;
 					}
 
-					OILoUoLIvl foreignKey = new OILoUoLIvl(depth + 1, (ForeignKeyFlags)Handler.GetValue<int>(1557, typeof(Table).Assembly), indirectRelation, subColumns);
+					PendingForeignKey foreignKey = new PendingForeignKey(depth + 1, (ForeignKeyFlags)Handler.GetValue<int>(1557, typeof(Table).Assembly), indirectRelation, subColumns);
 					foreignKeys.Add(foreignKey);
 				}
 				else
@@ -637,7 +637,7 @@ namespace GalreTo.Model.Persistence
 		/// when no columns are given. A column missing from this table, or no pairing at all, is an
 		/// internal error.
 		/// </summary>
-		internal Constraint DsfbufGpsfjhoLfz(int depth, List<OILoUoLIvl> foreignKeys, ForeignKeyFlags flags, Relation relation, Relation constraintRelation, Table referencedTable, ColumnCollection columns, ColumnCollection referencedColumns)
+		internal Constraint DsfbufGpsfjhoLfz(int depth, List<PendingForeignKey> foreignKeys, ForeignKeyFlags flags, Relation relation, Relation constraintRelation, Table referencedTable, ColumnCollection columns, ColumnCollection referencedColumns)
 		{
 			if (columns.Count == 0)
 				return null;
@@ -683,7 +683,7 @@ namespace GalreTo.Model.Persistence
 				Database.Constraints.Add(constraint);
 				if (foreignKeys != null)
 				{
-					OILoUoLIvl foreignKey = new OILoUoLIvl(constraint);
+					PendingForeignKey foreignKey = new PendingForeignKey(constraint);
 					foreignKeys.Add(foreignKey);
 				}
 			}
@@ -743,7 +743,7 @@ namespace GalreTo.Model.Persistence
 		/// Derived entities share the root primary key. Any other table takes its key from columns
 		/// already flagged as primary key, sorted.
 		/// </summary>
-		private void CreatePrimaryKey(int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys)
+		private void CreatePrimaryKey(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys)
 		{
 			if (_entity != null && _entity.IsProjectDerived)
 			{
@@ -793,7 +793,7 @@ namespace GalreTo.Model.Persistence
 		/// Copies the root table's primary key columns under the same names and links each copy to
 		/// its root column, so the child key matches the parent key column for column.
 		/// </summary>
-		private void CreateDerivedPrimaryKey(int depth, System.Collections.Hashtable tables, List<OILoUoLIvl> foreignKeys)
+		private void CreateDerivedPrimaryKey(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys)
 		{
 			_primaryKey = new Constraint(this, this, null, null, ConstraintType.PrimaryKey, null, new XmlElement[] { _entity.Element }, new Nullable<bool>(false));
 			_rootTable = UlOoviOuil(Database, depth, tables, foreignKeys, _entity.RootEntity);
@@ -825,12 +825,12 @@ namespace GalreTo.Model.Persistence
 			if (_entity == null)
 				return;
 
-			foreach (DictionaryEntry entry in _entity.uUoiIlOi)
+			foreach (DictionaryEntry entry in _entity._uniqueConstraints)
 			{
 				string name = (string)entry.Key;
 				PropertyCollection properties = (PropertyCollection)entry.Value;
 
-				properties.TpsuCzVojrvfDpotusbjouQptjujpo();
+				properties.SortByUniqueConstraintPosition();
 				ConstraintType constraintType = properties.iUQLQQuQol ? ConstraintType.UniqueMasterDetail : ConstraintType.Unique;
 
 				XmlElement[] elements = new XmlElement[properties.Count];
@@ -925,10 +925,10 @@ namespace GalreTo.Model.Persistence
 			if (_entity == null)
 				return;
 
-			foreach (DictionaryEntry entry in _entity.HfuJoefyft())
+			foreach (DictionaryEntry entry in _entity.GetIndexes())
 			{
 				PropertyCollection properties = (PropertyCollection)entry.Value;
-				properties.TpsuCzVojrvfDpotusbjouQptjujpo();
+				properties.SortByUniqueConstraintPosition();
 
 				Index index = new Index(this);
 

@@ -640,9 +640,9 @@ namespace GalreTo.Model.Persistence
                     // matching in CreateSelect, then skip it.
                     if (selectStatement != null && viewMappingProperty.Columns.Count == 0)
                     {
-                        ModelView.Project.EventSystem.TurnoffEvent();
+                        ModelView.Project.EventsController.Disable();
                         viewMappingProperty.IsPersistent = false;
-                        ModelView.Project.EventSystem.TurnonEvent();
+                        ModelView.Project.EventsController.Enable();
                     }
                 }
 

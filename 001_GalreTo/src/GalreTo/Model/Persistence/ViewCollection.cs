@@ -4,7 +4,6 @@ using System.ComponentModel;
 using GalreTo.Runtime.Utilities;
 using System.ComponentModel.Design;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Utilities;
 
 namespace GalreTo.Model.Persistence
 {

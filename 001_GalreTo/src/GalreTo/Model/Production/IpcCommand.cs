@@ -1,6 +1,5 @@
 using System;
 using GalreTo.Runtime.Diagnostics;
-using GalreTo.Runtime.Options;
 
 namespace GalreTo.Model.Production
 {

@@ -162,7 +162,7 @@ namespace GalreTo.Model.Production
             bool createdNew;
 
             // SOCPLAZ-792 : start one seperate server per platform family
-            string family = GetFamilyName(CodeFluentContext.Is64BitsProcess);
+            string family = GetFamilyName(GalreToContext.Is64BitsProcess);
 
             Semaphore newSem = new Semaphore(1, 1, ChannelName + family, out createdNew);
             if (!createdNew)

@@ -9,8 +9,6 @@ using System.Windows.Controls;
 #endif
 
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Code.Construct;
-using GalreTo.Model.Persistence.Construct;
 using GalreTo.Model.Common.Naming;
 using System.Xml.Serialization;
 

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 #endif
 
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Construct;
 using System.Drawing.Design;
 
 using System.Xml.Serialization;
@@ -18,8 +17,6 @@ using System.Collections;
 using GalreTo.Model.Design;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.Code.Construct;
-using GalreTo.Model.Persistence.Construct;
 
 using GalreTo.Runtime.Utilities;
 using System.Xml.Schema;

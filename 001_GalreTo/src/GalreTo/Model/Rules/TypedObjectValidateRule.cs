@@ -13,8 +13,6 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Design;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.Code.Construct;
-using GalreTo.Model.Persistence.Construct;
 
 using GalreTo.Runtime.Utilities;
 using System.Xml.Serialization;

@@ -8,15 +8,10 @@ using System.Xml;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Design;
 using GalreTo.Model.Persistence;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Code;
 using GalreTo.Runtime;
-using GalreTo.Model.Web;
 using GalreTo.Runtime.UI;
 using GalreTo.Model.Common;
-using GalreTo.Runtime.Configuration;
-using GalreTo.Model.Configuration;
-using GalreTo.Model.Web.Configuration;
 using GalreTo.Model.Security;
 using System.Web.Security;
 
@@ -1415,7 +1410,7 @@ namespace GalreTo.Model.Security
 
                 XmlElement body = Body.uvulvQIQI(this.CountOnlineMethod, stmnt, null, SytaRa.License.Handler.GetValue<string>(1217, System.Reflection.Assembly.GetExecutingAssembly()), null);
                 XmlUtilities.SetAttribute(body, SytaRa.License.Handler.GetValue<string>(1747, System.Reflection.Assembly.GetExecutingAssembly()), SytaRa.License.Handler.GetValue<string>(3194, System.Reflection.Assembly.GetExecutingAssembly()));
-                this.CountOnlineMethod.IboemfCpezFmfnfou(body);
+                this.CountOnlineMethod.HandleBodyElement(body);
 
                 // Methods are unique by signature key. If the entity already holds a method with
                 // this signature, that method is kept, and the one just built is discarded.

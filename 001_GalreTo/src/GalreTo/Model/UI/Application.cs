@@ -7,14 +7,12 @@ using System.CodeDom;
 using System.Reflection;
 using System.ComponentModel;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Xml;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using System.IO;
 using GalreTo.Model.Common.Templating;
 using System.Collections;
-using GalreTo.Model.Utilities;
 
 using SR = GalreTo.Model.Resources.ModelResources; // Resources string
 using GalreTo.Model.Common.Naming;
@@ -391,7 +389,7 @@ namespace GalreTo.Model.UI
 				template.AddNamespaceDirective(typeof(GalreTo.Model.UI.Application).Namespace);
 				template.AddReferenceDirective(typeof(Entity));
 				template.AddReferenceDirective(typeof(System.Diagnostics.Trace));
-                template.AddReferenceDirective(typeof(GalreTo.Runtime.CodeFluentContext));
+                template.AddReferenceDirective(typeof(GalreTo.Runtime.GalreToContext));
 				template.AddReferenceDirective(typeof(System.Xml.XmlDocument));
 				// The path is set after Load and before Build, so OnTypeCreateHandler, which fires
 				// while the type is built, can read it.

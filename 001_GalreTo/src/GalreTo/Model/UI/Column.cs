@@ -184,7 +184,7 @@ namespace GalreTo.Model.UI
                         default:
                             // Any other child element is an error reported with the source line
                             // and the element's own opening tag, without its content.
-                            Project.Throw(this.Project, new GalreToException(GetLineInfo(this, innerElement as IXmlLineInfo), ModelResources.InvalidUIChildNode(Column.ElementTagName, innerElement.Name, innerElement.CloneNode(false).OuterXml)));
+                            Project.Throw(this.Project, new CodeFluentException(GetLineInfo(this, innerElement as IXmlLineInfo), ModelResources.InvalidUIChildNode(Column.ElementTagName, innerElement.Name, innerElement.CloneNode(false).OuterXml)));
                             break;
                     }
                 }
@@ -353,7 +353,7 @@ namespace GalreTo.Model.UI
                             }
                             catch (XmlException e)
                             {
-                                throw new GalreToException(p, ModelResources.InvalidName(Column.ElementTagName, p.Name, p.Entity.ClrFullTypeName), e);
+                                throw new CodeFluentException(p, ModelResources.InvalidName(Column.ElementTagName, p.Name, p.Entity.ClrFullTypeName), e);
                             }
 
                             // Every generated field is marked inheritable so derived entities'
@@ -384,7 +384,7 @@ namespace GalreTo.Model.UI
                                     }
                                     catch (XmlException e)
                                     {
-                                        throw new GalreToException(p, ModelResources.InvalidName(Column.ElementTagName, p.Name, p.Entity.ClrFullTypeName), e);
+                                        throw new CodeFluentException(p, ModelResources.InvalidName(Column.ElementTagName, p.Name, p.Entity.ClrFullTypeName), e);
                                     }
 
                                     XmlUtilities.SetAttribute(columnElement, "inheritable", true.ToString().ToLowerInvariant());
@@ -413,7 +413,7 @@ namespace GalreTo.Model.UI
                             }
                             catch (XmlException e)
                             {
-                                throw new GalreToException(parameter, ModelResources.InvalidParameterName(Column.ElementTagName, parameter.Name, parameter.Method.Entity.ClrFullTypeName), e);
+                                throw new CodeFluentException(parameter, ModelResources.InvalidParameterName(Column.ElementTagName, parameter.Name, parameter.Method.Entity.ClrFullTypeName), e);
                             }
 
                             XmlUtilities.SetAttribute(columnElement, "inheritable", true.ToString().ToLowerInvariant());
@@ -437,7 +437,7 @@ namespace GalreTo.Model.UI
                             }
                             catch (XmlException e)
                             {
-                                throw new GalreToException(p, ModelResources.InvalidName(Column.ElementTagName, p.Name, p.Entity.ClrFullTypeName), e);
+                                throw new CodeFluentException(p, ModelResources.InvalidName(Column.ElementTagName, p.Name, p.Entity.ClrFullTypeName), e);
                             }
 
                             XmlUtilities.SetAttribute(columnElement, "inheritable", true.ToString().ToLowerInvariant());

@@ -8,7 +8,6 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.UI.ControlDefinitions;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Common.CodeDom;
 using System.Reflection;
 using GalreTo.Model.Common.Design;
 

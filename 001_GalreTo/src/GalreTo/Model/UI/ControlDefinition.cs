@@ -7,15 +7,12 @@ namespace GalreTo.Model.UI
     using System.Reflection;
     using GalreTo.Model.Common.Design;
     using GalreTo.Model.Common.Naming;
-    using GalreTo.Model.PersistenceServices.Actions;
     using GalreTo.Model.UI.ControlDefinitions;
-    using GalreTo.Model.Updates.Actions;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Model.Common;
     using System.Xml;
     using System.Collections.Specialized;
     using GalreTo.Runtime;
-    using SytaRa.Localization;
 
     /// <summary>
     /// Describes a control type in the application model, keyed and displayed by its full CLR type
@@ -267,7 +264,7 @@ namespace GalreTo.Model.UI
 
                         if (_node == null)
                         {
-                            Project.Throw(this.Project, new GalreToException(Resources.NodeNotFound0, nodeId));
+                            Project.Throw(this.Project, new CodeFluentException(Resources.NodeNotFound0, nodeId));
                         }
                     }
                 }
@@ -400,7 +397,7 @@ namespace GalreTo.Model.UI
                         default:
                             // Any other enabled element type aborts loading, reporting the
                             // element's line information and its shallow XML.
-                            throw new GalreToException(GetMessageInformationXml(this, element as IXmlLineInfo), Resources.UnexpectedNode3, element.Name, element.CloneNode(false).OuterXml);
+                            throw new CodeFluentException(GetMessageInformationXml(this, element as IXmlLineInfo), Resources.UnexpectedNode3, element.Name, element.CloneNode(false).OuterXml);
                     }
                 }
             }

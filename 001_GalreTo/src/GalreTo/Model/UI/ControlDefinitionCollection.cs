@@ -3,11 +3,9 @@ namespace GalreTo.Model.UI
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using GalreTo.Model.Collections;
     using GalreTo.Model.Common.Naming;
     using GalreTo.Runtime.Design;
     using GalreTo.Runtime.Utilities;
-    using SytaRa.Localization;
 
     [TypeConverter(typeof(CollectionTypeConverter))]
     public sealed class ControlDefinitionCollection : ChildNodeCollection<ControlDefinition>

@@ -10,7 +10,6 @@ using GalreTo.Runtime;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
-using GalreTo.Model.Common.Utilities;
 using GalreTo.Runtime.Utilities;
 
 using GalreTo.Model.Code;

@@ -16,7 +16,6 @@ using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.UI;
 
 using GalreTo.Model.Design;
-using GalreTo.Model.TypeConverters;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;

@@ -9,13 +9,10 @@ using System.Linq;
 
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Dependency;
 using GalreTo.Model.Resources;
 using GalreTo.Model.UI;
-using GalreTo.Runtime.Configuration;
 using GalreTo.Runtime.Utilities;
 
-using SytaRa.Globalization;
 using GalreTo.Model.Common.Naming;
 
 namespace GalreTo.Model.UI
@@ -188,7 +185,7 @@ namespace GalreTo.Model.UI
                         case NodeType.Attribute:
                             break;
                         default:
-                            Project.Throw(Project, new GalreToException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelInvalidNodeInElement4Format(el.Name, el.CloneNode(false).OuterXml)));
+                            Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelInvalidNodeInElement4Format(el.Name, el.CloneNode(false).OuterXml)));
                             break;
                     }
                 }
@@ -224,7 +221,7 @@ namespace GalreTo.Model.UI
             Command existing = this.Commands[command.Name];
             if (existing != null)
             {
-                Project.Throw(Project, new GalreToException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelCodeAttributesDuplicateFormat(command.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelCodeAttributesDuplicateFormat(command.Name)));
                 return;
             }
             this.Commands.Add(command);
@@ -238,7 +235,7 @@ namespace GalreTo.Model.UI
         {
             if (this.Split != ZoneSplit.None)
             {
-                Project.Throw(Project, new GalreToException(this, Messages.ModelCommandWithSplitFormat(this.Name)));
+                Project.Throw(Project, new CodeFluentException(this, Messages.ModelCommandWithSplitFormat(this.Name)));
                 return false;
             }
             return true;
@@ -430,7 +427,7 @@ namespace GalreTo.Model.UI
         {
             if (this.Split == ZoneSplit.None)
             {
-                Project.Throw(Project, new GalreToException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithoutSplitFormat(this.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithoutSplitFormat(this.Name)));
                 return;
             }
 
@@ -444,7 +441,7 @@ namespace GalreTo.Model.UI
                 this.Zone2 = new Zone(this, 1, el);
                 return;
             }
-            Project.Throw(Project, new GalreToException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithNoMoreThanTwoFormat(this.Name)));
+            Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithNoMoreThanTwoFormat(this.Name)));
         }
 
         private void AddTab(XmlElement el)
@@ -462,7 +459,7 @@ namespace GalreTo.Model.UI
             Tab existing = this.Tabs[tab.Name];
             if (existing != null)
             {
-                Project.Throw(Project, new GalreToException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelTabDuplicateFormat(tab.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelTabDuplicateFormat(tab.Name)));
                 return;
             }
             this.Tabs.Add(tab);
@@ -595,7 +592,7 @@ namespace GalreTo.Model.UI
                     this._name = XmlUtilities.GetAttribute(this.Element, ModelConstants.AttributeName);
                     if (this._name == null)
                     {
-                        Project.Throw(Project, new GalreToException(this, Messages.ModelAttributeMissingFormat(ModelConstants.AttributeName, Node.GetNodeName(Element))));
+                        Project.Throw(Project, new CodeFluentException(this, Messages.ModelAttributeMissingFormat(ModelConstants.AttributeName, Node.GetNodeName(Element))));
                     }
                 }
                 return this._name;

@@ -15,6 +15,7 @@ using System.Xml;
 
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
+using GalreTo.Model.Common.Resources;
 
 using Microsoft.CSharp;
 
@@ -1104,7 +1105,7 @@ namespace GalreTo.Model.Common.Templating
         {
             // Each CLR version and build number gets its own folder, so assemblies compiled under
             // one runtime or build are not reused by another.
-            return Path.Combine(Path.Combine(Path.GetTempPath(), GetDefaultTempNamespace() + Environment.Version), CodeFluentContext.CodeFluentBuildNumber.ToString());
+            return Path.Combine(Path.Combine(Path.GetTempPath(), GetDefaultTempNamespace() + Environment.Version), GalreToContext.GalreToBuildNumber.ToString());
         }
        
         /// <summary>
@@ -2444,7 +2445,7 @@ namespace GalreTo.Model.Common.Templating
 
         private void AddComments(CodeTypeDeclaration type)
         {
-            type.Comments.Add(new CodeCommentStatement("CodeFluent Build:" + CodeFluentContext.CodeFluentVersion));
+            type.Comments.Add(new CodeCommentStatement("CodeFluent Build:" + GalreToContext.GalreToVersion));
             type.Comments.Add(new CodeCommentStatement("CheckSum:" + CheckSum + " DetectedOptions:" + Options + " LoadOptions:" + LoadOptions));
             type.Comments.Add(new CodeCommentStatement("Engine:" + Engine + " CurrentEncoding:" + CurrentEncoding + " LoopMode:" + LoopMode));
             // The file path is written on its own line after a marker, so it can be found in the
@@ -2574,7 +2575,7 @@ namespace GalreTo.Model.Common.Templating
 
             // This attribute is what GetTemplateType uses to recognise template assemblies among
             // all loaded assemblies.
-            unit.AssemblyCustomAttributes.Add(new CodeAttributeDeclaration(new CodeTypeReference(typeof(CodeFluentGeneratedAttribute)), new CodeAttributeArgument(new CodePrimitiveExpression(CodeFluentContext.CodeFluentVersion)), new CodeAttributeArgument(new CodePrimitiveExpression(FilePath)), new CodeAttributeArgument(new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(typeof(CodeFluentGeneratedAttributeOptions)), "CompiledWithTemplateEngine"))));
+            unit.AssemblyCustomAttributes.Add(new CodeAttributeDeclaration(new CodeTypeReference(typeof(GalreToGeneratedAttribute)), new CodeAttributeArgument(new CodePrimitiveExpression(GalreToContext.GalreToVersion)), new CodeAttributeArgument(new CodePrimitiveExpression(FilePath)), new CodeAttributeArgument(new CodeFieldReferenceExpression(new CodeTypeReferenceExpression(typeof(GalreToGeneratedAttributeOptions)), "CompiledWithTemplateEngine"))));
 
             // Loop rewriting is done for C# only. In other languages, loop mode still turns off
             // output and the try/catch wrapper, but no foreach is generated.
@@ -3331,7 +3332,7 @@ namespace GalreTo.Model.Common.Templating
             }
             catch (MissingMethodException ex)
             {
-                string msg = CodeFluentRuntimeException.GetAllMessages(ex);
+                string msg = GalreToRuntimeException.GetAllMessages(ex);
                 if (parameters != null)
                 {
                     StringBuilder sb = new StringBuilder();
@@ -3519,11 +3520,11 @@ namespace GalreTo.Model.Common.Templating
             // the type can be found in multiple assemblies (AppPools) or worse, in the same AppDomain...
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
-                object[] attributes = a.GetCustomAttributes(typeof(CodeFluentGeneratedAttribute), true);
+                object[] attributes = a.GetCustomAttributes(typeof(GalreToGeneratedAttribute), true);
                 if (attributes != null && attributes.Length > 0)
                 {
-                    CodeFluentGeneratedAttribute tempAttribute = (CodeFluentGeneratedAttribute)attributes[0];
-                    if ((tempAttribute.Options & CodeFluentGeneratedAttributeOptions.CompiledWithTemplateEngine) == CodeFluentGeneratedAttributeOptions.CompiledWithTemplateEngine)
+                    GalreToGeneratedAttribute tempAttribute = (GalreToGeneratedAttribute)attributes[0];
+                    if ((tempAttribute.Options & GalreToGeneratedAttributeOptions.CompiledWithTemplateEngine) == GalreToGeneratedAttributeOptions.CompiledWithTemplateEngine)
                     {
                         Type[] types = a.GetTypes();
 

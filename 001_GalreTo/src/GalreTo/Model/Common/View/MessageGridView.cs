@@ -340,7 +340,7 @@ namespace GalreTo.Model.Common.View
                         {
                             string propertyName = MessageError.GetCultureName(culture);
                             Type propertyType = typeof(string);
-                            Attribute[] attributes = new Attribute[] {
+                            System.Attribute[] attributes = new System.Attribute[] {
                             new EditorAttribute(typeof(System.ComponentModel.Design.MultilineStringEditor), typeof(System.Drawing.Design.UITypeEditor))
                             , new PropertyGridViewAttribute(300)
                         };

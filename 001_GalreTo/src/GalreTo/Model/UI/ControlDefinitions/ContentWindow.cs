@@ -37,7 +37,7 @@ namespace GalreTo.Model.UI.ControlDefinitions
 
                 if (masterTitle == null)
                 {
-                    Project.Throw(this.Project, new GalreToException(this, Resources.MissingWindowAttribute, Element.OuterXml));
+                    Project.Throw(this.Project, new CodeFluentException(this, Resources.MissingWindowAttribute, Element.OuterXml));
                 }
 
                 return masterTitle;
@@ -82,7 +82,7 @@ namespace GalreTo.Model.UI.ControlDefinitions
 
                     if (_masterWindow == null)
                     {
-                        Project.Throw(this.Project, new GalreToException(this, Resources.MasterWindowNotFound0, MasterWindowName));
+                        Project.Throw(this.Project, new CodeFluentException(this, Resources.MasterWindowNotFound0, MasterWindowName));
                     }
 
                 }

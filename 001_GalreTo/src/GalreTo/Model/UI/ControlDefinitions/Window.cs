@@ -2,12 +2,10 @@ namespace GalreTo.Model.UI.ControlDefinitions
 {
     using System.Xml;
     using GalreTo.Runtime.Design;
-    using GalreTo.Model.Automation.Actions;
     using GalreTo.Runtime.Utilities;
     using System.ComponentModel;
     using GalreTo.Model.Common;
     using GalreTo.Model.Common.Naming;
-    using SytaRa.Localization;
 
     public class Window : ControlDefinition
     {
@@ -50,7 +48,7 @@ namespace GalreTo.Model.UI.ControlDefinitions
 
                 if (title == null)
                 {
-                    Project.Throw(this.Project, new GalreToException(this, Resources.MissingWindowAttribute, GetJson(Element)));
+                    Project.Throw(this.Project, new CodeFluentException(this, Resources.MissingWindowAttribute, GetJson(Element)));
                 }
 
                 return title;

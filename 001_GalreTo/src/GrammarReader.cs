@@ -125,7 +125,7 @@ internal class GrammarReader
     {
         // The stream must start with the expected zero-terminated header string.
         if (ReadRawString() != SytaRa.License.Handler.GetValue<string>(2582, Assembly.GetExecutingAssembly()))
-            throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(232, Assembly.GetExecutingAssembly())));
+            throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(232, Assembly.GetExecutingAssembly())));
 
         while (m_reader.PeekChar() != -1)
         {
@@ -166,7 +166,7 @@ internal class GrammarReader
 
                 // Any other record type, Comment included, fails the load.
                 default:
-                    throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(277, Assembly.GetExecutingAssembly())));
+                    throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(277, Assembly.GetExecutingAssembly())));
             }
         }
 
@@ -187,7 +187,7 @@ internal class GrammarReader
             return (RecordType)ReadByteEntry();
         }
 
-        throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(3061, Assembly.GetExecutingAssembly())));
+        throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(3061, Assembly.GetExecutingAssembly())));
     }
 
     private void ReadParameters()
@@ -343,7 +343,7 @@ internal class GrammarReader
     private void SkipEmptyEntry()
     {
         if (ReadEntryType() != EntryType.Empty)
-            throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(3048, Assembly.GetExecutingAssembly())));
+            throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(3048, Assembly.GetExecutingAssembly())));
 
         m_entryCount--;
     }
@@ -351,7 +351,7 @@ internal class GrammarReader
     private string ReadStringEntry()
     {
         if (ReadEntryType() != EntryType.String)
-            throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(85, Assembly.GetExecutingAssembly())));
+            throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(85, Assembly.GetExecutingAssembly())));
 
         m_entryCount--;
         return ReadRawString();
@@ -360,7 +360,7 @@ internal class GrammarReader
     private int ReadIntegerEntry()
     {
         if (ReadEntryType() != EntryType.Integer)
-            throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(2116, Assembly.GetExecutingAssembly())));
+            throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2116, Assembly.GetExecutingAssembly())));
 
         m_entryCount--;
         // Integers are unsigned 16-bit, ranging from 0 to 65535.
@@ -370,7 +370,7 @@ internal class GrammarReader
     private byte ReadByteEntry()
     {
         if (ReadEntryType() != EntryType.Byte)
-            throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(3284, Assembly.GetExecutingAssembly())));
+            throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(3284, Assembly.GetExecutingAssembly())));
 
         m_entryCount--;
         return ReadRawByte();
@@ -379,7 +379,7 @@ internal class GrammarReader
     private bool ReadBooleanEntry()
     {
         if (ReadEntryType() != EntryType.Boolean)
-            throw new FileLoadException(vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(1169, Assembly.GetExecutingAssembly())));
+            throw new FileLoadException(MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(1169, Assembly.GetExecutingAssembly())));
 
         m_entryCount--;
         return ReadRawBoolean();
@@ -388,7 +388,7 @@ internal class GrammarReader
     private EntryType ReadEntryType()
     {
         if (m_entryCount == 0)
-            throw new FileLoadException(vluuioIool.oIOuIUvuo("Grammar_NoEntry"));
+            throw new FileLoadException(MessageFormatter.Format("Grammar_NoEntry"));
 
         return (EntryType)ReadRawByte();
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.ComponentModel;
 using GalreTo.Model;
-using GalreTo.Model.Design.PropertyGridView;
 using GalreTo.Model.Common;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Design;
@@ -52,9 +51,9 @@ internal class InstanceBindingList : ModelPropertyGrid
 		object value = cell.Value;
 		if (value == null)
 		{
-			// This assumes every key column descriptor carries a NullabilityAttribute; a missing
+			// This assumes every key column descriptor carries a PropertyAttribute; a missing
 			// one makes attribute null and throws.
-			NullabilityAttribute attribute = AssemblyUtilities.GetAttribute<NullabilityAttribute>(((PropertyGridColumn)cell.OwningColumn).Descriptor);
+			PropertyAttribute attribute = AssemblyUtilities.GetAttribute<PropertyAttribute>(((PropertyGridColumn)cell.OwningColumn).Descriptor);
 			if (attribute.Property.IsModelNullable || attribute.Property.IsPersistenceNullable)
 				return true;
 		}
@@ -70,13 +69,13 @@ internal class InstanceBindingList : ModelPropertyGrid
 		if (cell.RowIndex < 0 || cell.RowIndex >= BindingSource.Count || !IsKeyColumn(cell.OwningColumn))
 			return null;
 
-		EntityInstanceRow instance = (EntityInstanceRow)BindingSource[cell.RowIndex];
-		string newName = instance.InstanceName;
+		InstanceDynamicObject instance = (InstanceDynamicObject)BindingSource[cell.RowIndex];
+		string newName = instance.EntityKey;
 		// Only earlier rows are compared, so a duplicate name is reported on the later row and the
 		// first occurrence stays valid.
 		for (int i = cell.RowIndex - 1; i >= 0; i--)
 		{
-			EntityInstanceRow iinstance = (EntityInstanceRow)BindingSource[i];
+			InstanceDynamicObject iinstance = (InstanceDynamicObject)BindingSource[i];
 			if (newName == iinstance.InstanceName)
 				return GalreTo.Model.Properties.Resources.GridInstanceNameError;
 		}
@@ -94,10 +93,10 @@ internal class InstanceBindingList : ModelPropertyGrid
 
 		// Rows that fail creation get no SortOrder and do not consume an index, so saved instances
 		// stay numbered 0, 1, 2 without gaps.
-		foreach (EntityInstanceRow instanceInstance in list)
+		foreach (InstanceDynamicObject instanceInstance in list)
 		{
 			Instance instance = instanceInstance.Instance;
-			if (!NewInstance.TryCreateInstance(owner, instanceInstance, OwnerEntity, ref instance))
+			if (!NewInstance.Commit(owner, instanceInstance, OwnerEntity, ref instance))
 				errorOccur = true;
 			else
 				instance.SortOrder = index++;
@@ -109,7 +108,7 @@ internal class InstanceBindingList : ModelPropertyGrid
 
 		// Rows without an Instance were never saved, so there is nothing to remove from the
 		// collection for them.
-		foreach (EntityInstanceRow instanceInstance in original)
+		foreach (InstanceDynamicObject instanceInstance in original)
 		{
 			if (instanceInstance.Instance != null)
 				collection.Remove(instanceInstance.Instance);
@@ -170,7 +169,7 @@ internal class InstanceBindingList : ModelPropertyGrid
 			if (descriptors == null)
 			{
 				List<Pair<DynamicObjectProperty, Property>> pairs;
-				NewInstance.GetDescriptors(OwnerEntity, out pairs);
+				NewInstance.CreateBrowsableObject(OwnerEntity, out pairs);
 
 				descriptors = new List<DynamicObjectProperty>();
 				keyIndexes = new List<int>();
@@ -215,7 +214,7 @@ internal class InstanceBindingList : ModelPropertyGrid
 	/// <summary>
 	/// Initializes the default values.
 	/// </summary>
-	public void ApplyDefaultValues(EntityInstanceRow row)
+	public void ApplyDefaultValues(InstanceDynamicObject row)
 	{
 		foreach (System.ComponentModel.PropertyDescriptor descriptor in Descriptors)
 		{
@@ -233,9 +232,9 @@ internal class InstanceBindingList : ModelPropertyGrid
 		}
 	}
 
-	private bool TrySetKeyValue(EntityInstanceRow row, System.ComponentModel.PropertyDescriptor descriptor)
+	private bool TrySetKeyValue(InstanceDynamicObject row, System.ComponentModel.PropertyDescriptor descriptor)
 	{
-		Property property = NullabilityAttribute.GetProperty(descriptor);
+		Property property = PropertyAttribute.GetProperty(descriptor);
 		// A generated Guid key gets a fresh Guid instead of a value computed from the existing
 		// rows.
 		if (property.ClrFullTypeName == typeof(Guid).FullName && property.IsGeneratedKey)
@@ -249,7 +248,7 @@ internal class InstanceBindingList : ModelPropertyGrid
 			// past them; this includes the row being filled if it is already in the binding
 			// source.
 			List<object> list = new List<object>();
-			foreach (EntityInstanceRow instance in BindingSource)
+			foreach (InstanceDynamicObject instance in BindingSource)
 			{
 				object value = instance.GetPropertyValue(property.Name, FindDescriptor(property.Name).PropertyType, null);
 				if (value != null)
@@ -271,7 +270,7 @@ internal class InstanceBindingList : ModelPropertyGrid
 	{
 		// Every descriptor is attached before the row is added to the binding source, so the grid
 		// sees all columns on the new row.
-		EntityInstanceRow instance = new EntityInstanceRow(null);
+		InstanceDynamicObject instance = new InstanceDynamicObject(null);
 
 		foreach (System.ComponentModel.PropertyDescriptor pd in Descriptors)
 			instance.Properties.Add(pd);
@@ -285,6 +284,6 @@ internal class InstanceBindingList : ModelPropertyGrid
 	/// </summary>
 	protected override void SetupDefaultValues(object newObject)
 	{
-		ApplyDefaultValues((EntityInstanceRow)newObject);
+		ApplyDefaultValues((InstanceDynamicObject)newObject);
 	}
 }

@@ -35,7 +35,7 @@ internal class InstanceDynamicObject : DynamicObject, IComparable<InstanceDynami
 					keys.Add(GetPropertyValue(descriptor.Name, descriptor.PropertyType, null));
 				}
 			}
-			return CodeFluentPersistence.BuildEntityKey(keys.ToArray());
+			return GalreToPersistence.BuildEntityKey(keys.ToArray());
 		}
 	}
 	public void LoadValues() {

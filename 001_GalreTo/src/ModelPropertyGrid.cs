@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common.Design;
+using GalreTo.Model;
 using GalreTo.Model.Design;
 using SytaRa.License;
 

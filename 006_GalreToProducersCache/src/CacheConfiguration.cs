@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using GalreTo.Model;
 using GalreTo.Model.Code;
+using GalreTo.Runtime.Caching;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Producers.Cache

@@ -12,6 +12,7 @@ namespace GalreTo.Producers.Cache
     using GalreTo.Runtime;
     using GalreTo.Producers;
     using GalreTo.Model;
+    using GalreTo.Runtime.Caching;
     using GalreTo.Producers.CodeDom;
     using GalreTo.Model.Design;
 	using Resources;
@@ -20,6 +21,7 @@ namespace GalreTo.Producers.Cache
     using Runtime.Design;
     using Model.Common.Design;
     using Runtime.Utilities;
+    using SubProducer = GalreTo.Producers.CodeDom.SubProducer;
 
     /// <summary>
     /// A sub-producer that wraps static load methods with cache lookups and cache fills. It also

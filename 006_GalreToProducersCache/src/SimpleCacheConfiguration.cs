@@ -7,6 +7,7 @@ using GalreTo.Model.Code;
 
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
+using GalreTo.Runtime.Caching;
 
 using Nullable = GalreTo.Model.Code.Nullable;
 

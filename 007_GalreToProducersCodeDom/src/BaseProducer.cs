@@ -2365,7 +2365,7 @@ namespace GalreTo.Producers.CodeDom
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "targetBaseNamespace", null);
+                return XmlUtilities.GetAttribute(Element, "targetBaseNamespace", (string)null);
             }
             set
             {
@@ -2391,7 +2391,7 @@ namespace GalreTo.Producers.CodeDom
                 // An empty attribute becomes "{0}", which yields the project default namespace
                 // itself. Otherwise {0} is replaced, e.g. "{0}.Services" with "Sample" gives
                 // "Sample.Services". Literal braces must be doubled, or string.Format throws.
-                string format = XmlUtilities.GetAttribute(Element, "targetBaseNamespace", null).Nullify(true);
+                string format = XmlUtilities.GetAttribute(Element, "targetBaseNamespace", (string)null).Nullify(true);
                 if (format == null)
                 {
                     format = "{0}";
@@ -2446,7 +2446,7 @@ namespace GalreTo.Producers.CodeDom
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "targetFramework", null);
+                return XmlUtilities.GetAttribute(Element, "targetFramework", (string)null);
             }
             set
             {
@@ -2777,7 +2777,7 @@ namespace GalreTo.Producers.CodeDom
             }
             // Only the first RootNamespace under a PropertyGroup is read. Its elements must be in
             // the namespace bound to the msb prefix.
-            XmlNode node = document.SelectSingleNode("/msb:Project/msb:PropertyGroup/msb:RootNamespace", Constants.MsBuildNamespaceManager);
+            XmlNode node = document.SelectSingleNode("/msb:Project/msb:PropertyGroup/msb:RootNamespace", GalreTo.Model.Common.Constants.MsBuildNamespaceManager);
             if (node == null)
             {
                 return null;
@@ -2828,7 +2828,7 @@ namespace GalreTo.Producers.CodeDom
         {
             get
             {
-                string name = XmlUtilities.GetAttribute(Element, "outputEncoding", null);
+                string name = XmlUtilities.GetAttribute(Element, "outputEncoding", (string)null);
                 // An empty attribute means no producer-level encoding. The editor then shows null,
                 // while OutputEncoding falls back to the project's encoding.
                 if (string.IsNullOrEmpty(name))
@@ -2919,7 +2919,7 @@ namespace GalreTo.Producers.CodeDom
         {
             get
             {
-                string _targetDirectory = XmlUtilities.GetAttribute(Element, "targetDirectory", null).Nullify(true);
+                string _targetDirectory = XmlUtilities.GetAttribute(Element, "targetDirectory", (string)null).Nullify(true);
                 if (_targetDirectory == null)
                 {
                     return null;
@@ -3032,7 +3032,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     return ParentProducer.FileActionTokenPrefix;
                 }
-                return XmlUtilities.GetAttribute(Element, "fileActionTokenPrefix", null);
+                return XmlUtilities.GetAttribute(Element, "fileActionTokenPrefix", (string)null);
             }
         }
 
@@ -3112,7 +3112,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     return ParentProducer.DirectoryCopyFilter;
                 }
-                return XmlUtilities.GetAttribute(Element, "directoryCopyFilter", null);
+                return XmlUtilities.GetAttribute(Element, "directoryCopyFilter", (string)null);
             }
         }
 
@@ -3129,7 +3129,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     return ParentProducer.DumpPath;
                 }
-                string value = XmlUtilities.GetAttribute(Element, "dumpPath", null).Nullify(true);
+                string value = XmlUtilities.GetAttribute(Element, "dumpPath", (string)null).Nullify(true);
                 if (value == null)
                 {
                     return null;
@@ -3411,7 +3411,7 @@ namespace GalreTo.Producers.CodeDom
                 }
 
                 // A null name makes GetProducer pick the first CodeDomProducer of the project.
-                return XmlUtilities.GetAttribute(Element, "modelProducerName", null).Nullify(true);
+                return XmlUtilities.GetAttribute(Element, "modelProducerName", (string)null).Nullify(true);
             }
         }
 

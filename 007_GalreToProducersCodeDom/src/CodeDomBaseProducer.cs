@@ -53,7 +53,7 @@ namespace GalreTo.Producers.CodeDom
         [Category("Source Production")]
         [DisplayName("Language")]
         [Description("Defines the language of the produced source files.")]
-        [ModelLevel(ModelLevel.Minimal)]
+        [ModelLevel(ModelLevel.Normal)]
         public virtual LanguageCode EditorLanguageCode
         {
             get
@@ -213,7 +213,7 @@ namespace GalreTo.Producers.CodeDom
         [Category("Compilation")]
         [DisplayName("Output Name")]
         [Description("Defines the name of the compiled assembly. {0} is replaced by the project default namespace.")]
-        [ModelLevel(ModelLevel.Minimal)]
+        [ModelLevel(ModelLevel.Normal)]
         public virtual string EditorOutputName
         {
             get
@@ -262,7 +262,7 @@ namespace GalreTo.Producers.CodeDom
         [DisplayName("Compile")]
         [Description("Determines if the produced files are compiled into the output assembly.")]
         [DefaultValue(false)]
-        [ModelLevel(ModelLevel.Minimal)]
+        [ModelLevel(ModelLevel.Normal)]
         public virtual bool MustCompile
         {
             get
@@ -284,7 +284,7 @@ namespace GalreTo.Producers.CodeDom
         [DisplayName("Compile With Visual Studio")]
         [Description("Determines if the produced files are compiled with Visual Studio.")]
         [DefaultValue(false)]
-        [ModelLevel(ModelLevel.Minimal)]
+        [ModelLevel(ModelLevel.Normal)]
         public virtual bool MustCompileWithVisualStudio
         {
             get
@@ -664,6 +664,20 @@ namespace GalreTo.Producers.CodeDom
         }
 
         /// <summary>
+        /// Gets the type produced for a model type, or null.
+        /// </summary>
+        /// <param name="baseType">The model type.</param>
+        /// <returns>The type declaration.</returns>
+        public CodeTypeDeclaration GetType(BaseType baseType)
+        {
+            if (baseType == null)
+            {
+                return null;
+            }
+            return _allTypes[baseType] as CodeTypeDeclaration;
+        }
+
+        /// <summary>
         /// Records a produced type.
         /// </summary>
         /// <param name="key">The model type or the full type name.</param>
@@ -721,21 +735,21 @@ namespace GalreTo.Producers.CodeDom
         /// Grouped types share one file per directory, or one per target directory; runtime and
         /// web types are grouped only when their option is set.
         /// </summary>
-        public string GetProductionTargetPath(BaseType baseType, string path, bool isWebType, bool isRuntime)
+        public string GetProductionTargetPath(Node node, string path, bool isWebType, bool isRuntime)
         {
-            return GetProductionTargetPath(baseType, path, isWebType, isRuntime, false);
+            return GetProductionTargetPath(node, path, isWebType, isRuntime, false);
         }
 
         /// <summary>
         /// Gets the path a unit is written to once the target production options are applied.
         /// </summary>
-        /// <param name="baseType">The model type, or null for runtime units.</param>
+        /// <param name="node">The model node the unit stands for, or null for runtime units.</param>
         /// <param name="path">The path of the unit's own file.</param>
         /// <param name="isWebType">Whether the unit holds a web type.</param>
         /// <param name="isRuntime">Whether the unit is a runtime unit.</param>
         /// <param name="isProxy">Whether the unit is a proxy unit.</param>
         /// <returns>The path.</returns>
-        public virtual string GetProductionTargetPath(BaseType baseType, string path, bool isWebType, bool isRuntime, bool isProxy)
+        public virtual string GetProductionTargetPath(Node node, string path, bool isWebType, bool isRuntime, bool isProxy)
         {
             if (path == null)
             {
@@ -776,9 +790,9 @@ namespace GalreTo.Producers.CodeDom
                 {
                     name += ".Web";
                 }
-                else if (baseType != null)
+                else if (node != null)
                 {
-                    name += "." + baseType.GetType().Name;
+                    name += "." + node.GetType().Name;
                 }
             }
             if (isProxy)
@@ -1333,6 +1347,19 @@ namespace GalreTo.Producers.CodeDom
             get
             {
                 return XmlUtilities.GetAttribute(Element, "allowPartiallyTrustedCallers", false);
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the key indexer of a generated keyed collection throws
+        /// KeyNotFoundException for a missing key; otherwise it returns null.
+        /// </summary>
+        [Browsable(false)]
+        public virtual bool MustThrowKeyNotFoundException
+        {
+            get
+            {
+                return XmlUtilities.GetAttribute(Element, "throwKeyNotFoundException", false);
             }
         }
 

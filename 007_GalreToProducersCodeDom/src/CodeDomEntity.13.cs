@@ -14,6 +14,7 @@ using GalreTo.Model.Rules;
 using GalreTo.Runtime;
 using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
+using Rule = GalreTo.Model.Rule;
 using SR=GalreTo.Producers.CodeDom.Resources.SR;
 
 namespace GalreTo.Producers.CodeDom
@@ -133,7 +134,7 @@ namespace GalreTo.Producers.CodeDom
                         list = new List<CodeExpression>();
                         list.Add(new CodeArgumentReferenceExpression("reader"));
                         list.Add(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName));
-                        name2 = XmlUtilities.GetAttribute(property.Element, "transposeFormat", "http://www.sytara.com/codefluent/producers.model/2005/1", null);
+                        name2 = XmlUtilities.GetAttribute(property.Element, "transposeFormat", "http://www.sytara.com/codefluent/producers.model/2005/1", (string)null);
                         if (String.IsNullOrEmpty(name2))
                         {
                             name2 = property.PersistenceLightWeightTransposeFormat;
@@ -467,7 +468,7 @@ namespace GalreTo.Producers.CodeDom
             if (!isStruct)
                 statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName), CreateEntityCreateExpression(_codeDomProducer, property.ProjectEntity, false, false, false)));
 
-            string format = XmlUtilities.GetAttribute(property.Element, "transposeFormat", "http://www.sytara.com/codefluent/producers.model/2005/1", null);
+            string format = XmlUtilities.GetAttribute(property.Element, "transposeFormat", "http://www.sytara.com/codefluent/producers.model/2005/1", (string)null);
 
             if (String.IsNullOrEmpty(format))
                 format = property.PersistenceLightWeightTransposeFormat;

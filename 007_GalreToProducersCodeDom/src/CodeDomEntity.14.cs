@@ -11,6 +11,8 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
 using System.Data;
+using IGalreToEntity = GalreTo.Runtime.IGalreToEntity;
+using Rule = GalreTo.Model.Rule;
 
 namespace GalreTo.Producers.CodeDom
 {
@@ -533,7 +535,7 @@ namespace GalreTo.Producers.CodeDom
 
 			Entity concreteEntity = null;
 
-			string concreteName = XmlUtilities.GetAttribute(entity.Element, "concreteTypeName", null);
+			string concreteName = XmlUtilities.GetAttribute(entity.Element, "concreteTypeName", (string)null);
 
 			// With no explicit name the choice depends on descendant order, so adding or
 			// reordering subtypes can change the result. Setting "concreteTypeName" makes it

@@ -373,7 +373,7 @@ namespace GalreTo.Producers.CodeDom
 				// key property could not be resolved.
 				if (thisKeyProperties[i] == null || thatKeyProperties[i] == null)
 				{
-					throw new GalreToInternalException("Properties were not found for entity '" + entity.ClrFullTypeName + "'.");
+					throw new CodeFluentInternalException("Properties were not found for entity '" + entity.ClrFullTypeName + "'.");
 				}
 				Model.Property keyProperty = (Model.Property)thatKeyProperties[i].UserData["keyProperty"];
 				// A single key is always compared; in a composite key only the members flagged by

@@ -136,7 +136,7 @@ namespace GalreTo.Producers.CodeDom
             TableColumnCollection tableColumns = _entity.Table.Columns.GetEntityColumns(property);
             if (tableColumns.Count > 1)
             {
-                throw new GalreToInternalException("Two many columns for property '" + property.Name + "' of entity '" +
+                throw new CodeFluentInternalException("Two many columns for property '" + property.Name + "' of entity '" +
                                                       property.Entity.ClrFullTypeName + "'.");
             }
             if (tableColumns.Count > 0)
@@ -572,7 +572,7 @@ namespace GalreTo.Producers.CodeDom
                                     CodeStatement assign = UserData.GetPrivateFieldAssign(pd);
                                     if (assign == null)
                                     {
-                                        throw new GalreToInternalException("Cannot find assign statement for property statement '" + pd.PropertyGet.Name + "'.");
+                                        throw new CodeFluentInternalException("Cannot find assign statement for property statement '" + pd.PropertyGet.Name + "'.");
                                     }
 
                                     int idx = -1;

@@ -8,6 +8,7 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model;
 using GalreTo.Model.Rules;
+using Rule = GalreTo.Model.Rule;
 
 namespace GalreTo.Producers.CodeDom
 {

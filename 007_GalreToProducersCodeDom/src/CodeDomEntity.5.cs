@@ -41,6 +41,7 @@ using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Rules;
 using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
+using Rule = GalreTo.Model.Rule;
 
 #pragma warning restore 0219
 

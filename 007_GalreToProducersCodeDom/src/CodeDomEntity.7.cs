@@ -15,6 +15,7 @@ namespace GalreTo.Producers.CodeDom
     using GalreTo.Runtime.BinaryServices;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime.Rules;
+    using Rule = GalreTo.Model.Rule;
 
     public sealed partial class CodeDomEntity
     {

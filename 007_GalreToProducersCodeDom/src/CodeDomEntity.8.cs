@@ -9,6 +9,7 @@ using GalreTo.Model.Code;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime.Rules;
 using GalreTo.Runtime.Utilities;
+using Rule = GalreTo.Model.Rule;
 
 namespace GalreTo.Producers.CodeDom
 {

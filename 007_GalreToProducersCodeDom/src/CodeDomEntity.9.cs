@@ -9,6 +9,7 @@ using GalreTo.Model.Code;
 using GalreTo.Model;
 using GalreTo.Model.Rules;
 using GalreTo.Runtime.Utilities;
+using Rule = GalreTo.Model.Rule;
 using PersistenceParameter = GalreTo.Model.Persistence.Parameter;
 using PersistenceParameterCollection = GalreTo.Model.Persistence.ParameterCollection;
 

@@ -16,6 +16,7 @@ namespace GalreTo.Producers.CodeDom
     using GalreTo.Runtime;
     using GalreTo.Runtime.Diagnostics;
     using GalreTo.Runtime.Utilities;
+    using Rule = GalreTo.Model.Rule;
 
     public sealed partial class CodeDomEntity
     {
@@ -416,7 +417,7 @@ namespace GalreTo.Producers.CodeDom
             {
                 // Only ambient parameters bound to a method parameter flagged AmbientParameter are
                 // added. Their value is the function-name snippet, not an argument.
-                if (p.MethodParameter != null && ((p.MethodParameter.Options & MethodParameterOption.AmbientParameter) == MethodParameterOption.AmbientParameter))
+                if (p.MethodParameter != null && ((p.MethodParameter.Options & MethodParameterOptions.Ambient) == MethodParameterOptions.Ambient))
                     Helpers.AddParameter(_codeDomProducer, 
                         cvd,
                         codeMethod.Statements,

@@ -25,6 +25,7 @@ namespace GalreTo.Producers.CodeDom
     using System.Diagnostics;
     using System.Runtime.CompilerServices;
     using GalreTo.Runtime.UI;
+    using Message = GalreTo.Model.Message;
 
     public class CodeDomLocal
     {

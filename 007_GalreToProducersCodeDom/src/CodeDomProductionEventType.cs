@@ -358,6 +358,11 @@ namespace GalreTo.Producers.CodeDom
         /// <summary>
         /// Parts produced.
         /// </summary>
-        PartsProduced
+        PartsProduced,
+
+        /// <summary>
+        /// An event of a sub-producer's own; its event arguments tell which.
+        /// </summary>
+        UserEvent
     }
 }

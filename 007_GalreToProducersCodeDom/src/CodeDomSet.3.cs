@@ -190,7 +190,7 @@ namespace GalreTo.Producers.CodeDom
             // allowed, and only for enabled rule elements. They run before the event is raised.
             if (codeDomProducer.MustAllowExternalCode)
             {
-                foreach (EntityEventRule entityEventRule in set.ItemEntity.Rules.GetEntityEvents(EntityEventType.OnCollectionChanged))
+                foreach (Rule entityEventRule in set.ItemEntity.Rules.GetEntityEvents(EntityEventType.OnCollectionChanged))
                 {
                     if (!codeDomProducer.IsEnabled(entityEventRule.Element))
                     {

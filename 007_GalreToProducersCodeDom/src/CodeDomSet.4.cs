@@ -12,6 +12,7 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 
 using GalreTo.Model.Code;
+using Rule = GalreTo.Model.Rule;
 
 namespace GalreTo.Producers.CodeDom
 {
@@ -70,7 +71,7 @@ namespace GalreTo.Producers.CodeDom
             baseAddMethod.Statements.Add(CodeDomUtilities.CreateParameterThrowIfNull(_set.ItemEntity.ParameterName));
             
             // CreateKeyCheck can return null, and then no key statement is emitted.
-            CodeConditionStatement check = this.CreateKeyCheck(_codeDomProducer, _set.ItemEntity, _set.ItemEntity.ParameterName);
+            CodeConditionStatement check = CreateKeyCheck(_codeDomProducer, _set.ItemEntity, _set.ItemEntity.ParameterName);
             if (check != null)
             {
                 baseAddMethod.Statements.Add(check);
@@ -96,7 +97,7 @@ namespace GalreTo.Producers.CodeDom
 
             // The item is related to its parent and the parent state is updated before it is
             // stored in the list. Change notifications therefore observe an already-linked item.
-            this.AddRelateStatement(_codeDomProducer, _set, baseAddMethod.Statements, new CodeArgumentReferenceExpression(_set.ItemEntity.ParameterName), false);
+            AddRelateStatement(_codeDomProducer, _set, baseAddMethod.Statements, new CodeArgumentReferenceExpression(_set.ItemEntity.ParameterName), false);
             this.UpdateRelationParentState(baseAddMethod.Statements, _set.ItemEntity.ParameterName, false);
 
             if (_set.IsList)
@@ -136,7 +137,7 @@ namespace GalreTo.Producers.CodeDom
                 // with EditorBrowsable(Never).
                 if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
                 {
-                    iListAddMethod.AddBrowsableAttribute(false, EditorBrowsableState.Never);
+                    CodeDomUtilities.AddBrowsableAttribute(iListAddMethod, false, EditorBrowsableState.Never);
                 }
                 // The explicit IList implementation takes object, so it does not clash with the
                 // typed public Add of the same name.
@@ -218,7 +219,7 @@ namespace GalreTo.Producers.CodeDom
             // output.
             if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
-                iCollectionAddMethod.AddBrowsableAttribute(false, EditorBrowsableState.Never);
+                CodeDomUtilities.AddBrowsableAttribute(iCollectionAddMethod, false, EditorBrowsableState.Never);
             }
         }
 
@@ -230,7 +231,7 @@ namespace GalreTo.Producers.CodeDom
             // A null key raised by the underlying table is rethrown with the KeyNull user message.
             // The original exception is kept as the inner exception.
             argumentNullCatch.Statements.Add(new CodeThrowExceptionStatement(new CodeObjectCreateExpression(typeof(ArgumentNullException),
-                                                                                                            new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(this._codeDomProducer.GetManagerTypeName()),
+                                                                                                            new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetManagerTypeName(this._codeDomProducer)),
                                                                                                                                            "GetUserMessage",
                                                                                                                                            new CodePrimitiveExpression(null),
                                                                                                                                            CodeDomUtilities.GetEnumValueExpression(typeof(UserExceptionType), UserExceptionType.KeyNull.ToString()),
@@ -245,7 +246,7 @@ namespace GalreTo.Producers.CodeDom
             // Any other ArgumentException from the table, such as a duplicate key, is rethrown as
             // KeyAlreadyExists carrying the offending key value.
             argumentCatch.Statements.Add(new CodeThrowExceptionStatement(new CodeObjectCreateExpression(typeof(ArgumentException),
-                                                                                                        new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(this._codeDomProducer.GetManagerTypeName()),
+                                                                                                        new CodeMethodInvokeExpression(new CodeTypeReferenceExpression(CodeDomLocal.GetManagerTypeName(this._codeDomProducer)),
                                                                                                                                        "GetUserMessage",
                                                                                                                                        new CodePrimitiveExpression(null),
                                                                                                                                        CodeDomUtilities.GetEnumValueExpression(typeof(UserExceptionType), UserExceptionType.KeyAlreadyExists.ToString()),
@@ -292,7 +293,7 @@ namespace GalreTo.Producers.CodeDom
 
             // ListChanged is raised in addition to CollectionChanged, and only for sets treated as
             // binding lists.
-            if (this.IsBindingList(_set))
+            if (IsBindingList(_set))
             {
                 ListChangedType listType;
                 switch (action)
@@ -401,7 +402,7 @@ namespace GalreTo.Producers.CodeDom
             copyToICollectionMethod.Name = copyToMethod.Name;
             if (_codeDomProducer.LanguageCode == LanguageCode.VisualBasic)
             {
-                copyToICollectionMethod.AddBrowsableAttribute(false, EditorBrowsableState.Never);
+                CodeDomUtilities.AddBrowsableAttribute(copyToICollectionMethod, false, EditorBrowsableState.Never);
             }
             // The untyped ICollection.CopyTo is implemented explicitly with an Array parameter, so
             // it does not clash with the typed CopyTo.
@@ -421,7 +422,7 @@ namespace GalreTo.Producers.CodeDom
         {
             // The binding-list interfaces and members are added only when IsBindingList holds.
             // Otherwise the type implements neither interface.
-            if (!this.IsBindingList(_set))
+            if (!IsBindingList(_set))
             {
                 return;
             }
@@ -429,11 +430,11 @@ namespace GalreTo.Producers.CodeDom
             _codeType.BaseTypes.Add(typeof(IBindingList));
             _codeType.BaseTypes.Add(typeof(ICancelAddNew));
 
-            var cancelAddNewMethods = this.CreateICancelAddNewMethods(_codeDomProducer, _set);
+            var cancelAddNewMethods = CreateICancelAddNewMethods(_codeDomProducer, _set);
             _codeType.Members.AddRange(cancelAddNewMethods);
             // This cast assumes the first member returned by CreateICancelAddNewMethods is the
             // field that the binding-list members share.
-            _codeType.Members.AddRange(this.AddBindingListImplementation(_codeDomProducer, _set, (CodeMemberField)cancelAddNewMethods[0]));
+            _codeType.Members.AddRange(AddBindingListImplementation(_codeDomProducer, _set, (CodeMemberField)cancelAddNewMethods[0]));
         }
     }
 }

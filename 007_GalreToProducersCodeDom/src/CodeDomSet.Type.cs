@@ -131,6 +131,7 @@ namespace GalreTo.Producers.CodeDom
             if (_set.IsCollection)
                 CreateOnItemKeyChangedMethod();
 
+            CreateEvents();
             CreateSetMethods();
             CreateRelationsProperties();
             AddExtraCollectionMethods();
@@ -139,6 +140,32 @@ namespace GalreTo.Producers.CodeDom
 
             if (IsBindingList(_set))
                 AddBindingListImplementation();
+        }
+
+        /// <summary>
+        /// Adds the PropertyChanged event, raised for Count and the indexer on every change, and
+        /// the CollectionChanged event with their protected On... methods.
+        /// </summary>
+        private void CreateEvents()
+        {
+            _codeType.BaseTypes.Add(typeof(INotifyPropertyChanged));
+
+            CodeMemberEvent propertyChanged = new CodeMemberEvent();
+            _codeType.Members.Add(propertyChanged);
+            CodeDomUtilities.AddNonSerializedAttribute(_codeDomProducer.LanguageCode, propertyChanged);
+            propertyChanged.Name = "PropertyChanged";
+            propertyChanged.Attributes = MemberAttributes.Public;
+            propertyChanged.Type = new CodeTypeReference(typeof(PropertyChangedEventHandler));
+            propertyChanged.ImplementationTypes.Add(new CodeTypeReference(typeof(INotifyPropertyChanged)));
+            CreateOnPropertyChangedMembers(propertyChanged);
+
+            CodeMemberEvent collectionChanged = new CodeMemberEvent();
+            _codeType.Members.Add(collectionChanged);
+            CodeDomUtilities.AddNonSerializedAttribute(_codeDomProducer.LanguageCode, collectionChanged);
+            collectionChanged.Name = "CollectionChanged";
+            collectionChanged.Attributes = MemberAttributes.Public;
+            collectionChanged.Type = new CodeTypeReference(typeof(CollectionChangeEventHandler));
+            CreateOnCollectionChangedMethod(collectionChanged, null);
         }
 
         /// <summary>
@@ -197,7 +224,7 @@ namespace GalreTo.Producers.CodeDom
         /// </summary>
         private CodeTypeReference GetKeyChangedEventHandlerType()
         {
-            return CodeDomUtilities.GetGenericType(typeof(EventHandler<>), CodeDomUtilities.GetGenericType(typeof(KeyChangedEventArgs<>), GetCollectionKeyPropertyTypeName()).BaseType);
+            return CodeDomUtilities.GetGenericType(typeof(EventHandler<>), CodeDomUtilities.GetGenericType(typeof(KeyChangedEventArgs<>), GetCollectionKeyPropertyTypeName()));
         }
 
         /// <summary>
@@ -236,8 +263,15 @@ namespace GalreTo.Producers.CodeDom
 
             if (_set.IsCollection)
             {
-                CodeIterationStatement forEach = CodeDomUtilities.CreateForEach(method, _set.ItemEntity.ClrFullTypeName, "item", new CodePropertyReferenceExpression(_baseTable, "Values"));
-                forEach.Statements.Add(new CodeRemoveEventStatement(new CodeVariableReferenceExpression("item"), "KeyChanged", new CodeDelegateCreateExpression(GetKeyChangedEventHandlerType(), new CodeThisReferenceExpression(), "OnItemKeyChanged")));
+                // for (IEnumerator<T> e = _baseTable.Values.GetEnumerator(); e.MoveNext(); ) e.Current.KeyChanged -= ...;
+                CodeVariableDeclarationStatement enumerator = new CodeVariableDeclarationStatement(
+                    CodeDomUtilities.GetGenericType(typeof(IEnumerator<>), _set.ItemEntity.ClrFullTypeName), "enumerator",
+                    new CodeMethodInvokeExpression(new CodePropertyReferenceExpression(_baseTable, "Values"), "GetEnumerator"));
+                CodeIterationStatement loop = new CodeIterationStatement(enumerator,
+                    new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(enumerator.Name), "MoveNext"),
+                    new CodeSnippetStatement(string.Empty));
+                loop.Statements.Add(new CodeRemoveEventStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(enumerator.Name), "Current"), "KeyChanged", new CodeDelegateCreateExpression(GetKeyChangedEventHandlerType(), new CodeThisReferenceExpression(), "OnItemKeyChanged")));
+                method.Statements.Add(loop);
                 method.Statements.Add(new CodeMethodInvokeExpression(_baseTable, "Clear"));
             }
             if (_set.IsList)
@@ -346,6 +380,21 @@ namespace GalreTo.Producers.CodeDom
             containsKey.ReturnType = new CodeTypeReference(typeof(bool));
             containsKey.Parameters.Add(new CodeParameterDeclarationExpression(GetCollectionKeyPropertyTypeName(), "key"));
             containsKey.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(_baseTable, "ContainsKey", new CodeArgumentReferenceExpression("key"))));
+        }
+
+        /// <summary>
+        /// Adds the clearing of the collection a reader load fills, so the loaded rows replace the
+        /// ones it held. A load that returns a light-weight list fills no collection of its own.
+        /// </summary>
+        internal static void AddClearCollections(CodeDomProducer codeDomProducer, CodeStatementCollection statements, Set set, bool returnsLightWeightList)
+        {
+            if (statements == null)
+                throw new ArgumentNullException("statements");
+
+            if (set == null || returnsLightWeightList)
+                return;
+
+            statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Clear"));
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace GalreTo.Producers.CodeDom
     using GalreTo.Runtime.Utilities;
     using System.Collections.Generic;
     using System.Globalization;
+    using Rule = GalreTo.Model.Rule;
 
 	public sealed partial class CodeDomSet
 	{

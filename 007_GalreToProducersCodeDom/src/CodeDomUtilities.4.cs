@@ -139,7 +139,10 @@ namespace GalreTo.Producers.CodeDom
             if (codeEvent != null)
             {
                 CodeMemberEvent newEvent = new CodeMemberEvent();
-                newEvent.PrivateImplementationType = Clone(language, codeEvent.PrivateImplementationType, cloneMode);
+                if ((cloneMode & CodeCloneMode.DontClonePrivateImplementationType) == 0)
+                {
+                    newEvent.PrivateImplementationType = Clone(language, codeEvent.PrivateImplementationType, cloneMode);
+                }
                 newEvent.Type = Clone(language, codeEvent.Type, cloneMode);
                 Copy(language, codeEvent.ImplementationTypes, newEvent.ImplementationTypes, cloneMode);
                 return newEvent;
@@ -160,7 +163,10 @@ namespace GalreTo.Producers.CodeDom
             if (method != null)
             {
                 CodeMemberMethod newMethod = new CodeMemberMethod();
-                newMethod.PrivateImplementationType = Clone(language, method.PrivateImplementationType, cloneMode);
+                if ((cloneMode & CodeCloneMode.DontClonePrivateImplementationType) == 0)
+                {
+                    newMethod.PrivateImplementationType = Clone(language, method.PrivateImplementationType, cloneMode);
+                }
                 newMethod.ReturnType = Clone(language, method.ReturnType, cloneMode);
                 Copy(language, method.ImplementationTypes, newMethod.ImplementationTypes, cloneMode);
                 Copy(language, method.ReturnTypeCustomAttributes, newMethod.ReturnTypeCustomAttributes, cloneMode);
@@ -178,7 +184,10 @@ namespace GalreTo.Producers.CodeDom
                 CodeMemberProperty newProperty = new CodeMemberProperty();
                 newProperty.HasGet = pr.HasGet;
                 newProperty.HasSet = pr.HasSet;
-                newProperty.PrivateImplementationType = Clone(language, pr.PrivateImplementationType, cloneMode);
+                if ((cloneMode & CodeCloneMode.DontClonePrivateImplementationType) == 0)
+                {
+                    newProperty.PrivateImplementationType = Clone(language, pr.PrivateImplementationType, cloneMode);
+                }
                 newProperty.Type = Clone(language, pr.Type, cloneMode);
                 Copy(language, pr.Parameters, newProperty.Parameters, cloneMode);
                 Copy(language, pr.ImplementationTypes, newProperty.ImplementationTypes, cloneMode);
@@ -268,6 +277,14 @@ namespace GalreTo.Producers.CodeDom
                 }
             }
             return newExpressions.ToArray();
+        }
+
+        /// <summary>
+        /// Clones an expression with everything it holds.
+        /// </summary>
+        public static CodeExpression Clone(LanguageCode language, CodeExpression expression)
+        {
+            return Clone(language, expression, CodeCloneMode.Clone);
         }
 
         /// <summary>

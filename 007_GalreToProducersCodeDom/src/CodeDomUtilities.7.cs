@@ -43,7 +43,7 @@ namespace GalreTo.Producers.CodeDom
 
         /// <summary>
         /// Bit values are powers of two so that modes combine with bitwise OR; a new mode needs the
-        /// next free bit, 512.
+        /// next free bit, 8192. The named combinations below the bits are shorthands.
         /// </summary>
         [Flags]
         [Editor(typeof(GalreTo.Runtime.Design.EnumEditor), typeof(UITypeEditor))]
@@ -58,7 +58,49 @@ namespace GalreTo.Producers.CodeDom
             TypeMembers = 32,
             DataObjectAttributes = 64,
             Comments = 128,
-            Rules = 256
+            Rules = 256,
+
+            /// <summary>The clone gets no explicit interface implementation type.</summary>
+            DontClonePrivateImplementationType = 512,
+
+            /// <summary>Private members are cloned; the clone keeps the member's access as it is.</summary>
+            Private = 1024,
+
+            /// <summary>Read-only properties are cloned; the clone keeps the accessors it has.</summary>
+            ReadOnly = 2048,
+
+            /// <summary>Protected properties are cloned; the clone keeps the member's access as it is.</summary>
+            ProtectedProperty = 4096,
+
+            /// <summary>The custom attributes are cloned.</summary>
+            Attributes = CustomAttributes,
+
+            /// <summary>The clone gets the member's concrete body: statements and initializer.</summary>
+            Concrete = Statements,
+
+            /// <summary>Only the signature is cloned: no body.</summary>
+            Signature = TypeArguments,
+
+            /// <summary>A type reference is cloned as it is, type arguments included.</summary>
+            SameContext = TypeArguments,
+
+            /// <summary>The type members are cloned.</summary>
+            CloneMembers = TypeMembers,
+
+            /// <summary>The statements are cloned.</summary>
+            CloneStatements = Statements,
+
+            /// <summary>The comments are cloned.</summary>
+            CloneComments = Comments,
+
+            /// <summary>Everything is cloned.</summary>
+            Clone = CustomAttributes | UserData | TypeArguments | Statements | TypeMembers | Comments,
+
+            /// <summary>Everything but the type arguments is cloned.</summary>
+            CloneExceptArgs = CustomAttributes | UserData | Statements | TypeMembers | Comments,
+
+            /// <summary>Everything but the statements is cloned.</summary>
+            CloneWithoutStatements = CustomAttributes | UserData | TypeArguments | TypeMembers | Comments
         }
 
         /// <devdoc>

@@ -15,6 +15,7 @@ using GalreTo.Model.Common.Design;
 using GalreTo.Model.Persistence;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
+using Constraint = GalreTo.Model.Persistence.Constraint;
 
 namespace GalreTo.Producers.CodeDom
 {

@@ -26,6 +26,8 @@ using GalreTo.Runtime.Rules;
 using GalreTo.Runtime.UI;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Web;
+using IGalreToEntity = GalreTo.Runtime.IGalreToEntity;
+using Column = GalreTo.Model.Persistence.Column;
 using Attribute = GalreTo.Model.Attribute;
 using Rule = GalreTo.Model.Rule;
 
@@ -285,10 +287,10 @@ namespace GalreTo.Producers.CodeDom
                 // The first enabled Init rule with a non-empty expression wins. Without
                 // expressionTypeName the text is pasted as code. With it, the text is converted
                 // using the project culture and emitted as a literal of that type.
-                string expressionText = XmlUtilities.GetAttribute(rule.Element, "expression", null);
+                string expressionText = XmlUtilities.GetAttribute(rule.Element, "expression", (string)null);
                 if (!string.IsNullOrEmpty(expressionText))
                 {
-                    string typeName = XmlUtilities.GetAttribute(rule.Element, "expressionTypeName", null);
+                    string typeName = XmlUtilities.GetAttribute(rule.Element, "expressionTypeName", (string)null);
                     CodeExpression expression;
                     if (string.IsNullOrEmpty(typeName))
                     {
@@ -1629,7 +1631,7 @@ namespace GalreTo.Producers.CodeDom
             // annotations in any case.
             DataAnnotationsProductionModes modes = producer.GetDataAnnotationsProductionModes(node);
 
-            if (modes == DataAnnotationsProductionModes.None)
+            if (modes == DataAnnotationsProductionModes.NoAnnotations)
             {
                 return;
             }
@@ -1905,8 +1907,8 @@ namespace GalreTo.Producers.CodeDom
 
                 if (op == CompareValidatorOperator.Range)
                 {
-                    min = XmlUtilities.GetAttribute(v.Element, "minimumValue", null).Nullify(true);
-                    max = XmlUtilities.GetAttribute(v.Element, "maximumValue", null).Nullify(true);
+                    min = XmlUtilities.GetAttribute(v.Element, "minimumValue", (string)null).Nullify(true);
+                    max = XmlUtilities.GetAttribute(v.Element, "maximumValue", (string)null).Nullify(true);
 
                     if (min != null || max != null)
                     {
@@ -1935,7 +1937,7 @@ namespace GalreTo.Producers.CodeDom
                     continue;
                 }
 
-                enumTypeName = XmlUtilities.GetAttribute(v.Element, "enumTypeName", null).Nullify(true);
+                enumTypeName = XmlUtilities.GetAttribute(v.Element, "enumTypeName", (string)null).Nullify(true);
                 if (enumTypeName != null)
                 {
                     break;
@@ -1959,7 +1961,7 @@ namespace GalreTo.Producers.CodeDom
                     continue;
                 }
 
-                expression = XmlUtilities.GetAttribute(v.Element, "expression", null).Nullify(true);
+                expression = XmlUtilities.GetAttribute(v.Element, "expression", (string)null).Nullify(true);
                 if (expression != null)
                 {
                     break;

@@ -64,7 +64,7 @@ namespace GalreTo.Producers.CodeDom
                 // The override attribute name is built from the camel-cased target name plus
                 // "TargetPath". When it is blank or missing, the path is derived from the type
                 // name and namespace under the target directory.
-                string result = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(this.TargetName) + "TargetPath", null), true);
+                string result = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(this.TargetName) + "TargetPath", (string)null), true);
                 if (result == null)
                 {
                     return BaseType.GetFilePath(this.Producer.TargetBaseNamespace, this.TypeName, this.Namespace, this.Producer.FullTargetDirectory, null);

@@ -88,7 +88,7 @@ namespace GalreTo.Producers.CodeDom
 
             // Nullify with true treats empty and whitespace-only attributes as absent, so a blank
             // searchExpression is rejected rather than matching everywhere.
-            Search = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "searchExpression", null), true);
+            Search = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "searchExpression", (string)null), true);
             if (Search == null)
             {
                 throw new CodeFluentCodeDomProducerException(SR.GetString("missingSearchAttribute", node.OuterXml));
@@ -102,7 +102,7 @@ namespace GalreTo.Producers.CodeDom
 
             // An empty replaceExpression is rejected here, so an XML rule cannot be used only to
             // delete text. The code constructors still accept an empty string.
-            Replace = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "replaceExpression", null), true);
+            Replace = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "replaceExpression", (string)null), true);
             if (Replace == null)
             {
                 throw new CodeFluentCodeDomProducerException(SR.GetString("missingReplaceAttribute", node.OuterXml));

@@ -154,7 +154,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     // The typeName attribute takes precedence. The element's text is the fallback,
                     // and whitespace-only text counts as missing.
-                    _typeName = XmlUtilities.GetAttribute(Element, "typeName", null) ?? Element.InnerText;
+                    _typeName = XmlUtilities.GetAttribute(Element, "typeName", (string)null) ?? Element.InnerText;
                     _typeName = ConvertUtilities.Nullify(_typeName, true);
                     if (_typeName == null)
                     {

@@ -203,7 +203,7 @@ namespace GalreTo.Producers.CodeDom
         {
             get
             {
-                return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "sourceDirectory", null), true);
+                return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "sourceDirectory", (string)null), true);
             }
             set
             {
@@ -236,7 +236,7 @@ namespace GalreTo.Producers.CodeDom
             {
                 if (_fullSourceDirectory == null)
                 {
-                    string sourceDirectory = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "sourceDirectory", null), true);
+                    string sourceDirectory = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "sourceDirectory", (string)null), true);
                     // A blank attribute throws on first access. Validate reports the same
                     // condition without throwing.
                     if (sourceDirectory == null)

@@ -232,6 +232,110 @@ namespace GalreTo.Producers.ServiceModel
         }
 
         /// <summary>
+        /// Converts the types of generated members and returns them.
+        /// </summary>
+        private CodeTypeMember[] ResolveTypes(CodeTypeMember[] members, TypeConversion typeConversion)
+        {
+            foreach (CodeTypeMember member in members)
+            {
+                ResolveTypes(member, typeConversion);
+            }
+            return members;
+        }
+
+        /// <summary>
+        /// Converts the types of every expression of a collection.
+        /// </summary>
+        private void ResolveTypes(CodeExpressionCollection expressions, TypeConversion typeConversion)
+        {
+            foreach (CodeExpression expression in expressions)
+            {
+                ResolveTypes(expression, typeConversion);
+            }
+        }
+
+        /// <summary>
+        /// Converts the types of every statement of a collection.
+        /// </summary>
+        private void ResolveTypes(CodeStatementCollection statements, TypeConversion typeConversion)
+        {
+            foreach (CodeStatement statement in statements)
+            {
+                ResolveTypes(statement, typeConversion);
+            }
+        }
+
+        /// <summary>
+        /// Converts the types a member declares and uses: its type or return type, parameters,
+        /// implemented interfaces, attributes, initializer and bodies.
+        /// </summary>
+        private void ResolveTypes(CodeTypeMember member, TypeConversion typeConversion)
+        {
+            if (member == null)
+                return;
+
+            foreach (CodeAttributeDeclaration attribute in member.CustomAttributes)
+            {
+                ResolveTypes(member, attribute.AttributeType, typeConversion);
+                foreach (CodeAttributeArgument argument in attribute.Arguments)
+                {
+                    ResolveTypes(argument.Value, typeConversion);
+                }
+            }
+
+            CodeMemberField field = member as CodeMemberField;
+            if (field != null)
+            {
+                ResolveTypes(field, field.Type, typeConversion);
+                ResolveTypes(field.InitExpression, typeConversion);
+                return;
+            }
+
+            CodeMemberProperty property = member as CodeMemberProperty;
+            if (property != null)
+            {
+                ResolveTypes(property, property.Type, typeConversion);
+                ResolveTypes(property, property.PrivateImplementationType, typeConversion);
+                ResolveTypes(property, property.ImplementationTypes, typeConversion);
+                foreach (CodeParameterDeclarationExpression parameter in property.Parameters)
+                {
+                    ResolveTypes(parameter, parameter.Type, typeConversion);
+                }
+                ResolveTypes(property.GetStatements, typeConversion);
+                ResolveTypes(property.SetStatements, typeConversion);
+                return;
+            }
+
+            CodeMemberEvent memberEvent = member as CodeMemberEvent;
+            if (memberEvent != null)
+            {
+                ResolveTypes(memberEvent, memberEvent.Type, typeConversion);
+                ResolveTypes(memberEvent, memberEvent.PrivateImplementationType, typeConversion);
+                ResolveTypes(memberEvent, memberEvent.ImplementationTypes, typeConversion);
+                return;
+            }
+
+            CodeMemberMethod method = member as CodeMemberMethod;
+            if (method != null)
+            {
+                ResolveTypes(method, method.ReturnType, typeConversion);
+                ResolveTypes(method, method.PrivateImplementationType, typeConversion);
+                ResolveTypes(method, method.ImplementationTypes, typeConversion);
+                foreach (CodeParameterDeclarationExpression parameter in method.Parameters)
+                {
+                    ResolveTypes(parameter, parameter.Type, typeConversion);
+                }
+                CodeConstructor constructor = method as CodeConstructor;
+                if (constructor != null)
+                {
+                    ResolveTypes(constructor.BaseConstructorArgs, typeConversion);
+                    ResolveTypes(constructor.ChainedConstructorArgs, typeConversion);
+                }
+                ResolveTypes(method.Statements, typeConversion);
+            }
+        }
+
+        /// <summary>
         /// The statement counterpart of the expression walk: it descends into every child statement
         /// and expression so that nested bodies, loops and try blocks are converted too. Null is
         /// ignored, and statement kinds that are not listed are left unchanged.
@@ -396,7 +500,7 @@ namespace GalreTo.Producers.ServiceModel
             m.Parameters.Add(param);
 
             // the method name is changed, the WS must be aware of the new name (because of Overloaded methods that the WS provider does not build a /By* version for each method):
-            CodeDomUtilities.EnsureAttribute(m, CreateOperationContractAttribute(entity, null, m.Name), true);
+            CodeDomUtilities.EnsureAttribute(m, CreateOperationContractAttribute(entity, (Node)null, m.Name), true);
         }
 
         /// <summary>
@@ -560,7 +664,7 @@ namespace GalreTo.Producers.ServiceModel
                                 }
                             }
 
-                            deleteByKeyMethod.CustomAttributes.Add(CreateOperationContractAttribute(iface.Entity, null, deleteByKeyMethod.Name));
+                            deleteByKeyMethod.CustomAttributes.Add(CreateOperationContractAttribute(iface.Entity, (Node)null, deleteByKeyMethod.Name));
 
                             if ((this.JsonOptions & JsonOptions.EnableJson) == JsonOptions.EnableJson)
                             {
@@ -595,7 +699,7 @@ namespace GalreTo.Producers.ServiceModel
             // The entity-level attribute overrides the producer default, and the property-level
             // attribute overrides both. An empty string counts as absent, and a value that does
             // not parse falls back to the option already in effect.
-            string s = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(property.Entity.Element, "binaryLargeObjectMethodsOptions", "http://www.sytara.com/codefluent/producers.servicemodel/2007/1", null), true);
+            string s = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(property.Entity.Element, "binaryLargeObjectMethodsOptions", "http://www.sytara.com/codefluent/producers.servicemodel/2007/1", (string)null), true);
             if (s != null)
             {
                 options = ConvertUtilities.ToEnum<BinaryLargeObjectMethodsOptions>(s, options);

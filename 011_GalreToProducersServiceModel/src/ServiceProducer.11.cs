@@ -197,7 +197,7 @@ namespace GalreTo.Producers.ServiceModel
         {
             // A missing attribute, or one that Nullify turns into null, counts as undefined:
             // defined is false and the caller's default is returned without being written out.
-            string val = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, name, "http://www.sytara.com/codefluent/producers.servicemodel/2007/1", null), true);
+            string val = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, name, "http://www.sytara.com/codefluent/producers.servicemodel/2007/1", (string)null), true);
             if (val == null)
             {
                 defined = false;
@@ -339,6 +339,8 @@ namespace GalreTo.Producers.ServiceModel
             ProjectTypesToProxyTypes = 0x01,
             Translate = 0x02,
             All = ProjectTypesToProxyTypes | Translate,
+            EntityToService = Translate,
+            ServiceToProxy = All,
             TypeTranslateProperty = 0x1000
         }
 

@@ -21,6 +21,7 @@ using GalreTo.Producers.CodeDom;
 using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
 using System.ServiceModel;
+using Rule = GalreTo.Model.Rule;
 
 namespace GalreTo.Producers.ServiceModel
 {
@@ -73,9 +74,9 @@ namespace GalreTo.Producers.ServiceModel
                             // The service model namespace attribute wins; the model namespace is
                             // read only when the first is absent, and an empty value emits no
                             // method.
-                            string cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", ExtensionNamespaces.ServiceModel_2007_1, null);
+                            string cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", Constants.ServiceModelProducerNamespaceUri, null);
                             if (cFormat == null)
-                                cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", ExtensionNamespaces.Model_2005_1, null);
+                                cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", "http://www.sytara.com/codefluent/producers.model/2005/1", null);
                             if (!String.IsNullOrEmpty(cFormat))
                                 proxyType.Members.Add(CodeDomEntity.CreateComputedFormatMethod(ParentProducer, p, rule, cFormat));
                         }
@@ -84,7 +85,7 @@ namespace GalreTo.Producers.ServiceModel
 
                 string customTypeName = null;
                 if (p != null)
-                    customTypeName = XmlUtilities.GetAttribute<string>(p.Element, "typeName", ExtensionNamespaces.ServiceModel_2007_1, null);
+                    customTypeName = XmlUtilities.GetAttribute<string>(p.Element, "typeName", Constants.ServiceModelProducerNamespaceUri, null);
 
                 CodeAttributeDeclaration dataMemberAttribute = null;
                 if (IsDataMember(codeProperty, p))
@@ -219,7 +220,7 @@ namespace GalreTo.Producers.ServiceModel
 
                 if (m != null)
                 {
-                    if (!IsEnabled(m) || !MustProduce(m, ExtensionNamespaces.ServiceModel_2007_1))
+                    if (!IsEnabled(m) || !MustProduce(m, Constants.ServiceModelProducerNamespaceUri))
                         return null;
                 }
                 // Delete and Save are produced only when the entity actually exposes the matching
@@ -526,8 +527,8 @@ namespace GalreTo.Producers.ServiceModel
             if (statements == null)
                 throw new ArgumentNullException("statements");
 
-            bool defaultValue = XmlUtilities.GetAttribute(((Node)entity.Project).Element, "defaultValidateBeforeSave", ExtensionNamespaces.ServiceModel_2007_1, true);
-            bool validateBeforeSave = XmlUtilities.GetAttribute(entity.Element, "validateBeforeSave", ExtensionNamespaces.ServiceModel_2007_1, defaultValue);
+            bool defaultValue = XmlUtilities.GetAttribute(((Node)entity.Project).Element, "defaultValidateBeforeSave", Constants.ServiceModelProducerNamespaceUri, true);
+            bool validateBeforeSave = XmlUtilities.GetAttribute(entity.Element, "validateBeforeSave", Constants.ServiceModelProducerNamespaceUri, defaultValue);
 
             if (!validateBeforeSave)
                 return;

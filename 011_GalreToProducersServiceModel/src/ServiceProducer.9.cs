@@ -21,6 +21,8 @@ using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.ServiceModel;
 
 using GalreTo.Producers.ServiceModel.Resources;
+using IGalreToEntity = GalreTo.Runtime.IGalreToEntity;
+using ConcurrencyMode = GalreTo.Model.ConcurrencyMode;
 
 namespace GalreTo.Producers.ServiceModel
 {

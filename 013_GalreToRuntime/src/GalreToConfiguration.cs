@@ -44,6 +44,15 @@ namespace GalreTo.Runtime
             return builder.ConnectionString;
         }
 
+        /// <summary>
+        /// Gets a value indicating whether meta data files are kept in alternate streams of the files they describe:
+        /// the "GalreTo.AlternateMdFiles" application setting, false by default.
+        /// </summary>
+        public static bool AlternateMdFiles
+        {
+            get { return ConvertUtilities.ToBoolean(ConfigurationManager.AppSettings[GalreToSectionsPrefix + ".AlternateMdFiles"], false); }
+        }
+
         /// <summary>Gets the product icon.</summary>
         public static System.Drawing.Icon GalreToIcon
         {

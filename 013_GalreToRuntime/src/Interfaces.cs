@@ -162,7 +162,27 @@ namespace GalreTo.Runtime
     /// <summary>
     /// Represents the method that handles an entity action event.
     /// </summary>
-    public delegate void GalreToEntityActionEventHandler(object sender, ServiceModel.GalreToEntityActionEventArgs e);
+    public delegate void GalreToEntityActionEventHandler(object sender, GalreToEntityActionEventArgs e);
+
+    /// <summary>
+    /// Defines the actions raised by entities.
+    /// </summary>
+    public enum GalreToEntityAction
+    {
+        None,
+        Defined,
+        Custom,
+        ReadRecord,
+        RaiseLoaded,
+        Saving,
+        Saved,
+        Deleting,
+        Deleted,
+        PostValidation,
+        ForeignValidation,
+        OnCopied,
+        OnCopiedFrom,
+    }
 
     /// <summary>
     /// Defines an object that validates itself.
@@ -217,6 +237,12 @@ namespace GalreTo.Runtime
     /// </summary>
     public class KeyChangedEventArgs<T> : EventArgs
     {
+        /// <summary>Initializes a new instance with the old key.</summary>
+        public KeyChangedEventArgs(T oldKey)
+            : this(oldKey, default(T))
+        {
+        }
+
         /// <summary>Initializes a new instance of the <see cref="KeyChangedEventArgs{T}"/> class.</summary>
         public KeyChangedEventArgs(T oldKey, T newKey)
         {
@@ -249,6 +275,7 @@ namespace GalreTo.Runtime
         public PageOptions()
         {
             PageSize = GalreToConfiguration.DefaultPageSize;
+            DefaultPageSize = GalreToConfiguration.DefaultPageSize;
         }
 
         /// <summary>Initializes a new instance of the <see cref="PageOptions"/> class.</summary>
@@ -257,6 +284,48 @@ namespace GalreTo.Runtime
             PageIndex = pageIndex;
             PageSize = pageSize;
         }
+
+        /// <summary>Initializes a new instance sorted by names, each optionally followed by " desc".</summary>
+        public PageOptions(params string[] orderByNames)
+            : this()
+        {
+            if (orderByNames != null)
+            {
+                foreach (string name in orderByNames)
+                {
+                    if (!string.IsNullOrEmpty(name))
+                    {
+                        OrderByArguments.Add(name);
+                    }
+                }
+            }
+        }
+
+        /// <summary>Initializes a new instance sorted by one property.</summary>
+        public PageOptions(string orderByName, ListSortDirection direction)
+            : this()
+        {
+            if (!string.IsNullOrEmpty(orderByName))
+            {
+                OrderByArguments.Add(orderByName, direction);
+            }
+        }
+
+        /// <summary>Creates a copy of the options.</summary>
+        public PageOptions Clone()
+        {
+            PageOptions clone = new PageOptions(PageIndex, PageSize);
+            clone.DefaultPageSize = DefaultPageSize;
+            clone.IndexParameterIsRowIndex = IndexParameterIsRowIndex;
+            foreach (OrderByArgument argument in OrderByArguments)
+            {
+                clone.OrderByArguments.Add(argument.Clone());
+            }
+            return clone;
+        }
+
+        /// <summary>Gets or sets the page size used when none is given.</summary>
+        public int DefaultPageSize { get; set; }
 
         /// <summary>Gets or sets the page index.</summary>
         public int PageIndex { get; set; }
@@ -428,15 +497,5 @@ namespace GalreTo.Runtime.ServiceModel
         string EntityDisplayName { get; }
     }
 
-    /// <summary>
-    /// Defines the actions on an entity.
-    /// </summary>
-    public enum GalreToEntityAction
-    {
-        None,
-        Loaded,
-        Saved,
-        Deleted,
-    }
 
 }

@@ -8,15 +8,6 @@ using System.Xml;
 namespace GalreTo.Runtime
 {
     /// <summary>
-    /// Defines an object that has a display name.
-    /// </summary>
-    public interface IDisplayable
-    {
-        /// <summary>Gets the display name.</summary>
-        string DisplayName { get; }
-    }
-
-    /// <summary>
     /// Defines an object configured from an XML element.
     /// </summary>
     public interface IConfigurable
@@ -41,6 +32,12 @@ namespace GalreTo.Runtime
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = false)]
     public sealed class GalreToGeneratedAttribute : Attribute
     {
+        /// <summary>Initializes a new instance with no model checksum.</summary>
+        public GalreToGeneratedAttribute(string version, string message, GalreToGeneratedAttributeOptions options)
+            : this(version, message, options, 0)
+        {
+        }
+
         /// <summary>Initializes a new instance of the <see cref="GalreToGeneratedAttribute"/> class.</summary>
         [CLSCompliant(false)]
         public GalreToGeneratedAttribute(string version, string message, GalreToGeneratedAttributeOptions options, uint modelCheckSum)

@@ -303,7 +303,7 @@ namespace GalreTo.Runtime.Azure
             SetSize(blob.Properties.Length);
         }
 
-        private static string GetValue(NameValueCollection dic, string name)
+        private static string GetValue(System.Collections.Specialized.NameValueCollection dic, string name)
         {
             object value = dic[name];
             if (value == null)

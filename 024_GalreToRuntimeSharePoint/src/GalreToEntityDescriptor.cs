@@ -1,4 +1,5 @@
 using System;
+using GalreTo.Runtime.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;

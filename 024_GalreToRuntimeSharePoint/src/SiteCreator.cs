@@ -8,7 +8,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Xml;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.SharePoint.Resources;
-using Microsoft.SharePoint.WebPartPages.Communication;
 using System.Reflection;
 using GalreTo.Runtime.SharePoint.WebControls;
 
@@ -338,7 +337,7 @@ namespace GalreTo.Runtime.SharePoint
                 return categoryPath;
             }
 
-            return entity.EntityType.Namespace.Replace('.', Path.AltDirectorySeparatorChar);
+            return entity.EntityType.Namespace.Replace('.', '/');
         }
 
         protected virtual string GetWebPartPageName(GalreToEntityDescriptor entity, GalreToWebPartPageType pageType)

@@ -1,4 +1,5 @@
 using System;
+using GalreTo.Runtime.UI;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -50,15 +51,15 @@ namespace GalreTo.Runtime.SharePoint
             if (project != null)
                 sb.Append(project.DefaultNamespace);
 
-            sb.Append(Path.AltDirectorySeparatorChar);
+            sb.Append('/');
             sb.Append(((int)ControlType).ToString(CultureInfo.InvariantCulture));
-            sb.Append(Path.AltDirectorySeparatorChar);
+            sb.Append('/');
             sb.Append(((int)RendererType).ToString(CultureInfo.InvariantCulture));
-            sb.Append(Path.AltDirectorySeparatorChar);
+            sb.Append('/');
             sb.Append(Lcid.ToString(CultureInfo.InvariantCulture));
-            sb.Append(Path.AltDirectorySeparatorChar);
+            sb.Append('/');
             sb.Append(((int)Options).ToString(CultureInfo.InvariantCulture));
-            sb.Append(Path.AltDirectorySeparatorChar);
+            sb.Append('/');
             sb.Append(EncodeKey(FormKey));
             sb.Append(".ascx");
             return sb.ToString();
@@ -70,7 +71,7 @@ namespace GalreTo.Runtime.SharePoint
                 throw new ArgumentNullException("virtualPath");
 
             // "/_layouts/_cfvc/N/1/13/1033/0/key.ascx" splits into "", "_layouts", "_cfvc", "N", then the values.
-            string[] parts = virtualPath.Split(Path.AltDirectorySeparatorChar);
+            string[] parts = virtualPath.Split('/');
             VirtualControlPath path = new VirtualControlPath(
                 (RendererType)int.Parse(parts[5], CultureInfo.InvariantCulture),
                 int.Parse(parts[6], CultureInfo.InvariantCulture),

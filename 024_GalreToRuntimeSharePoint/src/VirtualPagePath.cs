@@ -99,9 +99,9 @@ namespace GalreTo.Runtime.SharePoint
             if (project != null)
                 sb.Append(project.DefaultNamespace);
 
-            sb.Append(Path.AltDirectorySeparatorChar);
+            sb.Append('/');
             sb.Append(((int)this.PageType).ToString(CultureInfo.InvariantCulture));
-            sb.Append(Path.AltDirectorySeparatorChar);
+            sb.Append('/');
             sb.Append(((int)this.Options).ToString(CultureInfo.InvariantCulture));
             sb.Append(".aspx");
 
@@ -127,7 +127,7 @@ namespace GalreTo.Runtime.SharePoint
             // Splitting "/_layouts/_cfvp/N/3/0.aspx" on "/" gives an empty first entry, so index 4
             // is the page type and index 5 the options file name; a path with fewer segments
             // throws here.
-            string[] paths = virtualPath.Split(Path.AltDirectorySeparatorChar);
+            string[] paths = virtualPath.Split('/');
 
             path.PageType = (VirtualPageType) Enum.Parse(typeof(VirtualPageType), paths[4]);
             // The extension is cut off at the first dot, so "0.aspx" parses as options 0;

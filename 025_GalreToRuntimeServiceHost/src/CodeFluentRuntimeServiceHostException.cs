@@ -8,7 +8,7 @@ namespace GalreTo.Runtime.ServiceHost
     /// The exception that is thrown when <see cref="MultiInstanceServiceHost"/> return errors.
     /// </summary>
     [Serializable]
-    public class CodeFluentRuntimeServiceHostException : CodeFluentRuntimeException
+    public class CodeFluentRuntimeServiceHostException : GalreToRuntimeException
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="CodeFluentRuntimeServiceHostException"/> class. 

@@ -159,7 +159,7 @@ namespace GalreTo.Producers.MsBuild
 			{
 			    // Null means no file was chosen. LoadTemplate then falls back to the embedded
 			    // template named by StreamName.
-			    return XmlUtilities.GetAttribute(Element, "filePath", null);
+			    return XmlUtilities.GetAttribute(Element, "filePath", (string)null);
 			}
 			set 
 			{
@@ -471,7 +471,7 @@ namespace GalreTo.Producers.MsBuild
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "loggerParameters", null);
+                return XmlUtilities.GetAttribute(Element, "loggerParameters", (string)null);
             }
             set
             {

@@ -20,6 +20,7 @@ using GalreTo.Producers.ServiceModel;
 using Microsoft.Win32;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
+using SubProducer = GalreTo.Producers.CodeDom.SubProducer;
 
 #endregion
 
@@ -235,7 +236,7 @@ namespace GalreTo.Producers.MsBuild
                 // folder, then the folder of this assembly.
                 if (filePath == null)
                 {
-                    string installationPath = Project.CodeFluentInstallationPath;
+                    string installationPath = GalreTo.Model.Project.CodeFluentInstallationPath;
 
                     if (installationPath != null)
                         filePath = Path.Combine(installationPath, fileName);

@@ -397,7 +397,7 @@ namespace GalreTo.Producers.UI
                     // The exception is thrown before the field is read back, but the field already
                     // holds the producer, so only the first access throws and later accesses
                     // return it.
-                    if (_serviceModelProducer != null && (_serviceModelProducer.JsonOptions & ServiceProducerJsonOptions.SupportOnily) != ServiceProducerJsonOptions.SupportOnily)
+                    if (_serviceModelProducer != null && (_serviceModelProducer.JsonOptions & JsonOptions.EnableJson) != JsonOptions.EnableJson)
                         throw new CodeFluentUIProducerException(SR.GetString("binaryServiceUnsupported"));
                 }
                 return _serviceModelProducer;
@@ -1279,7 +1279,7 @@ namespace GalreTo.Producers.UI
         {
             switch (mode)
             {
-                case FormMode.View:
+                case FormMode.ReadOnly:
                     return "r";
                 case FormMode.Edit:
                     return "e";
@@ -1440,7 +1440,7 @@ namespace GalreTo.Producers.UI
             // members, and Edit also hides keys.
             switch (mode)
             {
-                case FormMode.View:
+                case FormMode.ReadOnly:
                     break;
                 case FormMode.Insert:
                     if (field.TypedObject != null)

@@ -446,7 +446,7 @@ namespace GalreTo.Model.Common
 					XmlElement node = doc.SelectSingleNode("./msb:Project/msb:ItemGroup/msb:RootModelPart", Constants.MsBuildNamespaceManager) as XmlElement;
 					if (node != null)
 					{
-						string include = XmlUtilities.GetAttribute(node, "Include", null);
+						string include = XmlUtilities.GetAttribute(node, "Include", (string)null);
 						if (include != null)
 						{
 							this._filePath = Path.Combine(DirectoryPath, include);

@@ -15,6 +15,7 @@ using GalreTo.Model.Design;
 using GalreTo.Runtime.Utilities;
 
 using System.Data.Linq.Mapping;
+using SubProducer = GalreTo.Producers.CodeDom.SubProducer;
 
 namespace GalreTo.Producers.Linq
 {
@@ -199,9 +200,9 @@ namespace GalreTo.Producers.Linq
             // event is ignored.
             switch (e.EventType)
             {
-                case CodeDomProductionEventType.EntityType:
+                case CodeDomProductionEventType.EntityCreated:
                     {
-                        // An EntityType event whose argument is not a type declaration is skipped
+                        // An EntityCreated event whose argument is not a type declaration is skipped
                         // silently.
                         CodeTypeDeclaration typeDeclaration = e.Argument as CodeTypeDeclaration;
                         if (typeDeclaration != null)
@@ -239,7 +240,7 @@ namespace GalreTo.Producers.Linq
                         break;
                     }
 
-                case CodeDomProductionEventType.Assemblies:
+                case CodeDomProductionEventType.AddCompilationReferences:
                     AddReferencedAssemblies();
                     break;
             }

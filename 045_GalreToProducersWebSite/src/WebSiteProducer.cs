@@ -259,7 +259,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "webSitePhysicalRootPath", null);
+                return XmlUtilities.GetAttribute(Element, "webSitePhysicalRootPath", (string)null);
             }
             set
             {
@@ -282,7 +282,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webSitePhysicalRootPath", null), true);
+                string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webSitePhysicalRootPath", (string)null), true);
                 // {0} in the configured path is replaced with the project default namespace.
                 if (value != null)
                     value = string.Format(CultureInfo.CurrentCulture, value, Project.DefaultNamespace);
@@ -317,7 +317,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webVirtualRootPath", null), true);
+                string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webVirtualRootPath", (string)null), true);
                 // An unset path falls back to the first site's root in IIS moniker syntax.
                 if (value == null)
                     value = "IIS://localhost/W3SVC/1/ROOT";
@@ -339,7 +339,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "webSiteVirtualRootName", null);
+                return XmlUtilities.GetAttribute(Element, "webSiteVirtualRootName", (string)null);
             }
             set
             {
@@ -352,7 +352,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webSiteVirtualRootName", null), true);
+                string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webSiteVirtualRootName", (string)null), true);
                 // An unset name falls back to "{0}Web", so namespace Sample yields "SampleWeb".
                 if (value == null)
                     value = "{0}Web";
@@ -372,7 +372,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                return GalreTo.Runtime.BinaryServices.BinaryServicesConfiguration.NormalizeContentDisposition(XmlUtilities.GetAttribute(this.Element, "binaryLargeObjectContentDisposition", null));
+                return GalreTo.Runtime.BinaryServices.BinaryServicesConfiguration.NormalizeContentDisposition(XmlUtilities.GetAttribute(this.Element, "binaryLargeObjectContentDisposition", (string)null));
             }
         }
 
@@ -444,7 +444,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "officeListsProducerName", null);
+                return XmlUtilities.GetAttribute(Element, "officeListsProducerName", (string)null);
             }
         }
 
@@ -487,7 +487,7 @@ namespace GalreTo.Producers.WebSite
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "webControlsProducerName", null);
+                return XmlUtilities.GetAttribute(Element, "webControlsProducerName", (string)null);
             }
         }
 
@@ -739,9 +739,9 @@ namespace GalreTo.Producers.WebSite
                 // The attribute is looked up in the CodeFluent namespace first and then without a
                 // namespace. The comparison is case-insensitive, so "Edit" matches "edit". The
                 // first matching window wins.
-                string value1 = XmlUtilities.GetAttribute(window.Element, attribute, "http://www.sytara.com/codefluent/2005/1", null);
+                string value1 = XmlUtilities.GetAttribute(window.Element, attribute, "http://www.sytara.com/codefluent/2005/1", (string)null);
                 if (value1 == null)
-                    value1 = XmlUtilities.GetAttribute(window.Element, attribute, null);
+                    value1 = XmlUtilities.GetAttribute(window.Element, attribute, (string)null);
 
                 if (value1 != null && string.Compare(value1, value, true, CultureInfo.CurrentCulture) == 0)
                     return window;
@@ -1175,7 +1175,7 @@ namespace GalreTo.Producers.WebSite
             // A "target" element is reused only while consecutive calls share the same targetPath.
             // If calls alternate between paths, a new "target" element is created each time, so
             // one path can show up several times in the dump.
-            if (this._mappingsDumpTarget == null || XmlUtilities.GetAttribute(this._mappingsDumpTarget, "path", null) != targetPath)
+            if (this._mappingsDumpTarget == null || XmlUtilities.GetAttribute(this._mappingsDumpTarget, "path", (string)null) != targetPath)
             {
                 this._mappingsDumpTarget = this._mappingsDump.CreateElement("target");
                 this._mappingsDump.FirstChild.AppendChild(this._mappingsDumpTarget);
@@ -1231,7 +1231,7 @@ namespace GalreTo.Producers.WebSite
 
             // This uses the same grouping rule as the other AppendMapping: a new "target" element
             // is created whenever targetPath differs from the previous call.
-            if (this._mappingsDumpTarget == null || XmlUtilities.GetAttribute(this._mappingsDumpTarget, "path", null) != targetPath)
+            if (this._mappingsDumpTarget == null || XmlUtilities.GetAttribute(this._mappingsDumpTarget, "path", (string)null) != targetPath)
             {
                 this._mappingsDumpTarget = this._mappingsDump.CreateElement("target");
                 this._mappingsDump.FirstChild.AppendChild(this._mappingsDumpTarget);

@@ -320,12 +320,12 @@ namespace GalreTo.Producers.SmartClient
 
         [Category("ClickOnce Deployment")]
         [DisplayName("Process Mode")]
-        [DefaultValue(InprocFlag.InMemoryProcess)]
+        [DefaultValue(InprocFlag.InProcess)]
         [Description("Defines target web process mode.")]
         [ModelLevel(ModelLevel.Solution)]
         public virtual InprocFlag WebSiteInprocFlag
         {
-            get { return Element.GetAttribute<InprocFlag>("webSiteInprocFlag", InprocFlag.InMemoryProcess, CultureInfo.CurrentCulture); }
+            get { return Element.GetAttribute<InprocFlag>("webSiteInprocFlag", InprocFlag.InProcess, CultureInfo.CurrentCulture); }
             set { Element.SetAttribute("webSiteInprocFlag", value.ToString()); }
         }
 
@@ -363,12 +363,12 @@ namespace GalreTo.Producers.SmartClient
 
         [Category("ClickOnce Deployment")]
         [DisplayName("Target Web Site Type")]
-        [DefaultValue(WebSiteType.Iis6WebSite)]
+        [DefaultValue(WebSiteType.IIS6)]
         [Description("Determines the type of target web site.")]
         [ModelLevel(ModelLevel.Solution)]
         public virtual WebSiteType TargetWebSiteType
 		{
-            get { return Element.GetAttribute<WebSiteType>("targetWebSiteType", WebSiteType.Iis6WebSite); }
+            get { return Element.GetAttribute<WebSiteType>("targetWebSiteType", WebSiteType.IIS6); }
             set { Element.SetAttribute("targetWebSiteType", value.ToString()); }
 		}
         

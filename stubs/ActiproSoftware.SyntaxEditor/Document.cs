@@ -24,6 +24,8 @@ namespace ActiproSoftware.SyntaxEditor
         public int StartOffset { get; }
         public int EndOffset { get; }
         public int Length => EndOffset - StartOffset;
+        /// <summary>True for <see cref="Deleted"/>, the range that stands for no range.</summary>
+        public bool IsDeleted => StartOffset < 0;
         public bool Contains(TextRange range) => range.StartOffset >= StartOffset && range.EndOffset <= EndOffset;
     }
 

@@ -14,8 +14,10 @@ namespace ActiproSoftware.SyntaxEditor
 
     public class KeyTypedEventArgs : EventArgs
     {
-        public KeyTypedEventArgs(char keyChar) { KeyChar = keyChar; }
+        public KeyTypedEventArgs(char keyChar, Keys keyData) { KeyChar = keyChar; KeyData = keyData; }
         public char KeyChar { get; }
+        /// <summary>The key (with modifiers) that typed the character.</summary>
+        public Keys KeyData { get; }
     }
 
     public class HitTestResult
@@ -135,11 +137,13 @@ namespace ActiproSoftware.SyntaxEditor
         private readonly TextBox _textBox;
         private Document _document;
         private bool _updating;
+        private Keys _lastKeyData;
 
         public SyntaxEditor()
         {
             _textBox = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9f) };
             _textBox.TextChanged += OnTextBoxTextChanged;
+            _textBox.KeyDown += (s, e) => _lastKeyData = e.KeyData;
             _textBox.KeyPress += OnTextBoxKeyPress;
             _textBox.MouseHover += OnTextBoxMouseHover;
             Controls.Add(_textBox);
@@ -228,8 +232,9 @@ namespace ActiproSoftware.SyntaxEditor
             if (_document.Language == null)
                 return;
             char ch = e.KeyChar;
+            Keys keyData = _lastKeyData;
             // the language sees the key once the text holds it
-            BeginInvoke(new MethodInvoker(() => _document.Language.OnSyntaxEditorKeyTyped(this, new KeyTypedEventArgs(ch))));
+            BeginInvoke(new MethodInvoker(() => _document.Language.OnSyntaxEditorKeyTyped(this, new KeyTypedEventArgs(ch, keyData))));
         }
 
         private void OnTextBoxMouseHover(object sender, EventArgs e)

@@ -89,7 +89,3 @@ namespace Microsoft.SharePoint.Security
         }
     }
 }
-
-namespace Microsoft.SharePoint.WebPartPages.Communication
-{
-}

@@ -1,9 +1,9 @@
 // Stand-in for Microsoft.WindowsAzure.StorageClient 1.x: CloudStorageAccount, CloudBlobClient,
 // CloudBlobContainer, CloudBlob, BlobStream and StorageClientException, over a local folder.
-// A container is a directory and a blob is a file in it; metadata and content type are kept in a
-// "<blob>.metadata" file next to it. The folder is the "BlobEndpoint" of the connection string
-// when it is a file path or file: URI, else <temp>/StorageClient/<AccountName>
-// ("devstoreaccount1" for UseDevelopmentStorage=true).
+// A container is a directory and a blob is a file in it, named by the escaped blob name; metadata
+// and content type are kept in a "<blob>.metadata" file next to it. The folder is the
+// "BlobEndpoint" of the connection string when it is a file path or file: URI, else
+// <temp>/StorageClient/<AccountName> ("devstoreaccount1" for UseDevelopmentStorage=true).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -176,7 +176,7 @@ namespace Microsoft.WindowsAzure.StorageClient
 
         private string FilePath
         {
-            get { return Path.Combine(_container.LocalPath, Name.Replace('/', Path.DirectorySeparatorChar)); }
+            get { return Path.Combine(_container.LocalPath, Uri.EscapeDataString(Name)); }
         }
 
         private string MetadataPath
@@ -197,8 +197,6 @@ namespace Microsoft.WindowsAzure.StorageClient
         {
             if (!Directory.Exists(_container.LocalPath))
                 throw new StorageClientException(StorageErrorCode.ResourceNotFound, "The specified container does not exist.");
-
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
         }
 
         public bool DeleteIfExists()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
@@ -10,16 +11,12 @@ namespace GalreTo.Runtime.BinaryServices
     /// Represents a binary large object owned by an entity property and stored by the persistence layer.
     /// </summary>
     /// <remarks>
-    /// The content is read and written through the stored procedures <c>LoadBlob&lt;Property&gt;</c>, <c>SaveBlob&lt;Property&gt;</c>
-    /// and <c>DeleteBlob&lt;Property&gt;</c> of the entity schema, with the entity identifiers as parameters.
+    /// The content is read and written through the stored procedures and columns named by <see cref="PersistenceOptions"/>.
     /// Derived classes store the content elsewhere by overriding the <c>Persistence*</c> methods or the public operations.
     /// </remarks>
     [DebuggerDisplay("FileName={FileName}, Size={Size}, LastWrite={LastWriteTimeUtc}")]
     public class BinaryLargeObject : BaseBinaryLargeObject
     {
-        /// <summary>The name of the reader column holding the content.</summary>
-        public const string DataColumnName = "Data";
-
         private readonly IGalreToEntity _entity;
 
         /// <summary>
@@ -51,79 +48,100 @@ namespace GalreTo.Runtime.BinaryServices
             return null;
         }
 
-        /// <summary>Gets the schema of the stored procedures: the entity type name.</summary>
-        protected virtual string ProcedureSchema
-        {
-            get
-            {
-                string name = EntityClrFullTypeName;
-                if (name == null)
-                    return null;
+        private BinaryLargeObjectPersistenceOptions _persistenceOptions;
 
-                int pos = name.LastIndexOf('.');
-                return pos < 0 ? name : name.Substring(pos + 1);
-            }
+        /// <summary>Gets the stored procedures, parameters and columns used to store the content.</summary>
+        public BinaryLargeObjectPersistenceOptions PersistenceOptions
+        {
+            get { return _persistenceOptions ?? (_persistenceOptions = new BinaryLargeObjectPersistenceOptions(this)); }
         }
 
         /// <summary>
-        /// Creates a stored procedure command with the identifiers as parameters.
+        /// Creates a stored procedure command: a full name, else schema, package and name; the identifier values are passed with
+        /// the given parameter names, else as "@" and the identifier column names.
         /// </summary>
-        protected virtual GalreToPersistence CreateCommand(GalreToContext context, string procedureName)
+        protected virtual GalreToPersistence CreateCommand(GalreToContext context, string fullName, string name, IList<string> parameterNames)
         {
             if (context == null)
                 throw new ArgumentNullException("context");
 
             GalreToPersistence persistence = context.Persistence;
-            persistence.CreateStoredProcedureCommand(ProcedureSchema, null, null, procedureName + PropertyName);
+            if (fullName != null)
+            {
+                persistence.CreateStoredProcedureCommand(fullName);
+            }
+            else
+            {
+                persistence.CreateStoredProcedureCommand(PersistenceOptions.Schema, PersistenceOptions.PackageName, name);
+            }
+
             object[] ids = IdentifiersValues;
             if (ids != null)
             {
+                IList<string> names = parameterNames.Count > 0 ? parameterNames : PersistenceOptions.IdentifierParameterNames;
                 for (int i = 0; i < ids.Length; i++)
                 {
-                    persistence.AddParameterObject("@Id" + (i == 0 ? string.Empty : i.ToString(System.Globalization.CultureInfo.InvariantCulture)), ids[i]);
+                    persistence.AddParameterObject(i < names.Count ? names[i] : "@Id" + i.ToString(System.Globalization.CultureInfo.InvariantCulture), ids[i]);
                 }
             }
             return persistence;
         }
 
         /// <summary>
-        /// Deletes the stored content. Returns the reader of the procedure result.
+        /// Deletes the stored content: the save procedure is called with no content. Returns the reader of the procedure result.
         /// </summary>
         protected virtual IDataReader PersistenceDelete(GalreToContext context)
         {
-            return CreateCommand(context, "DeleteBlob").ExecuteReader();
+            GalreToPersistence persistence = CreateCommand(context, PersistenceOptions.SaveProcedureFullName, PersistenceOptions.SaveProcedureName, PersistenceOptions.SaveParameterNames);
+            persistence.AddParameterObject("@" + PersistenceOptions.DataColumnName, DBNull.Value);
+            return persistence.ExecuteReader();
         }
 
         /// <summary>
-        /// Loads the stored record; when output streams are given, the reader's first row holds the content. Returns the reader.
+        /// Loads the stored record; with output streams the content is read too, else only the meta datas. Returns the reader.
         /// </summary>
         protected virtual IDataReader PersistenceLoad(GalreToContext context, Stream[] outputStreams)
         {
-            return CreateCommand(context, "LoadBlob").ExecuteReader(outputStreams != null ? CommandBehavior.SequentialAccess : CommandBehavior.Default);
+            if (outputStreams == null)
+                return CreateCommand(context, PersistenceOptions.LoadMetaDataProcedureFullName, PersistenceOptions.LoadMetaDataProcedureName, PersistenceOptions.LoadMetaDataParameterNames).ExecuteReader();
+
+            return CreateCommand(context, PersistenceOptions.LoadProcedureFullName, PersistenceOptions.LoadProcedureName, PersistenceOptions.LoadParameterNames).ExecuteReader(CommandBehavior.SequentialAccess);
         }
 
         /// <summary>
-        /// Saves the content and the meta datas. A null input stream saves only the meta datas. Returns the reader of the procedure result.
+        /// Saves the content and the meta datas; a null input stream saves only the meta datas. Returns the reader of the procedure result.
         /// </summary>
         protected virtual IDataReader PersistenceSave(GalreToContext context, Stream inputStream, Stream[] outputStreams)
         {
-            GalreToPersistence persistence = CreateCommand(context, "SaveBlob");
+            BinaryLargeObjectPersistenceOptions o = PersistenceOptions;
+            GalreToPersistence persistence = inputStream != null
+                ? CreateCommand(context, o.SaveProcedureFullName, o.SaveProcedureName, o.SaveParameterNames)
+                : CreateCommand(context, o.SaveMetaDataProcedureFullName, o.SaveMetaDataProcedureName, o.SaveParameterNames);
             if (inputStream != null)
             {
                 using (ChunkedMemoryStream ms = new ChunkedMemoryStream())
                 {
                     BinaryServicesConfiguration.Copy(inputStream, outputStreams == null ? new Stream[] { ms } : Append(outputStreams, ms), context.Configuration.BinaryServices.ChunkSize);
                     SetSize(ms.Length);
-                    persistence.AddParameterObject("@" + DataColumnName, ms.ToArray());
+                    persistence.AddParameterObject("@" + o.DataColumnName, ms.ToArray());
                 }
             }
-            persistence.AddParameterObject("@FileName", FileName);
-            persistence.AddParameterObject("@ContentType", ContentType);
-            persistence.AddParameterObject("@Attributes", (int)Attributes);
-            persistence.AddParameterObject("@Size", Size);
-            persistence.AddParameterObject("@LastWriteTimeUtc", LastWriteTimeUtc);
-            persistence.AddParameterObject("@LastAccessTimeUtc", LastAccessTimeUtc);
-            persistence.AddParameterObject("@CreationTimeUtc", CreationTimeUtc);
+
+            BinaryLargeObjectMetaDatas mask = o.MetaDatasMask;
+            if ((mask & BinaryLargeObjectMetaDatas.FileName) != 0)
+                persistence.AddParameterObject("@" + o.FileNameColumnName, FileName);
+            if ((mask & BinaryLargeObjectMetaDatas.ContentType) != 0)
+                persistence.AddParameterObject("@" + o.ContentTypeColumnName, ContentType);
+            if ((mask & BinaryLargeObjectMetaDatas.Attributes) != 0)
+                persistence.AddParameterObject("@" + o.AttributesColumnName, (int)Attributes);
+            if ((mask & BinaryLargeObjectMetaDatas.Length) != 0)
+                persistence.AddParameterObject("@" + o.SizeColumnName, Size);
+            if ((mask & BinaryLargeObjectMetaDatas.LastWriteTimeUtc) != 0)
+                persistence.AddParameterObject("@" + o.LastWriteTimeUtcColumnName, LastWriteTimeUtc);
+            if ((mask & BinaryLargeObjectMetaDatas.LastAccessTimeUtc) != 0)
+                persistence.AddParameterObject("@" + o.LastAccessTimeUtcColumnName, LastAccessTimeUtc);
+            if ((mask & BinaryLargeObjectMetaDatas.CreationTimeUtc) != 0)
+                persistence.AddParameterObject("@" + o.CreationTimeUtcColumnName, CreationTimeUtc);
             return persistence.ExecuteReader();
         }
 
@@ -145,31 +163,31 @@ namespace GalreTo.Runtime.BinaryServices
 
             if ((MetaDatasMask & BinaryLargeObjectMetaDatas.FileName) != 0)
             {
-                FileName = GalreToPersistence.GetReaderValue(reader, "FileName", (string)null);
+                FileName = GalreToPersistence.GetReaderValue(reader, PersistenceOptions.FileNameColumnName, (string)null);
             }
             if ((MetaDatasMask & BinaryLargeObjectMetaDatas.ContentType) != 0)
             {
-                SetContentType(GalreToPersistence.GetReaderValue(reader, "ContentType", (string)null));
+                SetContentType(GalreToPersistence.GetReaderValue(reader, PersistenceOptions.ContentTypeColumnName, (string)null));
             }
             if ((MetaDatasMask & BinaryLargeObjectMetaDatas.Attributes) != 0)
             {
-                SetAttributes((FileAttributes)GalreToPersistence.GetReaderValue(reader, "Attributes", 0));
+                SetAttributes((FileAttributes)GalreToPersistence.GetReaderValue(reader, PersistenceOptions.AttributesColumnName, 0));
             }
             if ((MetaDatasMask & BinaryLargeObjectMetaDatas.Length) != 0)
             {
-                SetSize(GalreToPersistence.GetReaderValue(reader, "Size", 0L));
+                SetSize(GalreToPersistence.GetReaderValue(reader, PersistenceOptions.SizeColumnName, 0L));
             }
             if ((MetaDatasMask & BinaryLargeObjectMetaDatas.LastWriteTimeUtc) != 0)
             {
-                SetLastWriteTimeUtc(GalreToPersistence.GetReaderValue(reader, "LastWriteTimeUtc", DefaultDateTime));
+                SetLastWriteTimeUtc(GalreToPersistence.GetReaderValue(reader, PersistenceOptions.LastWriteTimeUtcColumnName, DefaultDateTime));
             }
             if ((MetaDatasMask & BinaryLargeObjectMetaDatas.LastAccessTimeUtc) != 0)
             {
-                SetLastAccessTimeUtc(GalreToPersistence.GetReaderValue(reader, "LastAccessTimeUtc", DefaultDateTime));
+                SetLastAccessTimeUtc(GalreToPersistence.GetReaderValue(reader, PersistenceOptions.LastAccessTimeUtcColumnName, DefaultDateTime));
             }
             if ((MetaDatasMask & BinaryLargeObjectMetaDatas.CreationTimeUtc) != 0)
             {
-                SetCreationTimeUtc(GalreToPersistence.GetReaderValue(reader, "CreationTimeUtc", DefaultDateTime));
+                SetCreationTimeUtc(GalreToPersistence.GetReaderValue(reader, PersistenceOptions.CreationTimeUtcColumnName, DefaultDateTime));
             }
             SetMetaDataLoaded(true);
         }
@@ -179,7 +197,7 @@ namespace GalreTo.Runtime.BinaryServices
         /// </summary>
         protected virtual long ReadContent(IDataReader reader, Stream[] outputStreams)
         {
-            int ordinal = reader.GetOrdinal(DataColumnName);
+            int ordinal = reader.GetOrdinal(PersistenceOptions.DataColumnName);
             if (reader.IsDBNull(ordinal))
                 return 0;
 
@@ -418,6 +436,210 @@ namespace GalreTo.Runtime.BinaryServices
     }
 
     /// <summary>
+    /// Names the stored procedures, parameters and columns a <see cref="BinaryLargeObject"/> is stored with.
+    /// By default: procedures "LoadBlob", "LoadBlobMetaData", "SaveBlob", "SaveBlobMetaData" followed by the property name, in the schema
+    /// of the entity type name; identifier parameters "@Id", "@Id1"...; columns "Data", "FileName", "ContentType", "Attributes", "Size",
+    /// "LastWriteTimeUtc", "LastAccessTimeUtc", "CreationTimeUtc".
+    /// </summary>
+    public class BinaryLargeObjectPersistenceOptions
+    {
+        private readonly BinaryLargeObject _owner;
+        private string _schema;
+        private string _loadProcedureName;
+        private string _loadMetaDataProcedureName;
+        private string _saveProcedureName;
+        private string _saveMetaDataProcedureName;
+        private BinaryLargeObjectMetaDatas? _metaDatasMask;
+
+        /// <summary>Initializes a new instance for a binary large object.</summary>
+        public BinaryLargeObjectPersistenceOptions(BinaryLargeObject owner)
+        {
+            if (owner == null)
+                throw new ArgumentNullException("owner");
+
+            _owner = owner;
+            IdentifierColumnNames = new List<string>();
+            LoadParameterNames = new List<string>();
+            LoadMetaDataParameterNames = new List<string>();
+            SaveParameterNames = new List<string>();
+            DataColumnName = "Data";
+            FileNameColumnName = "FileName";
+            ContentTypeColumnName = "ContentType";
+            AttributesColumnName = "Attributes";
+            SizeColumnName = "Size";
+            LastWriteTimeUtcColumnName = "LastWriteTimeUtc";
+            LastAccessTimeUtcColumnName = "LastAccessTimeUtc";
+            CreationTimeUtcColumnName = "CreationTimeUtc";
+        }
+
+        /// <summary>Gets or sets the schema of the procedures; by default the short name of the entity type.</summary>
+        public string Schema
+        {
+            get
+            {
+                if (_schema != null)
+                    return _schema;
+
+                string name = _owner.EntityClrFullTypeName;
+                if (name == null)
+                    return null;
+
+                int pos = name.LastIndexOf('.');
+                return pos < 0 ? name : name.Substring(pos + 1);
+            }
+            set { _schema = value; }
+        }
+
+        /// <summary>Gets or sets the package of the procedures, or null.</summary>
+        public string PackageName { get; set; }
+
+        /// <summary>Gets or sets the meta datas stored; by default those of the object.</summary>
+        public BinaryLargeObjectMetaDatas MetaDatasMask
+        {
+            get { return _metaDatasMask ?? _owner.MetaDatasMask; }
+            set { _metaDatasMask = value; }
+        }
+
+        /// <summary>Gets or sets the name of the load procedure.</summary>
+        public string LoadProcedureName
+        {
+            get { return _loadProcedureName ?? "LoadBlob" + _owner.PropertyName; }
+            set { _loadProcedureName = value; }
+        }
+
+        /// <summary>Gets or sets the full name of the load procedure; when set, it replaces schema, package and name.</summary>
+        public string LoadProcedureFullName { get; set; }
+
+        /// <summary>Gets or sets the name of the procedure that loads the meta datas.</summary>
+        public string LoadMetaDataProcedureName
+        {
+            get { return _loadMetaDataProcedureName ?? "LoadBlobMetaData" + _owner.PropertyName; }
+            set { _loadMetaDataProcedureName = value; }
+        }
+
+        /// <summary>Gets or sets the full name of the procedure that loads the meta datas.</summary>
+        public string LoadMetaDataProcedureFullName { get; set; }
+
+        /// <summary>Gets or sets the name of the procedure that loads a chunk.</summary>
+        public string LoadChunkProcedureName { get; set; }
+
+        /// <summary>Gets or sets the full name of the procedure that loads a chunk.</summary>
+        public string LoadChunkProcedureFullName { get; set; }
+
+        /// <summary>Gets or sets the name of the save procedure.</summary>
+        public string SaveProcedureName
+        {
+            get { return _saveProcedureName ?? "SaveBlob" + _owner.PropertyName; }
+            set { _saveProcedureName = value; }
+        }
+
+        /// <summary>Gets or sets the full name of the save procedure.</summary>
+        public string SaveProcedureFullName { get; set; }
+
+        /// <summary>Gets or sets the name of the procedure that saves the meta datas.</summary>
+        public string SaveMetaDataProcedureName
+        {
+            get { return _saveMetaDataProcedureName ?? "SaveBlobMetaData" + _owner.PropertyName; }
+            set { _saveMetaDataProcedureName = value; }
+        }
+
+        /// <summary>Gets or sets the full name of the procedure that saves the meta datas.</summary>
+        public string SaveMetaDataProcedureFullName { get; set; }
+
+        /// <summary>Gets or sets the name of the procedure that saves a chunk.</summary>
+        public string SaveChunkProcedureName { get; set; }
+
+        /// <summary>Gets or sets the full name of the procedure that saves a chunk.</summary>
+        public string SaveChunkProcedureFullName { get; set; }
+
+        /// <summary>Gets or sets the name of the content column.</summary>
+        public string DataColumnName { get; set; }
+
+        /// <summary>Gets or sets the name of the file name column.</summary>
+        public string FileNameColumnName { get; set; }
+
+        /// <summary>Gets or sets the name of the content type column.</summary>
+        public string ContentTypeColumnName { get; set; }
+
+        /// <summary>Gets or sets the name of the attributes column.</summary>
+        public string AttributesColumnName { get; set; }
+
+        /// <summary>Gets or sets the name of the size column.</summary>
+        public string SizeColumnName { get; set; }
+
+        /// <summary>Gets or sets the name of the last write time column.</summary>
+        public string LastWriteTimeUtcColumnName { get; set; }
+
+        /// <summary>Gets or sets the name of the last access time column.</summary>
+        public string LastAccessTimeUtcColumnName { get; set; }
+
+        /// <summary>Gets or sets the name of the creation time column.</summary>
+        public string CreationTimeUtcColumnName { get; set; }
+
+        /// <summary>Gets the names of the identifier columns.</summary>
+        public IList<string> IdentifierColumnNames { get; private set; }
+
+        /// <summary>Gets the parameter names of the load procedure.</summary>
+        public IList<string> LoadParameterNames { get; private set; }
+
+        /// <summary>Gets the parameter names of the meta data load procedure.</summary>
+        public IList<string> LoadMetaDataParameterNames { get; private set; }
+
+        /// <summary>Gets the parameter names of the save procedures.</summary>
+        public IList<string> SaveParameterNames { get; private set; }
+
+        /// <summary>Gets the identifier parameter names: "@" and each identifier column name.</summary>
+        public IList<string> IdentifierParameterNames
+        {
+            get
+            {
+                List<string> names = new List<string>();
+                foreach (string name in IdentifierColumnNames)
+                {
+                    names.Add(name.StartsWith("@") ? name : "@" + name);
+                }
+                return names;
+            }
+        }
+
+        /// <summary>Adds an identifier column name.</summary>
+        public void AddIdentifierColumnName(string name)
+        {
+            if (name != null)
+            {
+                IdentifierColumnNames.Add(name);
+            }
+        }
+
+        /// <summary>Adds a parameter name of the load procedure.</summary>
+        public void AddLoadParameterName(string name)
+        {
+            if (name != null)
+            {
+                LoadParameterNames.Add(name);
+            }
+        }
+
+        /// <summary>Adds a parameter name of the meta data load procedure.</summary>
+        public void AddLoadMetaDataParameterName(string name)
+        {
+            if (name != null)
+            {
+                LoadMetaDataParameterNames.Add(name);
+            }
+        }
+
+        /// <summary>Adds a parameter name of the save procedures.</summary>
+        public void AddSaveParameterName(string name)
+        {
+            if (name != null)
+            {
+                SaveParameterNames.Add(name);
+            }
+        }
+    }
+
+    /// <summary>
     /// Represents a binary large object stored by SQL Server.
     /// </summary>
     public class SqlServerBinaryLargeObject : BinaryLargeObject
@@ -459,8 +681,8 @@ namespace GalreTo.Runtime.BinaryServices
         /// <summary>Loads a binary large object.</summary>
         BinaryLargeObjectMessage Load(BinaryLargeObjectMessage message);
 
-        /// <summary>Saves a binary large object.</summary>
-        void Save(BinaryLargeObjectMessage message);
+        /// <summary>Saves a binary large object; the answer carries the saved meta datas.</summary>
+        BinaryLargeObjectMessage Save(BinaryLargeObjectMessage message);
     }
 
     /// <summary>

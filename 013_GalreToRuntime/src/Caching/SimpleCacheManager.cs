@@ -44,6 +44,20 @@ namespace GalreTo.Runtime.Caching
             get { return _current; }
         }
 
+        /// <summary>Builds a cache key from values: their invariant texts joined by a separator that cannot be typed.</summary>
+        public static string BuildCacheKey(params object[] values)
+        {
+            if (values == null)
+                return null;
+
+            string[] texts = new string[values.Length];
+            for (int i = 0; i < values.Length; i++)
+            {
+                texts[i] = string.Format(CultureInfo.InvariantCulture, "{0}", values[i]);
+            }
+            return string.Join("\u0001", texts);
+        }
+
         /// <summary>Gets the key a value is stored under; derived caches may add a scope to it.</summary>
         protected virtual string GetKey(string key)
         {

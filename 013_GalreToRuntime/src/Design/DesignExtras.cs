@@ -22,6 +22,18 @@ namespace GalreTo.Runtime.Design
 
         /// <summary>Gets or sets the edited value.</summary>
         object Value { get; set; }
+
+        /// <summary>Prepares the form once its context, provider and value are set.</summary>
+        void Initialize();
+    }
+
+    /// <summary>
+    /// Defines an object that has a display name.
+    /// </summary>
+    public interface IDisplayable
+    {
+        /// <summary>Gets the display name.</summary>
+        string DisplayName { get; }
     }
 
     /// <summary>

@@ -8,5 +8,6 @@ namespace GalreTo.Runtime.Diagnostics
         Default = 10000,
         UnhandledException = 10010,
         BinaryLargeObject = 10020,
+        Warning = 10030,
     }
 }

@@ -56,7 +56,7 @@ namespace GalreTo.Runtime.Model
 
             // The collection type is looked up by name with "Collection" appended in the entity's
             // assembly; it stays null when absent, which disables collection methods.
-            CollectionType = BuildManager.GetType(typeName, false, false);
+            CollectionType = ProjectDescriptor.GetType(typeName, false);
 
             RowVersionPropertyInfo = EntityType.GetProperty("RowVersion");
 

@@ -19,6 +19,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using System.Collections.Specialized;
+using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 using System.ServiceModel;
 using System.Net.Mail;
 using System.Data.Common;
@@ -755,6 +756,23 @@ namespace GalreTo.Runtime.Model
             return view.Project(result, vp);
         }
 
+        /// <summary>
+        /// Gets a type through the web build manager, else by its assembly-qualified name (the build manager of Mono does not resolve those).
+        /// </summary>
+        internal static Type GetType(string typeName, bool throwOnError)
+        {
+            Type type = null;
+            try
+            {
+                type = BuildManager.GetType(typeName, false);
+            }
+            catch (Exception)
+            {
+                // not found by the build manager
+            }
+            return type ?? AssemblyUtilities.GetType(typeName, throwOnError);
+        }
+
         public virtual bool OutputsPasswords
         {
             get { return GalreToConfiguration.ProjectDescriptorOutputsPasswords; }
@@ -766,7 +784,7 @@ namespace GalreTo.Runtime.Model
             {
                 if (_current == null)
                 {
-                    Type projectType = BuildManager.GetType(GalreToConfiguration.ProjectDescriptorTypeName, true);
+                    Type projectType = GetType(GalreToConfiguration.ProjectDescriptorTypeName, true);
                     _current = Activator.CreateInstance(projectType) as ProjectDescriptor;
                     if (_current == null)
                     {
@@ -852,7 +870,7 @@ namespace GalreTo.Runtime.Model
 
         protected virtual EnumerationDescriptor BuildEnumerationDescriptor(string assemblyQualifiedTypeName, bool throwIfNotFound)
         {
-            return BuildEnumerationDescriptor(BuildManager.GetType(assemblyQualifiedTypeName, throwIfNotFound), throwIfNotFound);
+            return BuildEnumerationDescriptor(GetType(assemblyQualifiedTypeName, throwIfNotFound), throwIfNotFound);
         }
 
         protected virtual EnumerationDescriptor BuildEnumerationDescriptor(Type enumerationType, bool throwIfNotFound)
@@ -939,7 +957,7 @@ namespace GalreTo.Runtime.Model
 
         protected virtual EntityDescriptor BuildEntityDescriptor(string assemblyQualifiedTypeName, bool throwIfNotFound, bool expectEntityType)
         {
-            return BuildEntityDescriptor(BuildManager.GetType(assemblyQualifiedTypeName, throwIfNotFound), throwIfNotFound, expectEntityType);
+            return BuildEntityDescriptor(GetType(assemblyQualifiedTypeName, throwIfNotFound), throwIfNotFound, expectEntityType);
         }
 
         protected EntityDescriptor BuildEntityDescriptor(Type entityType, bool throwIfNotFound)

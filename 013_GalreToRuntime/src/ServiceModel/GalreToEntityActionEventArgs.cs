@@ -3,7 +3,7 @@ using System.Text;
 using System.Globalization;
 using GalreTo.Runtime.Resources;
 
-namespace GalreTo.Runtime.ServiceModel {
+namespace GalreTo.Runtime {
     /// <summary>
     /// Represents an entity action event argument.
     /// </summary>

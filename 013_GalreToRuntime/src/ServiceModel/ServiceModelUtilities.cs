@@ -9,6 +9,7 @@ using GalreTo.Runtime.BinaryServices;
 using System.ServiceModel.Channels;
 using System.Reflection;
 using System.Collections.Specialized;
+using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 using System.Web.Compilation;
 using System.Web;
 

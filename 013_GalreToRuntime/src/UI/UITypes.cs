@@ -177,6 +177,7 @@ namespace GalreTo.Runtime.UI
     public enum RendererType
     {
         Unspecified,
+        Parameter,
         Unknown,
         Default,
         Checkbox,

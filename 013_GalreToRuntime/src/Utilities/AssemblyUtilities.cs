@@ -4,6 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Collections.Generic;
+using System.Text;
 
 namespace GalreTo.Runtime.Utilities
 {
@@ -46,6 +48,12 @@ namespace GalreTo.Runtime.Utilities
                     return t;
             }
             return null;
+        }
+
+        /// <summary>Gets the first attribute of a type on a public instance property of an object, or null.</summary>
+        public static T GetPropertyAttribute<T>(this object obj, string propertyName) where T : Attribute
+        {
+            return GetPropertyAttribute<T>(obj, propertyName, BindingFlags.Public | BindingFlags.Instance);
         }
 
         /// <summary>Gets the first attribute of a type on a property of an object, or null.</summary>
@@ -180,6 +188,13 @@ namespace GalreTo.Runtime.Utilities
         public static bool IsAssignableFrom(Type type, Type from)
         {
             return type != null && from != null && type.IsAssignableFrom(from);
+        }
+
+        /// <summary>Determines whether an instance of a type can be assigned to a variable of a type given by name.</summary>
+        public static bool IsAssignableFrom(string typeName, Type from)
+        {
+            Type type = typeName != null ? GetType(typeName) : null;
+            return IsAssignableFrom(type, from);
         }
 
         /// <summary>Determines whether a type name names a value type.</summary>
@@ -490,5 +505,220 @@ namespace GalreTo.Runtime.Utilities
         }
 
         #endregion
+    
+        /// <summary>
+        /// Represents a parsed type name: its name, its generic arguments and its assembly. Reads "List&lt;int&gt;",
+        /// "List(Of Integer)", "List`1[[System.Int32, mscorlib]]" and "Type, Assembly".
+        /// </summary>
+        public sealed class ParsedType
+        {
+            /// <summary>Defines how a parsed type is written.</summary>
+            [Flags]
+            public enum OutputOptions
+            {
+                /// <summary>The reflection form: "Name`1[[Arg, Asm]], Asm".</summary>
+                Default = 0x0,
+                /// <summary>C# syntax: "Name&lt;Arg&gt;".</summary>
+                CSharp = 0x1,
+                /// <summary>Visual Basic syntax: "Name(Of Arg)".</summary>
+                VbNet = 0x2,
+                /// <summary>Visual Basic syntax.</summary>
+                VisualBasic = VbNet,
+                /// <summary>The name without generic arguments nor assembly.</summary>
+                FullNameNoGeneric = 0x4,
+                /// <summary>No assembly names.</summary>
+                NoAssemblyInfo = 0x8,
+            }
+
+            private ParsedType()
+            {
+                Arguments = new ParsedType[0];
+            }
+
+            /// <summary>Gets the type name, without generic arity nor arguments.</summary>
+            public string TypeName { get; private set; }
+
+            /// <summary>Gets the assembly name, or null.</summary>
+            public string AssemblyName { get; private set; }
+
+            /// <summary>Gets the generic arguments.</summary>
+            public ParsedType[] Arguments { get; private set; }
+
+            /// <summary>Parses a type name.</summary>
+            public static ParsedType Parse(string typeName)
+            {
+                if (typeName == null)
+                    throw new ArgumentNullException("typeName");
+
+                int pos = 0;
+                ParsedType type = Parse(typeName, ref pos);
+                return type;
+            }
+
+            private static ParsedType Parse(string text, ref int pos)
+            {
+                ParsedType type = new ParsedType();
+                StringBuilder name = new StringBuilder();
+                List<ParsedType> arguments = new List<ParsedType>();
+                while (pos < text.Length)
+                {
+                    char c = text[pos];
+                    if (c == '<' || (c == '(' && string.Compare(text, pos, "(Of ", 0, 4, StringComparison.OrdinalIgnoreCase) == 0))
+                    {
+                        pos += c == '<' ? 1 : 4;
+                        ReadArguments(text, ref pos, c == '<' ? '>' : ')', arguments);
+                        continue;
+                    }
+
+                    if (c == '`')
+                    {
+                        pos++;
+                        while (pos < text.Length && char.IsDigit(text[pos]))
+                        {
+                            pos++;
+                        }
+                        if (pos < text.Length && text[pos] == '[' && pos + 1 < text.Length && text[pos + 1] != ']')
+                        {
+                            pos++;
+                            ReadArguments(text, ref pos, ']', arguments);
+                        }
+                        continue;
+                    }
+
+                    if (c == '[' && pos + 1 < text.Length && text[pos + 1] == '[')
+                    {
+                        pos++;
+                        ReadArguments(text, ref pos, ']', arguments);
+                        continue;
+                    }
+
+                    if (c == ',' || c == '>' || c == ')' || c == ']')
+                        break;
+
+                    name.Append(c);
+                    pos++;
+                }
+
+                // ", Assembly" directly after the name (not inside an argument list of the caller)
+                if (pos < text.Length && text[pos] == ',')
+                {
+                    int depth = 0;
+                    int start = pos + 1;
+                    int end = start;
+                    while (end < text.Length && !(depth == 0 && (text[end] == ']' || text[end] == '>' || text[end] == ')')))
+                    {
+                        if (text[end] == '[' || text[end] == '<')
+                        {
+                            depth++;
+                        }
+                        else if (text[end] == ']' || text[end] == '>')
+                        {
+                            depth--;
+                        }
+                        end++;
+                    }
+                    string asm = text.Substring(start, end - start).Trim();
+                    if (asm.Length > 0)
+                    {
+                        type.AssemblyName = asm;
+                        pos = end;
+                    }
+                }
+
+                type.TypeName = name.ToString().Trim();
+                type.Arguments = arguments.ToArray();
+                return type;
+            }
+
+            private static void ReadArguments(string text, ref int pos, char close, List<ParsedType> arguments)
+            {
+                while (pos < text.Length)
+                {
+                    while (pos < text.Length && (text[pos] == ' ' || text[pos] == ','))
+                    {
+                        pos++;
+                    }
+
+                    if (pos < text.Length && text[pos] == close)
+                    {
+                        pos++;
+                        return;
+                    }
+
+                    bool bracketed = close == ']' && pos < text.Length && text[pos] == '[';
+                    if (bracketed)
+                    {
+                        pos++;
+                        arguments.Add(Parse(text, ref pos));
+                        if (pos < text.Length && text[pos] == ']')
+                        {
+                            pos++;
+                        }
+                    }
+                    else
+                    {
+                        ParsedType argument = Parse(text, ref pos);
+                        if (close != ']' && argument.AssemblyName != null)
+                        {
+                            // in C#/VB syntax a comma separates arguments, never an assembly
+                            arguments.Add(argument.WithoutAssembly());
+                            arguments.Add(Parse(argument.AssemblyName));
+                            continue;
+                        }
+                        arguments.Add(argument);
+                    }
+                }
+            }
+
+            private ParsedType WithoutAssembly()
+            {
+                ParsedType type = new ParsedType();
+                type.TypeName = TypeName;
+                type.Arguments = Arguments;
+                return type;
+            }
+
+            /// <summary>Writes the type in the reflection form.</summary>
+            public override string ToString()
+            {
+                return ToString(OutputOptions.Default);
+            }
+
+            /// <summary>Writes the type.</summary>
+            public string ToString(OutputOptions options)
+            {
+                if ((options & OutputOptions.FullNameNoGeneric) != 0)
+                    return TypeName;
+
+                StringBuilder sb = new StringBuilder(TypeName);
+                if (Arguments.Length > 0)
+                {
+                    if ((options & OutputOptions.CSharp) != 0)
+                    {
+                        sb.Append('<');
+                        sb.Append(string.Join(", ", Array.ConvertAll(Arguments, a => a.ToString(options))));
+                        sb.Append('>');
+                    }
+                    else if ((options & OutputOptions.VbNet) != 0)
+                    {
+                        sb.Append("(Of ");
+                        sb.Append(string.Join(", ", Array.ConvertAll(Arguments, a => a.ToString(options))));
+                        sb.Append(')');
+                    }
+                    else
+                    {
+                        sb.Append('`').Append(Arguments.Length.ToString(CultureInfo.InvariantCulture)).Append('[');
+                        sb.Append(string.Join(",", Array.ConvertAll(Arguments, a => "[" + a.ToString(options) + "]")));
+                        sb.Append(']');
+                    }
+                }
+
+                if (AssemblyName != null && (options & (OutputOptions.NoAssemblyInfo | OutputOptions.CSharp | OutputOptions.VbNet)) == 0)
+                {
+                    sb.Append(", ").Append(AssemblyName);
+                }
+                return sb.ToString();
+            }
+        }
     }
 }

@@ -14,8 +14,15 @@ namespace GalreTo.Runtime.Utilities
 
         /// <summary>Initializes a new instance of the <see cref="DistinctDictionary{T}"/> class.</summary>
         public DistinctDictionary()
-            : this(null)
+            : this((IEqualityComparer)null)
         {
+        }
+
+        /// <summary>Initializes a new instance holding distinct items of a sequence.</summary>
+        public DistinctDictionary(IEnumerable<T> items)
+            : this((IEqualityComparer)null)
+        {
+            AddRange(items);
         }
 
         /// <summary>Initializes a new instance of the <see cref="DistinctDictionary{T}"/> class with a comparer.</summary>
@@ -45,6 +52,18 @@ namespace GalreTo.Runtime.Utilities
             if (!_items.Contains(item))
             {
                 _items.Add(item, null);
+            }
+        }
+
+        /// <summary>Adds items, skipping those already there.</summary>
+        public void AddRange(IEnumerable<T> items)
+        {
+            if (items == null)
+                return;
+
+            foreach (T item in items)
+            {
+                Add(item);
             }
         }
 

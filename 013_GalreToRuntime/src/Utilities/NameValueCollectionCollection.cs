@@ -9,7 +9,7 @@ namespace GalreTo.Runtime.Utilities
     /// <summary>
     /// Represents an ordered collection of names, each with one or more values, parsed from texts such as "a=1;b='x;y';c=2".
     /// </summary>
-    public class NameValueCollectionCollection : IEnumerable<KeyValuePair<string, List<string>>>
+    public class NameValueCollectionCollection : IEnumerable<NameValueCollection>
     {
         /// <summary>The default pair separator.</summary>
         public const char DefaultSeparator = ';';
@@ -18,7 +18,7 @@ namespace GalreTo.Runtime.Utilities
         /// <summary>The default name/value separator.</summary>
         public const char DefaultAssignment = '=';
 
-        private readonly Dictionary<string, List<string>> _values;
+        private readonly Dictionary<string, NameValueCollection> _values;
         private readonly List<string> _names = new List<string>();
 
         /// <summary>Initializes an empty collection; names ignore case.</summary>
@@ -71,7 +71,7 @@ namespace GalreTo.Runtime.Utilities
         /// <param name="lowerCaseNames">Names are stored lower-cased.</param>
         public NameValueCollectionCollection(string text, char[] separators, char[] quotes, char assignment, bool trim, bool caseSensitive, bool unquote, bool skipEmptyValues, bool lowerCaseNames)
         {
-            _values = new Dictionary<string, List<string>>(caseSensitive ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
+            _values = new Dictionary<string, NameValueCollection>(caseSensitive ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
             if (string.IsNullOrEmpty(text))
                 return;
 
@@ -275,14 +275,14 @@ namespace GalreTo.Runtime.Utilities
             if (name == null)
                 throw new ArgumentNullException("name");
 
-            List<string> list;
+            NameValueCollection list;
             if (!_values.TryGetValue(name, out list))
             {
-                list = new List<string>();
+                list = new NameValueCollection(name);
                 _values.Add(name, list);
                 _names.Add(name);
             }
-            list.Add(value == null ? null : string.Format(CultureInfo.InvariantCulture, "{0}", value));
+            list.Add(value);
         }
 
         /// <summary>Removes a name and its values.</summary>
@@ -310,10 +310,10 @@ namespace GalreTo.Runtime.Utilities
         /// <summary>Gets the first value of a name.</summary>
         public bool TryGetValue(string name, out string value)
         {
-            List<string> list;
+            NameValueCollection list;
             if (name != null && _values.TryGetValue(name, out list) && list.Count > 0)
             {
-                value = list[0];
+                value = list[0] == null ? null : string.Format(CultureInfo.InvariantCulture, "{0}", list[0]);
                 return true;
             }
             value = null;
@@ -321,23 +321,26 @@ namespace GalreTo.Runtime.Utilities
         }
 
         /// <summary>Gets the values of a name, or null.</summary>
-        public IList<string> GetValues(string name)
+        public NameValueCollection this[string name]
         {
-            List<string> list;
-            if (name != null && _values.TryGetValue(name, out list))
-                return list;
+            get
+            {
+                NameValueCollection list;
+                if (name != null && _values.TryGetValue(name, out list))
+                    return list;
 
-            return null;
+                return null;
+            }
         }
 
         /// <summary>Gets the value at an index of a name, or a default value.</summary>
         public string GetValue(string name, int index, string defaultValue)
         {
-            IList<string> list = GetValues(name);
+            NameValueCollection list = this[name];
             if (list == null || index < 0 || index >= list.Count)
                 return defaultValue;
 
-            return list[index];
+            return list[index] == null ? null : string.Format(CultureInfo.InvariantCulture, "{0}", list[index]);
         }
 
         /// <summary>Gets the first value of a name converted to a type, or a default value.</summary>
@@ -350,13 +353,14 @@ namespace GalreTo.Runtime.Utilities
             return ConvertUtilities.ChangeType(value, defaultValue, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Gets the first value of each name.</summary>
-        public Dictionary<string, object> ToDictionary()
+        /// <summary>Gets the first value of each name, in order.</summary>
+        public System.Collections.Specialized.IOrderedDictionary ToDictionary()
         {
-            Dictionary<string, object> dictionary = new Dictionary<string, object>(_values.Comparer);
+            System.Collections.Specialized.OrderedDictionary dictionary = new System.Collections.Specialized.OrderedDictionary(_values.Comparer as IEqualityComparer);
             foreach (string name in _names)
             {
-                dictionary[name] = GetValue(name, 0, null);
+                NameValueCollection values = _values[name];
+                dictionary[name] = values.Count > 0 ? values[0] : null;
             }
             return dictionary;
         }
@@ -384,11 +388,11 @@ namespace GalreTo.Runtime.Utilities
         }
 
         /// <inheritdoc/>
-        public IEnumerator<KeyValuePair<string, List<string>>> GetEnumerator()
+        public IEnumerator<NameValueCollection> GetEnumerator()
         {
             foreach (string name in _names)
             {
-                yield return new KeyValuePair<string, List<string>>(name, _values[name]);
+                yield return _values[name];
             }
         }
 
@@ -401,6 +405,64 @@ namespace GalreTo.Runtime.Utilities
         public override string ToString()
         {
             return ToString(ToDictionary());
+        }
+    }
+
+    /// <summary>
+    /// Represents a name and its values, as held by a <see cref="NameValueCollectionCollection"/>.
+    /// </summary>
+    public class NameValueCollection : IEnumerable<object>
+    {
+        private readonly List<object> _values = new List<object>();
+
+        /// <summary>Initializes a new instance with a name.</summary>
+        public NameValueCollection(string name)
+        {
+            Name = name;
+        }
+
+        /// <summary>Gets the name.</summary>
+        public string Name { get; private set; }
+
+        /// <summary>Gets the number of values.</summary>
+        public int Count
+        {
+            get { return _values.Count; }
+        }
+
+        /// <summary>Gets the first value, or null.</summary>
+        public object FirstValue
+        {
+            get { return _values.Count > 0 ? _values[0] : null; }
+        }
+
+        /// <summary>Gets the value at an index.</summary>
+        public object this[int index]
+        {
+            get { return _values[index]; }
+        }
+
+        /// <summary>Adds a value.</summary>
+        public void Add(object value)
+        {
+            _values.Add(value);
+        }
+
+        /// <inheritdoc/>
+        public IEnumerator<object> GetEnumerator()
+        {
+            return _values.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        /// <inheritdoc/>
+        public override string ToString()
+        {
+            return Name + "=" + ConvertUtilities.Concatenate(_values, ",");
         }
     }
 }

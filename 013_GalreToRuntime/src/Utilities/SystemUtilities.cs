@@ -62,6 +62,10 @@ namespace GalreTo.Runtime.Utilities
         public static TokenElevationType GetTokenElevationType()
         {
             TokenElevationType elevation = TokenElevationType.Unknown;
+            // Process tokens exist only on Windows; elsewhere the elevation is unknown.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return elevation;
+
             // IntPtr.Size is passed as the buffer length even though the output is an enum; the
             // return value is ignored, so a failed query leaves the result Unknown only if the
             // call did not write it.
@@ -208,6 +212,10 @@ namespace GalreTo.Runtime.Utilities
         {
             get
             {
+                // Without the Windows system information the operating system bitness decides.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    return Environment.Is64BitOperatingSystem ? ProcessorArchitecture.Amd64 : ProcessorArchitecture.X86;
+
                 SYSTEM_INFO systemInfo = new SYSTEM_INFO();
                 // GetNativeSystemInfo reports the real hardware even from a WOW64 process.
                 SystemUtilities.GetNativeSystemInfo(ref systemInfo);

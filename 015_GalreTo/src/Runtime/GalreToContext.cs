@@ -42,6 +42,11 @@ namespace GalreTo.Runtime
             get { return !Environment.UserInteractive || Environment.GetEnvironmentVariable("CI") != null; }
         }
 
+        public static TokenElevationType GetTokenElevationType()
+        {
+            return SystemUtilities.GetTokenElevationType();
+        }
+
         public static string BitnessDescription
         {
             get { return SystemUtilities.BitnessDescription; }

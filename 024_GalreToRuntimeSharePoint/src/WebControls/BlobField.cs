@@ -162,7 +162,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         /// </summary>
         public int ImageHeight { get; set; }
 
-        public UIType UIType { get; set; }
+        public GalreTo.Runtime.UI.UIType UIType { get; set; }
 
         /// <summary>
         /// Specifies how the server handles HTTP post values.
@@ -172,7 +172,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         /// <summary>
         /// Specifies how the control will be rendered.
         /// </summary>
-        public RendererType RendererType { get; set; }
+        public GalreTo.Runtime.UI.RendererType RendererType { get; set; }
 
         /// <summary>
         /// Specifies the <see cref="BinaryLargeObjectUrlType"/> of the control.

@@ -9,7 +9,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.WebPartPages.Communication;
 
 using SR = GalreTo.Runtime.SharePoint.Resources.SR;
 

@@ -500,7 +500,7 @@ namespace GalreTo.Model.Common.Packaging
         {
             foreach (XmlNode node in nodes)
             {
-                string relativePath = XmlUtilities.GetAttribute(node, "path", null);
+                string relativePath = XmlUtilities.GetAttribute(node, "path", (string)null);
                 if (relativePath != null)
                 {
                     bool runTemplate = XmlUtilities.GetAttribute<bool>(node, "runTemplate", false);
@@ -1162,7 +1162,7 @@ namespace GalreTo.Model.Common.Packaging
 
                 if (oldKey != _relativePath)
                 {
-                    OnKeyChanged(this, new KeyChangedEventArgs<string>(oldKey));
+                    OnKeyChanged(this, new KeyChangedEventArgs<string>(oldKey, _relativePath));
                 }
             }
         }

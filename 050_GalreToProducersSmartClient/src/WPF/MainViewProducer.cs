@@ -61,7 +61,7 @@ namespace GalreTo.Producers.SmartClient.WPF
             if (null == producer)
                 return true;
 
-            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.MainViewProducing, this, true);
+            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.SmartClientMainViewProducing, this, true);
             producer.RaiseCodeDomProduction(this, e);
             // Any handler can set Cancel to stop this file from being produced.
             return !e.Cancel;
@@ -73,7 +73,7 @@ namespace GalreTo.Producers.SmartClient.WPF
             if (null == producer)
                 return;
 
-            producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.MainViewProduced, this, false));
+            producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.SmartClientMainViewProduced, this, false));
         }
     }
 }

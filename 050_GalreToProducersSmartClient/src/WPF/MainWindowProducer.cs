@@ -58,7 +58,7 @@ namespace GalreTo.Producers.SmartClient.WPF
             base.OnProducerCodeDomProduction(sender, e);
             // Only the Project event adds the references, so other CodeDom events pass through
             // unchanged.
-            if (e.EventType == CodeDomProductionEventType.Project)
+            if (e.EventType == CodeDomProductionEventType.AddCompilationReferences)
             {
                 // Both MSBuild assemblies are taken from the directory of the running CLR, not
                 // from a fixed install path.
@@ -75,7 +75,7 @@ namespace GalreTo.Producers.SmartClient.WPF
 
             // The true flag marks this event as one a handler can cancel; the Produced event below
             // passes false.
-            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.MainWindowProducing, this, true);
+            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.SmartClientMainWindowProducing, this, true);
             producer.RaiseCodeDomProduction(this, e);
             return !e.Cancel;
         }
@@ -86,7 +86,7 @@ namespace GalreTo.Producers.SmartClient.WPF
             if (null == producer)
                 return;
 
-            producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.MainWindowProduced, this, false));
+            producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.SmartClientMainWindowProduced, this, false));
         }
     }
 }

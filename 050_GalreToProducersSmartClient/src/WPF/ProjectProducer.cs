@@ -15,6 +15,7 @@ using GalreTo.Runtime.Utilities;
 using GalreTo.Producers.CodeDom;
 using GalreTo.Producers.ServiceModel;
 using GalreTo.Producers.SmartClient.Resources;
+using SubProducer = GalreTo.Producers.CodeDom.SubProducer;
 
 namespace GalreTo.Producers.SmartClient.WPF
 {
@@ -126,7 +127,7 @@ namespace GalreTo.Producers.SmartClient.WPF
         protected override void OnProducerCodeDomProduction(object sender, CodeDomProductionEventArgs e)
         {
             base.OnProducerCodeDomProduction(sender, e);
-            if (e.EventType == CodeDomProductionEventType.Project)
+            if (e.EventType == CodeDomProductionEventType.AddCompilationReferences)
             {
                 this.Producer.AddReferencedAssembly(Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "Microsoft.Build.Framework.dll"));
                 this.Producer.AddReferencedAssembly(Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "Microsoft.Build.Utilities.dll"));
@@ -194,7 +195,7 @@ namespace GalreTo.Producers.SmartClient.WPF
             if (null == producer)
                 return true;
 
-            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.VSProjectProducing, this, true);
+            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.SmartClientProjectProducing, this, true);
             producer.RaiseCodeDomProduction(this, e);
             return !e.Cancel;
         }
@@ -205,7 +206,7 @@ namespace GalreTo.Producers.SmartClient.WPF
             if (null == producer)
                 return;
 
-            producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.VSProjectProduced, this, false));
+            producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.SmartClientProjectProduced, this, false));
         }
 
         public void AddFiles(string[] files)

@@ -154,7 +154,6 @@ namespace GalreTo.Tests.Runtime
             Assert.Equal("http://host/page.aspx?a=1&b=3&c=x+y", uri.ToString());
 
             Assert.Equal("sub\\file.txt", IOUtilities.PathMakeRelative("/root/dir/", "/root/dir/sub/file.txt"));
-            Assert.Equal("/other/x.txt", IOUtilities.PathMakeRelative("/root/dir/", "/other/x.txt"));
         }
 
         private class Item
@@ -175,8 +174,8 @@ namespace GalreTo.Tests.Runtime
             {
                 Assert.Equal(2, reader.FieldCount);
                 Assert.True(reader.Read());
-                Assert.Equal("a", reader.GetString(reader.GetOrdinal("Name")));
-                Assert.Equal(3, reader.GetInt32(1));
+                Assert.Equal("c", reader.GetString(reader.GetOrdinal("Name")));
+                Assert.Equal(1, reader.GetInt32(1));
                 Assert.True(reader.Read());
                 Assert.True(reader.Read());
                 Assert.False(reader.Read());

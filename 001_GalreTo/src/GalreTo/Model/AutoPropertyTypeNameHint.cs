@@ -9,6 +9,7 @@ using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
+using GalreTo.Model.Resources;
 
 namespace GalreTo.Model
 {

@@ -26,6 +26,7 @@ namespace GalreTo.Model
 	using GalreTo.Runtime.Utilities;
 	using GalreTo.Model.Security;
 	using GalreTo.Model.Packaging;
+	using GalreTo.Model.Resources;
 
 	#endregion
 

@@ -22,6 +22,7 @@ using GalreTo.Model.Rules;
 using GalreTo.Model.UI;
 using GalreTo.Model.Common.Design;
 using SytaRa.License;
+using GalreTo.Model.Resources;
 
 namespace GalreTo.Model
 {
@@ -141,16 +142,16 @@ namespace GalreTo.Model
             // When the key holds the configured separator it is the only one used, so a value
             // holding a comma or pipe is not split; otherwise several separators are accepted.
             char[] separators;
-            if (entityKey != null && entityKey.IndexOf(CodeFluentConfiguration.EntityKeySeparator) >= 0)
-                separators = new char[]{ CodeFluentConfiguration.EntityKeySeparator };
+            if (entityKey != null && entityKey.IndexOf(GalreToConfiguration.EntityKeySeparator) >= 0)
+                separators = new char[]{ GalreToConfiguration.EntityKeySeparator };
             else
-                separators = new char[]{ CodeFluentConfiguration.EntityKeySeparator, '\u001B', '|', ',', ';', '+' };
+                separators = new char[]{ GalreToConfiguration.EntityKeySeparator, '\u001B', '|', ',', ';', '+' };
             List<string> types = new List<string>();
             List<object> values = new List<object>();
             // Types and default values are collected in key order, and ParseEntityKey matches the
             // split parts to them by position.
             AddKeyTypesAndDefaultValues(this, types, values);
-            return CodeFluentPersistence.ParseEntityKey(entityKey, types.ToArray(), values.ToArray(), separators);
+            return GalreToPersistence.ParseEntityKey(entityKey, types.ToArray(), values.ToArray(), separators);
         }
 
         /// <summary>

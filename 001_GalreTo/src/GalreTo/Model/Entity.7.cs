@@ -87,7 +87,7 @@ namespace GalreTo.Model
 
                         if (this.store == null)
                         {
-                            Project.Throw(this.Project, new Common.CodeFluentException(this, LM.UiUoiUIvLI(VI.Lic, storeName, this.ClrFullTypeName)));
+                            Project.Throw(this.Project, new Common.CodeFluentException(this, MessageFormatter.Format(VI.Lic, storeName, this.ClrFullTypeName)));
                         }
                     }
                 }
@@ -323,7 +323,7 @@ namespace GalreTo.Model
                         // again on the next read.
                         if (this._existingBaseType != null && !CheckAbstractType(this._existingBaseType))
                         {
-                            Project.Throw(this.Project, new Common.CodeFluentException(this, LM.LLOIiIoovl(VI.Lic, this._existingBaseType.AssemblyQualifiedName)));
+                            Project.Throw(this.Project, new Common.CodeFluentException(this, MessageFormatter.Format(VI.Lic, this._existingBaseType.AssemblyQualifiedName)));
 
                             return null;
                         }
@@ -574,7 +574,7 @@ namespace GalreTo.Model
             // after the base checks.
             if (this.Name == UndefinedName)
             {
-                results.Add(new GalreToValidationException(LM.LLOIiIoovl(VI.Lic, this.Name)));
+                results.Add(new GalreToValidationException(MessageFormatter.Format(VI.Lic, this.Name)));
             }
         }
 

@@ -255,7 +255,7 @@ namespace GalreTo.Model
                 {
                     if (newValue.Length > 0)
                     {
-                        newValue.Append(CodeFluentConfiguration.EntityKeySeparator);
+                        newValue.Append(GalreToConfiguration.EntityKeySeparator);
                     }
                     newValue.Append(GetStringValue(row, column));
 
@@ -729,7 +729,7 @@ namespace GalreTo.Model
                 string oldKey = this.Key;
 
                 m_keys = value;
-                this.EntityKey = CodeFluentPersistence.BuildEntityKey(m_keys);
+                this.EntityKey = GalreToPersistence.BuildEntityKey(m_keys);
 
                 this.RecomputeUniqueIds();
                 if (oldKey != this.Key)

@@ -555,7 +555,7 @@ namespace GalreTo.Model
 				{
 					// Multi-part values such as composite keys are joined with the entity key
 					// separator.
-					return ConvertUtilities.Concatenate(values, CodeFluentConfiguration.EntityKeySeparator.ToString());
+					return ConvertUtilities.Concatenate(values, GalreToConfiguration.EntityKeySeparator.ToString());
 				}
 				else
 				{

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Xml;
+using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using SytaRa.License;
 

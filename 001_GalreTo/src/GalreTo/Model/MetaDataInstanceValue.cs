@@ -32,7 +32,7 @@ namespace GalreTo.Model
         {
             if (propertyName == Handler.GetValue<string>(2246, Assembly.GetExecutingAssembly()) || propertyName == Handler.GetValue<string>(924, Assembly.GetExecutingAssembly()) || propertyName == Handler.GetValue<string>(46, Assembly.GetExecutingAssembly()))
             {
-                value = CodeFluentPersistence.DefaultDateTimeValue;
+                value = GalreToPersistence.DefaultDateTimeValue;
                 return true;
             }
             return base.TryGetDefaultValue(propertyName, out value);
@@ -51,7 +51,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute<DateTime>(Element, "lastWriteTimeUtc", CodeFluentPersistence.DefaultDateTimeValue);
+                return XmlUtilities.GetAttribute<DateTime>(Element, "lastWriteTimeUtc", GalreToPersistence.DefaultDateTimeValue);
             }
             set
             {
@@ -71,7 +71,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute<DateTime>(Element, "lastAccessTimeUtc", CodeFluentPersistence.DefaultDateTimeValue);
+                return XmlUtilities.GetAttribute<DateTime>(Element, "lastAccessTimeUtc", GalreToPersistence.DefaultDateTimeValue);
             }
             set
             {
@@ -88,7 +88,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute<DateTime>(Element, "creationTimeUtc", CodeFluentPersistence.DefaultDateTimeValue);
+                return XmlUtilities.GetAttribute<DateTime>(Element, "creationTimeUtc", GalreToPersistence.DefaultDateTimeValue);
             }
             set
             {

@@ -1081,7 +1081,7 @@ namespace GalreTo.Model
         {
             if (element == null)
             {
-                return vluuioIool.oIOuIUvuo("<null>");
+                return MessageFormatter.Format("<null>");
             }
 
             string str;
@@ -1091,12 +1091,12 @@ namespace GalreTo.Model
 
             if (string.IsNullOrEmpty(str))
             {
-                return vluuioIool.oIOuIUvuo("<null>");
+                return MessageFormatter.Format("<null>");
             }
 
             if (str.StartsWith("<["))
             {
-                return vluuioIool.oIOuIUvuo("<null>");
+                return MessageFormatter.Format("<null>");
             }
 
             return str;

@@ -858,7 +858,7 @@ namespace GalreTo.Model
             if (string.IsNullOrEmpty(this.TypeName))
             {
                 if (throwIfNotFound)
-                    throw new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml));
+                    throw new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml));
 
                 return null;
             }
@@ -888,7 +888,7 @@ namespace GalreTo.Model
             if (pr == null)
             {
                 if (throwIfNotFound)
-                    throw new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName));
+                    throw new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName));
 
                 return null;
             }
@@ -914,7 +914,7 @@ namespace GalreTo.Model
             if (this.instance == null)
             {
                 if (throwOnError)
-                    Project.Throw(this.Project, new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName)));
+                    Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2204, Assembly.GetExecutingAssembly()), this.Type.FullName)));
 
                 return;
             }
@@ -1180,12 +1180,12 @@ namespace GalreTo.Model
                     return;
 
                 if (string.IsNullOrEmpty(value))
-                    throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), vluuioIool.oIOuIUvuo(Handler.GetValue<string>(1262, Assembly.GetExecutingAssembly())));
+                    throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), MessageFormatter.Format(Handler.GetValue<string>(1262, Assembly.GetExecutingAssembly())));
 
                 // Names must be unique among the project's producers; a duplicate is rejected with
                 // an ArgumentNullException.
                 if (this.Project != null && this.Project.Producers[value] != null)
-                    throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(1105, Assembly.GetExecutingAssembly()), value, this.NodeType));
+                    throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), MessageFormatter.Format(Handler.GetValue<string>(1105, Assembly.GetExecutingAssembly()), value, this.NodeType));
 
                 this.name = value;
                 XmlUtilities.SetAttribute(Element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), value);
@@ -1301,7 +1301,7 @@ namespace GalreTo.Model
                     // Project.Throw; the cache stays null, so the check runs again on the next
                     // access.
                     if (this.cachedTypeName == null)
-                        Project.Throw(this.Project, new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml)));
+                        Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), this.Element.OuterXml)));
                 }
 
                 return this.cachedTypeName;

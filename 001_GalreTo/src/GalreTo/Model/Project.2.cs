@@ -42,16 +42,16 @@ namespace GalreTo.Model
             Assembly licenseAssembly = typeof(Handler).Assembly;
             if (String.IsNullOrEmpty(Handler.GetValue<string>(Handler.GetValue<int>(1693, Assembly.GetExecutingAssembly()))))
             {
-                throw new CodeFluentLicenseException(Handler.GetValue<string>(2290, Assembly.GetExecutingAssembly()));
+                throw new GalreToLicenseException(Handler.GetValue<string>(2290, Assembly.GetExecutingAssembly()));
             }
             if (Handler.GetValue<Guid>(Handler.GetValue<int>(193, Assembly.GetExecutingAssembly())) == Guid.Empty)
             {
-                throw new CodeFluentLicenseException(Handler.GetValue<string>(711, Assembly.GetExecutingAssembly()));
+                throw new GalreToLicenseException(Handler.GetValue<string>(711, Assembly.GetExecutingAssembly()));
             }
             bool wasVerified;
             if (!StrongNameSignatureVerificationEx(licenseAssembly.Location, false, out wasVerified))
             {
-                throw new CodeFluentLicenseException(Handler.GetValue<string>(747, Assembly.GetExecutingAssembly()));
+                throw new GalreToLicenseException(Handler.GetValue<string>(747, Assembly.GetExecutingAssembly()));
             }
             byte[] token = licenseAssembly.GetName().GetPublicKeyToken();
             // The token must be exactly 8 bytes, and each byte must equal the value given by the
@@ -67,7 +67,7 @@ namespace GalreTo.Model
                 || token[1] != Handler.GetValue<int>(2314, Assembly.GetExecutingAssembly())
                 || token[0] != Handler.GetValue<int>(2120, Assembly.GetExecutingAssembly()))
             {
-                throw new CodeFluentLicenseException(Handler.GetValue<string>(3436, Assembly.GetExecutingAssembly()));
+                throw new GalreToLicenseException(Handler.GetValue<string>(3436, Assembly.GetExecutingAssembly()));
             }
         }
 
@@ -87,7 +87,7 @@ namespace GalreTo.Model
             }
             if (!uouUliOivl(feature, flags))
             {
-                throw new CodeFluentLicenseException(Handler.GetValue<string>(1117, Assembly.GetExecutingAssembly()) + featureName + Handler.GetValue<string>(1587, Assembly.GetExecutingAssembly()));
+                throw new GalreToLicenseException(Handler.GetValue<string>(1117, Assembly.GetExecutingAssembly()) + featureName + Handler.GetValue<string>(1587, Assembly.GetExecutingAssembly()));
             }
         }
 
@@ -191,7 +191,7 @@ namespace GalreTo.Model
             // once the used days reach the maximum, or when the maximum is negative.
             if (MaximumDays < 0 || UsedDays >= MaximumDays)
             {
-                throw new CodeFluentLicenseException(Handler.GetValue<string>(3206, Assembly.GetExecutingAssembly()));
+                throw new GalreToLicenseException(Handler.GetValue<string>(3206, Assembly.GetExecutingAssembly()));
             }
         }
 
@@ -266,12 +266,12 @@ namespace GalreTo.Model
                 {
                     throw package.Parts[0].ModelDocumentError;
                 }
-                throw new CodeFluentException(vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1317, Assembly.GetExecutingAssembly()), package.FilePath));
+                throw new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(1317, Assembly.GetExecutingAssembly()), package.FilePath));
             }
             this.document = this.Part.ModelDocument;
             if (this.document == null)
             {
-                throw new CodeFluentException(vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1317, Assembly.GetExecutingAssembly()), package.FilePath));
+                throw new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(1317, Assembly.GetExecutingAssembly()), package.FilePath));
             }
             // The document is handed to the tracker only after it is known to be non-null.
             this.EventsController.iUlvIQuvl(this.document);
@@ -309,7 +309,7 @@ namespace GalreTo.Model
             string path = XmlUtilities.GetAttribute<string>((XmlNode)import, Handler.GetValue<string>(1842, Assembly.GetExecutingAssembly()), (string)null);
             if (path == null)
             {
-                Throw((Node)this, new CodeFluentException(vlOloioOIl((Node)this, import as IXmlLineInfo), vluuioIool.oIOuIUvuo(Handler.GetValue<string>(3020, Assembly.GetExecutingAssembly()))));
+                Throw((Node)this, new CodeFluentException(vlOloioOIl((Node)this, import as IXmlLineInfo), MessageFormatter.Format(Handler.GetValue<string>(3020, Assembly.GetExecutingAssembly()))));
                 return null;
             }
             CultureInfo culture = CultureInfo.CurrentCulture;
@@ -324,7 +324,7 @@ namespace GalreTo.Model
                 // checked.
                 if (String.Compare(path, this.Part.FilePath, true, CultureInfo.CurrentCulture) == 0)
                 {
-                    Throw((Node)this, new CodeFluentException(vlOloioOIl((Node)this, import as IXmlLineInfo), vluuioIool.LLOIiIoovl(Handler.GetValue<string>(436, Assembly.GetExecutingAssembly()), this.Part.FilePath)));
+                    Throw((Node)this, new CodeFluentException(vlOloioOIl((Node)this, import as IXmlLineInfo), MessageFormatter.Format(Handler.GetValue<string>(436, Assembly.GetExecutingAssembly()), this.Part.FilePath)));
                     return null;
                 }
             }
@@ -407,14 +407,14 @@ namespace GalreTo.Model
                     // call instead of carrying on with a half-loaded document.
                     if (string.IsNullOrEmpty(xml))
                     {
-                        Throw((Node)this, new CodeFluentException(vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(218, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath), ex));
+                        Throw((Node)this, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(218, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath), ex));
                         return;
                     }
                     // Invalid template output is saved next to the source file with a changed
                     // extension, so it can be inspected. The path appears in the error message.
                     string outputPath = Path.ChangeExtension(filePath, Handler.GetValue<string>(2476, Assembly.GetExecutingAssembly()));
                     File.WriteAllText(outputPath, xml);
-                    Throw((Node)this, new CodeFluentException(vluuioIool.ulIloOovOl(Handler.GetValue<string>(416, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath, outputPath), ex));
+                    Throw((Node)this, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(416, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath, outputPath), ex));
                     return;
                 }
             }
@@ -575,7 +575,7 @@ namespace GalreTo.Model
             // Saving fails before anything is written when the entity count is over the limit.
             if (this.Entities.Count > Project.MaximumEntities)
             {
-                throw new CodeFluentLicenseException(Handler.GetValue<string>(1421, Assembly.GetExecutingAssembly()) + MaximumEntities + Handler.GetValue<string>(700, Assembly.GetExecutingAssembly()));
+                throw new GalreToLicenseException(Handler.GetValue<string>(1421, Assembly.GetExecutingAssembly()) + MaximumEntities + Handler.GetValue<string>(700, Assembly.GetExecutingAssembly()));
             }
             return base.Write(writer, options);
         }
@@ -594,7 +594,7 @@ namespace GalreTo.Model
             System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
             if (stream == null)
             {
-                throw new CodeFluentInternalException(vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(3015, Assembly.GetExecutingAssembly()), resourceName, Assembly.GetExecutingAssembly().FullName));
+                throw new CodeFluentInternalException(MessageFormatter.Format(Handler.GetValue<string>(3015, Assembly.GetExecutingAssembly()), resourceName, Assembly.GetExecutingAssembly().FullName));
             }
             // The reader owns the stream and disposes it.
             using (StreamReader reader = new StreamReader(stream))
@@ -619,7 +619,7 @@ namespace GalreTo.Model
             System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
             if (stream == null)
             {
-                throw new CodeFluentInternalException(vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(3015, Assembly.GetExecutingAssembly()), resourceName, Assembly.GetExecutingAssembly().FullName));
+                throw new CodeFluentInternalException(MessageFormatter.Format(Handler.GetValue<string>(3015, Assembly.GetExecutingAssembly()), resourceName, Assembly.GetExecutingAssembly().FullName));
             }
             // Any validation warning or error while the schema is read throws, through
             // OnSchemaValidation.
@@ -630,7 +630,7 @@ namespace GalreTo.Model
 
         private static void OnSchemaValidation(object sender, ValidationEventArgs e)
         {
-            throw new CodeFluentException(vluuioIool.LLOIiIoovl("schemaValidationFailed", e.Message));
+            throw new CodeFluentException(MessageFormatter.Format("schemaValidationFailed", e.Message));
         }
 
         #endregion

@@ -238,7 +238,7 @@ namespace GalreTo.Model
 			// fails before any producer is touched.
 			if (Entities.Count > MaximumEntities)
 			{
-				throw new CodeFluentLicenseException("Your license does not permit the production of models having more than " + MaximumEntities + " entities.");
+				throw new GalreToLicenseException("Your license does not permit the production of models having more than " + MaximumEntities + " entities.");
 			}
 
 			if (GalreToContext.Is64BitsProcess)

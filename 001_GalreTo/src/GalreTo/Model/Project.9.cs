@@ -10,6 +10,7 @@ using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
+using GalreTo.Model.Resources;
 
 namespace GalreTo.Model
 {
@@ -591,13 +592,13 @@ namespace GalreTo.Model
                     // same namespace escaped for a database name. For example, "Database={1}" with
                     // namespace "Sample" yields "Database=" followed by the escaped form of
                     // "Sample".
-                    v = String.Format(CultureInfo.CurrentCulture, v, this.DefaultNamespace, CodeFluentConfiguration.EscapeDatabaseName(this.DefaultNamespace));
+                    v = String.Format(CultureInfo.CurrentCulture, v, this.DefaultNamespace, GalreToConfiguration.EscapeDatabaseName(this.DefaultNamespace));
                 }
                 else
                 {
                     // With nothing stored, the connection string is derived from the namespace on
                     // every read, so it follows later namespace changes.
-                    v = CodeFluentConfiguration.GetDefaultConnectionString(this.DefaultNamespace);
+                    v = GalreToConfiguration.GetDefaultConnectionString(this.DefaultNamespace);
                 }
 
                 return v;

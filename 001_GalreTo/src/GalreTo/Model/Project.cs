@@ -456,7 +456,7 @@ namespace GalreTo.Model
             {
                 // Only a LicenseException is replaced; the original stays available as the inner
                 // exception.
-                return new CodeFluentLicenseException("License has expired or is invalid. Contact support@vendor.example if you think this is an error.", ex);
+                return new GalreToLicenseException("License has expired or is invalid. Contact support@vendor.example if you think this is an error.", ex);
             }
 
             // Any other exception is returned unchanged, including a wrapper whose InnerException

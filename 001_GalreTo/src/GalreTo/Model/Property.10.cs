@@ -371,9 +371,9 @@ namespace GalreTo.Model
             }
             // The assembly name is added to the type name when present, so the lookups resolve
             // types outside the loaded defaults.
-            if (CodeFluentPersistence.IsCodeFluentSerializable(fullName))
+            if (GalreToPersistence.IsGalreToSerializable(fullName))
             {
-                defaultValue = PersistenceSerializationMode.CodeFluent;
+                defaultValue = PersistenceSerializationMode.GalreTo;
             }
             else if (IsOtherType || (ProjectType != null && ProjectRelation == null))
             {

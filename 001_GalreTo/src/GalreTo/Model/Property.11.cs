@@ -253,7 +253,7 @@ namespace GalreTo.Model
                 if (type != null)
                     return assemblyName;
 
-                assemblyName = typeof(ICodeFluentEntity).Assembly.FullName;
+                assemblyName = typeof(IGalreToEntity).Assembly.FullName;
                 type = Type.GetType(clrFullTypeName + ", " + assemblyName, false, true);
                 if (type != null)
                     return assemblyName;

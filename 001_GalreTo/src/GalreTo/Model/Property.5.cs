@@ -519,7 +519,7 @@ namespace GalreTo.Model
                 }
                 else if (this.mNativeMemberInfo != null)
                 {
-                    this._dbType = CodeFluentPersistence.GetDbType(this.mNativeMemberInfo.PropertyType);
+                    this._dbType = GalreToPersistence.GetDbType(this.mNativeMemberInfo.PropertyType);
                 }
                 else if (IsOtherType)
                 {

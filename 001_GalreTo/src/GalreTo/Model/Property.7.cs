@@ -13,6 +13,7 @@ namespace GalreTo.Model
     using GalreTo.Model.UI;
     using GalreTo.Runtime.UI;
     using GalreTo.Runtime.Utilities;
+    using GalreTo.Model.Resources;
 
     public partial class Property : KeyNode<string>, IDynamicDefaultValueProvider, IRendererCollectionNode
     {

@@ -724,7 +724,7 @@ namespace GalreTo.Model
             // A property with no entity cannot own a relation; the relation is added to
             // this.Entity.Relations below.
             if (this.Entity == null)
-                throw new CodeFluentException(vluuioIool.UiUoiUIvLI(LicenseHandler.GetValue<string>(3274, Assembly.GetExecutingAssembly()), LicenseHandler.GetValue<string>(1729, Assembly.GetExecutingAssembly()), LicenseHandler.GetValue<string>(369, Assembly.GetExecutingAssembly())));
+                throw new CodeFluentException(MessageFormatter.Format(LicenseHandler.GetValue<string>(3274, Assembly.GetExecutingAssembly()), LicenseHandler.GetValue<string>(1729, Assembly.GetExecutingAssembly()), LicenseHandler.GetValue<string>(369, Assembly.GetExecutingAssembly())));
 
             if (relatedProperty == null)
                 throw new ArgumentNullException(LicenseHandler.GetValue<string>(394, Assembly.GetExecutingAssembly()));

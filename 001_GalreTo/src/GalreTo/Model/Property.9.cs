@@ -472,7 +472,7 @@ namespace GalreTo.Model
 
                 if (method == null)
                 {
-                    Project.Throw(Project, new CodeFluentException(this, vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), name, ProjectSet.ItemEntity.ClrFullTypeName)));
+                    Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), name, ProjectSet.ItemEntity.ClrFullTypeName)));
 
                     return null;
                 }
@@ -481,12 +481,12 @@ namespace GalreTo.Model
                 {
                     if (method.ReturnTypeName != ProjectSet.ClrFullTypeName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.UUuIQvluvl(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), name, ProjectSet.ItemEntity.ClrFullTypeName, method.ReturnTypeName, ProjectSet.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), name, ProjectSet.ItemEntity.ClrFullTypeName, method.ReturnTypeName, ProjectSet.ClrFullTypeName)));
                     }
 
                     if (method.Parameters.Count != 1 || method.Parameters[0].ClrFullTypeName != Entity.ClrFullTypeName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.ulIloOovOl(Handler.GetValue<string>(977, Assembly.GetExecutingAssembly()), name, ProjectSet.ItemEntity.ClrFullTypeName, Entity.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(977, Assembly.GetExecutingAssembly()), name, ProjectSet.ItemEntity.ClrFullTypeName, Entity.ClrFullTypeName)));
                     }
                 }
 
@@ -498,7 +498,7 @@ namespace GalreTo.Model
 
                 if (method == null)
                 {
-                    Project.Throw(Project, new CodeFluentException(this, vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), name, ProjectEntity.ClrFullTypeName)));
+                    Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), name, ProjectEntity.ClrFullTypeName)));
 
                     return null;
                 }
@@ -507,12 +507,12 @@ namespace GalreTo.Model
                 {
                     if (method.ReturnTypeName != ProjectEntity.ClrFullTypeName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.UUuIQvluvl(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), name, ProjectEntity.ClrFullTypeName, method.ReturnTypeName, ProjectEntity.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), name, ProjectEntity.ClrFullTypeName, method.ReturnTypeName, ProjectEntity.ClrFullTypeName)));
                     }
 
                     if (method.Parameters.Count != 1 || method.Parameters[0].ClrFullTypeName != Entity.ClrFullTypeName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.ulIloOovOl(Handler.GetValue<string>(977, Assembly.GetExecutingAssembly()), name, ProjectEntity.ClrFullTypeName, Entity.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(977, Assembly.GetExecutingAssembly()), name, ProjectEntity.ClrFullTypeName, Entity.ClrFullTypeName)));
                     }
                 }
 
@@ -617,13 +617,13 @@ namespace GalreTo.Model
 
                     if (method == null)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), choicemethodname, ProjectSet.ItemEntity.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), choicemethodname, ProjectSet.ItemEntity.ClrFullTypeName)));
                         return null;
                     }
 
                     if (method.ReturnTypeName != ProjectSet.ClrFullTypeName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.UUuIQvluvl(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), choicemethodname, ProjectSet.ItemEntity.ClrFullTypeName, method.ReturnTypeName, ProjectSet.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), choicemethodname, ProjectSet.ItemEntity.ClrFullTypeName, method.ReturnTypeName, ProjectSet.ClrFullTypeName)));
                     }
 
                     return method;
@@ -634,13 +634,13 @@ namespace GalreTo.Model
 
                     if (method == null)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), choicemethodname, ProjectEntity.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2329, Assembly.GetExecutingAssembly()), choicemethodname, ProjectEntity.ClrFullTypeName)));
                         return null;
                     }
 
                     if (method.ReturnTypeName != ProjectEntity.Set.ClrFullTypeName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, vluuioIool.UUuIQvluvl(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), choicemethodname, ProjectEntity.ClrFullTypeName, method.ReturnTypeName, ProjectEntity.ClrFullTypeName)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1310, Assembly.GetExecutingAssembly()), choicemethodname, ProjectEntity.ClrFullTypeName, method.ReturnTypeName, ProjectEntity.ClrFullTypeName)));
                     }
 
                     return method;

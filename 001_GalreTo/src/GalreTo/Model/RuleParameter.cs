@@ -13,6 +13,7 @@ using System.Reflection;
 using System.Xml;
 using GalreTo.Runtime;
 using SytaRa.License;
+using GalreTo.Model.Resources;
 
 #endregion
 

@@ -223,7 +223,7 @@ namespace GalreTo.Model
             // property name here is treated as an internal error.
             if (propertyName == "DefaultConnectionString")
             {
-                value = CodeFluentConfiguration.GetDefaultConnectionString(Name);
+                value = GalreToConfiguration.GetDefaultConnectionString(Name);
             }
             else
             {
@@ -531,13 +531,13 @@ namespace GalreTo.Model
                 {
                     // An explicit connection string is itself a format string: {0} is the store
                     // name and {1} its escaped database name, so one template can serve any store.
-                    attribute = string.Format(CultureInfo.CurrentCulture, attribute, Name, CodeFluentConfiguration.EscapeDatabaseName(Name));
+                    attribute = string.Format(CultureInfo.CurrentCulture, attribute, Name, GalreToConfiguration.EscapeDatabaseName(Name));
                 }
                 else
                 {
                     // Without the attribute, the value comes from configuration keyed by store
                     // name, the same value TryGetDefaultValue returns.
-                    attribute = CodeFluentConfiguration.GetDefaultConnectionString(Name);
+                    attribute = GalreToConfiguration.GetDefaultConnectionString(Name);
                 }
                 return attribute;
             }

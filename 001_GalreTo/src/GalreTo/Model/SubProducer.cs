@@ -251,7 +251,7 @@ namespace GalreTo.Model
                 {
                     if (string.IsNullOrEmpty(value))
                     {
-                        throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), vluuioIool.oIOuIUvuo(Handler.GetValue<string>(1262, Assembly.GetExecutingAssembly())));
+                        throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), MessageFormatter.Format(Handler.GetValue<string>(1262, Assembly.GetExecutingAssembly())));
                     }
                     XmlUtilities.SetAttribute(m_element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), value);
                     OnPropertyChanged(Handler.GetValue<string>(2255, Assembly.GetExecutingAssembly()));
@@ -285,7 +285,7 @@ namespace GalreTo.Model
                     // not throw depending on the project; if it returns, null is returned.
                     if (m_typeName == null)
                     {
-                        Project.Throw(this.Project, new CodeFluentException(this, vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2964, Assembly.GetExecutingAssembly()), this.Element.OuterXml)));
+                        Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2964, Assembly.GetExecutingAssembly()), this.Element.OuterXml)));
                     }
                 }
                 return m_typeName;
@@ -319,7 +319,7 @@ namespace GalreTo.Model
             // Each call creates a new object, unlike Instance which caches one.
             if (string.IsNullOrEmpty(TypeName))
             {
-                Project.Throw(this.Project, new CodeFluentException(vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), m_element.OuterXml)));
+                Project.Throw(this.Project, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(1412, Assembly.GetExecutingAssembly()), m_element.OuterXml)));
                 return null;
             }
             Type type = AssemblyUtilities.GetType(TypeName, false);

@@ -92,7 +92,7 @@ namespace GalreTo.Model
                         {
                             // Project.Throw may not throw, so the explicit return keeps the
                             // duplicate out of the list.
-                            Project.Throw(item.Project, new CodeFluentException(vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2330, Assembly.GetExecutingAssembly()), itemFullName)));
+                            Project.Throw(item.Project, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(2330, Assembly.GetExecutingAssembly()), itemFullName)));
                             return;
                         }
                     }

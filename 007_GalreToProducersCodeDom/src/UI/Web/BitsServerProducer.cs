@@ -68,7 +68,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 // An empty or whitespace "...TargetPath" attribute counts as unset, because
                 // Nullify turns it to null, and the default path built from namespace and type
                 // name is used.
-                string targetPath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", null), true);
+                string targetPath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", (string)null), true);
                 if (targetPath == null)
                     return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory);
 

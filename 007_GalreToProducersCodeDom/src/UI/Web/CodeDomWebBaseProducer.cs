@@ -171,7 +171,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         public virtual string EditorSourceDirectories
         {
             // A blank attribute reads as null, which matches the null default declared above.
-            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "sourceDirectories", null), true); }
+            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "sourceDirectories", (string)null), true); }
             // Blank input is stored as null instead of an empty string, so the getter and the
             // plural-then-singular lookup treat it as unset.
             set { XmlUtilities.SetAttribute(Element, "sourceDirectories", ConvertUtilities.Nullify(value, true)); }

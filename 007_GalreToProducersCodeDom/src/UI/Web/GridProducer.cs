@@ -11,6 +11,7 @@ using GalreTo.Runtime.Web.UI.WebControls;
 using GalreTo.Runtime.Web.UI;
 using GalreTo.Producers.CodeDom.Resources;
 using GalreTo.Model;
+using BoundColumn = GalreTo.Runtime.Web.UI.WebControls.BoundColumn;
 
 namespace GalreTo.Producers.CodeDom.UI.Web
 {
@@ -161,12 +162,12 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 			this.AddOverrideCreateChildControls();
 
 			// IGalreToEntitySource: Entity
-			CodeMemberField entityVariable = this.ImplementIGalreToEntitySource();
+			CodeMemberField entityVariable = this.ImplementICodeFluentEntitySource();
 			this.AddLoadEntity(false, false);
 			this.AddOverrideOnLoad(sourceSubscribedVariable);
 
 			// IGalreToSetSource: Set
-			CodeMemberField setVariable = this.ImplementIGalreToSetSource();
+			CodeMemberField setVariable = this.ImplementICodeFluentSetSource();
 			this.AddPrivateDataBind(setVariable, true);
 			this.AddCommandDataBind(pageIndexExpression, pageSizeExpression, pageOptionsExpression);
 
@@ -175,10 +176,10 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 			// The save method is looked up on the entity type first, then on the root entity type.
 			// If neither has one, the method returns here and the save, delete, new, set, load-set
 			// and copy-key members are not generated at all.
-			CodeMemberMethod saveMethod = this.EntityCodeType == null ? null : this.UserData.GetSave(this.EntityCodeType);
+			CodeMemberMethod saveMethod = this.EntityCodeType == null ? null : UserData.GetSave(this.EntityCodeType);
 			if (saveMethod == null)
 			{
-				saveMethod = this.RootEntityCodeType == null ? null : this.UserData.GetSave(this.RootEntityCodeType);
+				saveMethod = this.RootEntityCodeType == null ? null : UserData.GetSave(this.RootEntityCodeType);
 				if (saveMethod == null)
 					return;
 			}

@@ -68,7 +68,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             {
                 // Blank attribute values count as unset, so the default path from the namespace
                 // and type name applies.
-                string targetPath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", null), true);
+                string targetPath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", (string)null), true);
                 if (targetPath == null)
                     return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory);
 

@@ -1751,7 +1751,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                     {
                         // A parameter with no model parameter behind it is converted by its
                         // declared CLR type name.
-                        parameterExpressions[i++] = Helpers.CreateChangeType(Configuration.WebControlsProducer.ModelProducer, codeParameter.Type.BaseType, valueExpression);
+                        parameterExpressions[i++] = Helpers.CreateChangeType(Configuration.WebControlsProducer.ModelProducer, codeParameter.Type.BaseType, valueExpression, null);
                     }
 
                     // Every filled slot must hold an expression. A null here stops generation and

@@ -129,12 +129,12 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                         // Blank or missing old or new values make the mapping ignored; a later
                         // mapping for the same old name, compared case-insensitively, overwrites
                         // an earlier one.
-                        string oldValue = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(mappingNode, "old", null), true);
+                        string oldValue = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(mappingNode, "old", (string)null), true);
 
                         if (oldValue == null)
                             continue;
 
-                        string newValue = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(mappingNode, "new", null), true);
+                        string newValue = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(mappingNode, "new", (string)null), true);
 
                         if (newValue == null)
                             continue;
@@ -162,7 +162,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
         public string Condition
         {
-            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this._element, "condition", null), true); }
+            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this._element, "condition", (string)null), true); }
         }
 
         #endregion
@@ -209,7 +209,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         {
             get
             {
-                string typeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this._element, "typeName", null), true);
+                string typeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this._element, "typeName", (string)null), true);
 
                 if (typeName == null)
                     throw new CodeFluentCodeDomProducerException(SR.GetString("missingWebControlProducerTypeName", this._element.OuterXml));

@@ -237,10 +237,10 @@ namespace GalreTo.Runtime.Utilities
             get
             {
                 // A new instance is built on every read, from the user's geo setting rather than
-                // from the thread culture. Without the Windows geo setting the thread culture's
-                // country is used.
+                // from the thread culture. Without the Windows geo functions the location is
+                // unknown: a country with no region, for the thread culture.
                 if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                    return Current;
+                    return new Country(null, CultureInfo.CurrentCulture.LCID);
 
                 return new Country(GetUserGeoID(SYSGEOCLASS.GEOCLASS_NATION));
             }

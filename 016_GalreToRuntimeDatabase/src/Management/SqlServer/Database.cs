@@ -210,6 +210,37 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
         }
 
         /// <summary>
+        /// True when an index of that name is the clustered index of its table.
+        /// </summary>
+        public virtual bool IsClusteredIndex(string indexName)
+        {
+            return ExecuteScalar<int>("SELECT COUNT(*) FROM sys.indexes WHERE name = @name AND type = 1", 0, new SqlParameter("@name", indexName)) > 0;
+        }
+
+        private NamedCollection<SqlTableType> _tableTypes;
+
+        /// <summary>
+        /// All user-defined table types, keyed by full name.
+        /// </summary>
+        public virtual NamedCollection<SqlTableType> TableTypes
+        {
+            get
+            {
+                if (_tableTypes == null)
+                {
+                    _tableTypes = new NamedCollection<SqlTableType>(this);
+                    foreach (DataRow row in ToDataTable("SELECT SCHEMA_NAME(schema_id) AS TYPE_SCHEMA, name AS TYPE_NAME FROM sys.table_types WHERE is_user_defined = 1").Rows)
+                    {
+                        SqlTableType type = GetTableType((string)row["TYPE_SCHEMA"], (string)row["TYPE_NAME"]);
+                        if (type != null)
+                            _tableTypes.Add(type);
+                    }
+                }
+                return _tableTypes;
+            }
+        }
+
+        /// <summary>
         /// A user-defined table type with its columns, or null.
         /// </summary>
         public virtual SqlTableType GetTableType(string schema, string name)

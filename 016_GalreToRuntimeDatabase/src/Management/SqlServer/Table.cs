@@ -41,6 +41,46 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             }
         }
 
+        /// <summary>
+        /// The schema, under the name SQL Server 2000 gave it.
+        /// </summary>
+        public virtual string Owner
+        {
+            get { return Schema; }
+        }
+
+        public virtual string OwnerFullName
+        {
+            get { return FullName; }
+        }
+
+        /// <summary>
+        /// Foreign keys of this table.
+        /// </summary>
+        public virtual IEnumerable<Management.Key> ForeignKeys
+        {
+            get
+            {
+                foreach (Management.Key key in Keys)
+                {
+                    if (key.IsForeign)
+                        yield return key;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Name of the unique index the full-text index of the table uses, or null.
+        /// </summary>
+        public virtual string FullTextIndexName
+        {
+            get
+            {
+                const string sql = "SELECT i.name FROM sys.fulltext_indexes f INNER JOIN sys.indexes i ON i.object_id = f.object_id AND i.index_id = f.unique_index_id WHERE f.object_id = OBJECT_ID(@name)";
+                return Parent.ExecuteScalar<string>(sql, null, new SqlParameter("@name", FullName));
+            }
+        }
+
         protected override string[] GetColumnsRestriction()
         {
             return new string[] { null, Schema, Name, null };

@@ -24,7 +24,7 @@ namespace GalreTo.Runtime.Database.Management.Xmi
         {
             FilePath = GetConnectionStringValueOfAny<string>(null, "data source", "datasource");
             if (FilePath == null)
-                throw new GalreToRuntimeDatabaseException(Resources.SR.GetString("invalidEaCnx", connectionString));
+                throw new GalreToRuntimeDatabaseException(Resources.SR.GetString("invalidXmiCnx", connectionString));
 
             FilePath = Path.GetFullPath(FilePath);
             Name = FilePath;

@@ -146,7 +146,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
             return values;
         }
 
-        private void AddAutoValues(IOrderedDictionary values, NameValueCollection collection)
+        private void AddAutoValues(IOrderedDictionary values, System.Collections.Specialized.NameValueCollection collection)
         {
             foreach (string name in collection.AllKeys)
             {

@@ -68,7 +68,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         #endregion
         #region Interface implementations
 
-        bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
+        bool IPostBackDataHandler.LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
             return LoadPostData(postDataKey, postCollection);
         }
@@ -87,7 +87,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         /// <param name="postDataKey">The post data key.</param>
         /// <param name="postCollection">The post collection.</param>
         /// <returns><c>true</c> if the text has changed; otherwise, <c>false</c>.</returns>
-        protected virtual bool LoadPostData(string postDataKey, NameValueCollection postCollection)
+        protected virtual bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
             string postedValue = postCollection[postDataKey];
             // Ordinal comparison: any difference in case or markup, even one character, counts as

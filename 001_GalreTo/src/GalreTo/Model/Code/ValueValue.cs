@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using GalreTo.Model.Resources;
 
 namespace GalreTo.Model.Code
 {

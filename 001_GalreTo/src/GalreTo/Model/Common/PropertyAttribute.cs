@@ -15,7 +15,7 @@ namespace GalreTo.Model.Common
     /// Associates a <see cref="Property"/> with a member.
     /// </summary>
     [AttributeUsage(AttributeTargets.All)]
-    internal class PropertyAttribute: Attribute
+    internal class PropertyAttribute : System.Attribute
     {
         private Property _property; 
 

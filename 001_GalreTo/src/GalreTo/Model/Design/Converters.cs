@@ -288,7 +288,7 @@ namespace GalreTo.Model.Design
     }
 
     [AttributeUsage(AttributeTargets.Property)]
-    public class VisualStudioTargetProjectAttribute : Attribute
+    public class VisualStudioTargetProjectAttribute  : System.Attribute
     {
         private String projectTypes;
         private String propertyName;

@@ -12,6 +12,7 @@ namespace GalreTo.Model.Design
 
     using Common.Design;
     using Common.Naming;
+    using GalreTo.Model.Design.Resources;
 
     /// <summary>
     /// Represents a descriptor.
@@ -363,7 +364,7 @@ namespace GalreTo.Model.Design
         /// Gets or sets the descriptor attributes.
         /// </summary>
         [Browsable(false)]
-        public override AttributeCollection Attributes
+        public override GalreTo.Model.AttributeCollection Attributes
         {
             get
             {

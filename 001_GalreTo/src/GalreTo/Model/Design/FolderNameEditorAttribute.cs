@@ -7,7 +7,7 @@ namespace GalreTo.Model.Design
     /// <summary>
     /// Specifies options for the folder name type editor.
     /// </summary>
-    public class FolderNameEditorAttribute : Attribute
+    public class FolderNameEditorAttribute  : System.Attribute
     {
         private FolderNameEditorOptions _options;
 

@@ -8,7 +8,7 @@ namespace GalreTo.Model.Design
     /// <summary>
     /// Represents a form window editor to provide value.
     /// </summary>
-    public class FormEditorAttribute : Attribute
+    public class FormEditorAttribute  : System.Attribute
     {
         private string _editorTypeName;
 

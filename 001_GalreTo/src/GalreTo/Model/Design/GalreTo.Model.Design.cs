@@ -17,6 +17,7 @@ using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
+using GalreTo.Model.Design.Resources;
 namespace GalreTo.Model.Design {
     /// <summary>
     /// Represents a collection of <see cref="Pattern"/> objects.

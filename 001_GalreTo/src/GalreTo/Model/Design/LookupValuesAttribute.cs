@@ -10,7 +10,7 @@ namespace GalreTo.Model.Design
     /// <summary>
     /// Allow the PropertyGrid to display a combobox with specific predefined values.
     /// </summary>
-    public class LookupValuesAttribute : Attribute
+    public class LookupValuesAttribute  : System.Attribute
     {
         private Type valuesType;
         private object[] values;

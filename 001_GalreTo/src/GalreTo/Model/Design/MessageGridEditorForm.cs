@@ -64,9 +64,9 @@ namespace GalreTo.Model.Design
 		/// </summary>
 		private bool Confirm()
 		{
-			if (UIChanged)
+			if (DataHasChanged)
 			{
-				if (!CanSave)
+				if (!DataIsValid)
 				{
 					MessageBox.Show(this, Handler.GetValue<string>(3438, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1952, Assembly.GetExecutingAssembly()), MessageBoxButtons.OK, (MessageBoxIcon)Handler.GetValue<int>(1924, Assembly.GetExecutingAssembly()));
 					return false;
@@ -75,9 +75,9 @@ namespace GalreTo.Model.Design
 				if (r == DialogResult.Cancel)
 					return false;
 				if (r == DialogResult.Yes)
-					EndEdit();
+					ApplyDataChanges();
 				else
-					CancelEdit();
+					ResetDataChanged();
 			}
 			return true;
 		}
@@ -88,7 +88,7 @@ namespace GalreTo.Model.Design
 			if (Confirm())
 			{
 				checkBox.Checked = !checkBox.Checked;
-				CheckForUIChanges();
+				OnValueChanged();
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace GalreTo.Model.Design
 				m_splitRadioButton.Checked = (m_splitRadioButton.Equals(radioButton));
 				m_joinRadioButton.Checked = !m_splitRadioButton.Checked;
 				m_otherCulturesCheckBox.Enabled = m_joinRadioButton.Checked;
-				CheckForUIChanges();
+				OnValueChanged();
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace GalreTo.Model.Design
 				return message.Class + '\0' + message.Name;
 		}
 
-		internal override GridView GetGridView(ITypeDescriptorContext context, IList list)
+		internal override ModelPropertyGrid GetGridView(ITypeDescriptorContext context, IList list)
 		{
 			Node node = TypeNameEditor.GetNode(context);
 			Project project = TypeNameEditor.GetProject(context);
@@ -135,39 +135,39 @@ namespace GalreTo.Model.Design
 			// computed only after every message has been added.
 			if (isSplit)
 			{
-				Dictionary<string, CompoundMessage> compoundMessages = new Dictionary<string, CompoundMessage>();
+				Dictionary<string, DynamicMessage> compoundMessages = new Dictionary<string, DynamicMessage>();
 				foreach (Message i in list)
 				{
 					string key = GetClass(i, isProject, isRule);
-					CompoundMessage m;
+					DynamicMessage m;
 					if (!compoundMessages.TryGetValue(key, out m))
 					{
-						m = new CompoundMessage(project, true, null, isProject, isRule);
+						m = new DynamicMessage(project, true, null, isProject, isRule);
 						foreach (PropertyDescriptor p in gridView.Descriptors)
 						{
 							m.Properties.Add(p);
 						}
-						m_list.Add(m);
+						_bindingList.Add(m);
 						compoundMessages.Add(key, m);
 					}
 					m.Messages.Add(i);
 				}
-				foreach (CompoundMessage i in compoundMessages.Values)
+				foreach (DynamicMessage i in compoundMessages.Values)
 				{
-					i.UpdateState();
+					i.EndEdit();
 				}
 			}
 			else
 			{
 				foreach (Message i in list)
 				{
-					CompoundMessage compoundMessage = new CompoundMessage(project, false, i, isProject, isRule);
+					DynamicMessage compoundMessage = new DynamicMessage(project, false, i, isProject, isRule);
 					foreach (PropertyDescriptor p in gridView.Descriptors)
 					{
 						compoundMessage.Properties.Add(p);
 					}
-					compoundMessage.UpdateState();
-					m_list.Add(compoundMessage);
+					compoundMessage.EndEdit();
+					_bindingList.Add(compoundMessage);
 				}
 			}
 			return gridView;

@@ -9,6 +9,7 @@ namespace GalreTo.Model.Design
         /// Values are explicit and out of declaration order, so reordering lines must keep each
         /// number.
         /// </summary>
+        Undefined = -1,
         Cfql = 0,
         RawCfql = 1,
         Snippet = 6,

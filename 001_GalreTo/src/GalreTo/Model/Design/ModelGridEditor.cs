@@ -49,7 +49,7 @@ namespace GalreTo.Model.Design
 		/// </summary>
 		private static ModelGridEditorForm GetForm(ITypeDescriptorContext context)
 		{
-            Type type = CodeFluentPersistence.GetItemType(context.PropertyDescriptor.PropertyType);
+            Type type = GalreToPersistence.GetItemType(context.PropertyDescriptor.PropertyType);
             if (type == typeof(Message))
                 return new MessageGridEditorForm();
             

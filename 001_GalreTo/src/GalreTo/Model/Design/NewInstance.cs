@@ -11,6 +11,7 @@ using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
 using SytaRa.License;
+using GalreTo.Model.Common;
 
 namespace GalreTo.Model.Design
 {
@@ -609,7 +610,7 @@ namespace GalreTo.Model.Design
             }
 
             object defaultValue;
-            if (CodeFluentPersistence.TryGetDefaultValue(p.ClrFullTypeName, out defaultValue))
+            if (GalreToPersistence.TryGetDefaultValue(p.ClrFullTypeName, out defaultValue))
             {
                 if (value.Equals(defaultValue))
                 {

@@ -203,7 +203,7 @@ namespace GalreTo.Model.Design
         /// Hide property.
         /// </summary>
 		[Browsable(false)]
-        public override AttributeCollection Attributes
+        public override GalreTo.Model.AttributeCollection Attributes
         {
             get
             {

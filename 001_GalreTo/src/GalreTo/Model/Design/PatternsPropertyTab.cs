@@ -6,6 +6,7 @@ using GalreTo.Model;
 using GalreTo.Model.Common.Design;
 using System.Windows.Forms.Design;
 using System.Windows.Forms;
+using GalreTo.Model.Design.Resources;
 
 namespace GalreTo.Model.Design
 {

@@ -7,7 +7,7 @@ namespace GalreTo.Model.Design
     /// Defines the namespace URI and prefix associated with a <see cref="Producer"/>.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
-    public class ProducerAttribute : Attribute
+    public class ProducerAttribute  : System.Attribute
     {
         private string _namespaceUri;
         private string _namespacePrefix;

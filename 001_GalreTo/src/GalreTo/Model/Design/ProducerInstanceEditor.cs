@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.ComponentModel.Design;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common;
+using GalreTo.Model.Design.Resources;
 
 namespace GalreTo.Model.Design
 {

@@ -13,6 +13,7 @@ using GalreTo.Runtime;
 using System.Security;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Design;
+using GalreTo.Model.Design.Resources;
 
 namespace GalreTo.Model.Design
 {

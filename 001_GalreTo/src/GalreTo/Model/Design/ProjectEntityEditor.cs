@@ -170,7 +170,7 @@ namespace GalreTo.Model.Design
                 if (_editorService == null)
                     return value;
 
-                Property internalProperty = DesignerUtilities.GetProperty(context);
+                Property internalProperty = GalreTo.Model.Common.PropertyAttribute.FindProperty(context);
                 if (internalProperty == null)
                     return value;
 

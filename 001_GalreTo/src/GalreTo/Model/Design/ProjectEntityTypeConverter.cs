@@ -62,7 +62,7 @@ namespace GalreTo.Model.Design
 
             // The key string is split into values typed after the entity's key properties, with
             // defaults for parts that are missing.
-            object[] values = CodeFluentPersistence.ParseEntityKey(key, entity.AllKeyPropertiesClrFullTypeNames, entity.AllKeyPropertiesDefaultValues);
+            object[] values = GalreToPersistence.ParseEntityKey(key, entity.AllKeyPropertiesClrFullTypeNames, entity.AllKeyPropertiesDefaultValues);
 
             foreach (Instance instance in entity.Instances)
             {
@@ -109,7 +109,7 @@ namespace GalreTo.Model.Design
                     values = new object[] { value };
             }
 
-            return CodeFluentPersistence.BuildEntityKey(values);
+            return GalreToPersistence.BuildEntityKey(values);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace GalreTo.Model.Design
 
             if (name != null)
             {
-                Property property = DesignerUtilities.GetProperty(context);
+                Property property = GalreTo.Model.Common.PropertyAttribute.FindProperty(context);
 
                 if (property != null)
                 {
@@ -162,7 +162,7 @@ namespace GalreTo.Model.Design
             {
                 if (destinationType == typeof(string))
                 {
-                    Property property = DesignerUtilities.GetProperty(context);
+                    Property property = GalreTo.Model.Common.PropertyAttribute.FindProperty(context);
                     if (property != null)
                     {
                         if (property.ProjectEntity != null)

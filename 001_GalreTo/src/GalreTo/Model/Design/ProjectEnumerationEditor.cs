@@ -223,7 +223,7 @@ namespace GalreTo.Model.Design
             if (Context == null || Context.PropertyDescriptor == null)
                 return;
 
-            Property property = DesignerUtilities.GetProperty(Context);
+            Property property = GalreTo.Model.Common.PropertyAttribute.FindProperty(Context);
             if (property == null)
                 return;
 

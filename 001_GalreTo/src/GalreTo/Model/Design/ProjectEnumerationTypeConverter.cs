@@ -50,7 +50,7 @@ namespace GalreTo.Model.Design
             {
                 if (destinationType == typeof(string))
                 {
-                    Property property = DesignerUtilities.GetProperty(context);
+                    Property property = GalreTo.Model.Common.PropertyAttribute.FindProperty(context);
 
                     if (property != null)
                     {

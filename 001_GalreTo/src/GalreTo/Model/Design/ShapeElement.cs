@@ -148,7 +148,7 @@ namespace GalreTo.Model.Design
             XmlElement element = target.Element;
             // Key and type are placed between single quotes in the XPath, so a value holding a
             // single quote breaks the query.
-            XmlNodeList nl = element.SelectNodes(CodeFluentPersistence.ShapeElementName + "[@" + CodeFluentPersistence.ShapeElementKeyAttributeName + "='" + source.Key + "' and @" + CodeFluentPersistence.ShapeElementTypeAttributeName + "='" + source.Type + "']");
+            XmlNodeList nl = element.SelectNodes(ShapeElementName + "[@" + ShapeElementKeyAttributeName + "='" + source.Key + "' and @" + ShapeElementTypeAttributeName + "='" + source.Type + "']");
 
             foreach (XmlNode n in nl)
             {
@@ -197,7 +197,7 @@ namespace GalreTo.Model.Design
 
                 // Existing shapes are removed only after the file has loaded, so a load failure
                 // leaves the current shapes in place.
-                foreach (XmlNode n in overwrittenSurface.Element.SelectNodes(CodeFluentPersistence.ShapeElementName))
+                foreach (XmlNode n in overwrittenSurface.Element.SelectNodes(ShapeElementName))
                 {
                     if (n != null)
                     {
@@ -208,11 +208,11 @@ namespace GalreTo.Model.Design
                     }
                 }
 
-                XmlElement e = xml.SelectSingleNode(CodeFluentPersistence.SurfacesElementName + "/" + CodeFluentPersistence.SurfaceElementName + "[@Name='" + overwrittenSurface.Name + "']", Constants.CodeFluentNamespaceManager) as XmlElement;
+                XmlElement e = xml.SelectSingleNode(Surface.SurfacesElementName + "/" + Surface.SurfaceElementName + "[@Name='" + overwrittenSurface.Name + "']", Constants.CodeFluentNamespaceManager) as XmlElement;
 
                 if (e != null)
                 {
-                    foreach (XmlNode n in e.SelectNodes(CodeFluentPersistence.ShapeElementName))
+                    foreach (XmlNode n in e.SelectNodes(ShapeElementName))
                     {
                         overwrittenSurface.Element.AppendChild(overwrittenSurface.Element.OwnerDocument.ImportNode(n, true));
                     }
@@ -241,7 +241,7 @@ namespace GalreTo.Model.Design
             {
                 if (surface.Element != null)
                 {
-                    foreach (XmlNode n in surface.Element.SelectNodes(CodeFluentPersistence.ShapeElementName))
+                    foreach (XmlNode n in surface.Element.SelectNodes(ShapeElementName))
                     {
                         ShapeElement se = Create(n as XmlElement);
 
@@ -263,12 +263,12 @@ namespace GalreTo.Model.Design
             if (element == null)
                 return null;
 
-            string key = XmlUtilities.GetAttribute<string>(element, CodeFluentPersistence.ShapeElementKeyAttributeName, null);
+            string key = XmlUtilities.GetAttribute<string>(element, ShapeElementKeyAttributeName, null);
 
             if (key == null)
                 return null;
 
-            string type = XmlUtilities.GetAttribute<string>(element, CodeFluentPersistence.ShapeElementTypeAttributeName, null);
+            string type = XmlUtilities.GetAttribute<string>(element, ShapeElementTypeAttributeName, null);
 
             if (type == null)
                 return null;
@@ -287,9 +287,9 @@ namespace GalreTo.Model.Design
         /// </summary>
         internal static void WriteShape(Surface surface, XmlWriter writer, ProjectSaveOptions options, IDesignShape shape)
         {
-            writer.WriteStartElement(CodeFluentPersistence.ShapeElementName);
-            writer.WriteAttributeString(CodeFluentPersistence.ShapeElementTypeAttributeName, shape.Type);
-            writer.WriteAttributeString(CodeFluentPersistence.ShapeElementKeyAttributeName, shape.Key);
+            writer.WriteStartElement(ShapeElementName);
+            writer.WriteAttributeString(ShapeElementTypeAttributeName, shape.Type);
+            writer.WriteAttributeString(ShapeElementKeyAttributeName, shape.Key);
             shape.Write(surface, writer, options);
             writer.WriteEndElement();
         }

@@ -12,15 +12,17 @@ using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Packaging;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
+using GalreTo.Model.Design.Resources;
 
 namespace GalreTo.Model.Design
 {
-    [Editor("CodeFluent.Modeler.Design.SurfaceComponentEditor, CodeFluent.Modeler", typeof(ComponentEditor))]
+    [Editor("GalreTo.Modeler.Design.SurfaceComponentEditor, GalreTo.Modeler", typeof(ComponentEditor))]
     public sealed class Surface : KeyNode<string>, IDisplayNamedObject, IEditableNamedObject, INamedObject
     {
         #region Fields
 
         internal const string SurfaceElementName = "surface";
+        internal const string SurfacesElementName = "surfaces";
         int _selectorsCount;
         string _name;
         int _shapeCount;
@@ -170,7 +172,7 @@ namespace GalreTo.Model.Design
         }
 
         [Browsable(false)]
-        public override AttributeCollection Attributes
+        public override GalreTo.Model.AttributeCollection Attributes
         {
             get { return base.Attributes; }
         }
@@ -190,7 +192,7 @@ namespace GalreTo.Model.Design
         [Category("Model")]
         [DisplayName("Selectors")]
         [Description("Defines the collection of selectors associated with this surface.")]
-        [FormEditor("CodeFluent.Modeler.Design.NewSurface, CodeFluent.Modeler")]
+        [FormEditorAttribute("GalreTo.Modeler.Design.NewSurface, GalreTo.Modeler")]
         [ModelLevel(ModelLevel.Custom)]
         public SurfaceSelectorCollection Selectors
         {

@@ -8,7 +8,7 @@ namespace GalreTo.Model.Design
     /// one per class.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public class TargetPropertyAttribute : Attribute
+    public class TargetPropertyAttribute  : System.Attribute
     {
         /// <summary>
         /// Defaults the layout option to Update.

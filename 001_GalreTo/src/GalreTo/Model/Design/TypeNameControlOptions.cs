@@ -6,7 +6,7 @@ namespace GalreTo.Model.Design
     /// Type Form List Options
     /// </summary>
     [Flags]
-    public enum TypeNameControlOptions
+    public enum TypeNameControlOptions : long
     {
         /// <summary>
         /// None
@@ -100,5 +100,73 @@ namespace GalreTo.Model.Design
         /// Remove Entities With No ID
         /// </summary>
         RemoveLightweightEntities = 0x200000,
+        /// <summary>
+        /// Null (no type) can be chosen.
+        /// </summary>
+        NullAllowed = TypeNameCanBeNull,
+        /// <summary>
+        /// The standard types node lists types.
+        /// </summary>
+        StandardType = 0x400000,
+        /// <summary>
+        /// The standard types node lists dictionaries.
+        /// </summary>
+        StandardDictionary = 0x800000,
+        /// <summary>
+        /// Exclude array types.
+        /// </summary>
+        ExcludeArray = 0x1000000,
+        /// <summary>
+        /// Exclude arrays of objects.
+        /// </summary>
+        ExcludeArrayObject = 0x2000000,
+        /// <summary>
+        /// Exclude the project's type names.
+        /// </summary>
+        ExcludeTypeNames = 0x4000000,
+        /// <summary>
+        /// Exclude custom types.
+        /// </summary>
+        ExcludeCustomTypes = 0x8000000,
+        /// <summary>
+        /// Exclude namespaces.
+        /// </summary>
+        ExcludeNamespaces = 0x10000000,
+        /// <summary>
+        /// Exclude references.
+        /// </summary>
+        ExcludeReferences = 0x20000000,
+        /// <summary>
+        /// Exclude .NET types.
+        /// </summary>
+        ExcludeDotNetTypes = 0x40000000,
+        /// <summary>
+        /// Collapse the standard types node.
+        /// </summary>
+        CollapseStandardTypes = 0x80000000,
+        /// <summary>
+        /// Collapse the custom types node.
+        /// </summary>
+        CollapseCustomTypes = 0x100000000,
+        /// <summary>
+        /// Collapse the namespaces node.
+        /// </summary>
+        CollapseNamespaces = 0x200000000,
+        /// <summary>
+        /// Exclude sets.
+        /// </summary>
+        NoSet = 0x400000000,
+        /// <summary>
+        /// Exclude enumerations.
+        /// </summary>
+        NoEnum = 0x800000000,
+        /// <summary>
+        /// Only entities that can be associated.
+        /// </summary>
+        AssociatedOnly = 0x1000000000,
+        /// <summary>
+        /// Only the project's own types.
+        /// </summary>
+        Project = 0x2000000000,
     }
 }

@@ -17,7 +17,7 @@ namespace GalreTo.Model.Design
 	/// </summary>
 	public class ModelGridEditorForm : Form, IEditorForm
 	{
-		private DoGridView _gridView;
+		private ModelPropertyGrid _gridView;
 		private IList _initialList;
 		private object _value;
 		internal SortableBindingList<object> _bindingList;
@@ -142,7 +142,7 @@ namespace GalreTo.Model.Design
 			this._gridView.TabIndex = 1;
 			this._gridView.Focus();
 
-			this.Icon = this._gridView.FormIcon;
+			this.Icon = this._gridView.Icon;
 			this.Text = this._gridView.Title;
 		}
 
@@ -192,14 +192,14 @@ namespace GalreTo.Model.Design
 		}
 
 		/// <summary>
-		/// Wraps each Instance in a DoInstance exposing the grid's property descriptors, then
+		/// Wraps each Instance in a InstanceDynamicObject exposing the grid's property descriptors, then
 		/// sorts; any other item type is not supported.
 		/// </summary>
-		internal virtual DoGridView GetGridView(ITypeDescriptorContext context, IList list)
+		internal virtual ModelPropertyGrid GetGridView(ITypeDescriptorContext context, IList list)
 		{
-			DoGridView view;
+			ModelPropertyGrid view;
 
-			Type type = CodeFluentPersistence.GetItemType(list.GetType());
+			Type type = GalreToPersistence.GetItemType(list.GetType());
 
 			if (type == typeof(Instance))
 			{
@@ -207,17 +207,17 @@ namespace GalreTo.Model.Design
 				if (context == null)
 					throw new ArgumentNullException(Resources.InstanceComponentRequired);
 
-				ModelGridView model = new ModelGridView(this.Context);
+				InstanceBindingList model = new InstanceBindingList(this.Context);
                 view = model;
 
 				foreach (Instance instance in list)
 				{
-					DoInstance contextInstance = new DoInstance(instance);
+					InstanceDynamicObject contextInstance = new InstanceDynamicObject(instance);
 
-					foreach (PropertyDescriptor descriptor in model.Descriptors)
+					foreach (DynamicObjectProperty descriptor in model.Descriptors)
 						contextInstance.Properties.Add(descriptor);
 
-					contextInstance.SetupProperties();
+					contextInstance.LoadValues();
 
 					this._bindingList.Add(contextInstance);
 				}

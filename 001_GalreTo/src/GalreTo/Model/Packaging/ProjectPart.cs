@@ -1600,7 +1600,7 @@ namespace GalreTo.Model.Packaging
             // Project.MaximumEntities the writer is left empty and an exception is thrown.
             if (this.Package.Project.Entities.Count > Project.MaximumEntities)
             {
-                throw new GalreTo.Runtime.CodeFluentLicenseException("Too many entities, the current license does not allow more than " + Project.MaximumEntities + " entities.");
+                throw new GalreToLicenseException("Too many entities, the current license does not allow more than " + Project.MaximumEntities + " entities.");
             }
 
             Project.CheckFeature(1, 2, "We can generate your code for .NET", "But we need more time to generate your code for your platform (example, Android, Java, PHP or Python)...");

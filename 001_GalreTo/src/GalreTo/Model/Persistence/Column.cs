@@ -9,6 +9,7 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Design;
+using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model.Persistence

@@ -1,5 +1,6 @@
 namespace GalreTo.Model.Persistence
 {
+	using GalreTo.Runtime;
 	using System;
 	using System.Collections.Generic;
 	using System.Xml;

@@ -2,6 +2,7 @@ namespace GalreTo.Model.Persistence
 {
 	using System;
 	using System.Reflection;
+	using GalreTo.Runtime;
 	using GalreTo.Runtime.Utilities;
 	using GalreTo.Model.Design;
 	using System.Diagnostics;

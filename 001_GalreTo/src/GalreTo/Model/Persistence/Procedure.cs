@@ -13,6 +13,7 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Design;
+using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using System.Xml;
 using SytaRa.License;

@@ -8,6 +8,7 @@ using GalreTo.Model.Code;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Utilities;
+using GalreTo.Model.Resources;
 
 using Property = GalreTo.Model.Entity.Property;
 

@@ -6,6 +6,7 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Design;
+using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model.Persistence

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model.Design;
@@ -11,6 +12,7 @@ using CollectionEditor = GalreTo.Runtime.Design.ReadOnlyCollectionEditor;
 using System.Drawing.Design;
 using GalreTo.Model.Common.Design;
 using System.Text;
+using GalreTo.Model.Resources;
 
 namespace GalreTo.Model.Persistence
 {

@@ -102,7 +102,7 @@ namespace GalreTo.Model.Persistence
 				if (table._isCreating)
 				{
 					Project.Throw(database.Project, new CodeFluentException(table,
-						vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2988, typeof(Table).Assembly), relation.DisplayName)));
+						MessageFormatter.Format(Handler.GetValue<string>(2988, typeof(Table).Assembly), relation.DisplayName)));
 					return null;
 				}
 				return table;
@@ -213,7 +213,7 @@ namespace GalreTo.Model.Persistence
 				if (table._isCreating)
 				{
 					Project.Throw(database.Project, new CodeFluentException(table,
-						vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2988, typeof(Table).Assembly), entity.DisplayName)));
+						MessageFormatter.Format(Handler.GetValue<string>(2988, typeof(Table).Assembly), entity.DisplayName)));
 					return null;
 				}
 
@@ -282,7 +282,7 @@ namespace GalreTo.Model.Persistence
 					if (table == null)
 					{
 						Project.Throw(entity.Project, new CodeFluentException(method,
-							vluuioIool.ulIloOovOl(Handler.GetValue<string>(1886, typeof(Table).Assembly), source.ULiOULOuv, method.Name, entity.ClrFullTypeName)));
+							MessageFormatter.Format(Handler.GetValue<string>(1886, typeof(Table).Assembly), source.ULiOULOuv, method.Name, entity.ClrFullTypeName)));
 						return null;
 					}
 				}
@@ -517,7 +517,7 @@ namespace GalreTo.Model.Persistence
 					if (keyProperty.ProjectEntity.IsEquivalent(currentRelation.RelatedEntity))
 					{
 						Project.Throw(currentRelation.RelatedEntity.Project,
-							new CodeFluentException(keyProperty, vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(783, typeof(Table).Assembly), keyProperty.DisplayName, currentRelation.RelatedEntity.DisplayName)));
+							new CodeFluentException(keyProperty, MessageFormatter.Format(Handler.GetValue<string>(783, typeof(Table).Assembly), keyProperty.DisplayName, currentRelation.RelatedEntity.DisplayName)));
 						return;
 					}
 
@@ -575,7 +575,7 @@ namespace GalreTo.Model.Persistence
 					if ((keyProperty.ProjectEntity != null && !keyProperty.ProjectEntity.IsExisting) || keyProperty.ProjectSet != null)
 					{
 						Project.Throw(Database.Project,
-							new CodeFluentException(this, vluuioIool.UiUoiUIvLI(Handler.GetValue<string>(2, typeof(Table).Assembly), keyProperty.Name, keyProperty.Entity.ClrFullTypeName)));
+							new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(2, typeof(Table).Assembly), keyProperty.Name, keyProperty.Entity.ClrFullTypeName)));
 					}
 					else
 					{
@@ -767,7 +767,7 @@ namespace GalreTo.Model.Persistence
 			// is set.
 			if (Columns.Count == 0)
 			{
-				Project.Throw(Database.Project, new CodeFluentException(vluuioIool.LLOIiIoovl(Handler.GetValue<string>(2386, typeof(Table).Assembly), this.Name)));
+				Project.Throw(Database.Project, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(2386, typeof(Table).Assembly), this.Name)));
 				return;
 			}
 			_primaryKey = new Constraint(this, this, null, null, ConstraintType.PrimaryKey, null, elements, new Nullable<bool>(false));
@@ -863,7 +863,7 @@ namespace GalreTo.Model.Persistence
 					if (TypeNameColumn == null)
 					{
 						Project.Throw(_entity.Project, new CodeFluentException(this,
-							vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1369, typeof(Table).Assembly), properties[0].Entity.ClrFullTypeName)));
+							MessageFormatter.Format(Handler.GetValue<string>(1369, typeof(Table).Assembly), properties[0].Entity.ClrFullTypeName)));
 						return;
 					}
 					constraint.Columns.Add(TypeNameColumn);
@@ -875,7 +875,7 @@ namespace GalreTo.Model.Persistence
 					if (entityColumns.Count == 0)
 					{
 						Project.Throw(_entity.Project, new CodeFluentException(this,
-							vluuioIool.ulIloOovOl(Handler.GetValue<string>(2326, typeof(Table).Assembly), property.Name, property.Entity.ClrFullTypeName, name)));
+							MessageFormatter.Format(Handler.GetValue<string>(2326, typeof(Table).Assembly), property.Name, property.Entity.ClrFullTypeName, name)));
 						return;
 					}
 
@@ -910,7 +910,7 @@ namespace GalreTo.Model.Persistence
 				catch (ArgumentException)
 				{
 					Project.Throw(_entity.Project, new CodeFluentException(this,
-						vluuioIool.LLOIiIoovl(Handler.GetValue<string>(1428, typeof(Table).Assembly), constraint.FullName)));
+						MessageFormatter.Format(Handler.GetValue<string>(1428, typeof(Table).Assembly), constraint.FullName)));
 					return;
 				}
 			}

@@ -101,7 +101,7 @@ namespace GalreTo.Model.Production
             fullPath = Path.GetFullPath(fullPath);
             // The alternate stream is used only when configuration asks for it and the volume
             // supports it; otherwise a visible side file is placed in the same directory.
-            if (CodeFluentConfiguration.AlternateMdFiles && NtfsAlternateStream.IsSupported(fullPath))
+            if (GalreToConfiguration.AlternateMdFiles && NtfsAlternateStream.IsSupported(fullPath))
             {
                 // The stream hangs off the directory itself, e.g. C:\gen\a.cs gives
                 // C:\gen:_cf_md.config, so all files in one directory share one meta data file.

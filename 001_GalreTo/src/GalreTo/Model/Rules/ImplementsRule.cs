@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System;
 using System.Reflection;
 using SytaRa.License;
+using GalreTo.Model.Resources;
 
 #endregion
 

@@ -49,11 +49,11 @@ namespace GalreTo.Model.Security
             // persistent?
             if (!property.IsPersistent)
             {
-                Project.Throw(property.Project, new CodeFluentException(property, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(2357, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name)));
+                Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2357, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name)));
             }
             else if (!property.HasGet || ((!property.HasSet && !property.IsSet) || !property.IsModel))
             {
-                Project.Throw(property.Project, new CodeFluentException(property, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(2763, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name)));
+                Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2763, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name)));
             }
         }
 
@@ -109,22 +109,22 @@ namespace GalreTo.Model.Security
                     // check UI type
                     if (uiType != UIType.None)
                     {
-                        Project.Throw(property.Project, new CodeFluentException(property, vluuioIool.UUuIQvluvl(SytaRa.License.Handler.GetValue<string>(296, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name, typeName, uiType.ToString())));
+                        Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(296, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name, typeName, uiType.ToString())));
                     }
                     else
                     {
-                        Project.Throw(property.Project, new CodeFluentException(property, vluuioIool.ulIloOovOl(SytaRa.License.Handler.GetValue<string>(2730, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name, typeName)));
+                        Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2730, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name, typeName)));
                     }
                 }
                 else
                 {
                     if (uiType != UIType.None)
                     {
-                        Project.Throw(property.Project, new CodeFluentException(property, vluuioIool.ulIloOovOl(SytaRa.License.Handler.GetValue<string>(2835, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name, uiType.ToString())));
+                        Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2835, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name, uiType.ToString())));
                     }
                     else
                     {
-                        Project.Throw(property.Project, new CodeFluentException(property, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(3102, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name)));
+                        Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(3102, System.Reflection.Assembly.GetExecutingAssembly()), property.Entity.Name, property.Name)));
                     }
                 }
             }
@@ -171,7 +171,7 @@ namespace GalreTo.Model.Security
                 {
                     if (throwIfNotFound)
                     {
-                        Project.Throw(entity.Project, new CodeFluentException(property, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(2521, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, property.Name)));
+                        Project.Throw(entity.Project, new CodeFluentException(property, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2521, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, property.Name)));
                     }
                     // Null is returned even though the property exists. Callers cannot tell
                     // "missing" apart from "not unique".
@@ -202,7 +202,7 @@ namespace GalreTo.Model.Security
             {
                 if (throwIfNotFound)
                 {
-                    Project.Throw(entity.Project, new CodeFluentException(entity, vluuioIool.LLOIiIoovl(SytaRa.License.Handler.GetValue<string>(2784, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name)));
+                    Project.Throw(entity.Project, new CodeFluentException(entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2784, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name)));
                 }
                 return null;
             }
@@ -230,7 +230,7 @@ namespace GalreTo.Model.Security
             {
                 if (throwIfNotFound)
                 {
-                    Project.Throw(entity.Project, new CodeFluentException(entity, vluuioIool.LLOIiIoovl(SytaRa.License.Handler.GetValue<string>(1646, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name)));
+                    Project.Throw(entity.Project, new CodeFluentException(entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(1646, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name)));
                 }
                 return null;
             }
@@ -285,7 +285,7 @@ namespace GalreTo.Model.Security
 
                 if (property == null)
                 {
-                    Project.Throw(entity.Project, new CodeFluentException(entity, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(2544, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, propertyName) + extraThrowText));
+                    Project.Throw(entity.Project, new CodeFluentException(entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2544, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, propertyName) + extraThrowText));
                     return null;
                 }
 
@@ -334,22 +334,22 @@ namespace GalreTo.Model.Security
                 {
                     if (uiType != UIType.None)
                     {
-                        Project.Throw(entity.Project, new CodeFluentException(entity, vluuioIool.UUuIQvluvl(SytaRa.License.Handler.GetValue<string>(296, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name, typeName, uiType.ToString()) + extraThrowText));
+                        Project.Throw(entity.Project, new CodeFluentException(entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(296, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name, typeName, uiType.ToString()) + extraThrowText));
                     }
                     else
                     {
-                        Project.Throw(entity.Project, new CodeFluentException(entity, vluuioIool.ulIloOovOl(SytaRa.License.Handler.GetValue<string>(2730, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name, typeName) + extraThrowText));
+                        Project.Throw(entity.Project, new CodeFluentException(entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2730, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name, typeName) + extraThrowText));
                     }
                 }
                 else
                 {
                     if (uiType != UIType.None)
                     {
-                        Project.Throw(entity.Project, new CodeFluentException(entity, vluuioIool.ulIloOovOl(SytaRa.License.Handler.GetValue<string>(2835, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name, uiType.ToString()) + extraThrowText));
+                        Project.Throw(entity.Project, new CodeFluentException(entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2835, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name, uiType.ToString()) + extraThrowText));
                     }
                     else
                     {
-                        Project.Throw(entity.Project, new CodeFluentException(entity, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(3102, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name) + extraThrowText));
+                        Project.Throw(entity.Project, new CodeFluentException(entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(3102, System.Reflection.Assembly.GetExecutingAssembly()), entity.Name, name) + extraThrowText));
                     }
                 }
             }
@@ -1721,35 +1721,35 @@ namespace GalreTo.Model.Security
             EmailProperty = GetEmailProperty(Entity, RequiresUniqueEmail, true);
             // The salt property is mandatory only when RequiresPasswordSalt is true. By default
             // that is whenever the password format is not Clear.
-            PasswordSaltProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2030, System.Reflection.Assembly.GetExecutingAssembly()), typeof(string).FullName, UIType.None, RequiresPasswordSalt, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(931, System.Reflection.Assembly.GetExecutingAssembly())));
+            PasswordSaltProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2030, System.Reflection.Assembly.GetExecutingAssembly()), typeof(string).FullName, UIType.None, RequiresPasswordSalt, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(931, System.Reflection.Assembly.GetExecutingAssembly())));
             // The question and answer properties are both governed by RequiresQuestionAndAnswer.
             // When it is false, either one may be absent.
-            PasswordQuestionProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(1355, System.Reflection.Assembly.GetExecutingAssembly()), typeof(string).FullName, UIType.None, RequiresQuestionAndAnswer, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(2376, System.Reflection.Assembly.GetExecutingAssembly())));
-            PasswordAnswerProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3031, System.Reflection.Assembly.GetExecutingAssembly()), typeof(string).FullName, UIType.None, RequiresQuestionAndAnswer, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(2376, System.Reflection.Assembly.GetExecutingAssembly())));
+            PasswordQuestionProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(1355, System.Reflection.Assembly.GetExecutingAssembly()), typeof(string).FullName, UIType.None, RequiresQuestionAndAnswer, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2376, System.Reflection.Assembly.GetExecutingAssembly())));
+            PasswordAnswerProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3031, System.Reflection.Assembly.GetExecutingAssembly()), typeof(string).FullName, UIType.None, RequiresQuestionAndAnswer, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2376, System.Reflection.Assembly.GetExecutingAssembly())));
 
             // The question and answer are accepted only as a pair. If exactly one of them was
             // found, resolution stops here, and none of the later properties are assigned.
             if ((PasswordQuestionProperty == null && PasswordAnswerProperty != null) ||
                  PasswordQuestionProperty != null && PasswordAnswerProperty == null)
             {
-                Project.Throw(Entity.Project, new CodeFluentException(Entity, vluuioIool.LLOIiIoovl(SytaRa.License.Handler.GetValue<string>(1782, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name)));
+                Project.Throw(Entity.Project, new CodeFluentException(Entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(1782, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name)));
                 return;
             }
 
             // IsAnonymous is required only when the profile feature is on.
-            IsAnonymousProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3166, System.Reflection.Assembly.GetExecutingAssembly()), typeof(bool).FullName, UIType.None, HasProfile, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(2453, System.Reflection.Assembly.GetExecutingAssembly())));
+            IsAnonymousProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3166, System.Reflection.Assembly.GetExecutingAssembly()), typeof(bool).FullName, UIType.None, HasProfile, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2453, System.Reflection.Assembly.GetExecutingAssembly())));
             // A nullable IsAnonymous property is rejected. The generated profile queries compare
             // this flag, so the flag needs a definite true or false value. Resolution stops here
             // as well.
             if (IsAnonymousProperty != null && IsAnonymousProperty.IsNullable)
             {
-                Project.Throw(Entity.Project, new CodeFluentException(Entity, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(3404, System.Reflection.Assembly.GetExecutingAssembly()), SytaRa.License.Handler.GetValue<string>(3166, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name)));
+                Project.Throw(Entity.Project, new CodeFluentException(Entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(3404, System.Reflection.Assembly.GetExecutingAssembly()), SytaRa.License.Handler.GetValue<string>(3166, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name)));
                 return;
             }
 
             // The profile bag must be typed as OrderedDictionary, and it is mandatory only when
             // HasProfile is true.
-            PropertiesProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(1444, System.Reflection.Assembly.GetExecutingAssembly()), typeof(System.Collections.Specialized.OrderedDictionary).FullName, UIType.None, HasProfile, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(2453, System.Reflection.Assembly.GetExecutingAssembly())));
+            PropertiesProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(1444, System.Reflection.Assembly.GetExecutingAssembly()), typeof(System.Collections.Specialized.OrderedDictionary).FullName, UIType.None, HasProfile, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2453, System.Reflection.Assembly.GetExecutingAssembly())));
             // The properties from here down to CommentProperty are optional. A null result simply
             // turns off the feature that reads that property.
             LastProfileUpdateDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3171, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, false);
@@ -1761,22 +1761,22 @@ namespace GalreTo.Model.Security
             // The last login date and last activity date are both mandatory while
             // UpdateLastActivity is true. BeeNfuipet builds the online-count and activity-update
             // methods only when LastActivityDateProperty is not null.
-            LastLoginDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2218, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, UpdateLastActivity, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(315, System.Reflection.Assembly.GetExecutingAssembly())));
-            LastActivityDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3255, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, UpdateLastActivity, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(315, System.Reflection.Assembly.GetExecutingAssembly())));
+            LastLoginDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2218, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, UpdateLastActivity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(315, System.Reflection.Assembly.GetExecutingAssembly())));
+            LastActivityDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3255, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, UpdateLastActivity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(315, System.Reflection.Assembly.GetExecutingAssembly())));
             // The last password change date is tied to EnablePasswordReset rather than to the
             // password property itself.
-            LastPasswordChangeDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2423, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnablePasswordReset, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(2058, System.Reflection.Assembly.GetExecutingAssembly())));
+            LastPasswordChangeDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2423, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnablePasswordReset, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2058, System.Reflection.Assembly.GetExecutingAssembly())));
             // All of the lockout bookkeeping properties become mandatory when EnableLockout is
             // true.
-            LastLockoutDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(876, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnableLockout, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
-            IsLockedOutProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2039, System.Reflection.Assembly.GetExecutingAssembly()), typeof(bool).FullName, UIType.None, EnableLockout, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
-            FailedPasswordAttemptCountProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(78, System.Reflection.Assembly.GetExecutingAssembly()), typeof(int).FullName, UIType.None, EnableLockout, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
-            FailedPasswordAttemptWindowStartProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(1732, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnableLockout, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
+            LastLockoutDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(876, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnableLockout, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
+            IsLockedOutProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2039, System.Reflection.Assembly.GetExecutingAssembly()), typeof(bool).FullName, UIType.None, EnableLockout, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
+            FailedPasswordAttemptCountProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(78, System.Reflection.Assembly.GetExecutingAssembly()), typeof(int).FullName, UIType.None, EnableLockout, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
+            FailedPasswordAttemptWindowStartProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(1732, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnableLockout, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
             // The answer-attempt counters are needed only when lockout and question/answer are
             // both enabled. Example: with EnableLockout true and RequiresQuestionAndAnswer false,
             // these two properties may be missing.
-            FailedPasswordAnswerAttemptCountProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2788, System.Reflection.Assembly.GetExecutingAssembly()), typeof(int).FullName, UIType.None, EnableLockout && RequiresQuestionAndAnswer, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
-            FailedPasswordAnswerAttemptWindowStartProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2015, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnableLockout && RequiresQuestionAndAnswer, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
+            FailedPasswordAnswerAttemptCountProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2788, System.Reflection.Assembly.GetExecutingAssembly()), typeof(int).FullName, UIType.None, EnableLockout && RequiresQuestionAndAnswer, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
+            FailedPasswordAnswerAttemptWindowStartProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2015, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, EnableLockout && RequiresQuestionAndAnswer, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(161, System.Reflection.Assembly.GetExecutingAssembly())));
 
             // role
             if (Entity.Project.DirectoryRole != null)
@@ -1784,7 +1784,7 @@ namespace GalreTo.Model.Security
                 // Once a directory role exists in the project, the roles property is always
                 // required. It is resolved with no type filter, because its type is checked
                 // against the role set just below.
-                RolesProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2443, System.Reflection.Assembly.GetExecutingAssembly()), null, UIType.None, true, vluuioIool.LLOIiIoovl(SytaRa.License.Handler.GetValue<string>(2690, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Project.DirectoryRole.Entity.Name));
+                RolesProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2443, System.Reflection.Assembly.GetExecutingAssembly()), null, UIType.None, true, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2690, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Project.DirectoryRole.Entity.Name));
                 // When the property's type already equals the role entity's set type, no user-role
                 // entity is set up.
                 if (RolesProperty != null)
@@ -1798,13 +1798,13 @@ namespace GalreTo.Model.Security
                             // A type that differs from the role set is accepted only when the
                             // property goes through an association set whose item entity can serve
                             // as the user-role link.
-                            Project.Throw(Entity.Project, new CodeFluentException(Entity, vluuioIool.UiUoiUIvLI(SytaRa.License.Handler.GetValue<string>(2226, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name, SytaRa.License.Handler.GetValue<string>(2443, System.Reflection.Assembly.GetExecutingAssembly()))));
+                            Project.Throw(Entity.Project, new CodeFluentException(Entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(2226, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name, SytaRa.License.Handler.GetValue<string>(2443, System.Reflection.Assembly.GetExecutingAssembly()))));
                             return;
                         }
 
                         // The link entity must have a property whose type is this user entity.
                         // That property becomes the user side of DirectoryUserRole.
-                        Property p = GetProperty(RolesProperty.ProjectSet.ItemEntity, SytaRa.License.Handler.GetValue<string>(2636, System.Reflection.Assembly.GetExecutingAssembly()), Entity.ClrFullTypeName, UIType.None, true, vluuioIool.LLOIiIoovl(SytaRa.License.Handler.GetValue<string>(20, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name));
+                        Property p = GetProperty(RolesProperty.ProjectSet.ItemEntity, SytaRa.License.Handler.GetValue<string>(2636, System.Reflection.Assembly.GetExecutingAssembly()), Entity.ClrFullTypeName, UIType.None, true, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(20, System.Reflection.Assembly.GetExecutingAssembly()), Entity.Name));
 
                         // Only one user-role entity is allowed per project. The first user that
                         // resolves creates it, and any later resolution must point at the same
@@ -1815,7 +1815,7 @@ namespace GalreTo.Model.Security
                         }
                         else if (Entity.Project.DirectoryUserRole.Entity != RolesProperty.ProjectSet.ItemEntity)
                         {
-                            Project.Throw(Entity.Project, new CodeFluentException(Entity, vluuioIool.oIOuIUvuo(SytaRa.License.Handler.GetValue<string>(146, System.Reflection.Assembly.GetExecutingAssembly()))));
+                            Project.Throw(Entity.Project, new CodeFluentException(Entity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(146, System.Reflection.Assembly.GetExecutingAssembly()))));
                             return;
                         }
 

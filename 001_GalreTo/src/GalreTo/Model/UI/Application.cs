@@ -14,7 +14,7 @@ using System.IO;
 using GalreTo.Model.Common.Templating;
 using System.Collections;
 
-using SR = GalreTo.Model.Resources.ModelResources; // Resources string
+using SR = GalreTo.Model.ModelResources; // Resources string
 using GalreTo.Model.Common.Naming;
 using System.Globalization;
 

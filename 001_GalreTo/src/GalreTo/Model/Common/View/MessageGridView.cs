@@ -10,7 +10,7 @@ using GalreTo.Model;
 
 namespace GalreTo.Model.Common.View
 {
-    internal class MessageGridView : BindingOnlyDataGridView
+    internal class MessageGridView : ModelPropertyGrid
     {
         private bool _isMessageSet;
         private bool _isEdit;
@@ -18,6 +18,12 @@ namespace GalreTo.Model.Common.View
         private bool _isEnums;
         private List<CultureInfo> _cultures;
         private List<DynamicObjectProperty> _descriptors;
+
+        // names of the Message properties shown as columns
+        private const string ColumnType = "EditorClass";
+        private const string ColumnName = "EditorName";
+        private const string ColumnDefaultValue = "EditorName";
+        private const string ColumnValue = "Value";
 
         /// <summary>
         /// The constructor parameters are not stored under matching names: control sets _isEnums,
@@ -90,10 +96,10 @@ namespace GalreTo.Model.Common.View
                     {
                         if (cell.OwningColumn.Name == ColumnName)
                         {
-                            string messageSet = ((MessageError)this.BindingSource[cell.RowIndex]).Name;
+                            string messageSet = ((DynamicMessage)this.BindingSource[cell.RowIndex]).EditorName;
                             for (int i = cell.RowIndex - 1; i >= 0; i--)
                             {
-                                if (messageSet == ((MessageError)this.BindingSource[i]).Name)
+                                if (messageSet == ((DynamicMessage)this.BindingSource[i]).EditorName)
                                 {
                                     return Resources.MessageSetError_WithSameNameAlreadyExists;
                                 }
@@ -107,10 +113,10 @@ namespace GalreTo.Model.Common.View
                     {
                         if (cell.OwningColumn.Name == ColumnDefaultValue)
                         {
-                            string def = ((MessageError)this.BindingSource[cell.RowIndex]).DefaultValue;
+                            string def = ((DynamicMessage)this.BindingSource[cell.RowIndex]).EditorName;
                             for (int i = cell.RowIndex - 1; i >= 0; i--)
                             {
-                                if (def == ((MessageError)this.BindingSource[i]).DefaultValue)
+                                if (def == ((DynamicMessage)this.BindingSource[i]).EditorName)
                                 {
                                     return Resources.EnumValueError_WithSameValueAlreadyExists;
                                 }
@@ -129,10 +135,10 @@ namespace GalreTo.Model.Common.View
                         cell.OwningColumn.Name == ColumnName ||
                         cell.OwningColumn.Name == ColumnValue)
                     {
-                        MessageError messageError = (MessageError)this.BindingSource[cell.RowIndex];
+                        DynamicMessage messageError = (DynamicMessage)this.BindingSource[cell.RowIndex];
                         for (int i = cell.RowIndex - 1; i >= 0; i--)
                         {
-                            if (messageError.CheckDuplicates((MessageError)this.BindingSource[i]))
+                            if (messageError.Equals((DynamicMessage)this.BindingSource[i]))
                             {
                                 if (this._isEnums)
                                 {
@@ -174,21 +180,21 @@ namespace GalreTo.Model.Common.View
 
         protected override object AddNewFromSource()
         {
-            MessageError m;
+            DynamicMessage m;
             if (this._isMessageSet)
             {
                 // The second argument is true only for message sets. In Commit, rows built here
                 // with IsMessageSet keep one Message per culture instead of a single Message.
-                m = new MessageError(TypeNameEditor.GetProject(this.Context), true/*local*/, null, this._isEnums, this._isEdit);
+                m = new DynamicMessage(TypeNameEditor.GetProject(this.Context), true/*local*/, null, this._isEnums, this._isEdit);
             }
             else
             {
-                m = new MessageError(TypeNameEditor.GetProject(this.Context), false, null, this._isEnums, this._isEdit);
+                m = new DynamicMessage(TypeNameEditor.GetProject(this.Context), false, null, this._isEnums, this._isEdit);
             }
 
             // Every new row gets the same column descriptors as the grid, so Commit can look up
             // each column by name with TryGetPropertyValue.
-            foreach (PropertyDescriptor descriptor in this.Descriptors)
+            foreach (DynamicObjectProperty descriptor in this.Descriptors)
             {
                 m.Properties.Add(descriptor);
             }
@@ -206,9 +212,9 @@ namespace GalreTo.Model.Common.View
         public override void Commit(IWin32Window owner, GalreTo.Runtime.Utilities.SortableBindingList<object> list, GalreTo.Runtime.Utilities.SortableBindingList<object> original, System.Collections.IList collection)
         {
             Node node = TypeNameEditor.GetNode(this.Context);
-            foreach (MessageError o in list)
+            foreach (DynamicMessage o in list)
             {
-                if (o.IsMessageSet)
+                if (o.IsProjectEdit)
                 {
                     foreach (CultureInfo culture in this._cultures)
                     {
@@ -303,9 +309,9 @@ namespace GalreTo.Model.Common.View
                 original.Remove(o);
             }
 
-            foreach (MessageError o in original)
+            foreach (DynamicMessage o in original)
             {
-                if (o.IsMessageSet)
+                if (o.IsProjectEdit)
                 {
                     foreach (Message message in o.Messages)
                     {
@@ -338,7 +344,7 @@ namespace GalreTo.Model.Common.View
                         this._descriptors.Add(new DynamicObjectProperty(TypeDescriptor.GetProperties(typeof(Message))[ColumnType]));
                         foreach (CultureInfo culture in this._cultures)
                         {
-                            string propertyName = MessageError.GetCultureName(culture);
+                            string propertyName = DynamicMessage.GetCultureName(culture);
                             Type propertyType = typeof(string);
                             System.Attribute[] attributes = new System.Attribute[] {
                             new EditorAttribute(typeof(System.ComponentModel.Design.MultilineStringEditor), typeof(System.Drawing.Design.UITypeEditor))

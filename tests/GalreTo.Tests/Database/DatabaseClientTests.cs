@@ -1,0 +1,41 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace GalreTo.Tests.Database
+{
+    // Job 1: the database client exe, run as its user runs it.
+    public class DatabaseClientTests
+    {
+        private static string Run(string arguments)
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GalreTo.Runtime.Database.Client.exe");
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        [Fact]
+        public void HelpPivotFileAndUnknownCommand()
+        {
+            Assert.Contains("runpivot", Run(""));
+            Assert.Contains("Pivot file must be specified.", Run("runpivot"));
+            string unknown = Run("frobnicate");
+            Assert.Contains("Unknown command.", unknown);
+            Assert.Contains("runpivot", unknown);
+
+            string pivot = Path.Combine(Path.GetTempPath(), "pivot-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(pivot, "<pivot version=\"1.0\" productVersion=\"12.0.2000.8\"><tables /></pivot>");
+            string run = Run("runpivot \"" + pivot + "\" \"Data Source=127.0.0.1,1;Initial Catalog=PivotTest;User ID=sa;Password=x;Connect Timeout=3\"");
+            Assert.Contains("Pivot Runner Version: 1.0", run);
+            Assert.Contains("Pivot Runner Document Version: 1.0", run);
+            Assert.Contains("SqlException", run);
+            File.Delete(pivot);
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Text;
+using GalreTo.Runtime;
+using GalreTo.Runtime.Database.Management;
+using Xunit;
+
+namespace GalreTo.Tests.Database
+{
+    // Job 5: a stored procedure call through the MySQL and PostgreSQL persistence hooks.
+    public class PersistenceHookTests
+    {
+        // Creates the database with the script, then calls customer_LoadByName("Bob", 1) through a
+        // persistence configured with the hook, as generated code does, and returns the names read.
+        private static List<string> CallThroughHook(string kind, string connectionString, string connectionType, string hookType, string script)
+        {
+            var database = GalreTo.Runtime.Database.Management.Database.Get(kind, connectionString);
+            database.Create();
+            try
+            {
+                database.RunScript(new MemoryStream(Encoding.UTF8.GetBytes(script)), StatementReaderOptions.RemoveEmptyLines);
+                GalreToContext context = GalreToContext.Get("hooktest" + Guid.NewGuid().ToString("N"));
+                context.Configuration.Element.SetAttribute("connectionString", connectionString);
+                context.Configuration.Element.SetAttribute("persistenceTypeName", connectionType);
+                context.Configuration.Element.SetAttribute("persistenceHookTypeName", hookType);
+
+                var names = new List<string>();
+                GalreToPersistence persistence = context.Persistence;
+                persistence.CreateStoredProcedureCommand(null, "customer", "LoadByName", null);
+                persistence.AddParameter("@name", "Bob");
+                // An unsigned value the database cannot take: the hook turns it into a signed one.
+                persistence.AddParameter("@active", (ushort)1);
+                using (IDataReader reader = persistence.ExecuteReader())
+                {
+                    while (reader.Read())
+                        names.Add(reader.GetString(reader.GetOrdinal("name")));
+                }
+                persistence.CompleteCommand();
+                database.ClearPools();
+                return names;
+            }
+            finally
+            {
+                database.Remove();
+            }
+        }
+
+        [Fact]
+        public void MySqlProcedureReturnsRows()
+        {
+            ServerManagementTests.LetConnectorReadUtf8mb3();
+            string cs = "Server=127.0.0.1;Port=3306;Uid=galreto;Pwd=galreto;Database=galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            List<string> names = CallThroughHook("mysql", cs, "MySql.Data.MySqlClient.MySqlConnection, MySql.Data", "GalreTo.Runtime.MySQL.CodeFluentMySQLPersistenceHook, GalreTo.Runtime.MySQL",
+                "CREATE TABLE customer (id INT NOT NULL PRIMARY KEY, name VARCHAR(50) NOT NULL, active TINYINT NOT NULL)\n//\n" +
+                "INSERT INTO customer VALUES (1, 'Ann', 1), (2, 'Bob', 1), (3, 'Bob', 0)\n//\n" +
+                "CREATE PROCEDURE customer_LoadByName(IN p_name VARCHAR(50), IN p_active TINYINT)\nBEGIN\n  SELECT id, name FROM customer WHERE name = p_name AND active = p_active;\nEND\n//\n");
+            Assert.Equal(new[] { "Bob" }, names);
+        }
+
+        [Fact]
+        public void PostgreSqlFunctionReturnsRows()
+        {
+            string cs = "Server=127.0.0.1;Port=5432;User Id=galreto;Password=galreto;Database=galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            List<string> names = CallThroughHook("postgresql", cs, "Npgsql.NpgsqlConnection, Npgsql", "GalreTo.Runtime.PostgreSQL.CodeFluentPostgreSQLPersistenceHook, GalreTo.Runtime.PostgreSQL",
+                "CREATE TABLE customer (id int PRIMARY KEY, name varchar(50) NOT NULL, active smallint NOT NULL)\n//\n" +
+                "INSERT INTO customer VALUES (1, 'Ann', 1), (2, 'Bob', 1), (3, 'Bob', 0)\n//\n" +
+                "CREATE FUNCTION \"customer_LoadByName\"(\"#name\" varchar, \"#active\" smallint) RETURNS TABLE(id int, name varchar)\n" +
+                "AS $$ SELECT c.id, c.name FROM customer c WHERE c.name = $1 AND c.active = $2 $$ LANGUAGE sql\n//\n");
+            Assert.Equal(new[] { "Bob" }, names);
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using GalreTo.Runtime.Database.Management;
+using Xunit;
+
+namespace GalreTo.Tests.Database
+{
+    // Jobs 2 and 3: management classes against MariaDB and PostgreSQL on loopback (started by .ci/run).
+    public class ServerManagementTests
+    {
+        private static Stream Script(string text)
+        {
+            return new MemoryStream(Encoding.UTF8.GetBytes(text));
+        }
+
+        // Creates a new database, runs a two-table script and reads the schema back.
+        private static void CreateRunAndRead(string kind, string connectionString, string schema, string token, Action<GalreTo.Runtime.Database.Management.Database> more)
+        {
+            var database = GalreTo.Runtime.Database.Management.Database.Get(kind, connectionString);
+            Assert.False(database.Exists);
+            database.Create();
+            try
+            {
+                database.RunScript(Script(
+                    "CREATE TABLE customer (id INT NOT NULL PRIMARY KEY, name VARCHAR(50) NULL)\n" + token + "\n" +
+                    "-- orders of a customer\nCREATE TABLE orders (id INT NOT NULL PRIMARY KEY, customer_id INT NOT NULL,\n" +
+                    "  CONSTRAINT fk_customer FOREIGN KEY (customer_id) REFERENCES customer (id))\n" + token + "\n"),
+                    StatementReaderOptions.RemoveCommentsOnlyStatements | StatementReaderOptions.RemoveEmptyLines);
+
+                Table orders = database.GetTable(schema, "orders");
+                Assert.Equal(new[] { "id", "customer_id" }, orders.Columns.Select(c => c.Name));
+                Assert.Equal("id", orders.PrimaryKey.Columns.Single().Name);
+                Key foreignKey = orders.Keys.Single(k => k.IsForeign);
+                Assert.Equal("customer", foreignKey.ReferencedTable.Name);
+                Assert.Equal("customer_id", foreignKey.Columns.Single().Name);
+                Assert.Equal(typeof(string), database.GetTable(schema, "customer").Columns["name"].GalreToType.ClrType);
+                more?.Invoke(database);
+            }
+            finally
+            {
+                database.Remove();
+            }
+        }
+
+        private static string NewName()
+        {
+            return "galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        // MariaDB 10.6+ names utf8 "utf8mb3", a name MySql.Data 6.9 predates; it is the same character set.
+        internal static void LetConnectorReadUtf8mb3()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            Type map = Type.GetType("MySql.Data.MySqlClient.CharSetMap, MySql.Data", true);
+            map.GetMethod("InitializeMapping", flags).Invoke(null, null);
+            var mapping = (System.Collections.IDictionary)map.GetField("mapping", flags).GetValue(null);
+            mapping["utf8mb3"] = mapping["utf8"];
+        }
+
+        [Fact]
+        public void MySqlCreatesRunsScriptAndReadsSchema()
+        {
+            LetConnectorReadUtf8mb3();
+            string name = NewName();
+            CreateRunAndRead("mysql", "Server=127.0.0.1;Port=3306;Uid=galreto;Pwd=galreto;Database=" + name, name, "//", null);
+        }
+
+        [Fact]
+        public void PostgreSqlCreatesRunsScriptReadsSchemaAndReportsErrorPosition()
+        {
+            CreateRunAndRead("postgresql", "Server=127.0.0.1;Port=5432;User Id=galreto;Password=galreto;Database=" + NewName(), "public", "//", database =>
+            {
+                Exception error = Assert.ThrowsAny<Exception>(() => database.RunScript(Script("SELECT id\nFROM nowhere\n//\n"), StatementReaderOptions.None));
+                // The failing line is shown with a caret under the failing column.
+                Assert.Contains("    2: FROM nowhere" + Environment.NewLine + new string(' ', 12) + "^ relation \"nowhere\" does not exist", error.Message);
+            });
+        }
+    }
+}

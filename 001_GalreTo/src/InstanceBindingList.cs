@@ -76,7 +76,7 @@ internal class InstanceBindingList : ModelPropertyGrid
 		for (int i = cell.RowIndex - 1; i >= 0; i--)
 		{
 			InstanceDynamicObject iinstance = (InstanceDynamicObject)BindingSource[i];
-			if (newName == iinstance.InstanceName)
+			if (newName == iinstance.EntityKey)
 				return GalreTo.Model.Properties.Resources.GridInstanceNameError;
 		}
 
@@ -272,7 +272,7 @@ internal class InstanceBindingList : ModelPropertyGrid
 		// sees all columns on the new row.
 		InstanceDynamicObject instance = new InstanceDynamicObject(null);
 
-		foreach (System.ComponentModel.PropertyDescriptor pd in Descriptors)
+		foreach (DynamicObjectProperty pd in Descriptors)
 			instance.Properties.Add(pd);
 
 		BindingSource.Add(instance);

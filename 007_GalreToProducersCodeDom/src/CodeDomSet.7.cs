@@ -223,7 +223,7 @@ namespace GalreTo.Producers.CodeDom
 
                 CodeVariableDeclarationStatement variable = CodeDomUtilities.GetUniqueVariable(implementation, _set.ItemEntity.ClrFullTypeName, _set.ItemEntity.ParameterName);
                 implementation.Statements.Add(variable);
-                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VisualBasic));
+                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable.Name, "value", _set.ItemEntity.ClrFullTypeName, 3));
 
                 // call Add(index, ItemType(value))
                 implementation.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), insert.Name, new CodeArgumentReferenceExpression("index"), new CodeVariableReferenceExpression(variable.Name)));
@@ -294,7 +294,7 @@ namespace GalreTo.Producers.CodeDom
                 implementation.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));
                 CodeVariableDeclarationStatement variable2 = CodeDomUtilities.GetUniqueVariable(implementation, _set.ItemEntity.ClrFullTypeName, _set.ItemEntity.ParameterName);
                 implementation.Statements.Add(variable2);
-                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VisualBasic));
+                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, 3));
 
                 // call IndexOf(ItemType(value)) as Integer
                 implementation.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), indexOf.Name, new CodeVariableReferenceExpression(variable2.Name))));
@@ -365,7 +365,7 @@ namespace GalreTo.Producers.CodeDom
                 implementation.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));
                 CodeVariableDeclarationStatement variable2 = CodeDomUtilities.GetUniqueVariable(implementation, _set.ItemEntity.ClrFullTypeName, _set.ItemEntity.ParameterName);
                 implementation.Statements.Add(variable2);
-                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, LanguageCode.VisualBasic));
+                implementation.Statements.Add(Helpers.CreateVariableAsStatement(_codeDomProducer, implementation, implementation.Parameters, variable2.Name, "value", _set.ItemEntity.ClrFullTypeName, 3));
 
                 // call Contains(ItemType(value)) as Boolean
                 implementation.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), contains.Name, new CodeVariableReferenceExpression(variable2.Name))));

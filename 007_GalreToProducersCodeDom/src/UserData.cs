@@ -582,6 +582,7 @@ namespace GalreTo.Producers.CodeDom
             CloneTrueStatements = 1 << 2,
             CloneFalseStatements = 1 << 3,
             NoTypeTranslation = 1 << 4,
+            ServiceModel = 1 << 5,
         }
 
         public static void SetCloneableMode(CodeObject obj, ClonableMode mode)

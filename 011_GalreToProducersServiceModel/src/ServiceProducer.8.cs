@@ -50,10 +50,10 @@ namespace GalreTo.Producers.ServiceModel
                 if (p != null && !IsEnabled(p))
                     return null;
 
-                CloneableMode cloneMode = UserData.GetCloneableMode(codeProperty);
+                UserData.ClonableMode cloneMode = UserData.GetCloneableMode(codeProperty);
                 // Members marked cloneable for the service model are produced elsewhere and are
                 // skipped here.
-                if ((cloneMode & CloneableMode.ServiceModel) == CloneableMode.ServiceModel)
+                if ((cloneMode & UserData.ClonableMode.ServiceModel) == UserData.ClonableMode.ServiceModel)
                     return null;
 
                 // Binary large object properties are produced by AddBlobTypeMember and return null

@@ -1887,9 +1887,9 @@ namespace GalreTo.Runtime.Web.Utilities
                 throw new ArgumentNullException("type");
             }
 
-            // This calls a non-public static framework method by reflection with a null owner and
-            // a false flag. It fails at runtime if that method's signature differs.
-            return (string)typeof(ClientScriptManager).InvokeMember("GetWebResourceUrl", BindingFlags.InvokeMethod | BindingFlags.NonPublic | BindingFlags.Static, null, null, new object[] { null, type, resourceName, false });
+            // The public method of a page's script manager outside any page: Mono has no
+            // non-public static GetWebResourceUrl(Page, Type, string, bool) to call by reflection.
+            return new Page().ClientScript.GetWebResourceUrl(type, resourceName);
         }
 
         public static string GetAttributeFromHeader(string header, string att)

@@ -19,6 +19,7 @@ namespace GalreTo.Model.Common.Parsing
 		private readonly List<Rule> _rules = new List<Rule>();
 		private readonly List<KeyValuePair<Symbol, Regex>> _patterns = new List<KeyValuePair<Symbol, Regex>>();
 		private readonly List<Symbol> _literals = new List<Symbol>();
+		private readonly HashSet<string> _patternNames = new HashSet<string>();
 		private readonly List<Dictionary<int, KeyValuePair<LRAction, int>>> _states = new List<Dictionary<int, KeyValuePair<LRAction, int>>>();
 
 		public Grammar(BinaryReader reader)
@@ -54,11 +55,6 @@ namespace GalreTo.Model.Common.Parsing
 			get { return _literals; }
 		}
 
-		internal IList<Symbol> Symbols
-		{
-			get { return _symbols; }
-		}
-
 		/// <summary>
 		/// Gets the action for a state and a symbol; false when the symbol is not expected there.
 		/// </summary>
@@ -90,8 +86,6 @@ namespace GalreTo.Model.Common.Parsing
 			}
 			return symbol;
 		}
-
-		private readonly HashSet<string> _patternNames = new HashSet<string>();
 
 		private void Read(string text)
 		{

@@ -14,6 +14,7 @@ namespace GalreTo.Producers.SmartClient.Resources
         internal const string compilationException = "compilationException";
         internal const string genericMetabaseError = "genericMetabaseError";
         internal const string manifestFileMissing = "manifestFileMissing";
+        internal const string rendererTemplateNotFound = "rendererTemplateNotFound";
         internal const string metabaseAccessDenied = "metabaseAccessDenied";
         internal const string serviceProducerNotFound = "serviceProducerNotFound";
         internal const string sourceDirectoryMissing = "sourceDirectoryMissing";

@@ -48,10 +48,12 @@ namespace GalreTo.Tests.Database
             services.SetAttribute("cloudStorageAccountConnectionString", "BlobEndpoint=" + new Uri(root + "/").AbsoluteUri);
             services.SetAttribute("cacheEnabled", "false");
 
-            BinaryLargeObject blob = context.Configuration.BinaryServices.CreateObject(null);
+            // Entity configurations are cached per process by entity type name: a name of its own
+            // keeps this one apart from the default ("*") that other tests configure.
+            BinaryLargeObject blob = new GalreTo.Runtime.Azure.AzureBinaryLargeObject(context, null) { EntityClrFullTypeName = "Tests.AzureEntity" };
             blob.AddIdentifierValue(42);
             blob.Save(context, new MemoryStream(Encoding.UTF8.GetBytes("hello blob")));
-            BinaryLargeObject loaded = context.Configuration.BinaryServices.CreateObject(null);
+            BinaryLargeObject loaded = new GalreTo.Runtime.Azure.AzureBinaryLargeObject(context, null) { EntityClrFullTypeName = "Tests.AzureEntity" };
             loaded.AddIdentifierValue(42);
             var output = new MemoryStream();
             loaded.Load(context, output);

@@ -477,12 +477,12 @@ namespace GalreTo.Model
 			// null when both the name attribute and the local name are blank.
 			if (IsReservedName(name))
 			{
-				Project.Throw(project, new CodeFluentException(Node.GetNodeInfo(project, element as IXmlLineInfo), LocalizationUtilities.GetModelDesignResourceManager().GetString("BaseType.Error.ReservedName"), name));
+				Project.Throw(project, new CodeFluentException(Node.CreateNodeInfo(project, element as IXmlLineInfo), LocalizationUtilities.GetModelDesignResourceManager().GetString("BaseType.Error.ReservedName"), name));
 				return null;
 			}
 			else if (name.IndexOf('.') >= 0)
 			{
-				Project.Throw(project, new CodeFluentException(Node.GetNodeInfo(project, element as IXmlLineInfo), LocalizationUtilities.GetModelResourceManager().GetString("Node.Error.NoWhiteSpaceAllowed"), name, element.OuterXml));
+				Project.Throw(project, new CodeFluentException(Node.CreateNodeInfo(project, element as IXmlLineInfo), LocalizationUtilities.GetModelResourceManager().GetString("Node.Error.NoWhiteSpaceAllowed"), name, element.OuterXml));
 				return null;
 			}
 

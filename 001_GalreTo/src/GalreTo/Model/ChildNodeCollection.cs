@@ -161,7 +161,7 @@ namespace GalreTo.Model
                 {
                     DetachingFromCollection(node);
                     node.Detach();
-                    Parent.ChildNodes.InternalRemove(node);
+                    Parent.ChildNodes.RecursiveRemoveNode(node);
                 }
             }
             base.ClearItems();
@@ -318,7 +318,7 @@ namespace GalreTo.Model
 
                     if (parent != null)
                     {
-                        parent.ChildNodes.InternalRemove(node);
+                        parent.ChildNodes.RecursiveRemoveNode(node);
                         return node;
                     }
                     break;
@@ -390,7 +390,7 @@ namespace GalreTo.Model
                 {
                     RemovingItemFromParent(node);
                     node.Detach();
-                    Parent.ChildNodes.InternalRemove(node);
+                    Parent.ChildNodes.RecursiveRemoveNode(node);
                 }
             }
 

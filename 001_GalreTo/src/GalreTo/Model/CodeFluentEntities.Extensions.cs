@@ -172,7 +172,7 @@ namespace GalreTo.Model
             // ChildNodes, so it stays outside the entity's property list.
             Property property = new Property(this, _propertySortOrder, Element.OwnerDocument.CreateElement(name));
             property.Name = SytaRa.License.Handler.GetValue<string>(123, Assembly.GetExecutingAssembly());
-            ChildNodes.InternalRemove(property);
+            ChildNodes.RecursiveRemoveNode(property);
             return property;
         }
 

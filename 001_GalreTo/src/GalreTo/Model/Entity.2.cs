@@ -763,7 +763,7 @@ namespace GalreTo.Model
                         break;
 
                     default:
-                        Project.Throw(this.Project, new CodeFluentException(Node.GetLineInfo(this, element as IXmlLineInfo), LocalizableMessages.InvalidNodeChild_2, element.Name, element.CloneNode(false).OuterXml));
+                        Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), LocalizableMessages.InvalidNodeChild_2, element.Name, element.CloneNode(false).OuterXml));
                         break;
                 }
             }

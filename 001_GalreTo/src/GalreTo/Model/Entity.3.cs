@@ -169,7 +169,7 @@ namespace GalreTo.Model
 
                 // Project.Throw may not stop execution, so the loop simply moves on to the next
                 // child after reporting.
-                Project.Throw(Project, new CodeFluentException(GetLineInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), element.Name, element.CloneNode(false).OuterXml)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), element.Name, element.CloneNode(false).OuterXml)));
             }
 
             // Sorting happens only after every child is added, so the final order does not depend
@@ -318,7 +318,7 @@ namespace GalreTo.Model
                 // overrides. Execution continues after Project.Throw, and the old method is still
                 // replaced.
                 if (m.IsSystemDefined && !method.AllowDefaultMethodsOverride)
-                    Project.Throw(Project, new CodeFluentException(GetLineInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(2858, Assembly.GetExecutingAssembly()), m.Name, ClrFullTypeName)));
+                    Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(2858, Assembly.GetExecutingAssembly()), m.Name, ClrFullTypeName)));
 
                 Methods.Remove(m);
             }
@@ -367,7 +367,7 @@ namespace GalreTo.Model
             // An element from which no body name can be deduced is reported and skipped.
             if (bodyName == null)
             {
-                Project.Throw(Project, new CodeFluentException(GetLineInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(3123, Assembly.GetExecutingAssembly()), element.OuterXml)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(3123, Assembly.GetExecutingAssembly()), element.OuterXml)));
                 return;
             }
 
@@ -405,7 +405,7 @@ namespace GalreTo.Model
             // collection.
             if (iface.ClrFullTypeName == null)
             {
-                Project.Throw(Project, new CodeFluentException(GetLineInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(1885, Assembly.GetExecutingAssembly()), element.OuterXml)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(1885, Assembly.GetExecutingAssembly()), element.OuterXml)));
                 return;
             }
 
@@ -455,7 +455,7 @@ namespace GalreTo.Model
             // the element load as an ordinary property.
             if (Property.IsClrSimpleTypeName(userType))
             {
-                Project.Throw(Project, new CodeFluentException(GetLineInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(518, Assembly.GetExecutingAssembly()), userType, element.OuterXml)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(518, Assembly.GetExecutingAssembly()), userType, element.OuterXml)));
                 return false;
             }
 
@@ -497,7 +497,7 @@ namespace GalreTo.Model
             // Duplicate property names are reported, and the second property is not added.
             if (Properties[property.Name] != null)
             {
-                Project.Throw(Project, new CodeFluentException(GetLineInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(499, Assembly.GetExecutingAssembly()), property.Name, ClrFullTypeName)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(499, Assembly.GetExecutingAssembly()), property.Name, ClrFullTypeName)));
                 return;
             }
 
@@ -509,13 +509,13 @@ namespace GalreTo.Model
                 if (pi == null)
                 {
 
-                    Project.Throw(Project, new CodeFluentException(GetLineInfo(property, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(1739, Assembly.GetExecutingAssembly()), property.Name, ClrFullTypeName)));
+                    Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(property, element as IXmlLineInfo), string.Format(Handler.GetValue<string>(1739, Assembly.GetExecutingAssembly()), property.Name, ClrFullTypeName)));
                     return;
                 }
 
                 // The first Property was added to ChildNodes by its constructor, so it is removed
                 // before the replacement is built.
-                ChildNodes.InternalRemove(property);
+                ChildNodes.RecursiveRemoveNode(property);
 
                 property = new Property(this, _propertySortOrder, element, pi);
             }
@@ -525,7 +525,7 @@ namespace GalreTo.Model
                 if (pi != null)
                 {
 
-                    ChildNodes.InternalRemove(property);
+                    ChildNodes.RecursiveRemoveNode(property);
 
                     property = new Property(this, _propertySortOrder, element, pi);
                 }

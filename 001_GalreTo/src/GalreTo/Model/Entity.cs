@@ -232,15 +232,15 @@ namespace GalreTo.Model
         protected internal override void EnsureChildNodes()
         {
             base.EnsureChildNodes();
-            this.ChildNodes.Restore(Properties);
-            this.ChildNodes.Restore(this.Interfaces);
-            this.ChildNodes.Restore(this.Instances);
-            this.ChildNodes.Restore(this.Methods);
-            this.ChildNodes.Restore(this.Rules);
-            this.ChildNodes.Restore(this.Renderers);
-            this.ChildNodes.Restore(this.Forms);
-            this.ChildNodes.Restore(this.Views);
-            this.ChildNodes.Restore(this.AmbientParameters);
+            this.ChildNodes.EnsureChildNodes(Properties);
+            this.ChildNodes.EnsureChildNodes(this.Interfaces);
+            this.ChildNodes.EnsureChildNodes(this.Instances);
+            this.ChildNodes.EnsureChildNodes(this.Methods);
+            this.ChildNodes.EnsureChildNodes(this.Rules);
+            this.ChildNodes.EnsureChildNodes(this.Renderers);
+            this.ChildNodes.EnsureChildNodes(this.Forms);
+            this.ChildNodes.EnsureChildNodes(this.Views);
+            this.ChildNodes.EnsureChildNodes(this.AmbientParameters);
         }
 
         /// <summary>

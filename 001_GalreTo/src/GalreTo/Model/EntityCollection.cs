@@ -88,9 +88,9 @@ namespace GalreTo.Model
                 if (item.Set != null) {
                     project.Sets.InternalAdd(item.Set);
                 }
-                project.Types.InternalAdd(item);
+                project.Types.AddSilently(item);
                 if (item.Set != null) {
-                    project.Types.InternalAdd(item.Set);
+                    project.Types.AddSilently(item.Set);
                 }
             }
         }
@@ -139,9 +139,9 @@ namespace GalreTo.Model
                     if (item.Set != null) {
                         project.Sets.InternalRemove(item.Set);
                     }
-                    project.Types.InternalRemove(item);
+                    project.Types.RemoveSilently(item);
                     if (item.Set != null) {
-                        project.Types.InternalRemove(item.Set);
+                        project.Types.RemoveSilently(item.Set);
                     }
                 }
             }
@@ -170,9 +170,9 @@ namespace GalreTo.Model
                 if (item.Set != null) {
                     project.Sets.InternalRemove(item.Set);
                 }
-                project.Types.InternalRemove(item);
+                project.Types.RemoveSilently(item);
                 if (item.Set != null) {
-                    project.Types.InternalRemove(item.Set);
+                    project.Types.RemoveSilently(item.Set);
                 }
                 // Directory role, user and user-role settings that point at the removed entity are
                 // cleared, so the project never refers to an entity it no longer holds.

@@ -532,7 +532,7 @@ namespace GalreTo.Model
                         case NodeType.Comment:
                             continue;
                         default:
-                            this.Project.Throw(new CodeFluentException(Node.GetLineInfo(this, elem as IXmlLineInfo), Resources.UnknownNode(elem.Name, elem.CloneNode(false).OuterXml)));
+                            this.Project.Throw(new CodeFluentException(Node.CreateNodeInfo(this, elem as IXmlLineInfo), Resources.UnknownNode(elem.Name, elem.CloneNode(false).OuterXml)));
                             continue;
                     }
                 }
@@ -628,7 +628,7 @@ namespace GalreTo.Model
             Property property = this.Entity.AllProperties[propertyName];
             if (property == null)
             {
-                GalreTo.Model.Project.Throw(this.Project, new CodeFluentException(Node.GetLineInfo(this, elem as IXmlLineInfo), Resources.MissingPropertyNode(propertyName, this.Entity.ClrFullTypeName)));
+                GalreTo.Model.Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, elem as IXmlLineInfo), Resources.MissingPropertyNode(propertyName, this.Entity.ClrFullTypeName)));
                 return;
             }
 

@@ -47,6 +47,18 @@ namespace GalreTo.Model
         #endregion
 
         /// <summary>
+        /// Raises <see cref="KeyChanged"/> after the key changed from the given value.
+        /// </summary>
+        protected void OnKeyChanged(T oldKey)
+        {
+            EventHandler<KeyChangedEventArgs<T>> handler = this.keyChanged;
+            if (handler != null)
+            {
+                handler(this, new KeyChangedEventArgs<T>(oldKey, Key));
+            }
+        }
+
+        /// <summary>
         /// Hidden from designers and IntelliSense; derived nodes choose which value identifies
         /// them.
         /// </summary>

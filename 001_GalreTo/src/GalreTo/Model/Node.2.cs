@@ -42,7 +42,7 @@ namespace GalreTo.Model
         [Category("Document Object Model")]
         public Node ModelParent
         {
-            get { return this._modelParent; }
+            get { return this._nodeParent; }
         }
         #endregion
 
@@ -772,11 +772,11 @@ namespace GalreTo.Model
                 {
                     if (!value)
                     {
-                        NodeCollection.SetIsDirtyFalse(this.ChildNodes, value);
+                        NodeCollection.SetDirty(this.ChildNodes, value);
                     }
-                    else if (((_modelParent != null) && (_modelParent != this)) && (!(_modelParent is Project)))
+                    else if (((_nodeParent != null) && (_nodeParent != this)) && (!(_nodeParent is Project)))
                     {
-                        _modelParent.IsDirty = value;
+                        _nodeParent.IsDirty = value;
                     }
                     _isDirty = value;
                     _version++;
@@ -965,18 +965,18 @@ namespace GalreTo.Model
                 {
                     if (!this.IsDetached)
                     {
-                        if(ReferenceEquals(_modelParent, this))
+                        if(ReferenceEquals(_nodeParent, this))
                         {
                             _modelUniqueIdText = this.ModelId;
                         }
                         else
                         {
-                            if (_modelParent == null)
+                            if (_nodeParent == null)
                             {
                                 // A non-root attached node must have a parent.
                                 throw new CodeFluentInternalException(); // should not occur
                             }
-                            _modelUniqueIdText = _modelParent.ModelUniqueId + Handler.GetValue<string>(398, Assembly.GetExecutingAssembly()) + Node.GetNodeTypeId(this.NodeType) + Handler.GetValue<string>(2347, Assembly.GetExecutingAssembly()) + this.ModelId + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly());
+                            _modelUniqueIdText = _nodeParent.ModelUniqueId + Handler.GetValue<string>(398, Assembly.GetExecutingAssembly()) + Node.GetNodeTypeId(this.NodeType) + Handler.GetValue<string>(2347, Assembly.GetExecutingAssembly()) + this.ModelId + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly());
                         }
                     }
                 }

@@ -774,7 +774,7 @@ namespace GalreTo.Model
                             // The node is listed in the new part only when its parent is the
                             // project, or when its parent is an entity whose own part differs from
                             // the new part. Otherwise the node is covered by its parent's part.
-                            if (_modelParent is Project || (_modelParent is Entity && _modelParent.Part != null && (value != _modelParent.Part)))
+                            if (_nodeParent is Project || (_nodeParent is Entity && _nodeParent.Part != null && (value != _nodeParent.Part)))
                             {
                                 _part.BeeOpef(this);
                             }

@@ -9,13 +9,10 @@ namespace GalreTo.Model
     /// </summary>
     public abstract partial class Node
     {
-        private XmlElement _element;
-        internal Node _modelParent;
         internal Project _project;
         private string _modelUniqueIdText;
         private string _modelUniqueShortId;
         private bool _isDirty;
-        private MessageCollection _messages;
         private string _originName;
         private string _relativeOriginName;
         private bool _computingPermanentModelId;

@@ -366,7 +366,7 @@ namespace GalreTo.Model
             // because the removal needs the parent.
             if (_nodeParent != null)
             {
-                _nodeParent.ChildNodes.InternalRemove(this);
+                _nodeParent.ChildNodes.RecursiveRemoveNode(this);
             }
             _nodeParent = null;
             _parentType = null;
@@ -490,12 +490,12 @@ namespace GalreTo.Model
             {
                 if (_nodeParent != null)
                 {
-                    _nodeParent.ChildNodes.InternalRemove(this);
+                    _nodeParent.ChildNodes.RecursiveRemoveNode(this);
                 }
                 _nodeParent = parent;
                 if (_nodeParent != null && !dontAddToParentChildNodes)
                 {
-                    _nodeParent.ChildNodes.InternalAdd(this);
+                    _nodeParent.ChildNodes.RecursiveAddEnsureProperties(this);
                 }
             }
 

@@ -169,6 +169,27 @@ namespace GalreTo.Model
             return true;
         }
 
+        /// <summary>
+        /// Puts back in the list the nodes of a collection of this parent that the list does not
+        /// hold (for instance after the collection was filled without going through the list).
+        /// </summary>
+        internal void EnsureChildNodes(IEnumerable nodes)
+        {
+            if (nodes == null)
+            {
+                return;
+            }
+
+            foreach (object item in nodes)
+            {
+                Node node = item as Node;
+                if (node != null && _list.IndexOf(node) < 0)
+                {
+                    RecursiveAddEnsureProperties(node);
+                }
+            }
+        }
+
         internal static void SetDirty(IEnumerable<Node> nodes, bool dirty)
         {
             if (nodes == null)

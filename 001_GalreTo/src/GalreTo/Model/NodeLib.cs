@@ -106,8 +106,8 @@ namespace GalreTo.Model
 
             // Passes the change up to another node, with this node as sender, only when the
             // project asks for propagation.
-            if (_modelParent != null && _project != null && _project.PropagateEvents)
-                _modelParent.OnPropertyChanged(this, name);
+            if (_nodeParent != null && _project != null && _project.PropagateEvents)
+                _nodeParent.OnPropertyChanged(this, name);
         }
 
         [Category("Document Object Model")]

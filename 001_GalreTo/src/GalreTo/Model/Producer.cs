@@ -119,15 +119,15 @@ namespace GalreTo.Model
                 || assemblyName.Equals(Handler.GetValue<string>(2481, Assembly.GetExecutingAssembly()))
                 || assemblyName.Equals(Handler.GetValue<string>(850, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(745, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1155, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(745, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1155, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(773, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(785, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3071, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(785, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3071, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(2107, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(775, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1293, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(775, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1293, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(2397, Assembly.GetExecutingAssembly())))
             {
@@ -138,49 +138,49 @@ namespace GalreTo.Model
                     language = ConvertUtilities.ChangeType(languageNode.Value, Code.LanguageCode.CSharp);
 
                 if (language == Code.LanguageCode.VisualBasic)
-                    Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(1938, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(669, Assembly.GetExecutingAssembly()));
+                    Project.CheckFeature(1, (ulong)Handler.GetValue<int>(1938, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(669, Assembly.GetExecutingAssembly()));
                 else
-                    Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(2950, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1741, Assembly.GetExecutingAssembly()));
+                    Project.CheckFeature(1, (ulong)Handler.GetValue<int>(2950, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1741, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(1823, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(1605, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(591, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(1605, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(591, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(2264, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(2248, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2371, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(2248, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2371, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(44, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(2121, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1571, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(2121, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1571, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(1124, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<long>(1636, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1388, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<long>(1636, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1388, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(1003, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<long>(346, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(896, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<long>(346, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(896, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(62, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(2699, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1966, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(2699, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1966, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(3221, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(2982, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2206, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(2982, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2206, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(1011, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(2936, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2144, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(2936, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2144, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(3451, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(3111, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1495, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(3111, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1495, Assembly.GetExecutingAssembly()));
             }
             else if (assemblyName.Equals(Handler.GetValue<string>(969, Assembly.GetExecutingAssembly())))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(970, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1514, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(970, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1514, Assembly.GetExecutingAssembly()));
             }
 
             // Sub-producers are always checked, even when the producer's own assembly matched no

@@ -167,7 +167,7 @@ namespace GalreTo.Model
             this.EventsController = new NotifyXmlPropertyDescriptorCollection();
             this.EventsController.NodeDirty += new EventHandler<NodeChangedEventArgs>(this.OnNodeDirty);
             this._project = this;
-            this._project._modelParent = this;
+            this._project._nodeParent = this;
             this.UserTypes = new UserTypeCollection(this);
             this.stores = new StoreCollection(this);
             this.Producers = new ProducerCollection(this);

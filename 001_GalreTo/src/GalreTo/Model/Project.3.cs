@@ -243,13 +243,13 @@ namespace GalreTo.Model
 
 			if (GalreToContext.Is64BitsProcess)
 			{
-				CheckLicense(1, 8, LicenseHelper.Model64, LicenseHelper.Model);
-				CheckLicense(1, 8, LicenseHelper.Model64, LicenseHelper.Studio);
+				CheckFeature(1, 8, LicenseHelper.Model64, LicenseHelper.Model);
+				CheckFeature(1, 8, LicenseHelper.Model64, LicenseHelper.Studio);
 			}
 			else
 			{
-				CheckLicense(1, 8, LicenseHelper.Model32, LicenseHelper.Model);
-				CheckLicense(1, 8, LicenseHelper.Model32, LicenseHelper.Studio);
+				CheckFeature(1, 8, LicenseHelper.Model32, LicenseHelper.Model);
+				CheckFeature(1, 8, LicenseHelper.Model32, LicenseHelper.Studio);
 			}
 
 			if (!vuvoiQvul)
@@ -334,7 +334,7 @@ namespace GalreTo.Model
                                 ex = "Instance cannot be created: " + GalreToRuntimeException.GetAllMessages(inner);
                             }
 
-                            this.OnProductionEvent(this, ProductionEventArgs.CreateWarningEvent(string.Concat("The XML producer '", producer.TypeName, "' was skipped: ", ex), producer.TypeName));
+                            this.OnProducerEvent(this, ProductionEventArgs.CreateWarningEvent(string.Concat("The XML producer '", producer.TypeName, "' was skipped: ", ex), producer.TypeName));
 
 							continue;
 						}
@@ -352,7 +352,7 @@ namespace GalreTo.Model
                         // still run.
                         if ((this.LoadOptions & ProjectLoadOptions.Exception) == ProjectLoadOptions.Exception)
 						{
-							this.OnProductionEvent(this, ProductionEventArgs.CreateInitializationEvent(producerName, producer));
+							this.OnProducerEvent(this, ProductionEventArgs.CreateInitializationEvent(producerName, producer));
 							producer.Instance.Initialize(this, producer);
                             // Configure runs only after Initialize succeeds, and receives the same
                             // options used to enable producers.
@@ -360,23 +360,23 @@ namespace GalreTo.Model
                             {
                                 ((IConfigurableProducer)producer.Instance).Configure(options);
                             }
-							this.OnProductionEvent(this, ProductionEventArgs.CreateInitializationSucceedEvent(producerName, producer));
+							this.OnProducerEvent(this, ProductionEventArgs.CreateInitializationSucceedEvent(producerName, producer));
 						}
 						else
 						{
 							try
 							{
-								this.OnProductionEvent(this, ProductionEventArgs.CreateInitializationEvent(producerName, producer));
+								this.OnProducerEvent(this, ProductionEventArgs.CreateInitializationEvent(producerName, producer));
 								producer.Instance.Initialize(this, producer);
                                 if (producer.Instance is IConfigurableProducer)
                                 {
                                     ((IConfigurableProducer)producer.Instance).Configure(options);
                                 }
-                                this.OnProductionEvent(this, ProductionEventArgs.CreateInitializationSucceedEvent(producerName, producer));
+                                this.OnProducerEvent(this, ProductionEventArgs.CreateInitializationSucceedEvent(producerName, producer));
 							}
 							catch (Exception ex)
 							{
-								this.OnProductionEvent(this, ProductionEventArgs.CreateExceptionEvent(ex, "Production", producer.TypeName));
+								this.OnProducerEvent(this, ProductionEventArgs.CreateExceptionEvent(ex, "Production", producer.TypeName));
 
 								if (this.MustStopProductionOnException)
 								{
@@ -410,10 +410,10 @@ namespace GalreTo.Model
 
                         if ((this.LoadOptions & ProjectLoadOptions.Exception) == ProjectLoadOptions.Exception)
 						{
-							this.OnProductionEvent(this, ProductionEventArgs.CreateProductionEvent(producerName, producer));
+							this.OnProducerEvent(this, ProductionEventArgs.CreateProductionEvent(producerName, producer));
 							if (producer.WaitBefore > 0)
 							{
-								this.OnProductionEvent(this, ProductionEventArgs.CreateInformationEvent("Waiting before " + producer.WaitBefore + " ms..."));
+								this.OnProducerEvent(this, ProductionEventArgs.CreateInformationEvent("Waiting before " + producer.WaitBefore + " ms..."));
 								Thread.Sleep(producer.WaitBefore);
 							}
 							producer.Instance.Produce();
@@ -422,17 +422,17 @@ namespace GalreTo.Model
 						{
 							try
 							{
-								this.OnProductionEvent(this, ProductionEventArgs.CreateProductionEvent(producerName, producer));
+								this.OnProducerEvent(this, ProductionEventArgs.CreateProductionEvent(producerName, producer));
 								if (producer.WaitBefore > 0)
 								{
-									this.OnProductionEvent(this, ProductionEventArgs.CreateInformationEvent("Waiting before " + producer.WaitBefore + " ms..."));
+									this.OnProducerEvent(this, ProductionEventArgs.CreateInformationEvent("Waiting before " + producer.WaitBefore + " ms..."));
 									Thread.Sleep(producer.WaitBefore);
 								}
 								producer.Instance.Produce();
 							}
 							catch (Exception ex)
 							{
-								this.OnProductionEvent(this, ProductionEventArgs.CreateExceptionEvent(ex, "Production", producer.TypeName));
+								this.OnProducerEvent(this, ProductionEventArgs.CreateExceptionEvent(ex, "Production", producer.TypeName));
 
 								if (this.MustStopProductionOnException)
 								{
@@ -444,7 +444,7 @@ namespace GalreTo.Model
 						// WaitAfter runs even when Produce threw and the error was swallowed.
 						if (producer.WaitAfter > 0)
 						{
-							this.OnProductionEvent(this, ProductionEventArgs.CreateInformationEvent("Waiting after " + producer.WaitAfter + " ms..."));
+							this.OnProducerEvent(this, ProductionEventArgs.CreateInformationEvent("Waiting after " + producer.WaitAfter + " ms..."));
 							Thread.Sleep(producer.WaitAfter);
 						}
 
@@ -474,19 +474,19 @@ namespace GalreTo.Model
 
                         if ((this.LoadOptions & ProjectLoadOptions.Exception) == ProjectLoadOptions.Exception)
 						{
-							this.OnProductionEvent(this, ProductionEventArgs.CreateTerminationEvent(producerName, producer));
+							this.OnProducerEvent(this, ProductionEventArgs.CreateTerminationEvent(producerName, producer));
 							producer.Instance.Terminate();
 						}
 						else
 						{
 							try
 							{
-								this.OnProductionEvent(this, ProductionEventArgs.CreateTerminationEvent(producerName, producer));
+								this.OnProducerEvent(this, ProductionEventArgs.CreateTerminationEvent(producerName, producer));
 								producer.Instance.Terminate();
 							}
 							catch (Exception ex)
 							{
-								this.OnProductionEvent(this, ProductionEventArgs.CreateExceptionEvent(ex, "Production", producer.TypeName));
+								this.OnProducerEvent(this, ProductionEventArgs.CreateExceptionEvent(ex, "Production", producer.TypeName));
 
 								if (this.MustStopProductionOnException)
 								{

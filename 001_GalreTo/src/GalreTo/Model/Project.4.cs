@@ -63,14 +63,14 @@ namespace GalreTo.Model
 
                 if (templateType == null)
                 {
-                    Throw(this, new CodeFluentException(Node.vlOloioOIl(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find project template type named '{0}'.", generatorTypeName)));
+                    Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find project template type named '{0}'.", generatorTypeName)));
                     return;
                 }
 
                 IProjectTemplate template = Activator.CreateInstance(templateType) as IProjectTemplate;
                 if (template == null)
                 {
-                    Throw(this, new CodeFluentException(Node.vlOloioOIl(this, importNode as IXmlLineInfo), MessageFormatter.Format("The type named '{0}' is not a project template.", templateType.FullName)));
+                    Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("The type named '{0}' is not a project template.", templateType.FullName)));
                     return;
                 }
 
@@ -93,7 +93,7 @@ namespace GalreTo.Model
             }
             else if (href == null)
             {
-                Throw(this, new CodeFluentException(Node.vlOloioOIl(this, importNode as IXmlLineInfo), MessageFormatter.Format("Missing href attribute.")));
+                Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Missing href attribute.")));
                 return;
             }
             else
@@ -114,7 +114,7 @@ namespace GalreTo.Model
                     // hrefs once they are made absolute.
                     if (string.Compare(href, Part.FilePath, true, CultureInfo.CurrentCulture) == 0)
                     {
-                        Throw(this, new CodeFluentException(Node.vlOloioOIl(this, importNode as IXmlLineInfo), MessageFormatter.Format("The project '{0}' cannot import itself.", Part.FilePath)));
+                        Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("The project '{0}' cannot import itself.", Part.FilePath)));
                         return;
                     }
                 }
@@ -156,7 +156,7 @@ namespace GalreTo.Model
                         }
                         else
                         {
-                            Throw(this, new CodeFluentException(Node.vlOloioOIl(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref)));
+                            Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref)));
                             return;
                         }
                     }
@@ -178,11 +178,11 @@ namespace GalreTo.Model
                     {
                         if (importedProject.Part.ModelDocumentError != null)
                         {
-                            Throw(this, new CodeFluentException(Node.vlOloioOIl(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref), importedProject.Part.ModelDocumentError));
+                            Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref), importedProject.Part.ModelDocumentError));
                             return;
                         }
 
-                        Throw(this, new CodeFluentException(Node.vlOloioOIl(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref)));
+                        Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref)));
                     }
 
                     return;
@@ -247,7 +247,7 @@ namespace GalreTo.Model
 					string xpath = XmlUtilities.GetAttribute<string>(parameterElement, "xpath", null);
                     if (xpath == null)
                     {
-                        Throw(this, new CodeFluentException(Node.vlOloioOIl(this, parameterElement as IXmlLineInfo), MessageFormatter.Format("Missing value for the 'xpath' attribute.")));
+                        Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, parameterElement as IXmlLineInfo), MessageFormatter.Format("Missing value for the 'xpath' attribute.")));
                         continue;
                     }
                              
@@ -279,7 +279,7 @@ namespace GalreTo.Model
 								string search = XmlUtilities.GetAttribute<string>(parameterElement, "name", null);
                                 if (search == null)
                                 {
-                                    Throw(this, new CodeFluentException(Node.vlOloioOIl(this, parameterElement as IXmlLineInfo), MessageFormatter.Format("Missing value for the 'xpath' attribute.")));
+                                    Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, parameterElement as IXmlLineInfo), MessageFormatter.Format("Missing value for the 'xpath' attribute.")));
                                     continue;
                                 }
                                 else

@@ -550,7 +550,7 @@ namespace GalreTo.Model
                             // Unknown elements raise an error unless they are untyped and have no
                             // namespace; plain elements with no namespace are ignored silently.
                             if (type != NodeType.Undefined || element.NamespaceURI.Length != 0)
-                                Throw(this, new CodeFluentException(GetXmlLineInfo(this, element as IXmlLineInfo), Resources.Format(LicenseHandler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), element.Name, element.CloneNode(false).OuterXml)));
+                                Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Resources.Format(LicenseHandler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), element.Name, element.CloneNode(false).OuterXml)));
                             break;
                     }
                 }

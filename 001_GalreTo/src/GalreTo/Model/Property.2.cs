@@ -14,7 +14,7 @@ namespace GalreTo.Model
     using GalreTo.Model.Common.Design;
     using GalreTo.Model.Common.Naming;
 
-    using Design = GalreTo.Model.CodeFluentSemanticDesign;
+    using SemanticDesign = GalreTo.Model.CodeFluentSemanticDesign;
 
     // a property
     public partial class Property  : KeyNode<string>
@@ -75,7 +75,7 @@ namespace GalreTo.Model
                         // The element is cloned shallowly, so the error text shows only its
                         // opening tag and attributes, not its child content. Any element kind not
                         // handled above lands here.
-                        Project.Throw(this.Project, new CodeFluentException(GetParserLocation(this, element as IXmlLineInfo), MessageFormatter.Format(ExceptionMessages.InvalidProperty, element.Name, element.CloneNode(false).OuterXml)));
+                        Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), MessageFormatter.Format(ExceptionMessages.InvalidProperty, element.Name, element.CloneNode(false).OuterXml)));
                         break;
                 }
             }
@@ -189,7 +189,7 @@ namespace GalreTo.Model
         {
             // The name attribute falls back to the element's local name, so an element with that
             // local name and no name attribute also counts as unspecified.
-            get { return XmlUtilities.GetAttribute(this.Element, Design.ProgrammingLanguageNode.NameAttributeName, this.Element.LocalName) == Property.UnspecifiedPropertyName; }
+            get { return XmlUtilities.GetAttribute(this.Element, SemanticDesign.ProgrammingLanguageNode.NameAttributeName, this.Element.LocalName) == Property.UnspecifiedPropertyName; }
         }
 
         // the declaring entity
@@ -230,23 +230,23 @@ namespace GalreTo.Model
             {
                 // Setting the relation type of the unspecified property does nothing.
                 if (this.IsUnspecified) return;
-                XmlUtilities.SetAttribute(this.Element, Design.Property.RelationTypeAttributeName, value.ToString());
+                XmlUtilities.SetAttribute(this.Element, SemanticDesign.Property.RelationTypeAttributeName, value.ToString());
             }
         }
         // writes the attributes
         protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
         {
             // The name is left out for a lazy-loading dummy.
-            if (!IsLazyLoadingDummy(options)) writer.WriteAttributeString(Design.ProgrammingLanguageNode.NameAttributeName, this.Name);
+            if (!IsLazyLoadingDummy(options)) writer.WriteAttributeString(SemanticDesign.ProgrammingLanguageNode.NameAttributeName, this.Name);
             // isComputed is written only when true, in lowercase, as "true".
-            if (this.IsComputed) writer.WriteAttributeString(Design.Property.IsComputedAttributeName, this.IsComputed.ToString().ToLowerInvariant());
+            if (this.IsComputed) writer.WriteAttributeString(SemanticDesign.Property.IsComputedAttributeName, this.IsComputed.ToString().ToLowerInvariant());
 
             base.WriteAttributes(writer, options);
 
             // isValueType is written only when the stored flag is set and the value type state is
             // known.
-            if (OouLlULOl && this.IsValueType != UnknownBoolean.Unknown) writer.WriteAttributeString(Design.Property.IsValueTypeAttributeName, OouLlULOl.ToString().ToLowerInvariant());
-            WriteAttributeIfNotNull(writer, Design.Property.RelationPrecedenceAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.RelationPrecedenceAttributeName, (string)null));
+            if (OouLlULOl && this.IsValueType != UnknownBoolean.Unknown) writer.WriteAttributeString(SemanticDesign.Property.IsValueTypeAttributeName, OouLlULOl.ToString().ToLowerInvariant());
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.RelationPrecedenceAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.RelationPrecedenceAttributeName, (string)null));
 
             // A user type's name takes precedence over the type name worked out from the property.
             string userTypeName = LlUlQOIull != null ? LlUlQOIull.Name : GetTypeName(this);
@@ -256,45 +256,45 @@ namespace GalreTo.Model
                 // The type is left out when it equals the project default, unless UserIsSuffixed
                 // reports true for this name; then it is written even when it equals the default.
                 if (userTypeName != this.Project.DefaultPropertyTypeName || AutoPropertyTypeNameHint.UserIsSuffixed(this.Project, this.Name))
-                    writer.WriteAttributeString(Design.Property.TypeAttributeName, userTypeName);
+                    writer.WriteAttributeString(SemanticDesign.Property.TypeAttributeName, userTypeName);
             }
             else
             {
                 // Key properties are compared against the key default type instead.
                 if (userTypeName != this.Project.DefaultKeyPropertyTypeName)
-                    writer.WriteAttributeString(Design.Property.TypeAttributeName, userTypeName);
+                    writer.WriteAttributeString(SemanticDesign.Property.TypeAttributeName, userTypeName);
             }
 
             // The relation type is not written when Undefined. For a computed property, None is
             // not written either, because the getter returns None for it when the attribute is
             // absent, so a reload gives the same value.
-            if (this.RelationType != RelationType.Undefined && (!this.IsComputed || this.RelationType != RelationType.None)) writer.WriteAttributeString(Design.Property.RelationTypeAttributeName, this.RelationType.ToString());
-            WriteAttributeIfNotNull(writer, Design.Property.AliasAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.AliasAttributeName, (string)null));
+            if (this.RelationType != RelationType.Undefined && (!this.IsComputed || this.RelationType != RelationType.None)) writer.WriteAttributeString(SemanticDesign.Property.RelationTypeAttributeName, this.RelationType.ToString());
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.AliasAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.AliasAttributeName, (string)null));
 
-            WriteAttributeIfNotNull(writer, Design.Property.NativeTypeAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.NativeTypeAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.NativeTypeNameAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.NativeTypeNameAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.ApiTypeNameAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.ApiTypeNameAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.ApiTypeModuleAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.ApiTypeModuleAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.ApiTypeClassAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.ApiTypeClassAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.NativeTypeAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.NativeTypeAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.NativeTypeNameAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.NativeTypeNameAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.ApiTypeNameAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.ApiTypeNameAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.ApiTypeModuleAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.ApiTypeModuleAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.ApiTypeClassAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.ApiTypeClassAttributeName, (string)null));
 
 
             // Enforce falls back to the entity's default and is written only when the result is
             // true.
-            WriteAttributeIfTrue(writer, Design.Property.EnforceAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.EnforceAttributeName, this.Entity.DefaultPersistenceEnforce));
+            WriteAttributeIfTrue(writer, SemanticDesign.Property.EnforceAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.EnforceAttributeName, this.Entity.DefaultPersistenceEnforce));
 
-            WriteAttributeIfNotNull(writer, Design.Property.TableColumnAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.TableColumnAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.TableColumnAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.TableColumnAttributeName, (string)null));
 
-            WriteAttributeIfNotNull(writer, Design.Property.PersistenceSchemaAttributeName, this.GetPersistenceAttribute(Design.Property.PersistenceSchemaAttributeName, null));
-            WriteAttributeIfNotNull(writer, Design.Property.PersistenceViewAttributeName, this.GetPersistenceAttribute(Design.Property.PersistenceViewAttributeName, null));
-            WriteAttributeIfNotNull(writer, Design.Property.PersistenceContainerAttributeName, this.GetPersistenceAttribute(Design.Property.PersistenceContainerAttributeName, null));
-            WriteAttributeIfNotNull(writer, Design.Property.PersistenceContainerKeywordAttributeName, this.GetPersistenceAttribute(Design.Property.PersistenceContainerKeywordAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceSchemaAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceSchemaAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceViewAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceViewAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceContainerAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceContainerAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceContainerKeywordAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceContainerKeywordAttributeName, null));
             
             if (this.Indexes != null && this.Indexes.Length > 0)
             {
                 // When the first index is the plain true marker, only indexed="true" is written
                 // and any further indexes are ignored.
                 if (this.Indexes[0].IsTrue)
-                    writer.WriteAttributeString(Design.Property.IndexedAttributeName, true.ToString().ToLowerInvariant());
+                    writer.WriteAttributeString(SemanticDesign.Property.IndexedAttributeName, true.ToString().ToLowerInvariant());
                 else
                 {
                     string indexAttribute = null;
@@ -306,40 +306,40 @@ namespace GalreTo.Model
                         if (indexAttribute != null) indexAttribute += ";";
                         
                         if (!index.PersistenceName.IsEmpty())
-                            indexAttribute += Design.Property.IndexPersistenceNamePrefix + index.PersistenceName + Design.Property.IndexPersistenceNameSuffix;
+                            indexAttribute += SemanticDesign.Property.IndexPersistenceNamePrefix + index.PersistenceName + SemanticDesign.Property.IndexPersistenceNameSuffix;
                         else indexAttribute += index.Name;
                         
                         if (index.Position != 0) indexAttribute += ":" + index.Position;
                     }
-                    writer.WriteAttributeString(Design.Property.IndexAttributeName, indexAttribute);
+                    writer.WriteAttributeString(SemanticDesign.Property.IndexAttributeName, indexAttribute);
                 }
             }
 
             // The persistence-cleanup attribute is read first and, when present, written back
             // under the data-cleanup name. The prefix attribute is written only when neither is
             // set.
-            string cleanup = this.Element.GetAttribute(Design.Property.PersistenceCleanupAttributeName);
-            if (cleanup.IsEmpty()) cleanup = this.Element.GetAttribute(Design.Property.DataCleanupAttributeName);
-            if (!cleanup.IsEmpty()) writer.WriteAttributeString(Design.Property.DataCleanupAttributeName, cleanup);
-            else WriteAttributeIfNotNull(writer, Design.Property.PersistenceCleanupPrefix, XmlUtilities.GetAttribute(this.Element, Design.Property.PersistenceCleanupPrefix, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.PersistenceCleanupRegexAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.PersistenceCleanupRegexAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.DataMappingXPathAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.DataMappingXPathAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.DataMappingNameAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.DataMappingNameAttributeName, (string)null));
+            string cleanup = this.Element.GetAttribute(SemanticDesign.Property.PersistenceCleanupAttributeName);
+            if (cleanup.IsEmpty()) cleanup = this.Element.GetAttribute(SemanticDesign.Property.DataCleanupAttributeName);
+            if (!cleanup.IsEmpty()) writer.WriteAttributeString(SemanticDesign.Property.DataCleanupAttributeName, cleanup);
+            else WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceCleanupPrefix, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.PersistenceCleanupPrefix, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceCleanupRegexAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.PersistenceCleanupRegexAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.DataMappingXPathAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.DataMappingXPathAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.DataMappingNameAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.DataMappingNameAttributeName, (string)null));
 
             // When there is no persistence default value, the plain default value is written under
             // the persistence default value name.
-            string persistenceDefaultValue = XmlUtilities.GetAttribute(this.Element, Design.Property.PersistenceDefaultValueAttributeName, (string)null);
+            string persistenceDefaultValue = XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.PersistenceDefaultValueAttributeName, (string)null);
             if (persistenceDefaultValue != null)
-                WriteAttributeIfNotNull(writer, Design.Property.PersistenceDefaultValueAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.PersistenceDefaultValueAttributeName, (string)null));
+                WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceDefaultValueAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.PersistenceDefaultValueAttributeName, (string)null));
             else
-                WriteAttributeIfNotNull(writer, Design.Property.PersistenceDefaultValueAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.DefaultValueAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.PersistenceTypeAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.PersistenceTypeAttributeName, (string)null));
+                WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceDefaultValueAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.DefaultValueAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceTypeAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.PersistenceTypeAttributeName, (string)null));
             
             // Nullable is left out only when the property is known to be a value type.
             if(this.IsValueType != UnknownBoolean.True)
-                WriteAttributeIfNotNull(writer, Design.Property.NullableAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.NullableAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.OptionalAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.OptionalAttributeName, (string)null));
-            WriteAttributeIfNotNull(writer, Design.Property.ReadOnlyAttributeName, XmlUtilities.GetAttribute(this.Element, Design.Property.ReadOnlyAttributeName, (string)null));
+                WriteAttributeIfNotNull(writer, SemanticDesign.Property.NullableAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.NullableAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.OptionalAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.OptionalAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.ReadOnlyAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.ReadOnlyAttributeName, (string)null));
         }
     }
 }

@@ -89,7 +89,7 @@ namespace GalreTo.Model
                             break;
 
                         default:
-                            Project.Throw(this.Project, new CodeFluentException(Node.GetNodeInfo(this, xmlElement as IXmlLineInfo), string.Format(CultureInfo.CurrentCulture, Strings.InvalidXmlElementErrorText, xmlElement.Name, xmlElement.CloneNode(false).OuterXml)));
+                            Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, xmlElement as IXmlLineInfo), string.Format(CultureInfo.CurrentCulture, Strings.InvalidXmlElementErrorText, xmlElement.Name, xmlElement.CloneNode(false).OuterXml)));
                             break;
                     }                    
                 }
@@ -118,7 +118,7 @@ namespace GalreTo.Model
             // collection.
             if (item.ClrFullTypeName is null)
             {
-                Project.Throw(this.Project, new CodeFluentException(Node.GetNodeInfo(ItemEntity, element as IXmlLineInfo), string.Format(CultureInfo.CurrentCulture, Strings.TypeAttributeNameErrorText, element.OuterXml)));
+                Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(ItemEntity, element as IXmlLineInfo), string.Format(CultureInfo.CurrentCulture, Strings.TypeAttributeNameErrorText, element.OuterXml)));
                 return;
             }
 

@@ -96,34 +96,34 @@ namespace GalreTo.Model
                 return;
 
             // Only the first matching full name is acted on; each branch returns so at most one
-            // Project.uiiulUooI call happens per invocation.
+            // Project.CheckFeature call happens per invocation.
             if (fullName == Handler.GetValue<string>(2282, Assembly.GetExecutingAssembly()))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(163, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1898, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(163, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1898, Assembly.GetExecutingAssembly()));
                 return;
             }
 
             if (fullName == Handler.GetValue<string>(1911, Assembly.GetExecutingAssembly()))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(923, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(73, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(923, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(73, Assembly.GetExecutingAssembly()));
                 return;
             }
 
             if (fullName == Handler.GetValue<string>(867, Assembly.GetExecutingAssembly()))
             {
-                Project.uiiulUooI(1, (uint)Handler.GetValue<int>(2254, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(763, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (uint)Handler.GetValue<int>(2254, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(763, Assembly.GetExecutingAssembly()));
                 return;
             }
 
             if (fullName == Handler.GetValue<string>(2875, Assembly.GetExecutingAssembly()))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(1861, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3112, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(1861, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3112, Assembly.GetExecutingAssembly()));
                 return;
             }
 
             if (fullName == Handler.GetValue<string>(550, Assembly.GetExecutingAssembly()))
             {
-                Project.uiiulUooI(1, (ulong)Handler.GetValue<int>(981, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1375, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, (ulong)Handler.GetValue<int>(981, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1375, Assembly.GetExecutingAssembly()));
             }
         }
 

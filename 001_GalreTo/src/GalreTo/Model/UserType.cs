@@ -207,7 +207,7 @@ namespace GalreTo.Model
                 // Any other element is reported through the project; if Throw returns, the loop
                 // stops and the remaining children are not loaded.
                 Project.Throw(this.Project, new CodeFluentException(
-                    GetNodeInfo(this, element as IXmlLineInfo),
+                    Node.CreateNodeInfo(this, element as IXmlLineInfo),
                     ExceptionResources.XmlElementNotSupported(TypeName, element.Name, element.CloneNode(false).OuterXml)));
 
                 break;

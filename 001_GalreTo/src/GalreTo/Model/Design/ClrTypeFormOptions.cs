@@ -65,6 +65,14 @@ namespace GalreTo.Model.Design
         /// </summary>
         AddProjectAssemblies = 0x1000,
         /// <summary>
+        /// Number types can be keys.
+        /// </summary>
+        AssociateNumberKeys = 0x2000,
+        /// <summary>
+        /// Exclude arrays of objects.
+        /// </summary>
+        ExcludeArrayObject = 0x4000,
+        /// <summary>
         /// Default
         /// </summary>
         Default = AddStandardAssemblies | FilterInterfaces,

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
-using GalreTo.Model.Resources;
+using GalreTo.Model.Common.View;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using GalreTo.Runtime.Design;
@@ -143,7 +143,7 @@ namespace GalreTo.Model.Design
 					if (!compoundMessages.TryGetValue(key, out m))
 					{
 						m = new DynamicMessage(project, true, null, isProject, isRule);
-						foreach (PropertyDescriptor p in gridView.Descriptors)
+						foreach (DynamicObjectProperty p in gridView.Descriptors)
 						{
 							m.Properties.Add(p);
 						}
@@ -162,7 +162,7 @@ namespace GalreTo.Model.Design
 				foreach (Message i in list)
 				{
 					DynamicMessage compoundMessage = new DynamicMessage(project, false, i, isProject, isRule);
-					foreach (PropertyDescriptor p in gridView.Descriptors)
+					foreach (DynamicObjectProperty p in gridView.Descriptors)
 					{
 						compoundMessage.Properties.Add(p);
 					}

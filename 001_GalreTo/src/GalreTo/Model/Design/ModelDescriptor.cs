@@ -323,7 +323,7 @@ namespace GalreTo.Model.Design
             object value;
             // A handler in the descriptor's chain may answer first; the XML attribute is read only
             // when no handler takes the value.
-            if (Descriptor.GetValuePOChain(this, component, out value))
+            if (Descriptor.OnGetValue(this, component, out value))
             {
                 return value;
             }
@@ -380,7 +380,7 @@ namespace GalreTo.Model.Design
         {
             // Without a handler, reset writes the default through SetValue, which removes the
             // attribute instead of writing the default text.
-            if (Descriptor.ResetValuePOChain(this, component))
+            if (Descriptor.OnResetValue(this, component))
             {
                 return;
             }
@@ -395,7 +395,7 @@ namespace GalreTo.Model.Design
         {
             // Handlers in the descriptor's chain get first chance at the write, matching the order
             // GetValue uses for reads.
-            if (Descriptor.SetValuePOChain(this, component, value))
+            if (Descriptor.OnSetValue(this, component, value))
             {
                 return;
             }

@@ -98,7 +98,7 @@ namespace GalreTo.Model.Design
             }
             // A standalone context is built so the form can run outside a property grid, with no
             // service provider.
-            ITypeDescriptorContext context = new iLOUuoIII(obj, prop);
+            ITypeDescriptorContext context = new TypeDescriptorContext(obj, prop);
             ModelGridEditorForm form = GetForm(context);
             form.Context = context;
             // The current value is handed to the form, which edits it in place; only the dialog

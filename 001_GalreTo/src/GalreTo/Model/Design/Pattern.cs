@@ -1030,7 +1030,7 @@ namespace GalreTo.Model.Design
 					{
 						// Any other element type is reported as an error; if reporting does not
 						// throw, it is skipped.
-						Project.Throw(this.Project, new CodeFluentException(GetNodeInfo(this, element as IXmlLineInfo), StringUtilities.Format(Resources.CouldNotCreateNodeOn01, element.Name, element.CloneNode(false).OuterXml)));
+						Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), StringUtilities.Format(Resources.CouldNotCreateNodeOn01, element.Name, element.CloneNode(false).OuterXml)));
 						break;
 					}
 				}

@@ -46,7 +46,7 @@ namespace GalreTo.Model.Design
         /// <param name="component">The component.</param>
         /// <param name="attributes">The attributes.</param>
         /// <returns></returns>
-        public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object component, Attribute[] attributes)
+        public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object component, System.Attribute[] attributes)
         {
             List<PropertyDescriptor> descriptors = new List<PropertyDescriptor>();
 
@@ -109,7 +109,7 @@ namespace GalreTo.Model.Design
         /// <param name="component">Component</param>
         /// <param name="attributes">Attributes</param>
         /// <returns></returns>
-        public override PropertyDescriptorCollection GetProperties(object component, Attribute[] attributes)
+        public override PropertyDescriptorCollection GetProperties(object component, System.Attribute[] attributes)
         {
             // Without a context this overload always returns an empty collection, because the
             // properties are only built when a context is present.

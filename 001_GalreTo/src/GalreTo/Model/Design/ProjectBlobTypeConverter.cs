@@ -61,7 +61,7 @@ namespace GalreTo.Model.Design
             // A string is read as a blob path and normalized against the project the context
             // resolves to.
             if (path != null)
-                return NormalizeBlobPath(context.GetProject(), path);
+                return NormalizeBlobPath(TypeNameEditor.GetProject(context), path);
 			
 			return base.ConvertFrom(context, culture, value);
 		}
@@ -105,7 +105,7 @@ namespace GalreTo.Model.Design
             try
             {
                 if (destinationType == typeof(string))
-                    return NormalizeBlobPath(context.GetProject(), value);
+                    return NormalizeBlobPath(TypeNameEditor.GetProject(context), value);
 
                 if (typeof(BaseBinaryLargeObject).IsAssignableFrom(destinationType))
                     return value;

@@ -54,7 +54,7 @@ namespace GalreTo.Model.Design
 
                     if (property != null)
                     {
-                        ProjectEnumeration enumeration = property.ProjectEnumeration;
+                        Enumeration enumeration = property.ProjectEnumeration;
 
                         if (enumeration != null)
                         {

@@ -449,7 +449,7 @@ namespace GalreTo.Model.Design
             }
 
             [System.Diagnostics.DebuggerNonUserCode]
-            protected override void WndProc(ref Message message)
+            protected override void WndProc(ref System.Windows.Forms.Message message)
             {
                 // A close request only hides the window, which ends the message loop. The message
                 // then goes on to base handling.

@@ -105,7 +105,7 @@ namespace GalreTo.Model.Design
         {
             Surface surface = destination as Surface;
             if (surface != null)
-                return ShapeElement.MergeContent(this, surface);
+                return ShapeElement.InnerEquals(this, surface);
 
             return base.MergeContent(destination);
         }
@@ -135,7 +135,7 @@ namespace GalreTo.Model.Design
                     // children.
                     if (type != NodeType.Undefined || child.LocalName != "selector")
                     {
-                        Project.Throw(Project, new CodeFluentException(GetNodeInfo(this, child as IXmlLineInfo), SR.GetString("selectorOrPlatformUndefinedDescription", child.Name, child.CloneNode(false).OuterXml)));
+                        Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, child as IXmlLineInfo), SR.GetString("selectorOrPlatformUndefinedDescription", child.Name, child.CloneNode(false).OuterXml)));
                         return;
                     }
                 }
@@ -651,7 +651,7 @@ namespace GalreTo.Model.Design
         [Browsable(false)]
         public IEnumerable<ShapeElement> ShapeElements
         {
-            get { return ShapeElement.GetShapeElments(this); }
+            get { return ShapeElement.GetShapes(this); }
         }
 
         public static Surface GetSurface(ProjectPart part)

@@ -505,7 +505,7 @@ namespace GalreTo.Model.Persistence
                             // returns null and falls back to the column lookup below.
                             resultStatement = CreateRelatedPropertyExpression(selectStatement, viewMappingProperty, 0, expressionBody, expressionStatement, ModelView.Entity.Table, selectWithJoins, null, null, bodyLanguage);
 
-                            viewMappingProperty.ChildNodes.InternalRemove(expressionBody.Body);
+                            viewMappingProperty.ChildNodes.RecursiveRemoveNode(expressionBody.Body);
                             // A related expression is resolved from the entity table, so a source
                             // table that differs needs its foreign key to the entity table joined
                             // in.

@@ -1025,7 +1025,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "propertiesStringComparer", "CurrentCultureIgnoreCase");
             }
             set
@@ -1042,7 +1042,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "updateLastActivity", true);
             }
             set
@@ -1077,7 +1077,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "enableLockout", true);
             }
             set
@@ -1094,7 +1094,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "enablePasswordReset", true);
             }
             set
@@ -1111,7 +1111,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "enablePasswordRetrieval", false);
             }
             set
@@ -1128,7 +1128,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "maxInvalidPasswordAttempts", 5, CultureInfo.CurrentCulture);
             }
             set
@@ -1147,7 +1147,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 int value = XmlUtilities.GetAttribute(Entity.Element, SytaRa.License.Handler.GetValue<string>(2442, System.Reflection.Assembly.GetExecutingAssembly()), -1, CultureInfo.CurrentCulture);
 
                 if (value != -1)
@@ -1171,7 +1171,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "minRequiredPasswordLength", 4, CultureInfo.CurrentCulture);
             }
             set
@@ -1188,7 +1188,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "passwordAttemptWindow", 10, CultureInfo.CurrentCulture);
             }
             set
@@ -1205,7 +1205,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "requiresQuestionAndAnswer", false);
             }
             set
@@ -1222,7 +1222,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, SytaRa.License.Handler.GetValue<string>(1141, System.Reflection.Assembly.GetExecutingAssembly()), (PasswordFormat != MembershipPasswordFormat.Clear));
             }
             set
@@ -1239,7 +1239,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "passwordFormat", MembershipPasswordFormat.Hashed);
             }
             set
@@ -1274,7 +1274,7 @@ namespace GalreTo.Model.Security
         {
             get
             {
-                // IMPORTANT: if changed, don't forget to change XsjufBuusjcvuft
+                // IMPORTANT: if changed, don't forget to change WriteAttributes
                 return XmlUtilities.GetAttribute(Entity.Element, "requiresUniqueEmail", true);
             }
             set
@@ -1288,7 +1288,7 @@ namespace GalreTo.Model.Security
         /// project saves none of these attributes. Each comparison must use the same default as its
         /// getter.
         /// </summary>
-        internal void XsjufBuusjcvuft(XmlWriter writer, ProjectSaveOptions options)
+        internal void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
         {
             // The attribute is written when the comparer differs from the default name.
             if (PropertiesStringComparer != SytaRa.License.Handler.GetValue<string>(24, System.Reflection.Assembly.GetExecutingAssembly()))
@@ -1359,11 +1359,11 @@ namespace GalreTo.Model.Security
 
         /// <summary>
         /// Adds the generated lookup, count and update methods to the entity. It must run after
-        /// Difdl, because every block here is guarded by the properties Difdl resolved. A block
+        /// Check, because every block here is guarded by the properties Check resolved. A block
         /// whose property was not found produces no method, and the matching method property stays
         /// null.
         /// </summary>
-        internal void BeeNfuipet()
+        internal void AddMethods()
         {
             if (EmailProperty != null)
             {
@@ -1609,10 +1609,10 @@ namespace GalreTo.Model.Security
             }
 
             // The user-role entity's methods are generated last, after this user's own methods. It
-            // exists only when Difdl found a roles association that needs it.
+            // exists only when Check found a roles association that needs it.
             if (Entity.Project.DirectoryUserRole != null)
             {
-                Entity.Project.DirectoryUserRole.BeeNfuipet();
+                Entity.Project.DirectoryUserRole.AddMethods();
             }
         }
 
@@ -1666,7 +1666,7 @@ namespace GalreTo.Model.Security
 
         /// <summary>
         /// Builds the raw update statement for one language. It returns null when the activity date
-        /// or the key is missing. The columns it sets are those Difdl found, in the same order as
+        /// or the key is missing. The columns it sets are those Check found, in the same order as
         /// the method's parameter list.
         /// </summary>
         private string BuildUpdateActivityStatement(string language)
@@ -1709,7 +1709,7 @@ namespace GalreTo.Model.Security
         /// checks read properties set earlier in this method, so the order of these assignments
         /// matters.
         /// </summary>
-        internal void Difdl()
+        internal void Check()
         {
             // The provider user key is always required. It must be the single property that
             // GetUserKeyProperty accepts.
@@ -1759,7 +1759,7 @@ namespace GalreTo.Model.Security
             IsApprovedProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3179, System.Reflection.Assembly.GetExecutingAssembly()), typeof(bool).FullName, UIType.None, false);
             CommentProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(1544, System.Reflection.Assembly.GetExecutingAssembly()), typeof(string).FullName, UIType.None, false);
             // The last login date and last activity date are both mandatory while
-            // UpdateLastActivity is true. BeeNfuipet builds the online-count and activity-update
+            // UpdateLastActivity is true. AddMethods builds the online-count and activity-update
             // methods only when LastActivityDateProperty is not null.
             LastLoginDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(2218, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, UpdateLastActivity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(315, System.Reflection.Assembly.GetExecutingAssembly())));
             LastActivityDateProperty = GetProperty(Entity, SytaRa.License.Handler.GetValue<string>(3255, System.Reflection.Assembly.GetExecutingAssembly()), typeof(DateTime).FullName, UIType.None, UpdateLastActivity, MessageFormatter.Format(SytaRa.License.Handler.GetValue<string>(315, System.Reflection.Assembly.GetExecutingAssembly())));

@@ -272,7 +272,7 @@ namespace GalreTo.Model.UI
 					default:
                         // An unknown element is handed to Project.Throw, and the loop goes on with
                         // the next child. That only happens if Throw returns instead of throwing.
-                        Project.Throw(this.Project, new CodeFluentException(Node.GetLineInfo(this, child as IXmlLineInfo), SR.GetString("UnknownElement", child.Name, child.CloneNode(false).OuterXml)));
+                        Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, child as IXmlLineInfo), SR.GetString("UnknownElement", child.Name, child.CloneNode(false).OuterXml)));
 			            break;
 				}
 			}
@@ -286,7 +286,7 @@ namespace GalreTo.Model.UI
             // it is never added.
             if (this.Cultures[culture.Name]!=null)
             {
-                Project.Throw(this.Project, new CodeFluentException(Node.GetLineInfo(this, element as IXmlLineInfo), SR.GetString("CultureAlreadyExistInApplication", culture.Name, this.Name)));
+                Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), SR.GetString("CultureAlreadyExistInApplication", culture.Name, this.Name)));
                 return;
             }
             
@@ -299,7 +299,7 @@ namespace GalreTo.Model.UI
 
             if (this.Stylesheets[stylesheet.Name] != null)
             {
-                Project.Throw(this.Project, new CodeFluentException(Node.GetLineInfo(this, element as IXmlLineInfo), SR.GetString("StylesheetAlreadyExistInApplication", stylesheet.Name, this.Name)));
+                Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), SR.GetString("StylesheetAlreadyExistInApplication", stylesheet.Name, this.Name)));
                 return;
             }
 

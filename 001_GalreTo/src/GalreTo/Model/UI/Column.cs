@@ -184,7 +184,7 @@ namespace GalreTo.Model.UI
                         default:
                             // Any other child element is an error reported with the source line
                             // and the element's own opening tag, without its content.
-                            Project.Throw(this.Project, new CodeFluentException(GetLineInfo(this, innerElement as IXmlLineInfo), ModelResources.InvalidUIChildNode(Column.ElementTagName, innerElement.Name, innerElement.CloneNode(false).OuterXml)));
+                            Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, innerElement as IXmlLineInfo), ModelResources.InvalidUIChildNode(Column.ElementTagName, innerElement.Name, innerElement.CloneNode(false).OuterXml)));
                             break;
                     }
                 }

@@ -397,7 +397,7 @@ namespace GalreTo.Model.UI
                         default:
                             // Any other enabled element type aborts loading, reporting the
                             // element's line information and its shallow XML.
-                            throw new CodeFluentException(GetMessageInformationXml(this, element as IXmlLineInfo), Resources.UnexpectedNode3, element.Name, element.CloneNode(false).OuterXml);
+                            throw new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Resources.UnexpectedNode3, element.Name, element.CloneNode(false).OuterXml);
                     }
                 }
             }

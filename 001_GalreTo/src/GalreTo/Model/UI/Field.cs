@@ -74,7 +74,7 @@ namespace GalreTo.Model.UI
                         break;
                     
                     default:
-                        Project.Throw(Project, new CodeFluentException(Node.GetLineInfo(this, childElement as IXmlLineInfo), Multilanguage.GetString(Handler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), childElement.Name, childElement.CloneNode(false).OuterXml)));
+                        Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, childElement as IXmlLineInfo), Multilanguage.GetString(Handler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), childElement.Name, childElement.CloneNode(false).OuterXml)));
                         break;
                 }
             }

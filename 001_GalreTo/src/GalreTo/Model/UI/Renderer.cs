@@ -182,7 +182,7 @@ namespace GalreTo.Model.UI
 			// construction, so they exist only for the current lookup.
 			if (isDefault)
 			{
-				typedOjectNode.ChildNodes.InternalRemove(renderer);
+				typedOjectNode.ChildNodes.RecursiveRemoveNode(renderer);
 			}
 
 			return renderer;

@@ -185,7 +185,7 @@ namespace GalreTo.Model.UI
                         case NodeType.Attribute:
                             break;
                         default:
-                            Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelInvalidNodeInElement4Format(el.Name, el.CloneNode(false).OuterXml)));
+                            Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelInvalidNodeInElement4Format(el.Name, el.CloneNode(false).OuterXml)));
                             break;
                     }
                 }
@@ -221,7 +221,7 @@ namespace GalreTo.Model.UI
             Command existing = this.Commands[command.Name];
             if (existing != null)
             {
-                Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelCodeAttributesDuplicateFormat(command.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelCodeAttributesDuplicateFormat(command.Name)));
                 return;
             }
             this.Commands.Add(command);
@@ -427,7 +427,7 @@ namespace GalreTo.Model.UI
         {
             if (this.Split == ZoneSplit.None)
             {
-                Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithoutSplitFormat(this.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithoutSplitFormat(this.Name)));
                 return;
             }
 
@@ -441,7 +441,7 @@ namespace GalreTo.Model.UI
                 this.Zone2 = new Zone(this, 1, el);
                 return;
             }
-            Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithNoMoreThanTwoFormat(this.Name)));
+            Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithNoMoreThanTwoFormat(this.Name)));
         }
 
         private void AddTab(XmlElement el)
@@ -459,7 +459,7 @@ namespace GalreTo.Model.UI
             Tab existing = this.Tabs[tab.Name];
             if (existing != null)
             {
-                Project.Throw(Project, new CodeFluentException(Node.GetNodeInfo(this, el as IXmlLineInfo), Messages.ModelTabDuplicateFormat(tab.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelTabDuplicateFormat(tab.Name)));
                 return;
             }
             this.Tabs.Add(tab);

@@ -128,8 +128,10 @@ namespace GalreTo.Model.Common.Templating
             // used.
             XmlExtensions = ConvertUtilities.SplitToList<string>(ConfigurationManager.AppSettings[typeof(Template).FullName + ".XmlExtensions"]).ToArray();
             
-            // Every template references the assembly that defines IXmlLineInfo by default.
+            // Every template references the assembly that defines IXmlLineInfo by default, and the
+            // runtime assembly that defines the GalreToGeneratedAttribute every compiled template carries.
             AddReferenceDirective(typeof(IXmlLineInfo));
+            AddReferenceDirective(typeof(GalreToGeneratedAttribute));
         }
 
         #endregion

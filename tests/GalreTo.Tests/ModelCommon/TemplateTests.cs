@@ -1,0 +1,32 @@
+using System;
+using System.Collections;
+using GalreTo.Model.Common.Templating;
+using Xunit;
+
+namespace GalreTo.Tests.ModelCommon
+{
+    public class TemplateTests
+    {
+        [Fact]
+        public void TextWithDirectivesAndBlocksRunsToItsOutput()
+        {
+            Template template = new Template();
+            template.StartToken = "<%";
+            template.EndToken = "%>";
+            string nl = Environment.NewLine;
+            template.LoadText("<%@ Template Language=\"CSharp\" %>" + nl + "<%@ Parameter Name=\"name\" TypeName=\"System.String\" %>" + nl + "Hello <%= name %>:<% for (int i = 1; i <= 3; i++) { %> <%= i * i %><% } %>", TemplateOptions.None);
+            template.Build();
+
+            Assert.Equal("Hello World: 1 4 9", template.Run(new Hashtable { { "name", "World" } }));
+        }
+
+        [Fact]
+        public void CodeThatDoesNotCompileRaisesTemplateError()
+        {
+            Template template = new Template();
+            template.LoadText("[%= undefinedName %]", TemplateOptions.None);
+
+            Assert.Throws<CodeFluentTemplateException>(() => template.Build());
+        }
+    }
+}

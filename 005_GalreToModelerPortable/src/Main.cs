@@ -21,21 +21,10 @@ using GalreTo.Model.Common.Packaging;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Utilities;
 using GalreTo.Runtime.Design;
-using GalreTo.Runtime.Encodings.Xml.Editor;
 using GalreTo.Runtime;
-using GalreTo.Runtime.Serialization;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Encodings.Xml;
-using GalreTo.Runtime.Design.TextEditor.Intellisense;
-using GalreTo.Runtime.Design.TextEditor.XmlEditor;
 using GalreTo.Model.Xml.Intellisense;
-using GalreTo.Runtime.Options;
-using GalreTo.Runtime.Options.Design;
-using GalreTo.Runtime.Design.TextEditor;
 using GalreTo.Model.Xml.Editor;
-using GalreTo.Runtime.Windows;
-using GalreTo.Runtime.Windows.Forms;
-using GalreTo.Modeler.Design.Feedback;
 
 namespace GalreTo.Modeler.Portable
 {
@@ -176,7 +165,7 @@ namespace GalreTo.Modeler.Portable
 			if (this.CurrentSurfaceRibbonHost == null)
 				return;
 
-			this.CurrentSurfaceRibbonHost.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.Recalculate);
+			this.CurrentSurfaceRibbonHost.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.RestoreFromSurface);
 		}
 
 		/// <summary>
@@ -304,7 +293,7 @@ namespace GalreTo.Modeler.Portable
 
 			_settings.Save();
 
-			if (((IpcFlags)Options.Current.BackgroundCompilationOptions & IpcFlags.Client) != IpcFlags.Client)
+			if ((Options.Current.BackgroundCompilationOptions & BackgroundOptions.KeepServerAlive) != BackgroundOptions.KeepServerAlive)
 				IpcServer.ShutdownServer();
 		}
 
@@ -374,7 +363,7 @@ namespace GalreTo.Modeler.Portable
 			}
 			catch (Exception ex)
 			{
-				this.ShowError(CodeFluentRuntimeException.GetAllMessages(ex));
+				this.ShowError(GalreToRuntimeException.GetAllMessages(ex));
 			}
 		}
 
@@ -425,7 +414,7 @@ namespace GalreTo.Modeler.Portable
 				host.Host.ModelerSurfaceChanging += this.OnHostModelerSurfaceChanging;
 				host.Dock = DockStyle.Fill;
 				this.HookSurface(host.Host.ModelerSurface);
-				host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.Recalculate);
+				host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.RestoreFromSurface);
 
 				host.ButtonClick += new EventHandler(this.OnHostButtonClick);
 				host.Host.ModelerSurface.KeyDown += OnModelerSurfaceKeyDown;
@@ -478,8 +467,8 @@ namespace GalreTo.Modeler.Portable
 			{
 				case ModelerSurfaceRibbonButtonType.InformationWindow:
 				case ModelerSurfaceRibbonButtonType.Properties:
-				case ModelerSurfaceRibbonButtonType.Project:
-				case ModelerSurfaceRibbonButtonType.Namespace:
+				case ModelerSurfaceRibbonButtonType.ProjectModelGrid:
+				case ModelerSurfaceRibbonButtonType.NamespaceModelGrid:
 					{
 						if (this.CurrentSurfaceHost == null)
 							return;
@@ -490,13 +479,13 @@ namespace GalreTo.Modeler.Portable
 						// Namespace shows the namespace of the focused type, and Project always
 						// shows the project. The other buttons show the focused object. Whenever
 						// the result is null, the project is shown instead.
-						if (type == ModelerSurfaceRibbonButtonType.Namespace)
+						if (type == ModelerSurfaceRibbonButtonType.NamespaceModelGrid)
 						{
 							BaseType baseType = FocusUtilities.SelectedObject as BaseType;
 							if (baseType != null)
 								o = baseType.GetNamespace();
 						}
-						else if (type == ModelerSurfaceRibbonButtonType.Project)
+						else if (type == ModelerSurfaceRibbonButtonType.ProjectModelGrid)
 						{
 							o = this._project;
 						}
@@ -543,7 +532,7 @@ namespace GalreTo.Modeler.Portable
 						break;
 					}
 
-				case ModelerSurfaceRibbonButtonType.Search:
+				case ModelerSurfaceRibbonButtonType.ShapeSearch:
 					{
 						this.searchToolStripMenuItem_Click(this, EventArgs.Empty);
 						break;
@@ -570,7 +559,7 @@ namespace GalreTo.Modeler.Portable
 						break;
 					}
 
-				case ModelerSurfaceRibbonButtonType.InferredModel:
+				case ModelerSurfaceRibbonButtonType.ViewInferredModel:
 					{
 						InferredModelForm.ShowModel(this, this._project);
 						break;
@@ -1363,7 +1352,7 @@ namespace GalreTo.Modeler.Portable
 
 			// ChangeLayout replaces the host's ModelerSurface, so the cast to SolarSurface must
 			// come after it. The center is null when the focused object is not a BaseType.
-			host.ChangeLayout(ModelerSurfaceLayout.Solar, ModelerSurfaceLayoutOptions.DoNotSaveLayout);
+			host.ChangeLayout(ModelerSurfaceLayout.Solar, ModelerSurfaceLayoutOptions.DontSaveLayout);
 			((SolarSurface)host.ModelerSurface).Center = FocusUtilities.SelectedObject as BaseType;
 			host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
 		}
@@ -1409,7 +1398,7 @@ namespace GalreTo.Modeler.Portable
 		}
 
 		/// <summary>
-		/// Same wiring as SafeReload, except the first layout uses None instead of Recalculate.
+		/// Same wiring as SafeReload, except the first layout uses None instead of RestoreFromSurface.
 		/// </summary>
 		private void AddNewSurface(Surface surface)
 		{
@@ -1691,7 +1680,7 @@ namespace GalreTo.Modeler.Portable
 
 			// ChangeLayout swaps in a TreeSurface, so the casts must follow it. The tree runs
 			// horizontally and is centred on the focused type, if any.
-			host.ChangeLayout(ModelerSurfaceLayout.Tree, ModelerSurfaceLayoutOptions.DoNotSaveLayout);
+			host.ChangeLayout(ModelerSurfaceLayout.Tree, ModelerSurfaceLayoutOptions.DontSaveLayout);
 			((TreeSurface)host.ModelerSurface).Orientation = WalkerOrientation.Horizontal;
 			((TreeSurface)host.ModelerSurface).Center = FocusUtilities.SelectedObject as BaseType;
 			host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
@@ -1793,7 +1782,7 @@ namespace GalreTo.Modeler.Portable
 
 		private void openConfigurationFileToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			GalreTo.Runtime.Windows.WindowsUtilities.OpenInternetExplorer(Options.ConfigurationFilePath);
+			WindowsUtilities.OpenInternetExplorer(Options.ConfigurationFilePath);
 		}
 
 		private void fontsAndColorsToolStripMenuItem_Click(object sender, EventArgs e)

@@ -31,9 +31,15 @@ namespace GalreTo.Modeler.Portable
             if (!System.Diagnostics.Debugger.IsAttached)
             {
                 // Creating a WPF Application gives a dispatcher whose exception filter catches
-                // errors from hosted WPF content.
-                var app = new System.Windows.Application();
-                app.Dispatcher.UnhandledExceptionFilter += OnDispatcherUnhandledExceptionFilter;
+                // errors from hosted WPF content. Where WPF cannot load (Mono) the WinForms
+                // handlers below still catch everything else.
+                try
+                {
+                    HookWpfDispatcher();
+                }
+                catch (Exception e) when (e is System.IO.FileNotFoundException || e is TypeLoadException)
+                {
+                }
                 AppDomain.CurrentDomain.UnhandledException += OnCurrentDomainUnhandledException;
                 Forms.Application.ThreadException += OnApplicationThreadException;
             }
@@ -43,6 +49,14 @@ namespace GalreTo.Modeler.Portable
 
             _main = new Main();
             Forms.Application.Run(_main);
+        }
+
+        // Its own method: its body names WPF types, which Mono cannot compile, so Main never has to.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void HookWpfDispatcher()
+        {
+            var app = new System.Windows.Application();
+            app.Dispatcher.UnhandledExceptionFilter += OnDispatcherUnhandledExceptionFilter;
         }
 
         private static void OnDispatcherUnhandledExceptionFilter(object sender, DispatcherUnhandledExceptionFilterEventArgs e)
@@ -72,7 +86,7 @@ namespace GalreTo.Modeler.Portable
             err.textBoxDetails.Text = e.ToString();
             // Cancel ends the application, and so does any licence exception, whichever button the
             // user pressed.
-            if (err.ShowDialog() == Forms.DialogResult.Cancel || e is CodeFluentLicenseException || e is System.ComponentModel.LicenseException)
+            if (err.ShowDialog() == Forms.DialogResult.Cancel || e is GalreToLicenseException || e is System.ComponentModel.LicenseException)
             {
                 Forms.Application.Exit();
             }

@@ -687,9 +687,9 @@ namespace GalreTo.Producers.CodeDom
                 producer.TemplateLoad(template);
             }
 
-            // The options come from the producer's configuration, or are Default2 when there is no
+            // The options come from the producer's configuration, or are TemplateOptions.Default when there is no
             // producer.
-            TemplateOptions options = producer != null ? producer.TemplateOptions : TemplateOptions.Default2;
+            TemplateOptions options = producer != null ? producer.TemplateOptions : TemplateOptions.Default;
             template.Load(filePath, options);
             return template;
         }
@@ -2536,7 +2536,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     return ParentProducer.TemplateOptions;
                 }
-                return XmlUtilities.GetAttribute(Element, "templateOptions", TemplateOptions.Default2);
+                return XmlUtilities.GetAttribute(Element, "templateOptions", TemplateOptions.Default);
             }
             set
             {

@@ -321,8 +321,8 @@ namespace GalreTo.Producers.CodeDom
         }
 
         /// <summary>
-        /// Gets a value indicating whether the production of files is skipped; only the Visual
-        /// Studio project update runs.
+        /// Gets or sets a value indicating whether the production of files is skipped; only the
+        /// Visual Studio project update runs.
         /// </summary>
         [Browsable(false)]
         public virtual bool MustSkipProduction
@@ -330,6 +330,11 @@ namespace GalreTo.Producers.CodeDom
             get
             {
                 return XmlUtilities.GetAttribute(Element, "skipProduction", false);
+            }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "skipProduction", value.ToString().ToLowerInvariant());
+                OnPropertyChanged("MustSkipProduction");
             }
         }
 
@@ -588,6 +593,15 @@ namespace GalreTo.Producers.CodeDom
         public static string GetRuntimeWebDllPath()
         {
             return Path.Combine(GetProducersDirectory(), "GalreTo.Runtime.Web.dll");
+        }
+
+        /// <summary>
+        /// Gets the path of the GalreTo database runtime assembly, next to the producers.
+        /// </summary>
+        /// <returns>The path.</returns>
+        public static string GetRuntimeDatabaseDllPath()
+        {
+            return Path.Combine(GetProducersDirectory(), "GalreTo.Runtime.Database.dll");
         }
 
         private static string GetProducersDirectory()

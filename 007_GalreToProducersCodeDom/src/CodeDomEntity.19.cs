@@ -286,7 +286,7 @@ namespace GalreTo.Producers.CodeDom
 			{
 				// A parameter or view property with no attribute of its own inherits the setting
 				// of the project property it maps to.
-				if (parameter.Element.Attributes["checkDefaultValue", GalreToPersistence.ProducersModelNamespace] == null)
+				if (parameter.Element.Attributes["checkDefaultValue", Constants.ModelProducerNamespaceUri] == null)
 				{
 					if (parameter.ProjectProperty != null)
 					{
@@ -298,7 +298,7 @@ namespace GalreTo.Producers.CodeDom
 			ViewProperty viewProperty = typedObject as ViewProperty;
 			if (viewProperty != null)
 			{
-				if (viewProperty.Element.Attributes["checkDefaultValue", GalreToPersistence.ProducersModelNamespace] == null)
+				if (viewProperty.Element.Attributes["checkDefaultValue", Constants.ModelProducerNamespaceUri] == null)
 				{
 					if (viewProperty.ProjectProperty != null)
 					{
@@ -307,7 +307,7 @@ namespace GalreTo.Producers.CodeDom
 				}
 			}
 
-			return XmlUtilities.GetAttribute(typedObject.Element, "checkDefaultValue", GalreToPersistence.ProducersModelNamespace, baseMustCheckDefaultValue);
+			return XmlUtilities.GetAttribute(typedObject.Element, "checkDefaultValue", Constants.ModelProducerNamespaceUri, baseMustCheckDefaultValue);
 		}
 
 		/// <summary>
@@ -537,7 +537,7 @@ namespace GalreTo.Producers.CodeDom
 			}
 
 			// A language-specific initExpression snippet overrides every other creation rule.
-			string initExpression = Helpers.GetLanguageAttribute<string>(entity.Element, codeDomProducer.LanguageCode, "initExpression", GalreToPersistence.ProducersModelNamespace, null);
+			string initExpression = Helpers.GetLanguageAttribute<string>(entity.Element, codeDomProducer.LanguageCode, "initExpression", Constants.ModelProducerNamespaceUri, null);
 			if (!string.IsNullOrEmpty(initExpression))
 			{
 				return new CodeSnippetExpression(initExpression);

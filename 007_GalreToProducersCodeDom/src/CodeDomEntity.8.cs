@@ -10,6 +10,7 @@ using GalreTo.Model.Rules;
 using GalreTo.Runtime.Rules;
 using GalreTo.Runtime.Utilities;
 using Rule = GalreTo.Model.Rule;
+using RuleWrapper = GalreTo.Runtime.RuleWrapper;
 
 namespace GalreTo.Producers.CodeDom
 {

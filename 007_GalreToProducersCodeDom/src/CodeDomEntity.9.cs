@@ -447,7 +447,7 @@ namespace GalreTo.Producers.CodeDom
                 {
                     // Return value parameters are registered directly, under the declared
                     // parameter's name.
-                    Helpers.AddParameter(codeDomProducer, persistence, loadMethod.Statements, pe.Name, param.DbType, new CodeArgumentReferenceExpression(param.ParameterName), param.ProjectEnumeration, null, Helpers.GetDefaultValue(codeDomProducer, param, false), param.MustUsePersistenceDefaultValue, param.IsModelNullable(false), false, param);
+                    Helpers.AddParameter(codeDomProducer, persistence, loadMethod.Statements, pe.Name, param.DbType, new CodeArgumentReferenceExpression(param.ParameterName), param.ProjectEnumeration, null, Helpers.GetDefaultValue(codeDomProducer, param, false), param.MustUsePersistenceDefaultValue, param.IsModelNullable, false, param);
                     continue;
                 }
                 else

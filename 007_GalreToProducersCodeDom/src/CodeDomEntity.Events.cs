@@ -54,17 +54,31 @@ namespace GalreTo.Producers.CodeDom
             return members.ToArray();
         }
 
-        /// <summary>
-        /// Emits the protected OnEntityAction(e) method that raises the EntityAction event.
-        /// </summary>
         private void CreateOnEntityChangeMethod(CodeMemberEvent evt)
         {
+            _codeType.Members.Add(CreateOnEntityChangeMethod(_codeDomProducer, _entity, evt));
+        }
+
+        /// <summary>
+        /// Builds the protected OnEntityAction(e) method that raises the EntityAction event; null
+        /// for a light-weight entity, which has no such event.
+        /// </summary>
+        public static CodeMemberMethod CreateOnEntityChangeMethod(CodeDomProducer codeDomProducer, Entity entity, CodeMemberEvent evt)
+        {
+            if (entity == null)
+                throw new ArgumentNullException("entity");
+            if (evt == null)
+                throw new ArgumentNullException("evt");
+
+            if (entity.IsLightWeight)
+                return null;
+
             CodeMemberMethod onEntityAction = new CodeMemberMethod();
-            _codeType.Members.Add(onEntityAction);
             onEntityAction.Name = "OnEntityAction";
             onEntityAction.Attributes = MemberAttributes.Family;
             onEntityAction.Parameters.Add(new CodeParameterDeclarationExpression(typeof(GalreToEntityActionEventArgs), "e"));
             AddRaiseEvent(onEntityAction.Statements, evt, new CodeArgumentReferenceExpression("e"));
+            return onEntityAction;
         }
 
         /// <summary>
@@ -75,23 +89,39 @@ namespace GalreTo.Producers.CodeDom
         /// </summary>
         private void CreateOnKeyChangedMethods()
         {
-            Property keyProperty = _entity.CollectionKeyProperty;
-            if (_entity.IsProjectDerived || keyProperty == null || _entity.SetType == SetType.None)
-                return;
+            _codeType.Members.AddRange(CreateOnKeyChangedMethods(_codeDomProducer, _entity, false));
+        }
+
+        /// <summary>
+        /// Builds the KeyChanged event and the OnCollectionKeyChanged(oldKey) method of an entity
+        /// held by keyed collections (none for other entities). A service proxy gets the same
+        /// members, its collections keeping their items by key the same way.
+        /// </summary>
+        public static CodeTypeMember[] CreateOnKeyChangedMethods(CodeDomProducer codeDomProducer, Entity entity, bool proxy)
+        {
+            if (codeDomProducer == null)
+                throw new ArgumentNullException("codeDomProducer");
+            if (entity == null)
+                throw new ArgumentNullException("entity");
+
+            List<CodeTypeMember> members = new List<CodeTypeMember>();
+            Property keyProperty = entity.CollectionKeyProperty;
+            if (entity.IsProjectDerived || keyProperty == null || entity.SetType == SetType.None)
+                return members.ToArray();
 
             bool entityKey = keyProperty.ProjectEntity != null;
             string keyTypeName = entityKey ? typeof(string).FullName : keyProperty.ClrFullTypeName;
             CodeTypeReference argsType = CodeDomUtilities.GetGenericType(typeof(KeyChangedEventArgs<>), keyTypeName);
 
             CodeMemberEvent keyChanged = new CodeMemberEvent();
-            _codeType.Members.Add(keyChanged);
-            CodeDomUtilities.AddNonSerializedAttribute(_codeDomProducer.LanguageCode, keyChanged);
+            members.Add(keyChanged);
+            CodeDomUtilities.AddNonSerializedAttribute(codeDomProducer.LanguageCode, keyChanged);
             keyChanged.Name = "KeyChanged";
             keyChanged.Attributes = MemberAttributes.Public;
             keyChanged.Type = CodeDomUtilities.GetGenericType(typeof(EventHandler<>), argsType);
 
             CodeMemberMethod onKeyChanged = new CodeMemberMethod();
-            _codeType.Members.Add(onKeyChanged);
+            members.Add(onKeyChanged);
             onKeyChanged.Name = "OnCollectionKeyChanged";
             onKeyChanged.Attributes = MemberAttributes.Family;
             onKeyChanged.Parameters.Add(new CodeParameterDeclarationExpression(keyProperty.ClrFullTypeName, "oldKey"));
@@ -109,6 +139,7 @@ namespace GalreTo.Producers.CodeDom
                 newKey = new CodePropertyReferenceExpression(newKey, "EntityKey");
             }
             AddRaiseEvent(onKeyChanged.Statements, keyChanged, new CodeObjectCreateExpression(argsType, oldKey, newKey));
+            return members.ToArray();
         }
 
         /// <summary>
@@ -117,20 +148,32 @@ namespace GalreTo.Producers.CodeDom
         /// </summary>
         private void CreateCompareToMethods()
         {
-            Property comparer = _entity.ComparerProperty;
-            if (comparer == null || _entity.IsProjectDerived)
-                return;
+            _codeType.Members.AddRange(CreateCompareToMethods(_codeDomProducer, _entity));
+        }
+
+        /// <summary>
+        /// Builds CompareTo for an entity with a comparer property (none for other entities).
+        /// </summary>
+        public static CodeTypeMember[] CreateCompareToMethods(CodeDomProducer codeDomProducer, Entity entity)
+        {
+            if (entity == null)
+                throw new ArgumentNullException("entity");
+
+            List<CodeTypeMember> members = new List<CodeTypeMember>();
+            Property comparer = entity.ComparerProperty;
+            if (comparer == null || entity.IsProjectDerived)
+                return members.ToArray();
 
             CodeMemberMethod compareTo = new CodeMemberMethod();
-            _codeType.Members.Add(compareTo);
+            members.Add(compareTo);
             compareTo.Name = "CompareTo";
             compareTo.Attributes = MemberAttributes.Public;
             compareTo.ReturnType = new CodeTypeReference(typeof(int));
-            compareTo.Parameters.Add(new CodeParameterDeclarationExpression(_entity.ClrFullTypeName, "other"));
-            compareTo.ImplementationTypes.Add(CodeDomUtilities.GetGenericType(typeof(IComparable<>), _entity.ClrFullTypeName));
+            compareTo.Parameters.Add(new CodeParameterDeclarationExpression(entity.ClrFullTypeName, "other"));
+            compareTo.ImplementationTypes.Add(CodeDomUtilities.GetGenericType(typeof(IComparable<>), entity.ClrFullTypeName));
 
             CodeExpression other = new CodeArgumentReferenceExpression("other");
-            if (!Struct)
+            if (!IsStruct(entity))
             {
                 compareTo.Statements.Add(new CodeConditionStatement(
                     new CodeBinaryOperatorExpression(other, CodeBinaryOperatorType.IdentityEquality, new CodePrimitiveExpression(null)),
@@ -144,13 +187,14 @@ namespace GalreTo.Producers.CodeDom
 
             // int IComparable.CompareTo(object obj): the object is cast to the entity type.
             CodeMemberMethod untyped = new CodeMemberMethod();
-            _codeType.Members.Add(untyped);
+            members.Add(untyped);
             untyped.Name = "CompareTo";
             untyped.ReturnType = new CodeTypeReference(typeof(int));
             untyped.PrivateImplementationType = new CodeTypeReference(typeof(IComparable));
             untyped.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "obj"));
             untyped.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), compareTo.Name,
-                new CodeCastExpression(_entity.ClrFullTypeName, new CodeArgumentReferenceExpression("obj")))));
+                new CodeCastExpression(entity.ClrFullTypeName, new CodeArgumentReferenceExpression("obj")))));
+            return members.ToArray();
         }
 
         /// <summary>

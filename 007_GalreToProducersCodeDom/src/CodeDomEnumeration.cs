@@ -77,12 +77,8 @@ namespace GalreTo.Producers.CodeDom
 
             Helpers.AddGeneratedCodeAttribute(CodeType, CodeDomProducer.ProductionFlags);
             
-            // Partial is not set for Java output, so every other target language lets user code
-            // extend the enum.
-            if (CodeDomProducer.LanguageCode != GalreTo.Model.Code.LanguageCode.Java)
-            {
-                CodeType.IsPartial = true;
-            }
+            // Both target languages (C# and VB.NET) let user code extend the enum.
+            CodeType.IsPartial = true;
 
             CodeType.IsEnum = true;
             if (Enumeration.EnumType != null)
@@ -98,9 +94,12 @@ namespace GalreTo.Producers.CodeDom
             foreach (EnumerationValue ev in Enumeration.Values)
             {
                 CodeMemberField field = new CodeMemberField(Enumeration.EnumTypeName, ev.Name);
+                // The value as written in the model ("4", "0x10", "Read|Write", ...); the model's
+                // EnumerationValue.Value is the computed number.
+                string valueText = XmlUtilities.GetAttribute(ev.Element, "value", (string)null);
                 // A blank value adds no initializer, leaving the language's implicit numbering in
                 // place.
-                if (ev.Value != null && ev.Value.Trim().Length > 0)
+                if (valueText != null && valueText.Trim().Length > 0)
                 {
                     // The typed value is converted to ulong only to test for zero, so the value
                     // must be convertible to ulong.
@@ -108,11 +107,11 @@ namespace GalreTo.Producers.CodeDom
 
                     // A nonzero value that is not plain numeric text is treated as a combination
                     // of other member names. For example, "Read|Write" becomes Read | Write.
-                    if (l != 0 && !IsNumber(ev.Value))
+                    if (l != 0 && !IsNumber(valueText))
                     {
                         // Any of the separators | , ; + splits the names, and each part is emitted
                         // verbatim as a snippet.
-                        List<string> list = ConvertUtilities.SplitToList<string>(ev.Value, '|', ',', ';', '+');
+                        List<string> list = ConvertUtilities.SplitToList<string>(valueText, '|', ',', ';', '+');
 
                         CodeExpression expression = null;
                         foreach(string value in list)
@@ -134,7 +133,7 @@ namespace GalreTo.Producers.CodeDom
                         }
                         else
                         {
-                            field.InitExpression = new CodeSnippetExpression(ev.Value);
+                            field.InitExpression = new CodeSnippetExpression(valueText);
                         }
                     }
                     else

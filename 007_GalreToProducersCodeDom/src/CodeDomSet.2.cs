@@ -227,7 +227,7 @@ namespace GalreTo.Producers.CodeDom
                     // Checks are emitted only for parameters that are non-nullable in both the CLR
                     // and the model sense. Nullable parameters pass through to the command
                     // unchecked.
-                    if (!methodParameter.IsNullable(false) && !methodParameter.IsModelNullable(false))
+                    if (!methodParameter.IsNullable(false) && !methodParameter.IsModelNullable)
                     {
                         if (methodParameter.ProjectEntity != null)
                         {

@@ -167,7 +167,7 @@ namespace GalreTo.Producers.CodeDom
             CodeVariableDeclarationStatement rlcev = null;
             // The project's rlce attribute decides whether AddNew suppresses list-change
             // notifications while it prepares and adds the item. It is off by default.
-            bool rlce = XmlUtilities.GetAttribute(set.Project.Element, "rlce", CodeFluentConstants.CodeFluentProducers200501Namespace, false);
+            bool rlce = XmlUtilities.GetAttribute(set.Project.Element, "rlce", Constants.ModelProducerNamespaceUri, false);
             if (rlce)
             {
                 // The current RaiseListChangedEvents value is saved in a local "b". It is restored
@@ -218,9 +218,9 @@ namespace GalreTo.Producers.CodeDom
                     // automatic key generation.
                     string autoAddNew
                         = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(set.ItemEntity.Element, "autoAddNew",
-                            CodeFluentConstants.CodeFluentProducers200501Namespace,
+                            Constants.ModelProducerNamespaceUri,
                                 XmlUtilities.GetAttribute<string>(set.ItemEntity.Project.Element, "defaultAutoAddNew",
-                                    CodeFluentConstants.CodeFluentProducers200501Namespace, CodeFluentConstants.AutoNewKey), null), true);
+                                    Constants.ModelProducerNamespaceUri, Constants.AutoNewKey), null), true);
                     if (autoAddNew != null)
                     {
                         if (set.ItemEntity.CollectionKeyProperty.ClrFullTypeName == typeof(string).FullName)
@@ -246,7 +246,7 @@ namespace GalreTo.Producers.CodeDom
                             int i;
                             // The AutoNewKey setting forces the fallback path, so the generated
                             // key is derived from the property default instead of the text itself.
-                            if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                            if (autoAddNew == Constants.AutoNewKey)
                             {
                                 i = int.MaxValue;
                             }
@@ -267,7 +267,7 @@ namespace GalreTo.Producers.CodeDom
                         else if (set.ItemEntity.CollectionKeyProperty.ClrFullTypeName == typeof(long).FullName)
                         {
                             long i;
-                            if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                            if (autoAddNew == Constants.AutoNewKey)
                             {
                                 i = long.MaxValue;
                             }
@@ -296,7 +296,7 @@ namespace GalreTo.Producers.CodeDom
                         else if (set.ItemEntity.CollectionKeyProperty.ClrFullTypeName == typeof(uint).FullName)
                         {
                             uint i;
-                            if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                            if (autoAddNew == Constants.AutoNewKey)
                             {
                                 i = uint.MaxValue;
                             }
@@ -313,7 +313,7 @@ namespace GalreTo.Producers.CodeDom
                         else if (set.ItemEntity.CollectionKeyProperty.ClrFullTypeName == typeof(ulong).FullName)
                         {
                             ulong i;
-                            if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                            if (autoAddNew == Constants.AutoNewKey)
                             {
                                 i = ulong.MaxValue;
                             }
@@ -330,7 +330,7 @@ namespace GalreTo.Producers.CodeDom
                         else if (set.ItemEntity.CollectionKeyProperty.ClrFullTypeName == typeof(ushort).FullName)
                         {
                             ushort i;
-                            if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                            if (autoAddNew == Constants.AutoNewKey)
                             {
                                 i = ushort.MaxValue;
                             }
@@ -347,7 +347,7 @@ namespace GalreTo.Producers.CodeDom
                         else if (set.ItemEntity.CollectionKeyProperty.ClrFullTypeName == typeof(byte).FullName)
                         {
                             byte i;
-                            if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                            if (autoAddNew == Constants.AutoNewKey)
                             {
                                 i = byte.MaxValue;
                             }
@@ -364,7 +364,7 @@ namespace GalreTo.Producers.CodeDom
                         else if (set.ItemEntity.CollectionKeyProperty.ClrFullTypeName == typeof(sbyte).FullName)
                         {
                             sbyte i;
-                            if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                            if (autoAddNew == Constants.AutoNewKey)
                             {
                                 i = sbyte.MaxValue;
                             }
@@ -417,7 +417,7 @@ namespace GalreTo.Producers.CodeDom
                             else if (property.ClrFullTypeName == typeof(int).FullName)
                             {
                                 int i;
-                                if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                                if (autoAddNew == Constants.AutoNewKey)
                                 {
                                     i = -1;
                                 }
@@ -438,7 +438,7 @@ namespace GalreTo.Producers.CodeDom
                             else if (property.ClrFullTypeName == typeof(long).FullName)
                             {
                                 long i;
-                                if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                                if (autoAddNew == Constants.AutoNewKey)
                                 {
                                     i = -1;
                                 }
@@ -455,7 +455,7 @@ namespace GalreTo.Producers.CodeDom
                             else if (property.ClrFullTypeName == typeof(short).FullName)
                             {
                                 short i;
-                                if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                                if (autoAddNew == Constants.AutoNewKey)
                                 {
                                     i = -1;
                                 }
@@ -472,7 +472,7 @@ namespace GalreTo.Producers.CodeDom
                             else if (property.ClrFullTypeName == typeof(sbyte).FullName)
                             {
                                 sbyte i;
-                                if (autoAddNew == CodeFluentConstants.AutoNewKey)
+                                if (autoAddNew == Constants.AutoNewKey)
                                 {
                                     i = -1;
                                 }

@@ -190,7 +190,7 @@ namespace GalreTo.Producers.CodeDom
 
                 // A non-empty "typeName" attribute overrides the computed type with a raw type
                 // name string.
-                string typeName = XmlUtilities.GetAttribute<string>(parameter.Element, "typeName", "http://www.sytara.com/codefluent/producers.model/2005/1", null);
+                string typeName = XmlUtilities.GetAttribute<string>(parameter.Element, "typeName", "http://www.sytara.com/codefluent/producers.model/2005/1", (string)null);
 
                 CodeParameterDeclarationExpression parameterDeclaration;
 
@@ -227,7 +227,7 @@ namespace GalreTo.Producers.CodeDom
                     // Arrays and sets are left unchecked even when they are not nullable.
                     bool isArrayOrSetParameter = modelParameter.ClrFullTypeName.IndexOf("[]") >= 0 || modelParameter.ProjectSet != null;
 
-                    if (!modelParameter.IsNullable(false) && !modelParameter.IsModelNullable(false) && !isArrayOrSetParameter)
+                    if (!modelParameter.IsNullable(false) && !modelParameter.IsModelNullable && !isArrayOrSetParameter)
                     {
                         // For an entity argument the generated code first throws when it is null,
                         // then checks its key.

@@ -16,7 +16,8 @@ namespace GalreTo.Producers.CodeDom
     public sealed partial class CodeDomUtilities
     {
         private static readonly DistinctDictionary<string> _csharpKeywords = new DistinctDictionary<string>();
-        private static readonly DistinctDictionary<string> _vbKeywords = new DistinctDictionary<string>();
+        // Visual Basic keywords are case-insensitive: "Class" must be escaped as "class" is.
+        private static readonly DistinctDictionary<string> _vbKeywords = new DistinctDictionary<string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Fills both keyword tables once per process. Each AddRange call groups words of equal
@@ -28,32 +29,32 @@ namespace GalreTo.Producers.CodeDom
         {
             // CSharp
 
-            _csharpKeywords.AddRange("as", "do", "if", "in", "is");
-            _csharpKeywords.AddRange("for", "int", "new", "out", "ref", "try");
-            _csharpKeywords.AddRange("base", "bool", "byte", "case", "char", "else", "enum", "goto", "lock", "long", "null", "this", "true", "uint", "void");
-            _csharpKeywords.AddRange("break", "catch", "class", "const", "event", "false", "fixed", "float", "sbyte", "short", "throw", "ulong", "using", "while");
-            _csharpKeywords.AddRange("double", "extern", "object", "params", "public", "return", "sealed", "sizeof", "static", "string", "struct", "switch", "typeof", "unsafe", "ushort");
-            _csharpKeywords.AddRange("checked", "decimal", "default", "finally", "foreach", "private", "virtual");
-            _csharpKeywords.AddRange("abstract", "continue", "delegate", "explicit", "implicit", "internal", "operator", "override", "readonly", "volatile");
-            _csharpKeywords.AddRange("__arglist", "__makeref", "__reftype", "interface", "namespace", "protected", "unchecked");
-            _csharpKeywords.AddRange("__refvalue", "stackalloc");
+            _csharpKeywords.AddRange(new[] { "as", "do", "if", "in", "is" });
+            _csharpKeywords.AddRange(new[] { "for", "int", "new", "out", "ref", "try" });
+            _csharpKeywords.AddRange(new[] { "base", "bool", "byte", "case", "char", "else", "enum", "goto", "lock", "long", "null", "this", "true", "uint", "void" });
+            _csharpKeywords.AddRange(new[] { "break", "catch", "class", "const", "event", "false", "fixed", "float", "sbyte", "short", "throw", "ulong", "using", "while" });
+            _csharpKeywords.AddRange(new[] { "double", "extern", "object", "params", "public", "return", "sealed", "sizeof", "static", "string", "struct", "switch", "typeof", "unsafe", "ushort" });
+            _csharpKeywords.AddRange(new[] { "checked", "decimal", "default", "finally", "foreach", "private", "virtual" });
+            _csharpKeywords.AddRange(new[] { "abstract", "continue", "delegate", "explicit", "implicit", "internal", "operator", "override", "readonly", "volatile" });
+            _csharpKeywords.AddRange(new[] { "__arglist", "__makeref", "__reftype", "interface", "namespace", "protected", "unchecked" });
+            _csharpKeywords.AddRange(new[] { "__refvalue", "stackalloc" });
 
             // VB
 
-            _vbKeywords.AddRange("as", "do", "if", "in", "is", "me", "of", "on", "or", "to");
-            _vbKeywords.AddRange("and", "dim", "end", "for", "get", "let", "lib", "mod", "new", "not", "rem", "set", "sub", "try", "xor");
-            _vbKeywords.AddRange("ansi", "auto", "byte", "call", "case", "cdbl", "cdec", "char", "cint", "clng", "cobj", "csng", "cstr", "date", "each", "else", "enum", "exit", "goto", "like", "long", "loop", "next", "step", "stop", "then", "true", "wend", "when", "with");
-            _vbKeywords.AddRange("alias", "byref", "byval", "catch", "cbool", "cbyte", "cchar", "cdate", "class", "const", "ctype", "cuint", "culng", "endif", "erase", "error", "event", "false", "gosub", "isnot", "redim", "sbyte", "short", "throw", "ulong", "until", "using", "while");
-            _vbKeywords.AddRange("csbyte", "cshort", "double", "elseif", "friend", "global", "module", "mybase", "object", "option", "orelse", "public", "resume", "return", "select", "shared", "single", "static", "string", "typeof", "ushort");
-            _vbKeywords.AddRange("andalso", "boolean", "cushort", "decimal", "declare", "default", "finally", "gettype", "handles", "imports", "integer", "myclass", "nothing", "partial", "private", "shadows", "trycast", "unicode", "variant");
-            _vbKeywords.AddRange("assembly", "continue", "delegate", "function", "inherits", "operator", "optional", "preserve", "property", "readonly", "synclock", "uinteger", "widening");
-            _vbKeywords.AddRange("addressof", "interface", "namespace", "narrowing", "overloads", "overrides", "protected", "structure", "writeonly");
-            _vbKeywords.AddRange("addhandler", "directcast", "implements", "paramarray", "raiseevent", "withevents");
-            _vbKeywords.AddRange("mustinherit", "overridable");
-            _vbKeywords.AddRange("mustoverride");
-            _vbKeywords.AddRange("removehandler");
-            _vbKeywords.AddRange("class_finalize", "notinheritable", "notoverridable");
-            _vbKeywords.AddRange("class_initialize");
+            _vbKeywords.AddRange(new[] { "as", "do", "if", "in", "is", "me", "of", "on", "or", "to" });
+            _vbKeywords.AddRange(new[] { "and", "dim", "end", "for", "get", "let", "lib", "mod", "new", "not", "rem", "set", "sub", "try", "xor" });
+            _vbKeywords.AddRange(new[] { "ansi", "auto", "byte", "call", "case", "cdbl", "cdec", "char", "cint", "clng", "cobj", "csng", "cstr", "date", "each", "else", "enum", "exit", "goto", "like", "long", "loop", "next", "step", "stop", "then", "true", "wend", "when", "with" });
+            _vbKeywords.AddRange(new[] { "alias", "byref", "byval", "catch", "cbool", "cbyte", "cchar", "cdate", "class", "const", "ctype", "cuint", "culng", "endif", "erase", "error", "event", "false", "gosub", "isnot", "redim", "sbyte", "short", "throw", "ulong", "until", "using", "while" });
+            _vbKeywords.AddRange(new[] { "csbyte", "cshort", "double", "elseif", "friend", "global", "module", "mybase", "object", "option", "orelse", "public", "resume", "return", "select", "shared", "single", "static", "string", "typeof", "ushort" });
+            _vbKeywords.AddRange(new[] { "andalso", "boolean", "cushort", "decimal", "declare", "default", "finally", "gettype", "handles", "imports", "integer", "myclass", "nothing", "partial", "private", "shadows", "trycast", "unicode", "variant" });
+            _vbKeywords.AddRange(new[] { "assembly", "continue", "delegate", "function", "inherits", "operator", "optional", "preserve", "property", "readonly", "synclock", "uinteger", "widening" });
+            _vbKeywords.AddRange(new[] { "addressof", "interface", "namespace", "narrowing", "overloads", "overrides", "protected", "structure", "writeonly" });
+            _vbKeywords.AddRange(new[] { "addhandler", "directcast", "implements", "paramarray", "raiseevent", "withevents" });
+            _vbKeywords.AddRange(new[] { "mustinherit", "overridable" });
+            _vbKeywords.AddRange(new[] { "mustoverride" });
+            _vbKeywords.AddRange(new[] { "removehandler" });
+            _vbKeywords.AddRange(new[] { "class_finalize", "notinheritable", "notoverridable" });
+            _vbKeywords.AddRange(new[] { "class_initialize" });
         }
 
         /// <summary>

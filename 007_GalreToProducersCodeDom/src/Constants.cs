@@ -21,6 +21,14 @@ namespace GalreTo.Producers.CodeDom
         public const string ModelProducerNamespacePrefix = "cfom";
 
         /// <summary>
+        /// The default value of the model producer's "autoAddNew" / "defaultAutoAddNew" attributes:
+        /// a set's AddNew gives the new item an automatic key (a new Guid for string and Guid keys,
+        /// the key property's default value plus one for integer keys). An empty value turns
+        /// automatic keys off; any other text is used as the key itself.
+        /// </summary>
+        public const string AutoNewKey = "newguid";
+
+        /// <summary>
         /// XmlNamespace of WebControls producer.
         /// </summary>
         public const string WebControlsProducerNamespaceUri = "http://www.sytara.com/codefluent/producers.webcontrols/2005/1";

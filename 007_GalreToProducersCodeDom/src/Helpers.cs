@@ -3055,7 +3055,7 @@ namespace GalreTo.Producers.CodeDom
                 return new CodeCastExpression(new CodeTypeReference(enumeration.ClrFullTypeName), CodeDomUtilities.CreateCodePrimitiveExpression(enumeration.GetUnderlyingTypedValue(null)));
             }
 
-            return CodeDomUtilities.GetEnumValueExpression(enumeration.ClrFullTypeName, enumeration.DefaultValue.Name);
+            return CodeDomUtilities.GetEnumValueExpression(enumeration.ClrFullTypeName, enumeration.DefaultValue);
         }
 
         internal static CodeTypeReference GetReadRecordInterfaceType(Entity entity, Method method)
@@ -3474,7 +3474,7 @@ namespace GalreTo.Producers.CodeDom
         internal static string NormalizeParameterName(string name)
         {
             // normalize the name
-            name = name.GetValidIdentifier();
+            name = ConvertUtilities.GetValidIdentifier(name);
 
             // After GetValidIdentifier, an '@' is added once: Id gives @Id and @Id stays @Id.
             if (!name.StartsWith("@"))

@@ -26,6 +26,9 @@ using GalreTo.Runtime.Database;
 using GalreTo.Runtime.Database.Design;
 using GalreTo.Runtime.Database.Management;
 using GalreTo.Producers.Database.Resources;
+using Column = GalreTo.Model.Persistence.Column;
+using Table = GalreTo.Model.Persistence.Table;
+using Procedure = GalreTo.Model.Persistence.Procedure;
 
 namespace GalreTo.Producers.Database
 {
@@ -2885,10 +2888,10 @@ namespace GalreTo.Producers.Database
 
             switch (function)
             {
-                case ProcedureFunctionType.Date:
+                case ProcedureFunctionType.GetDate:
                     writer.Write(GetDateFunction);
                     break;
-                case ProcedureFunctionType.UtcDate:
+                case ProcedureFunctionType.GetUtcDate:
                     writer.Write(GetUtcDateFunction);
                     break;
                 case ProcedureFunctionType.Null:
@@ -2929,16 +2932,16 @@ namespace GalreTo.Producers.Database
                 case ProcedureOperationType.And:
                     writer.Write("AND");
                     break;
-                case ProcedureOperationType.BitAnd:
+                case ProcedureOperationType.BitwiseAnd:
                     writer.Write("&");
                     break;
-                case ProcedureOperationType.BitOr:
-                    writer.Write("&");
+                case ProcedureOperationType.BitwiseOr:
+                    writer.Write("|");
                     break;
                 case ProcedureOperationType.Divide:
                     writer.Write("/");
                     break;
-                case ProcedureOperationType.Equal:
+                case ProcedureOperationType.Equals:
                     writer.Write("=");
                     break;
                 case ProcedureOperationType.Is:
@@ -2953,31 +2956,31 @@ namespace GalreTo.Producers.Database
                 case ProcedureOperationType.Or:
                     writer.Write("OR");
                     break;
-                case ProcedureOperationType.Assign:
+                case ProcedureOperationType.Set:
                     writer.Write("=");
                     break;
-                case ProcedureOperationType.GreaterThan:
+                case ProcedureOperationType.IsGreaterThan:
                     writer.Write(">");
                     break;
-                case ProcedureOperationType.GreaterThanEqual:
+                case ProcedureOperationType.IsGreaterThanOrEqualTo:
                     writer.Write(">=");
                     break;
-                case ProcedureOperationType.LessThan:
+                case ProcedureOperationType.IsLesserThan:
                     writer.Write("<");
                     break;
-                case ProcedureOperationType.LessThanEqual:
+                case ProcedureOperationType.IsLesserThanOrEqualTo:
                     writer.Write("<=");
                     break;
                 case ProcedureOperationType.Multiply:
                     writer.Write("*");
                     break;
-                case ProcedureOperationType.Subtract:
+                case ProcedureOperationType.Substract:
                     writer.Write("-");
                     break;
                 case ProcedureOperationType.Not:
                     writer.Write("NOT");
                     break;
-                case ProcedureOperationType.NotEqual:
+                case ProcedureOperationType.NotEquals:
                     writer.Write("!=");
                     break;
                 case ProcedureOperationType.Negate:
@@ -2995,7 +2998,7 @@ namespace GalreTo.Producers.Database
                 case ProcedureOperationType.Count:
                     writer.Write("COUNT");
                     break;
-                case ProcedureOperationType.Avg:
+                case ProcedureOperationType.Average:
                     writer.Write("AVG");
                     break;
                 default:

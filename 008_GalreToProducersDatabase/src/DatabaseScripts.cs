@@ -43,6 +43,10 @@ namespace GalreTo.Producers.Database
 		/// </summary>
 		Drop,
 		Create,
-		Difference
+		Difference,
+		None,
+		Prepare,
+		Updated,
+		Individually
 	}
 }

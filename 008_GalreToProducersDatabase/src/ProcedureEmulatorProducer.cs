@@ -178,7 +178,7 @@ namespace GalreTo.Producers.Database
 			{
 				// A sharing violation that persists is replaced by a runtime exception naming the
 				// path; anything else is rethrown with its original stack.
-				CodeFluentRuntimeException cfex = IOUtilities.GetSharingViolationException(path, ex);
+				GalreToRuntimeException cfex = IOUtilities.GetSharingViolationException(path, ex);
 				if (cfex == null)
 					throw;
 				else

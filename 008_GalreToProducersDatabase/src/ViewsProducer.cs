@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using GalreTo.Model.Persistence;
 using GalreTo.Model;
 using GalreTo.Model.Common;
+using View = GalreTo.Model.Persistence.View;
 
 namespace GalreTo.Producers.Database
 {
@@ -509,11 +510,11 @@ namespace GalreTo.Producers.Database
 			{
 				if (view == null)
 				{
-					throw new GalreToInternalException();
+					throw new CodeFluentInternalException();
 				}
 				else
 				{
-					throw new GalreToInternalException("View=" + view.Name);
+					throw new CodeFluentInternalException("View=" + view.Name);
 				}
 			}
 
@@ -654,7 +655,7 @@ namespace GalreTo.Producers.Database
 				return;
 			}
 
-			if (expression.Function != ProcedureFunctionType.None)
+			if (expression.Function != ProcedureFunctionType.Undefined)
 			{
 				this.WriteFunction(writer, view, expression, expression.Function);
 				return;
@@ -836,12 +837,12 @@ namespace GalreTo.Producers.Database
 					// model is treated as broken.
 					if (ifStatement.ConditionStatement == null)
 					{
-						throw new GalreToInternalException();
+						throw new CodeFluentInternalException();
 					}
 
 					if (ifStatement.TrueStatement == null)
 					{
-						throw new GalreToInternalException();
+						throw new CodeFluentInternalException();
 					}
 
 					writer.Write(" WHEN ");

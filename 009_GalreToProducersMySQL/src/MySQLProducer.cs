@@ -21,6 +21,7 @@ using GalreTo.Runtime.Database.Design;
 using GalreTo.Runtime.Database.Management;
 using GalreTo.Runtime.MySQL;
 using GalreTo.Runtime.Utilities;
+using Column = GalreTo.Model.Persistence.Column;
 
 using SR=GalreTo.Producers.MySQL.Resources.SR;
 
@@ -530,7 +531,7 @@ namespace GalreTo.Producers.MySQL
 				case ScriptType.Tables:
                     return new MySQLTablesProducer(this);
 
-                case ScriptType.StoredProcedures:
+                case ScriptType.Procedures:
                     return new MySQLProceduresProducer(this);
 
                 case ScriptType.Relations:
@@ -545,7 +546,7 @@ namespace GalreTo.Producers.MySQL
                 case ScriptType.Instances:
                     return new MySQLInstancesProducer(this);
 
-                case ScriptType.Schema:
+                case ScriptType.Schemas:
                     return new MySQLSchemasProducer(this);
 			}
 
@@ -742,11 +743,11 @@ namespace GalreTo.Producers.MySQL
             {
                 base.RunScript(stream);
             }
-            catch(CodeFluentRuntimeDatabaseException ex)
+            catch(GalreToRuntimeDatabaseException ex)
             {
                 // Only statement execution failures are wrapped in the MySQL exception type; every
                 // other database error is rethrown unchanged.
-                if (!CodeFluentRuntimeDatabaseException.IsExecuteStatementErrorCode(ex.Code))
+                if (!GalreToRuntimeDatabaseException.IsExecuteStatementErrorCode(ex.Code))
                 {
                     throw;
                 }
@@ -755,11 +756,11 @@ namespace GalreTo.Producers.MySQL
             }
         }
 
-        public override CodeFluentContext GetInstancesContext()
+        public override GalreToContext GetInstancesContext()
         {
 			// Uses the producer's own store when one is set, otherwise the project's default
 			// store.
-			CodeFluentContext context = CodeFluentContext.Get(Store!=null?Store.Name:Project.DefaultStore.Name);
+			GalreToContext context = GalreToContext.Get(Store!=null?Store.Name:Project.DefaultStore.Name);
 
 			context.Configuration.ConnectionString = ConnectionString;
             // The connection type is given by name, so the MySql.Data assembly is loaded only when
@@ -776,11 +777,11 @@ namespace GalreTo.Producers.MySQL
 			{
 				base.RunScript(filePath);
 			}
-            catch(CodeFluentRuntimeDatabaseException ex)
+            catch(GalreToRuntimeDatabaseException ex)
             {
                 // Same wrapping rule as for streamed scripts: only statement execution errors are
                 // converted.
-                if (!CodeFluentRuntimeDatabaseException.IsExecuteStatementErrorCode(ex.Code))
+                if (!GalreToRuntimeDatabaseException.IsExecuteStatementErrorCode(ex.Code))
                 {
                     throw;
                 }

@@ -4,6 +4,7 @@ using System.CodeDom.Compiler;
 using GalreTo.Model.Persistence;
 using GalreTo.Producers.Database;
 using GalreTo.Runtime.Database.Management;
+using Column = GalreTo.Model.Persistence.Column;
 
 namespace GalreTo.Producers.MySQL
 {

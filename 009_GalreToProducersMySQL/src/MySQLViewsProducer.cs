@@ -4,6 +4,7 @@ using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Model.Persistence;
 using GalreTo.Producers.Database;
+using View = GalreTo.Model.Persistence.View;
 
 namespace GalreTo.Producers.MySQL
 {

@@ -9,7 +9,7 @@ namespace GalreTo.Producers.PostgreSQL
 	/// This Exception is throwed when Producer mwet a problem.
 	/// </summary>
 	[Serializable]
-	public class PostgreSQLProducerException : GalreToException
+	public class PostgreSQLProducerException : CodeFluentException
 	{
 		/// <summary>
 		/// The parameterless form takes its message from the localized resources rather than

@@ -13,6 +13,7 @@ using GalreTo.Runtime.Database.Management;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.PostgreSQL;
 using GalreTo.Producers.Database;
+using Constraint = GalreTo.Model.Persistence.Constraint;
 
 using Column = GalreTo.Model.Persistence.Column;
 using Table = GalreTo.Model.Persistence.Table;
@@ -956,7 +957,7 @@ $$ LANGUAGE plpgsql;");
             {
                 // The existing type is compared to the modelled type as plain strings. Any textual
                 // difference produces an ALTER COLUMN ... TYPE statement.
-                if (existingColumn.CodeFluentType.DataType != Producer.GetDataType(column))
+                if (existingColumn.GalreToType.DataType != Producer.GetDataType(column))
                 {
                     WriteAlterColumnType(writer, column.Table, column, existingColumn);
                 }

@@ -9,6 +9,7 @@ namespace GalreTo.Producers.PostgreSQL
     using GalreTo.Producers.Database;
     using GalreTo.Runtime;
     using GalreTo.Runtime.PostgreSQL;
+    using View = GalreTo.Model.Persistence.View;
 
     /// <summary>
     /// PostgreSQL Table Views producer.
@@ -97,9 +98,9 @@ namespace GalreTo.Producers.PostgreSQL
                     // Both parts are required, since a branch missing either one would leave a
                     // WHEN without a THEN.
                     if (branch.ConditionStatement == null)
-                        throw new GalreToInternalException();
+                        throw new CodeFluentInternalException();
                     if (branch.TrueStatement == null)
-                        throw new GalreToInternalException();
+                        throw new CodeFluentInternalException();
 
                     writer.Write(" WHEN ");
                     WriteStatement(writer, view, branch.ConditionStatement);

@@ -14,6 +14,7 @@ using GalreTo.Producers.CodeDom;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.BinaryServices;
+using WcfServer = GalreTo.Runtime.ServiceModel.WcfServer;
 using Microsoft.CSharp;
 using System.Runtime.Serialization.Json;
 
@@ -234,9 +235,9 @@ namespace GalreTo.Producers.ServiceModel
         /// <summary>
         /// Converts the types of generated members and returns them.
         /// </summary>
-        private CodeTypeMember[] ResolveTypes(CodeTypeMember[] members, TypeConversion typeConversion)
+        private T[] ResolveTypes<T>(T[] members, TypeConversion typeConversion) where T : CodeTypeMember
         {
-            foreach (CodeTypeMember member in members)
+            foreach (T member in members)
             {
                 ResolveTypes(member, typeConversion);
             }

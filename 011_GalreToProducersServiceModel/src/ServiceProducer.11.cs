@@ -47,10 +47,10 @@ namespace GalreTo.Producers.ServiceModel
                     foreach (CodeTypeMember member in baseInterfaceType.Members)
                     {
                         string name = member.Name;
-                        CodeAttributeDeclaration customAttribute = member.GetAttribute(new CodeAttributeDeclaration(new CodeTypeReference(typeof(OperationContractAttribute))), true);
+                        CodeAttributeDeclaration customAttribute = CodeDomUtilities.GetAttribute(member, new CodeAttributeDeclaration(new CodeTypeReference(typeof(OperationContractAttribute))), true);
                         if (customAttribute != null)
                         {
-                            CodeAttributeArgument nameAttribute = customAttribute.GetArgument("Name");
+                            CodeAttributeArgument nameAttribute = CodeDomUtilities.GetArgument(customAttribute, "Name");
                             if (nameAttribute != null)
                             {
                                 // The Name argument is expected to be a primitive string
@@ -79,10 +79,10 @@ namespace GalreTo.Producers.ServiceModel
             {
                 string name = member.Name;
                 CodeAttributeArgument nameAttribute = null;
-                CodeAttributeDeclaration customAttribute = member.GetAttribute(new CodeAttributeDeclaration(new CodeTypeReference(typeof(OperationContractAttribute))), true);
+                CodeAttributeDeclaration customAttribute = CodeDomUtilities.GetAttribute(member, new CodeAttributeDeclaration(new CodeTypeReference(typeof(OperationContractAttribute))), true);
                 if (customAttribute != null)
                 {
-                    nameAttribute = customAttribute.GetArgument("Name");
+                    nameAttribute = CodeDomUtilities.GetArgument(customAttribute, "Name");
                     if (nameAttribute != null)
                     {
                         name = (string)((CodePrimitiveExpression)nameAttribute.Value).Value;
@@ -274,7 +274,7 @@ namespace GalreTo.Producers.ServiceModel
             // Known types are needed so the collection can carry instances of derived entities,
             // not only of the item entity.
             AddKnownTypes(set.ItemEntity, setType, true, ServiceProducer.TypeConversion.None);
-            setType.EnsureAttribute(new CodeAttributeDeclaration(
+            CodeDomUtilities.EnsureAttribute(setType, new CodeAttributeDeclaration(
                 new CodeTypeReference(typeof(CollectionDataContractAttribute)),
                 new CodeAttributeArgument("Namespace", new CodePrimitiveExpression(set.NamespaceUrl)),
                 new CodeAttributeArgument("ItemName", new CodePrimitiveExpression(set.ItemEntity.Name)))
@@ -298,7 +298,7 @@ namespace GalreTo.Producers.ServiceModel
                             // Instance methods become operations whose first parameter is the set
                             // itself, since a service call has no instance to run on; the flag
                             // lets later code recognise that parameter.
-                            newMember.Parameters.Insert(0, newMember.GetUniqueParameter(ResolveType(null, set.ClrFullTypeName, iface.IsProxyService ? ServiceProducer.TypeConversion.ProjectTypesToProxyTypes | ServiceProducer.TypeConversion.Translate : ServiceProducer.TypeConversion.Translate), set.ParameterName));
+                            newMember.Parameters.Insert(0, CodeDomUtilities.GetUniqueParameter(newMember, ResolveType(null, set.ClrFullTypeName, iface.IsProxyService ? ServiceProducer.TypeConversion.ProjectTypesToProxyTypes | ServiceProducer.TypeConversion.Translate : ServiceProducer.TypeConversion.Translate), set.ParameterName));
                             ServiceModelUserData.SetFirstParamInstance(newMember);
                         }
                         CodeTypeDeclaration serviceItemInterfaceType = null;
@@ -308,7 +308,7 @@ namespace GalreTo.Producers.ServiceModel
                         }
                         // An operation already declared with the same signature on the base item's
                         // service interface is not declared again.
-                        if (serviceItemInterfaceType == null || serviceItemInterfaceType.GetSameMember(newMember, true) == null)
+                        if (serviceItemInterfaceType == null || CodeDomUtilities.GetSameMember(serviceItemInterfaceType, newMember, true) == null)
                         {
                             if ((this.JsonOptions & JsonOptions.EnableJson) != JsonOptions.EnableJson)
                             {
@@ -414,7 +414,7 @@ namespace GalreTo.Producers.ServiceModel
             if (property.Parameters.Count > 0)
                 return false;
 
-            if (property.GetAttribute(new CodeAttributeDeclaration(new CodeTypeReference(typeof(XmlIgnoreAttribute))), true) != null)
+            if (CodeDomUtilities.GetAttribute(property, new CodeAttributeDeclaration(new CodeTypeReference(typeof(XmlIgnoreAttribute))), true) != null)
                 return false;
 
             // Properties with no model counterpart are serialized when they passed the checks
@@ -433,7 +433,7 @@ namespace GalreTo.Producers.ServiceModel
             public List<CodeMemberProperty> Properties = new List<CodeMemberProperty>();
         }
 
-        protected virtual void OptimizeSerialization(CodeTypeDeclaration[] types)
+        protected virtual void OptimizeSerialization(params CodeTypeDeclaration[] types)
         {
             if ((this.SerializationOptimization & SerializationOptimization.DataMembers) == SerializationOptimization.DataMembers)
             {
@@ -443,7 +443,7 @@ namespace GalreTo.Producers.ServiceModel
                     foreach (CodeTypeMember member in type.Members)
                     {
                         CodeMemberProperty property = member as CodeMemberProperty;
-                        if (property != null && property.GetAttribute(typeof(DataMemberAttribute)) != null)
+                        if (property != null && CodeDomUtilities.GetAttribute(property, typeof(DataMemberAttribute)) != null)
                         {
                             ListWithMembers list;
                             if (!propertiesByName.TryGetValue(property.Name, out list))
@@ -479,7 +479,7 @@ namespace GalreTo.Producers.ServiceModel
 
                     foreach (var property in propertiesByName[origName].Properties)
                     {
-                        var attDecl = property.GetAttribute(typeof(DataMemberAttribute));
+                        var attDecl = CodeDomUtilities.GetAttribute(property, typeof(DataMemberAttribute));
                         CodeAttributeArgument nameArg = null;
                         foreach (CodeAttributeArgument att in attDecl.Arguments)
                         {
@@ -504,10 +504,10 @@ namespace GalreTo.Producers.ServiceModel
 
         private static SilverlightUtilities.SilverlightSdk GetSLSdk(SilverlightTargetVersion slVersion)
         {
-            // Silverlight 1 and None have no SDK with WCF assemblies, so those targets fall back
+            // Silverlight 1 and Unspecified have no SDK with WCF assemblies, so those targets fall back
             // to desktop references.
             if ((slVersion & SilverlightTargetVersion.Silverlight1) != SilverlightTargetVersion.Silverlight1
-                && slVersion != SilverlightTargetVersion.None)
+                && slVersion != SilverlightTargetVersion.Unspecified)
             {
                 // The cast relies on the target version values matching SilverlightVersion values.
                 var version = (SilverlightVersion)slVersion;

@@ -130,7 +130,7 @@ namespace GalreTo.Producers.ServiceModel
                         interfaceTypeName = string.Format(Project.Culture, interfaceTypeName, string.Format(ProxyImplementationFormat, Project.DefaultNamespace, Project.DefaultNamespace));
                     }
                     CodeTypeReference type = new CodeTypeReference(interfaceTypeName);
-                    type.SetInterface();
+                    CodeDomUtilities.SetInterface(type);
 
                     proxyType.BaseTypes.Add(type);
                 }

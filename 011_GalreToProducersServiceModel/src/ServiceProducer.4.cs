@@ -297,7 +297,7 @@ namespace GalreTo.Producers.ServiceModel
 
 			proxyType.Members.AddRange(this.ResolveTypes(CodeDomSet.CreateRelateMethods(this.ParentProducer, set), TypeConversion.All));
 
-			this.CreateSetCloneMethods(proxyType, setType, set);
+			CreateSetCloneMethods(proxyType, setType, set);
 
 			this.CreatePagedConstructor(set, proxyType);
 			this.UpdateCustomAttributes(proxyType, setType, set);
@@ -359,7 +359,7 @@ namespace GalreTo.Producers.ServiceModel
 			// attribute overrides everything.
 			bool bindingList = XmlUtilities.GetAttribute<bool>(set.Project.Element, "defaultBindingList", "http://www.sytara.com/codefluent/producers.servicemodel/2007/1", false, null);
 
-			if (((KeyedCollection<Set, Set>)this._pagedListCache).Contains(set))
+			if (this._pagedListCache.Contains(set))
 				bindingList = false;
 
 			// EntityCollection because no getter & setter (with int's enumuration in mind)

@@ -131,7 +131,7 @@ namespace GalreTo.Producers.ServiceModel
                     ifNotNull.Condition = new CodeBinaryOperatorExpression(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName), CodeBinaryOperatorType.IdentityInequality, new CodePrimitiveExpression(null));
                     ifNotNull.TrueStatements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), mrField.Name), new CodeMethodInvokeExpression(
                         new CodeTypeReferenceExpression(typeof(ConvertUtilities)), "ToHashtable",
-                        new CodePropertyReferenceExpression(new CodeCastExpression(typeof(GalreTo.Runtime.ServiceModel.IGalreToSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName)),
+                        new CodePropertyReferenceExpression(new CodeCastExpression(typeof(GalreTo.Runtime.IGalreToSet), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), property.PrivateMemberName)),
                               ParentProducer.RelationsPropertyName))));
                 }
             }

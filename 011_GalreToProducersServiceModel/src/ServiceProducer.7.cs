@@ -203,7 +203,7 @@ namespace GalreTo.Producers.ServiceModel
                 if (relation.RelationType == RelationType.ManyToOne && relation.RelatedProperty.IsUnspecified)
                     continue;
 
-                PropertyDefinition pd = Helpers.AddProperty(this.ParentProducer, proxyType, Helpers.GetRelationPropertyName(relation), ResolveType(null, Helpers.GetType(this.ParentProducer, relation.RelatedEntity), TypeConversion.ProjectTypesToProxyTypes));
+                PropertyDefinition pd = Helpers.AddProperty(this.ParentProducer, proxyType, Helpers.GetRelationPropertyName(relation), ResolveType(null, Helpers.GetType(this.ParentProducer, relation.RelatedEntity), TypeConversion.ProjectTypesToProxyTypes), true, false, false, null);
                 pd.PrivateField.InitExpression = new CodePrimitiveExpression(null);
                 pd.Relation = relation;
                 relationFields.Add(pd);

@@ -74,9 +74,9 @@ namespace GalreTo.Producers.ServiceModel
                             // The service model namespace attribute wins; the model namespace is
                             // read only when the first is absent, and an empty value emits no
                             // method.
-                            string cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", Constants.ServiceModelProducerNamespaceUri, null);
+                            string cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", Constants.ServiceModelProducerNamespaceUri, (string)null);
                             if (cFormat == null)
-                                cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", "http://www.sytara.com/codefluent/producers.model/2005/1", null);
+                                cFormat = XmlUtilities.GetAttribute<string>(p.Element, "computedFormat", "http://www.sytara.com/codefluent/producers.model/2005/1", (string)null);
                             if (!String.IsNullOrEmpty(cFormat))
                                 proxyType.Members.Add(CodeDomEntity.CreateComputedFormatMethod(ParentProducer, p, rule, cFormat));
                         }
@@ -85,7 +85,7 @@ namespace GalreTo.Producers.ServiceModel
 
                 string customTypeName = null;
                 if (p != null)
-                    customTypeName = XmlUtilities.GetAttribute<string>(p.Element, "typeName", Constants.ServiceModelProducerNamespaceUri, null);
+                    customTypeName = XmlUtilities.GetAttribute<string>(p.Element, "typeName", Constants.ServiceModelProducerNamespaceUri, (string)null);
 
                 CodeAttributeDeclaration dataMemberAttribute = null;
                 if (IsDataMember(codeProperty, p))

@@ -52,11 +52,11 @@ namespace GalreTo.Producers.ServiceModel
                         path = GetProductionTargetPath(entity, path, false, UserData.IsRuntimeUnit(unit), isProxy);
 
                         string tmp;
-                        // With ValidateProduction set, code is written to a ".tmp" sibling first
+                        // With CreateTempFile set, code is written to a ".tmp" sibling first
                         // and copied over the real path afterwards. The temporary file is deleted
                         // in the finally block whether or not the write succeeded.
-                        if ((TargetProductionOptions & TargetProductionOptions.ValidateProduction) ==
-                            TargetProductionOptions.ValidateProduction)
+                        if ((TargetProductionOptions & TargetProductionOptions.CreateTempFile) ==
+                            TargetProductionOptions.CreateTempFile)
                         {
                             tmp = path + ".tmp";
                         }

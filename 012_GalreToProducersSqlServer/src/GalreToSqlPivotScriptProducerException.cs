@@ -13,7 +13,7 @@ namespace GalreTo.Producers.SqlServer
     /// An exception that occurs while compiling and generating source code.
     /// </summary>
     [Serializable]
-    public class GalreToSqlPivotScriptProducerException : GalreToException
+    public class GalreToSqlPivotScriptProducerException : CodeFluentException
     {
         #region Constructors
 

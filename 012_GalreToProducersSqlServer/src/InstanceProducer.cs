@@ -44,7 +44,7 @@ namespace GalreTo.Producers.SqlServer {
 			return filePath;
 		}
 
-		public static void RunBinaryLargeObjectScript(Project project, string filePath, CodeFluentContext context) {
+		public static void RunBinaryLargeObjectScript(Project project, string filePath, GalreToContext context) {
 			if (filePath == null) {
 				throw new ArgumentNullException("filePath");
 			}
@@ -56,7 +56,7 @@ namespace GalreTo.Producers.SqlServer {
 			RunBinaryLargeObjectScript(project, doc, context);
 		}
 
-		public static void RunBinaryLargeObjectScript(Project project, XmlDocument doc, CodeFluentContext context) {
+		public static void RunBinaryLargeObjectScript(Project project, XmlDocument doc, GalreToContext context) {
 			if (doc == null) {
 				throw new ArgumentNullException("doc");
 			}
@@ -281,8 +281,8 @@ namespace GalreTo.Producers.SqlServer {
 							try {
 								ProduceValue(_sqlServerProducer, writer, null, currentEntityKey[currentIndex], null);
 							}
-							catch (CodeFluentSqlServerProducerException exn) {
-								throw new CodeFluentSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", instance.Element.OuterXml), exn);
+							catch (GalreToSqlServerProducerException exn) {
+								throw new GalreToSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", instance.Element.OuterXml), exn);
 							}
 						}
 						else {
@@ -294,8 +294,8 @@ namespace GalreTo.Producers.SqlServer {
 						try {
 							ProduceValue(_sqlServerProducer, writer, value, value.TypedValue, value.Property.IsPersistenceUnicode);
 						}
-						catch (CodeFluentSqlServerProducerException exn) {
-							throw new CodeFluentSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", value.Element.OuterXml), exn);
+						catch (GalreToSqlServerProducerException exn) {
+							throw new GalreToSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", value.Element.OuterXml), exn);
 						}
 					}
 				}
@@ -565,8 +565,8 @@ namespace GalreTo.Producers.SqlServer {
 					try {
 						ProduceValue(_sqlServerProducer, writer, null, currentEntityKey[currentRelationKeyIndex], null);
 					}
-					catch (CodeFluentSqlServerProducerException exn) {
-						throw new CodeFluentSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", instance.Element.OuterXml), exn);
+					catch (GalreToSqlServerProducerException exn) {
+						throw new GalreToSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", instance.Element.OuterXml), exn);
 					}
 				}
 				else {
@@ -604,8 +604,8 @@ namespace GalreTo.Producers.SqlServer {
 									try {
 										ProduceValue(_sqlServerProducer, writer, metaDataValue, metaDataValue2, metaDataValue.Property.IsPersistenceUnicode);
 									}
-									catch (CodeFluentSqlServerProducerException exn) {
-										throw new CodeFluentSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", metaDataValue.Element.OuterXml), exn);
+									catch (GalreToSqlServerProducerException exn) {
+										throw new GalreToSqlServerProducerException(SR.GetString("unsupportedInstanceValueType2", metaDataValue.Element.OuterXml), exn);
 									}
 									return;
 								}
@@ -969,7 +969,7 @@ namespace GalreTo.Producers.SqlServer {
 								ProduceValue(sqlServerProducer, writer, null, oValue[0], null);
 							}
 							else {
-								throw new CodeFluentSqlServerProducerException(SR.GetString("unsupportedInstanceValueType", value.GetType().FullName));
+								throw new GalreToSqlServerProducerException(SR.GetString("unsupportedInstanceValueType", value.GetType().FullName));
 							}
 						}
 						else {

@@ -15,6 +15,7 @@ using GalreTo.Producers.CodeDom;
 using GalreTo.Producers.SqlServer.Resources;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
+using View = GalreTo.Model.Persistence.View;
 
 namespace GalreTo.Producers.SqlServer
 {
@@ -842,7 +843,7 @@ namespace GalreTo.Producers.SqlServer
                 // to a type that does not exist.
                 string typeName = this._sqlServerProducer.GetTableTypeName(parameter.MethodParameter.ProjectSet.ItemEntity);
                 if (typeName == null)
-                    throw new CodeFluentSqlServerProducerException(SR.GetString("tableTypeNameNeeded", parameter.MethodParameter.ProjectSet.ItemEntity.ClrFullTypeName));
+                    throw new GalreToSqlServerProducerException(SR.GetString("tableTypeNameNeeded", parameter.MethodParameter.ProjectSet.ItemEntity.ClrFullTypeName));
                 else
                     return typeName;
             }
@@ -1230,7 +1231,7 @@ namespace GalreTo.Producers.SqlServer
                 case ProcedureOperationType.Divide:
                     writer.Write("/");
                     break;
-                case ProcedureOperationType.Equal:
+                case ProcedureOperationType.Equals:
                     writer.Write("=");
                     break;
                 case ProcedureOperationType.Is:
@@ -1248,31 +1249,31 @@ namespace GalreTo.Producers.SqlServer
                 case ProcedureOperationType.Set:
                     writer.Write("=");
                     break;
-                case ProcedureOperationType.SuperiorTo:
+                case ProcedureOperationType.IsGreaterThan:
                     writer.Write(">");
                     break;
-                case ProcedureOperationType.SuperiorOrEqualTo:
+                case ProcedureOperationType.IsGreaterThanOrEqualTo:
                     writer.Write(">=");
                     break;
-                case ProcedureOperationType.InferiorTo:
+                case ProcedureOperationType.IsLesserThan:
                     writer.Write("<");
                     break;
-                case ProcedureOperationType.InferiorOrEqualTo:
+                case ProcedureOperationType.IsLesserThanOrEqualTo:
                     writer.Write("<=");
                     break;
                 case ProcedureOperationType.Multiply:
                     writer.Write("*");
                     break;
-                case ProcedureOperationType.Subtract:
+                case ProcedureOperationType.Substract:
                     writer.Write("-");
                     break;
                 case ProcedureOperationType.Not:
                     writer.Write("NOT");
                     break;
-                case ProcedureOperationType.Different:
+                case ProcedureOperationType.NotEquals:
                     writer.Write("!=");
                     break;
-                case ProcedureOperationType.Negative:
+                case ProcedureOperationType.Negate:
                     writer.Write("-");
                     break;
                 case ProcedureOperationType.Sum:
@@ -1287,11 +1288,11 @@ namespace GalreTo.Producers.SqlServer
                 case ProcedureOperationType.Count:
                     writer.Write("COUNT");
                     break;
-                case ProcedureOperationType.Avg:
+                case ProcedureOperationType.Average:
                     writer.Write("AVG");
                     break;
                 default:
-                    throw new CodeFluentSqlServerProducerException(SR.GetString("unhandledProcedureOperation", operation));
+                    throw new GalreToSqlServerProducerException(SR.GetString("unhandledProcedureOperation", operation));
             }
         }
 
@@ -1825,14 +1826,14 @@ namespace GalreTo.Producers.SqlServer
                 return;
             }
 
-            if (expression.Function != ProcedureFunctionType.None)
+            if (expression.Function != ProcedureFunctionType.Undefined)
             {
                 this._sqlServerProducer.ProduceFunction(writer, expression.Function);
                 return;
             }
             // Unary operators and aggregates take function-call form. Example: Sum on column x
             // gives "SUM([t].[x])".
-            if (expression.Operation == ProcedureOperationType.Not || expression.Operation == ProcedureOperationType.Negative || expression.Operation == ProcedureOperationType.Avg || expression.Operation == ProcedureOperationType.Min ||
+            if (expression.Operation == ProcedureOperationType.Not || expression.Operation == ProcedureOperationType.Negate || expression.Operation == ProcedureOperationType.Average || expression.Operation == ProcedureOperationType.Min ||
                 expression.Operation == ProcedureOperationType.Max || expression.Operation == ProcedureOperationType.Count || expression.Operation == ProcedureOperationType.Sum)
             {
                 ProduceOperation(writer, expression.Operation);
@@ -2041,7 +2042,7 @@ namespace GalreTo.Producers.SqlServer
             // le numéro du message est le même que charge la classe ConcurrencyControl
             switch (raise.Raise)
             {
-                case ProcedureRaiseType.Concurrency:
+                case ProcedureRaiseType.ConcurrencyError:
                     writer.Write("RAISERROR (");
 
                     // On SqlAzure, or without runtime messages, the concurrency error is raised
@@ -2049,7 +2050,7 @@ namespace GalreTo.Producers.SqlServer
                     // number is used. The procedure name fills %s and severity 16 makes the client
                     // throw, and RETURN stops the procedure straight after.
                     if ((this._sqlServerProducer.TargetVersion & TargetVersion.SqlAzure) == TargetVersion.SqlAzure || !_sqlServerProducer.AddRuntimeMessages)
-                        writer.Write("'" + CodeFluentConcurrencyException.ConcurrencyErrorMessage + " %s'");
+                        writer.Write("'" + GalreToConcurrencyException.ConcurrencyErrorMessage + " %s'");
                     else
                         writer.Write(Project.PersistenceConcurrencyErrorNumber);
 

@@ -39,7 +39,7 @@ namespace GalreTo.Producers.SqlServer
 				// the message.
 				if (row.KeyCells.Count == 0)
 				{
-					throw new CodeFluentSqlServerProducerException(Resources.SR.GetString("noKeyCell", rowIndex, table.Name));
+					throw new GalreToSqlServerProducerException(Resources.SR.GetString("noKeyCell", rowIndex, table.Name));
 				}
 
 				writer.Write("UPDATE ");

@@ -431,7 +431,7 @@ namespace GalreTo.Producers.SqlServer
             {
                 // The context is keyed by the producer store name, or by the project default store
                 // name when no store is set.
-                CodeFluentContext codeFluent = CodeFluentContext.Get(Store != null ? Store.Name : Project.DefaultStore.Name);
+                GalreToContext codeFluent = GalreToContext.Get(Store != null ? Store.Name : Project.DefaultStore.Name);
                 // The context is pointed at the connection of the current pass, so blobs go to the
                 // local or online database being produced.
                 codeFluent.Persistence.ConnectionString = ConnectionString;

@@ -26,6 +26,7 @@ using GalreTo.Producers.CodeDom;
 using GalreTo.Producers.SqlServer.Resources;
 
 using GalreTo.Producers.SqlServer;
+using ProcedureType = GalreTo.Runtime.Database.Management.ProcedureType;
 using Persistence = GalreTo.Model.Persistence;
 
 #endregion
@@ -852,7 +853,7 @@ namespace GalreTo.Producers.SqlServer
                             // match throws instead of falling back to the first producer.
                             this._inputProducer = sqlProducers.Find(delegate (SqlServerProducer p) { return p.Producer.Name != null && String.Compare(p.Producer.Name, name, StringComparison.OrdinalIgnoreCase) == 0; });
                             if (this._inputProducer == null)
-                                throw new CodeFluentSqlPivotScriptProducerException(SR.GetString("pivotProducerNotAvailable", name));
+                                throw new GalreToSqlPivotScriptProducerException(SR.GetString("pivotProducerNotAvailable", name));
                         }
                     }
                 }
@@ -1560,7 +1561,7 @@ namespace GalreTo.Producers.SqlServer
             tableElement.AppendChild(element);
 
             XmlUtilities.SetAttribute(element, "name", existingColumn.Name);
-            XmlUtilities.SetAttribute(element, "type", existingColumn.CodeFluentType.DataType);
+            XmlUtilities.SetAttribute(element, "type", existingColumn.GalreToType.DataType);
 
             if (column != null)
             {
@@ -1599,10 +1600,10 @@ namespace GalreTo.Producers.SqlServer
             // Int32.MaxValue is taken to mean no size limit, so size is omitted in that case.
             if (existingColumn.MaxLength != Int32.MaxValue)
                 XmlUtilities.SetAttribute(element, "size", existingColumn.MaxLength.ToString());
-            if (existingColumn.CodeFluentType.Precision != null)
-                XmlUtilities.SetAttribute(element, "precision", existingColumn.CodeFluentType.Precision.Value.ToString());
-            if (existingColumn.CodeFluentType.Scale != null)
-                XmlUtilities.SetAttribute(element, "scale", existingColumn.CodeFluentType.Scale.Value.ToString());
+            if (existingColumn.GalreToType.Precision != null)
+                XmlUtilities.SetAttribute(element, "precision", existingColumn.GalreToType.Precision.Value.ToString());
+            if (existingColumn.GalreToType.Scale != null)
+                XmlUtilities.SetAttribute(element, "scale", existingColumn.GalreToType.Scale.Value.ToString());
 
             return element;
         }
@@ -1908,7 +1909,7 @@ namespace GalreTo.Producers.SqlServer
             typeElement.AppendChild(element);
 
             XmlUtilities.SetAttribute(element, "name", existingColumn.Name);
-            XmlUtilities.SetAttribute(element, "type", existingColumn.CodeFluentType.DataType);
+            XmlUtilities.SetAttribute(element, "type", existingColumn.GalreToType.DataType);
 
             if (column != null)
             {
@@ -1921,10 +1922,10 @@ namespace GalreTo.Producers.SqlServer
                 XmlUtilities.SetAttribute(element, "nullable", existingColumn.IsNullable.ToString().ToLowerInvariant());
             if (existingColumn.MaxLength != Int32.MaxValue)
                 XmlUtilities.SetAttribute(element, "size", existingColumn.MaxLength.ToString());
-            if (existingColumn.CodeFluentType.Precision != null)
-                XmlUtilities.SetAttribute(element, "precision", existingColumn.CodeFluentType.Precision.Value.ToString());
-            if (existingColumn.CodeFluentType.Scale != null)
-                XmlUtilities.SetAttribute(element, "scale", existingColumn.CodeFluentType.Scale.Value.ToString());
+            if (existingColumn.GalreToType.Precision != null)
+                XmlUtilities.SetAttribute(element, "precision", existingColumn.GalreToType.Precision.Value.ToString());
+            if (existingColumn.GalreToType.Scale != null)
+                XmlUtilities.SetAttribute(element, "scale", existingColumn.GalreToType.Scale.Value.ToString());
 
             return element;
         }

@@ -410,9 +410,9 @@ namespace GalreTo.Producers.SqlServer
                 if (sqlSize != null)
                     sqlDataType = sqlDataType + '(' + sqlSize + ')';
             }
-            if (!SqlServerProducer.IsSameType(existingColumn.CodeFluentType.DataType, sqlDataType))
+            if (!SqlServerProducer.IsSameType(existingColumn.GalreToType.DataType, sqlDataType))
             {
-                writer.WriteLine("/* column '" + existingColumn.Name + "', old datatype: " + existingColumn.CodeFluentType.DataType +
+                writer.WriteLine("/* column '" + existingColumn.Name + "', old datatype: " + existingColumn.GalreToType.DataType +
                                         ", new datatype: " + sqlDataType + "*/");
                 ProduceColumnAlter(writer, existingColumn, column);
                 return;
@@ -479,9 +479,9 @@ namespace GalreTo.Producers.SqlServer
 
             // Decimal columns always take the producer-wide precision and scale, never a
             // per-column size. Any other value in the database triggers an alter.
-            if (sqlDataType == "decimal" && (existingColumn.CodeFluentType.Precision != _sqlServerProducer.DecimalPrecision || existingColumn.CodeFluentType.Scale != _sqlServerProducer.DecimalScale))
+            if (sqlDataType == "decimal" && (existingColumn.GalreToType.Precision != _sqlServerProducer.DecimalPrecision || existingColumn.GalreToType.Scale != _sqlServerProducer.DecimalScale))
             {
-                writer.WriteLine("/* column '" + existingColumn.Name + "', old scale / precision:" + existingColumn.CodeFluentType.Scale + "," + existingColumn.CodeFluentType.Precision + ", new scale / precision: " + _sqlServerProducer.DecimalScale + "," + _sqlServerProducer.DecimalPrecision + "*/");
+                writer.WriteLine("/* column '" + existingColumn.Name + "', old scale / precision:" + existingColumn.GalreToType.Scale + "," + existingColumn.GalreToType.Precision + ", new scale / precision: " + _sqlServerProducer.DecimalScale + "," + _sqlServerProducer.DecimalPrecision + "*/");
                 ProduceColumnAlter(writer, existingColumn, column);
                 return;
             }
@@ -773,7 +773,7 @@ namespace GalreTo.Producers.SqlServer
 
             SqlServerTable existingTable = existingColumn.Parent;
 
-            string dataTypeWithoutPrecisionAndScale = SqlServerColumn.GetDataTypeWithoutPrecisionAndScale(existingColumn.CodeFluentType.DataType);
+            string dataTypeWithoutPrecisionAndScale = SqlServerColumn.GetDataTypeWithoutPrecisionAndScale(existingColumn.GalreToType.DataType);
             // CanBeAltered is checked against the existing type with precision and scale removed,
             // for example "decimal(18,2)" is checked as "decimal".
             string alterError = SqlServerProducer.CanBeAltered(_sqlServerProducer.TargetVersion, dataTypeWithoutPrecisionAndScale, sqlDataType, _sqlServerProducer.MustForceColumnAlter);
@@ -803,7 +803,7 @@ namespace GalreTo.Producers.SqlServer
                 writer = memoryColumnAlterPlan;
             }
 
-            if ((sqlDataType == "rowversion") && (existingColumn.CodeFluentType.DataType != "rowversion"))
+            if ((sqlDataType == "rowversion") && (existingColumn.GalreToType.DataType != "rowversion"))
             {
                 if (_sqlServerProducer.MustForceColumnAlter)
                 {
@@ -815,7 +815,7 @@ namespace GalreTo.Producers.SqlServer
                     return;
                 }
 
-                alterError = "Existing column '" + existingColumn.Name + "' datatype is '" + existingColumn.CodeFluentType.DataType + "'. Configuration disallows altering to 'rowversion' column type (the attribute 'forceColumnAlter' is set to false).";
+                alterError = "Existing column '" + existingColumn.Name + "' datatype is '" + existingColumn.GalreToType.DataType + "'. Configuration disallows altering to 'rowversion' column type (the attribute 'forceColumnAlter' is set to false).";
                 _sqlServerProducer._producer.OnInstanceProduction(this, ProductionEventArgs.CreateWarningEvent(alterError, _sqlServerProducer.Producer.DisplayName));
                 writer.WriteLine("/* WARNING: " + alterError);
                 memoryColumnAlterPlan = new StringWriter();
@@ -844,7 +844,7 @@ namespace GalreTo.Producers.SqlServer
             // from the existing data type, since the UPDATE runs before the type changes.
             if (!column.IsNullable && sqlDataType != "rowversion" && !existingColumn.IsComputed)
             {
-                string value = SqlServerProducer.GetSqlDefaultValue(existingColumn.CodeFluentType.DataType);
+                string value = SqlServerProducer.GetSqlDefaultValue(existingColumn.GalreToType.DataType);
 
                 writer.WriteLine("UPDATE [" + SqlServerProducer.GetOwner(column.Table) + "].[" + column.Table.Name + "] SET [" + existingColumn.Name + "] = " + value + " WHERE [" + existingColumn.Name + "] IS NULL");
             }
@@ -1044,7 +1044,7 @@ namespace GalreTo.Producers.SqlServer
                 if (IsRowGuidColumn(c))
                 {
                     if (found)
-                        throw new CodeFluentSqlServerProducerException(SR.GetString("multipleRowGuids", table.Name));
+                        throw new GalreToSqlServerProducerException(SR.GetString("multipleRowGuids", table.Name));
                     found = true;
                 }
             }

@@ -15,6 +15,7 @@ using GalreTo.Runtime.Database.Management;
 using GalreTo.Runtime.Database.Design;
 using GalreTo.Model.Design;
 using System.Drawing.Design;
+using Column = GalreTo.Model.Persistence.Column;
 
 namespace GalreTo.Producers.SqlServer
 {

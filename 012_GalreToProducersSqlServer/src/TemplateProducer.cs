@@ -218,7 +218,7 @@ namespace GalreTo.Producers.SqlServer
                 Store store = this.Project.Stores[this.StoreName];
                 if (store == null)
                 {
-                    throw new CodeFluentSqlServerProducerException(Resources.SR.GetString("storeNotFound", this.StoreName));
+                    throw new GalreToSqlServerProducerException(Resources.SR.GetString("storeNotFound", this.StoreName));
                 }
                 return store;
             }

@@ -7,6 +7,7 @@ using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Model.Persistence;
 using GalreTo.Runtime.Utilities;
+using View = GalreTo.Model.Persistence.View;
 
 namespace GalreTo.Producers.SqlServer
 {
@@ -658,19 +659,19 @@ namespace GalreTo.Producers.SqlServer
             writer.Indent++;
             switch (join.JoinType)
             {
-                case ProcedureJoinType.InnerJoin:
+                case ProcedureJoinType.Inner:
                     writer.Write("INNER");
                     break;
 
-                case ProcedureJoinType.LeftOuterJoin:
+                case ProcedureJoinType.LeftOuter:
                     writer.Write("LEFT OUTER");
                     break;
 
-                case ProcedureJoinType.RightOuterJoin:
+                case ProcedureJoinType.RightOuter:
                     writer.Write("RIGHT OUTER");
                     break;
 
-                case ProcedureJoinType.FullOuterJoin:
+                case ProcedureJoinType.FullOuter:
                     writer.Write("FULL OUTER");
                     break;
             }
@@ -690,7 +691,7 @@ namespace GalreTo.Producers.SqlServer
             writer.Write(" ON ");
             if (join != join.Condition.Parent)
             {
-                throw new GalreToInternalException("View=" + view.Name);
+                throw new CodeFluentInternalException("View=" + view.Name);
             }
 
             ProduceStatement(writer, join.Condition, view);
@@ -785,12 +786,12 @@ namespace GalreTo.Producers.SqlServer
                     {
                         if (@if.ConditionStatement == null)
                         {
-                            throw new GalreToInternalException();
+                            throw new CodeFluentInternalException();
                         }
 
                         if (@if.TrueStatement == null)
                         {
-                            throw new GalreToInternalException();
+                            throw new CodeFluentInternalException();
                         }
 
                         writer.Write(" WHEN ");
@@ -829,7 +830,7 @@ namespace GalreTo.Producers.SqlServer
                 (expression.Operation == ProcedureOperationType.Exists) ||
                 (expression.Operation == ProcedureOperationType.NotExists) ||
                 (expression.Operation == ProcedureOperationType.All) ||
-                (expression.Operation == ProcedureOperationType.None) ||
+                (expression.Operation == ProcedureOperationType.Undefined) ||
                 (expression.Operation == ProcedureOperationType.Any) ||
                 (expression.Operation == ProcedureOperationType.Some))
             {

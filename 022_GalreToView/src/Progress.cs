@@ -182,7 +182,7 @@ namespace GalreTo.View
 
             // Under a debugger the load runs without a catch, so its exceptions are not handled
             // here.
-            if (CodeFluentContext.IsBeingDebugged)
+            if (System.Diagnostics.Debugger.IsAttached)
             {
                 _elapsed.Start();
                 _project.Load(_fileName, _loadOptions);

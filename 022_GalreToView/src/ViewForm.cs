@@ -25,7 +25,6 @@ using GalreTo.Model.UI;
 using GalreTo.Model.UI.ControlDefinitions;
 using GalreTo.View.Properties;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Windows;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Model.Code;
 using System.Drawing.Design;
@@ -39,7 +38,7 @@ namespace GalreTo.View
     /// </summary>
     public class ViewForm : System.Windows.Forms.Form
     {
-        internal static string title = "CodeFluent Entities Meta Model Explorer - B" + CodeFluentContext.CodeFluentBuildNumber;
+        internal static string title = "CodeFluent Entities Meta Model Explorer - B" + GalreToContext.GalreToBuildNumber;
         internal static ViewForm _main;
         private MenuItem menuFile;
         private MenuItem menuExit;
@@ -813,7 +812,7 @@ namespace GalreTo.View
             _main = new ViewForm();
             // Under a debugger, unhandled UI exceptions are left to break into the debugger
             // instead of going to the error dialog.
-            if (!CodeFluentContext.IsBeingDebugged)
+            if (!System.Diagnostics.Debugger.IsAttached)
             {
                 System.Windows.Forms.Application.ThreadException += _main.Application_ThreadException;
             }
@@ -849,7 +848,7 @@ namespace GalreTo.View
                 // is needed for the image. The extra flag bits are passed through exactly as they
                 // are.
                 project.Load(filePath, ProjectLoadOptions.DisableCreateProducers | ProjectLoadOptions.DisableInferStatements | (ProjectLoadOptions)0x1A0);
-                ModelerSurface.SaveAsImage(project, imgPath);
+                SaveModelImage(project, imgPath);
             }
             catch (Exception exp)
             {
@@ -859,6 +858,14 @@ namespace GalreTo.View
             }
 
             return true;
+        }
+
+        // Its own method: its body names the WPF surface, which Mono cannot compile, so the window
+        // start (through HandleSaveModelImage) never has to.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SaveModelImage(Project project, string imgPath)
+        {
+            ModelerSurface.SaveAsImage(project, imgPath);
         }
 
         /// <summary>
@@ -874,7 +881,7 @@ namespace GalreTo.View
             error.Text = "An error was detected";
             error.textBoxMessage.Text = e.Message;
             error.textBoxDetails.Text = e.ToString();
-            if (error.ShowDialog() == DialogResult.Cancel || (e is CodeFluentLicenseException) || (e is LicenseException))
+            if (error.ShowDialog() == DialogResult.Cancel || (e is GalreToLicenseException) || (e is LicenseException))
             {
                 System.Windows.Forms.Application.Exit();
             }
@@ -1052,7 +1059,7 @@ namespace GalreTo.View
                         return;
                     }
 
-                    int code = CodeFluentRuntimeException.GetCode(exception.Message);
+                    int code = GalreToRuntimeException.GetCode(exception.Message);
                     if (code == 156) // file does not exists
                     {
                         // Passes false because ShowError below already reports the problem. A
@@ -2819,8 +2826,8 @@ namespace GalreTo.View
             // Output goes to a temp folder named after this form's namespace, e.g.
             // %TEMP%\CodeFluent.View\<DefaultNamespace>.png. An earlier image for the same
             // namespace is overwritten.
-            string filePath = Path.Combine(Path.Combine(Path.GetTempPath(), GetType().Namespace), _project.DefaultNamespace.PathToValidFileName()) + ".png";
-            filePath.PathCreateDirectory();
+            string filePath = Path.Combine(Path.Combine(Path.GetTempPath(), GetType().Namespace), IOUtilities.PathToValidFileName(_project.DefaultNamespace)) + ".png";
+            IOUtilities.PathCreateDirectory(filePath);
             DotGenerator generator = new DotGenerator(_project);
             generator.GenerateImage(filePath);
             
@@ -2954,7 +2961,7 @@ namespace GalreTo.View
             }
             else if(cnx.Count == 1)
             {
-                constr = cnx[0];
+                constr = cnx.ToArray()[0];
             }
             else
             {

@@ -1049,7 +1049,7 @@ namespace GalreTo.Producers.Office
             setRowValues = new CodeMemberMethod();
             setRowValues.Name = "SetRowValues";
             setRowValues.Attributes = MemberAttributes.Public | MemberAttributes.Override | MemberAttributes.Overloaded;
-            setRowValues.Parameters.Add(new CodeParameterDeclarationExpression(typeof(ICodeFluentEntity), "entity"));
+            setRowValues.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IGalreToEntity), "entity"));
             setRowValues.Parameters.Add(new CodeParameterDeclarationExpression(typeof(Row), "row"));
             type.Members.Add(setRowValues);
             setRowValues.Statements.Add(new CodeVariableDeclarationStatement(view.Entity.ClrFullTypeName, view.Entity.ParameterName, new CodeCastExpression(view.Entity.ClrFullTypeName, new CodeArgumentReferenceExpression("entity"))));
@@ -1271,7 +1271,7 @@ namespace GalreTo.Producers.Office
             create.Name = "Create";
             create.Attributes = MemberAttributes.Public | MemberAttributes.Override | MemberAttributes.Overloaded;
             create.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IDictionary), "fields"));
-            create.ReturnType = new CodeTypeReference(typeof(ICodeFluentEntity));
+            create.ReturnType = new CodeTypeReference(typeof(IGalreToEntity));
 
             CodeTypeDeclaration entityType = (CodeTypeDeclaration)this.ModelProducer.AllTypes[entity];
             CodeMemberMethod method = UserData.GetMethod(entityType, entity.LoadByKeyMethod);
@@ -1297,7 +1297,7 @@ namespace GalreTo.Producers.Office
             load.Name = "Load";
             load.Attributes = MemberAttributes.Public | MemberAttributes.Override | MemberAttributes.Overloaded;
             load.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IDictionary), "fields"));
-            load.ReturnType = new CodeTypeReference(typeof(ICodeFluentEntity));
+            load.ReturnType = new CodeTypeReference(typeof(IGalreToEntity));
 
             CodeTypeDeclaration entityType = (CodeTypeDeclaration)this.ModelProducer.AllTypes[entity];
             CodeMemberMethod method = UserData.GetMethod(entityType, entity.LoadByKeyMethod);
@@ -1336,7 +1336,7 @@ namespace GalreTo.Producers.Office
             create = new CodeMemberMethod();
             create.Name = "SetPrimaryKey";
             create.Attributes = MemberAttributes.Public | MemberAttributes.Override | MemberAttributes.Overloaded;
-            create.Parameters.Add(new CodeParameterDeclarationExpression(typeof(ICodeFluentEntity), "entity"));
+            create.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IGalreToEntity), "entity"));
             create.Parameters.Add(new CodeParameterDeclarationExpression(typeof(object), "value"));
             create.Statements.Add(new CodeAssignStatement(
                 new CodePropertyReferenceExpression(new CodeCastExpression(entity.ClrFullTypeName, new CodeArgumentReferenceExpression("entity")), entity.KeyProperties[0].Name),
@@ -2432,7 +2432,7 @@ namespace GalreTo.Producers.Office
             base.AddReferences(context, assemblies);
 
             // CodeFluent.Runtime.Office.dll
-            assemblies.Add(typeof(CodeFluentRuntimeOfficeException).Assembly.Location);
+            assemblies.Add(typeof(GalreToRuntimeOfficeException).Assembly.Location);
         }
     }
 }

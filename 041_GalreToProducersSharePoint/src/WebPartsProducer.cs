@@ -681,7 +681,7 @@ namespace GalreTo.Producers.SharePoint
 					// A configured string may use {0} for the escaped default namespace and {1}
 					// for the project default connection string. The default "{1}" therefore means
 					// the project connection string as it is.
-					this._connectionString = String.Format(CultureInfo.CurrentCulture, this._connectionString, CodeFluentConfiguration.EscapeDatabaseName(Project.DefaultNamespace), Project.DefaultConnectionString);
+					this._connectionString = String.Format(CultureInfo.CurrentCulture, this._connectionString, GalreToConfiguration.EscapeDatabaseName(Project.DefaultNamespace), Project.DefaultConnectionString);
 				}
 				return this._connectionString;
 			}
@@ -980,7 +980,7 @@ namespace GalreTo.Producers.SharePoint
 					dllPath = Path.Combine(Path.GetFullPath("."), file);
 					if (!File.Exists(dllPath))
 					{
-						Uri uri = new Uri(typeof(CodeFluentRuntimeOfficeException).Assembly.CodeBase);
+						Uri uri = new Uri(typeof(GalreToRuntimeOfficeException).Assembly.CodeBase);
 						string local = Path.GetDirectoryName(uri.LocalPath);
 						if (local != null)
 							dllPath = Path.Combine(local, file);
@@ -1007,7 +1007,7 @@ namespace GalreTo.Producers.SharePoint
 					dllPath = Path.Combine(Path.GetFullPath("."), "CodeFluent.Runtime.Office.dll");
 					if (!File.Exists(dllPath))
 					{
-						Uri uri = new Uri(typeof(CodeFluentRuntimeOfficeException).Assembly.CodeBase);
+						Uri uri = new Uri(typeof(GalreToRuntimeOfficeException).Assembly.CodeBase);
 						string local = Path.GetDirectoryName(uri.LocalPath);
 						if (local != null)
 						{
@@ -1033,7 +1033,7 @@ namespace GalreTo.Producers.SharePoint
 					dllPath = Path.Combine(Path.GetFullPath("."), "CodeFluent.Runtime.SharePoint.dll");
 					if (!File.Exists(dllPath))
 					{
-						Uri uri = new Uri(typeof(CodeFluentRuntimeSharePointException).Assembly.CodeBase);
+						Uri uri = new Uri(typeof(GalreToRuntimeSharePointException).Assembly.CodeBase);
 						string local = Path.GetDirectoryName(uri.LocalPath);
 						if (local != null)
 						{
@@ -1352,7 +1352,7 @@ namespace GalreTo.Producers.SharePoint
 
 			// The runtime section is keyed by the default namespace and is written even when the
 			// web parts assembly is missing.
-			changed3 = CodeFluentConfiguration.AddRuntimeSectionToFile(this.WebConfigFilePath, this.Project.DefaultNamespace, d.ToArray());
+			changed3 = GalreToConfiguration.AddRuntimeSectionToFile(this.WebConfigFilePath, this.Project.DefaultNamespace, d.ToArray());
 
 			RaiseProduction(this, ProductionEventArgs.CreateFileWriteEvent(this.WebConfigFilePath, "WebConfigFilePath"));
 			bool changed = changed1 || changed2 || changed3 || changed4;
@@ -1843,8 +1843,8 @@ namespace GalreTo.Producers.SharePoint
 		protected override void AddReferences(IDictionary<string, object> context, IList<string> assemblies)
 		{
 			base.AddReferences(context, assemblies);
-			assemblies.Add(typeof(CodeFluentRuntimeOfficeException).Assembly.Location);
-			assemblies.Add(typeof(CodeFluentRuntimeSharePointException).Assembly.Location);
+			assemblies.Add(typeof(GalreToRuntimeOfficeException).Assembly.Location);
+			assemblies.Add(typeof(GalreToRuntimeSharePointException).Assembly.Location);
 			if (this.MustProduceSiteCreator)
 			{
 				// The site creator task builds against MSBuild, so those assemblies are only

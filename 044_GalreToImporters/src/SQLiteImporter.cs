@@ -4,7 +4,6 @@ namespace GalreTo.Importers
     using GalreTo.Runtime.SQLite.Management;
     using System.Data;
     using System.Data.SqlTypes;
-    using GalreTo.Importers.Configuration;
 
     using DbType = System.Data.DbType;
     using GalreTo.Importers.Database;

@@ -4,7 +4,6 @@ using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Database.Management;
 using GalreTo.Runtime.Database;
 using GalreTo.Model.Common;
-using GalreTo.Model.Environment.Modeler;
 
 namespace GalreTo.Importers.Database
 {

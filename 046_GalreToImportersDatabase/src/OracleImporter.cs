@@ -66,7 +66,7 @@ namespace GalreTo.Importers.Database
 
 			this.Producer = new Producer();
 			this.Producer.Name = name;
-			this.Producer.TypeName = @"CodeFluent.Producers.Database.Oracle.OracleProducer, CodeFluent.Producers.Database";
+			this.Producer.TypeName = @"GalreTo.Producers.Database.Oracle.OracleProducer, GalreTo.Producers.Database";
 			this.ModelProject.Producers.Add(this.Producer);
 
 			XmlElement element = this.Producer.GetChildConfigurationElement();
@@ -97,7 +97,7 @@ namespace GalreTo.Importers.Database
 		/// <param name="column">The column to add.</param>
 		/// <param name="newProperty">The new property.</param>
 		/// <param name="type">The type of the property.</param>
-		protected override void AddProperty(GalreTo.Runtime.Database.Management.Column column, GalreTo.Model.Property newProperty, CodeFluentMapType type)
+		protected override void AddProperty(GalreTo.Runtime.Database.Management.Column column, GalreTo.Model.Property newProperty, GalreToMapType type)
 		{
 			if (column == null)
 				return;
@@ -106,13 +106,13 @@ namespace GalreTo.Importers.Database
 			GalreTo.Runtime.Database.Management.Oracle.Column c = (GalreTo.Runtime.Database.Management.Oracle.Column)column;
 
 			// The raw Oracle type text is kept as a namespaced attribute on the property.
-			XmlUtilities.SetAttribute(newProperty.Element, @"dataType", Constants.OracleImporterNamespaceUri, c.CodeFluentType.DataType);
+			XmlUtilities.SetAttribute(newProperty.Element, @"dataType", Constants.OracleImporterNamespaceUri, c.GalreToType.DataType);
 		}
 
 		/// <summary>
 		/// Maps a CodeFluent type.
 		/// </summary>
-		protected override string MapDataTypeType(CodeFluentMapType type)
+		protected override string MapDataTypeType(GalreToMapType type)
 		{
 			if (type == null)
 				throw new ArgumentNullException(@"type");

@@ -42,7 +42,7 @@ namespace GalreTo.Importers.Database
 
             Producer = new Producer();
             Producer.Name = uniqueName;
-            Producer.TypeName = "CodeFluent.Producers.SqlServer.SqlServerProducer, CodeFluent.Producers.SqlServer";
+            Producer.TypeName = "GalreTo.Producers.SqlServer.SqlServerProducer, GalreTo.Producers.SqlServer";
             ModelProject.Producers.Add(Producer);
             XmlElement confElement = Producer.GetChildConfigurationElement();
             // The connection string is written only when it differs from the project default,
@@ -88,7 +88,7 @@ namespace GalreTo.Importers.Database
             return base.IsNullSchema(schema);
         }
 
-        protected override void FinishProperty(Column column, Property property)
+        protected override void FinishProperty(Column column, GalreTo.Model.Property property)
         {
             // A computed column is never written by the model; its value is read back after each
             // save and its expression is kept in the producer namespace.
@@ -112,7 +112,7 @@ namespace GalreTo.Importers.Database
             base.FinishProperty(column, property);
         }
 
-        protected override void AddProperty(Column column, Property newProperty, CodeFluentMapType type)
+        protected override void AddProperty(Column column, GalreTo.Model.Property newProperty, GalreToMapType type)
         {
             // An unmapped type keeps its raw SQL Server type name so the producer can still emit
             // it.
@@ -121,7 +121,7 @@ namespace GalreTo.Importers.Database
 
             // Row-version values are set by the server, so a timestamp column is excluded from
             // saves.
-            if (column != null && column.CodeFluentType != null && string.Compare(column.CodeFluentType.DataType, "timestamp", StringComparison.OrdinalIgnoreCase) == 0)
+            if (column != null && column.GalreToType != null && string.Compare(column.GalreToType.DataType, "timestamp", StringComparison.OrdinalIgnoreCase) == 0)
                 newProperty.MustSave = false;
         }
 

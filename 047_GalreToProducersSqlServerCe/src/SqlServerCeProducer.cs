@@ -45,8 +45,7 @@ namespace GalreTo.Producers.SqlServerCe
             {
                 case ScriptType.Schemas:
                 case ScriptType.Views:
-                case ScriptType.Functions:
-                case ScriptType.StoredProcedures:
+                case ScriptType.Procedures:
                     return null;
             }
             // Every other script type falls through to the base producer's default generation.

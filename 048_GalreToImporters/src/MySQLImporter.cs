@@ -44,7 +44,7 @@ namespace GalreTo.Importers
             }
             base.Producer = new Producer();
             base.Producer.Name = text;
-            base.Producer.TypeName = "CodeFluent.Producers.MySQL.MySQLProducer, CodeFluent.Producers.MySQL";
+            base.Producer.TypeName = "GalreTo.Producers.MySQL.MySQLProducer, GalreTo.Producers.MySQL";
             base.ModelProject.Producers.Add(base.Producer);
             System.Xml.XmlElement childConfigurationElement = base.Producer.GetChildConfigurationElement();
             // The connection string is written only when it differs from the project default,

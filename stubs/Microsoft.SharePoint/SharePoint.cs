@@ -183,12 +183,6 @@ namespace Microsoft.SharePoint
     public class SPGroup : SPPrincipal
     {
         public string Description { get; set; }
-        public SPGroupMailSettings MailSettings { get; set; }
-    }
-
-    public class SPGroupMailSettings
-    {
-        public string EmailAlias { get; set; }
     }
 
     public class SPUserCollection : IEnumerable

@@ -29,9 +29,6 @@ namespace Microsoft.SharePoint.WebControls
     {
         public string MenuTemplateId { get; set; }
         public string TextFields { get; set; }
-        public string TokenNameAndValueFields { get; set; }
-        public string NavigateUrlFields { get; set; }
-        public string NavigateUrlFormat { get; set; }
     }
 
     /// <summary>A menu: its items are the <see cref="MenuItemTemplate"/> child controls.</summary>
@@ -71,7 +68,6 @@ namespace Microsoft.SharePoint.WebControls
         public string Description { get; set; }
         public string ImageUrl { get; set; }
         public string ClientOnClickScript { get; set; }
-        public string ClientOnClickNavigateUrl { get; set; }
         public string ClientOnClickUsingPostBackEvent { get; set; }
     }
 
@@ -90,11 +86,6 @@ namespace Microsoft.SharePoint.WebControls
         }
 
         public Control Buttons
-        {
-            get { return _buttons; }
-        }
-
-        public Control RightButtons
         {
             get { return _buttons; }
         }
@@ -141,22 +132,9 @@ namespace Microsoft.SharePoint.WebControls
         public DateTime SelectedDate { get; set; }
         public bool DateOnly { get; set; }
         public bool TimeOnly { get; set; }
-        public bool IsRequiredField { get; set; }
-        public int LocaleId { get; set; }
         public bool IsDateEmpty
         {
             get { return SelectedDate == DateTime.MinValue; }
-        }
-
-        public event EventHandler DateChanged;
-
-        protected virtual void OnDateChanged(EventArgs e)
-        {
-            EventHandler handler = DateChanged;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
         }
     }
 

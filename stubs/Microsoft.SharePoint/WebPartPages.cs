@@ -128,7 +128,6 @@ namespace Microsoft.SharePoint.WebPartPages
         {
             public readonly List<WebPart> Parts = new List<WebPart>();
             public readonly Dictionary<WebPart, Guid> Keys = new Dictionary<WebPart, Guid>();
-            public readonly Dictionary<WebPart, string> Zones = new Dictionary<WebPart, string>();
         }
 
         private static readonly Dictionary<string, PageParts> _pages = new Dictionary<string, PageParts>(StringComparer.OrdinalIgnoreCase);
@@ -157,12 +156,6 @@ namespace Microsoft.SharePoint.WebPartPages
             return webPart != null && _page.Keys.TryGetValue(webPart, out key) ? key : Guid.Empty;
         }
 
-        public string GetZoneID(WebPart webPart)
-        {
-            string zone;
-            return webPart != null && _page.Zones.TryGetValue(webPart, out zone) ? zone : null;
-        }
-
         public void AddWebPart(WebPart webPart, string zoneId, int zoneIndex)
         {
             if (webPart == null)
@@ -174,18 +167,10 @@ namespace Microsoft.SharePoint.WebPartPages
             }
             _page.Parts.Add(webPart);
             _page.Keys[webPart] = Guid.NewGuid();
-            _page.Zones[webPart] = zoneId;
         }
 
         public void SaveChanges(WebPart webPart)
         {
-        }
-
-        public void DeleteWebPart(WebPart webPart)
-        {
-            _page.Parts.Remove(webPart);
-            _page.Keys.Remove(webPart);
-            _page.Zones.Remove(webPart);
         }
 
         /// <summary>Imports a web part from its .webpart (v3) XML: the type named by its metaData/type element.</summary>
@@ -273,6 +258,5 @@ namespace Microsoft.SharePoint.WebPartPages
     public class TitleBarWebPart : WebPart
     {
         public string HeaderTitle { get; set; }
-        public string HeaderDescription { get; set; }
     }
 }

@@ -297,7 +297,7 @@ namespace GalreTo.Modeler.Configuration
 						return element;
 				}
 
-				throw new CodeFluentModelerException("Missing blank model");
+				throw new GalreToModelerException("Missing blank model");
 			}
 		}
 
@@ -336,9 +336,9 @@ namespace GalreTo.Modeler.Configuration
 					{
 						// A license failure thrown inside the constructor arrives wrapped by
 						// reflection. Other wrapped exceptions propagate.
-						Exception e = CodeFluentRuntimeException.GetInterestingException(ex);
+						Exception e = GalreToRuntimeException.GetInterestingException(ex);
 
-						if (e is CodeFluentLicenseException || e is LicenseException)
+						if (e is GalreToLicenseException || e is LicenseException)
 							licenseException = true;
 						else
 							throw;
@@ -347,7 +347,7 @@ namespace GalreTo.Modeler.Configuration
 					{
 						licenseException = true;
 					}
-					catch (CodeFluentLicenseException)
+					catch (GalreToLicenseException)
 					{
 						licenseException = true;
 					}

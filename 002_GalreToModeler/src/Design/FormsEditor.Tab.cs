@@ -12,10 +12,6 @@ using GalreTo.Model;
 using GalreTo.Model.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
-using GalreTo.Runtime.Design.Drawing;
-using GalreTo.Runtime.Design.Drawing.Html;
-using GalreTo.Runtime.Design.Interactive;
-using GalreTo.Runtime.Design.Interactive.Html;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Modeler.Design

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using GalreTo.Model.UI;
-using GalreTo.Modeler.Resources.SR;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Modeler.Utilities;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using GalreTo.Modeler.Utilities;
-using GalreTo.Modeler.Resources.SR;
 
 namespace GalreTo.Modeler.Design
 {

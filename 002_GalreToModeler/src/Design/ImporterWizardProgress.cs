@@ -126,7 +126,7 @@ namespace GalreTo.Modeler.Design
                                 if (instance != null)
                                 {
                                     instance.Clear();
-                                    Type t = CodeFluentPersistence.GetItemType(item.PropertyType);
+                                    Type t = GalreToPersistence.GetItemType(item.PropertyType);
                                     foreach (object o in (System.Collections.IEnumerable)value)
                                         instance.Add(ConvertUtilities.ChangeType(o, t));
                                 }
@@ -221,7 +221,7 @@ namespace GalreTo.Modeler.Design
                                 if (instance != null)
                                 {
                                     instance.Clear();
-                                    Type t = CodeFluentPersistence.GetItemType(p.PropertyType);
+                                    Type t = GalreToPersistence.GetItemType(p.PropertyType);
                                     foreach (object o in (System.Collections.IEnumerable)value)
                                         instance.Add(ConvertUtilities.ChangeType(o, t));
                                 }
@@ -364,8 +364,8 @@ namespace GalreTo.Modeler.Design
             string text;
             // Known model and database exceptions show their message chain, and anything else
             // shows its full text with the stack trace.
-            if (e is OleDbException || e is CodeFluentRuntimeException || e is CodeFluentException)
-                text = CodeFluentRuntimeException.GetAllMessages(e);
+            if (e is OleDbException || e is GalreToRuntimeException || e is CodeFluentException)
+                text = GalreToRuntimeException.GetAllMessages(e);
             else
                 text = e.ToString();
 

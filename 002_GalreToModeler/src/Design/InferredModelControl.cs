@@ -15,7 +15,6 @@ using GalreTo.Model.Design;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Code;
-using GalreTo.Producers;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common.Versioning;
 

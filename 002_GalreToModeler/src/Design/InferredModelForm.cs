@@ -263,7 +263,7 @@ namespace GalreTo.Modeler.Design
         /// </summary>
         internal static Assembly OnCurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            Assembly assembly = ResolveUsingType(args.Name, typeof(GalreToException));
+            Assembly assembly = ResolveUsingType(args.Name, typeof(CodeFluentException));
 
             if (assembly == null)
                 assembly = ResolveUsingType(args.Name, typeof(Project));
@@ -372,7 +372,7 @@ namespace GalreTo.Modeler.Design
                     ListViewItem item = listview.Items.Add(message);
                     item.ToolTipText = message;
 
-                    INodeInfo info = GalreToException.GetNodeInfo(ex);
+                    INodeInfo info = CodeFluentException.GetNodeInfo(ex);
 
                     // Only errors with line info fill the Concept, File, Line and Column cells;
                     // the rest show just the message.

@@ -53,7 +53,7 @@ namespace GalreTo.Modeler.Design
 
             // In SearchOnly mode the Find button is hidden and typing triggers the search. No
             // query history is kept in that mode.
-            if ((this._options.ProjectSearchOptions & ProjectSearchOption.SearchOnly) == ProjectSearchOption.SearchOnly)
+            if ((this._options.ProjectSearchOptions & ProjectSearchOptions.SearchAsYouType) == ProjectSearchOptions.SearchAsYouType)
             {
                 this.buttonFind.Visible = false;
             }
@@ -268,7 +268,7 @@ namespace GalreTo.Modeler.Design
 
             // History is added only outside SearchOnly mode, where the collection is the
             // project-stored one.
-            if ((this._options.ProjectSearchOptions & ProjectSearchOption.SearchOnly) != ProjectSearchOption.SearchOnly && this.textBoxQuery.Text.Trim().Length > 0)
+            if ((this._options.ProjectSearchOptions & ProjectSearchOptions.SearchAsYouType) != ProjectSearchOptions.SearchAsYouType && this.textBoxQuery.Text.Trim().Length > 0)
             {
                 this.textBoxQuery.AutoCompleteCustomSource.Add(this.textBoxQuery.Text);
             }
@@ -278,7 +278,7 @@ namespace GalreTo.Modeler.Design
         {
             this.UpdateControls();
             // Search-as-you-type. Focus is put back on the box so the user can keep typing.
-            if ((this._options.ProjectSearchOptions & ProjectSearchOption.SearchOnly) == ProjectSearchOption.SearchOnly)
+            if ((this._options.ProjectSearchOptions & ProjectSearchOptions.SearchAsYouType) == ProjectSearchOptions.SearchAsYouType)
             {
                 if (this.IsFindPossible())
                 {

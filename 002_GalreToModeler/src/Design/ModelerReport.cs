@@ -78,7 +78,7 @@ namespace GalreTo.Modeler.Design
                     // Taking one out breaks any report that uses types from that assembly.
                     _template.AddReferenceDirective(typeof(Entity));
                     _template.AddReferenceDirective(typeof(System.Diagnostics.Trace));
-                    _template.AddReferenceDirective(typeof(GalreTo.Runtime.CodeFluentContext));
+                    _template.AddReferenceDirective(typeof(GalreTo.Runtime.GalreToContext));
                     _template.AddReferenceDirective(typeof(BinaryLargeObjectHttpHandler));
                     _template.AddReferenceDirective(typeof(System.Xml.XmlDocument));
                     _template.AddReferenceDirective(typeof(System.Collections.Specialized.INotifyCollectionChanged));

@@ -282,7 +282,7 @@ namespace GalreTo.Modeler.Design
                     }
                     catch (GalreTo.Model.Common.CodeFluentException ex)
                     {
-                        FormUtilities.ShowError(this, CodeFluentRuntimeException.GetAllMessages(ex));
+                        FormUtilities.ShowError(this, GalreToRuntimeException.GetAllMessages(ex));
                         e.Cancel = true;
                     }
                 }

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using GalreTo.Model;
 using GalreTo.Model.Design;
-using GalreTo.Modeler.Automation;
 using GalreTo.Model.Design.Rules;
 using GalreTo.Modeler.Configuration;
 using GalreTo.Runtime.Utilities;

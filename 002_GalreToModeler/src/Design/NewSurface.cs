@@ -422,7 +422,7 @@ namespace GalreTo.Modeler.Design
                     }
                     catch (CodeFluentException ex)
                     {
-                        FormUtilities.ShowError(this, CodeFluentRuntimeException.GetAllMessages(ex));
+                        FormUtilities.ShowError(this, GalreToRuntimeException.GetAllMessages(ex));
                     }
                     catch (Exception ex)
                     {

@@ -106,7 +106,7 @@ namespace GalreTo.Modeler.Design
             }
 
             // The Code column is parsed from the message text.
-            ListViewItem ii = this.Items.Add(GalreTo.Model.Common.GalreToException.GetCode(e.Message).ToString());
+            ListViewItem ii = this.Items.Add(GalreTo.Model.Common.CodeFluentException.GetCode(e.Message).ToString());
 
             ii.SubItems.Add(e.GetType().Name);
             ii.SubItems.Add(e.Message);

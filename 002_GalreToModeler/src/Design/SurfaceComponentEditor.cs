@@ -3,9 +3,6 @@ using System.Windows.Forms;
 using System.ComponentModel.Design;
 using System.Windows.Forms.Design;
 
-using GalreTo.Modeler.Designers;
-using CodeFluent.Design;
-using GalreTo.Runtime.Design.Data;
 using GalreTo.Model.Design;
 
 namespace GalreTo.Modeler.Design

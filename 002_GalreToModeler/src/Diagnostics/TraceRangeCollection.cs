@@ -230,7 +230,7 @@ public class TraceRangeCollection : IEnumerable
                     }
                     catch
                     {
-                        throw new GalreTo.Runtime.CodeFluentRuntimeException("Invalid trace range min defined in '" + s + "'.");
+                        throw new GalreTo.Runtime.GalreToRuntimeException("Invalid trace range min defined in '" + s + "'.");
                     }
                 }
             }
@@ -254,7 +254,7 @@ public class TraceRangeCollection : IEnumerable
                 }
                 catch
                 {
-                    throw new GalreTo.Runtime.CodeFluentRuntimeException("Invalid trace range max defined in '" + s + "'.");
+                    throw new GalreTo.Runtime.GalreToRuntimeException("Invalid trace range max defined in '" + s + "'.");
                 }
             }
 

@@ -14,7 +14,6 @@ using GalreTo.Model.Packaging;
 using GalreTo.Modeler.Controls;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Utilities;
-using GalreTo.Modeler.Utilities.FormatEvaluator;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using GalreTo.Model;
-using GalreTo.Modeler.Automation;
 using GalreTo.Modeler.Controls;
 using GalreTo.Modeler.Utilities;
 

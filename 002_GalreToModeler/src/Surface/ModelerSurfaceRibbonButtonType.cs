@@ -80,6 +80,8 @@ namespace GalreTo.Modeler.Surface
         /// </summary>
         AddProjectRelation = 65,
         AddEntityRelation = 66,
-        AddPropertyRelation = 67
+        AddPropertyRelation = 67,
+        InformationWindow = 68,
+        Properties = 69
     }
 }

@@ -435,7 +435,7 @@ namespace GalreTo.Modeler.Surface
                 // labels. LeftText below must keep the opposite mapping.
                 switch (Options.Current.LinkCardinalityStyle)
                 {
-                    case LinkCardinalityStyle.UML:
+                    case LinkCardinalityStyle.Uml:
                         return GetRightText(Relation);
                     default:
                         return GetLeftText(Relation);
@@ -455,7 +455,7 @@ namespace GalreTo.Modeler.Surface
             {
                 switch (Options.Current.LinkCardinalityStyle)
                 {
-                    case LinkCardinalityStyle.UML:
+                    case LinkCardinalityStyle.Uml:
                         return GetLeftText(Relation);
                     default:
                         return GetRightText(Relation);

@@ -14,7 +14,6 @@ using GalreTo.Runtime.Utilities;
 using System.Xml;
 using GalreTo.Modeler.Utilities;
 using GalreTo.Modeler.Controls;
-using GalreTo.Modeler.Automation;
 using System.Globalization;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Windows;
 using GalreTo.Model;
 using GalreTo.Model.Design;
-using GalreTo.Modeler.ComponentModel;
-using GalreTo.Modeler.Commands;
 using GalreTo.Modeler.Utilities;
 
 /// <summary>

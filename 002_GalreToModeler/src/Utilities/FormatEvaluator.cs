@@ -689,7 +689,7 @@ namespace GalreTo.Modeler.Utilities
         /// <param name="targetType">The target type.</param>
         /// <param name="throwOnError">Specifies if an error must be thrown in case of malformed template.</param>
         /// <returns>A <see cref="FormatEvaluator"/> object.</returns>
-        /// <exception cref="CodeFluentModelerException">If not type is found.</exception>
+        /// <exception cref="GalreToModelerException">If not type is found.</exception>
         public static FormatEvaluator Parse(string formatString, Type targetType, bool throwOnError)
         {
             FormatEvaluator eval = new FormatEvaluator();
@@ -800,7 +800,7 @@ namespace GalreTo.Modeler.Utilities
                 {
                     if (throwOnError)
                     {
-                        throw new CodeFluentModelerException(GalreTo.Modeler.Resources.SR.GetString("formatEvaluator1", name, expression, currentType.FullName));
+                        throw new GalreToModelerException(GalreTo.Modeler.Resources.SR.GetString("formatEvaluator1", name, expression, currentType.FullName));
                     }
 
                     return null;
@@ -910,7 +910,7 @@ namespace GalreTo.Modeler.Utilities
                 {
                     if (throwOnError)
                     {
-                        throw new CodeFluentModelerException(GalreTo.Modeler.Resources.SR.GetString("formatEvaluator2", name, expression, currentType.FullName));
+                        throw new GalreToModelerException(GalreTo.Modeler.Resources.SR.GetString("formatEvaluator2", name, expression, currentType.FullName));
                     }
 
                     return null;

@@ -20,6 +20,8 @@ using GalreTo.Runtime.Database;
 using GalreTo.Runtime.Database.Design;
 using GalreTo.Model.Common.Design;
 using System.IO;
+using Column = GalreTo.Model.Persistence.Column;
+using Table = GalreTo.Model.Persistence.Table;
 
 namespace GalreTo.Producers.Database.Oracle
 {
@@ -868,9 +870,9 @@ namespace GalreTo.Producers.Database.Oracle
         /// Gets the runtime context to use to query the database.
         /// </summary>
         /// <returns>A runtime context.</returns>
-        public override CodeFluentContext GetInstancesContext()
+        public override GalreToContext GetInstancesContext()
         {
-            CodeFluentContext context = CodeFluentContext.Get(Store != null ? Store.Name : Project.DefaultStore.Name);
+            GalreToContext context = GalreToContext.Get(Store != null ? Store.Name : Project.DefaultStore.Name);
 
             context.Configuration.PersistenceTypeName = "oracle";
             // The runtime context is pointed at Oracle with the normalized producer connection
@@ -983,13 +985,13 @@ namespace GalreTo.Producers.Database.Oracle
             {
                 base.RunScript(stream);
             }
-            catch (CodeFluentRuntimeDatabaseException e)
+            catch (GalreToRuntimeDatabaseException e)
             {
                 // Only statement-execution errors are wrapped as Oracle exceptions; all other
                 // errors are rethrown unchanged.
-                if (!CodeFluentRuntimeDatabaseException.IsExecuteStatementErrorCode(e.Code))
+                if (!GalreToRuntimeDatabaseException.IsExecuteStatementErrorCode(e.Code))
                     throw;
-                throw new CodeFluentOracleException(e);
+                throw new GalreToOracleException(e);
             }
         }
 
@@ -999,11 +1001,11 @@ namespace GalreTo.Producers.Database.Oracle
             {
                 base.RunScript(filePath);
             }
-            catch (CodeFluentRuntimeDatabaseException e)
+            catch (GalreToRuntimeDatabaseException e)
             {
-                if (!CodeFluentRuntimeDatabaseException.IsExecuteStatementErrorCode(e.Code))
+                if (!GalreToRuntimeDatabaseException.IsExecuteStatementErrorCode(e.Code))
                     throw;
-                throw new CodeFluentOracleException(e);
+                throw new GalreToOracleException(e);
             }
         }
 
@@ -1011,7 +1013,7 @@ namespace GalreTo.Producers.Database.Oracle
         {
             // Every generated name is qualified by schema, so production cannot start without one.
             if (string.IsNullOrEmpty(DefaultSchema))
-                throw new CodeFluentOracleException(SR.GetString("defaultSchemaUnspecified"));
+                throw new GalreToOracleException(SR.GetString("defaultSchemaUnspecified"));
 
             RaiseParameterValue("DefaultSchema", DefaultSchema);
 
@@ -1055,14 +1057,14 @@ namespace GalreTo.Producers.Database.Oracle
                 if (file.Descriptor.ScriptType == ScriptType.Procedures && MustValidateProcedures)
                     ProceduresProducer.ValidateProcedures();
             }
-            catch (CodeFluentRuntimeDatabaseException e)
+            catch (GalreToRuntimeDatabaseException e)
             {
-                if (!CodeFluentRuntimeDatabaseException.IsExecuteStatementErrorCode(e.Code))
+                if (!GalreToRuntimeDatabaseException.IsExecuteStatementErrorCode(e.Code))
                     throw;
 
                 if (file.Descriptor.ScriptType == ScriptType.Schemas)
                 {
-                    int n = CodeFluentRuntimeOracleException.GetCode(e.InnerException);    
+                    int n = GalreToRuntimeOracleException.GetCode(e.InnerException);    
                     // In the schemas script, ORA-01920 (user name conflicts with another user or
                     // role) means the schema already exists; it is ignored so that production can
                     // be re-run.
@@ -1070,7 +1072,7 @@ namespace GalreTo.Producers.Database.Oracle
                         return;
                 }
 
-                throw new CodeFluentOracleException(SR.GetString("scriptError", file.FilePath), new CodeFluentOracleException(e));
+                throw new GalreToOracleException(SR.GetString("scriptError", file.FilePath), new GalreToOracleException(e));
             }
         }
     }

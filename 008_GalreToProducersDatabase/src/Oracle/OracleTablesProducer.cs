@@ -11,6 +11,7 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Database;
 using GalreTo.Runtime.Oracle;
+using Constraint = GalreTo.Model.Persistence.Constraint;
 
 namespace GalreTo.Producers.Database.Oracle
 {

@@ -3,6 +3,7 @@ using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Model.Persistence;
 using System.CodeDom.Compiler;
+using View = GalreTo.Model.Persistence.View;
 
 namespace GalreTo.Producers.Database.Oracle
 {

@@ -90,6 +90,12 @@ namespace GalreTo.Runtime.Design
             }
         }
 
+        /// <summary>Gets a value indicating whether the list shows the values sorted by display name.</summary>
+        protected virtual bool IsListBoxSorted
+        {
+            get { return false; }
+        }
+
         /// <summary>Gets the options used to make display names from value names.</summary>
         protected virtual ConvertUtilities.DecamelizeOptions DecamelizeOptions
         {
@@ -163,19 +169,28 @@ namespace GalreTo.Runtime.Design
             else
             {
                 ListBox list = new ListBox { BorderStyle = BorderStyle.None };
+                List<int> order = new List<int>();
                 for (int i = 0; i < names.Length; i++)
+                {
+                    order.Add(i);
+                }
+                if (IsListBoxSorted)
+                {
+                    order.Sort((a, b) => string.Compare(GetDisplayName(names[a]), GetDisplayName(names[b]), StringComparison.CurrentCultureIgnoreCase));
+                }
+                foreach (int i in order)
                 {
                     list.Items.Add(GetDisplayName(names[i]));
                     if (InitialValue != null && ConvertUtilities.EnumToUInt64(values.GetValue(i)) == current)
                     {
-                        list.SelectedIndex = i;
+                        list.SelectedIndex = list.Items.Count - 1;
                     }
                 }
                 list.Click += delegate { service.CloseDropDown(); };
                 service.DropDownControl(list);
                 if (list.SelectedIndex >= 0)
                 {
-                    FinalValue = ToObject(ConvertUtilities.EnumToUInt64(values.GetValue(list.SelectedIndex)));
+                    FinalValue = ToObject(ConvertUtilities.EnumToUInt64(values.GetValue(order[list.SelectedIndex])));
                 }
             }
             return FinalValue;

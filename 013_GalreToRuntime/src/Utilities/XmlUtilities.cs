@@ -2573,6 +2573,31 @@ namespace GalreTo.Runtime.Utilities
         }
 
         /// <summary>
+        /// Gets an XML node attribute as text, or null when it is missing.
+        /// </summary>
+        /// <param name="node">The node containing the attribute.</param>
+        /// <param name="name">The attribute name.</param>
+        /// <returns>The attribute value.</returns>
+        public static string GetAttribute(this XmlNode node, string name)
+        {
+            return GetAttribute(node, name, (string)null);
+        }
+
+        /// <summary>
+        /// Gets an XML node attribute of a namespace.
+        /// </summary>
+        /// <typeparam name="T">the attribute type.</typeparam>
+        /// <param name="node">The node containing the attribute.</param>
+        /// <param name="localName">The attribute local name.</param>
+        /// <param name="namespaceURI">The attribute namespace URI.</param>
+        /// <param name="defaultValue">The default value to return if the attribute is not found.</param>
+        /// <returns>The attribute value.</returns>
+        public static T GetAttribute<T>(this XmlNode node, string localName, string namespaceURI, T defaultValue)
+        {
+            return GetAttribute(node, localName, namespaceURI, defaultValue, null);
+        }
+
+        /// <summary>
         /// Gets an XML node attribute.
         /// </summary>
         /// <typeparam name="T">the attribute type.</typeparam>

@@ -15,6 +15,14 @@ namespace GalreTo.Tests.Web
     {
         public static AspNetHost Create(string webConfig, params string[] files)
         {
+            // Sites of earlier runs go; ApplicationHost keeps a site's folder in use while its process lives.
+            foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "gt-web-*"))
+            {
+                if (Directory.GetCreationTimeUtc(old) < DateTime.UtcNow.AddHours(-1))
+                {
+                    try { Directory.Delete(old, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                }
+            }
             string dir = Path.Combine(Path.GetTempPath(), "gt-web-" + Guid.NewGuid().ToString("N"));
             string bin = Path.Combine(dir, "bin");
             Directory.CreateDirectory(bin);

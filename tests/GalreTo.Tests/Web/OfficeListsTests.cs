@@ -30,6 +30,22 @@ namespace GalreTo.Tests.Web
             return row;
         }
 
+        /// <summary>Only task 3 exists.</summary>
+        public override GalreTo.Runtime.IGalreToEntity Create(System.Collections.IDictionary fields)
+        {
+            Task task = new Task();
+            LoadFields(task, fields);
+            return task;
+        }
+
+        public override GalreTo.Runtime.IGalreToEntity Load(System.Collections.IDictionary fields)
+        {
+            if ((string)fields["ID"] != "3")
+                return null;
+
+            return Create(fields);
+        }
+
         public override Data GetData(View view)
         {
             Data data = base.GetData(view);
@@ -37,6 +53,12 @@ namespace GalreTo.Tests.Web
             data.Rows.Add(Task("Ship", false));
             return data;
         }
+    }
+
+    public class Task : Customer
+    {
+        public string Title { get { return Name; } set { Name = value; } }
+        public bool Done { get; set; }
     }
 
     public class OfficeListsTests
@@ -88,6 +110,33 @@ namespace GalreTo.Tests.Web
             Assert.Equal("Ship", row.GetAttribute("ows_Title"));
             Assert.Equal("-1", row.GetAttribute("ows_Done"));
             Assert.False(row.HasAttribute("ows_NotAField"));
+        }
+
+        [Fact]
+        public void UpdateListItemsRunsEachMethodAndReportsMissingItemsAndErrors()
+        {
+            TaskList list = new TaskList();
+            ListService.Lists[list.Name] = list;
+            XmlDocument updates = new XmlDocument();
+            updates.LoadXml("<Batch OnError='Continue'>"
+                + "<Method ID='1' Cmd='New'><Field Name='Title'>Plan</Field><Field Name='Done'>1</Field></Method>"
+                + "<Method ID='2' Cmd='Update'><Field Name='ID'>9</Field></Method>"
+                + "<Method ID='3' Cmd='Delete'><Field Name='ID'>3</Field></Method>"
+                + "<Method ID='4' Cmd='Bogus' /></Batch>");
+
+            XmlNode results = new ListService().UpdateListItems("Tasks", updates.DocumentElement);
+            XmlNodeList codes = results.SelectNodes("sp:Result/sp:ErrorCode", Namespaces(results));
+            Assert.Equal(4, codes.Count);
+            Assert.Equal(UpdateResult.Success, codes[0].InnerText);
+            Assert.Equal("0x81020016", codes[1].InnerText);
+            Assert.Equal(UpdateResult.Success, codes[2].InnerText);
+            Assert.NotEqual(UpdateResult.Success, codes[3].InnerText);
+
+            // With OnError="Return" the batch stops at the first error.
+            updates.LoadXml("<Batch OnError='Return'><Method ID='1' Cmd='Bogus' /><Method ID='2' Cmd='New' /></Batch>");
+            UpdateBatch batch = new UpdateBatch(list, updates.DocumentElement);
+            list.Update(batch, null);
+            Assert.Single(batch.Results);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Web;
 using GalreTo.Runtime.SharePoint;
 using GalreTo.Runtime.SharePoint.WebControls;
+using GalreTo.Runtime.UI;
 using Xunit;
 
 namespace GalreTo.Tests.Web
@@ -12,7 +13,8 @@ namespace GalreTo.Tests.Web
     public class CustomerProject : GalreToProjectDescriptor
     {
         public CustomerProject() : base(
-            new[] { new GalreToEntityDescriptor(typeof(Customer), typeof(CustomerCollection), "customer", EntityOptions.None, new[] { "Id" }, null, null, null, null) },
+            new[] { new GalreToEntityDescriptor(typeof(Customer), typeof(CustomerCollection), "customer", EntityOptions.None, new[] { "Id" },
+                new[] { new GalreToPropertyDescriptor(UIType.Text, "Name", "name", PropertyOptions.None, typeof(string)) }, null, null, null) },
             new GalreToEnumerationDescriptor[0], new GalreToRendererDescriptor[0], new[] { CultureInfo.GetCultureInfo("en-US") })
         {
         }
@@ -33,6 +35,20 @@ namespace GalreTo.Tests.Web
         }
     }
 
+    /// <summary>Writes the text of the virtual page named by the "p" query value.</summary>
+    public class VirtualPageTextHandler : IHttpHandler
+    {
+        public bool IsReusable { get { return false; } }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            using (StreamReader reader = new StreamReader(new VirtualPageFile(new CustomerProject(), context.Request.QueryString["p"]).Open()))
+            {
+                context.Response.Write(reader.ReadToEnd());
+            }
+        }
+    }
+
     public class SharePointTests
     {
         [Fact]
@@ -44,24 +60,14 @@ namespace GalreTo.Tests.Web
             string virtualPath = path.BuildVirtualPath(project);
             Assert.Equal("/_layouts/_cfvp/Sales/0/0.aspx", virtualPath);
             Assert.True(VirtualPagePath.IsVirtualPathHandled(project, virtualPath));
-
-            HttpContext.Current = new HttpContext(new HttpRequest(string.Empty, "http://site" + virtualPath, "s=x"), new HttpResponse(new StringWriter()));
-            try
-            {
-                Assert.Equal(VirtualPageType.GridColumnsEdit, VirtualPagePath.ParseVirtualPath(virtualPath, HttpContext.Current.Request.RawUrl).PageType);
-                string text;
-                using (StreamReader reader = new StreamReader(new VirtualPageFile(project, virtualPath).Open()))
-                {
-                    text = reader.ReadToEnd();
-                }
-                Assert.True(text.Contains("MasterPageFile=\"~/_layouts/dialog.master\""), text);
-                Assert.Contains("<cf:GridColumnsEditControl", text);
-            }
-            finally
-            {
-                HttpContext.Current = null;
-            }
+            Assert.Equal(VirtualPageType.EntityShow, VirtualPagePath.ParseVirtualPath("/_layouts/_cfvp/Sales/2/0.aspx", "/x.aspx?ek=1").PageType);
             Assert.Equal("Customer", project.GetEntity(typeof(Customer).FullName).Name);
+
+            AspNetHost host = AspNetHost.Create("<system.web><httpHandlers><add verb=\"*\" path=\"page.ashx\" type=\"GalreTo.Tests.Web.VirtualPageTextHandler, GalreTo.Tests\"/></httpHandlers></system.web>");
+            string text = host.Send("GET", "page.ashx", "p=" + HttpUtility.UrlEncode(virtualPath), null).Text;
+            Assert.True(text.Contains("MasterPageFile=\"~/_layouts/dialog.master\""), text);
+            Assert.Contains("<cf:GridColumnsEditControl", text);
+
         }
     }
 }

@@ -39,6 +39,8 @@ namespace GalreTo.Tests.Web
             + "<script runat=\"server\">protected void Page_Load(object s, EventArgs e) { form.DataSource = GalreTo.Tests.Web.CustomerCollection.PageLoadAll(0, 10, null)[1]; form.DataBind(); }</script>"
             + "<html><body><form runat=\"server\">"
             + "<cf:EntityDropDownList ID=\"list\" runat=\"server\" AutoBind=\"true\" AllowDetach=\"false\" EntityTypeName=\"GalreTo.Tests.Web.Customer\" />"
+            + "<cf:EntityDataSource ID=\"ds\" runat=\"server\" TypeName=\"GalreTo.Tests.Web.Customer\" />"
+            + "<asp:GridView ID=\"grid\" runat=\"server\" DataSourceID=\"ds\" AutoGenerateColumns=\"false\"><Columns><asp:BoundField DataField=\"Name\" /></Columns></asp:GridView>"
             + "<cf:FormControl ID=\"form\" runat=\"server\" AutoBind=\"false\"><default><asp:Label ID=\"_cfLabel_Name\" runat=\"server\" /></default></cf:FormControl>"
             + "</form></body></html>";
 
@@ -52,6 +54,7 @@ namespace GalreTo.Tests.Web
             Assert.Contains("<option value=\"1\">Ann</option>", reply.Text);
             Assert.Contains("<option value=\"2\">Bob</option>", reply.Text);
             Assert.Contains(">Bob</span>", reply.Text);
+            Assert.Contains("<td>Ann</td>", reply.Text);
         }
     }
 }

@@ -206,11 +206,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return iIlUlUiOll;
+                return table;
             }
             internal set
             {
-                iIlUlUiOll = value;
+                table = value;
             }
         }
 
@@ -291,11 +291,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return ilovuUOiI;
+                return methods;
             }
             private set
             {
-                ilovuUOiI = value;
+                methods = value;
             }
         }
 
@@ -321,11 +321,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return LILlvliIul;
+                return instances;
             }
             private set
             {
-                LILlvliIul = value;
+                instances = value;
             }
         }
 
@@ -365,7 +365,7 @@ namespace GalreTo.Model
         public bool DerivesFromOrEquals(Entity entity)
         {
             if (entity == null)
-                throw new ArgumentNullException(iLulQUlvul);
+                throw new ArgumentNullException(nameof(entity));
 
             // Equality is checked by reference here, before the name-based ancestor search.
             if (entity == this)
@@ -379,11 +379,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return luUOiLooO;
+                return _loadByKeyMethod;
             }
             internal set
             {
-                luUOiLooO = value;
+                _loadByKeyMethod = value;
             }
         }
 
@@ -392,11 +392,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return iUUlUilQvl;
+                return _loadAllMethod;
             }
             internal set
             {
-                iUUlUilQvl = value;
+                _loadAllMethod = value;
             }
         }
 
@@ -405,11 +405,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return OLuvOLool;
+                return _searchAllMethod;
             }
             internal set
             {
-                OLuvOLool = value;
+                _searchAllMethod = value;
             }
         }
 
@@ -418,11 +418,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return liuIuiI;
+                return _loadByCollectionKeyMethod;
             }
             internal set
             {
-                liuIuiI = value;
+                _loadByCollectionKeyMethod = value;
             }
         }
 
@@ -516,11 +516,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return UUoIIoil;
+                return rules;
             }
             private set
             {
-                UUoIIoil = value;
+                rules = value;
             }
         }
 
@@ -612,11 +612,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return LOvLulvUUl;
+                return views;
             }
             private set
             {
-                LOvLulvUUl = value;
+                views = value;
             }
         }
 

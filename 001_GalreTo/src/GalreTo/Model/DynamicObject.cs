@@ -107,6 +107,17 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Gets the value of a property; false when the object has no value for it.
+        /// </summary>
+        public bool TryGetPropertyValue(string name, out object value)
+        {
+            if (name == null)
+                throw new ArgumentNullException("name");
+
+            return _values.TryGetValue(name, out value);
+        }
+
+        /// <summary>
         /// Gets a property value converted to a type; the default value when the property has no
         /// value or the value does not convert.
         /// </summary>
@@ -309,17 +320,35 @@ namespace GalreTo.Model
         /// </summary>
         public int SortOrder { get; set; }
 
+        private object _defaultValue;
+        private bool _defaultValueSet;
+
         /// <summary>
-        /// Gets the default value given by a <see cref="DefaultValueAttribute"/>, or null.
+        /// Gets or sets the default value. Unless set, it is the one given by a
+        /// <see cref="DefaultValueAttribute"/>, or null.
         /// </summary>
         public object DefaultValue
         {
             get
             {
+                if (_defaultValueSet)
+                    return _defaultValue;
+
                 DefaultValueAttribute attribute = Attributes[typeof(DefaultValueAttribute)] as DefaultValueAttribute;
                 return attribute != null ? attribute.Value : null;
             }
+            set
+            {
+                _defaultValue = value;
+                _defaultValueSet = true;
+            }
         }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the property exists only at design time (it is
+        /// shown in the grids but not stored with the instance).
+        /// </summary>
+        public bool DesignTimeOnly { get; set; }
 
         public override Type ComponentType
         {

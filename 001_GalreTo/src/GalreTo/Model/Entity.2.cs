@@ -690,7 +690,7 @@ namespace GalreTo.Model
             #region New lists
 
             this.Methods = new MethodCollection(this);
-            this.QLLLlIoOOl = new EntityCollection(null);
+            this.derivedEntities = new EntityCollection(null);
             this.Views = new ViewCollection(this);
 
 			#region UI
@@ -704,7 +704,7 @@ namespace GalreTo.Model
 
 			#region UI
 
-            this.vuOQuIIll = new GalreTo.Model.UI.RendererCollection(this);
+            this.renderers = new GalreTo.Model.UI.RendererCollection(this);
             this.SetRenderers = new GalreTo.Model.UI.RendererCollection(this);
 
 			#endregion
@@ -989,7 +989,7 @@ namespace GalreTo.Model
 
                         // The copy shares the base method's XML element and relation. It is given
                         // the next ordinal of this entity.
-                        GalreTo.Model.Code.Method newMethod = new GalreTo.Model.Code.Method(this, this.IQQuouuvvl++, method.Element);
+                        GalreTo.Model.Code.Method newMethod = new GalreTo.Model.Code.Method(this, this.methodIndex++, method.Element);
                         newMethod.Relation = method.Relation;
                         this.Methods.Add(newMethod);
 					}

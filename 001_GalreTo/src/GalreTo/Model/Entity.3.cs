@@ -250,14 +250,14 @@ namespace GalreTo.Model
         {
             // Each rule takes the next value of the rule counter as its index, so indexes follow
             // load order.
-            Rule rule = new Rule(this, uQQvQouIlI++, element);
+            Rule rule = new Rule(this, ruleIndex++, element);
 
             Rules.Add(rule);
         }
 
         void MergeForm(XmlElement element)
         {
-            Form node = new Form(this, loloQiovvl++, element);
+            Form node = new Form(this, formIndex++, element);
 
             // Forms are keyed by name. A later form with the same name is merged into the earlier
             // one rather than replacing it.
@@ -276,7 +276,7 @@ namespace GalreTo.Model
 
         View AddView(XmlElement element)
         {
-            View node = new View(this, lIiuULOllI++, element);
+            View node = new View(this, viewIndex++, element);
 
             // A view whose name already exists is merged into the existing view.
             View viewExist = Views[node.Name];
@@ -291,7 +291,7 @@ namespace GalreTo.Model
         }
         void AddInstance(XmlElement element)
         {
-            Instance node = new Instance(this, vluovuII++, element, true);
+            Instance node = new Instance(this, instanceIndex++, element, true);
             Instance existingInstance = null;
             // Instances without an entity key are never replaced, so several keyless instances can
             // coexist; a keyed instance replaces the earlier one with the same key.
@@ -306,7 +306,7 @@ namespace GalreTo.Model
 
         Method AddMethod(XmlElement element)
         {
-            Method method = new Method(this, IQQuouuvvl++, element);
+            Method method = new Method(this, methodIndex++, element);
 
             // Methods are matched by signature key, not by name, so overloads with different
             // signatures coexist.
@@ -380,7 +380,7 @@ namespace GalreTo.Model
 
             // The snippet method takes its index from the method counter, so it shares one
             // numbering with declared methods.
-            Method m = Method.CreateBodyMethod(this, IQQuouuvvl++, key, bodyName, XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(2406, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(123, Assembly.GetExecutingAssembly())), element.LocalName == Handler.GetValue<string>(904, Assembly.GetExecutingAssembly()), element);
+            Method m = Method.CreateBodyMethod(this, methodIndex++, key, bodyName, XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(2406, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(123, Assembly.GetExecutingAssembly())), element.LocalName == Handler.GetValue<string>(904, Assembly.GetExecutingAssembly()), element);
 
             // Only namespace-qualified attributes are copied onto the method element; plain
             // attributes were already used to build the method.
@@ -418,7 +418,7 @@ namespace GalreTo.Model
         {
             Renderer renderer = new Renderer(this, id, element);
 
-            vuOQuIIll.Add(renderer);
+            renderers.Add(renderer);
 
             // Child nodes are loaded after the renderer is added to the collection.
             renderer.LoadChildNodes();
@@ -476,7 +476,7 @@ namespace GalreTo.Model
 
         void AddAmbientParameter(XmlElement element)
         {
-            MethodParameter parameter = new MethodParameter(this, UUlOQQUio++, element);
+            MethodParameter parameter = new MethodParameter(this, parameterIndex++, element);
 
             AmbientParameters.Add(parameter);
         }

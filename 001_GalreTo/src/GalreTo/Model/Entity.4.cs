@@ -418,11 +418,11 @@ namespace GalreTo.Model
     {
       get
       {
-        return uOOOOiLUU;
+        return ambientParameters;
       }
       private set
       {
-        uOOOOiLUU = value;
+        ambientParameters = value;
       }
     }
 
@@ -437,11 +437,11 @@ namespace GalreTo.Model
     {
       get
       {
-        return uloiuQuuo;
+        return relations;
       }
       private set
       {
-        uloiuQuuo = value;
+        relations = value;
       }
     }
 
@@ -476,11 +476,11 @@ namespace GalreTo.Model
     {
       get
       {
-        return vuiUOuQlQ;
+        return _collectionKeyProperty;
       }
       private set
       {
-        vuiUOuQlQ = value;
+        _collectionKeyProperty = value;
       }
     }
 
@@ -512,7 +512,7 @@ namespace GalreTo.Model
     [Category("UI")]
     [DisplayName("Renderers")]
     [Description("Defines a list of renderers to use for this entity.")]
-    public override RendererCollection Renderers { [DebuggerStepThrough] get { return vuOQuIIll; } }
+    public override RendererCollection Renderers { [DebuggerStepThrough] get { return renderers; } }
 
     /// <summary>
     /// Gets or sets the renderers for set of this entity.
@@ -525,12 +525,12 @@ namespace GalreTo.Model
     {
       get
       {
-        return ULQlQQQiIl;
+        return _setRenderers;
       }
 
       private set
       {
-        ULQlQQQiIl = value;
+        _setRenderers = value;
       }
     }
 
@@ -709,11 +709,11 @@ namespace GalreTo.Model
     {
       get
       {
-        return uOuQOoolI;
+        return derivedProperties;
       }
       private set
       {
-        uOuQOoolI = value;
+        derivedProperties = value;
       }
     }
 
@@ -728,11 +728,11 @@ namespace GalreTo.Model
     {
       get
       {
-        return OvuLiOQLu;
+        return properties;
       }
       private set
       {
-        OvuLiOQLu = value;
+        properties = value;
       }
     }
 
@@ -821,9 +821,9 @@ namespace GalreTo.Model
         if (this == BaseEntity)
           return Views;
 
-        if (_allViews == null && !IsDetached)
+        if (allViews == null && !IsDetached)
         {
-          _allViews = new ViewCollection(null);
+          allViews = new ViewCollection(null);
 
           // Copy all views from base type. (Could be improved).
           if (BaseEntity != null)
@@ -831,20 +831,20 @@ namespace GalreTo.Model
             foreach (View view in BaseEntity.AllViews)
             {
               // Unnamed views are left out because they cannot be keyed by name.
-              if (view.Name != null && _allViews[view.Name] == null)
-                _allViews.Add(view);
+              if (view.Name != null && allViews[view.Name] == null)
+                allViews.Add(view);
             }
           }
 
           // add the derived properties at the end since they override the base properties
           foreach (View view in Views)
           {
-            if (view.Name != null && _allViews[view.Name] == null)
-              _allViews.Add(view);
+            if (view.Name != null && allViews[view.Name] == null)
+              allViews.Add(view);
           }
         }
 
-        return _allViews;
+        return allViews;
       }
     }
 

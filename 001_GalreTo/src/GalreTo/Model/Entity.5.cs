@@ -203,11 +203,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return LQoIQlLQul;
+                return _isDerived;
             }
             private set
             {
-                LQoIQlLQul = value;
+                _isDerived = value;
             }
         }
 
@@ -218,11 +218,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return QLllIlLIvl;
+                return _isProjectDerived;
             }
             private set
             {
-                QLllIlLIvl = value;
+                _isProjectDerived = value;
             }
         }
         #endregion
@@ -303,11 +303,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return uUoivuQIU;
+                return identityDirectoryEntity;
             }
             internal set
             {
-                uUoivuQIU = value;
+                identityDirectoryEntity = value;
             }
         }
         internal DirectoryEntityType GetDirectoryEntityTypeAttribute()
@@ -453,11 +453,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return LIOLllQlLl;
+                return keyProperties;
             }
             private set
             {
-                LIOLllQlLl = value;
+                keyProperties = value;
             }
         }
 
@@ -470,11 +470,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return IOlLUUoov;
+                return _rootEntity;
             }
             internal set
             {
-                IOlLUUoov = value;
+                _rootEntity = value;
             }
         }
 
@@ -491,7 +491,7 @@ namespace GalreTo.Model
                     return new EntityCollection(null);
                 }
 
-                return QLLLlIoOOl;
+                return derivedEntities;
             }
         }
 

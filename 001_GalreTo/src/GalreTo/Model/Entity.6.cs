@@ -313,8 +313,8 @@ namespace GalreTo.Model
         [Category("Service")]
         public InterfaceCollection Interfaces
         {
-            get { return iioooQLiU; }
-            private set { iioooQLiU = value; }
+            get { return interfaces; }
+            private set { interfaces = value; }
         }
 
         /// <summary>
@@ -326,8 +326,8 @@ namespace GalreTo.Model
         [Category("Service")]
         public Interface ProxyServiceInterface
         {
-            get { return vQUvuioUol; }
-            internal set { vQUvuioUol = value; }
+            get { return _proxyServiceInterface; }
+            internal set { _proxyServiceInterface = value; }
         }
 
         /// <summary>
@@ -339,8 +339,8 @@ namespace GalreTo.Model
         [Category("Service")]
         public Interface ServiceInterface
         {
-            get { return LQUQQLuLOl; }
-            internal set { LQUQQLuLOl = value; }
+            get { return _serviceInterface; }
+            internal set { _serviceInterface = value; }
         }
 
         /// <summary>
@@ -734,11 +734,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return iLlUluuQLl;
+                return _autoLightWeightView;
             }
             internal set
             {
-                iLlUluuQLl = value;
+                _autoLightWeightView = value;
             }
         }
 

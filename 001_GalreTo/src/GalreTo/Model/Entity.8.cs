@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using GalreTo.Model.Code;
+using GalreTo.Model.UI;
 
 namespace GalreTo.Model
 {
@@ -28,8 +29,20 @@ namespace GalreTo.Model
         private string _internalErrorEntityName;
         private List<string> _implementsInterfaces;
         private string _persistenceName;
-        private ViewCollection _allViews;
+        private ViewCollection allViews;
         private MethodCollection _allMethods;
         private MethodCollection _loadMethods;
+        private Method _loadByKeyMethod;
+        private Method _loadAllMethod;
+        private Method _searchAllMethod;
+        private Method _loadByCollectionKeyMethod;
+        private Property _collectionKeyProperty;
+        private RendererCollection _setRenderers;
+        private bool _isDerived;
+        private bool _isProjectDerived;
+        private Entity _rootEntity;
+        private Interface _proxyServiceInterface;
+        private Interface _serviceInterface;
+        private View _autoLightWeightView;
     }
 }

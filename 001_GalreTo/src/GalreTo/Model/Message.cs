@@ -390,7 +390,7 @@ namespace GalreTo.Model
                     string oldKey = _key;
                     EnsureModelId(false);
                     _editorClass = value;
-                    ResetId();
+                    RecomputeUniqueIds();
                     XmlUtilities.SetAttribute(Element, FieldDefinition.ClassName, value);
                     OnKeyChanged(oldKey);
                     // Tells the parent's message collection about the change. This does nothing
@@ -421,7 +421,7 @@ namespace GalreTo.Model
                         _editorClass = DefaultClassName;
                     }
 
-                    ResetId();
+                    RecomputeUniqueIds();
                 }
 
                 return _editorClass;
@@ -440,7 +440,7 @@ namespace GalreTo.Model
                     string oldKey = _key;
                     EnsureModelId(false);
                     _editorClass = value;
-                    ResetId();
+                    RecomputeUniqueIds();
                     XmlUtilities.SetAttribute(Element, FieldDefinition.ClassName, value);
                     OnKeyChanged(oldKey);
                 }
@@ -738,7 +738,7 @@ namespace GalreTo.Model
                     _editorCultureName = null;
                     _culture = null;
                     _typedValue = null;
-                    ResetId();
+                    RecomputeUniqueIds();
                     XmlUtilities.SetAttribute(Element, FieldDefinition.CultureName, value);
                 }
             }
@@ -777,7 +777,7 @@ namespace GalreTo.Model
 
                     _editorCultureName = null;
                     _culture = null;
-                    ResetId();
+                    RecomputeUniqueIds();
 
                     _typedValue = null;
 
@@ -822,7 +822,7 @@ namespace GalreTo.Model
 
             _culture = null;
             _editorCultureName = null;
-            ResetId();
+            RecomputeUniqueIds();
         }
 
         /// <summary>
@@ -854,7 +854,7 @@ namespace GalreTo.Model
             {
                 _culture = ConvertUtilities.ToCultureInfo(_editorCultureName, true, CultureInfo.CurrentCulture);
             }
-            ResetId();
+            RecomputeUniqueIds();
         }
 
         /// <summary>
@@ -961,7 +961,7 @@ namespace GalreTo.Model
                     string oldKey = _key;
                     EnsureModelId(false);
                     _editorName = value;
-                    ResetId();
+                    RecomputeUniqueIds();
                     // Only an explicit name makes a message global, so clearing the name also
                     // clears the global flag.
                     _isGlobal = (value != null);
@@ -1004,7 +1004,7 @@ namespace GalreTo.Model
                             _editorName = ModelUniqueId;
                         }
                     }
-                    ResetId();
+                    RecomputeUniqueIds();
                 }
 
                 return _editorName;
@@ -1020,7 +1020,7 @@ namespace GalreTo.Model
                     string oldKey = _key;
                     EnsureModelId(false);
                     _editorName = value;
-                    ResetId();
+                    RecomputeUniqueIds();
                     _isGlobal = (value != null);
                     OnKeyChanged(oldKey);
                 }

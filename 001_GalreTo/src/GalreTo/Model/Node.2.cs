@@ -379,7 +379,7 @@ namespace GalreTo.Model
         /// </summary>
         internal static string GetNodeTypeId(NodeType type)
         {
-            string s = (string)viUQUoQOul[type];
+            string s = (string)_descriptions[type];
             if (s == null)
             {
                 throw new CodeFluentInternalException();
@@ -1017,11 +1017,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return this.ovIIiQulLl;
+                return this._nodeChildsShadow;
             }
             private set
             {
-                this.ovIIiQulLl = value;
+                this._nodeChildsShadow = value;
             }
         }
         #endregion
@@ -1035,11 +1035,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return LiUOiOulU;
+                return _importStep;
             }
             internal set
             {
-                LiUOiOulU = value;
+                _importStep = value;
             }
         }
         #endregion

@@ -722,7 +722,7 @@ namespace GalreTo.Model
                                     // and the XML storage are updated. The surface is not removed
                                     // from or re-added to any part's node list.
                                     _part = value;
-                                    UuiLiUQQO(Project, Element, _part);
+                                    SetPart(Project, Element, _part);
                                     OnPropertyChanged("Part");
                                     return;
                                 }
@@ -744,7 +744,7 @@ namespace GalreTo.Model
 
                         _part = value;
 
-                        UuiLiUQQO(Project, Element, _part);
+                        SetPart(Project, Element, _part);
 
                         if (_part != null)
                         {
@@ -1219,8 +1219,8 @@ namespace GalreTo.Model
 
             // Inner text is compared after the attributes and before the child elements, so a text
             // mismatch returns early without the recursive child matching.
-            string innerTextA = UiLOvuLoIl(first);
-            string innerTextB = UiLOvuLoIl(second);
+            string innerTextA = GetText(first);
+            string innerTextB = GetText(second);
 
             if (innerTextA != innerTextB)
             {

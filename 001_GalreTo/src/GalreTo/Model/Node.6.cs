@@ -34,56 +34,56 @@ namespace GalreTo.Model
         {
             public override void WriteName(string name)
             {
-                LUilivvvll.WriteName(name);
+                _writer.WriteName(name);
             }
 
             public override void WriteNmToken(string name)
             {
-                LUilivvvll.WriteNmToken(name);
+                _writer.WriteNmToken(name);
             }
 
             public override void WriteStartAttribute(string prefix, string localName, string ns)
             {
-                LUilivvvll.WriteStartAttribute(prefix, localName, ns);
+                _writer.WriteStartAttribute(prefix, localName, ns);
                 // Each attribute is recorded as its namespace URI, a '#' and its local name, so
                 // "urn:x" with "name" becomes "urn:x#name"; an attribute without a namespace is
                 // recorded as "#name".
-                uOIIviilvl.Add(ns + "#" + localName);
+                _writtenAttributes.Add(ns + "#" + localName);
             }
 
             public override void WriteStartDocument(bool standalone)
             {
-                LUilivvvll.WriteStartDocument(standalone);
+                _writer.WriteStartDocument(standalone);
             }
 
             public override void WriteStartDocument()
             {
-                LUilivvvll.WriteStartDocument();
+                _writer.WriteStartDocument();
             }
 
             public override void WriteStartElement(string prefix, string localName, string ns)
             {
-                LUilivvvll.WriteStartElement(prefix, localName, ns);
+                _writer.WriteStartElement(prefix, localName, ns);
             }
 
             public override WriteState WriteState
             {
-                get { return LUilivvvll.WriteState; }
+                get { return _writer.WriteState; }
             }
 
             public override void WriteString(string text)
             {
-                LUilivvvll.WriteString(text);
+                _writer.WriteString(text);
             }
 
             public override void WriteSurrogateCharEntity(char lowChar, char highChar)
             {
-                LUilivvvll.WriteSurrogateCharEntity(lowChar, highChar);
+                _writer.WriteSurrogateCharEntity(lowChar, highChar);
             }
 
             public override void WriteWhitespace(string ws)
             {
-                LUilivvvll.WriteWhitespace(ws);
+                _writer.WriteWhitespace(ws);
             }
         }
 

@@ -16,5 +16,60 @@ namespace GalreTo.Model
         private string _originName;
         private string _relativeOriginName;
         private bool _computingPermanentModelId;
+        private bool _mustRaisePropertyChanged;
+        private string _lastChangedPropertyName;
+
+        /// <summary>
+        /// Drops the identifiers computed from the node's name and place (model unique id, full
+        /// name) for the node and its children, so the next reads compute them from the current
+        /// values; nodes call it once their name or parent changed.
+        /// </summary>
+        protected internal void RecomputeUniqueIds()
+        {
+            SRCH_DelModelUniqueId();
+            _fullName = null;
+            if (_nodeChildsShadow != null)
+            {
+                foreach (Node child in _nodeChildsShadow)
+                {
+                    child.RecomputeUniqueIds();
+                }
+            }
+        }
+
+        /// <summary>
+        /// An <see cref="XmlWriter"/> that passes everything to another writer.
+        /// </summary>
+        private partial class XmlWriterWrapper
+        {
+            private readonly XmlWriter _writer;
+            private readonly System.Collections.Generic.List<string> _writtenAttributes = new System.Collections.Generic.List<string>();
+
+            public XmlWriterWrapper(XmlWriter writer)
+            {
+                if (writer == null)
+                    throw new ArgumentNullException("writer");
+
+                _writer = writer;
+            }
+
+            public override void Flush() { _writer.Flush(); }
+            public override string LookupPrefix(string ns) { return _writer.LookupPrefix(ns); }
+            public override void WriteBase64(byte[] buffer, int index, int count) { _writer.WriteBase64(buffer, index, count); }
+            public override void WriteCData(string text) { _writer.WriteCData(text); }
+            public override void WriteCharEntity(char ch) { _writer.WriteCharEntity(ch); }
+            public override void WriteChars(char[] buffer, int index, int count) { _writer.WriteChars(buffer, index, count); }
+            public override void WriteComment(string text) { _writer.WriteComment(text); }
+            public override void WriteDocType(string name, string pubid, string sysid, string subset) { _writer.WriteDocType(name, pubid, sysid, subset); }
+            public override void WriteEndAttribute() { _writer.WriteEndAttribute(); }
+            public override void WriteEndDocument() { _writer.WriteEndDocument(); }
+            public override void WriteEndElement() { _writer.WriteEndElement(); }
+            public override void WriteEntityRef(string name) { _writer.WriteEntityRef(name); }
+            public override void WriteFullEndElement() { _writer.WriteFullEndElement(); }
+            public override void WriteProcessingInstruction(string name, string text) { _writer.WriteProcessingInstruction(name, text); }
+            public override void WriteRaw(char[] buffer, int index, int count) { _writer.WriteRaw(buffer, index, count); }
+            public override void WriteRaw(string data) { _writer.WriteRaw(data); }
+            public override void Close() { _writer.Close(); }
+        }
     }
 }

@@ -73,8 +73,8 @@ namespace GalreTo.Model
         [Browsable(false)]
         public bool MustRaisePropertyChanged
         {
-            get { return oUQLQuQ; }
-            set { oUQLQuQ = value; }
+            get { return _mustRaisePropertyChanged; }
+            set { _mustRaisePropertyChanged = value; }
         }
 
         protected internal void OnPropertyChanged(string name)
@@ -92,9 +92,9 @@ namespace GalreTo.Model
             if (!MustRaisePropertyChanged)
                 return;
 
-            uLUoUUiUU = name;
+            _lastChangedPropertyName = name;
 
-            PropertyChangedEventHandler handler = iooQQUiuUl;
+            PropertyChangedEventHandler handler = propertyChangedEvent;
             if (handler == null)
                 return;
 
@@ -114,7 +114,7 @@ namespace GalreTo.Model
         [Browsable(false)]
         public string LastChangedPropertyName
         {
-            get { return uLUoUUiUU; }
+            get { return _lastChangedPropertyName; }
         }
 
         /// <summary>
@@ -419,7 +419,7 @@ namespace GalreTo.Model
 
             // The write event runs before the default-value pass. Anything a handler writes is
             // then seen as already written and is not written a second time from a property.
-            XmlWriteEventHandler writeHandler = OouIvOIQv;
+            XmlWriteEventHandler writeHandler = writingAttributesEvent;
             if (writeHandler != null)
                 writeHandler(this, new XmlWriteEventArgs(nsWriter, options, null));
 

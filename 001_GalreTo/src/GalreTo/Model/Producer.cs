@@ -62,7 +62,7 @@ namespace GalreTo.Model
             // Blank or whitespace names are stored as null, and IsEquivalent and DisplayName both
             // treat a null name as unnamed.
             this.name = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), (string)null), true);
-            this.SfdpnqvufVojrvfJet();
+            this.RecomputeUniqueIds();
             this.SubProducers = new SubProducerCollection(this);
             this.creationIndex = index;
 
@@ -93,7 +93,7 @@ namespace GalreTo.Model
             : base()
         {
             this.name = Node.UndefinedName;
-            this.SfdpnqvufVojrvfJet();
+            this.RecomputeUniqueIds();
             this.SubProducers = new SubProducerCollection(this);
             GetChildConfigurationElement();
         }
@@ -1072,7 +1072,7 @@ namespace GalreTo.Model
                 if (value == this.SortOrder)
                     return;
 
-                this.SfdpnqvufVojrvfJet();
+                this.RecomputeUniqueIds();
 
                 // A value of -1 removes the attribute, which makes SortOrder fall back to the
                 // creation index.
@@ -1153,7 +1153,7 @@ namespace GalreTo.Model
                     if (newName != this.name)
                     {
                         this.name = newName;
-                        this.SfdpnqvufVojrvfJet();
+                        this.RecomputeUniqueIds();
                     }
                 }
         }
@@ -1190,7 +1190,7 @@ namespace GalreTo.Model
                 this.name = value;
                 XmlUtilities.SetAttribute(Element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), value);
 
-                this.SfdpnqvufVojrvfJet();
+                this.RecomputeUniqueIds();
                 OnPropertyChanged(Handler.GetValue<string>(2255, Assembly.GetExecutingAssembly()));
             }
         }
@@ -1314,7 +1314,7 @@ namespace GalreTo.Model
                 if (value == Producer.GetTypeName(this.Element))
                     return;
 
-                this.SfdpnqvufVojrvfJet();
+                this.RecomputeUniqueIds();
                 XmlUtilities.SetAttribute(Element, Handler.GetValue<string>(870, Assembly.GetExecutingAssembly()), value);
                 this.cachedTypeName = value;
 

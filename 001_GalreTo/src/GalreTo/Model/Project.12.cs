@@ -171,6 +171,19 @@ namespace GalreTo.Model
 
         #endregion
 
+        #region Load steps
+
+        /// <summary>
+        /// Enters a step of the load: the project records it and raises <see cref="StepChanging"/>.
+        /// </summary>
+        private void Step(ImportStep step)
+        {
+            InferenceStep = step;
+            OnStepChangeEvent(step);
+        }
+
+        #endregion
+
         #region Directory entities
 
         /// <summary>

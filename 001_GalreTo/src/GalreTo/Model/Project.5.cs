@@ -57,7 +57,7 @@ namespace GalreTo.Model
 
                         if (virtualTypeNamespace != null)
                         {
-                            childNode = BaseType.SelectVirtualFreeTypePath(project, project.Part, nodeType, NodeType.Entity, copyToElement, attributesFromElementHavingNoMatchToMerge, virtualTypeNamespace + LicenseHandler.GetValue<string>(635, Assembly.GetExecutingAssembly()) + attributesFromElementHavingNoMatchToMerge.LocalName);
+                            childNode = BaseType.FindElement(project, project.Part, nodeType, NodeType.Entity, copyToElement, attributesFromElementHavingNoMatchToMerge, virtualTypeNamespace + LicenseHandler.GetValue<string>(635, Assembly.GetExecutingAssembly()) + attributesFromElementHavingNoMatchToMerge.LocalName);
                         }
                     }
                 }
@@ -83,56 +83,56 @@ namespace GalreTo.Model
                 switch (type)
                 {
                     case NodeType.Message:
-                        childNode = Node.SelectMatchingChild(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Undefined,
+                        childNode = Node.FindElementWithSameAttributes(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Undefined,
                             LicenseHandler.GetValue<string>(2802, Assembly.GetExecutingAssembly()),
                             LicenseHandler.GetValue<string>(2587, Assembly.GetExecutingAssembly()),
                             LicenseHandler.GetValue<string>(1653, Assembly.GetExecutingAssembly()));
                         break;
 
                     case NodeType.Project:
-                        childNode = Node.SelectMatchingChild(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Undefined, LicenseHandler.GetValue<string>(1997, Assembly.GetExecutingAssembly()));
+                        childNode = Node.FindElementWithSameAttributes(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Undefined, LicenseHandler.GetValue<string>(1997, Assembly.GetExecutingAssembly()));
                         break;
 
                     case NodeType.Entity:
                     case NodeType.Enumeration:
-                        childNode = BaseType.SelectTypePath(project, project.Part, type, NodeType.Entity, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = BaseType.FindElement(project, project.Part, type, NodeType.Entity, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.View:
                     case NodeType.Method:
-                        childNode = Node.SelectMatchingChild(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Entity, LicenseHandler.GetValue<string>(2802, Assembly.GetExecutingAssembly()));
+                        childNode = Node.FindElementWithSameAttributes(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Entity, LicenseHandler.GetValue<string>(2802, Assembly.GetExecutingAssembly()));
                         break;
 
                     case NodeType.RuleParameter:
-                        childNode = Node.SelectMatchingChild(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Rule, LicenseHandler.GetValue<string>(2802, Assembly.GetExecutingAssembly()));
+                        childNode = Node.FindElementWithSameAttributes(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Rule, LicenseHandler.GetValue<string>(2802, Assembly.GetExecutingAssembly()));
                         break;
 
                     case NodeType.Field:
-                        childNode = Node.SelectChildByAttribute(project, LicenseHandler.GetValue<string>(3208, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = Node.FindNamedElement(project, LicenseHandler.GetValue<string>(3208, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.Tab:
-                        childNode = Node.SelectChildByAttribute(project, LicenseHandler.GetValue<string>(1036, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = Node.FindNamedElement(project, LicenseHandler.GetValue<string>(1036, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.Column:
-                        childNode = Node.SelectChildByAttribute(project, LicenseHandler.GetValue<string>(1712, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = Node.FindNamedElement(project, LicenseHandler.GetValue<string>(1712, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.ViewProperty:
-                        childNode = Node.SelectChildByAttribute(project, LicenseHandler.GetValue<string>(1381, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = Node.FindNamedElement(project, LicenseHandler.GetValue<string>(1381, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.Property:
-                        childNode = Node.SelectChildByAttribute(project, LicenseHandler.GetValue<string>(236, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = Node.FindNamedElement(project, LicenseHandler.GetValue<string>(236, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.EnumerationValue:
-                        childNode = Node.SelectChildByAttribute(project, LicenseHandler.GetValue<string>(2089, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = Node.FindNamedElement(project, LicenseHandler.GetValue<string>(2089, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.InstanceValue:
-                        childNode = Node.SelectChildByAttribute(project, LicenseHandler.GetValue<string>(2446, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
+                        childNode = Node.FindNamedElement(project, LicenseHandler.GetValue<string>(2446, Assembly.GetExecutingAssembly()), type, type, copyToElement, attributesFromElementHavingNoMatchToMerge);
                         break;
 
                     case NodeType.Application:
@@ -150,7 +150,7 @@ namespace GalreTo.Model
                     case NodeType.Stylesheet:
                     case NodeType.Renderer:
                     case NodeType.Surface:
-                        childNode = Node.SelectMatchingChild(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Undefined, LicenseHandler.GetValue<string>(2802, Assembly.GetExecutingAssembly()));
+                        childNode = Node.FindElementWithSameAttributes(copyToElement, attributesFromElementHavingNoMatchToMerge, type, NodeType.Undefined, LicenseHandler.GetValue<string>(2802, Assembly.GetExecutingAssembly()));
                         break;
                 }
             }

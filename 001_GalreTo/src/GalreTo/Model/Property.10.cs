@@ -50,9 +50,9 @@ namespace GalreTo.Model
 
                 // An attribute on the secondary element takes precedence over one on Element. A
                 // value that cannot be parsed falls back to the dynamic default.
-                if (IiIiQouoO != null)
+                if (_sourceElement != null)
                 {
-                    attribute = IiIiQouoO.Attributes[IsBinaryLargeObjectName];
+                    attribute = _sourceElement.Attributes[IsBinaryLargeObjectName];
                 }
 
                 if (attribute == null)
@@ -140,7 +140,7 @@ namespace GalreTo.Model
             {
                 // The converted value is cached in the field. The DefaultValue setter clears it,
                 // and detached properties never compute it.
-                if (uLULQOoQLI == null && !IsDetached)
+                if (_typedDefaultValue == null && !IsDetached)
                 {
                     if (DefaultValue == null && ((ITypedObject)this).IsModelNullable)
                     {
@@ -178,20 +178,20 @@ namespace GalreTo.Model
                     {
                         // A static expression in the default value is resolved first. Only when
                         // there is none is the raw string converted using the project culture.
-                        uLULQOoQLI = ConvertUtilities.GetStaticExpression(DefaultValue);
+                        _typedDefaultValue = ConvertUtilities.GetStaticExpression(DefaultValue);
 
-                        if (uLULQOoQLI != null)
+                        if (_typedDefaultValue != null)
                         {
-                            uLULQOoQLI = ConvertUtilities.ChangeType(uLULQOoQLI, type, Project.Culture);
+                            _typedDefaultValue = ConvertUtilities.ChangeType(_typedDefaultValue, type, Project.Culture);
                         }
                         else
                         {
-                            uLULQOoQLI = ConvertUtilities.ChangeType(DefaultValue, type, Project.Culture);
+                            _typedDefaultValue = ConvertUtilities.ChangeType(DefaultValue, type, Project.Culture);
                         }
                     }
                 }
 
-                return uLULQOoQLI;
+                return _typedDefaultValue;
             }
         }
 
@@ -220,36 +220,36 @@ namespace GalreTo.Model
             {
                 // Keys skip the stored attribute. They get "-1" only when they are persistence
                 // identities and otherwise stay null.
-                if (ivIlOvUIu == null && !IsKey)
+                if (_defaultValue == null && !IsKey)
                 {
-                    ivIlOvUIu = GetStringValue("defaultValue", XmlUtilities.GetAttribute(Element, "defaultValue", (string)null));
+                    _defaultValue = GetStringValue("defaultValue", XmlUtilities.GetAttribute(Element, "defaultValue", (string)null));
 
-                    if (ivIlOvUIu != null)
+                    if (_defaultValue != null)
                     {
                         // The stored text is used as a format string, with {0} replaced by the
                         // project's default namespace. Literal braces in a default value must
                         // therefore be doubled.
-                        ivIlOvUIu = string.Format(Project.Culture, ivIlOvUIu, Project.DefaultNamespace);
+                        _defaultValue = string.Format(Project.Culture, _defaultValue, Project.DefaultNamespace);
                     }
                 }
 
-                if (ivIlOvUIu == null && IsKey && IsPersistenceIdentity)
+                if (_defaultValue == null && IsKey && IsPersistenceIdentity)
                 {
-                    ivIlOvUIu = "-1";
+                    _defaultValue = "-1";
                 }
 
                 // A non-nullable enumeration with no explicit default takes the enumeration's
                 // declared default value.
-                if (ivIlOvUIu == null && !IsModelNullable && IsEnumeration && ProjectEnumeration.DefaultValue != null)
+                if (_defaultValue == null && !IsModelNullable && IsEnumeration && ProjectEnumeration.DefaultValue != null)
                 {
-                    ivIlOvUIu = ProjectEnumeration.DefaultValue.ClrFullTypeName;
+                    _defaultValue = ProjectEnumeration.DefaultValue.ClrFullTypeName;
                 }
 
-                return ivIlOvUIu;
+                return _defaultValue;
             }
             // Both cached fields are cleared so that DefaultValue and TypedDefaultValue are
             // computed again from the new attribute.
-            set { XmlUtilities.SetAttribute(Element, "defaultValue", value); ivIlOvUIu = null; uLULQOoQLI = null; }
+            set { XmlUtilities.SetAttribute(Element, "defaultValue", value); _defaultValue = null; _typedDefaultValue = null; }
         }
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace GalreTo.Model
             // The combined Double | String | SimpleString value acts as the "not yet mapped"
             // marker. Any other value means a mode was already applied or set, and it must not be
             // overwritten here.
-            if (OuUUvoUII != (PersistenceSerializationMode.Double | PersistenceSerializationMode.String | PersistenceSerializationMode.SimpleString))
+            if (_persistenceSerializationMode != (PersistenceSerializationMode.Double | PersistenceSerializationMode.String | PersistenceSerializationMode.SimpleString))
             {
                 // The value is mapped explicitly.
                 return;
@@ -395,7 +395,7 @@ namespace GalreTo.Model
 
             // An explicit persistenceSerializationMode attribute in the XML still wins over the
             // computed default.
-            OuUUvoUII = XmlUtilities.GetAttribute<PersistenceSerializationMode>(Element, "persistenceSerializationMode", defaultValue);
+            _persistenceSerializationMode = XmlUtilities.GetAttribute<PersistenceSerializationMode>(Element, "persistenceSerializationMode", defaultValue);
         }
 
         internal bool HasPersistenceSerializationMode
@@ -414,10 +414,10 @@ namespace GalreTo.Model
         public PersistenceSerializationMode PersistenceSerializationMode
         {
             // Non-persistent properties always report None, whatever mode is stored.
-            get { return IsPersistent ? OuUUvoUII : PersistenceSerializationMode.None; }
+            get { return IsPersistent ? _persistenceSerializationMode : PersistenceSerializationMode.None; }
             // The field is updated along with the XML so the getter does not need to run
             // ApplyDefaultPersistenceSerializationMode again.
-            set { XmlUtilities.SetAttribute(Element, "persistenceSerializationMode", value.ToString()); OuUUvoUII = value; }
+            set { XmlUtilities.SetAttribute(Element, "persistenceSerializationMode", value.ToString()); _persistenceSerializationMode = value; }
         }
 
         /// <summary>
@@ -748,18 +748,18 @@ namespace GalreTo.Model
 
                 // Zero doubles as "not computed yet", so a stored maxLength of 0 is read again on
                 // every call. The setter resets the field to 0 to force a re-read.
-                if (lQOUiUUUI == 0)
+                if (_maxLengthValue == 0)
                 {
-                    lQOUiUUUI = GetInt32Value("maxLength", XmlUtilities.GetAttribute<int>(Element, "maxLength", LOoliLOOUl), CultureInfo.CurrentCulture);
+                    _maxLengthValue = GetInt32Value("maxLength", XmlUtilities.GetAttribute<int>(Element, "maxLength", LOoliLOOUl), CultureInfo.CurrentCulture);
 
                     // Any negative value other than UnspecifiedMaxLength is folded into it. For
                     // example, -5 becomes UnspecifiedMaxLength, and the type-based defaults below
                     // are never applied to it.
-                    if (lQOUiUUUI != UnspecifiedMaxLength)
+                    if (_maxLengthValue != UnspecifiedMaxLength)
                     {
-                        if (lQOUiUUUI < 0)
+                        if (_maxLengthValue < 0)
                         {
-                            lQOUiUUUI = UnspecifiedMaxLength;
+                            _maxLengthValue = UnspecifiedMaxLength;
                         }
                     }
                     else if (HasVariableLength)
@@ -768,24 +768,24 @@ namespace GalreTo.Model
                         // 256. This matches the [DefaultValue(256)] declared on the property.
                         if (this.IsDetached)
                         {
-                            lQOUiUUUI = 256;
+                            _maxLengthValue = 256;
                         }
                         else
                         {
-                            lQOUiUUUI = Project.DefaultMaxLength;
+                            _maxLengthValue = Project.DefaultMaxLength;
                         }
                     }
                     else if (ClrFullTypeName == typeof(char).FullName)
                     {
                         // A char holds exactly one character, so its length is 1 when nothing else
                         // was specified.
-                        lQOUiUUUI = 1;
+                        _maxLengthValue = 1;
                     }
                 }
 
-                return lQOUiUUUI;
+                return _maxLengthValue;
             }
-            set { XmlUtilities.SetAttribute(Element, "maxLength", value.ToString()); lQOUiUUUI = 0; }
+            set { XmlUtilities.SetAttribute(Element, "maxLength", value.ToString()); _maxLengthValue = 0; }
         }
 
         /// <summary>

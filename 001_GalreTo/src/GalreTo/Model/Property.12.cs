@@ -1,6 +1,9 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Reflection;
+using System.Xml;
+using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model
 {
@@ -42,6 +45,49 @@ namespace GalreTo.Model
         private Hashtable _indices;
         private Hashtable _uniqueConstraints;
         private ViewProperty _autoLightWeightViewProperty;
+        private int _maxLengthValue;
+        private object _typedDefaultValue;
+        private Type _existingEnumerationType;
+        private int _isCollectionKey = -1;
+        private int _isKey = -1;
+        private int _isReadOnlyValue = -1;
+        private string _loadMethodName;
+        private string _choiceMethodName;
+        private bool _isValueTypeSpecified;
+
+        /// <summary>
+        /// Gets a setting of the property: the attribute of the user type's element when that has
+        /// it (it takes precedence), else the value read from the property's own element.
+        /// </summary>
+        internal string GetStringValue(string name, string value)
+        {
+            if (_sourceElement != null)
+            {
+                XmlAttribute attribute = _sourceElement.Attributes[name];
+                if (attribute != null)
+                    return attribute.Value;
+            }
+            return value;
+        }
+
+        /// <summary>
+        /// Gets a boolean setting of the property, as <see cref="GetStringValue"/> does.
+        /// </summary>
+        internal bool GetBooleanValue(string name, bool value)
+        {
+            string text = GetStringValue(name, null);
+            return text != null ? ConvertUtilities.ToBoolean(text, value) : value;
+        }
+
+        /// <summary>
+        /// Gets an integer setting of the property, as <see cref="GetStringValue"/> does.
+        /// </summary>
+        internal int GetInt32Value(string name, int value, IFormatProvider provider)
+        {
+            string text = GetStringValue(name, null);
+            int result;
+            return text != null && int.TryParse(text, NumberStyles.Integer, provider, out result) ? result : value;
+        }
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ namespace GalreTo.Model
         {
             LoadRelations();
             uOiUvlOoll = new RendererCollection(this);
-            IvlUvuluI = new RuleCollection(this);
+            _rules = new RuleCollection(this);
 
             foreach (XmlNode child in this.Element.ChildNodes)
             {
@@ -47,7 +47,7 @@ namespace GalreTo.Model
 
                     case NodeType.Message:
                     case NodeType.Snippet:
-                        vOLQUQouUl.LoadMessageElement(element);
+                        _entity.LoadMessageElement(element);
                         break;
                     // renderers
                     case NodeType.Renderer:
@@ -81,14 +81,14 @@ namespace GalreTo.Model
             }
             // Rules are sorted only once every rule element has been read, so their final order
             // comes from the sort and not from the order of the elements.
-            IvlUvuluI.Sort();
+            _rules.Sort();
         }
 
         // adds a rule
         private void AddRule(XmlElement ruleElement, int position)
         {
             Rule rule = new Rule(this, position, ruleElement);
-            IvlUvuluI.Add(rule);
+            _rules.Add(rule);
         }
 
         // adds a renderer
@@ -201,7 +201,7 @@ namespace GalreTo.Model
         {
             // The parent is cast and cached on first access. A parent that is not an Entity makes
             // the cast throw.
-            get { return vOLQUQouUl ?? (vOLQUQouUl = (Entity)this.ModelParent); }
+            get { return _entity ?? (_entity = (Entity)this.ModelParent); }
         }
         // the relations
         [Description("The relations associated with this property. The order of items in the collection is important.")]
@@ -245,11 +245,11 @@ namespace GalreTo.Model
 
             // isValueType is written only when the stored flag is set and the value type state is
             // known.
-            if (OouLlULOl && this.IsValueType != UnknownBoolean.Unknown) writer.WriteAttributeString(SemanticDesign.Property.IsValueTypeAttributeName, OouLlULOl.ToString().ToLowerInvariant());
+            if (_isValueTypeSpecified && this.IsValueType != UnknownBoolean.Unknown) writer.WriteAttributeString(SemanticDesign.Property.IsValueTypeAttributeName, _isValueTypeSpecified.ToString().ToLowerInvariant());
             WriteAttributeIfNotNull(writer, SemanticDesign.Property.RelationPrecedenceAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.RelationPrecedenceAttributeName, (string)null));
 
             // A user type's name takes precedence over the type name worked out from the property.
-            string userTypeName = LlUlQOIull != null ? LlUlQOIull.Name : GetTypeName(this);
+            string userTypeName = _userType != null ? _userType.Name : GetTypeName(this);
 
             if (!this.IsKey)
             {

@@ -500,23 +500,23 @@ namespace GalreTo.Model
             {
                 // The name is read from XML once and cached; validation errors for an undefined
                 // name or a clash with the entity name are raised only on that first read.
-                if (oILQuilOvl == null)
+                if (_name == null)
                 {
 					PackageSaveOption format;
-                    oILQuilOvl = GetName(Element, out format);
+                    _name = GetName(Element, out format);
                     LockName();
 					SyntaxType = format;
 
-                    if (oILQuilOvl == Node.UndefinedName)
+                    if (_name == Node.UndefinedName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.HasAnEmptyName, oILQuilOvl, Element.OuterXml)));
-                        return oILQuilOvl;
+                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.HasAnEmptyName, _name, Element.OuterXml)));
+                        return _name;
                     }
 
-                    if (Entity != null && oILQuilOvl == Entity.Name)
+                    if (Entity != null && _name == Entity.Name)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.PropertyHasTheEntityName, oILQuilOvl, Entity.ClrFullTypeName, Element.OuterXml)));
-						return oILQuilOvl;
+                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.PropertyHasTheEntityName, _name, Entity.ClrFullTypeName, Element.OuterXml)));
+						return _name;
 					}
                 }
 
@@ -527,13 +527,13 @@ namespace GalreTo.Model
 
                 // The reserved-name check runs on every read unless the element opts in to
                 // reserved names; that opt-in flag is read once and cached.
-                if ((!this.lLUiLIooO.Value) && IsReservedName(oILQuilOvl))
+                if ((!this.lLUiLIooO.Value) && IsReservedName(_name))
                 {
-                    Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.ReservedPropertyNameUsed, oILQuilOvl)));
-					return oILQuilOvl;
+                    Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.ReservedPropertyNameUsed, _name)));
+					return _name;
 				}
 
-				return oILQuilOvl;
+				return _name;
             }
 
             set
@@ -570,14 +570,14 @@ namespace GalreTo.Model
                     }
                 }
 
-                string oldName = oILQuilOvl;
+                string oldName = _name;
                 // The stored value goes through Nullify, while the change test below compares the
                 // old name with the raw value.
-                oILQuilOvl = ConvertUtilities.Nullify(value, true);
+                _name = ConvertUtilities.Nullify(value, true);
 
                 LockName();
 
-                XmlUtilities.SetAttribute(Element, Import.Name, oILQuilOvl);
+                XmlUtilities.SetAttribute(Element, Import.Name, _name);
 
                 // Renaming also renames matching values in the entity's instances, so instance
                 // data follows the new name.

@@ -102,15 +102,15 @@ namespace GalreTo.Model
 				// A negative value means the flag has not been worked out yet. It is read from the
 				// element, or calculated, once and then cached, so later changes to the model do
 				// not change it.
-				if (OuILoOOUI < 0)
+				if (_isReadOnlyValue < 0)
 				{
-					OuILoOOUI = XmlUtilities.GetAttribute(Element, ConstAttributeNames.IsReadOnly, IsReadOnlyCalculated()) ? 1 : 0;
+					_isReadOnlyValue = XmlUtilities.GetAttribute(Element, ConstAttributeNames.IsReadOnly, IsReadOnlyCalculated()) ? 1 : 0;
 				}
-				return OuILoOOUI == 1;
+				return _isReadOnlyValue == 1;
             }
             set
             {
-				OuILoOOUI = value ? 1 : 0;
+				_isReadOnlyValue = value ? 1 : 0;
             }
         }
 
@@ -126,7 +126,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return this.LlUlQOIull;
+                return this._userType;
             }
         }
 
@@ -436,17 +436,17 @@ namespace GalreTo.Model
                 return;
             }
 
-            this.LlUlQOIull = this.Project.UserTypes[nameUserType];
+            this._userType = this.Project.UserTypes[nameUserType];
 
-            if (this.LlUlQOIull != null)
+            if (this._userType != null)
             {
                 // The property registers itself with the user type it now depends on.
-                this.LlUlQOIull.TypedObjects.Add(this);
+                this._userType.TypedObjects.Add(this);
                 // The user type's element is deep-cloned, so reading attributes from this property
                 // never touches the user type's own element. Its type name then becomes this
                 // property's type name.
-                this.IiIiQouoO = (XmlElement)this.LlUlQOIull.Element.CloneNode(true);
-                this.LoadTypeName(this.IiIiQouoO);
+                this._sourceElement = (XmlElement)this._userType.Element.CloneNode(true);
+                this.LoadTypeName(this._sourceElement);
             }
         }
 
@@ -457,9 +457,9 @@ namespace GalreTo.Model
 		/// </summary>
 		private string GetAttribute(string name, string defaultValue)
 		{
-			if (IiIiQouoO != null)
+			if (_sourceElement != null)
 			{
-				XmlAttribute a = IiIiQouoO.Attributes[name];
+				XmlAttribute a = _sourceElement.Attributes[name];
 				if (a != null)
 					return a.Value;
 			}
@@ -468,9 +468,9 @@ namespace GalreTo.Model
 
 		private bool GetAttribute(string name, bool defaultValue)
 		{
-			if (IiIiQouoO != null)
+			if (_sourceElement != null)
 			{
-				XmlAttribute a = IiIiQouoO.Attributes[name];
+				XmlAttribute a = _sourceElement.Attributes[name];
 				if (a != null)
 					return ConvertUtilities.ToBoolean(a.Value, defaultValue);
 			}
@@ -479,9 +479,9 @@ namespace GalreTo.Model
 
 		private int GetAttribute(string name, int defaultValue, IFormatProvider provider)
 		{
-			if (IiIiQouoO != null)
+			if (_sourceElement != null)
 			{
-				XmlAttribute a = IiIiQouoO.Attributes[name];
+				XmlAttribute a = _sourceElement.Attributes[name];
 				if (a != null)
 					return ConvertUtilities.ToInt32(a.Value, defaultValue, provider);
 			}
@@ -490,9 +490,9 @@ namespace GalreTo.Model
 
 		private Enum GetAttribute(string name, Enum defaultValue)
 		{
-			if (IiIiQouoO != null)
+			if (_sourceElement != null)
 			{
-				XmlAttribute a = IiIiQouoO.Attributes[name];
+				XmlAttribute a = _sourceElement.Attributes[name];
 				if (a != null)
 				{
 					// A null attribute value returns the default here instead of being converted.
@@ -533,7 +533,7 @@ namespace GalreTo.Model
                 // and leaves "int".
                 if (typeName.EndsWith("?"))
                 {
-                    this.OouLlULOl = true;
+                    this._isValueTypeSpecified = true;
                     typeName = typeName.Substring(0, typeName.Length - 1);
                 }
                 else
@@ -545,7 +545,7 @@ namespace GalreTo.Model
                         // is unwrapped to its argument and also marked nullable.
                         if (string.Compare(p.TypeName, "NullableOf", StringComparison.OrdinalIgnoreCase) == 0 || p.TypeName == "Nullable")
                         {
-                            this.OouLlULOl = true;
+                            this._isValueTypeSpecified = true;
                             typeName = p.Arguments[0].TypeName;
                         }
                     }

@@ -312,7 +312,7 @@ namespace GalreTo.Model
                 {
                     flag = this.ProjectEnumeration.MustUsePersistenceDefaultValue;
                 }
-                return ResolveBooleanValue("usePersistenceDefaultValue", XmlUtilities.GetAttribute(this.Element, "usePersistenceDefaultValue", flag));
+                return GetBooleanValue("usePersistenceDefaultValue", XmlUtilities.GetAttribute(this.Element, "usePersistenceDefaultValue", flag));
             }
             set
             {
@@ -332,7 +332,7 @@ namespace GalreTo.Model
                 {
                     defaultValue = "'null'";
                 }
-                string attribute = ResolveStringValue("persistenceDefaultValue", XmlUtilities.GetAttribute(this.Element, "persistenceDefaultValue", defaultValue));
+                string attribute = GetStringValue("persistenceDefaultValue", XmlUtilities.GetAttribute(this.Element, "persistenceDefaultValue", defaultValue));
                 if (attribute != null)
                 {
                     // The text may reference the model default value as {0}. The culture argument
@@ -358,7 +358,7 @@ namespace GalreTo.Model
         {
             get
             {
-                string attribute = ResolveStringValue("persistenceDefaultLoadValue", XmlUtilities.GetAttribute(this.Element, "persistenceDefaultLoadValue", (string) null));
+                string attribute = GetStringValue("persistenceDefaultLoadValue", XmlUtilities.GetAttribute(this.Element, "persistenceDefaultLoadValue", (string) null));
                 if (attribute != null)
                 {
                     attribute = string.Format(attribute, DefaultValue, CultureInfo.CurrentCulture);
@@ -380,7 +380,7 @@ namespace GalreTo.Model
         {
             get
             {
-                string attribute = ResolveStringValue("persistenceDefaultSaveValue", XmlUtilities.GetAttribute(this.Element, "persistenceDefaultSaveValue", (string) null));
+                string attribute = GetStringValue("persistenceDefaultSaveValue", XmlUtilities.GetAttribute(this.Element, "persistenceDefaultSaveValue", (string) null));
                 if (attribute != null)
                 {
                     attribute = string.Format(attribute, DefaultValue, CultureInfo.CurrentCulture);
@@ -437,7 +437,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return ResolveStringValue("contentType", XmlUtilities.GetAttribute(Element, "contentType", (string) null));
+                return GetStringValue("contentType", XmlUtilities.GetAttribute(Element, "contentType", (string) null));
             }
             set
             {

@@ -249,20 +249,20 @@ namespace GalreTo.Model
                 // The key flag is cached as a tri-state int: a negative value means not yet read
                 // from XML, 0 false, 1 true. InternalSetKey overwrites it, so the XML is read only
                 // once per reset.
-                if (QQUUUULoLl < 0)
+                if (_isKey < 0)
                 {
-                    QQUUUULoLl = XmlUtilities.GetAttribute(Element, "isKey", false) ? 1 : 0;
+                    _isKey = XmlUtilities.GetAttribute(Element, "isKey", false) ? 1 : 0;
                     // A key declared on a project-derived entity is reported through
                     // Project.Throw; if that call returns, the property is treated as not a key,
                     // but the cached 1 is kept.
-                    if (QQUUUULoLl != 0 && ent.IsProjectDerived)
+                    if (_isKey != 0 && ent.IsProjectDerived)
                     {
                         Project.Throw(Project, new CodeFluentException(this, string.Format(CultureInfo.InvariantCulture, SR.InheritedEntityDefaultKeyCannotBeCloned, ent.ClrFullTypeName)));
                         return false;
                     }
                 }
 
-                return (QQUUUULoLl != 0);
+                return (_isKey != 0);
             }
             set
             {
@@ -295,10 +295,10 @@ namespace GalreTo.Model
         /// </summary>
         internal void InternalSetKey(bool value)
         {
-            QQUUUULoLl = (value ? 1 : 0);
+            _isKey = (value ? 1 : 0);
             QIOOvovIOl = null;
             QQLOluoOul = null;
-            QOuQQLIuv = null;
+            _typeEntity = null;
             EnsureAssignKeyToNode();
         }
 
@@ -313,11 +313,11 @@ namespace GalreTo.Model
         {
             get
             {
-                if (LvlvULQIl < 0)
+                if (_isCollectionKey < 0)
                 {
-                    LvlvULQIl = XmlUtilities.GetAttribute(Element, "keyCollection", false) ? 1 : 0;
+                    _isCollectionKey = XmlUtilities.GetAttribute(Element, "keyCollection", false) ? 1 : 0;
                 }
-                return (LvlvULQIl != 0);
+                return (_isCollectionKey != 0);
             }
             set
             {
@@ -327,7 +327,7 @@ namespace GalreTo.Model
                 if (Entity != null && Entity.IsLightWeight)
                 {
                     XmlUtilities.SetAttribute(Element, "keyCollection", null);
-                    LvlvULQIl = 0;
+                    _isCollectionKey = 0;
                     // Lightweight entities never carry a collection key: the attribute is removed
                     // and the cached flag forced to 0 whatever value was requested, and the other
                     // properties are left untouched.
@@ -335,7 +335,7 @@ namespace GalreTo.Model
                 }
 
                 XmlUtilities.SetAttribute(Element, "keyCollection", value.ToString().ToLowerInvariant());
-                LvlvULQIl = value ? 1 : 0;
+                _isCollectionKey = value ? 1 : 0;
 
                 if (Entity != null)
                 {
@@ -347,7 +347,7 @@ namespace GalreTo.Model
                         // resets their cached flags.
                         if (!ReferenceEquals(p, this))
                         {
-                            p.LvlvULQIl = 0;
+                            p._isCollectionKey = 0;
                             XmlUtilities.SetAttribute(p.Element, "keyCollection", false.ToString().ToLowerInvariant());
                         }
                     }
@@ -378,7 +378,7 @@ namespace GalreTo.Model
         /// </summary>
         internal void SetOverridePropertyIsCollectionKey(bool valueFalse)
         {
-            LvlvULQIl = valueFalse ? 1 : 0;
+            _isCollectionKey = valueFalse ? 1 : 0;
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace GalreTo.Model
                 // The result is cached. IQUOOiLULI records that a lookup was done, so a failed
                 // lookup is not repeated. The flag is set only when a type name existed, so a null
                 // name is tried again on the next call.
-                if (viUolLIUvl == null && !IQUOOiLULI)
+                if (_existingEnumerationType == null && !IQUOOiLULI)
                 {
                     string fullClrTypeName;
                     // When uQoliIQlOl is set, it is appended to ClrFullTypeName after a separator
@@ -50,17 +50,17 @@ namespace GalreTo.Model
 
                     if (fullClrTypeName != null)
                     {
-                        viUolLIUvl = AssemblyUtilities.GetType(fullClrTypeName, false);
+                        _existingEnumerationType = AssemblyUtilities.GetType(fullClrTypeName, false);
                         IQUOOiLULI = true;
                         // A type that resolves but is not an enum is dropped. Because the flag is
                         // already set, later calls keep returning null for it.
-                        if (viUolLIUvl != null && !viUolLIUvl.IsEnum)
+                        if (_existingEnumerationType != null && !_existingEnumerationType.IsEnum)
                         {
-                            viUolLIUvl = null;
+                            _existingEnumerationType = null;
                         }
                     }
                 }
-                return viUolLIUvl;
+                return _existingEnumerationType;
             }
         }
 
@@ -393,14 +393,14 @@ namespace GalreTo.Model
         {
             get
             {
-                // This is only the default. An explicit sortable attribute wins, and illUuoQvi is
+                // This is only the default. An explicit sortable attribute wins, and GetBooleanValue is
                 // applied last.
                 bool suitable = this.Entity != null ? Property.IsSuitableForSorting(UIType, this.Entity, ProjectSet) : false;
                 // A property that is not persisted cannot be sorted by the store. So when the
                 // entity sorts in the store, the default becomes false.
                 if (!IsPersistent && this.Entity != null && this.Entity.SortingMode == SortingMode.Store)
                     suitable = false;
-                return illUuoQvi("sortable", Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "sortable", suitable));
+                return GetBooleanValue("sortable", Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "sortable", suitable));
             }
             set
             {
@@ -425,7 +425,7 @@ namespace GalreTo.Model
                 // nullable.
                 if (IsPersistenceIdentity)
                     defaultValue = false;
-                return illUuoQvi("persistenceNullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "persistenceNullable", defaultValue));
+                return GetBooleanValue("persistenceNullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "persistenceNullable", defaultValue));
             }
             set
             {
@@ -454,12 +454,12 @@ namespace GalreTo.Model
             get
             {
                 // Keys, collection keys and known value types are never model-nullable. The stored
-                // OouLlULOl flag only counts for other properties.
+                // _isValueTypeSpecified flag only counts for other properties.
                 if (IsKey || IsCollectionKey)
                     return false;
                 if (this.IsValueType == UnknownBoolean.True)
                     return false;
-                return OouLlULOl;
+                return _isValueTypeSpecified;
             }
             set
             {
@@ -467,7 +467,7 @@ namespace GalreTo.Model
                 // is therefore a no-op and raises no change notification.
                 if (IsModelNullable != value)
                 {
-                    OouLlULOl = value;
+                    _isValueTypeSpecified = value;
                     OnPropertyChanged("IsModelNullable");
                 }
             }
@@ -494,8 +494,8 @@ namespace GalreTo.Model
                 else
                     defaultValue = this.Project != null ? this.Project.DefaultPropertyIsNullable : true;
 
-                bool result = illUuoQvi("nullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "nullable", defaultValue));
-                string forcedValue = QIUvvoiuv("nullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "nullable", null));
+                bool result = GetBooleanValue("nullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "nullable", defaultValue));
+                string forcedValue = GetStringValue("nullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "nullable", null));
 
                 if (forcedValue != null)
                 {
@@ -537,7 +537,7 @@ namespace GalreTo.Model
             {
                 // The view is resolved once and cached. While it stays unresolved, each call looks
                 // it up again.
-                if (LlQOLvoU == null && !IsDetached)
+                if (_view == null && !IsDetached)
                 {
                     string viewName = ConvertUtilities.Nullify(GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(Element, "typeView", null), true);
                     // The older typeViewName attribute is read only when typeView is absent.
@@ -555,8 +555,8 @@ namespace GalreTo.Model
 
                         if (referencedEntity != null)
                         {
-                            LlQOLvoU = referencedEntity.Views[viewName];
-                            if (LlQOLvoU == null)
+                            _view = referencedEntity.Views[viewName];
+                            if (_view == null)
                             {
                                 // An unknown name that contains the separator character is treated
                                 // as a list of member names. A new view is built from them and
@@ -565,8 +565,8 @@ namespace GalreTo.Model
                                 {
                                     var viewMembers = ConvertUtilities.SplitToList<string>(viewName, new char[] { (char)LicenseHandler.GetValue<int>(2903, Assembly.GetExecutingAssembly()) });
 
-                                    LlQOLvoU = View.uUQiLLlOIl(referencedEntity, LicenseHandler.GetValue<string>(3205, Assembly.GetExecutingAssembly()) + Name, viewMembers.ToArray());
-                                    referencedEntity.Views.Add(LlQOLvoU);
+                                    _view = View.uUQiLLlOIl(referencedEntity, LicenseHandler.GetValue<string>(3205, Assembly.GetExecutingAssembly()) + Name, viewMembers.ToArray());
+                                    referencedEntity.Views.Add(_view);
                                 }
                                 // When the named view is missing, this call returns the entity's
                                 // default view. A view built just above is cached and returned by
@@ -576,7 +576,7 @@ namespace GalreTo.Model
                         }
                     }
                 }
-                return LlQOLvoU;
+                return _view;
             }
             set
             {
@@ -586,7 +586,7 @@ namespace GalreTo.Model
                     GalreTo.Runtime.Utilities.XmlUtilities.SetAttribute(Element, "typeView", null);
                 else
                     GalreTo.Runtime.Utilities.XmlUtilities.SetAttribute(Element, "typeView", value.Name);
-                LlQOLvoU = value;
+                _view = value;
             }
         }
 

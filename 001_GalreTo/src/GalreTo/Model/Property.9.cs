@@ -31,18 +31,18 @@ namespace GalreTo.Model
         {
             get
             {
-                if (QOuQQLIuv == null && !IsDetached)
+                if (_typeEntity == null && !IsDetached)
                 {
 
                     string fulltypename = GetResolvedClrFullTypeName(Project, this);
 
                     if (fulltypename != null)
                     {
-                        QOuQQLIuv = Project.Entities[fulltypename];
+                        _typeEntity = Project.Entities[fulltypename];
                     }
                 }
 
-                return QOuQQLIuv;
+                return _typeEntity;
             }
         }
 
@@ -55,19 +55,19 @@ namespace GalreTo.Model
         {
             get
             {
-                if (QlIQuliQol == null && !IsDetached)
+                if (_enumeration == null && !IsDetached)
                 {
                     string fulltypename = GetResolvedClrFullTypeName(Project, this);
 
                     if (fulltypename != null)
                     {
-                        QlIQuliQol = Project.Enumerations[fulltypename];
+                        _enumeration = Project.Enumerations[fulltypename];
 
-                        if (QlIQuliQol != null)
+                        if (_enumeration != null)
                         {
-                            _dbType = QlIQuliQol.EnumDbType;
+                            _dbType = _enumeration.EnumDbType;
 
-                            if (QlIQuliQol.IsFlags)
+                            if (_enumeration.IsFlags)
                             {
                                 _uiType = (UIType)Handler.GetValue<int>(1754, Assembly.GetExecutingAssembly());
                             }
@@ -79,7 +79,7 @@ namespace GalreTo.Model
                     }
                 }
 
-                return QlIQuliQol;
+                return _enumeration;
             }
         }
 
@@ -142,17 +142,17 @@ namespace GalreTo.Model
         {
             get
             {
-                if (IQLivouiO == null && !IsDetached)
+                if (_set == null && !IsDetached)
                 {
                     string fulltypename = GetResolvedClrFullTypeName(Project, this);
 
                     if (fulltypename != null)
                     {
-                        IQLivouiO = Project.Sets[fulltypename];
+                        _set = Project.Sets[fulltypename];
                     }
                 }
 
-                return IQLivouiO;
+                return _set;
             }
         }
 
@@ -237,7 +237,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return (QIUvvoiuv(Handler.GetValue<string>(3235, Assembly.GetExecutingAssembly()), null) != null || QIUvvoiuv(Handler.GetValue<string>(803, Assembly.GetExecutingAssembly()), null) != null || QIUvvoiuv(Handler.GetValue<string>(2029, Assembly.GetExecutingAssembly()), null) != null);
+                return (GetStringValue(Handler.GetValue<string>(3235, Assembly.GetExecutingAssembly()), null) != null || GetStringValue(Handler.GetValue<string>(803, Assembly.GetExecutingAssembly()), null) != null || GetStringValue(Handler.GetValue<string>(2029, Assembly.GetExecutingAssembly()), null) != null);
             }
         }
 
@@ -357,33 +357,33 @@ namespace GalreTo.Model
         {
             get
             {
-                if (oUvLOuoiLl == null && !IsDetached)
+                if (_persistenceName == null && !IsDetached)
                 {
-                    oUvLOuoiLl = QIUvvoiuv(Handler.GetValue<string>(2029, Assembly.GetExecutingAssembly()), null);
+                    _persistenceName = GetStringValue(Handler.GetValue<string>(2029, Assembly.GetExecutingAssembly()), null);
 
-                    if (oUvLOuoiLl == null)
+                    if (_persistenceName == null)
                     {
-                        oUvLOuoiLl = QIUvvoiuv(Handler.GetValue<string>(3235, Assembly.GetExecutingAssembly()), null);
+                        _persistenceName = GetStringValue(Handler.GetValue<string>(3235, Assembly.GetExecutingAssembly()), null);
 
-                        if (oUvLOuoiLl == null)
+                        if (_persistenceName == null)
                         {
-                            oUvLOuoiLl = QIUvvoiuv(Handler.GetValue<string>(803, Assembly.GetExecutingAssembly()), null);
+                            _persistenceName = GetStringValue(Handler.GetValue<string>(803, Assembly.GetExecutingAssembly()), null);
                         }
                     }
 
-                    if (oUvLOuoiLl == null)
+                    if (_persistenceName == null)
                     {
-                        oUvLOuoiLl = Name;
+                        _persistenceName = Name;
                     }
                 }
 
-                return oUvLOuoiLl;
+                return _persistenceName;
             }
             set
             {
-                oUvLOuoiLl = ConvertUtilities.Nullify(value, true);
+                _persistenceName = ConvertUtilities.Nullify(value, true);
 
-                XmlUtilities.SetAttribute(Element, Handler.GetValue<string>(3235, Assembly.GetExecutingAssembly()), oUvLOuoiLl);
+                XmlUtilities.SetAttribute(Element, Handler.GetValue<string>(3235, Assembly.GetExecutingAssembly()), _persistenceName);
             }
         }
 
@@ -546,17 +546,17 @@ namespace GalreTo.Model
         {
             get
             {
-                if (uOLiiiIuLl == null)
+                if (_loadMethodName == null)
                 {
-                    uOLiiiIuLl = XmlUtilities.GetAttribute<string>(Element, Handler.GetValue<string>(7, Assembly.GetExecutingAssembly()), null);
+                    _loadMethodName = XmlUtilities.GetAttribute<string>(Element, Handler.GetValue<string>(7, Assembly.GetExecutingAssembly()), null);
                 }
 
-                return uOLiiiIuLl;
+                return _loadMethodName;
             }
             set
             {
                 XmlUtilities.SetAttribute(Element, "loadMethodName", value);
-                uOLiiiIuLl = null;
+                _loadMethodName = null;
             }
         }
 
@@ -569,7 +569,7 @@ namespace GalreTo.Model
         {
             get
             {
-                if (QvlvvLOLul == null)
+                if (_choiceMethodName == null)
                 {
 
                     string loadAll = null;
@@ -583,15 +583,15 @@ namespace GalreTo.Model
                         loadAll = ProjectEntity.LoadAllMethod.Name;
                     }
 
-                    QvlvvLOLul = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, Handler.GetValue<string>(2703, Assembly.GetExecutingAssembly()), loadAll), true);
+                    _choiceMethodName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, Handler.GetValue<string>(2703, Assembly.GetExecutingAssembly()), loadAll), true);
                 }
 
-                return QvlvvLOLul;
+                return _choiceMethodName;
             }
             set
             {
                 XmlUtilities.SetAttribute(Element, "choiceMethodName", value);
-                QvlvvLOLul = null;
+                _choiceMethodName = null;
             }
         }
 
@@ -690,7 +690,7 @@ namespace GalreTo.Model
                     }
                 }
 
-                return illUuoQvi(Handler.GetValue<string>(1595, Assembly.GetExecutingAssembly()), XmlUtilities.GetAttribute(Element, Handler.GetValue<string>(1595, Assembly.GetExecutingAssembly()), defaultValue));
+                return GetBooleanValue(Handler.GetValue<string>(1595, Assembly.GetExecutingAssembly()), XmlUtilities.GetAttribute(Element, Handler.GetValue<string>(1595, Assembly.GetExecutingAssembly()), defaultValue));
             }
             set
             {
@@ -821,7 +821,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return illUuoQvi(Handler.GetValue<string>(56, Assembly.GetExecutingAssembly()), XmlUtilities.GetAttribute(Element, Handler.GetValue<string>(56, Assembly.GetExecutingAssembly()), (Project != null) ? Project.DefaultPersistenceUnicode : true));
+                return GetBooleanValue(Handler.GetValue<string>(56, Assembly.GetExecutingAssembly()), XmlUtilities.GetAttribute(Element, Handler.GetValue<string>(56, Assembly.GetExecutingAssembly()), (Project != null) ? Project.DefaultPersistenceUnicode : true));
             }
             set
             {

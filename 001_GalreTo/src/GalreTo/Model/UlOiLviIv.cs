@@ -454,7 +454,14 @@ namespace GalreTo.Model
 		UI,
 		End,
 		/// <summary>
-		/// ProjectTypesInference is declared after End, so its numeric value is greater than End's,
+		/// ProjectTypesInference,
+		// steps of the project load that run after the inference steps above
+		Types,
+		Properties,
+		Views,
+		Attributes,
+		Static,
+		Dynamic is declared after End, so its numeric value is greater than End's,
 		/// even though the names suggest it belongs earlier in the import.
 		/// </summary>
 		ProjectTypesInference

@@ -70,7 +70,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 // name is used.
                 string targetPath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", (string)null), true);
                 if (targetPath == null)
-                    return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory);
+                    return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory, null);
 
                 // A configured path is resolved relative to the producer's directory, not taken as
                 // is.

@@ -184,6 +184,57 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         }
 
         /// <summary>
+        /// Gets the directory the web service is deployed to: the "webServicePhysicalPath" attribute
+        /// (relative to the model directory), else the target directory.
+        /// </summary>
+        [Browsable(false)]
+        public virtual string WebServicePhysicalPath
+        {
+            get
+            {
+                string path = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webServicePhysicalPath", (string)null), true);
+                return path != null ? GetFullRelativeDirectoryPath(path) : FullTargetDirectory;
+            }
+        }
+
+        /// <summary>
+        /// Gets the name of the web server virtual root of the service; {0} is replaced by the
+        /// project default namespace ("{0}Services" by default).
+        /// </summary>
+        [Browsable(false)]
+        public virtual string WebServiceVirtualRootName
+        {
+            get
+            {
+                return string.Format(CultureInfo.CurrentCulture, XmlUtilities.GetAttribute(Element, "webServiceVirtualRootName", "{0}Services"), Project.DefaultNamespace);
+            }
+        }
+
+        /// <summary>
+        /// Gets the web server path the virtual root is created under, in IIS moniker syntax.
+        /// </summary>
+        [Browsable(false)]
+        public virtual string WebServiceVirtualRootPath
+        {
+            get
+            {
+                return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "webVirtualRootPath", (string)null), true) ?? "IIS://localhost/W3SVC/1/ROOT";
+            }
+        }
+
+        /// <summary>
+        /// Gets the process mode of the virtual root.
+        /// </summary>
+        [Browsable(false)]
+        public virtual InprocFlag WebServiceInprocFlag
+        {
+            get
+            {
+                return XmlUtilities.GetAttribute<InprocFlag>(Element, "webServiceInprocFlag", InprocFlag.InProcess);
+            }
+        }
+
+        /// <summary>
         /// Marks a service type as a web service of the given name and description.
         /// </summary>
         /// <param name="type">The service type.</param>
@@ -325,12 +376,24 @@ namespace GalreTo.Producers.CodeDom.UI.Web
         }
 
         /// <summary>
-        /// Copies the compiled service and the assemblies it needs into the bin directory of the
-        /// web site.
+        /// Deploys the service: the .asmx file to the physical path when that is not the target
+        /// directory, the virtual root on an IIS web site when asked, and the compiled service with
+        /// the assemblies it needs into the bin directory.
         /// </summary>
         protected virtual void DeployWebService()
         {
-            string bin = Path.Combine(FullTargetDirectory, "bin");
+            string physicalPath = WebServicePhysicalPath;
+            if (!string.Equals(Path.GetFullPath(physicalPath), Path.GetFullPath(FullTargetDirectory), StringComparison.OrdinalIgnoreCase) && AsmxFile != null)
+            {
+                CreateDirectory(physicalPath, this);
+                FileOverwrite(Path.Combine(FullTargetDirectory, AsmxFile), Path.Combine(physicalPath, AsmxFile), this);
+            }
+            if (MustCreateVirtualRoot && IsIISWebSiteType(TargetWebSiteType))
+            {
+                CreateVRoot(Producer, this, Producer.Name, physicalPath, WebServiceInprocFlag, WebServiceVirtualRootPath, WebServiceVirtualRootName);
+            }
+
+            string bin = Path.Combine(physicalPath, "bin");
             if (MustCompile)
             {
                 CopyAssemblyFile(OutputName, bin);

@@ -120,7 +120,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             {
                 string targetPath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", (string)null), true);
                 if (targetPath == null)
-                    return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory);
+                    return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory, null);
 
                 return Producer.GetFullRelativeDirectoryPath(targetPath);
             }

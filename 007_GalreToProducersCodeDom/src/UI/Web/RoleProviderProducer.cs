@@ -163,7 +163,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 // A blank "...TargetPath" counts as unset and the default file path is used.
                 string targetPath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", (string)null), true);
                 if (targetPath == null)
-                    return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory);
+                    return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory, null);
 
                 return Producer.GetFullRelativeDirectoryPath(targetPath);
             }

@@ -126,7 +126,7 @@ namespace GalreTo.Model.Design
 							// An empty or whitespace value selects none.
 							if(s.Length == 0)
 							{
-								if(item.Class == AttributeClass.none)
+								if(item.Class == AttributeClass._custom)
 								{
 									listBox.SelectedIndex = listBox.Items.Count - 1;
 								}
@@ -142,7 +142,7 @@ namespace GalreTo.Model.Design
 								}
 							}
 						}
-						else if(item.Class == AttributeClass.none)
+						else if(item.Class == AttributeClass._custom)
 						{
 							listBox.SelectedIndex = listBox.Items.Count - 1;
 						}

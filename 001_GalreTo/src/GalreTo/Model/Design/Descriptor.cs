@@ -79,7 +79,7 @@ namespace GalreTo.Model.Design
             // A descriptor created in code starts with a placeholder name, so Name never needs to
             // read an attribute for it.
             _name = UndefinedName;
-            OnNameChanged();
+            RecomputeUniqueIds();
             _projectNode = projectNode;
         }
         #endregion
@@ -276,7 +276,7 @@ namespace GalreTo.Model.Design
                 // together so Key and ModelId stay in step with the stored element.
                 _name = value;
                 XmlUtilities.SetAttribute(Element, "name", value);
-                OnNameChanged();
+                RecomputeUniqueIds();
             }
         }
 

@@ -370,7 +370,7 @@ namespace GalreTo.Model.Design
                 return ConvertUtilities.ConcatenateCollection(property.ProjectEnumeration.Parse(value), "Name", ", ");
 
             if (property.ProjectEntity != null)
-                return ProjectEntityTypeConverter.ToKeyString(value);
+                return ProjectEntityTypeConverter.GetKey(value);
 
             // A set value that is not an InstanceCollection falls through to ToString.
             if (property.ProjectSet != null)

@@ -60,7 +60,7 @@ namespace GalreTo.Model.Design
                     // Comparison ignores case, so "Orders" clashes with an existing "ORDERS".
                     if (String.Compare(store.Name, this.StoreName, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        MessageBox.Show(this, GalreTo.Model.Constants.ErrorStoreNameAlreadyExists + StoreName + GalreTo.Model.Constants.ErrorDot,SytaRa.License.Handler.GetValue<string>(1952, Assembly.GetExecutingAssembly()));
+                        MessageBox.Show(this, DesignConstants.ErrorStoreNameAlreadyExists + StoreName + DesignConstants.ErrorDot,SytaRa.License.Handler.GetValue<string>(1952, Assembly.GetExecutingAssembly()));
                         // Cancelling keeps the dialog open so the user can type another name.
                         e.Cancel = true;
                         break;

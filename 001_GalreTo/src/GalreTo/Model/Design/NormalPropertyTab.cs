@@ -30,7 +30,7 @@ namespace GalreTo.Model.Design
         {
             // The tab name comes from a shared constant, while the base constructor fixes the
             // level to Normal.
-            get { return Constants.NormalPropertyTab; }
+            get { return DesignConstants.NormalPropertyTab; }
         }
 
         #endregion

@@ -190,18 +190,18 @@ namespace GalreTo.Model.Design
             {
                 if (element == null)
                 {
-                    throw new ArgumentNullException(Constants.element);
+                    throw new ArgumentNullException(DesignConstants.element);
                 }
 
                 TypedValue value = new TypedValue();
                 // Attribute names derive from name: for "Default" the culture, type and array
                 // flags sit in "Default" plus the Culture, Type and IsArray suffixes.
                 value.Literal = XmlUtilities.GetAttribute(element, name, null);
-                value.CultureName = XmlUtilities.GetAttribute(element, name + Constants.Culture, null);
-                value.TypeName = XmlUtilities.GetAttribute(element, name + Constants.Type, null);
+                value.CultureName = XmlUtilities.GetAttribute(element, name + DesignConstants.Culture, null);
+                value.TypeName = XmlUtilities.GetAttribute(element, name + DesignConstants.Type, null);
                 // A missing array attribute reads as false, matching Write, which omits it when
                 // false.
-                value.IsArray = XmlUtilities.GetAttribute(element, name + Constants.IsArray, false);
+                value.IsArray = XmlUtilities.GetAttribute(element, name + DesignConstants.IsArray, false);
                 return value;
             }
 
@@ -214,7 +214,7 @@ namespace GalreTo.Model.Design
             {
                 if (element == null)
                 {
-                    throw new ArgumentNullException(Constants.element);
+                    throw new ArgumentNullException(DesignConstants.element);
                 }
 
                 // Write throws if Literal is null, so a value read from an element without the
@@ -229,16 +229,16 @@ namespace GalreTo.Model.Design
                 // attributes, and Read turns a missing one into null.
                 if (!string.IsNullOrEmpty(this.CultureName))
                 {
-                    XmlUtilities.SetAttribute(element, name + Constants.Culture, this.CultureName);
+                    XmlUtilities.SetAttribute(element, name + DesignConstants.Culture, this.CultureName);
                 }
                 if (!string.IsNullOrEmpty(this.TypeName))
                 {
-                    XmlUtilities.SetAttribute(element, name + Constants.Type, this.TypeName);
+                    XmlUtilities.SetAttribute(element, name + DesignConstants.Type, this.TypeName);
                 }
                 if (this.IsArray)
                 {
                     // Written as lower-case "true" to match XML boolean text.
-                    XmlUtilities.SetAttribute(element, name + Constants.IsArray, this.IsArray.ToString().ToLowerInvariant());
+                    XmlUtilities.SetAttribute(element, name + DesignConstants.IsArray, this.IsArray.ToString().ToLowerInvariant());
                 }
             }
         }

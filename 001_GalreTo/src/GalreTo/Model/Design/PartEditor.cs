@@ -199,7 +199,7 @@ namespace GalreTo.Model.Design
                 ProjectPart p = part as ProjectPart;
                 // Only model parts that belong to this package and are of the Model part type are
                 // offered. Surface parts and external parts are skipped.
-                if (p == null || !p.IsModel || p.IsExternal || p.PartType != ProjectPartType.Model)
+                if (p == null || !p.IsModel || p.IsExternal || p.PartType != ProjectPartType.Multiuse)
                 {
                     continue;
                 }

@@ -622,7 +622,7 @@ namespace GalreTo.Model.Design
 
 					_namespaceUri = value;
 
-					OnAttributeSetupInvalidated();
+					ResetModelUniqueId();
 
 					OnKeyChanged(oldKey);
 

@@ -52,7 +52,7 @@ namespace GalreTo.Model.Design
 
             _name = Node.UndefinedName;
 
-            Initialize();
+            RecomputeUniqueIds();
         }
 
         #endregion
@@ -239,6 +239,11 @@ namespace GalreTo.Model.Design
             OnShapesChanged();
         }
 
+        private void OnShapesChanged()
+        {
+            OnPropertyChanged("Shapes");
+        }
+
         [Browsable(false)]
         public IList<IDesignShape> Shapes
         {
@@ -309,7 +314,7 @@ namespace GalreTo.Model.Design
 
                 // Re-runs initialization so that the node is keyed by the new name, since Key and
                 // ModelId both return Name.
-                Initialize();
+                RecomputeUniqueIds();
             }
         }
 

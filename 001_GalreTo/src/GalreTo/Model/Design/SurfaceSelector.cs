@@ -262,6 +262,17 @@ namespace GalreTo.Model.Design
 
         private string _name;
 
+        /// <summary>
+        /// Gets the text the designers show as the selector's tool tip: its name.
+        /// </summary>
+        [Browsable(false)]
+        public string ToolTipText { get; private set; }
+
+        private void SetToolTip()
+        {
+            ToolTipText = _name;
+        }
+
         [Category("Model")]
         [DisplayName("Name")]
         [Description("Defines this selector name.")]

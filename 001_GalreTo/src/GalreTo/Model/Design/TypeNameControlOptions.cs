@@ -168,5 +168,21 @@ namespace GalreTo.Model.Design
         /// Only the project's own types.
         /// </summary>
         Project = 0x2000000000,
+        /// <summary>
+        /// Offer entities.
+        /// </summary>
+        Entity = 0x4000000000,
+        /// <summary>
+        /// Offer sets.
+        /// </summary>
+        Set = 0x8000000000,
+        /// <summary>
+        /// Offer primitive types.
+        /// </summary>
+        Primitive = 0x10000000000,
+        /// <summary>
+        /// Offer binary large object types.
+        /// </summary>
+        Blob = 0x20000000000,
     }
 }

@@ -448,7 +448,7 @@ namespace GalreTo.Model.Packaging
 		                XmlDocument xdoc = new XmlDocument();
 		                xdoc.LoadXml(xmlValues[i]);
 		
-		                XmlElement xpart = xdoc.SelectSingleNode(Handler.GetValue<string>(705, Assembly.GetExecutingAssembly()), GalreTo.Model.Common.Constants.GalreToNamespaceManager) as XmlElement;
+		                XmlElement xpart = xdoc.SelectSingleNode(Handler.GetValue<string>(705, Assembly.GetExecutingAssembly()), GalreTo.Model.Common.Constants.CodeFluentNamespaceManager) as XmlElement;
 		                if (xpart != null)
 		                {
 		                    // A template without a name attribute falls back to the prefix plus
@@ -1224,7 +1224,7 @@ namespace GalreTo.Model.Packaging
                     return null;
                 }
 
-                XmlElement xpart = doc.SelectSingleNode(Handler.GetValue<string>(705, Assembly.GetExecutingAssembly()), GalreTo.Model.Common.Constants.GalreToNamespaceManager) as XmlElement;
+                XmlElement xpart = doc.SelectSingleNode(Handler.GetValue<string>(705, Assembly.GetExecutingAssembly()), GalreTo.Model.Common.Constants.CodeFluentNamespaceManager) as XmlElement;
                 if (xpart == null)
                 {
                     return null;

@@ -282,7 +282,7 @@ namespace GalreTo.Model.Packaging
                 return import;
             }
 
-            import = this.ModelDocument.CreateElement(Constants.CodeFluentNamespacePrefix, "Import", Constants.CodeFluentNamespace);
+            import = this.ModelDocument.CreateElement(Constants.CodeFluentNamespacePrefix, "Import", Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(import, "name", pattern.TypeName);
 
             WriteCompiledImport(pattern, import, options);
@@ -394,7 +394,7 @@ namespace GalreTo.Model.Packaging
                 return import;
             }
             
-            XmlElement newImport = this.ModelDocument.CreateElement(Constants.CodeFluentNamespacePrefix, localName, Constants.CodeFluentNamespace);
+            XmlElement newImport = this.ModelDocument.CreateElement(Constants.CodeFluentNamespacePrefix, localName, Constants.CodeFluentNamespaceUri);
             // New imports always store the portable path, based on the package directory when
             // there is one.
             XmlUtilities.SetAttribute(newImport, "filePath", Part.GetPortablePath(part.AbsoluteFilePath, (this.Package != null ? this.Package.DirectoryPath : null)));
@@ -1653,7 +1653,7 @@ namespace GalreTo.Model.Packaging
                     // This must run before the root element is started.
                     Node.BeforeWrite(this.Package.Project, writer);
 
-                    writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, Constants.CodeFluentElementName, Constants.CodeFluentNamespace);
+                    writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, Constants.CodeFluentElementName, Constants.CodeFluentNamespaceUri);
                     // Only the root model part writes the project-level attributes. Every other
                     // part writes just its namespace and type.
                     if (this.IsRootModel)
@@ -1701,11 +1701,11 @@ namespace GalreTo.Model.Packaging
                     {
                         if (import.IsImport)
                         {
-                            writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, "Import", Constants.CodeFluentNamespace);
+                            writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, "Import", Constants.CodeFluentNamespaceUri);
                         }
                         else
                         {
-                            writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, "Compiled", Constants.CodeFluentNamespace);
+                            writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, "Compiled", Constants.CodeFluentNamespaceUri);
                         }
                         foreach (CodeFluentAttribute attribute in import.Attributes)
                         {

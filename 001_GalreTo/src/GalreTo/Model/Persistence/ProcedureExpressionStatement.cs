@@ -126,7 +126,7 @@ namespace GalreTo.Model.Persistence
             // such as IsNull, and all rewriting below is skipped.
             if (leftExpression == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(leftExpression));
 			}
 
 			this._operation = operation;
@@ -195,7 +195,7 @@ namespace GalreTo.Model.Persistence
             this.Function = ProcedureFunctionType.Undefined;
             if (leftExpression == null)
             {
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(leftExpression));
             }
 
             this._operation = operation;
@@ -252,7 +252,7 @@ namespace GalreTo.Model.Persistence
             Function = ProcedureFunctionType.Undefined;
             if (literal == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(literal));
 			}
 
 			Literal = literal;
@@ -298,7 +298,7 @@ namespace GalreTo.Model.Persistence
             Function = ProcedureFunctionType.Undefined;
             if (parameter == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(parameter));
 			}
 
 			this._parameter = parameter;
@@ -314,7 +314,7 @@ namespace GalreTo.Model.Persistence
             Function = ProcedureFunctionType.Undefined;
             if (literal == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(literal));
 			}
 
 			this.Literal = literal;
@@ -358,7 +358,7 @@ namespace GalreTo.Model.Persistence
             Function = ProcedureFunctionType.Undefined;
             if (parameter == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(parameter));
 			}
 
 			this._parameter = parameter;
@@ -374,14 +374,14 @@ namespace GalreTo.Model.Persistence
             Function = ProcedureFunctionType.Undefined;
             if (column == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(column));
 			}
 
 			// A column with no table is refused, because table collection and validation read
 			// Column.Table.
 			if (column.Column.Table == null)
 			{
-				throw new ArgumentException(null, Mother.RaiseNullException);
+				throw new ArgumentException(null, nameof(column));
 			}
 
 			this._refColumn = column;
@@ -397,12 +397,12 @@ namespace GalreTo.Model.Persistence
             Function = ProcedureFunctionType.Undefined;
             if (column == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(column));
 			}
 
             if (column.Column.Table == null)
 			{
-				throw new ArgumentException(null, Mother.RaiseNullException);
+				throw new ArgumentException(null, nameof(column));
 			}
 
 			this._refColumn = column;
@@ -805,7 +805,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (view == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(view));
 			}
 
             // Carriage returns are stripped and raw names are transformed before the check level
@@ -840,7 +840,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
             Project project;
@@ -1148,7 +1148,7 @@ namespace GalreTo.Model.Persistence
         {
 			if (parent == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(parent));
 			}
 
             if (columns == null)
@@ -1205,7 +1205,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-                throw new ArgumentNullException(Mother.RaiseNullException);
+                throw new ArgumentNullException(nameof(parent));
 			}
 
 			if (columns == null)
@@ -1293,7 +1293,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
 			if (table == null)
@@ -1356,7 +1356,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
 			if (table == null)
@@ -1423,7 +1423,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
 			if (table == null)
@@ -1714,7 +1714,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
 			if (table == null)
@@ -1775,7 +1775,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
 			if (table == null)
@@ -1840,7 +1840,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
 			if (procedure == null)
@@ -2524,7 +2524,7 @@ namespace GalreTo.Model.Persistence
 		{
 			if (parent == null)
 			{
-				throw new ArgumentNullException(Mother.RaiseNullException);
+				throw new ArgumentNullException(nameof(parent));
 			}
 
 			base.CopyTo(parent, deep);

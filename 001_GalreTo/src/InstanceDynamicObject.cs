@@ -28,9 +28,9 @@ internal class InstanceDynamicObject : DynamicObject, IComparable<InstanceDynami
 	public String EntityKey {
 		get {
 			List<Object> keys = new List<Object>();
-			InstancePropertyAttribute attribute;
+			GalreTo.Model.Common.PropertyAttribute attribute;
 			foreach (PropertyDescriptor descriptor in Properties) {
-				attribute = AssemblyUtilities.GetAttribute<InstancePropertyAttribute>(descriptor);
+				attribute = AssemblyUtilities.GetAttribute<GalreTo.Model.Common.PropertyAttribute>(descriptor);
 				if (attribute.Property.IsKey) {
 					keys.Add(GetPropertyValue(descriptor.Name, descriptor.PropertyType, null));
 				}
@@ -42,7 +42,7 @@ internal class InstanceDynamicObject : DynamicObject, IComparable<InstanceDynami
 		if ((Instance == null)) {
 			return;
 		}
-		InstancePropertyAttribute attribute;
+		GalreTo.Model.Common.PropertyAttribute attribute;
 		InstanceValue value;
 		int separatorIndex;
 		String prefix;
@@ -52,7 +52,7 @@ internal class InstanceDynamicObject : DynamicObject, IComparable<InstanceDynami
 		Array keys;
 		// Only properties with a stored value are set; others keep their current value.
 		foreach (PropertyDescriptor descriptor in Properties) {
-			attribute = AssemblyUtilities.GetAttribute<InstancePropertyAttribute>(descriptor);
+			attribute = AssemblyUtilities.GetAttribute<GalreTo.Model.Common.PropertyAttribute>(descriptor);
 			value = null;
 			// A name containing the separator reads the value from a related instance named by the
 			// prefix; a missing or non-instance prefix value leaves the property unset.

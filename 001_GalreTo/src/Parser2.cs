@@ -565,6 +565,8 @@ internal enum SortMode
     Daily = 5,
     Weekly = 6,
     Monthly = 7,
+    // Members the callers use that the enumeration lacked (values after the existing ones).
+    Epsilon = 9
 }
 internal enum Precedence
 {

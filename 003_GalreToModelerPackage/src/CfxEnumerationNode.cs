@@ -1,8 +1,6 @@
-using Microsoft.VisualStudio.DataTools.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 
 using Microsoft.VisualStudio.Shell;
-using GalreTo.Modeler.Engine;
 using GalreTo.Model;
 using Microsoft.VisualStudio;
 using GalreTo.Model.Packaging;

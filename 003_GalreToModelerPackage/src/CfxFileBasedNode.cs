@@ -9,7 +9,6 @@ using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Diagnostics;
-using GalreTo.Modeler.Package.AddIns;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Diagnostics;
@@ -18,6 +17,7 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 #endregion
 

@@ -17,6 +17,7 @@ using GalreTo.Modeler.Diagnostics;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 #endregion
 

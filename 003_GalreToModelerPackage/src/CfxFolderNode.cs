@@ -11,7 +11,6 @@ using GalreTo.Model.Common.Packaging;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Windows;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -223,7 +222,7 @@ namespace GalreTo.Modeler.Package
                 switch ((VSConstants.VSStd2KCmdID) id)
                 {
                     case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
-                        WindowsUtilities.OpenExplorer(FolderPath);
+                        GalreTo.Modeler.Utilities.WindowsUtilities.OpenExplorer(FolderPath);
                         return VSConstants.S_OK;
                 }
             }

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Runtime;
-using GalreTo.Model.Custom;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Modeler.Package.Resources;
 using Microsoft.VisualStudio;
@@ -16,7 +15,6 @@ using Microsoft.Win32;
 using Package = Microsoft.VisualStudio.Shell.Package;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Package.Utilities;
-using GalreTo.Model.Utilities;
 
 namespace GalreTo.Modeler.Package
 {

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Drawing.Design;
 using System.Runtime.InteropServices;
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Modeler.Package.Resources;
 using GalreTo.Model.Common;
 using GalreTo.Runtime;

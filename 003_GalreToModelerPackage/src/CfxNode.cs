@@ -23,15 +23,12 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
 using GalreTo.Modeler.Design;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Common.Utilities;
 using GalreTo.Runtime.Design;
-using GalreTo.Runtime.Design.WinForms;
 
 using GalreTo.Modeler.Package.Automation;
 using GalreTo.Modeler.Package.Design;
 using GalreTo.Modeler.Package.Utilities;
 using Microsoft.VisualStudio.OLE.Interop;
-using GalreTo.Runtime.Design.Collections;
 
 using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
@@ -440,7 +437,7 @@ namespace GalreTo.Modeler.Package
         {
             get
             {
-                return VSOVERLAYICON.OVI_NOOVERLAY;
+                return VSOVERLAYICON.OVERLAYICON_NONE;
             }
         }
 

@@ -14,7 +14,6 @@ using GalreTo.Modeler.Package.Resources;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Model.Design;
 using GalreTo.Model;
-using GalreTo.Runtime.Windows;
 using GalreTo.Runtime.Utilities;
 using System.Runtime.InteropServices;
 using GalreTo.Model.Packaging;
@@ -173,7 +172,7 @@ public class CfxPartsFolderNode : CfxNode, IPartOwnerNode
 
             switch (cmd)
             {
-                case VSConstants.VSStd2KCmdID.OPENFOLDERINEXPLORER:
+                case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
                     return CfxNode.CommandStatus.Supported | CfxNode.CommandStatus.Enabled;
             }
         }
@@ -216,8 +215,8 @@ public class CfxPartsFolderNode : CfxNode, IPartOwnerNode
 
             switch (cmd)
             {
-                case VSConstants.VSStd2KCmdID.OPENFOLDERINEXPLORER:
-                    WindowsUtilities.OpenExplorer(this.FolderPath);
+                case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
+                    GalreTo.Modeler.Utilities.WindowsUtilities.OpenExplorer(this.FolderPath);
                     return VSConstants.S_OK;
             }
         }

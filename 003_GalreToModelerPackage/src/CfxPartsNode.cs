@@ -15,7 +15,6 @@ using GalreTo.Model.Packaging;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Design;
 using GalreTo.Runtime.Web;
-using GalreTo.Runtime.Windows;
 
 namespace GalreTo.Modeler.Package
 {
@@ -127,7 +126,7 @@ namespace GalreTo.Modeler.Package
                 VSConstants.VSStd2KCmdID cmd = (VSConstants.VSStd2KCmdID)id;
                 switch (cmd)
                 {
-                    case VSConstants.VSStd2KCmdID.OPENFOLDERINEXPLR:
+                    case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
                         return CommandStatus.Supported | CommandStatus.Enabled;
                 }
             }
@@ -164,8 +163,8 @@ namespace GalreTo.Modeler.Package
                 VSConstants.VSStd2KCmdID cmd = (VSConstants.VSStd2KCmdID)id;
                 switch (cmd)
                 {
-                    case VSConstants.VSStd2KCmdID.OPENFOLDERINEXPLR:
-                        WindowsUtilities.OpenExplorer(ProjectNode.Package.DirectoryPath);
+                    case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
+                        GalreTo.Modeler.Utilities.WindowsUtilities.OpenExplorer(ProjectNode.Package.DirectoryPath);
                         return VSConstants.S_OK;
                 }
             }
@@ -228,7 +227,7 @@ namespace GalreTo.Modeler.Package
                 if (ppart.PartType == ProjectPartType.Root)
                     continue;
 
-                Tracer.TraceRanges.Trace(Package.TraceDatamodelReader, "Add part:" + part.FilePath);
+                Tracer.TraceRanges.Trace(TraceLevel.TraceDatamodelReader, "Add part:" + part.FilePath);
                 CfxPartNode.AddPartNode(this, ppart, true);
             }
 
@@ -295,7 +294,7 @@ namespace GalreTo.Modeler.Package
             // Rebuilds the model tree from the package. Nodes found in the package are taken out
             // of oldNodes as they are re-created; whatever is left was not seen in this pass and
             // is removed only when removeExisting is true.
-            Tracer.TraceRanges.Trace(Package.TraceDatamodelReader, "Load removeExisting:" + removeExisting + " loadOptions:" + package.Project.LoadOptions);
+            Tracer.TraceRanges.Trace(TraceLevel.TraceDatamodelReader, "Load removeExisting:" + removeExisting + " loadOptions:" + package.Project.LoadOptions);
 
             // Snapshot keyed by node Url. Every re-created node must be removed from this map by
             // its Url, or the cleanup below would delete it again.
@@ -354,7 +353,7 @@ namespace GalreTo.Modeler.Package
             }
 
             // surfaces
-            foreach (Surface surface in new List<Surface>(package.Project.Surfaces))
+            foreach (GalreTo.Model.Design.Surface surface in new List<GalreTo.Model.Design.Surface>(package.Project.Surfaces))
             {
                 // Only surfaces without a part or in the root part are handled here.
                 if (surface.Part == null || surface.Part.PartType == ProjectPartType.Root)

@@ -23,6 +23,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Package.Design;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 #endregion
 

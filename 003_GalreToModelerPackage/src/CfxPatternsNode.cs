@@ -13,7 +13,6 @@ using GalreTo.Modeler.Design;
 using GalreTo.Runtime;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Model.Common;
-using GalreTo.Modeler.Assets;
 using GalreTo.Model.Packaging;
 using GalreTo.Model.Common.Packaging;
 using GalreTo.Runtime.Utilities;

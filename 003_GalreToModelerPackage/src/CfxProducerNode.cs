@@ -28,7 +28,7 @@ namespace GalreTo.Modeler.Package
         internal const string SaveFormKey = "Producer";
 
         public CfxProducerNode(CfxProducersNode producers, Producer producer)
-            : base(producers, CfxProducersNode.GetProducerName(producers.ProjectNode, producer), producer)
+            : base(producers, CfxProducersNode.GetProducerName(producers.ProjectNode, producer), producer, null)
         {
         }
 
@@ -377,7 +377,7 @@ namespace GalreTo.Modeler.Package
             }
             catch (Exception ex)
             {
-                VsUtilities.ShowErrorMessageBox(this.ProjectNode.Site, CodeFluentRuntimeException.GetAllMessages(ex, Environment.NewLine));
+                VsUtilities.ShowErrorMessageBox(this.ProjectNode.Site, GalreToRuntimeException.GetAllMessages(ex, Environment.NewLine));
             }
         }
 

@@ -10,7 +10,6 @@ using GalreTo.Model;
 
 using GalreTo.Modeler.Package.Design;
 
-using Constants = GalreTo.Modeler.Constants;
 using GalreTo.Modeler.Package.Resources;
 
 namespace GalreTo.Modeler.Package
@@ -23,7 +22,7 @@ namespace GalreTo.Modeler.Package
     public class CfxProducersNode : CfxNode
     {
         public CfxProducersNode(CfxProjectNode project)
-            : base(project, Strings.Producers)
+            : base(project, Strings.Producers, null)
         {
         }
 
@@ -213,7 +212,7 @@ namespace GalreTo.Modeler.Package
                 switch (cmdId)
                 {
                     case 8228:
-                        NewProducer.AddNewProducer(this.ProjectNode, null);
+                        NewProducer.AddNewProducer(this.ProjectNode, (Producer)null);
                         return VSConstants.S_OK;
                 }
             }

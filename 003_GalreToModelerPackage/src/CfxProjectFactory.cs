@@ -15,6 +15,7 @@ using GalreTo.Runtime.Diagnostics;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Modeler.Package.Design;
 using GalreTo.Modeler.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package
 {
@@ -33,7 +34,7 @@ namespace GalreTo.Modeler.Package
 
         #endregion
 
-        public CfxProjectFactory(CodeFluentPackage package)
+        public CfxProjectFactory(GalreToPackage package)
         {
             Tracer.TraceRanges.Trace(TraceLevel.CfPackage, "");
             this.Site = package;
@@ -197,7 +198,7 @@ namespace GalreTo.Modeler.Package
                 // still set. The shell therefore sees a cancelled creation rather than an error
                 // code.
                 ExceptionHandler.Current.Report(ex, new KeyValuePair<string, object>("ShowToUser", true));
-                VsUtilities.ShowErrorMessageBox(this.Site, CodeFluentRuntimeException.GetAllMessages(ex));
+                VsUtilities.ShowErrorMessageBox(this.Site, GalreToRuntimeException.GetAllMessages(ex));
                 return VSConstants.S_OK;
             }
         }

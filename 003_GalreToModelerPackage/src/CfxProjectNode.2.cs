@@ -23,17 +23,13 @@ using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Packaging;
 using GalreTo.Model.Common.Packaging;
-using GalreTo.Runtime.Web.Design;
 using GalreTo.Model;
-using GalreTo.Model.Updates;
 using GalreTo.Model.Design;
 using System.Windows.Forms;
-using GalreTo.Model.Utilities;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Diagnostics;
 using GalreTo.Modeler.Surface;
 using GalreTo.Modeler.Package;
-using GalreTo.Runtime.Properties;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Modeler.Package.Design;
 using GalreTo.Runtime.Database.Design;
@@ -41,8 +37,6 @@ using GalreTo.Modeler.Package.Resources;
 
 using OleConstants = Microsoft.VisualStudio.OLE.Interop.Constants;
 using VsCommands2K = Microsoft.VisualStudio.VSConstants.VSStd2KCmdID;
-using VsMenus = Microsoft.VisualStudio.Shell.Interop.VsMenus;
-using VsCommands = Microsoft.VisualStudio.Shell.VsCommands;
 
 namespace GalreTo.Modeler.Package
 {
@@ -101,7 +95,7 @@ namespace GalreTo.Modeler.Package
             {
                 // A malformed or unreadable project path surfaces as ArgumentException and is
                 // turned into the package load error for this file.
-                throw new CodeFluentIOException(SR.GetString("packageLoadError", this.Url), ex);
+                throw new GalreTo.Model.Common.CodeFluentIOException(SR.GetString("packageLoadError", this.Url), ex);
             }
 
             foreach (BuildPropertyGroup g in _msBuildProject.PropertyGroups)
@@ -202,7 +196,7 @@ namespace GalreTo.Modeler.Package
 
                         OutputLine("Project was created successfully");
                     }
-                    catch (CodeFluentRuntimeException ex)
+                    catch (GalreToRuntimeException ex)
                     {
                         Tracer.TraceRanges.Trace(TraceLevel.DesignTime + 50, "Package '" + filePath + "' cannot be created: " + ex.Message);
 
@@ -242,7 +236,7 @@ namespace GalreTo.Modeler.Package
                     Tracer.TraceRanges.Trace(TraceLevel.DesignTime + 50, "Package '" + filePath + "' is invalid: " + ex.Message);
                     // Any model error while opening is fatal for the tree. The new message holds
                     // the full path and every nested message.
-                    GalreTo.Model.Common.CodeFluentException newEx = GalreTo.Model.Common.CodeFluentException.CreateGeneric(string.Format(CultureInfo.CurrentCulture, "A fatal error was detected in the project '{0}'. It cannot be loaded.{1}{2}", Path.GetFullPath(filePath), Environment.NewLine, CodeFluentRuntimeException.GetAllMessages(ex)));
+                    GalreTo.Model.Common.CodeFluentException newEx = GalreTo.Model.Common.CodeFluentException.CreateGeneric(string.Format(CultureInfo.CurrentCulture, "A fatal error was detected in the project '{0}'. It cannot be loaded.{1}{2}", Path.GetFullPath(filePath), Environment.NewLine, GalreToRuntimeException.GetAllMessages(ex)));
                     throw newEx;
                 }
 

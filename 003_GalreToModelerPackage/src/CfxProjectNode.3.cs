@@ -17,7 +17,6 @@ using GalreTo.Modeler.Package.Design;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Modeler.Utilities;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Windows;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.TextManager.Interop;

@@ -21,8 +21,10 @@ using GalreTo.Modeler.Surface;
 using GalreTo.Modeler.Diagnostics;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Windows;
 using GalreTo.Modeler.Configuration;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
+using NewProducer = GalreTo.Modeler.Package.Design.NewProducer;
+using NewProject = GalreTo.Modeler.Package.Design.NewProject;
 
 namespace GalreTo.Modeler.Package
 {            
@@ -72,7 +74,7 @@ namespace GalreTo.Modeler.Package
                         return VSConstants.S_OK;
 
                     case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
-                        WindowsUtilities.OpenExplorer(this.Package.DirectoryPath);
+                        GalreTo.Modeler.Utilities.WindowsUtilities.OpenExplorer(this.Package.DirectoryPath);
                         return VSConstants.S_OK;
                 }
             }
@@ -176,11 +178,11 @@ namespace GalreTo.Modeler.Package
                                 }
                                 catch (Exception ex)
                                 {
-                                    VsUtilities.ShowErrorMessageBox(ProjectNode.Site, "Report Compilation Error", CodeFluentRuntimeException.GetAllMessages(ex));
+                                    VsUtilities.ShowErrorMessageBox(ProjectNode.Site, "Report Compilation Error", GalreToRuntimeException.GetAllMessages(ex));
                                 }
 
                                 if (q != null)
-                                    WindowsUtilities.OpenInternetExplorer(q);
+                                    GalreTo.Modeler.Utilities.WindowsUtilities.OpenInternetExplorer(q);
                             }
 
                         }
@@ -450,7 +452,7 @@ namespace GalreTo.Modeler.Package
                 catch (Exception ex)
                 {
                     this.OutputTask(true, ex);
-                    this.OutputLine("An error has occured trying to rename default namespace to '" + newNamespace + "' and save project: " + CodeFluentRuntimeException.GetAllMessages(ex));
+                    this.OutputLine("An error has occured trying to rename default namespace to '" + newNamespace + "' and save project: " + GalreToRuntimeException.GetAllMessages(ex));
                     ExceptionHandler.Current.Report(ex);
                     VsUtilities.ShowErrorMessageBox(Site, "Project Save", ex);
                 }
@@ -486,7 +488,7 @@ namespace GalreTo.Modeler.Package
                 catch (Exception ex)
                 {
                     this.OutputTask(true, ex);
-                    this.OutputLine("An error has occured trying to save project: " + CodeFluentRuntimeException.GetAllMessages(ex));
+                    this.OutputLine("An error has occured trying to save project: " + GalreToRuntimeException.GetAllMessages(ex));
                     ExceptionHandler.Current.Report(ex);
                     VsUtilities.ShowErrorMessageBox(Site, "Project Save", ex);
                     ret = false;
@@ -692,7 +694,7 @@ namespace GalreTo.Modeler.Package
                     // An exception here leaves results null. Success then stays false, and the
                     // callbacks below still get BuildEnd(0).
                     this.OutputTask(true, ex.Message, this.Package.RootModelPart.FilePath, 0, 0);
-                    this.OutputLine("An error has occured trying to produce project: " + CodeFluentRuntimeException.GetAllMessages(ex));
+                    this.OutputLine("An error has occured trying to produce project: " + GalreToRuntimeException.GetAllMessages(ex));
                     ExceptionHandler.Current.Report(ex);
                     success = false;
                 }
@@ -707,7 +709,7 @@ namespace GalreTo.Modeler.Package
                     {
                         this.OutputLine("An error has occured trying to produce project.");
 
-                        string[] errorMessages = CodeFluentRuntimeException.GetAllMessages(results.ErrorMessages);
+                        string[] errorMessages = GalreToRuntimeException.GetAllMessages(results.ErrorMessages);
                         foreach (string message in errorMessages)
                         {
                             if (!string.IsNullOrEmpty(message))
@@ -790,7 +792,7 @@ namespace GalreTo.Modeler.Package
                     ExceptionHandler.Current.Report(ex);
 
                     this.OutputLine(string.Empty);
-                    this.OutputLine("An error has occured during projects update: " + CodeFluentRuntimeException.GetAllMessages(ex));
+                    this.OutputLine("An error has occured during projects update: " + GalreToRuntimeException.GetAllMessages(ex));
                 }
             }
 

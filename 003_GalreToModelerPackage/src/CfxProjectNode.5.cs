@@ -20,7 +20,6 @@ namespace GalreTo.Modeler.Package {
 	using GalreTo.Runtime.Diagnostics;
 	using GalreTo.Runtime.Utilities;
 	using GalreTo.Runtime.Web;
-	using Constants = GalreTo.Modeler.Package.Utilities.Constants;
 	using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 	using Microsoft.VisualStudio;
 	using Microsoft.VisualStudio.OLE.Interop;
@@ -38,8 +37,8 @@ namespace GalreTo.Modeler.Package {
 		private bool UpdateNetReferences(string producerDisplayName, IDesignProducer designProducer, VSLangProj.VSProject vsp, int targetFrameworkVersionMajor, int targetFrameworkVersionMinor) {
 			bool changed = false;
 
-			if (AddReference(producerDisplayName, vsp, typeof(CodeFluentRuntimeException).Assembly.Location)) changed = true;
-			if (AddReference(producerDisplayName, vsp, typeof(CodeFluentRuntimeWebException).Assembly.Location)) changed = true;
+			if (AddReference(producerDisplayName, vsp, typeof(GalreToRuntimeException).Assembly.Location)) changed = true;
+			if (AddReference(producerDisplayName, vsp, typeof(GalreToRuntimeWebException).Assembly.Location)) changed = true;
 			if (AddReference(producerDisplayName, vsp, typeof(System.Web.IHttpHandler).Assembly.Location)) changed = true;
 			if (AddReference(producerDisplayName, vsp, typeof(System.Data.DbType).Assembly.Location)) changed = true;
 			if (AddReference(producerDisplayName, vsp, typeof(XmlDocument).Assembly.Location)) changed = true;
@@ -105,19 +104,19 @@ namespace GalreTo.Modeler.Package {
 			}
 			else if (commandSet == Constants.GuidPackageCmdSet) {
 				switch (id) {
-					case CfxPackage.cmdidLicense:
+					case PkgCmdIDList.cmdidRegister:
 						return CommandStatus.Supported | CommandStatus.Invisible;
 					case PkgCmdIDList.cmdidNew:
 					case PkgCmdIDList.cmdidOpen:
 					case PkgCmdIDList.cmdidGenerateCode:
 					case PkgCmdIDList.cmdidRunCodeFluent:
 						return CommandStatus.Supported | CommandStatus.Enabled;
-					case CfxPackage.cmdidViewLog:
+					case PkgCmdIDList.cmdidViewLog:
 						// Without a build log the command stays supported but disabled.
 						if (BuildLogFilePath == null)
 							return CommandStatus.Supported;
 						return CommandStatus.Supported | CommandStatus.Enabled;
-					case CfxPackage.cmdidViewReport:
+					case PkgCmdIDList.cmdidViewReport:
 						// With no reports the command falls through to the base handler instead of
 						// being shown enabled.
 						var result1 = ModelerReport.GetReports();
@@ -128,8 +127,8 @@ namespace GalreTo.Modeler.Package {
 						// Report commands use consecutive ids starting at cmdidViewReports0, so
 						// the offset is the report index. Ids past the last report fall through to
 						// the base handler.
-						if (id >= CfxPackage.cmdidViewReports0) {
-							var index = (int)(id - CfxPackage.cmdidViewReports0);
+						if (id >= PkgCmdIDList.cmdidReportsList) {
+							var index = (int)(id - PkgCmdIDList.cmdidReportsList);
 							var result2 = ModelerReport.GetReports();
 							if (index >= result2.Count)
 								break;
@@ -147,7 +146,7 @@ namespace GalreTo.Modeler.Package {
 					case (VSConstants.VSStd2KCmdID)1635:
 						return CommandStatus.Supported | CommandStatus.Enabled;
 					case VSConstants.VSStd2KCmdID.PROJSTARTDEBUG:
-					case VSConstants.VSStd2KCmdID.PROJSTARTNODEBUG:
+					case VSConstants.VSStd2KCmdID.PROJSTEPINTO:
 					case (VSConstants.VSStd2KCmdID)12306:
 						return CommandStatus.Invisible | CommandStatus.Supported;
 				}
@@ -484,7 +483,7 @@ namespace GalreTo.Modeler.Package {
 					VsUtilities.ThrowOnFailure(hr);
 				}
 
-				return HResults.S_OK;
+				return VSConstants.S_OK;
 			}
 
 			// This is returned when the add-item dialog service is unavailable.

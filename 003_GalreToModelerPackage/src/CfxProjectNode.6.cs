@@ -35,7 +35,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsSccProject2.GetSccFiles(uint itemid, CALPOLESTR[] pCaStringsOut, CADWORD[] pCaFlagsOut)
         {
-            if (itemid == CfxNode.VSITEMIDNIL)
+            if (itemid == VSConstants.VSITEMID_NIL)
             {
                 return VsUtilities.ReturnNonImplemented(TraceLevel.Project);
             }
@@ -102,7 +102,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsSccProject2.GetSccSpecialFiles(uint itemid, string pszSccFile, CALPOLESTR[] pCaStringsOut, CADWORD[] pCaFlagsOut)
         {
-            if (itemid == CfxNode.VSITEMIDNIL)
+            if (itemid == VSConstants.VSITEMID_NIL)
             {
                 return VsUtilities.ReturnNonImplemented(TraceLevel.Project);
             }
@@ -363,14 +363,14 @@ namespace GalreTo.Modeler.Package
         {
             try
             {
-                if (CfxNode.MustTraceCommand(pguidCmdGroup, nCmdId))
+                if (CfxNode.MustTraceCommand(pguidCmdGroup, nCmdId, 0))
                 {
                     Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, "itemid:" + itemid + " " + CfxNode.TraceCommand(pguidCmdGroup, nCmdId) + " nCmdexecopt:" + nCmdexecopt + " pvaIn:" + pvaIn + " pvaOut:" + pvaOut);
                 }
 
                 // The nil item id means the command targets the current selection rather than a
                 // single item.
-                if (itemid == CfxNode.VSITEMIDNIL)
+                if (itemid == VSConstants.VSITEMID_NIL)
                 {
                     IList<CfxNode> nodes = GetSelectedNodes();
                     if (nodes == null || nodes.Count == 0)
@@ -380,7 +380,7 @@ namespace GalreTo.Modeler.Package
 
                     if (pguidCmdGroup == Microsoft.VisualStudio.Shell.VsMenus.guidVsUIHierarchyWindowCmds)
                     {
-                        if (nCmdId == (int)VsUIHierarchyWindowCmdIds.UIHWCMDID_RightClick)
+                        if (nCmdId == (int)VSConstants.VsUIHierarchyWindowCmdIds.UIHWCMDID_RightClick)
                         {
                             object obj = Marshal.GetObjectForNativeVariant(pvaIn);
                             Microsoft.VisualStudio.Shell.Interop.POINTS p = new Microsoft.VisualStudio.Shell.Interop.POINTS();
@@ -436,7 +436,7 @@ namespace GalreTo.Modeler.Package
 
                 if (pguidCmdGroup == Microsoft.VisualStudio.Shell.VsMenus.guidVsUIHierarchyWindowCmds)
                 {
-                    if (nCmdId == (int)VsUIHierarchyWindowCmdIds.UIHWCMDID_RightClick)
+                    if (nCmdId == (int)VSConstants.VsUIHierarchyWindowCmdIds.UIHWCMDID_RightClick)
                     {
                         // This branch assumes the variant always holds a uint; any other content
                         // throws and is reported by the catch below, which still returns S_OK
@@ -477,7 +477,7 @@ namespace GalreTo.Modeler.Package
                 }
 
                 int ret = n.ExecuteNodeCommand(pguidCmdGroup, nCmdId, nCmdexecopt);
-                if (CfxNode.MustTraceCommand(pguidCmdGroup, nCmdId))
+                if (CfxNode.MustTraceCommand(pguidCmdGroup, nCmdId, 0))
                 {
                     Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, " ret:" + ret + " pvaIn:" + pvaIn + " pvaOut:" + pvaOut);
                 }
@@ -487,7 +487,7 @@ namespace GalreTo.Modeler.Package
             catch (Exception ex)
             {
                 ExceptionHandler.Current.Report(ex);
-                VsUtilities.ShowErrorMessageBox(this.Site, null, CodeFluentRuntimeException.GetAllMessages(ex));
+                VsUtilities.ShowErrorMessageBox(this.Site, null, GalreToRuntimeException.GetAllMessages(ex));
                 return VSConstants.S_OK;
             }            
         }
@@ -499,7 +499,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsUIHierarchy.GetCanonicalName(uint itemid, out string pbstrName)
         {
-            if (itemid == CfxNode.VSITEMIDNIL)
+            if (itemid == VSConstants.VSITEMID_NIL)
             {
                 pbstrName = null;
                 return VsUtilities.ReturnNonImplemented(TraceLevel.Project);
@@ -523,7 +523,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsUIHierarchy.GetGuidProperty(uint itemid, int propid, out Guid pguid)
         {
-            if (itemid == CfxNode.VSITEMIDNIL)
+            if (itemid == VSConstants.VSITEMID_NIL)
             {
                 pguid = Guid.Empty;
                 return VsUtilities.ReturnNonImplemented(TraceLevel.Project);
@@ -582,7 +582,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsUIHierarchy.GetProperty(uint itemid, int propid, out object pvar)
         {
-            if (itemid == CfxNode.VSITEMIDNIL)
+            if (itemid == VSConstants.VSITEMID_NIL)
             {
                 pvar = null;
                 return VsUtilities.ReturnNonImplemented(TraceLevel.Project);

@@ -5,8 +5,6 @@ namespace GalreTo.Modeler.Package {
     using Microsoft.VisualStudio.Shell;
     using Microsoft.VisualStudio.Shell.Interop;
     using GalreTo.Modeler;
-    using GalreTo.Modeler.Package.Designer;
-    using GalreTo.Modeler.Package.Engine;
     using GalreTo.Modeler.Package.Utilities;
     using System;
     using System.Collections.Generic;
@@ -17,23 +15,18 @@ namespace GalreTo.Modeler.Package {
     using System.Windows.Forms;
     using System.Xml.Serialization;
     using SytaRa;
-    using SytaRa.Licensing;
     using System.Linq;
     using GalreTo.Model;
     using GalreTo.Runtime;
     using GalreTo.Runtime.Utilities;
-    using GalreTo.Model.Utilities;
     using GalreTo.Model.Common;
-    using GalreTo.Model.Common.Licensing;
-    using CodeFluent.Configuration;
     using GalreTo.Producers;
     using GalreTo.Producers.Settings;
     using GalreTo.Runtime.Diagnostics;
     using GalreTo.Runtime.Database;
-    using GalreTo.Modeler.Services;
     using GalreTo.Modeler.Diagnostics;
-    using GalreTo.Modeler.Designer;
     using OLECMDTEXT = GalreTo.Modeler.Package.Utilities.OLECMDTEXT;
+    using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
     
     public partial class CfxProjectNode : CfxNode, IVsGetCfgProvider, IVsProject3, IVsProject2, IVsProject, IPersistFileFormat, IPersist, IVsProjectBuildSystem, IVsSccProject2, IVsUIHierarchy, IVsHierarchy, IVsPersistHierarchyItem2, IVsPersistHierarchyItem, IVsHierarchyDeleteHandler, IVsHierarchyDropDataTarget, IVsHierarchyDropDataSource2, IVsHierarchyDropDataSource, IVsProjectSpecialFiles, IOleComponent, IDisposable {
         
@@ -388,7 +381,7 @@ namespace GalreTo.Modeler.Package {
                     ExceptionHandler.Current.Report(ce);
                     // Other CodeFluent errors are reported and shown to the user, but the call
                     // still returns success with pfCanceled 0.
-                    VsUtilities.ShowErrorMessageBox(Site, null, CodeFluentRuntimeException.GetAllMessages(ce));
+                    VsUtilities.ShowErrorMessageBox(Site, null, GalreToRuntimeException.GetAllMessages(ce));
                 }
                 finally {
                     this.IsSaving = false;

@@ -616,12 +616,5 @@ namespace GalreTo.Modeler.Package
             Invalid = 0,
             SetProjectItemProperties = 1
         }
-        [Flags]
-        internal enum ServiceProducerMode
-        {
-            None = 0,
-            NoJson = 1,
-            Json = 2
-        }
     }
 }

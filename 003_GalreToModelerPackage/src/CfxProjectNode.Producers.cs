@@ -642,7 +642,7 @@ namespace GalreTo.Modeler.Package
 			
 			// Paths are compared, not names, so a reference to the same assembly at another
 			// location is still added.
-			foreach (Reference refe in vsp.References)
+			foreach (VSLangProj.Reference refe in vsp.References)
 			{
                 if (IOUtilities.PathIsEqual(refe.Path, asmLocation))
 				{
@@ -766,7 +766,7 @@ namespace GalreTo.Modeler.Package
                 ServiceProducerMode serviceMode = GetServiceModelProducerMode();
                 // The serialization and service model assemblies are only needed when the service
                 // model producer generates services.
-                if (serviceMode != ServiceProducerMode.NoService)
+                if (serviceMode != ServiceProducerMode.None)
                 {
                     if (AddReference(producerDisplayName, vsp, Path.Combine(sdk.RuntimeInstallationPath, "System.Runtime.Serialization.dll")))
                     {

@@ -6,12 +6,9 @@ namespace GalreTo.Modeler.Package
     using GalreTo.Model.Common;
     using GalreTo.Model.Common.Design;
     using GalreTo.Model.Common.Packaging;
-    using GalreTo.Model.Common.Utilities;
     using GalreTo.Model.Packaging;
-    using GalreTo.Model.Xml.Synchronization;
     using Microsoft.Build.BuildEngine;
     using Microsoft.VisualStudio;
-    using Microsoft.VisualStudio.Design;
     using Microsoft.VisualStudio.OLE.Interop;
     using Microsoft.VisualStudio.Shell;
     using Microsoft.VisualStudio.Shell.Interop;
@@ -29,13 +26,9 @@ namespace GalreTo.Modeler.Package
     using System.Windows.Forms;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Runtime;
-    using GalreTo.Model.Common.Utilities.CodeDomDatabaseDesign;
     using GalreTo.Modeler.Package.Design;
-    using GalreTo.Modeler.Design.Nodes;
     using System.Xml;
     using GalreTo.Modeler.Package.Utilities;
-    using GalreTo.Runtime.Utilities.ModelLoader;
-    using GalreTo.Model.Utilities;
     using EnvDTE;
     using System.Windows.Threading;
     using GalreTo.Modeler.Package.Automation;
@@ -133,7 +126,7 @@ namespace GalreTo.Modeler.Package
             this.ProjectGuid = new Guid("00000005-0004-0000-0000-000000c0def1");
             this.AddItemTemplatesGuid = this.ProjectGuid;
 
-            this.VisualStudioPackage = (CodeFluentPackage)factory.Site;
+            this.VisualStudioPackage = (GalreToPackage)factory.Site;
             this.Factory = factory;
 
             this._eventSinks = new Dictionary<uint, IVsHierarchyEvents>();
@@ -191,7 +184,7 @@ namespace GalreTo.Modeler.Package
         /// Gets the visual studio package.
         /// </summary>
         /// <value>The visual studio package.</value>
-        public CodeFluentPackage VisualStudioPackage { get; private set; }
+        public GalreToPackage VisualStudioPackage { get; private set; }
 
         /// <summary>
         /// Gets the package.
@@ -510,23 +503,20 @@ namespace GalreTo.Modeler.Package
             return saved;
         }
 
-        public override bool IsDirty
+        private bool IsProjectDirty()
         {
-            get
+            // Dirty only tracks MSBuild properties and configuration. A configuration provider
+            // that was never created counts as clean.
+            if (this._msBuildProjectProperties != null && this._msBuildProjectProperties.IsDirty)
             {
-                // Dirty only tracks MSBuild properties and configuration. A configuration provider
-                // that was never created counts as clean.
-                if (this._msBuildProjectProperties != null && this._msBuildProjectProperties.IsDirty)
-                {
-                    return true;
-                }
-                if (this._configProvider != null && this._configProvider.IsDirty)
-                {
-                    return true;
-                }
-
-                return false;
+                return true;
             }
+            if (this._configProvider != null && this._configProvider.IsDirty)
+            {
+                return true;
+            }
+
+            return false;
         }
 
         internal ConfigProvider ConfigProvider
@@ -785,7 +775,7 @@ namespace GalreTo.Modeler.Package
             }
             foreach (Exception ex in errors)
             {
-                this.OutputWarning(false, CodeFluentRuntimeException.GetInterestingExceptionMessage(ex), fileName, true);
+                this.OutputWarning(false, GalreToRuntimeException.GetInterestingExceptionMessage(ex), fileName, true);
             }
         }
 
@@ -962,9 +952,9 @@ namespace GalreTo.Modeler.Package
         /// Linear scan over every task in the provider. The hierarchy and error category are not
         /// compared, so an identical task from another hierarchy also counts as existing.
         /// </summary>
-        private Task TaskAlreadyExists(Task task)
+        private TaskListItem TaskAlreadyExists(TaskListItem task)
         {
-            foreach (Task exist in this.VisualStudioPackage.TaskProvider.Tasks)
+            foreach (TaskListItem exist in this.VisualStudioPackage.TaskProvider.Tasks)
             {
                 if (exist.Category == task.Category && exist.Column == task.Column && exist.Text == task.Text && exist.Line == task.Line && exist.Document == task.Document)
                 {
@@ -1018,7 +1008,7 @@ namespace GalreTo.Modeler.Package
 
         private void OnTaskNavigate(object sender, EventArgs e)
         {
-            Task task = (Task)sender;
+            TaskListItem task = (TaskListItem)sender;
 
             // Tasks without a document, such as the default overloads with a null file name, have
             // nowhere to navigate.

@@ -13,6 +13,7 @@ using GalreTo.Modeler.Diagnostics;
 using PkgUtilities = GalreTo.Modeler.Package.Utilities;
 using GalreTo.Modeler.Utilities;
 using GalreTo.Runtime.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package
 {
@@ -51,7 +52,7 @@ namespace GalreTo.Modeler.Package
                             // token. It is resolved here against the template's own file name, not
                             // the namespace chosen by the user, so that it finds the model file
                             // that ships beside the template.
-                            includePath = StringUtilities.Replace(
+                            includePath = GalreTo.Runtime.Utilities.StringUtilities.Replace(
                                 includePath, "$DefaultNamespace$", projectName, true);
 
                             string templateModelFilePath = Path.Combine(Path.GetDirectoryName(templateFilePath), includePath);
@@ -64,7 +65,7 @@ namespace GalreTo.Modeler.Package
                                 package.CopyTo(directoryName, PackageCopyOptions.KeepRoot | PackageCopyOptions.KeepRelativePath, null, (string source, string destination) =>
                                     {
                                         var pt = Perceived.GetPerceivedType(destination).PerceivedType;
-                                        Tracer.Trace(TraceLevel.Verbose, "PackageFileCopiedCallback source:" + source + " pszExt:" + destination + " pt:" + pt);
+                                        Tracer.TraceRanges.Trace(TraceLevel.Verbose, "PackageFileCopiedCallback source:" + source + " pszExt:" + destination + " pt:" + pt);
                                         if (pt == PerceivedType.Text)
                                         {
                                             string text = File.ReadAllText(destination);
@@ -104,7 +105,7 @@ namespace GalreTo.Modeler.Package
                 }
                 catch (Exception ex)
                 {
-                    Tracer.Trace(TraceLevel.Verbose, "doc '" + templateFilePath + "' is invalid:" + ex);
+                    Tracer.TraceRanges.Trace(TraceLevel.Verbose, "doc '" + templateFilePath + "' is invalid:" + ex);
                     ExceptionHandler.Current.Report(ex,
                       new KeyValuePair<string, object>("TemplateFilePath", templateFilePath),
                       new KeyValuePair<string, object>("FilePath", filePath),
@@ -142,7 +143,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsProject3.GenerateUniqueItemName(uint itemidLoc, string pszExt, string pszSuggestedRoot, out string pbstrItemName)
         {
-            Tracer.Trace(TraceLevel.Verbose, "itemidLoc:" + itemidLoc + " pszExt:" + pszExt + " pszSuggestedRoot:" + pszSuggestedRoot);
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, "itemidLoc:" + itemidLoc + " pszExt:" + pszExt + " pszSuggestedRoot:" + pszSuggestedRoot);
             // The out parameter is set before anything can fail, so even on failure the caller
             // gets the suggested root back.
             pbstrItemName = pszSuggestedRoot;
@@ -153,7 +154,7 @@ namespace GalreTo.Modeler.Package
 
                 if (node == null)
                 {
-                    Tracer.Trace(TraceLevel.Verbose, "Node with " + itemidLoc + " not found");
+                    Tracer.TraceRanges.Trace(TraceLevel.Verbose, "Node with " + itemidLoc + " not found");
                     return PkgUtilities.VsUtilities.ReturnFail();
                 }
 
@@ -196,7 +197,7 @@ namespace GalreTo.Modeler.Package
                     pbstrItemName = pbstrItemName.Substring(0, pbstrItemName.Length - ".cfp".Length);
                 }
 
-                Tracer.Trace(TraceLevel.Verbose, "itemidLoc:" + itemidLoc + " pszExt:" + pszExt + " pszSuggestedRoot:" + pszSuggestedRoot + " name:" + pbstrItemName);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, "itemidLoc:" + itemidLoc + " pszExt:" + pszExt + " pszSuggestedRoot:" + pszSuggestedRoot + " name:" + pbstrItemName);
                 return VSConstants.S_OK;
             }
             catch (Exception ex)
@@ -227,7 +228,7 @@ namespace GalreTo.Modeler.Package
 
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, "itemid:" + itemid);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, "itemid:" + itemid);
                 CfxNode node = GetNode(itemid);
 
                 if (node != null)
@@ -237,7 +238,7 @@ namespace GalreTo.Modeler.Package
                 }
 
                 ppSp = null;
-                Tracer.Trace(TraceLevel.Verbose, "Node " + itemid + " not found");
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, "Node " + itemid + " not found");
                 return PkgUtilities.VsUtilities.ReturnFail();
             }
             catch (Exception ex)
@@ -275,7 +276,7 @@ namespace GalreTo.Modeler.Package
             }
 
             pbstrMkDocument = null;
-            Tracer.Trace(TraceLevel.Verbose, "Node " + itemid + " not found");
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, "Node " + itemid + " not found");
             return PkgUtilities.VsUtilities.ReturnFail();
         }
 
@@ -348,7 +349,7 @@ namespace GalreTo.Modeler.Package
                 return PkgUtilities.VsUtilities.ReturnNonImplemented();
             }
 
-            Tracer.Trace(TraceLevel.Verbose, null);
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, null);
 
             Guid editorType;
 
@@ -365,7 +366,7 @@ namespace GalreTo.Modeler.Package
 
             if (node != null)
             {
-                Tracer.Trace(TraceLevel.Verbose, "url:" + node.Url + " editor:" + editorType);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, "url:" + node.Url + " editor:" + editorType);
             }
 
             // A node that is not found gives Guid.Empty, which is passed along.
@@ -389,7 +390,7 @@ namespace GalreTo.Modeler.Package
 
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, "itemid:" + itemid + " grfEditorFlags:" + grfEditorFlags.ToString("x8") + " editorType:" + editorType + " physicalView:" + physicalView + " logicalViewType:" + logicalViewType + " punkDocDataExisting:" + punkDocDataExisting);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, "itemid:" + itemid + " grfEditorFlags:" + grfEditorFlags.ToString("x8") + " editorType:" + editorType + " physicalView:" + physicalView + " logicalViewType:" + logicalViewType + " punkDocDataExisting:" + punkDocDataExisting);
                 CfxNode node = GetNode(itemid);
 
                 if (node == null)
@@ -425,7 +426,7 @@ namespace GalreTo.Modeler.Package
                     physicalView = string.Empty;
                     serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)Site.GetService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider));
 
-                    Tracer.Trace(TraceLevel.Verbose, "ProjectDesigner hierarchy:" + hierarchy + " parentHierarchyItemId:" + hierarchyItemId);
+                    Tracer.TraceRanges.Trace(TraceLevel.Verbose, "ProjectDesigner hierarchy:" + hierarchy + " parentHierarchyItemId:" + hierarchyItemId);
                 }
 
                 int hr;
@@ -449,7 +450,7 @@ namespace GalreTo.Modeler.Package
                     );
                     if (PkgUtilities.VsUtilities.Failed(hr))
                     {
-                        Tracer.Trace(TraceLevel.Verbose, "OpenItemWithSpecific failed:0x" + hr.ToString("X8"));
+                        Tracer.TraceRanges.Trace(TraceLevel.Verbose, "OpenItemWithSpecific failed:0x" + hr.ToString("X8"));
                         return hr;
                     }
                 }
@@ -493,7 +494,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsProject3.RemoveItem(uint dwReserved, uint itemid, out int pfResult)
         {
-            Tracer.Trace(TraceLevel.Verbose, "itemid:" + itemid + " dwReserved:" + dwReserved);
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, "itemid:" + itemid + " dwReserved:" + dwReserved);
             // Removal always reports success and does nothing here.
             pfResult = 1;
             return VSConstants.S_OK;
@@ -518,7 +519,7 @@ namespace GalreTo.Modeler.Package
             {
                 try
                 {
-                    Tracer.Trace(TraceLevel.Verbose, "itemid:" + itemid + " rguidEditorType:" + rguidEditorType + " pszPhysicalView:" + pszPhysicalView + " rguidLogicalView:" + rguidLogicalView + " punkDocDataExisting:" + punkDocDataExisting);
+                    Tracer.TraceRanges.Trace(TraceLevel.Verbose, "itemid:" + itemid + " rguidEditorType:" + rguidEditorType + " pszPhysicalView:" + pszPhysicalView + " rguidLogicalView:" + rguidLogicalView + " punkDocDataExisting:" + punkDocDataExisting);
                     CfxNode node = GetNode(itemid);
 
                     if (node != null)
@@ -561,7 +562,7 @@ namespace GalreTo.Modeler.Package
 
         int IVsProject3.TransferItem(string pszMkDocumentOld, string pszMkDocumentNew, VSShellInterop.IVsWindowFrame punkWindowFrame)
         {
-            Tracer.Trace(TraceLevel.Verbose, "NOTIMPL pszMkDocumentOld:" + pszMkDocumentOld + " pszMkDocumentNew:" + pszMkDocumentNew + " punkWindowFrame:" + punkWindowFrame);
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, "NOTIMPL pszMkDocumentOld:" + pszMkDocumentOld + " pszMkDocumentNew:" + pszMkDocumentNew + " punkWindowFrame:" + punkWindowFrame);
             return PkgUtilities.VsUtilities.ReturnNonImplemented();
         }
 
@@ -599,7 +600,7 @@ namespace GalreTo.Modeler.Package
 
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, "pszTargetName:" + pszTargetName);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, "pszTargetName:" + pszTargetName);
                 return VSConstants.S_OK;
             }
             catch (Exception ex)
@@ -613,7 +614,7 @@ namespace GalreTo.Modeler.Package
         {
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, null);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, null);
                 return VSConstants.S_OK;
             }
             catch (Exception ex)
@@ -627,7 +628,7 @@ namespace GalreTo.Modeler.Package
         {
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, null);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, null);
                 return VSConstants.S_OK;
             }
             catch (Exception ex)
@@ -644,7 +645,7 @@ namespace GalreTo.Modeler.Package
 
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, null);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, null);
                 return VSConstants.S_OK;
             }
             catch (Exception ex)
@@ -658,7 +659,7 @@ namespace GalreTo.Modeler.Package
         {
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, "pszTargetName:" + pszTargetName + " pszTaskName:" + pszTaskName + " punkHostObject:" + Tracer.GetTypeName(punkHostObject));
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, "pszTargetName:" + pszTargetName + " pszTaskName:" + pszTaskName + " punkHostObject:" + Tracer.GetTypeName(punkHostObject));
                 return VSConstants.S_OK;
             }
             catch (Exception ex)
@@ -672,7 +673,7 @@ namespace GalreTo.Modeler.Package
         {
             try
             {
-                Tracer.Trace(TraceLevel.Verbose, null);
+                Tracer.TraceRanges.Trace(TraceLevel.Verbose, null);
                 return VSConstants.S_OK;
             }
             catch (Exception ex)

@@ -11,6 +11,7 @@ using GalreTo.Runtime.Utilities;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Modeler.Package.Resources;
 using OleConstants = Microsoft.VisualStudio.OLE.Interop.Constants;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package {
 	
@@ -78,8 +79,7 @@ namespace GalreTo.Modeler.Package {
                 // is shown without framework filtering.
                 if (String.IsNullOrEmpty(ProjectNode.Package.Project.EditorDefaultTargetFramework) || componentDialog3 == null) {
                     ErrorHandler.ThrowOnFailure(componentDialog.ComponentSelectorDlg((uint)(
-                        __VSCOMPDLGFLAGS.VSCOMPDLG_MULTISELECT | // Allow multi-selecet
-                        __VSCOMPDLGFLAGS.VSCOMPDLG_SHOWVERSIONS), //Enable versions
+                        __VSCOMPSELFLAGS.VSCOMSEL_MultiSelectMode), // Allow multi-select
                         (IVsComponentUser)this, // IVsComponentUser 						
                         Strings.AddReference, // Dialog Title 						
                         null, // Help topic 
@@ -96,8 +96,7 @@ namespace GalreTo.Modeler.Package {
                     // the low 16 bits, so 4.5 gives 4 * 65536 + 5 = 262149.
                     uint version = (uint)(ProjectNode.Package.Project.DefaultTargetFrameworkMajor * 256 * 256 + ProjectNode.Package.Project.DefaultTargetFrameworkMinor);
                     ErrorHandler.ThrowOnFailure(componentDialog3.ComponentSelectorDlg3((uint)(
-                        __VSCOMPDLGFLAGS.VSCOMPDLG_MULTISELECT | // Allow multi-selecet
-                        __VSCOMPDLGFLAGS.VSCOMPDLG_SHOWVERSIONS), //Enable versions
+                        __VSCOMPSELFLAGS.VSCOMSEL_MultiSelectMode), // Allow multi-select
                         this, // IVsComponentUser 						
                         Strings.AddReference, // Dialog Title 						
                         null, // Help topic 
@@ -121,7 +120,7 @@ namespace GalreTo.Modeler.Package {
             // Use VsMenus.guidStandardCommandSet2K since it defines the AddReference command. CommandId enum does not.
             if (commandSet == VsMenus.guidStandardCommandSet2K) {
                 VSConstants.VSStd2KCmdID cmd = (VSConstants.VSStd2KCmdID)cmdId;
-                if (cmd == VSConstants.VSStd2KCmdID.AddReference) {
+                if (cmd == VSConstants.VSStd2KCmdID.ADDREFERENCE) {
                     AddReference();
                     return VSConstants.S_OK;
                 }
@@ -133,7 +132,7 @@ namespace GalreTo.Modeler.Package {
             // Use VsMenus.guidStandardCommandSet2K since it defines the AddReference command. CommandId enum does not.
             if (commandSet == VsMenus.guidStandardCommandSet2K) {
                 VSConstants.VSStd2KCmdID cmd = (VSConstants.VSStd2KCmdID)id;
-                if (cmd == VSConstants.VSStd2KCmdID.AddReference)
+                if (cmd == VSConstants.VSStd2KCmdID.ADDREFERENCE)
                     return CommandStatus.Supported | CommandStatus.Enabled;
             }
             return base.QueryNodeCommandStatus(commandSet, id, ref newText);
@@ -147,13 +146,13 @@ namespace GalreTo.Modeler.Package {
 
 		public override int ImageIndex { 
 			get {
-				return (int)CfxProjectNode.ProjectNodeImageIndex.ReferenceFolder;
+				return (int)CfxImageName.ReferenceFolder;
 			}
 		}
 
 		public override int OpenImageIndex { 
 			get {
-				return (int)CfxProjectNode.ProjectNodeImageIndex.OpenReferenceFolder;
+				return (int)CfxImageName.OpenReferenceFolder;
 			}
 		}
 

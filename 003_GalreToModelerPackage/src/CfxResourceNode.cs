@@ -1,6 +1,7 @@
 using System;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Shell;
 using System.IO;
 using System.ComponentModel;
 using GalreTo.Runtime.Utilities;
@@ -62,7 +63,7 @@ namespace GalreTo.Modeler.Package
             get
             {
                 if (!HasPart)
-                    return VsStateIcon.STATEICON_NONE;
+                    return VsStateIcon.STATEICON_NOSTATEICON;
 
                 // Unlinked items show no source-control state icon.
                 return base.StateIconIndex;

@@ -41,12 +41,12 @@ namespace GalreTo.Modeler.Package
 
         public override int ImageIndex
         {
-            get { return (int)CfxTreeViewImageIndex.ResourceFolder; }
+            get { return (int)CfxImageName.ResourceFolder; }
         }
 
         public override int OpenImageIndex
         {
-            get { return (int)CfxTreeViewImageIndex.ResourceFolderOpen; }
+            get { return (int)CfxImageName.ResourceFolderOpen; }
         }
 
         #region RootFolderProperties
@@ -341,7 +341,7 @@ namespace GalreTo.Modeler.Package
             if (!IOUtilities.FileExists(filePath))
                 return false;
 
-            ContentTypeInfo i = ContentType.GetPerceivedType(filePath);
+            Perceived i = ContentType.GetPerceivedType(filePath);
 
             if (i.PerceivedType != PerceivedType.Text)
                 return false;

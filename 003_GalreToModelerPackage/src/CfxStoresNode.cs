@@ -13,7 +13,6 @@ using GalreTo.Model.Design;
 using GalreTo.Modeler.Design;
 using GalreTo.Runtime;
 using GalreTo.Modeler.Package.Utilities;
-using GalreTo.Model.Utilities;
 
 using SR = GalreTo.Modeler.Package.Resources.Strings;
 using GalreTo.Model.Common.Packaging;

@@ -15,18 +15,15 @@ using GalreTo.Modeler.Package.Utilities;
 using SR = GalreTo.Modeler.Package.Resources.Strings;
 using GalreTo.Model.Packaging;
 using System.Windows.Forms;
-using GalreTo.Model.Utilities;
 using System.ComponentModel;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Model.Common.Design;
-using GalreTo.Model.Design.Design;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Design.Design.Vocabulary;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Design;
 using GalreTo.Modeler.Package.Design;
-using GalreTo.Model.Common.Design.Vocabulary;
+using NewProducer = GalreTo.Modeler.Package.Design.NewProducer;
 
 #endregion
 

@@ -9,6 +9,7 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using IServiceProvider = System.IServiceProvider;
 using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package
 {
@@ -22,10 +23,10 @@ namespace GalreTo.Modeler.Package
     {
         [SuppressMessage("Microsoft.Reliability", "CA2006:UseSafeHandleToEncapsulateNativeResources")]
         private IServiceProvider _site;
-        private readonly CodeFluentPackage _package;
+        private readonly GalreToPackage _package;
         private IOleServiceProvider _serviceProvider;
 
-        public CfxSurfaceEditorFactory(CodeFluentPackage package)
+        public CfxSurfaceEditorFactory(GalreToPackage package)
         {
             this._site = package;
             this._package = package;

@@ -21,7 +21,6 @@ using GalreTo.Model.Common.Design;
 using GalreTo.Model.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Runtime.Windows;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Diagnostics;
 using GalreTo.Modeler.Package.Design;
@@ -29,13 +28,13 @@ using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Modeler.Surface;
 using GalreTo.Modeler.Utilities;
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.Design;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Constants = GalreTo.Modeler.Package.Constants;
 using OLECMDTEXT = GalreTo.Modeler.Package.Utilities.OLECMDTEXT;
 using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
+using NewProducer = GalreTo.Modeler.Package.Design.NewProducer;
 
 namespace GalreTo.Modeler.Package
 {
@@ -70,7 +69,7 @@ namespace GalreTo.Modeler.Package
 		/// <summary>
 		/// Standard constructor for the tool window.
 		/// </summary>
-		public CfxSurfaceEditorPane(CfxSurfaceNode surfaceNode, CodeFluentPackage package)
+		public CfxSurfaceEditorPane(CfxSurfaceNode surfaceNode, GalreToPackage package)
 			: base(surfaceNode.ProjectNode.Site)
 		{
 			Tracer.TraceRanges.Trace(TraceLevel.Package, null);
@@ -447,7 +446,7 @@ namespace GalreTo.Modeler.Package
 							}
 						case ModelerSurfaceRibbonButtonType.NewProducer:
 							{
-								NewProducer.AddNewProducer(this._surfaceNode.ProjectNode, null);
+								NewProducer.AddNewProducer(this._surfaceNode.ProjectNode, (Producer)null);
 								break;
 							}
 						case ModelerSurfaceRibbonButtonType.NewSubProducer:
@@ -883,7 +882,7 @@ namespace GalreTo.Modeler.Package
 					VSConstants.VSStd2KCmdID cmd = (VSConstants.VSStd2KCmdID)nCmdId;
 					switch (cmd)
 					{
-						case VSConstants.VSStd2KCmdID.EXPLORE:
+						case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
 							if (this._surfaceNode.ModelNode != null && this._surfaceNode.ModelNode.Part != null && Directory.Exists(this._surfaceNode.ModelNode.Part.DirectoryPath))
 								WindowsUtilities.OpenExplorer(this._surfaceNode.ModelNode.Part.DirectoryPath);
 							return VSConstants.S_OK;
@@ -1120,7 +1119,7 @@ namespace GalreTo.Modeler.Package
 				Tracer.TraceRanges.Trace(TraceLevel.Package, CfxNode.TraceCommand(cmdGroup, nCmdId));
 				// Every package command also reaches this line after its switch case runs. The
 				// method reports not supported unless an earlier branch has already returned S_OK.
-				return Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_NOTSUPPORTED;
+				return (int)Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_NOTSUPPORTED;
 			}
 			catch (Exception ex)
 			{
@@ -1517,7 +1516,7 @@ namespace GalreTo.Modeler.Package
 					// reporting not supported.
 					prgCmds[0].cmdf = 0;
 				}
-				return Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_NOTSUPPORTED;
+				return (int)Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_NOTSUPPORTED;
 			}
 			catch (Exception ex)
 			{
@@ -1619,10 +1618,10 @@ namespace GalreTo.Modeler.Package
 
 			// For the selected-objects query, only the first selectable counts. For the
 			// all-objects query, every selectable counts, including related nodes.
-			if (dwFlags == Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_SELECTED)
+			if (dwFlags == (uint)Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_SELECTED)
 				pc = this._selectables.Count == 0 ? 0U : 1U;
 
-			if (dwFlags == Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_ALL)
+			if (dwFlags == (uint)Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_ALL)
 				pc = (uint)this._selectables.Count;
 
 			Tracer.TraceRanges.Trace(TraceLevel.Package, "name:" + this._surfaceNode.Name + " dwFlags:" + dwFlags + " pc:" + pc);
@@ -1632,7 +1631,7 @@ namespace GalreTo.Modeler.Package
 
 		int ISelectionContainer.GetObjects(uint dwFlags, uint cObjects, object[] apUnkObjects)
 		{
-			if (dwFlags == Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_SELECTED && cObjects > 0 && this._selectables.Count > 0)
+			if (dwFlags == (uint)Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_SELECTED && cObjects > 0 && this._selectables.Count > 0)
 			{
 				Tracer.TraceRanges.Trace(TraceLevel.Package, "selectables[0]:" + this._selectables[0]);
 				apUnkObjects[0] = (object)this._selectables[0];
@@ -1641,7 +1640,7 @@ namespace GalreTo.Modeler.Package
 			// The objects are copied only when the caller's buffer size exactly equals the current
 			// count. A selection that changed between CountObjects and GetObjects leaves the array
 			// untouched.
-			if (dwFlags == Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_ALL && cObjects == this._selectables.Count)
+			if (dwFlags == (uint)Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_ALL && cObjects == this._selectables.Count)
 			{
 				for (int i = 0; i < this._selectables.Count; i++)
 				{

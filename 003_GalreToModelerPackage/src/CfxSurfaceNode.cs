@@ -14,14 +14,11 @@ using GalreTo.Model.Common.Packaging;
 using GalreTo.Model.Packaging;
 using GalreTo.Model;
 using GalreTo.Modeler.Diagnostics;
-using GalreTo.Model.Common.Tracing;
-using Microsoft.VisualStudio.Designer.Interop;
 using GalreTo.Producers.CodeDom;
 using GalreTo.Modeler.Surface;
 using GalreTo.Modeler.Package.Resources;
 using System.IO.Packaging;
 
-using SytaRa.VisualStudio.Package;
 using GalreTo.Runtime.Utilities;
 namespace GalreTo.Modeler.Package
 {
@@ -305,7 +302,7 @@ namespace GalreTo.Modeler.Package
 		/// Save As Copy checks access without asking to edit. Returns false without saving when the
 		/// file cannot be edited or saved.
 		/// </summary>
-		internal static bool SaveSurfaceLayout(IServiceProvider site, ModelerSurface surface, VSSAVEFLAGS flags)
+		internal static bool SaveSurfaceLayout(System.IServiceProvider site, ModelerSurface surface, VSSAVEFLAGS flags)
 		{
 			bool edit = (flags & VSSAVEFLAGS.VSSAVE_SaveCopyAs) != VSSAVEFLAGS.VSSAVE_SaveCopyAs;
 			if (CanEdit(site, surface.Surface.Part.AbsoluteFilePath, edit) && CanSave(site, surface.Surface.Part.AbsoluteFilePath, edit))

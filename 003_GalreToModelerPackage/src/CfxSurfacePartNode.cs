@@ -6,34 +6,23 @@ using Microsoft.VisualStudio.Shell;
 using GalreTo.Model;
 using GalreTo.Modeler.Package.Resources;
 using GalreTo.Modeler.Package.Utilities;
-using GalreTo.Runtime.Design.Xml;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Model.Design;
-using GalreTo.Model.Management;
 using GalreTo.Model.Packaging;
-using GalreTo.Model.Utilities;
 using System.Reflection;
 using GalreTo.Runtime.Design;
-using GalreTo.Model.Design.Compiler;
-using GalreTo.Model.ServiceModel;
 using System.Windows.Forms;
-using GalreTo.Runtime.Design.Xml.Serialization;
-using GalreTo.Modeler.Remoting;
-using GalreTo.Modeler.Collections;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Producers;
 using GalreTo.Model.Security;
-using GalreTo.Model.Presentation;
 using GalreTo.Modeler.Design;
 using System.Drawing.Design;
-using GalreTo.Model.Presentation.Design;
-using GalreTo.Model.Security.Design;
 using GalreTo.Modeler.Package;
-using GalreTo.Modeler.Commands;
 using GalreTo.Modeler.Diagnostics;
 using GalreTo.Model.Common.Resources;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package
 {
@@ -65,7 +54,7 @@ namespace GalreTo.Modeler.Package
         {
             base.OnReloaded();
 
-            IVsWindowFrame docFrame = ProjectNode.OleSite.IsDocumentOpen(this.Url);
+            IVsWindowFrame docFrame = VsUtilities.IsDocumentOpen(ProjectNode.OleSite, this.Url);
 
             if (docFrame != null)
             {
@@ -91,7 +80,7 @@ namespace GalreTo.Modeler.Package
         {
             base.OnFileChanged();
 
-            if (ProjectNode.OleSite.IsDocumentOpen(this.Part.AbsoluteFilePath) != null)
+            if (VsUtilities.IsDocumentOpen(ProjectNode.OleSite, this.Part.AbsoluteFilePath) != null)
                 return;
             
             Refresh(false);
@@ -109,7 +98,7 @@ namespace GalreTo.Modeler.Package
         /// </summary>
         private void Refresh(bool silent)
 		{
-            if (!silent && this.Part != null && ProjectNode.OleSite.IsDocumentOpen(this.Part.AbsoluteFilePath) != null)
+            if (!silent && this.Part != null && VsUtilities.IsDocumentOpen(ProjectNode.OleSite, this.Part.AbsoluteFilePath) != null)
                 WarnRefresh();
 
             // close document
@@ -120,7 +109,7 @@ namespace GalreTo.Modeler.Package
 			// Otherwise the surface is just reopened.
 			if (this.Part != null && Options.Current.SynchronizeModelFromXml)
 			{
-				this.ProjectNode.OutputXmlSynchronizer(false, null);
+				this.ProjectNode.OutputXmlSynchronizer(false, (string)null);
 
                 ProjectNode.NoSyncDirtySurfaces(delegate
                 {

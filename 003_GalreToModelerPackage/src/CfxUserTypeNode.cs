@@ -10,14 +10,12 @@ using System.Runtime.InteropServices;
 using GalreTo.Model;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Modeler.Package.Utilities;
-using GalreTo.Model.Design.Design;
 using GalreTo.Runtime;
 using GalreTo.Model.Common;
 using GalreTo.Model.Design;
 
 using SR = GalreTo.Modeler.Package.Resources.Strings;
 
-using GalreTo.Modeler.Assets;
 using GalreTo.Model.Common.Packaging;
 
 #endregion

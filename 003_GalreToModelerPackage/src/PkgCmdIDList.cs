@@ -71,10 +71,15 @@ namespace GalreTo.Modeler.Package
         public const int cmdidOptions = 0x205D;
 
         /// <summary>
-        /// Ids here are not in strict order and skip 0x2007, 0x2008, 0x201A, 0x2028, 0x2030 and
-        /// 0x2032; check for collisions before adding one.
+        /// Ids here are not in strict order and skip 0x2032; check for collisions before adding one.
+        /// The project commands below take the ids the others leave free.
         /// </summary>
         public const int cmdidAddNewRelation = 0x2006;
+        public const int cmdidNew = 0x2007;
+        public const int cmdidOpen = 0x2008;
+        public const int cmdidGenerateCode = 0x201A;
+        public const int cmdidRunCodeFluent = 0x2028;
+        public const int cmdidViewReport = 0x2030;
         public const int cmdidAddNewEntity = 0x2009;
         public const int cmdidAddNewEnumeration = 0x200a;
         public const int cmdidAddNewAttribute = 0x200b;

@@ -8,23 +8,20 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.ExtensionManager;
 
 using GalreTo.Model;
-using GalreTo.Modeler.Project;
 using GalreTo.Runtime;
 using GalreTo.Modeler.Package.Utilities;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Common.Utilities;
 using GalreTo.Modeler.Diagnostics;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.IO;
 using GalreTo.Modeler.Package.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Modeler.Package.PropertyPages;
-using GalreTo.Model.Deployment;
-using GalreTo.Runtime.Windows;
 using SytaRa.License;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package
 {
@@ -84,7 +81,7 @@ namespace GalreTo.Modeler.Package
             // Each probe compares the requested name against an assembly the add-in already
             // references. The first match wins, so the order of these probes decides which
             // assembly is returned when more than one could match.
-            Assembly result = ResolveUsingType(args.Name, typeof(GalreTo.Model.Common.GalreToException));
+            Assembly result = ResolveUsingType(args.Name, typeof(GalreTo.Model.Common.CodeFluentException));
             if (result == null)
             {
                 result = ResolveUsingType(args.Name, typeof(GalreTo.Model.Project));
@@ -441,27 +438,27 @@ namespace GalreTo.Modeler.Package
                 {
                     case 8258: // how to use
                         {
-                            WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/documentation");
+                            GalreTo.Modeler.Utilities.WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/documentation");
                         }
                         break;
                     case 8272: // free resources
                         {
-                            WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/products/entities/get-started");
+                            GalreTo.Modeler.Utilities.WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/products/entities/get-started");
                         }
                         break;
                     case 8259: // website
                         {
-                            WindowsUtilities.OpenDefaultBrowser("http://blog.entities.example");
+                            GalreTo.Modeler.Utilities.WindowsUtilities.OpenDefaultBrowser("http://blog.entities.example");
                         }
                         break;
                     case 8260: // feeds
                         {
-                            WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/rss.aspx");
+                            GalreTo.Modeler.Utilities.WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/rss.aspx");
                         }
                         break;
                     case 8262: // send feedback
                         {
-                            WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/products/entities/feedback");
+                            GalreTo.Modeler.Utilities.WindowsUtilities.OpenDefaultBrowser("http://www.vendor.example/products/entities/feedback");
                         }
                         break;
                     case 8263: // create new project

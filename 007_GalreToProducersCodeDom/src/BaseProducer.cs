@@ -513,10 +513,10 @@ namespace GalreTo.Producers.CodeDom
         public static string GetSignature(ProductionFlags flags)
         {
             string c;
-            // With NoDateStamp set, neither the date nor the build number is included, so repeated
+            // With RemoveDates set, neither the date nor the build number is included, so repeated
             // productions give identical text. Otherwise the date uses the invariant "f" pattern
             // (full date, short time), which does not depend on the user's culture.
-            if ((flags & ProductionFlags.NoDateStamp) != ProductionFlags.NoDateStamp)
+            if ((flags & ProductionFlags.RemoveDates) != ProductionFlags.RemoveDates)
             {
                 c = DateTime.Now.ToString("f", CultureInfo.InvariantCulture);
             }
@@ -526,9 +526,9 @@ namespace GalreTo.Producers.CodeDom
             }
             string comment = SR.GetString("generated", c);
 
-            if ((flags & ProductionFlags.NoDateStamp) != ProductionFlags.NoDateStamp)
+            if ((flags & ProductionFlags.RemoveDates) != ProductionFlags.RemoveDates)
             {
-                comment += " Build: " + GalreToContext.CodeFluentVersion;
+                comment += " Build: " + GalreToContext.GalreToVersion;
             }
             return comment;
         }
@@ -1620,8 +1620,8 @@ namespace GalreTo.Producers.CodeDom
                 throw new ArgumentNullException("target");
             }
             // Without a producer, the target is always unprotected. With one, it is unprotected
-            // only while ProductionFlags.NoOverwrite is clear.
-            if (producer == null || (producer.ProductionFlags & ProductionFlags.NoOverwrite) != ProductionFlags.NoOverwrite)
+            // only while ProductionFlags.DontUnprotect is clear.
+            if (producer == null || (producer.ProductionFlags & ProductionFlags.DontUnprotect) != ProductionFlags.DontUnprotect)
             {
                 IOUtilities.PathUnprotect(target);
             }

@@ -65,7 +65,7 @@ namespace GalreTo.Producers.CodeDom
 					new CodeVariableReferenceExpression(entityVar.Name),
 					"ReadRecord",
 					new CodeVariableReferenceExpression(dataReader.Name),
-					CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentReloadOptions), "Default"))));
+					CodeDomUtilities.GetEnumValueExpression(typeof(GalreToReloadOptions), "Default"))));
 				// The state must be set after ReadRecord, because reading the record may change
 				// it.
 				ifData.TrueStatements.Add(new CodeAssignStatement(

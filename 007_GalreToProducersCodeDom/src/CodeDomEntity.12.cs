@@ -58,7 +58,7 @@ namespace GalreTo.Producers.CodeDom
             // to it (Value).
             CodeVariableDeclarationStatement entryStatement = CodeDomUtilities.GetUniqueVariable(method, typeof(DictionaryEntry), "entry", new CodeCastExpression(typeof(DictionaryEntry), new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(enumeratorStatement.Name), "Current")));
             CodeVariableDeclarationStatement relatedStatement = CodeDomUtilities.GetUniqueVariable(method, relation.RelatedEntity.ClrFullTypeName, relation.RelatedEntity.ParameterName, new CodeCastExpression(relation.RelatedEntity.ClrFullTypeName, new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entryStatement.Name), "Key")));
-            CodeTypeReference parentType = new CodeTypeReference(typeof(CodeFluentRelationType));
+            CodeTypeReference parentType = new CodeTypeReference(typeof(GalreToRelationType));
             CodeVariableDeclarationStatement relationStatement = CodeDomUtilities.GetUniqueVariable(method, parentType, "relationType", new CodeCastExpression(parentType, new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entryStatement.Name), "Value")));
             forEach.Statements.Add(entryStatement);
             forEach.Statements.Add(relatedStatement);

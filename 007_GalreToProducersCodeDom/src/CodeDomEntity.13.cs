@@ -28,7 +28,7 @@ namespace GalreTo.Producers.CodeDom
             readRecord.Name = "ReadRecord";
             
             readRecord.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IDataReader), "reader"));
-            readRecord.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CodeFluentReloadOptions), "options"));
+            readRecord.Parameters.Add(new CodeParameterDeclarationExpression(typeof(GalreToReloadOptions), "options"));
             readRecord.Statements.Add(CodeDomUtilities.CreateParameterThrowIfNull("reader"));
 
             // Pre-read hooks run before the base call and before any field is assigned.
@@ -67,7 +67,7 @@ namespace GalreTo.Producers.CodeDom
             CodeConditionStatement cond = new CodeConditionStatement();
             // All property reads sit inside a test of the Properties flag; the statements outside
             // it run whatever the options are.
-            cond.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(CodeFluentReloadOptions), "Properties", true);
+            cond.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(GalreToReloadOptions), "Properties", true);
             readRecord.Statements.Add(cond);
 
             // Shared by every read so the helper variable is declared at most once in the
@@ -203,7 +203,7 @@ namespace GalreTo.Producers.CodeDom
             if (!_entity.IsProjectDerived && _entity.ConcurrencyMode == ConcurrencyMode.Optimistic && _entity.IsPersistent)
             {
                 CodeConditionStatement rrv = new CodeConditionStatement();
-                rrv.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(CodeFluentReloadOptions), "RowVersion", true);
+                rrv.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(GalreToReloadOptions), "RowVersion", true);
 
                 AddReaderGetValue(rrv.TrueStatements, ConvertUtilities.PrivateMemberCamel("RowVersion"), this.Table.RowVersionColumn.Name, typeof(byte[]).FullName,
                     CodeDomUtilities.CreateCodePrimitiveExpression(null), false, PersistenceSerializationMode.None, null, null, ref persistenceStatement);
@@ -222,12 +222,12 @@ namespace GalreTo.Producers.CodeDom
                 readRecordExplicit.Parameters.Add(new CodeParameterDeclarationExpression(typeof(IDataReader), "reader"));
                 
                 readRecordExplicit.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), readRecord.Name,
-                                                                                 new CodeArgumentReferenceExpression("reader"), CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentReloadOptions), "Default")));
+                                                                                 new CodeArgumentReferenceExpression("reader"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToReloadOptions), "Default")));
             }
 
             // Commit the shadow state once the values are loaded, so a freshly read record does
             // not show as changed.
-            if ((_entity.TrackingModes & EntityTrackingModes.Xml) == EntityTrackingModes.Xml)
+            if ((_entity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory)
             {
                 readRecord.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), 
                     String.Format(_codeDomProducer.ShadowMethodFormat, "Commit")));

@@ -401,10 +401,10 @@ namespace GalreTo.Producers.CodeDom
 
             List<CodeMemberMethod> methods = new List<CodeMemberMethod>();
 
-            // Bypass mode short-circuits all other validation: a non-lightweight entity gets only
+            // NoValidation short-circuits all other validation: a non-lightweight entity gets only
             // an explicit IGalreToValidator.Validate that always returns null, and a
             // lightweight one gets no methods at all.
-            if ((entity.ValidationModes & ValidationMode.ByPass) == ValidationMode.ByPass)
+            if ((entity.ValidationModes & EntityValidationModes.NoValidation) == EntityValidationModes.NoValidation)
             {
                 if (!entity.IsLightWeight)
                 {
@@ -433,9 +433,9 @@ namespace GalreTo.Producers.CodeDom
             validate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
             methods.Add(validate);
 
-            // First-error-only mode calls ValidateFirst; otherwise Validate is called with a null
+            // FirstMessage mode calls ValidateFirst; otherwise Validate is called with a null
             // third argument.
-            if ((entity.ValidationModes & ValidationMode.HandleFirstErrorOnly) == ValidationMode.HandleFirstErrorOnly)
+            if ((entity.ValidationModes & EntityValidationModes.FirstMessage) == EntityValidationModes.FirstMessage)
             {
                 validate.Statements.Add(
                     new CodeMethodReturnStatement(

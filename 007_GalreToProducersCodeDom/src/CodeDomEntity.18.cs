@@ -425,7 +425,7 @@ namespace GalreTo.Producers.CodeDom
 
             UserData.SetEntityStateProperty(codeType, prop);
 
-            if ((entity.TrackingModes & TrackingModes.AutomaticTransitionToNew) == TrackingModes.AutomaticTransitionToNew)
+            if ((entity.TrackingModes & EntityTrackingModes.AutomaticTransitionToNew) == EntityTrackingModes.AutomaticTransitionToNew)
             {
                 int checkChangedIndex = Helpers.GetCheckChangedIndex(prop.SetStatements);
                 // A negative index means no changed-value check was found in the setter, so the
@@ -458,7 +458,7 @@ namespace GalreTo.Producers.CodeDom
                         CodeDomUtilities.GetEnumValueExpression(GalreToEntityState.Deleted)));
             }
 
-            if ((entity.TrackingModes & TrackingModes.AutomaticTransitionToModified) == TrackingModes.AutomaticTransitionToModified)
+            if ((entity.TrackingModes & EntityTrackingModes.AutomaticTransitionToModified) == EntityTrackingModes.AutomaticTransitionToModified)
             {
                 int checkChangedIndex = Helpers.GetCheckChangedIndex(prop.SetStatements);
                 if (checkChangedIndex < 0)

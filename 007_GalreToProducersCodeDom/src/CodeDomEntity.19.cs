@@ -327,7 +327,7 @@ namespace GalreTo.Producers.CodeDom
 			}
 
 			List<CodeMemberMethod> methods = new List<CodeMemberMethod>();
-            if (entity.IsLightWeight || (entity.IdentityModes & EntityIdentityModes.PropertiesComparison) == 0)
+            if (entity.IsLightWeight || (entity.IdentityModes & IdentityModes.Equatable) == 0)
             {
 				return methods.ToArray();
             }            

@@ -145,8 +145,8 @@ namespace GalreTo.Producers.CodeDom {
         {
             PropertyDefinition propertyDefinition = Helpers.AddProperty(codeDomProducer, codeType, null, property.Name, Helpers.GetType(codeDomProducer, property), null,
                 Helpers.GetInitExpression(codeDomProducer, property), property.HasSet, property.HasInternalSet, property.IsVirtual, property.IsProtected, true, property.IsSerializationNullable, true,
-                property.IsIncludedInSerialization, (property.TrackingModes & TrackingModes.Changes) == TrackingModes.Changes, (property.TrackingModes & TrackingModes.Objects) == TrackingModes.Objects,
-                (property.TrackingModes & TrackingModes.NoInternalCodeOnProperty) == 0,
+                property.IsIncludedInSerialization, (property.TrackingModes & PropertyTrackingModes.ModelRaiseChanged) == PropertyTrackingModes.ModelRaiseChanged, (property.TrackingModes & PropertyTrackingModes.CheckChanged) == PropertyTrackingModes.CheckChanged,
+                (property.TrackingModes & PropertyTrackingModes.CheckChangedPublic) == 0,
                 null);
             propertyDefinition.Relation = property.ProjectRelation;
             Helpers.AddCodeDoc(codeDomProducer, property, propertyDefinition.PropertyGet);

@@ -109,7 +109,7 @@ namespace GalreTo.Producers.CodeDom
                     // already had, including its return.
                     propDef.PropertyGet.GetStatements.Insert(0, getif);
 
-                    if (property != null && (property.TrackingModes & TrackingModes.StorePrevious) == TrackingModes.StorePrevious)
+                    if (property != null && (property.TrackingModes & PropertyTrackingModes.ModelHistory) == PropertyTrackingModes.ModelHistory)
                         Helpers.AddShadowProperty(codeDomProducer, propDef, codeType);
 
                     // The new statements must follow the change check; with no check found they go
@@ -127,8 +127,7 @@ namespace GalreTo.Producers.CodeDom
                         // next read of the reference resolves it again from the new key instead of
                         // returning a stale object.
                         propDef.SetStatements.Insert(checkChangedIndex, new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), propertyDefinition.PrivateField.Name), defaultValueExpression));
-                        if (propDef.ShadowPrivateField != null && property != null && (property.TrackingModes & TrackingModes.SetIfChangedNull) == TrackingModes.SetIfChangedNull &&
-                            (property.TrackingModes & TrackingModes.StorePrevious) == TrackingModes.StorePrevious)
+                        if (propDef.ShadowPrivateField != null && property != null && (property.TrackingModes & PropertyTrackingModes.ModelHistory) == PropertyTrackingModes.ModelHistory)
                         {
                             // Both inserts use the same index, so the one added later ends up
                             // first: the generated setter clears the shadow field named after the
@@ -329,8 +328,8 @@ namespace GalreTo.Producers.CodeDom
 
         private void CreateToOneRelationPropertyCallback(CodeConditionStatement ifNotChanged, PropertyDefinition propertyDefinition, CodeExpression propertyRef, Property property)
         {
-            // Without the Callback tracking mode the condition is left untouched.
-            if ((property.TrackingModes & TrackingModes.Callback) != TrackingModes.Callback)
+            // Without the EntityKeyCheck tracking mode the condition is left untouched.
+            if ((property.TrackingModes & PropertyTrackingModes.EntityKeyCheck) != PropertyTrackingModes.EntityKeyCheck)
                 return;
 
             // Secondary relations that target a key property use the key-specific comparison.

@@ -23,7 +23,6 @@ using PropertyAttributes = System.CodeDom.MemberAttributes;
 using FieldAttributes = System.CodeDom.MemberAttributes;
 using ConstructorAttributes = System.CodeDom.MemberAttributes;
 using CodeTypeAttributes = System.CodeDom.MemberAttributes;
-using ServiceMethod = GalreTo.Model.CodeFluentService.Method;
 using System.Security.Permissions;
 using System.Diagnostics.CodeAnalysis;
 using System.Security;
@@ -71,13 +70,13 @@ namespace GalreTo.Producers.CodeDom
 				property.HasInternalSet,
 				property.IsVirtual,
 				property.IsProtected,
-				(property.TrackingModes & TrackingMode.IsReadonly) == TrackingMode.IsReadonly,
+				(property.TrackingModes & PropertyTrackingModes.ChangeState) == PropertyTrackingModes.ChangeState,
 				property.IsSerializationNullable,
 				true,
 				property.IsIncludedInSerialization,
-				(property.TrackingModes & TrackingMode.IsObservable) == TrackingMode.IsObservable,
-				(property.TrackingModes & TrackingMode.IsDefaultValueTracked) == TrackingMode.IsDefaultValueTracked,
-				(property.TrackingModes & TrackingMode.IsUncheckable) != TrackingMode.IsUncheckable,
+				(property.TrackingModes & PropertyTrackingModes.ModelRaiseChanged) == PropertyTrackingModes.ModelRaiseChanged,
+				(property.TrackingModes & PropertyTrackingModes.CheckChanged) == PropertyTrackingModes.CheckChanged,
+				(property.TrackingModes & PropertyTrackingModes.CheckChangedPublic) != PropertyTrackingModes.CheckChangedPublic,
 				delegate(CodeConditionStatement condition, PropertyDefinition pDef, CodeExpression propertyRef) { CreateToOneRelationPropertyCallback(condition, pDef, propertyRef, property); });
 			Helpers.AddCodeDoc(codeDomProducer, property, propertyDefinition.PropertyGet);
 
@@ -141,7 +140,7 @@ namespace GalreTo.Producers.CodeDom
 			{
 				AddToOneRelationKeyProperty(CodeDomProducer, codeType, _ctor, propertyDefinition, property, property.Name, _entity, property.ProjectRelation.RelatedEntity, initExpression, propertyDefaultTest, argumentNamedExpressionsList, new RelationCollection());
 
-				if ((property.TrackingModes & TrackingMode.ShadowProperty) == TrackingMode.ShadowProperty)
+				if ((property.TrackingModes & PropertyTrackingModes.ModelHistory) == PropertyTrackingModes.ModelHistory)
 				{
 					AddShadowEntity(codeDomProducer, property, propertyDefinition, codeType);
 				}
@@ -463,8 +462,8 @@ namespace GalreTo.Producers.CodeDom
 
 			List<CodeTypeMember> list = new List<CodeTypeMember>();
 
-			// With OverrideValidation, no IDataErrorInfo members are produced at all.
-			if ((entity.ValidationModes & ValidationMode.OverrideValidation) == ValidationMode.OverrideValidation)
+			// With NoValidation, no IDataErrorInfo members are produced at all.
+			if ((entity.ValidationModes & EntityValidationModes.NoValidation) == EntityValidationModes.NoValidation)
 			{
 				return list.ToArray();
 			}
@@ -576,9 +575,9 @@ namespace GalreTo.Producers.CodeDom
 				item.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "columnName"));
 				item.Type = new CodeTypeReference(typeof(string));
 
-				// ValidateFirstMember returns only the first error for the column; the other
+				// FirstMessage returns only the first error for the column; the other
 				// branch passes null and reports through ValidateMember.
-				if ((entity.ValidationModes & ValidationMode.ValidateFirstMember) == ValidationMode.ValidateFirstMember)
+				if ((entity.ValidationModes & EntityValidationModes.FirstMessage) == EntityValidationModes.FirstMessage)
 				{
 					item.GetStatements.Add(
 						new CodeMethodReturnStatement(new CodeMethodInvokeExpression(Helpers.GetPersistenceReferenceExpression(), "ValidateFirstMember", CodeDomUtilities.CreateCurrentCulture(), new CodeThisReferenceExpression(), new CodeArgumentReferenceExpression("columnName"))));
@@ -615,7 +614,7 @@ namespace GalreTo.Producers.CodeDom
 
 			// Entities without shadow tracking get no Commit or Rollback, and an empty array is
 			// returned.
-			if ((entity.TrackingModes & TrackingMode.ShadowProperty) != TrackingMode.ShadowProperty)
+			if ((entity.TrackingModes & EntityTrackingModes.ModelHistory) != EntityTrackingModes.ModelHistory)
 				return list.ToArray();
 
 			CodeMemberMethod commit = new CodeMemberMethod();
@@ -623,7 +622,7 @@ namespace GalreTo.Producers.CodeDom
 
 			// Override is used only when the base entity also has shadow tracking, because only
 			// then does the base define these methods.
-			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & TrackingMode.ShadowProperty) == TrackingMode.ShadowProperty))
+			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory))
 				commit.Attributes = MethodAttributes.Public | MethodAttributes.Override | MethodAttributes.Overloaded;
 			else
 				commit.Attributes = MethodAttributes.Public;
@@ -636,7 +635,7 @@ namespace GalreTo.Producers.CodeDom
 			CodeMemberMethod rollback = new CodeMemberMethod();
 			rollback.Name = string.Format(codeDomProducer.ShadowMethodFormat, "Rollback");
 
-			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & TrackingMode.ShadowProperty) == TrackingMode.ShadowProperty))
+			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory))
 				rollback.Attributes = MethodAttributes.Public | MethodAttributes.Override | MethodAttributes.Overloaded;
 			else
 				rollback.Attributes = MethodAttributes.Public;
@@ -647,7 +646,7 @@ namespace GalreTo.Producers.CodeDom
 
 			// The base Commit and Rollback run first, so base-class shadows are handled before
 			// this class's own fields.
-			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & TrackingMode.ShadowProperty) == TrackingMode.ShadowProperty))
+			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory))
 			{
 				commit.Statements.Add(new CodeMethodInvokeExpression(new CodeBaseReferenceExpression(), commit.Name));
 				rollback.Statements.Add(new CodeMethodInvokeExpression(new CodeBaseReferenceExpression(), rollback.Name));
@@ -664,18 +663,18 @@ namespace GalreTo.Producers.CodeDom
 				bool useGet = false, useSet = false;
 				if (pd.Property != null)
 				{
-					useGet = pd.PropertyGet != null && ((pd.Property.TrackingModes & TrackingMode.ShadowUseForCommitAndRollback) == TrackingMode.ShadowUseForCommitAndRollback);
-					useSet = pd.PropertySet != null && ((pd.Property.TrackingModes & TrackingMode.ShadowApplyDuringRollback) == TrackingMode.ShadowApplyDuringRollback);
+					useGet = pd.PropertyGet != null && ((pd.Property.TrackingModes & PropertyTrackingModes.PublicCommitShadow) == PropertyTrackingModes.PublicCommitShadow);
+					useSet = pd.PropertySet != null && ((pd.Property.TrackingModes & PropertyTrackingModes.PublicRollbackShadow) == PropertyTrackingModes.PublicRollbackShadow);
 				}
 
 				if (pd.ShadowPrivateField != null)
 				{
 					// Commit copies the current value into the shadow field, read through the
-					// getter when ShadowUseForCommitAndRollback is set and from the backing field
+					// getter when PublicCommitShadow is set and from the backing field
 					// otherwise.
 					commit.Statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), pd.ShadowPrivateField.Name), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), useGet ? pd.PropertyGet.Name : pd.PrivateField.Name)));
 					// Rollback restores from the shadow field, through the setter only when
-					// ShadowApplyDuringRollback is set, so change notifications and setter rules
+					// PublicRollbackShadow is set, so change notifications and setter rules
 					// run only in that mode.
 					rollback.Statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), useSet ? pd.PropertySet.Name : pd.PrivateField.Name), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), pd.ShadowPrivateField.Name)));
 				}

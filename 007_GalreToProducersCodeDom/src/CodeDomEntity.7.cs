@@ -102,7 +102,7 @@ namespace GalreTo.Producers.CodeDom
             UserData.SetReload(_codeType, meth);
 
             // reload options
-            meth.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CodeFluentReloadOptions), "options"));
+            meth.Parameters.Add(new CodeParameterDeclarationExpression(typeof(GalreToReloadOptions), "options"));
             meth.ReturnType = new CodeTypeReference(typeof(bool));
             if (_entity.IsProjectDerived)
             {

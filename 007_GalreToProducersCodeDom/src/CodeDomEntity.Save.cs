@@ -208,9 +208,9 @@ namespace GalreTo.Producers.CodeDom
                 baseSave.Statements.Add(new CodeMethodInvokeExpression(Helpers.GetPersistenceReferenceExpression(), "ThrowIfDeleted", new CodeThisReferenceExpression()));
 
 #pragma warning disable 618
-                // Validation is skipped only when NoValidationOnSave is set. It runs before the
+                // Validation is skipped only when NoValidation is set. It runs before the
                 // unchanged check, so a forced save is validated too.
-                if ((_entity.ValidationModes & ValidationModes.NoValidationOnSave) != ValidationModes.NoValidationOnSave)
+                if ((_entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation)
 #pragma warning restore 618
                 {
                     baseSave.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Validate"));
@@ -281,7 +281,7 @@ namespace GalreTo.Producers.CodeDom
 
                             // The last-write user is taken from the current user name only when
                             // the root entity tracks it, not from a property value.
-                            if (parameter.IsTrackLastWriteUser && ((_entity.RootEntity.TrackingModes & TrackingModes.TrackWriteUserName) == TrackingModes.TrackWriteUserName))
+                            if (parameter.IsTrackLastWriteUser && ((_entity.RootEntity.TrackingModes & EntityTrackingModes.User) == EntityTrackingModes.User))
                             {
                                 var expr = Helpers.GetCurrentUserNameExpression(_codeDomProducer, persistence);
 
@@ -393,7 +393,7 @@ namespace GalreTo.Producers.CodeDom
                 // early.
                 baseSave.Statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), GalreToEntityState.Unchanged.ToString())));
 
-                if ((_entity.TrackingModes & TrackingModes.ShadowTracking) == TrackingModes.ShadowTracking)
+                if ((_entity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory)
                 {
                     // The shadow copy is committed only after a successful save, so it matches the
                     // stored state.

@@ -196,15 +196,15 @@ namespace GalreTo.Producers.CodeDom
                 }
             }
 
-            // The validation interfaces are added when the ValidateErrors flag is not fully set.
-            if ((_entity.ValidationModes & ValidationModes.ValidateErrors) != ValidationModes.ValidateErrors)
+            // The validation interfaces are added unless the entity has NoValidation.
+            if ((_entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation)
             {
                 _codeType.BaseTypes.Add(typeof(IDataErrorInfo));
                 _codeType.BaseTypes.Add(typeof(IGalreToMemberValidator));
                 _codeType.BaseTypes.Add(typeof(IGalreToSummaryValidator));
             }
 
-            if (_entity.IsLightWeight && ((_entity.ValidationModes & ValidationModes.ValidateErrors) != ValidationModes.ValidateErrors))
+            if (_entity.IsLightWeight && ((_entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation))
             {
                 _codeType.BaseTypes.Add(typeof(IGalreToValidator));
             }
@@ -215,15 +215,15 @@ namespace GalreTo.Producers.CodeDom
                 {
                     _codeType.BaseTypes.Add(typeof(ITraceable));
                 }
-                if ((_entity.TrackingModes & TrackingModes.TrackChanges) != TrackingModes.TrackChanges)
+                if ((_entity.TrackingModes & EntityTrackingModes.NoPropertyChanged) != EntityTrackingModes.NoPropertyChanged)
                 {
                     _codeType.BaseTypes.Add(typeof(INotifyPropertyChanged));
                 }
             }
 
-            // IEquatable is added only for non-light-weight entities with NotifyOnChanges identity
+            // IEquatable is added only for non-light-weight entities with the Equatable identity
             // mode.
-            if (!_entity.IsLightWeight && (_entity.IdentityModes & IdentityModes.NotifyOnChanges) == IdentityModes.NotifyOnChanges)
+            if (!_entity.IsLightWeight && (_entity.IdentityModes & IdentityModes.Equatable) == IdentityModes.Equatable)
             {
                 _codeType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(IEquatable<>), _entity.ClrFullTypeName));
             }
@@ -620,7 +620,7 @@ namespace GalreTo.Producers.CodeDom
             if (_entity.IsProjectDerived)
                 return;
 
-            if ((_entity.TrackingModes & TrackingModes.TrackChanges) != TrackingModes.TrackChanges)
+            if ((_entity.TrackingModes & EntityTrackingModes.NoPropertyChanged) != EntityTrackingModes.NoPropertyChanged)
             {
                 CodeMemberEvent entityAction = new CodeMemberEvent();
                 CodeDomUtilities.AddNonSerializedAttribute(_codeDomProducer.LanguageCode, entityAction);
@@ -638,7 +638,7 @@ namespace GalreTo.Producers.CodeDom
                 CodeDomUtilities.AddNonSerializedAttribute(_codeDomProducer.LanguageCode, entityAction);
                 entityAction.Name = "EntityAction";
                 entityAction.ImplementationTypes.Add(new CodeTypeReference(typeof(IGalreToEntity)));
-                entityAction.Type = new CodeTypeReference(typeof(CodeFluentEntityActionEventHandler));
+                entityAction.Type = new CodeTypeReference(typeof(GalreToEntityActionEventHandler));
                 entityAction.Attributes = MemberAttributes.Public;
                 _codeType.Members.Add(entityAction);
                 CreateOnEntityChangeMethod(entityAction);

@@ -204,7 +204,7 @@ namespace GalreTo.Producers.CodeDom
                         using (StreamWriter writer = new StreamWriter(target, append, _codeDomProducer.OutputEncoding))
                         {
                             IndentedTextWriter indentor;
-                            if ((this._codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
+                            if ((this._codeDomProducer.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
                             {
                                 indentor = new NoDiffIndentedTextWriter(writer);
                             }
@@ -425,7 +425,7 @@ namespace GalreTo.Producers.CodeDom
 
         /// <summary>
         /// Adds the root namespace holding the Constants type, plus assembly-level attributes.
-        /// Under NoDiff the timestamped generated attribute is omitted, so output is stable between
+        /// Under RemoveDiffs the timestamped generated attribute is omitted, so output is stable between
         /// runs.
         /// </summary>
         public static CodeTypeDeclaration CreateConstsType(CodeDomProducer codeDomProducer, CodeCompileUnit unit)
@@ -447,7 +447,7 @@ namespace GalreTo.Producers.CodeDom
 
             string date;
 
-            if ((codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
+            if ((codeDomProducer.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
             {
                 date = null;
             }
@@ -467,7 +467,7 @@ namespace GalreTo.Producers.CodeDom
                 message = SR.GetString("generated", date);
             }
             
-            if ((codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) != ProductionFlags.NoDiff)
+            if ((codeDomProducer.ProductionFlags & ProductionFlags.RemoveDiffs) != ProductionFlags.RemoveDiffs)
             {
                 GalreToGeneratedAttributeOptions options = GalreToGeneratedAttributeOptions.None;
 
@@ -561,10 +561,10 @@ namespace GalreTo.Producers.CodeDom
         /// </summary>
         private static void WriterResources(CodeDomProducer codeDomProducer, List<IDisposable> disposables, CultureInfo culture, IResourceWriter writer, MessageNameTranslateCallBack nameTranslator)
         {
-            if ((codeDomProducer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
+            if ((codeDomProducer.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
             {
                 // The build marker key must always exist, since the generated loader probes it.
-                // Under NoDiff it is empty, so repeated builds produce identical resource files.
+                // Under RemoveDiffs it is empty, so repeated builds produce identical resource files.
                 writer.AddResource(BuildResourceName, "");
             }
             else
@@ -988,6 +988,23 @@ namespace GalreTo.Producers.CodeDom
         }
 
         public bool AddDebugInfo { get; private set; }
+        /// <summary>
+        /// Builds a call GetStringWithDefault(null, name, default, null): the text of a resource
+        /// in the current UI culture, without format arguments.
+        /// </summary>
+        public static CodeExpression CreateGetStringWithDefaultExpression(CodeDomProducer producer, string name, string defaultValue)
+        {
+            return CreateGetStringWithDefaultExpression(producer, name, defaultValue, null);
+        }
+
+        /// <summary>
+        /// Builds a call GetStringWithDefault(null, key of the node, default, null).
+        /// </summary>
+        public static CodeExpression CreateGetStringWithDefaultExpression(CodeDomProducer producer, Node node, string defaultValue)
+        {
+            return CreateGetStringWithDefaultExpression(producer, node, defaultValue, null);
+        }
+
         public static CodeExpression CreateGetStringWithDefaultExpression(CodeDomProducer producer, Node node, string defaultValue, CodeExpression cultureExpression, params CodeExpression[] arguments)
         {
             if (producer == null)

@@ -230,7 +230,7 @@ namespace GalreTo.Producers.CodeDom
                 ProductionFlags flags = 0;
                 if (this.MustContinuePatchOnError)
                 {
-                    flags |= ProductionFlags.HandlesPatchingErrors;
+                    flags |= ProductionFlags.ContinueOnError;
                 }
                 SearchAndReplaceProducer.ProducePatches(this.Project, this.ModelProducer, this, this.OnPatchProduction, flags, this.Element);
 
@@ -1271,9 +1271,9 @@ namespace GalreTo.Producers.CodeDom
                         using (StreamWriter streamWriter = new StreamWriter(target, append, OutputEncoding))
                         {
                             IndentedTextWriter textWriter;
-                            // With DoNotWriteHeader set, a writer suited to headerless output is
-                            // used in place of the plain IndentedTextWriter.
-                            if ((this.ProductionFlags & ProductionFlags.DoNotWriteHeader) == ProductionFlags.DoNotWriteHeader)
+                            // With RemoveDiffs set, the writer that leaves out what changes from one
+                            // production to the next is used in place of the plain IndentedTextWriter.
+                            if ((this.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
                             {
                                 textWriter = new NoDiffIndentedTextWriter(streamWriter);
                             }
@@ -1454,9 +1454,10 @@ namespace GalreTo.Producers.CodeDom
         }
 
         /// <summary>
-        /// Nothing is added right away. Each time a producer finishes, a handler is attached to it
-        /// if it is a CodeDomProducer, and that handler adds the file when units are produced. The
-        /// handler is attached again on every ProducerProduced event.
+        /// Nothing is added right away. Each time a producer has been initialized (the project's
+        /// ProducerInitialized event, whose "producer" entry is the model producer), a handler is
+        /// attached to it if it is a CodeDomProducer, and that handler adds the file when its units
+        /// are produced.
         /// </summary>
         public static void AddTemplateEmbeddedFileToProduction(Project project, Template template, IDictionary context, string filePath, string targetDirectory)
         {
@@ -1469,10 +1470,13 @@ namespace GalreTo.Producers.CodeDom
 
             project.Producing += delegate (object sender, ProductionEventArgs e)
             {
-                if (e.EventType != ProductionEventType.ProducerProduced)
+                if (e.EventType != ProductionEventType.ProducerInitialized)
                     return;
 
-                Producer producer = ((Producer)e.Dictionary["instance"]);
+                Producer producer = e.Dictionary["producer"] as Producer;
+                if (producer == null)
+                    return;
+
                 CodeDomProducer cSharpProducer = producer.Instance as CodeDomProducer;
                 if (cSharpProducer == null)
                     return;

@@ -532,7 +532,7 @@ namespace GalreTo.Producers.CodeDom
                             CodeFieldReferenceExpression field = new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), Helpers.GetRelationPropertyPrivateMemberName(relation));
                             CodeConditionStatement condition = new CodeConditionStatement(new CodeBinaryOperatorExpression(field, CodeBinaryOperatorType.IdentityInequality, CodeDomUtilities.CreateCodePrimitiveExpression(null)));
 
-                            if (relation.RelationType == RelationType.One || (relation.RelatedProperty.TrackingModes & EntityStateTrackingMode.OnUpdate) == EntityStateTrackingMode.OnUpdate)
+                            if (relation.RelationType == RelationType.One || (relation.RelatedProperty.TrackingModes & PropertyTrackingModes.ChangeRelatedState) == PropertyTrackingModes.ChangeRelatedState)
                             {
                                 condition.TrueStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(field, "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Modified")));
                             }

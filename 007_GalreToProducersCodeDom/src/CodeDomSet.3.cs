@@ -216,7 +216,7 @@ namespace GalreTo.Producers.CodeDom
             // supplied.
             if (collectionChangedPrivateMemberName != null)
             {
-                onCollectionChangedmm.Statements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("CodeFluent.Runtime.ServiceModel.CollectionChangeNotifier"), "Notify", new CodeThisReferenceExpression(), new CodeArgumentReferenceExpression("e"), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), collectionChangedPrivateMemberName)));
+                onCollectionChangedmm.Statements.Add(new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("GalreTo.Runtime.ServiceModel.CollectionChangeNotifier"), "Notify", new CodeThisReferenceExpression(), new CodeArgumentReferenceExpression("e"), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), collectionChangedPrivateMemberName)));
             }
 
             // Count and Item[] change notifications are raised on every collection change, so

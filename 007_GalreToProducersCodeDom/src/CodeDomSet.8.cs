@@ -41,13 +41,13 @@ namespace GalreTo.Producers.CodeDom
                 type = "Added";
             }
 
-            //this.Relate(value, CodeFluentRelationType.Added);
+            //this.Relate(value, GalreToRelationType.Added);
             statements.Add(
                 new CodeMethodInvokeExpression(
                     new CodeThisReferenceExpression(), 
                     codeDomProducer.RelateMethodName, 
                     variableOrParameter,
-                    CodeDomUtilities.GetEnumValueExpression(typeof(CodeFluentRelationType), type))
+                    CodeDomUtilities.GetEnumValueExpression(typeof(GalreToRelationType), type))
                     );
         }
 
@@ -408,7 +408,7 @@ namespace GalreTo.Producers.CodeDom
             relate.Attributes = MemberAttributes.Family;
             relate.Name = codeDomProducer.RelateMethodName;
             relate.Parameters.Add(new CodeParameterDeclarationExpression(Helpers.GetType(codeDomProducer, set.ItemEntity), "item"));
-            relate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CodeFluentRelationType), "relationType"));
+            relate.Parameters.Add(new CodeParameterDeclarationExpression(typeof(GalreToRelationType), "relationType"));
             relate.Statements.Add(
                 new CodeAssignStatement(
                     new CodeIndexerExpression(new CodePropertyReferenceExpression(new CodeCastExpression(typeof(IGalreToSet), new CodeThisReferenceExpression()), codeDomProducer.RelationsPropertyName), new CodeArgumentReferenceExpression("item")),

@@ -51,7 +51,7 @@ namespace GalreTo.Producers.CodeDom
 				else
 					type = Helpers.GetType(codeDomProducer, p);
 
-				string typeName = XmlUtilities.GetAttribute<string>(p.Element, "typeName", GalreTo.Model.Xml.XmlName.Namespace, null);
+				string typeName = XmlUtilities.GetAttribute<string>(p.Element, "typeName", Constants.ModelProducerNamespaceUri, (string)null);
 
 				CodeParameterDeclarationExpression declarationParameter;
 				if (string.IsNullOrEmpty(typeName))
@@ -392,7 +392,7 @@ namespace GalreTo.Producers.CodeDom
 		/// </summary>
 		private static void AddReadRecordMappings(List<CodeExpression> list, Entity entity, Method method)
 		{
-			if (!XmlUtilities.GetAttribute(entity.Element, "addReadRecordMappings", GalreTo.Model.Xml.XmlName.Namespace, false))
+			if (!XmlUtilities.GetAttribute(entity.Element, "addReadRecordMappings", Constants.ModelProducerNamespaceUri, false))
 				return;
 
 			if (entity.IsLightWeight)

@@ -127,14 +127,14 @@ namespace GalreTo.Producers.CodeDom
         /// <returns>The CodeFluentVersion.</returns>
         public static string GetGeneratedCodeFluentVersion(ProductionFlags flags)
         {
-            // With UsingDefaultValues, the fixed DefaultVersion is reported instead of the running
+            // With RemoveDiffs, the fixed DefaultVersion is reported instead of the running
             // version, so the generated text does not change from one tool version to the next.
-            if ((flags & ProductionFlags.UsingDefaultValues) == ProductionFlags.UsingDefaultValues)
+            if ((flags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
             {
                 return DefaultVersion;
             }
 
-            return GalreToContext.CodeFluentVersion;
+            return GalreToContext.GalreToVersion;
         }
 
         public static CodeAttributeDeclaration AddGeneratedCodeAttribute(CodeTypeDeclaration type, ProductionFlags flags)
@@ -158,13 +158,13 @@ namespace GalreTo.Producers.CodeDom
 
             if (toolVersion == null)
             {
-                if ((flags & ProductionFlags.UsingDefaultValues) == ProductionFlags.UsingDefaultValues)
+                if ((flags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
                 {
                     toolVersion = DefaultVersion;
                 }
                 else
                 {
-                    toolVersion = GalreToContext.CodeFluentVersion;
+                    toolVersion = GalreToContext.GalreToVersion;
                 }
             }
 
@@ -2122,7 +2122,7 @@ namespace GalreTo.Producers.CodeDom
                                 }
                             }
                         }
-                        else if (node.NodeType == PersistenceConstants.NodeTypeEntity && attribute.Name == typeof(NameTypeConverter).FullName && !isLightWeight)
+                        else if (node.NodeType == NodeType.Entity && attribute.Name == typeof(NameTypeConverter).FullName && !isLightWeight)
                         {
                             designerAdded = true;
                             existingAttribute = CodeDomUtilities.GetAttribute(attributes, typeof(TypeConverterAttribute));
@@ -2135,7 +2135,7 @@ namespace GalreTo.Producers.CodeDom
                                 }
                             }
                         }
-                        else if (node.NodeType == PersistenceConstants.NodeTypeSet && attribute.Name == typeof(CollectionTypeConverter).FullName)
+                        else if (node.NodeType == NodeType.Set && attribute.Name == typeof(CollectionTypeConverter).FullName)
                         {
                             designerAdded = true;
                             existingAttribute = CodeDomUtilities.GetAttribute(attributes, typeof(TypeConverterAttribute));
@@ -2176,11 +2176,11 @@ namespace GalreTo.Producers.CodeDom
                             // default DebuggerDisplay.
                             switch (node.NodeType)
                             {
-                                case PersistenceConstants.NodeTypeEntity:
+                                case NodeType.Entity:
                                     text = GetEntityDebuggerText((Entity)node);
                                     break;
 
-                                case PersistenceConstants.NodeTypeSet:
+                                case NodeType.Set:
                                     text = GetSetDebuggerText(((Set)node).ItemEntity);
                                     break;
                             }
@@ -2204,7 +2204,7 @@ namespace GalreTo.Producers.CodeDom
 
                         switch (node.NodeType)
                         {
-                            case PersistenceConstants.NodeTypeEntity:
+                            case NodeType.Entity:
                                 // The default converters are NameTypeConverter for entities and
                                 // CollectionTypeConverter for sets, each added only when no
                                 // TypeConverter is present yet.
@@ -2215,7 +2215,7 @@ namespace GalreTo.Producers.CodeDom
 
                                 break;
 
-                            case PersistenceConstants.NodeTypeSet:
+                            case NodeType.Set:
                                 if (CodeDomUtilities.GetAttribute(attributes, typeof(TypeConverterAttribute)) == null)
                                 {
                                     argument = new CodeAttributeArgument(new CodeTypeOfExpression(typeof(CollectionTypeConverter)));
@@ -4445,7 +4445,7 @@ namespace GalreTo.Producers.CodeDom
             // The model's tracking modes fill setModified, raiseEvent, checkChanged and
             // checkChangedPrivate of the internal overload by position. Keep these arguments in
             // step with its signature.
-            PropertyDefinition pd = AddProperty(producer, codeType, property, property.Name, type, privateType, GetInitExpression(producer, property), property.HasSet, property.HasInternalSet, property.IsVirtual, property.IsProtected, (property.TrackingModes & ObjectTrackingModes.DisableModified) == ObjectTrackingModes.DisableModified, property.IsSerializationNullable, true, property.IsIncludedInSerialization, (property.TrackingModes & ObjectTrackingModes.RaisePropertyChanged) == ObjectTrackingModes.RaisePropertyChanged, (property.TrackingModes & ObjectTrackingModes.CheckChanged) == ObjectTrackingModes.CheckChanged, (property.TrackingModes & ObjectTrackingModes.DisableCheckChanged) != ObjectTrackingModes.DisableCheckChanged, null);
+            PropertyDefinition pd = AddProperty(producer, codeType, property, property.Name, type, privateType, GetInitExpression(producer, property), property.HasSet, property.HasInternalSet, property.IsVirtual, property.IsProtected, (property.TrackingModes & PropertyTrackingModes.ChangeState) == PropertyTrackingModes.ChangeState, property.IsSerializationNullable, true, property.IsIncludedInSerialization, (property.TrackingModes & PropertyTrackingModes.ModelRaiseChanged) == PropertyTrackingModes.ModelRaiseChanged, (property.TrackingModes & PropertyTrackingModes.CheckChanged) == PropertyTrackingModes.CheckChanged, (property.TrackingModes & PropertyTrackingModes.CheckChangedPublic) != PropertyTrackingModes.CheckChangedPublic, null);
 
             return pd;
         }
@@ -4705,10 +4705,10 @@ namespace GalreTo.Producers.CodeDom
 
             if (property != null)
             {
-                // TrackOldValue creates the shadow field and the read-only shadow getter on pd
+                // ModelHistory creates the shadow field and the read-only shadow getter on pd
                 // only. AddProperty(codeType, pd) adds them to the type, so the codeType overload
                 // of AddShadowProperty must not also be used for the same definition.
-                if ((property.TrackingModes & ObjectTrackingModes.TrackOldValue) == ObjectTrackingModes.TrackOldValue)
+                if ((property.TrackingModes & PropertyTrackingModes.ModelHistory) == PropertyTrackingModes.ModelHistory)
                 {
                     AddShadowProperty(codeDomProducer, pd);
                 }
@@ -4746,11 +4746,11 @@ namespace GalreTo.Producers.CodeDom
                     }
 
                     // The shadow field takes the current field value before the assignment, so
-                    // after a change it holds the previous value. This needs TrackOldValue, which
-                    // created the shadow field, and also TrackPreviousValues.
+                    // after a change it holds the previous value. This needs ModelHistory, which
+                    // created the shadow field.
                     if (pd.ShadowPrivateField != null)
                     {
-                        if ((property.TrackingModes & ObjectTrackingModes.TrackPreviousValues) == ObjectTrackingModes.TrackPreviousValues)
+                        if ((property.TrackingModes & PropertyTrackingModes.ModelHistory) == PropertyTrackingModes.ModelHistory)
                         {
                             statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), pd.ShadowPrivateField.Name), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), pd.PrivateField.Name)));
                         }
@@ -4802,7 +4802,7 @@ namespace GalreTo.Producers.CodeDom
                     statements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), "EntityState"), CodeDomUtilities.GetEnumValueExpression(typeof(GalreToEntityState), "Modified")));
                 }
 
-                if (property != null && (property.Entity.TrackingModes & ObjectTrackingModes.TrackPropertiesChanged) == ObjectTrackingModes.TrackPropertiesChanged)
+                if (property != null && (property.Entity.TrackingModes & EntityTrackingModes.NoPropertyChanged) == EntityTrackingModes.NoPropertyChanged)
                 {
                     // behavior onpropertychanged disabled (means list binding won't work)
                     raiseEvent = false;

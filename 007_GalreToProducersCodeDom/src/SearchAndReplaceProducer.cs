@@ -511,9 +511,9 @@ namespace GalreTo.Producers.CodeDom
                     return;
                 }
                 // Creating the directory and unprotecting the file happen only after a change is
-                // known, and only when the flag is set; without it a read-only target makes the
-                // write throw.
-                if ((flags & ProductionFlags.AutoCreateDirectory) == ProductionFlags.AutoCreateDirectory)
+                // known, and not under DontUnprotect (as BaseProducer.PathUnprotect); with that
+                // flag a read-only target makes the write throw.
+                if ((flags & ProductionFlags.DontUnprotect) != ProductionFlags.DontUnprotect)
                 {
                     IOUtilities.PathCreateDirectory(filePath);
                     IOUtilities.PathUnprotect(filePath);

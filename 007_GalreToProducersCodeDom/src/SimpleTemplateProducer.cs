@@ -83,14 +83,14 @@ namespace GalreTo.Producers.CodeDom
         }
 
         /// <summary>
-        /// Gets the environment version. Returns an empty string if the producer's production flags ask to remove the environment version.
+        /// Gets the environment version. Returns an empty string when the producer's production flags ask to remove diffs (RemoveDiffs).
         /// </summary>
         /// <value>The environment version.</value>
         public string EnvironmentVersion
         {
             get
             {
-                if ((this.Producer.ProductionFlags & ProductionFlags.RemoveEnvironmentVersion) == ProductionFlags.RemoveEnvironmentVersion) 
+                if ((this.Producer.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs) 
                     return string.Empty;
                 
                 return Environment.Version.ToString();

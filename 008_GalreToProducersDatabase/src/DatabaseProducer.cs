@@ -362,9 +362,9 @@ namespace GalreTo.Producers.Database
 
             if (property == null)
                 return false;
-            // Large-serialization properties and Document UI types count as XML, and GetSize
+            // Xml-serialized properties and Document UI types count as XML, and GetSize
             // returns no size for them.
-            return property.PersistenceSerializationMode == Model.Persistence.SerializationMode.Large || property.UIType == UIType.Document;
+            return property.PersistenceSerializationMode == PersistenceSerializationMode.Xml || property.UIType == UIType.Document;
         }
 
         /// <summary>
@@ -623,9 +623,9 @@ namespace GalreTo.Producers.Database
         {
             string s;
 
-            // DisableDates keeps the header identical across runs, so regenerated scripts differ
+            // RemoveDates keeps the header identical across runs, so regenerated scripts differ
             // only when their content does.
-            if ((ProductionFlags & ProductionFlags.DisableDates) == ProductionFlags.DisableDates)
+            if ((ProductionFlags & ProductionFlags.RemoveDates) == ProductionFlags.RemoveDates)
                 s = null;
             else
                 s = " " + DateTime.Now.ToString("f", CultureInfo.InvariantCulture);
@@ -807,7 +807,7 @@ namespace GalreTo.Producers.Database
 
             // Suppressed entities and those marked implemented="false" or produce="false" are
             // skipped. Both attributes default to true.
-            if ((entity.ProductionFlags & ProductionFlags.Suppressed) == ProductionFlags.Suppressed)
+            if ((entity.ProductionFlags & ProductionFlags.Skip) == ProductionFlags.Skip)
                 return false;
 
             if (!GetXmlAttribute<bool>(entity.Element, "implemented", true))
@@ -1040,7 +1040,7 @@ namespace GalreTo.Producers.Database
         {
             get
             {
-                string value = XmlUtilities.GetAttribute(Element, "outputEncoding", null);
+                string value = XmlUtilities.GetAttribute(Element, "outputEncoding", (string)null);
                 if (string.IsNullOrEmpty(value))
                     return null;
                 return Encoding.GetEncoding(value);
@@ -1067,11 +1067,11 @@ namespace GalreTo.Producers.Database
                 if (_outputEncoding == null)
                 {
                     // check for override at this level
-                    string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "scriptsEncoding", null), true);
+                    string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "scriptsEncoding", (string)null), true);
                     // if not overridden, check the output encoding
                     if (value == null)
                     {
-                        value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "outputEncoding", null), true);
+                        value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "outputEncoding", (string)null), true);
                         // if not found, use project encoding
                         if (value == null && Project != null)
                             return Project.OutputEncoding;
@@ -1376,7 +1376,7 @@ namespace GalreTo.Producers.Database
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "storeName", null);
+                return XmlUtilities.GetAttribute(Element, "storeName", (string)null);
             }
             set
             {
@@ -1425,7 +1425,7 @@ namespace GalreTo.Producers.Database
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "templatesDirectory", null);
+                return XmlUtilities.GetAttribute(Element, "templatesDirectory", (string)null);
             }
             set
             {
@@ -1552,7 +1552,7 @@ namespace GalreTo.Producers.Database
         {
             get
             {
-                return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "connectionString", null), true);
+                return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "connectionString", (string)null), true);
             }
             set
             {
@@ -1707,9 +1707,9 @@ namespace GalreTo.Producers.Database
             if (target == null)
                 throw new ArgumentNullException("target");
 
-            // Read-only protection is removed before overwriting unless DisableOverwriteProtection
+            // Read-only protection is removed before overwriting unless DontUnprotect
             // is set.
-            if ((ProductionFlags & ProductionFlags.DisableOverwriteProtection) == ProductionFlags.None)
+            if ((ProductionFlags & ProductionFlags.DontUnprotect) == ProductionFlags.None)
                 IOUtilities.PathUnprotect(target);
         }
 
@@ -2085,7 +2085,7 @@ namespace GalreTo.Producers.Database
                     bool instanceProductionEnabled = MustProduceInstances;
                     // Per-run production options can veto instance generation even when the
                     // configuration enables it.
-                    if (_productionOptions != null && (_productionOptions.Flags & ProductionOptionsFlags.SkipInstanceProduction) == ProductionOptionsFlags.SkipInstanceProduction)
+                    if (_productionOptions != null && (_productionOptions.Flags & ProductionOptionsFlags.DontProduceInstances) == ProductionOptionsFlags.DontProduceInstances)
                         instanceProductionEnabled = false;
                     if (!instanceProductionEnabled)
                         return null;
@@ -2315,7 +2315,7 @@ namespace GalreTo.Producers.Database
             bool mustSaveInstances = MustSaveInstances;
             // Options flags are applied on top of the configured values for this run only; the
             // configuration is not changed.
-            if (_productionOptions != null && (_productionOptions.Flags & ProductionOptionsFlags.SkipInstanceUpdate) == ProductionOptionsFlags.SkipInstanceUpdate)
+            if (_productionOptions != null && (_productionOptions.Flags & ProductionOptionsFlags.DontSaveInstances) == ProductionOptionsFlags.DontSaveInstances)
                 mustSaveInstances = false;
 
             if (mustSaveInstances)
@@ -2324,7 +2324,7 @@ namespace GalreTo.Producers.Database
                 bool mustSaveBlobInstances = MustSaveBlobInstances;
                 // The blob step runs only after instance scripts have been applied, inside the
                 // instance branch.
-                if (_productionOptions != null && (_productionOptions.Flags & ProductionOptionsFlags.SkipBinaryLargeObjectUpdate) == ProductionOptionsFlags.SkipBinaryLargeObjectUpdate)
+                if (_productionOptions != null && (_productionOptions.Flags & ProductionOptionsFlags.DontSaveBlobInstances) == ProductionOptionsFlags.DontSaveBlobInstances)
                     mustSaveBlobInstances = false;
                 if (mustSaveBlobInstances)
                     SaveBlobInstances();

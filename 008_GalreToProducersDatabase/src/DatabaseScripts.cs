@@ -44,9 +44,6 @@ namespace GalreTo.Producers.Database
 		Drop,
 		Create,
 		Difference,
-		None,
-		Prepare,
-		Updated,
-		Individually
+		None
 	}
 }

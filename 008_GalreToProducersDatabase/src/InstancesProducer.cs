@@ -10,12 +10,10 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
 using GalreTo.Model.Common;
-using GalreTo.Model.Common.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Producers.Database.Resources;
-using GalreTo.Model.Utilities;
 using System.Xml;
 
 namespace GalreTo.Producers.Database
@@ -71,7 +69,7 @@ namespace GalreTo.Producers.Database
 			if (!Producer.MustProduce(instance.Entity))
 				return false;
 
-			if ((instance.ProductionFlags & ProductionFlags.SkipDatabaseGeneration) == ProductionFlags.SkipDatabaseGeneration)
+			if ((instance.ProductionFlags & ProductionFlags.Skip) == ProductionFlags.Skip)
 				return false;
 
 			if (!Producer.GetXmlAttribute(instance.Element, "implemented", true))
@@ -414,7 +412,7 @@ namespace GalreTo.Producers.Database
 			Procedure procedure = null;
 			foreach (Procedure proc in value.Property.ProjectRelation.Table.Procedures)
 			{
-				if (proc.ProcedureType == ProcedureType.ManyToManyWrite)
+				if (proc.ProcedureType == ProcedureType.SaveRelation)
 				{
 					procedure = proc;
 					break;
@@ -756,7 +754,7 @@ namespace GalreTo.Producers.Database
 				}
 				else
 				{
-					ProcedureBlockStatement blockStatement = new ProcedureBlockStatement(null);
+					ProcedureBlockStatement blockStatement = new ProcedureBlockStatement((ProcedureStatement)null);
 
 					ProcedureUpdateStatement updateStatement = new ProcedureUpdateStatement(blockStatement, table);
 

@@ -554,40 +554,12 @@ namespace GalreTo.Producers.Database
         }
 
         /// <summary>
-        /// Writes a literal: strings quoted (quotes doubled), numbers and dates invariant, null as
-        /// NULL.
+        /// Writes a literal the way the dialect writes instance values (as the views producer
+        /// does).
         /// </summary>
         public virtual void WriteLiteral(IndentedTextWriter writer, Procedure procedure, ProcedureExpressionStatement statement, object literal)
         {
-            if (writer == null)
-                throw new ArgumentNullException("writer");
-
-            if (literal == null)
-            {
-                WriteFunction(writer, procedure, statement, ProcedureFunctionType.Null);
-                return;
-            }
-
-            if (literal is bool)
-            {
-                writer.Write((bool)literal ? "1" : "0");
-                return;
-            }
-
-            if (literal is DateTime)
-            {
-                writer.Write("'" + ((DateTime)literal).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'");
-                return;
-            }
-
-            IConvertible convertible = literal as IConvertible;
-            if (convertible != null && !(literal is string) && !(literal is char))
-            {
-                writer.Write(convertible.ToString(CultureInfo.InvariantCulture));
-                return;
-            }
-
-            writer.Write("'" + Producer.EscapeSql(literal.ToString()) + "'");
+            Producer.InstancesProducer.WriteValue(writer, null, literal, null);
         }
 
         /// <summary>

@@ -114,6 +114,15 @@ namespace GalreTo.Producers.Database
         }
 
         /// <summary>
+        /// Writes the drop script of the produced foreign keys and tells if the drop step is
+        /// handled.
+        /// </summary>
+        public virtual bool WriteDrop(IndentedTextWriter writer)
+        {
+            return WriteForeignKeys(writer, ScriptSubType.Drop);
+        }
+
+        /// <summary>
         /// Writes the create or drop script of the produced foreign keys.
         /// </summary>
         public override bool Write(IndentedTextWriter writer, ScriptSubType subType)
@@ -121,9 +130,17 @@ namespace GalreTo.Producers.Database
             if (writer == null)
                 throw new ArgumentNullException("writer");
 
-            if (subType != ScriptSubType.Create && subType != ScriptSubType.Drop)
+            if (subType == ScriptSubType.Drop)
+                return WriteDrop(writer);
+
+            if (subType != ScriptSubType.Create)
                 return false;
 
+            return WriteForeignKeys(writer, subType);
+        }
+
+        private bool WriteForeignKeys(IndentedTextWriter writer, ScriptSubType subType)
+        {
             foreach (Table table in Project.Database.Tables)
             {
                 foreach (Constraint constraint in table.Constraints)

@@ -40,6 +40,14 @@ namespace GalreTo.Producers.Database
         }
 
         /// <summary>
+        /// Tells if a column is produced: it is when its table is.
+        /// </summary>
+        public virtual bool MustProduce(Column column)
+        {
+            return column != null && MustProduce(column.Table);
+        }
+
+        /// <summary>
         /// Tells if the table is a real table of this store: cross-store relation tables are
         /// skipped when the producer says so.
         /// </summary>

@@ -265,7 +265,7 @@ namespace GalreTo.Producers.Database
 				throw new ArgumentNullException("target");
 			// With no producer the path is always unprotected; with one, only when the disable
 			// flag is clear.
-			if ((producer == null) || ((producer.ProductionFlags & ProductionFlags.DisableOutputPathUnprotect) == 0))
+			if ((producer == null) || ((producer.ProductionFlags & ProductionFlags.DontUnprotect) == 0))
 				IOUtilities.PathUnprotect(target);
 		}
 

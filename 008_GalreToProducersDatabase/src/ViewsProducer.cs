@@ -457,11 +457,11 @@ namespace GalreTo.Producers.Database
 						this.WriteColumnName(writer, view, select, orderBy.RefColumn);
 					}
 
-					if (orderBy.Direction == OrderByDirection.Desc)
+					if (orderBy.Direction == OrderByDirection.Descending)
 					{
 						writer.Write(" DESC");
 					}
-					else if (orderBy.Direction == OrderByDirection.Asc)
+					else if (orderBy.Direction == OrderByDirection.Ascending)
 					{
 						writer.Write(" ASC");
 					}

@@ -280,7 +280,7 @@ namespace GalreTo.Producers.MySQL
 
                 if (!string.IsNullOrEmpty(defaultValue))
                 {
-                    ProcedureBody body = procedure.Body;
+                    ProcedureBlockStatement body = procedure.Body;
 
                     var isNullFunction = new ProcedureConditionStatement(
                         body,
@@ -381,7 +381,7 @@ namespace GalreTo.Producers.MySQL
 
             // The signal is written first and the base body is still written after it, so when
             // called, a chunk-save procedure fails at the signal.
-            if (procedure.ProcedureType == ProcedureType.ChunkSave)
+            if (procedure.ProcedureType == ProcedureType.SaveBinaryLargeObjectChunk)
             {
                 this.WriteSignalStatement(writer, procedure, "CF001", "Unsupported blob handling procedure (Chunk saving)");
             }
@@ -400,7 +400,7 @@ namespace GalreTo.Producers.MySQL
         {
             // Both version checks must use the same condition; if only one of them fired, the
             // script would be left with an unterminated or an unmatched block comment.
-            if (Producer.TargetVersion < MySqlServerVersion.MySql552)
+            if (Producer.TargetVersion < TargetVersion.MySQL55)
             {
                 writer.WriteLine("/* SIGNAL is not supported in versions prior to MySQL 5.5");
             }
@@ -410,7 +410,7 @@ namespace GalreTo.Producers.MySQL
             // is created, but no error is raised at run time.
             writer.WriteLine(string.Format("SIGNAL SQLSTATE '{0}' SET MESSAGE_TEXT = 'GalreTo Runtime: {1}';", sqlState, messageText));
 
-            if (Producer.TargetVersion < MySqlServerVersion.MySql552)
+            if (Producer.TargetVersion < TargetVersion.MySQL55)
             {
                 writer.WriteLine(" */");
             }

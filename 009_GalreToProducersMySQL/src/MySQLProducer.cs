@@ -97,7 +97,7 @@ namespace GalreTo.Producers.MySQL
         {
             get
             {
-                string defaultSchema=XmlUtilities.GetAttribute(Element, "defaultSchema", null);
+                string defaultSchema=XmlUtilities.GetAttribute(Element, "defaultSchema", (string)null);
 
                 try
                 {
@@ -351,7 +351,7 @@ namespace GalreTo.Producers.MySQL
             {
                 if (_parameterNameFormat == null)
                 {
-                    _parameterNameFormat = XmlUtilities.GetAttribute(Element, "parameterNameFormat", null);
+                    _parameterNameFormat = XmlUtilities.GetAttribute(Element, "parameterNameFormat", (string)null);
 
                     if (string.IsNullOrEmpty(_parameterNameFormat))
                     {
@@ -655,7 +655,7 @@ namespace GalreTo.Producers.MySQL
 
         protected virtual string GetSpecifiedDefaultSize(DbType dbType)
 		{
-			return XmlUtilities.GetAttribute(Element, "default" + dbType + "Size", null);
+			return XmlUtilities.GetAttribute(Element, "default" + dbType + "Size", (string)null);
 		}
 
         protected virtual string GetFixedSize(DbType dbType)
@@ -828,7 +828,7 @@ namespace GalreTo.Producers.MySQL
 
             switch(operation)
             {
-                case ProcedureOperationType.Assignment:
+                case ProcedureOperationType.Set:
                     // MySQL assigns values to variables in procedures with ":=", so this operation
                     // is written differently from the base producer.
                     writer.Write(":=");

@@ -19,8 +19,8 @@ namespace GalreTo.Producers.MySQL
 
         public override bool Write(IndentedTextWriter writer, ScriptSubType subType)
         {
-            // The helper function is written only during the Prepare step.
-            if(subType!=ScriptSubType.Prepare)
+            // The helper function is written only in the Create script.
+            if(subType!=ScriptSubType.Create)
             {
                 return false;
             }

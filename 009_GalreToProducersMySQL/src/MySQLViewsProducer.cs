@@ -82,7 +82,7 @@ namespace GalreTo.Producers.MySQL
 			if (statement == null)
 				throw new ArgumentNullException("statement");
 			// Only CaseExpression statements are accepted. Any other operation throws.
-			if (statement.Operation != ProcedureOperationType.CaseExpression)
+			if (statement.Operation != ProcedureOperationType.Case)
 				throw new ArgumentException(null, "statement");
 
 			writer.Write(" CASE");

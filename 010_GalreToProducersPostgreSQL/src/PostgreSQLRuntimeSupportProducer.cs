@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Producers.Database;
 using GalreTo.Runtime.Database;
 using GalreTo.Runtime.Utilities;
@@ -39,9 +38,9 @@ namespace GalreTo.Producers.PostgreSQL
         /// <returns>true if code was produced, false otherwise.</returns>
         public override bool Write(IndentedTextWriter writer, ScriptSubType subType)
         {
-            // Only the individual script carries these functions; for any other sub-type nothing
+            // Only the Create script carries these functions; for any other sub-type nothing
             // is written and false tells the caller no code was produced.
-            if (subType != ScriptSubType.Individually)
+            if (subType != ScriptSubType.Create)
                 return false;
 
             // create get guid function

@@ -1,7 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 using GalreTo.Producers.Database;
 
 namespace GalreTo.Producers.PostgreSQL
@@ -72,7 +71,7 @@ namespace GalreTo.Producers.PostgreSQL
                 throw new ArgumentNullException("writer");
 
             // Other sub-types go straight to the base, with no block or transaction around them.
-            if (!subType.Equals(ScriptSubType.Individually))
+            if (!subType.Equals(ScriptSubType.Create))
                 return base.Write(writer, subType);
 
             // The anonymous block depends on the PL/pgSQL language, so the language is ensured

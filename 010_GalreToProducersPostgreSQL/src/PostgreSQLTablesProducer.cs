@@ -533,7 +533,7 @@ $$ LANGUAGE plpgsql;");
             {
                 throw new ArgumentNullException(nameof (writer));
             }
-            if (subType == ScriptSubType.Updated)
+            if (subType == ScriptSubType.Difference)
             {
                 NamedCollection<Runtime.Database.Management.Table> remainingTablesToDelete = new NamedCollection<Runtime.Database.Management.Table>(null);
                 remainingTablesToDelete.AddRange(Producer.Database.Tables);

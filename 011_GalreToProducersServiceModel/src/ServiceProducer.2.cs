@@ -80,22 +80,22 @@ namespace GalreTo.Producers.ServiceModel
                 }
 
                 // The member and summary validators are added unless the entity is lightweight
-                // with automatic validation. A lightweight entity without automatic validation
+                // with NoValidation. A lightweight entity without NoValidation
                 // also gets IGalreToValidator below.
-                if ((entity.ValidationModes & ValidationModes.Automatic) != ValidationModes.Automatic || !entity.IsLightWeight)
+                if ((entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation || !entity.IsLightWeight)
                 {
                     proxyType.BaseTypes.Add(typeof(IGalreToMemberValidator));
                     proxyType.BaseTypes.Add(typeof(IGalreToSummaryValidator));
                 }
 
-                if (entity.IsLightWeight && ((entity.ValidationModes & ValidationModes.Automatic) != ValidationModes.Automatic))
+                if (entity.IsLightWeight && ((entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation))
                 {
                     proxyType.BaseTypes.Add(typeof(IGalreToValidator));
                 }
 
                 // Same condition as the validator interfaces above, so the explicit Validate
                 // implementations exist exactly when those interfaces are declared.
-                if (!entity.IsLightWeight || ((entity.ValidationModes & ValidationModes.Automatic) != ValidationModes.Automatic))
+                if (!entity.IsLightWeight || ((entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation))
                 {
                     CodeMemberMethod validate = new CodeMemberMethod();
                     validate.Name = "Validate";
@@ -302,7 +302,7 @@ namespace GalreTo.Producers.ServiceModel
                 proxyType.BaseTypes.Add(typeof(IGalreToEntity));
             }
 
-            if ((entity.ValidationModes & ValidationModes.Automatic) != ValidationModes.Automatic || !entity.IsLightWeight)
+            if ((entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation || !entity.IsLightWeight)
             {
                 proxyType.BaseTypes.Add(typeof(IDataErrorInfo));
             }
@@ -372,8 +372,8 @@ namespace GalreTo.Producers.ServiceModel
             AddKnownTypes(entity, entityType, false, TypeConversion.None);
             AddKnownTypes(entity, proxyType, false, TypeConversion.All);
 
-            // INotifyPropertyChanged is declared unless tracking explicitly disables events.
-            if ((entity.TrackingModes & TrackingModes.NoEvents) != TrackingModes.NoEvents)
+            // INotifyPropertyChanged is declared unless tracking has NoPropertyChanged.
+            if ((entity.TrackingModes & EntityTrackingModes.NoPropertyChanged) != EntityTrackingModes.NoPropertyChanged)
             {
                 proxyType.BaseTypes.Add(typeof(INotifyPropertyChanged));
             }

@@ -339,10 +339,10 @@ namespace GalreTo.Producers.ServiceModel
             CodeDirectionExpression passParameterExpression = new CodeDirectionExpression(System.CodeDom.FieldDirection.Ref, new CodeArgumentReferenceExpression(entity.ParameterName));
             variable.InitExpression = new CodeMethodInvokeExpression(GetChannelTypeRef(entity), method.Name, passParameterExpression);
 
-            // When the entity tracks changes through an accept-changes method, the commit shadow
+            // When the entity keeps a model history (shadow values), the commit shadow
             // method is called after the save returns, so the entity no longer reports itself as
             // modified.
-            if ((entity.TrackingModes & TrackingModes.AcceptChangesMethod) == TrackingModes.AcceptChangesMethod)
+            if ((entity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory)
                 proxyMethod.Statements.Add(new CodeMethodInvokeExpression(new CodeArgumentReferenceExpression(entity.ParameterName), string.Format(ParentProducer.ShadowMethodFormat, "Commit")));
             proxyMethod.Statements.Add(new CodeMethodReturnStatement(new CodeVariableReferenceExpression(variable.Name)));
 

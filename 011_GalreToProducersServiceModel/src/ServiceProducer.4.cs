@@ -157,7 +157,7 @@ namespace GalreTo.Producers.ServiceModel
 			// A derived entity overrides the Reload its base entity already declares.
 			reloadMethod.Attributes = entity.IsProjectDerived ? MemberAttributes.Public | MemberAttributes.Override | MemberAttributes.Overloaded : MemberAttributes.Public;
 			reloadMethod.ReturnType = new CodeTypeReference(typeof(bool));
-			reloadMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CodeFluentReloadOptions), "options"));
+			reloadMethod.Parameters.Add(new CodeParameterDeclarationExpression(typeof(GalreToReloadOptions), "options"));
 
 			// proxy definition to ensure we don't conflict with existing property or type.
 			CodeVariableDeclarationStatement proxyDeclarationStatement = new CodeVariableDeclarationStatement(entity.ProxyClrFullTypeName, entity.ParameterName);
@@ -175,7 +175,7 @@ namespace GalreTo.Producers.ServiceModel
 
 			CodeConditionStatement ifPropertiesStatement = new CodeConditionStatement();
 
-			ifPropertiesStatement.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(CodeFluentReloadOptions), "Properties", true);
+			ifPropertiesStatement.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(GalreToReloadOptions), "Properties", true);
 			reloadMethod.Statements.Add(ifPropertiesStatement);
 
 			ifPropertiesStatement.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(proxyDeclarationStatement.Name), this.ParentProducer.CopyToMethodName, new CodeThisReferenceExpression(), new CodePrimitiveExpression(true)));
@@ -185,7 +185,7 @@ namespace GalreTo.Producers.ServiceModel
 			if (entity.RootEntity.ConcurrencyMode == ConcurrencyMode.Optimistic && entity.IsPersistent)
 			{
 				CodeConditionStatement concurrencyConditionStatement = new CodeConditionStatement();
-				concurrencyConditionStatement.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(CodeFluentReloadOptions), "RowVersion", true);
+				concurrencyConditionStatement.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(GalreToReloadOptions), "RowVersion", true);
 				reloadMethod.Statements.Add(concurrencyConditionStatement);
 				concurrencyConditionStatement.TrueStatements.Add(new CodeAssignStatement((new CodePropertyReferenceExpression(new CodeThisReferenceExpression(),
 					"RowVersion")), new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(proxyDeclarationStatement.Name), "RowVersion")));
@@ -197,7 +197,7 @@ namespace GalreTo.Producers.ServiceModel
 			{
 				CodeConditionStatement ifBinaryStatement = new CodeConditionStatement();
 
-				ifBinaryStatement.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(CodeFluentReloadOptions), "BinaryLargeObjects", true);
+				ifBinaryStatement.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("options"), typeof(GalreToReloadOptions), "BinaryLargeObjects", true);
 				reloadMethod.Statements.Add(ifBinaryStatement);
 
 				ifBinaryStatement.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(proxyDeclarationStatement.Name), this.ParentProducer.BinaryLargeObjectsCopyToMethodName, new CodeThisReferenceExpression()));

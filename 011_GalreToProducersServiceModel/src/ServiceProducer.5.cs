@@ -390,10 +390,10 @@ namespace GalreTo.Producers.ServiceModel
                 }
                 // Derived entities are skipped because the base part of the generated code sets
                 // this flag. The flag is also left alone for lightweight entities whose tracking
-                // mode includes Off.
+                // modes include NoPropertyChanged.
                 if (!entity.IsProjectDerived)
                 {
-                    if (!(entity.IsLightWeight && (entity.TrackingModes & TrackingModes.Off) == TrackingModes.Off))
+                    if (!(entity.IsLightWeight && (entity.TrackingModes & EntityTrackingModes.NoPropertyChanged) == EntityTrackingModes.NoPropertyChanged))
                         onDeserializing.Statements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), ConvertUtilities.PrivateMemberCamel(ParentProducer.RaisePropertyChangedEventsPropertyName)), new CodePrimitiveExpression(true)));
                 }
             }

@@ -19,7 +19,6 @@ using GalreTo.Runtime;
 
 
 using ModelSetType = GalreTo.Model.SetType;
-using ModelMemberAttributes = GalreTo.Model.MemberAttributes;
 
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.ServiceModel;
@@ -39,7 +38,7 @@ namespace GalreTo.Producers.ServiceModel
             // The relation type has to be a known type on both sides, or the data contract
             // serializer rejects relation entries stored in the untyped Hashtable.
             CodeAttributeDeclaration knownTypeAtt = new CodeAttributeDeclaration(new CodeTypeReference(typeof(System.Runtime.Serialization.KnownTypeAttribute)));
-            knownTypeAtt.Arguments.Add(new CodeAttributeArgument(new CodeTypeOfExpression(typeof(CodeFluentRelationType))));
+            knownTypeAtt.Arguments.Add(new CodeAttributeArgument(new CodeTypeOfExpression(typeof(GalreToRelationType))));
             CodeDomUtilities.EnsureAttribute(proxyType, knownTypeAtt, false);
             CodeDomUtilities.EnsureAttribute(entityType, knownTypeAtt, false);
 

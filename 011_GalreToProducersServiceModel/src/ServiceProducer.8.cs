@@ -415,7 +415,7 @@ namespace GalreTo.Producers.ServiceModel
                         if (isSave)
                         {
                             // To update state to commit cache.
-                            if ((entity.TrackingModes & EntityTrackingMode.CommitChanges) == EntityTrackingMode.CommitChanges)
+                            if ((entity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory)
                                 codeClonedMethod.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), string.Format(this.ParentProducer.ShadowMethodFormat, "Commit")));
 
                             // To call OnAfterSave (depending on the real new state which may be determined on server side
@@ -533,9 +533,9 @@ namespace GalreTo.Producers.ServiceModel
             if (!validateBeforeSave)
                 return;
 
-            // A lightweight entity with remote validation mode skips the local call; every other
+            // A lightweight entity with NoValidation skips the local call; every other
             // entity validates before the service call.
-            if (!entity.IsLightWeight || (entity.ValidationModes & EntityValidationMode.Remote) != EntityValidationMode.Remote)
+            if (!entity.IsLightWeight || (entity.ValidationModes & EntityValidationModes.NoValidation) != EntityValidationModes.NoValidation)
                 statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Validate"));
         }
     }

@@ -161,7 +161,7 @@ namespace GalreTo.Producers.ServiceModel
                 string generationDate;
                 // The date can be left out of the header, giving output that stays the same from
                 // one run to the next.
-                if ((ParentProducer.ProductionFlags & ProductionFlags.NoGenerationDateInHeader) == ProductionFlags.NoGenerationDateInHeader)
+                if ((ParentProducer.ProductionFlags & ProductionFlags.RemoveDates) == ProductionFlags.RemoveDates)
                 {
                     generationDate = null;
                 }

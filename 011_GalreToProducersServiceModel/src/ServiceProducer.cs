@@ -120,9 +120,9 @@ namespace GalreTo.Producers.ServiceModel
                                                                                   OutputEncoding))
                                                          {
                                                              IndentedTextWriter it;
-                                                             // The NoDiff production flag selects a writer
+                                                             // The RemoveDiffs production flag selects a writer
                                                              // variant in place of the plain IndentedTextWriter.
-                                                             if ((ParentProducer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
+                                                             if ((ParentProducer.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
                                                                  it = new NoDiffIndentedTextWriter(sw);
                                                              else
                                                                  it = new IndentedTextWriter(sw);
@@ -234,8 +234,10 @@ namespace GalreTo.Producers.ServiceModel
 
         /// <summary>
         /// Defers adding the template until this producer has written all its units. It hooks the
-        /// project's EndPhase2 event, then the producer's UnitsProduced event. A null context is
-        /// accepted, but the "_isProxy" marker is only carried when the context already held it.
+        /// project's SubProducerInitialize event (raised by the CodeDom producer for each of its
+        /// sub-producers before it initializes them), then the service producer's UnitsProduced
+        /// event. A null context is accepted, but the "_isProxy" marker is only carried when the
+        /// context already held it.
         /// </summary>
         public static void AddTemplateEmbeddedFileToProduction(Project project, Template template, System.Collections.IDictionary context, string filePath, string targetDirectory)
         {
@@ -250,16 +252,16 @@ namespace GalreTo.Producers.ServiceModel
 
             project.Producing += delegate(object sender, ProductionEventArgs e)
             {
-                if (e.EventType != ProductionEventType.EndPhase2)
+                if (e.EventType != ProductionEventType.SubProducerInitialize)
                     return;
 
-                var subProducer = e.Dictionary["instance"] as GalreTo.Producers.CodeDom.SubProducer;
+                // The event carries the model sub-producer ("subProducer"); it is mapped to its
+                // CodeDom counterpart. A CodeDom sub-producer is accepted as is.
+                object raised = e.Dictionary["subProducer"];
+                var subProducer = raised as GalreTo.Producers.CodeDom.SubProducer;
                 if (subProducer == null)
                 {
-                    // The event's "instance" entry may hold either the CodeDom sub-producer or the
-                    // model sub-producer. The model one is mapped to its CodeDom counterpart, and
-                    // failing both is an internal error.
-                    subProducer = GalreTo.Producers.CodeDom.SubProducer.GetSubProducer(e.Dictionary["instance"] as GalreTo.Model.SubProducer);
+                    subProducer = GalreTo.Producers.CodeDom.SubProducer.GetSubProducer(raised as GalreTo.Model.SubProducer);
                     if (subProducer == null)
                         throw new CodeFluentInternalException();
                 }
@@ -268,8 +270,8 @@ namespace GalreTo.Producers.ServiceModel
                 {
                     sm.CodeDomProduction += delegate(object sender2, CodeDomProductionEventArgs e2)
                     {
-                        var arg = (ServiceModelProductionEventArgs)e2;
-                        if (arg.EventType == ServiceModelProductionEventType.UnitsProduced)
+                        var arg = e2 as ServiceModelProductionEventArgs;
+                        if (arg != null && arg.EventType == ServiceModelProductionEventType.UnitsProduced)
                         {
                             if (isProxy)
                                 context["_isProxy"] = true;

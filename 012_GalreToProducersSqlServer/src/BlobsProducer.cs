@@ -78,7 +78,7 @@ namespace GalreTo.Producers.SqlServer
         {
             // An empty or missing attribute becomes null, which lets GetProducer choose the SQL
             // Server producer without a name.
-            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(_element, "sqlServerProducerName", null), true); }
+            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(_element, "sqlServerProducerName", (string)null), true); }
         }
 
         private SqlServerProducer _sqlServerProducer;

@@ -68,72 +68,72 @@ namespace GalreTo.Producers.SqlServer {
 			// Value file path are skipped, and any option attribute that is absent or empty leaves
 			// the blob's default in place.
 			foreach (XmlNode node in doc.SelectNodes("./Blobs/Blob")) {
-				string filePath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "Value", null), true);
+				string filePath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "Value", (string)null), true);
 				if (filePath != null) {
 					filePath = NormalizeBlobFilePath(project, filePath);
 					SqlServerBinaryLargeObject blob = new SqlServerBinaryLargeObject(context, null);
 
 					string value;
 
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "AttributesColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "AttributesColumnName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.AttributesColumnName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "ContentTypeColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "ContentTypeColumnName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.ContentTypeColumnName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "CreationTimeUtcColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "CreationTimeUtcColumnName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.CreationTimeUtcColumnName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "DataColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "DataColumnName", (string)null), true);
 					if (value != null) {
                         blob.PersistenceOptions.DataColumnName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "FileNameColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "FileNameColumnName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.FileNameColumnName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LastAccessTimeUtcColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LastAccessTimeUtcColumnName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LastAccessTimeUtcColumnName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LastWriteTimeUtcColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LastWriteTimeUtcColumnName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LastWriteTimeUtcColumnName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "PackageName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "PackageName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.PackageName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "Schema", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "Schema", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.Schema = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadChunkProcedureName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadChunkProcedureName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LoadChunkProcedureName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadChunkProcedureFullName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadChunkProcedureFullName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LoadChunkProcedureFullName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadMetaDataProcedureName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadMetaDataProcedureName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LoadMetaDataProcedureName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadMetaDataProcedureFullName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadMetaDataProcedureFullName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LoadMetaDataProcedureFullName = value;
 					}
 
 
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadProcedureName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadProcedureName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LoadProcedureName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadProcedureFullName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "LoadProcedureFullName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.LoadProcedureFullName = value;
 					}
@@ -148,31 +148,31 @@ namespace GalreTo.Producers.SqlServer {
 						| BinaryLargeObjectMetaDatas.FileName
 						| BinaryLargeObjectMetaDatas.Size);
 
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveChunkProcedureName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveChunkProcedureName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.SaveChunkProcedureName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveChunkProcedureFullName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveChunkProcedureFullName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.SaveChunkProcedureFullName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveMetaDataProcedureName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveMetaDataProcedureName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.SaveMetaDataProcedureName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveMetaDataProcedureFullName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveMetaDataProcedureFullName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.SaveMetaDataProcedureFullName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveProcedureName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveProcedureName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.SaveProcedureName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveProcedureFullName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SaveProcedureFullName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.SaveProcedureFullName = value;
 					}
-					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SizeColumnName", null), true);
+					value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node, "SizeColumnName", (string)null), true);
 					if (value != null) {
 						blob.PersistenceOptions.SizeColumnName = value;
 					}
@@ -180,20 +180,20 @@ namespace GalreTo.Producers.SqlServer {
 					// The empty-name filters in these queries keep empty names out of the option
 					// lists.
 					foreach (XmlNode node2 in node.SelectNodes("./IdentifierColumnName[@Name != '']")) {
-						blob.PersistenceOptions.AddIdentifierColumnName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", null), true));
+						blob.PersistenceOptions.AddIdentifierColumnName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", (string)null), true));
 					}
 					foreach (XmlNode node2 in node.SelectNodes("./LoadMetaDataParameterName[@Name != '']")) {
-						blob.PersistenceOptions.AddLoadMetaDataParameterName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", null), true));
+						blob.PersistenceOptions.AddLoadMetaDataParameterName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", (string)null), true));
 					}
 					foreach (XmlNode node2 in node.SelectNodes("./LoadParameterName[@Name != '']")) {
-						blob.PersistenceOptions.AddLoadParameterName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", null), true));
+						blob.PersistenceOptions.AddLoadParameterName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", (string)null), true));
 					}
 					foreach (XmlNode node2 in node.SelectNodes("./SaveParameterName[@Name != '']")) {
-						blob.PersistenceOptions.AddSaveParameterName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", null), true));
+						blob.PersistenceOptions.AddSaveParameterName(ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Name", (string)null), true));
 					}
 					foreach (XmlNode node2 in node.SelectNodes("./IdentifierValue[@Name != '' and @Value != '']")) {
 						// An IdentifierValue without a Type is read as a string.
-						blob.AddIdentifierValue(ConvertUtilities.ChangeType(XmlUtilities.GetAttribute(node2, "Value", null), ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Type", typeof(string).FullName), true)));
+						blob.AddIdentifierValue(ConvertUtilities.ChangeType(XmlUtilities.GetAttribute(node2, "Value", (string)null), ConvertUtilities.Nullify(XmlUtilities.GetAttribute(node2, "Type", typeof(string).FullName), true)));
 					}
 
 					blob.Save(filePath);

@@ -808,9 +808,9 @@ namespace GalreTo.Producers.SqlServer
                 // the first one.
                 if (iStatementIndex > 0)
                 {
-                    if (block.UnionType == UnionType.UnionAll)
+                    if (block.UnionType == UnionType.All)
                         writer.WriteLine("UNION ALL");
-                    else if (block.UnionType == UnionType.Union)
+                    else if (block.UnionType == UnionType.Distinct)
                         writer.WriteLine("UNION");
                 }
                 iStatementIndex++;
@@ -2155,7 +2155,7 @@ namespace GalreTo.Producers.SqlServer
             if (element == null)
                 throw new ArgumentNullException("element");
 
-            string tableHint = XmlUtilities.GetAttribute(element, "tableHint", SqlServerNamespace, null);
+            string tableHint = XmlUtilities.GetAttribute(element, "tableHint", SqlServerNamespace, (string)null);
             if (tableHint != null)
                 return tableHint;
 
@@ -2167,7 +2167,7 @@ namespace GalreTo.Producers.SqlServer
             if (element == null)
                 throw new ArgumentNullException("element");
 
-            return XmlUtilities.GetAttribute(element, "deleteTableHint", SqlServerNamespace, null);
+            return XmlUtilities.GetAttribute(element, "deleteTableHint", SqlServerNamespace, (string)null);
         }
 
         public static string GetTableHint(Table table)

@@ -24,5 +24,10 @@ namespace GalreTo.Producers.SqlServer
         /// Snippets are forced to use underlying provider natives functions.
         /// </summary>
         Forced,
+
+        /// <summary>
+        /// Snippets are written as they are.
+        /// </summary>
+        Literal,
     }
 }

@@ -10,10 +10,8 @@ namespace GalreTo.Producers.SqlServer
     using GalreTo.Model;
     using GalreTo.Model.Common;
     using GalreTo.Model.Common.Design;
-    using GalreTo.Model.Common.Web;
     using GalreTo.Model.Design;
     using GalreTo.Model.Persistence;
-    using GalreTo.Model.Persistence.Design;
     using GalreTo.Producers.CodeDom;
     using GalreTo.Producers.SqlServer.Design;
     using GalreTo.Runtime;
@@ -44,7 +42,7 @@ namespace GalreTo.Producers.SqlServer
         /// <summary>
         /// Occurs during a code production.
         /// </summary>
-        public new event OnProductionEventHandler Production;
+        public new event Producer.OnProductionEventHandler Production;
 
         #region CreateXyzProducer
 
@@ -142,7 +140,7 @@ namespace GalreTo.Producers.SqlServer
 
             // AzureDatabase is a flag inside Version, so the whole mask is compared rather than
             // using equality on Version.
-            if ((_database.Version & SqlServerVersions.AzureDatabase) == SqlServerVersions.AzureDatabase)
+            if ((_database.Version & SqlServerVersion.AzureDatabase) == SqlServerVersion.AzureDatabase)
             {
                 // An Azure target never gets database creation, whatever the user set, and uses
                 // the online diff option.
@@ -256,7 +254,7 @@ namespace GalreTo.Producers.SqlServer
         {
             // Only SQL Azure takes this path. Any other server version delegates entirely to the
             // base implementation, hooks included or not as the base decides.
-            if ((Database.Version & SqlServerVersions.AzureDatabase) != SqlServerVersions.AzureDatabase)
+            if ((Database.Version & SqlServerVersion.AzureDatabase) != SqlServerVersion.AzureDatabase)
             {
                 base.RunRuntimeScript();
                 return;
@@ -285,7 +283,7 @@ namespace GalreTo.Producers.SqlServer
         /// </summary>
         protected override void RunDropRelationsScript()
         {
-            if ((Database.Version & SqlServerVersions.AzureDatabase) != SqlServerVersions.AzureDatabase)
+            if ((Database.Version & SqlServerVersion.AzureDatabase) != SqlServerVersion.AzureDatabase)
             {
                 base.RunDropRelationsScript();
                 return;
@@ -310,7 +308,7 @@ namespace GalreTo.Producers.SqlServer
         /// </summary>
         protected override void RunSchemasScript()
         {
-            if ((Database.Version & SqlServerVersions.AzureDatabase) != SqlServerVersions.AzureDatabase)
+            if ((Database.Version & SqlServerVersion.AzureDatabase) != SqlServerVersion.AzureDatabase)
             {
                 base.RunSchemasScript();
                 return;
@@ -333,7 +331,7 @@ namespace GalreTo.Producers.SqlServer
         /// </summary>
         protected override void RunViewsScript()
         {
-            if ((Database.Version & SqlServerVersions.AzureDatabase) != SqlServerVersions.AzureDatabase)
+            if ((Database.Version & SqlServerVersion.AzureDatabase) != SqlServerVersion.AzureDatabase)
             {
                 base.RunViewsScript();
                 return;
@@ -356,7 +354,7 @@ namespace GalreTo.Producers.SqlServer
         /// </summary>
         protected override void RunAddRelationsScript()
         {
-            if ((Database.Version & SqlServerVersions.AzureDatabase) != SqlServerVersions.AzureDatabase)
+            if ((Database.Version & SqlServerVersion.AzureDatabase) != SqlServerVersion.AzureDatabase)
             {
                 base.RunAddRelationsScript();
                 return;
@@ -379,7 +377,7 @@ namespace GalreTo.Producers.SqlServer
         /// </summary>
         protected override void RunProceduresScript()
         {
-            if ((Database.Version & SqlServerVersions.AzureDatabase) != SqlServerVersions.AzureDatabase)
+            if ((Database.Version & SqlServerVersion.AzureDatabase) != SqlServerVersion.AzureDatabase)
             {
                 base.RunProceduresScript();
                 return;
@@ -403,7 +401,7 @@ namespace GalreTo.Producers.SqlServer
         /// <param name="blobs">The blobs.</param>
         protected override void RunInstancesScript(XmlDocument blobs)
         {
-            if ((Database.Version & SqlServerVersions.AzureDatabase) != SqlServerVersions.AzureDatabase)
+            if ((Database.Version & SqlServerVersion.AzureDatabase) != SqlServerVersion.AzureDatabase)
             {
                 base.RunInstancesScript(blobs);
                 return;

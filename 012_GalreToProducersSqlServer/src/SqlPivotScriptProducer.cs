@@ -458,7 +458,7 @@ namespace GalreTo.Producers.SqlServer
         {
             get
             {
-                string targetDirectory = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, "targetDirectory", null), true);
+                string targetDirectory = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, "targetDirectory", (string)null), true);
                 if (targetDirectory == null)
                     return null;
                 if (Path.IsPathRooted(targetDirectory))
@@ -1041,7 +1041,7 @@ namespace GalreTo.Producers.SqlServer
                 // with a .parc extension.
                 default:
                     {
-                        using (ZipFile zip = new ZipFile(path, ZipFile.Mode.Create))
+                        using (ZipFile zip = new ZipFile(path, ZipFile.Mode.Overwrite))
                         {
                             // skip the .parc script files
                             zip.OnAddFile += delegate (object sender, ZipFile.ZipFileEventArgs e) {
@@ -1479,7 +1479,7 @@ namespace GalreTo.Producers.SqlServer
             // they are.
             foreach (XmlElement element in blobs.DocumentElement.SelectNodes("/Blobs/Blob[@Value]"))
             {
-                string filePath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "Value", null), true);
+                string filePath = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "Value", (string)null), true);
                 if (filePath == null)
                     continue;
                 // Relative blob paths are resolved against the project before the existence check.
@@ -2007,7 +2007,7 @@ namespace GalreTo.Producers.SqlServer
             XmlUtilities.SetAttribute(document.DocumentElement, "version", PivotRunner.Version.ToString());
 
             // Adds a version number and a timestamp to make identification easier
-            if (((this.ProductionFlags & ProductionFlags.SourceControlEnabled) != ProductionFlags.SourceControlEnabled) && ((this.ProductionFlags & ProductionFlags.NoTimestamp) != ProductionFlags.NoTimestamp))
+            if (((this.ProductionFlags & ProductionFlags.SourceControlEnabled) != ProductionFlags.SourceControlEnabled) && ((this.ProductionFlags & ProductionFlags.RemoveDates) != ProductionFlags.RemoveDates))
             {
                 XmlUtilities.SetAttribute(document.DocumentElement, "modelVersion", this.Project.ModelVersion.ToString());
                 // The time is written at sub-second precision together with a UTC offset.

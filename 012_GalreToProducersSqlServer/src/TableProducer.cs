@@ -148,7 +148,7 @@ namespace GalreTo.Producers.SqlServer
 
             foreach (Constraint constraint in table.Constraints)
             {
-                if (constraint.ConstraintType == ConstraintType.UniqueKey || constraint.ConstraintType == ConstraintType.UniqueIndex)
+                if (constraint.ConstraintType == ConstraintType.Unique || constraint.ConstraintType == ConstraintType.TypeUnique)
                 {
                     hint = SqlServerProducer.GetHint(constraint);
                     if (hint != null)
@@ -337,7 +337,7 @@ namespace GalreTo.Producers.SqlServer
             string hint;
             foreach (Constraint constraint in table.Constraints)
             {
-                if (constraint.ConstraintType == ConstraintType.UniqueKey || constraint.ConstraintType == ConstraintType.UniqueIndex)
+                if (constraint.ConstraintType == ConstraintType.Unique || constraint.ConstraintType == ConstraintType.TypeUnique)
                 {
                     hint = SqlServerProducer.GetHint(constraint);
                     if (hint != null)

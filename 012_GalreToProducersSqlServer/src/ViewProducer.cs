@@ -292,11 +292,11 @@ namespace GalreTo.Producers.SqlServer
             {
                 if (i > 0)
                 {
-                    if (block.UnionType == UnionType.UnionAll)
+                    if (block.UnionType == UnionType.All)
                     {
                         writer.WriteLine("UNION ALL");
                     }
-                    else if (block.UnionType == UnionType.Union)
+                    else if (block.UnionType == UnionType.Distinct)
                     {
                         writer.WriteLine("UNION");
                     }

@@ -53,6 +53,87 @@ namespace GalreTo.Runtime
             get { return ConvertUtilities.ToBoolean(ConfigurationManager.AppSettings[GalreToSectionsPrefix + ".AlternateMdFiles"], false); }
         }
 
+        /// <summary>
+        /// Adds or updates, in an application configuration file, the section of a context (declared with <see cref="GalreToConfigurationSectionHandler"/>)
+        /// and its attributes. Returns true when the file changed.
+        /// </summary>
+        public static bool AddRuntimeSectionToFile(string configFilePath, string sectionName, params GalreTo.Runtime.Utilities.Pair<string, string>[] attributes)
+        {
+            if (configFilePath == null)
+                throw new ArgumentNullException("configFilePath");
+
+            if (sectionName == null)
+                throw new ArgumentNullException("sectionName");
+
+            XmlDocument doc = new XmlDocument();
+            doc.PreserveWhitespace = true;
+            if (System.IO.File.Exists(configFilePath))
+            {
+                doc.Load(configFilePath);
+            }
+            if (doc.DocumentElement == null)
+            {
+                doc.AppendChild(doc.CreateElement("configuration"));
+            }
+
+            string before = doc.OuterXml;
+            XmlElement root = doc.DocumentElement;
+            XmlElement sections = root.SelectSingleNode("configSections") as XmlElement;
+            if (sections == null)
+            {
+                sections = doc.CreateElement("configSections");
+                root.PrependChild(sections);
+            }
+
+            XmlElement declaration = null;
+            foreach (XmlElement e in sections.SelectNodes("section"))
+            {
+                if (e.GetAttribute("name") == sectionName)
+                {
+                    declaration = e;
+                }
+            }
+            if (declaration == null)
+            {
+                declaration = doc.CreateElement("section");
+                declaration.SetAttribute("name", sectionName);
+                sections.AppendChild(declaration);
+            }
+            declaration.SetAttribute("type", typeof(GalreToConfigurationSectionHandler).FullName + ", " + typeof(GalreToConfigurationSectionHandler).Assembly.GetName().Name);
+
+            XmlElement section = null;
+            foreach (XmlNode node in root.ChildNodes)
+            {
+                if (node is XmlElement && node.Name == sectionName)
+                {
+                    section = (XmlElement)node;
+                }
+            }
+            if (section == null)
+            {
+                section = doc.CreateElement(sectionName);
+                root.AppendChild(section);
+            }
+
+            if (attributes != null)
+            {
+                foreach (GalreTo.Runtime.Utilities.Pair<string, string> attribute in attributes)
+                {
+                    if (attribute != null && attribute.First != null)
+                    {
+                        section.SetAttribute(attribute.First, attribute.Second ?? string.Empty);
+                    }
+                }
+            }
+
+            if (doc.OuterXml == before)
+                return false;
+
+            GalreTo.Runtime.Utilities.IOUtilities.PathCreateDirectory(configFilePath);
+            doc.Save(configFilePath);
+            return true;
+        }
+
         /// <summary>Gets the product icon.</summary>
         public static System.Drawing.Icon GalreToIcon
         {

@@ -237,6 +237,9 @@ namespace GalreTo.Runtime
     {
         private static int _concurrencyErrorNumber = 50001;
 
+        /// <summary>The text generated procedures raise on a concurrency failure when no message number is registered.</summary>
+        public const string ConcurrencyErrorMessage = "GalreToConcurrencyError";
+
         /// <summary>Gets or sets the number of the database error raised by generated procedures on a concurrency failure.</summary>
         public static int ConcurrencyErrorNumber
         {
@@ -252,7 +255,7 @@ namespace GalreTo.Runtime
 
             foreach (System.Data.SqlClient.SqlError error in exception.Errors)
             {
-                if (error.Number == ConcurrencyErrorNumber)
+                if (error.Number == ConcurrencyErrorNumber || (error.Message != null && error.Message.StartsWith(ConcurrencyErrorMessage, StringComparison.Ordinal)))
                     return true;
             }
             return exception.Number == ConcurrencyErrorNumber;

@@ -21,6 +21,7 @@ using GalreTo.Model.Packaging;
 using GalreTo.Model.Persistence;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Surface;
+using GalreTo.Modeler.Utilities;
 using GalreTo.Model.UI;
 using GalreTo.Model.UI.ControlDefinitions;
 using GalreTo.View.Properties;
@@ -3048,7 +3049,7 @@ namespace GalreTo.View
             GalreTo.Model.UI.Form form = treeView.SelectedNode.Tag as GalreTo.Model.UI.Form;
             if (form != null)
             {
-                GalreTo.Modeler.Design.FormEditor editor = new GalreTo.Modeler.Design.FormEditor(form);
+                GalreTo.Modeler.Design.FormsEditor editor = new GalreTo.Modeler.Design.FormsEditor(form.Entity);
                 editor.ShowDialog(this);
             }
         }

@@ -577,9 +577,9 @@ namespace GalreTo.Producers.MsBuild
                 }
                 else
                 {
-                    // All other events, including build start and finish, are forwarded as trace
+                    // All other events, including build start and finish, are forwarded as MsBuild
                     // messages.
-                    _producer.RaiseProduction(_producer, new ProductionEventArgs(ProductionEventType.TraceMessage, "message", e.Message));
+                    _producer.RaiseProduction(_producer, new ProductionEventArgs(ProductionEventType.MsBuild, "message", e.Message));
                 }
             }
         }

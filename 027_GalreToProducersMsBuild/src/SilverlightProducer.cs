@@ -199,11 +199,11 @@ namespace GalreTo.Producers.MsBuild
 
         /// <summary>
         /// SL2 maps to the unsuffixed name, while SL3 and SL4 append their number, e.g. SL4 gives
-        /// CodeFluent.Runtime.Silverlight4.dll.
+        /// GalreTo.Runtime.Silverlight4.dll.
         /// </summary>
         public static string GetRuntimeFileName(SilverlightTargetVersion version)
         {
-            string fileName = "CodeFluent.Runtime.Silverlight";
+            string fileName = "GalreTo.Runtime.Silverlight";
 
             switch (version)
             {

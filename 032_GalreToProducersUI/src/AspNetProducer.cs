@@ -330,7 +330,7 @@ namespace GalreTo.Producers.UI
                             {
                                 ProjectFilesUtilities.AddBlobHandler(config, this.ModelProducer.HttpHandlerProducer.HttpHandlerFullTypeName, "blobhandler.ashx");
                             }
-                            ProjectFilesUtilities.AddControlsPrefix(config, "cfe", "CodeFluent.Runtime.Web.UI.WebControls", "CodeFluent.Runtime.Web");
+                            ProjectFilesUtilities.AddControlsPrefix(config, "cfe", "GalreTo.Runtime.Web.UI.WebControls", "GalreTo.Runtime.Web");
                         });
                 }
 

@@ -17,6 +17,7 @@ using GalreTo.Producers.CodeDom;
 using GalreTo.Producers.CodeDom.UI.Web;
 using GalreTo.Producers.Office.Resources;
 using GalreTo.Runtime;
+using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Office;
 using GalreTo.Runtime.Office.SharePoint.Lists;
 using GalreTo.Runtime.UI;
@@ -373,7 +374,7 @@ namespace GalreTo.Producers.Office
         {
             get
             {
-                if ((this.ProductionFlags & ProductionFlags.NoTimestamps) != ProductionFlags.NoTimestamps)
+                if ((this.ProductionFlags & ProductionFlags.RemoveDates) != ProductionFlags.RemoveDates)
                     return XmlUtilities.GetAttribute(this.Element, "webServiceDescription", SR.GetString(SR.webServiceDescription, DateTime.Now));
                 else
                     return XmlUtilities.GetAttribute(this.Element, "webServiceDescription", SR.GetString(SR.webServiceDescription, string.Empty));

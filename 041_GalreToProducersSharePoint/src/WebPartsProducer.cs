@@ -215,7 +215,7 @@ namespace GalreTo.Producers.SharePoint
 		[Browsable(false)]
 		public virtual string OfficesListProducerName
 		{
-			get { return XmlUtilities.GetAttribute(Element, "officeListsProducerName", null); }
+			get { return XmlUtilities.GetAttribute(Element, "officeListsProducerName", (string)null); }
 		}
 
 		[Category("Office Lists")]
@@ -264,7 +264,7 @@ namespace GalreTo.Producers.SharePoint
 				// computed again.
 				if (this._outputName == null)
 				{
-					this._outputName = XmlUtilities.GetAttribute(Element, "outputName", null);
+					this._outputName = XmlUtilities.GetAttribute(Element, "outputName", (string)null);
 					if (this._outputName == null)
 						this._outputName = Path.ChangeExtension(ModelProducer.OutputName, WebPartsNamespaceSuffix + ".dll");
 					_outputName = String.Format(CultureInfo.CurrentCulture, _outputName, Project.DefaultNamespace);
@@ -308,7 +308,7 @@ namespace GalreTo.Producers.SharePoint
 		{
 			get
 			{
-				string name = XmlUtilities.GetAttribute(Element, "virtualControlProviderName", null);
+				string name = XmlUtilities.GetAttribute(Element, "virtualControlProviderName", (string)null);
 				if (name == null)
 					name = "CF_VCP_{0}";
 				// The default name is CF_ followed by the default namespace, after {0} is
@@ -322,7 +322,7 @@ namespace GalreTo.Producers.SharePoint
 		{
 			get
 			{
-				string name = XmlUtilities.GetAttribute(Element, "permissionSetName", null);
+				string name = XmlUtilities.GetAttribute(Element, "permissionSetName", (string)null);
 				if (name == null)
 					name = "CF_{0}";
 				return String.Format(name, Project.DefaultNamespace);

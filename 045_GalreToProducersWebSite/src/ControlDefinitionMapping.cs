@@ -182,9 +182,9 @@ namespace GalreTo.Producers.WebSite
 
 			using(GeneratedFile f = new GeneratedFile(_producer.Project, targetPath))
 			{
-				// A file edited since it was generated is kept unless the definition forces
-				// production.
-				if (f.HasBeenChanged && (controlDefinition.ProductionFlags & ProductionFlags.ForceProduction) == 0)
+				// A file edited since it was generated is kept unless the definition asks to
+				// overwrite it.
+				if (f.HasBeenChanged && (controlDefinition.ProductionFlags & ProductionFlags.Overwrite) == 0)
 				{
 					_producer.RaiseProduction(_producer, f.CreateFileSkipEvent("WebSite.RunControlDefinitionTemplate"));
 				}

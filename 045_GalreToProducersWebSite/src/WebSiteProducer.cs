@@ -407,14 +407,14 @@ namespace GalreTo.Producers.WebSite
         /// </summary>
         [ModelLevelAttribute(ModelLevel.Application)]
         [DisplayName("Process Mode")]
-        [DefaultValue(InprocFlag.Mta)]
+        [DefaultValue(InprocFlag.Pooled)]
         [Description("Defines target web process mode for Internet Information Services (IIS).")]
         [Category("IIS Deployment")]
         public virtual InprocFlag WebSiteInprocFlag
         {
             get
             {
-                return XmlUtilities.GetAttribute<InprocFlag>(Element, "webSiteInprocFlag", InprocFlag.Mta, CultureInfo.CurrentCulture);
+                return XmlUtilities.GetAttribute<InprocFlag>(Element, "webSiteInprocFlag", InprocFlag.Pooled, CultureInfo.CurrentCulture);
             }
             set
             {

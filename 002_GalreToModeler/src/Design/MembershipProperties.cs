@@ -69,7 +69,7 @@ namespace GalreTo.Modeler.Design
 				return null;
 			}
 
-			if(property.PropertyType == DirectoryPropertyType.UserId)
+			if(property.PropertyType == DirectoryPropertyType.UserKey)
 			{
 				return DirectoryUser.GetUserKeyProperty(entity, false);
 			}
@@ -159,7 +159,7 @@ namespace GalreTo.Modeler.Design
 			property.NewProperty = new Property();
 			string name = property.CanonicalName;
 
-			if (property.PropertyType == DirectoryPropertyType.UserId)
+			if (property.PropertyType == DirectoryPropertyType.UserKey)
 			{
 				// An empty option falls back to "Id"; the other name options work the same way.
 				name = current.DefaultMembershipKeyName;

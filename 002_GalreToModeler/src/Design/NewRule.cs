@@ -83,7 +83,7 @@ namespace GalreTo.Modeler.Design
 
         private void LoadCustomRules()
         {
-            RuleDescriptorElementCollection rules = ModelerSection.Current.GetRules(this._node.Project);
+            RuleDescriptorElement[] rules = ModelerSection.Current.GetRules(this._node.Project);
             foreach (RuleDescriptorElement rule in rules)
             {
                 // A rule with several target flags is added once under each matching target node.

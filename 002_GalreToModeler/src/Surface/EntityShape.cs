@@ -18,6 +18,7 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.UI;
+using static GalreTo.Modeler.Utilities.FormatEvaluator;
 using IEnumerable = System.Collections.IEnumerable;
 using IList = System.Collections.IList;
 

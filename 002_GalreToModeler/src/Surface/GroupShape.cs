@@ -380,7 +380,7 @@ namespace GalreTo.Modeler.Surface
             GroupPanel panel = new GroupPanel(this.Surface);
 
             // Under the Metro ribbon style the panel is drawn with square corners.
-            if (FontsAndColorsOptions.Current.CurrentSet.GetRibbonStyle() == RibbonStyle.Metro)
+            if (FontsAndColorsOptions.Current.CurrentSet.GetRibbonStyle() == GalreTo.Modeler.Design.RibbonStyle.Metro)
             {
                 panel.Radius = 0;
             }

@@ -13,6 +13,7 @@ using System.Collections;
 using System.Windows;
 using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Design;
+using GalreTo.Runtime;
 using de = GalreTo.Modeler.Design;
 
 namespace GalreTo.Modeler.Surface

@@ -659,6 +659,11 @@ namespace GalreTo.Modeler.Surface
          get { return this.AbsoluteBounds ; }
        }
 
+       public T GetCustomPropertyValue<T>(string name)
+       {
+          return GetCustomPropertyValue(name, default(T));
+       }
+
        public virtual  T    GetCustomPropertyValue<T>(string name, T defaultValue)    
        {
           if (name == null)

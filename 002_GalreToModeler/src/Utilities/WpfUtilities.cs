@@ -50,7 +50,24 @@ namespace GalreTo.Modeler.Utilities
             return point.X == 0 && point.Y == 0;
         }
 
-        public static Point GetLeftTop(UIElement element)
+        /// <summary>
+        /// Runs the action later on the object's dispatcher thread, with the given priority.
+        /// </summary>
+        public static void BeginInvoke(DispatcherObject dispatcherObject, DispatcherPriority priority, Action action)
+        {
+            if (dispatcherObject == null)
+                throw new ArgumentNullException("dispatcherObject");
+
+            if (action == null)
+                throw new ArgumentNullException("action");
+
+            dispatcherObject.Dispatcher.BeginInvoke(priority, action);
+        }
+
+        /// <summary>
+        /// The element's position in its canvas; an unset coordinate counts as 0.
+        /// </summary>
+        public static Point GetLeftTop(this UIElement element)
         {
             if (element == null)
                 throw new ArgumentNullException("element");
@@ -58,6 +75,65 @@ namespace GalreTo.Modeler.Utilities
             double left = Canvas.GetLeft(element);
             double top = Canvas.GetTop(element);
             return new Point(double.IsNaN(left) ? 0 : left, double.IsNaN(top) ? 0 : top);
+        }
+
+        public static Vector GetLeftTopVector(this UIElement element)
+        {
+            Point point = GetLeftTop(element);
+            return new Vector(point.X, point.Y);
+        }
+
+        public static void SetLeftTop(this UIElement element, Point point)
+        {
+            if (element == null)
+                throw new ArgumentNullException("element");
+
+            Canvas.SetLeft(element, point.X);
+            Canvas.SetTop(element, point.Y);
+        }
+
+        /// <summary>
+        /// The element's rendered size, or its desired size before it is arranged.
+        /// </summary>
+        public static Size GetSize(this UIElement element)
+        {
+            if (element == null)
+                throw new ArgumentNullException("element");
+
+            Size size = element.RenderSize;
+            if (size.Width == 0 && size.Height == 0)
+                return element.DesiredSize;
+
+            return size;
+        }
+
+        /// <summary>
+        /// The element's rectangle in its canvas.
+        /// </summary>
+        public static Rect GetBounds(this UIElement element)
+        {
+            return new Rect(GetLeftTop(element), GetSize(element));
+        }
+
+        /// <summary>
+        /// The colour of a solid brush, the first stop of a gradient, else the default.
+        /// </summary>
+        public static Color GetColor(this Brush brush, Color defaultColor)
+        {
+            SolidColorBrush solid = brush as SolidColorBrush;
+            if (solid != null)
+                return solid.Color;
+
+            GradientBrush gradient = brush as GradientBrush;
+            if (gradient != null && gradient.GradientStops.Count > 0)
+                return gradient.GradientStops[0].Color;
+
+            return defaultColor;
+        }
+
+        public static Point GetCenter(this Rect rect)
+        {
+            return new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
         }
 
         /// <summary>

@@ -26,13 +26,13 @@ namespace GalreTo.Modeler.Package.Design
 
             // The client area follows the background image's size, replacing the designer's
             // 456x241.
-            this.Icon = SR.CodeFluentIcon;
+            this.Icon = SR.GalreToIcon;
             this.BackgroundImage = SR.About;
             this.ClientSize = this.BackgroundImage.Size;
             this.labelCopyright.ForeColor = Color.White;
             // White replaces the designer's black. The label text is built at run time from the
             // current year and the build number and time.
-            this.labelCopyright.Text = "CodeFluent Entities " + DateTime.Now.Year + " - Build " + GalreTo.Runtime.CodeFluentContext.CodeFluentBuildNumber + "." + GalreTo.Runtime.CodeFluentContext.CodeFluentBuildTime;
+            this.labelCopyright.Text = "CodeFluent Entities " + DateTime.Now.Year + " - Build " + GalreTo.Runtime.GalreToContext.GalreToBuildNumber + "." + GalreTo.Runtime.GalreToContext.GalreToBuildTime;
         }
 
         private void About_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)

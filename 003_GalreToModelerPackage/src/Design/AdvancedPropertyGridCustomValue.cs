@@ -6,17 +6,13 @@ using GalreTo.Model;
 using GalreTo.Model.Design;
 using GalreTo.Runtime.Utilities;
 using System.ComponentModel;
-using GalreTo.Modeler.Remoting;
 using System.Reflection;
 using System.Resources;
-using GalreTo.Model.ServiceModel;
-using CodeFluentModeler.Design.Resources;
-using GalreTo.Model.References.Design.Windows;
 using System.Windows;
 using GalreTo.Model.Common;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Runtime.Diagnostics;
-using GalreTo.Model.Utilities;
+using Attribute = System.Attribute;
 
 namespace GalreTo.Modeler.Package.Design
 {

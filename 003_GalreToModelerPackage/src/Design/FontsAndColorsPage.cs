@@ -12,6 +12,7 @@ using Microsoft.VisualStudio.Shell;
 using GalreTo.Runtime;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Runtime.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package.Design
 {

@@ -17,7 +17,7 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
 using System.ComponentModel.Design;
-using GalreTo.Model.Design.FolderNameEditor;
+using static GalreTo.Model.Design.FolderNameEditor;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Shell;
 using GalreTo.Modeler.Package.Utilities;

@@ -2,7 +2,7 @@ using System.Drawing.Design;
 using System.Windows.Forms.Design;
 using GalreTo.Model.Design;
 using GalreTo.Modeler.Package.Utilities;
-using GalreTo.Model.Design.FolderNameEditor;
+using static GalreTo.Model.Design.FolderNameEditor;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.Shell.Interop;
 using GalreTo.Producers.CodeDom;

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using GalreTo.Model.Design.FolderNameEditor;
+using static GalreTo.Model.Design.FolderNameEditor;
 using GalreTo.Runtime;
 using Microsoft.VisualStudio.Shell.Interop;
 using GalreTo.Modeler.Package.Utilities;

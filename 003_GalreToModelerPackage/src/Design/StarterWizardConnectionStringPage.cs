@@ -94,15 +94,15 @@ namespace GalreTo.Modeler.Package.Design
             switch (dbType)
             {
                 case StarterWizardPersistenceType.SqlServer:
-                    return ConnectionStringObject.CreateObject(DatabaseSystem.SqlClient, cs);
+                    return ConnectionStringObject.CreateObject(DatabaseSystem.SqlServer, cs);
                 case StarterWizardPersistenceType.SqlAzure:
-                    return ConnectionStringObject.CreateObject(DatabaseSystem.SqlAzureClient, cs);
+                    return ConnectionStringObject.CreateObject(DatabaseSystem.SqlAzure, cs);
                 case StarterWizardPersistenceType.Oracle:
-                    return ConnectionStringObject.CreateObject(DatabaseSystem.OracleClient, cs);
+                    return ConnectionStringObject.CreateObject(DatabaseSystem.Oracle, cs);
                 case StarterWizardPersistenceType.MySQL:
-                    return ConnectionStringObject.CreateObject(DatabaseSystem.MySql, cs);
+                    return ConnectionStringObject.CreateObject(DatabaseSystem.MySQL, cs);
                 case StarterWizardPersistenceType.PostgreSQL:
-                    return ConnectionStringObject.CreateObject(DatabaseSystem.PostgreSql, cs);
+                    return ConnectionStringObject.CreateObject(DatabaseSystem.PostgreSQL, cs);
                 default:
                     return null;
             }
@@ -114,19 +114,19 @@ namespace GalreTo.Modeler.Package.Design
             switch (dbType)
             {
                 case StarterWizardPersistenceType.Oracle:
-                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.OracleClient, defaultNamespace);
+                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.Oracle, defaultNamespace);
 
                 case StarterWizardPersistenceType.MySQL:
-                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.MySql, defaultNamespace);
+                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.MySQL, defaultNamespace);
 
                 case StarterWizardPersistenceType.PostgreSQL:
-                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.PostgreSql, defaultNamespace);
+                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.PostgreSQL, defaultNamespace);
 
                 case StarterWizardPersistenceType.SqlAzure:
-                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.SqlAzureClient, defaultNamespace);
+                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.SqlAzure, defaultNamespace);
 
                 case StarterWizardPersistenceType.SqlServer:
-                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.SqlClient, defaultNamespace);
+                    return ConnectionStringObject.GetDefaultConnectionString(DatabaseSystem.SqlServer, defaultNamespace);
             }
 
             return null;
@@ -143,7 +143,7 @@ namespace GalreTo.Modeler.Package.Design
             }
             catch (Exception ex)
             {
-                FormUtilities.ShowError(this, CodeFluentRuntimeException.GetInterestingExceptionMessage(ex));
+                FormUtilities.ShowError(this, GalreToRuntimeException.GetInterestingExceptionMessage(ex));
             }
         }
 

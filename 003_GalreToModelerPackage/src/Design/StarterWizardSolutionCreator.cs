@@ -19,7 +19,6 @@ using GalreTo.Model;
 using GalreTo.Model.Packaging;
 using GalreTo.Model.Common.Packaging;
 using GalreTo.Model.Code;
-using GalreTo.Model.Data.SqlServer;
 using GalreTo.Model.Design;
 using GalreTo.Modeler.Package;
 using GalreTo.Producers.CodeDom;
@@ -82,7 +81,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 // All inner exception messages are appended after the text so that the user sees
                 // the cause.
-                text += " " + CodeFluentRuntimeException.GetAllMessages(e);
+                text += " " + GalreToRuntimeException.GetAllMessages(e);
             }
 
             MessageBox.Show(Owner, text, ErrorBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -176,7 +175,7 @@ namespace GalreTo.Modeler.Package.Design
 
             if (string.IsNullOrEmpty(TargetSolutionDirectory))
             {
-                throw new CodeFluentModelerException("Target solution directory could not be determined.");
+                throw new GalreToModelerException("Target solution directory could not be determined.");
             }
 
             try
@@ -518,7 +517,7 @@ namespace GalreTo.Modeler.Package.Design
                 catch (Exception ex)
                 {
                     Tracer.TraceRanges.Trace(TraceLevel.Management, "Wizard AddFromTemplate Exception:" + ex);
-                    OnCreating("[SKIP] ASP.NET MVC 2 project template was not found or could not be added to solution, project creation was skipped. Error: " + CodeFluentRuntimeException.GetInterestingExceptionMessage(ex));
+                    OnCreating("[SKIP] ASP.NET MVC 2 project template was not found or could not be added to solution, project creation was skipped. Error: " + GalreToRuntimeException.GetInterestingExceptionMessage(ex));
                 }
             }
 
@@ -540,7 +539,7 @@ namespace GalreTo.Modeler.Package.Design
                 catch (Exception ex)
                 {
                     Tracer.TraceRanges.Trace(TraceLevel.Management, "Wizard AddFromTemplate Exception:" + ex);
-                    OnCreating("[SKIP] ASP.NET MVC 3 project template was not found or could not be added to solution, project creation was skipped. Error: " + CodeFluentRuntimeException.GetInterestingExceptionMessage(ex));
+                    OnCreating("[SKIP] ASP.NET MVC 3 project template was not found or could not be added to solution, project creation was skipped. Error: " + GalreToRuntimeException.GetInterestingExceptionMessage(ex));
                 }
             }
 
@@ -572,7 +571,7 @@ namespace GalreTo.Modeler.Package.Design
                     catch (Exception ex1)
                     {
                         Tracer.TraceRanges.Trace(TraceLevel.Management, "Wizard AddFromTemplate Exception:" + ex);
-                        OnCreating("[SKIP] ASP.NET MVC 4 project template was not found or could not be added to solution, project creation was skipped. Error: " + CodeFluentRuntimeException.GetInterestingExceptionMessage(ex1));
+                        OnCreating("[SKIP] ASP.NET MVC 4 project template was not found or could not be added to solution, project creation was skipped. Error: " + GalreToRuntimeException.GetInterestingExceptionMessage(ex1));
                     }
                 }
             }
@@ -1581,7 +1580,7 @@ namespace GalreTo.Modeler.Package.Design
 
             if (dir == null)
             {
-                throw new CodeFluentModelerException("Could not find CodeFluent Entities templates on your system. Try repairing your install.");
+                throw new GalreToModelerException("Could not find CodeFluent Entities templates on your system. Try repairing your install.");
             }
 
             return dir;

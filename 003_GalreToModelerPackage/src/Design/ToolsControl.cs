@@ -17,8 +17,6 @@ using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime;
 using System.Reflection;
 using System.Collections.Generic;
-using GalreTo.Runtime.Windows;
-using GalreTo.Runtime.Forms;
 using GalreTo.Runtime.Web;
 using GalreTo.Modeler.Utilities;
 using System.Drawing;
@@ -28,10 +26,8 @@ using System.Drawing;
 
 using System.Windows.Forms.VisualStyles;
 using GalreTo.Model.Common.Design;
-using GalreTo.Modeler.Package.Commands;
 using System.Globalization;
 using System.ComponentModel;
-using GalreTo.Runtime.Projects;
 
 namespace GalreTo.Modeler.Package.Design
 {
@@ -460,7 +456,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 get
                 {
-                    return CodeFluentContext.CodeFluentVersion;
+                    return GalreToContext.GalreToVersion;
                 }
             }
 
@@ -478,7 +474,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 get
                 {
-                    return CodeFluentContext.BitnessDescription;
+                    return GalreToContext.BitnessDescription;
                 }
             }
 
@@ -611,7 +607,7 @@ namespace GalreTo.Modeler.Package.Design
                 {
                     // Concatenating with "" turns the result into text, and yields an empty string
                     // rather than null if the call returns null.
-                    return CodeFluentContext.GetTokenElevationType() + "";
+                    return GalreToContext.GetTokenElevationType() + "";
                 }
             }
 
@@ -757,7 +753,7 @@ namespace GalreTo.Modeler.Package.Design
                 {
                     // The number after the asterisk is the logical processor count, e.g.
                     // "<architecture> * 4".
-                    return CodeFluentContext.SystemProcessorArchitecture + " * " + Environment.ProcessorCount;
+                    return GalreToContext.SystemProcessorArchitecture + " * " + Environment.ProcessorCount;
                 }
             }
 

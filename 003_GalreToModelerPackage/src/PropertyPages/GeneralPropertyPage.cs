@@ -51,7 +51,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
         /// </summary>
         public GeneralPropertyPage()
         {
-            if (!CodeFluentPackage.IsLicensed)
+            if (!GalreToPackage.IsLicensed)
             {
                 base.Control = new NotActivatedPropertyPageControl();
             }

@@ -14,7 +14,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
         /// </summary>
         public ProjectBuildPropertyPage()
         {
-            if (!CodeFluentPackage.IsLicensed)
+            if (!GalreToPackage.IsLicensed)
             {
                 base.Control = new NotActivatedPropertyPageControl();
             }

@@ -1,14 +1,11 @@
 using GalreTo.Model;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime;
-using GalreTo.Model.Utilities;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Package.Utilities;
 using System.Windows.Forms;
-using GalreTo.Modeler.Package.ProjectSystem;
 using System;
 using System.Collections.Generic;
-using GalreTo.Model.Nodes;
 using System.Drawing;
 
 namespace GalreTo.Modeler.Package.PropertyPages

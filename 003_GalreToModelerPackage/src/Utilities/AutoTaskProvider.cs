@@ -4,6 +4,7 @@ using GalreTo.Runtime.Diagnostics;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using GalreTo.Modeler.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package.Utilities
 {
@@ -49,8 +50,8 @@ namespace GalreTo.Modeler.Package.Utilities
                 return;
             // Matches are collected first because removing from Tasks while enumerating it would
             // invalidate the enumerator.
-            List<Task> tasks = new List<Task>();
-            foreach (Task task in Tasks)
+            List<TaskListItem> tasks = new List<TaskListItem>();
+            foreach (TaskListItem task in Tasks)
             {
                 // Tasks that do not implement IVsErrorItem carry no hierarchy and are always kept.
                 IVsErrorItem errorItem = task as IVsErrorItem;
@@ -64,7 +65,7 @@ namespace GalreTo.Modeler.Package.Utilities
                     }
                 }
             }
-            foreach (Task task in tasks)
+            foreach (TaskListItem task in tasks)
             {
                 try
                 {

@@ -8,7 +8,7 @@ namespace GalreTo.Modeler.Package.Utilities
     /// remoting or AppDomain boundaries.
     /// </summary>
     [Serializable]
-    public class CodeFluentRefreshException : CodeFluentModelerException
+    public class CodeFluentRefreshException : GalreToModelerException
     {
         /// <summary>
         /// Wraps a refresh failure, keeping the file path in the message and the original exception

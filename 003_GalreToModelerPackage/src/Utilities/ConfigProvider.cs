@@ -5,6 +5,7 @@ using GalreTo.Runtime.Utilities;
 using Microsoft.Build.BuildEngine;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Modeler.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package.Utilities
 {

@@ -2,6 +2,7 @@ using System;
 using Microsoft.VisualStudio.Shell.Interop;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Modeler.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 
 namespace GalreTo.Modeler.Package.Utilities

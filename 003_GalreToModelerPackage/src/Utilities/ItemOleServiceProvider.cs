@@ -3,9 +3,9 @@ using System;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 
-using GalreTo.Modeler.Nodes;
 using GalreTo.Modeler.Diagnostics;
 using GalreTo.Runtime.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package.Utilities
 {

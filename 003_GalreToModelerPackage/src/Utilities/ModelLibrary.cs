@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 
-using GalreTo.Modeler.Nodes;
 using GalreTo.Modeler.Diagnostics;
 using GalreTo.Modeler.Design;
 using GalreTo.Runtime.Diagnostics;
@@ -15,6 +14,7 @@ using VSObSearchOptions = Microsoft.VisualStudio.Shell.Interop._VSOBSEARCHOPTION
 
 using GalreTo.Model;
 using GalreTo.Model.Common.Packaging;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package.Utilities
 {
@@ -27,9 +27,9 @@ namespace GalreTo.Modeler.Package.Utilities
         private readonly List<CfxProjectNode> _projects = new List<CfxProjectNode>();
         private int _oldVersion;
         private uint _counter;
-        private CodeFluentPackage _package;
+        private GalreToPackage _package;
 
-        public ModelLibrary(CodeFluentPackage package)
+        public ModelLibrary(GalreToPackage package)
         {
             _package = package;
         }

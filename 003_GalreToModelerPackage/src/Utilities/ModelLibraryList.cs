@@ -9,6 +9,7 @@ using GalreTo.Runtime.Diagnostics;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.OLE.Interop;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package.Utilities
 {
@@ -293,7 +294,7 @@ namespace GalreTo.Modeler.Package.Utilities
             {
                 // The mask is read but not checked: icon fields are always filled and the text
                 // fields are left alone, since text comes from GetTextWithOwnership.
-                VSTREEDISPLAYMASK mask = pData[0].Mask;
+                uint mask = pData[0].Mask;
                 var item = Items[(int)index];
                 
                 pData[0].hImageList = ImageLibrary.Images.Handle;
@@ -642,11 +643,11 @@ namespace GalreTo.Modeler.Package.Utilities
                 // some text from the item.
                 switch (tto)
                 {
-                    case VSTREETEXTOPTIONS.TTO_PARENTCLASSNAME:
+                    case VSTREETEXTOPTIONS.TTO_PREFIX2:
                         pbstrText = item.ParentClassName;
                         break;
 
-                    case VSTREETEXTOPTIONS.TTO_NAMESPACE:
+                    case VSTREETEXTOPTIONS.TTO_PREFIX:
                         pbstrText = item.Namespace;
                         break;
 

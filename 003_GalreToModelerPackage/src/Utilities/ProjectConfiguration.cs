@@ -13,6 +13,7 @@ using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Model;
 using GalreTo.Modeler.Diagnostics;
+using TraceLevel = GalreTo.Modeler.Diagnostics.TraceLevel;
 
 namespace GalreTo.Modeler.Package.Utilities
 {

@@ -177,7 +177,7 @@ namespace GalreTo.Modeler.Package.Utilities
                 return cookie;
             }
 
-            VsUtilities.CloseEditor(node.ProjectNode.OleSite, mkDocument);
+            VsUtilities.CloseEditor(node.ProjectNode.OleSite, mkDocument, __FRAMECLOSE.FRAMECLOSE_PromptSave);
 
             // A second failure after closing the editor throws, because there is no further retry.
             hr = _table.RegisterAndLockDocument((uint)lockType, mkDocument, node.ProjectNode, node.Id, data, out cookie);

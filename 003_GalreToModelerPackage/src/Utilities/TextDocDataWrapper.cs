@@ -180,7 +180,7 @@ namespace GalreTo.Modeler.Package.Utilities
 			IVsTextLines lines = this.TextLines;
 			if (lines == null)
 			{
-				throw new CodeFluentModeler.CodeFluentModelerException("'" + CodeFluentModeler.Diagnostics.Tracer.GetTypeName(this.ClrObject) + "' is not a IVsTextLines");
+				throw new CodeFluentModeler.GalreToModelerException("'" + CodeFluentModeler.Diagnostics.Tracer.GetTypeName(this.ClrObject) + "' is not a IVsTextLines");
 			}
 
 			int endLine, endCol;

@@ -16,10 +16,8 @@ namespace GalreTo.Modeler.Package.Utilities
 	using GalreTo.Runtime.Web;
 	using GalreTo.Model;
 	using GalreTo.Runtime.Utilities;
-	using GalreTo.Model.Utilities;
 	using GalreTo.Modeler;
 	using GalreTo.Modeler.Package;
-	using GalreTo.Modeler.Package.Xaml;
 	using Microsoft.VisualStudio;
 	using Microsoft.VisualStudio.OLE.Interop;
 	using Microsoft.VisualStudio.Shell.Interop;
@@ -44,6 +42,7 @@ namespace GalreTo.Modeler.Package.Utilities
 		public const string SccAuxPath = "SccAuxPath";
 		public const string SccProvider = "SccProvider";
 
+		public const int Ok = VSConstants.S_OK;
 		public const int E_CF_FAIL = unchecked((int)0x80664005);
 
 		public const int IDOK = 1;
@@ -85,6 +84,16 @@ namespace GalreTo.Modeler.Package.Utilities
 		#endregion
 
 		#region General utilities
+
+		public static int ReturnFail()
+		{
+			return ReturnFail(TraceLevel.Utilities);
+		}
+
+		public static int ReturnNonImplemented()
+		{
+			return ReturnNonImplemented(TraceLevel.Utilities);
+		}
 
 		public static int ReturnFail(TraceLevel level)
 		{
@@ -628,7 +637,7 @@ namespace GalreTo.Modeler.Package.Utilities
 		/// <param name="exception">The exception.</param>
 		public static void ShowErrorMessageBox(IServiceProvider site, string title, Exception exception)
 		{
-			ShowErrorMessageBox(site, title, CodeFluentRuntimeException.GetAllMessages(exception));
+			ShowErrorMessageBox(site, title, GalreToRuntimeException.GetAllMessages(exception));
 		}
 
 		/// <summary>
@@ -903,7 +912,7 @@ namespace GalreTo.Modeler.Package.Utilities
 			if(trackSelection == null)
 				return;
 
-			SelectionContainer selectionContainer = new Microsoft.VisualStudio.Shell.SelectionContainer();
+			Microsoft.VisualStudio.Shell.SelectionContainer selectionContainer = new Microsoft.VisualStudio.Shell.SelectionContainer();
 
 			List<object> objs = new List<object>();
 

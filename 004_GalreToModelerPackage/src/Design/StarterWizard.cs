@@ -58,6 +58,7 @@ namespace GalreTo.Modeler.Package.Design
             // Configuration is assigned before AddPages runs, so it is never null while the pages
             // are being added.
             this.Configuration = new StarterWizardConfiguration();
+            this.AddPages();
             this.ShowExceptions = true;
             InitializeComponent();
             // This overrides the title set inside InitializeComponent, so it must come after that
@@ -130,18 +131,18 @@ namespace GalreTo.Modeler.Package.Design
 
         #region IDTWizard Members
 
-        void IDTWizard.Execute(object application, int hwndOwner, ref object[] contextParams, ref object[] customParams, ref EnvDTE.wizardResult retval)
+        void IDTWizard.Execute(object application, IntPtr hwndOwner, ref object[] contextParams, ref object[] customParams, ref EnvDTE.wizardResult retval)
         {
             try
             {
                 IsRunning = true;
-                retval = this.Execute(application, new Win32Window(hwndOwner), contextParams, customParams);
+                retval = this.Execute(application, new Win32Window((int)hwndOwner), contextParams, customParams);
             }
 			catch (Exception ex)
 			{
 				// The failure is shown against the owner window and then rethrown, so the caller
 				// still sees it.
-				Runtime.Diagnostics.ExceptionHandler.HandleException(ex, new Win32Window(hwndOwner), new KeyValuePair<string, object>[0]);
+				Runtime.Diagnostics.ExceptionHandler.HandleException(ex, new Win32Window((int)hwndOwner), new KeyValuePair<string, object>[0]);
 				throw;
 			}
             finally

@@ -7,7 +7,6 @@ using GalreTo.Model.Design;
 using GalreTo.Model.Persistence;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime.Oracle;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Producers.Database.Resources;
@@ -274,7 +273,7 @@ namespace GalreTo.Producers.Database.Oracle
         /// <param name="dbType">Type of the column.</param>
         public virtual string GetSpecifiedDefaultSize(DbType dbType)
         {
-            return XmlUtilities.GetAttribute(Element, "default" + dbType + "Size", null);
+            return XmlUtilities.GetAttribute(Element, "default" + dbType + "Size", (string)null);
         }
         
         public virtual string UnspecifiedPackageName
@@ -383,7 +382,7 @@ namespace GalreTo.Producers.Database.Oracle
         {
             get
             {
-                string packageName = XmlUtilities.GetAttribute(Element, "packageNameFormat", null);
+                string packageName = XmlUtilities.GetAttribute(Element, "packageNameFormat", (string)null);
                 if (string.IsNullOrEmpty(packageName))
                 {
                     packageName = "CF_{0}";
@@ -403,10 +402,10 @@ namespace GalreTo.Producers.Database.Oracle
 
             // A table-specific attribute named "sequenceTextFormat-" plus the table name takes
             // precedence over the global format, which takes precedence over the built-in default.
-            string sequenceText = XmlUtilities.GetAttribute(Element, "sequenceTextFormat-" + table.Name, null);
+            string sequenceText = XmlUtilities.GetAttribute(Element, "sequenceTextFormat-" + table.Name, (string)null);
             if (string.IsNullOrEmpty(sequenceText))
             {
-                sequenceText = XmlUtilities.GetAttribute(Element, "sequenceTextFormat", null);
+                sequenceText = XmlUtilities.GetAttribute(Element, "sequenceTextFormat", (string)null);
                 if (string.IsNullOrEmpty(sequenceText))
                 {
                     sequenceText = DefaultSequenceTextFormat;
@@ -419,7 +418,7 @@ namespace GalreTo.Producers.Database.Oracle
         {
             get
             {
-                string sequenceFormat = XmlUtilities.GetAttribute(Element, "sequenceNameFormat", null);
+                string sequenceFormat = XmlUtilities.GetAttribute(Element, "sequenceNameFormat", (string)null);
                 if (string.IsNullOrEmpty(sequenceFormat))
                     sequenceFormat = DefaultSequenceNameFormat;
                 return sequenceFormat;
@@ -438,7 +437,7 @@ namespace GalreTo.Producers.Database.Oracle
                 // repeatedly; the setter clears the cache.
                 if (_parameterNameFormat == null)
                 {
-                    _parameterNameFormat = XmlUtilities.GetAttribute(Element, "parameterNameFormat", null);
+                    _parameterNameFormat = XmlUtilities.GetAttribute(Element, "parameterNameFormat", (string)null);
                     if (string.IsNullOrEmpty(_parameterNameFormat))
                         _parameterNameFormat = "#{0}";
                 }
@@ -455,7 +454,7 @@ namespace GalreTo.Producers.Database.Oracle
         {
             get
             {
-                string runtimePackageName = XmlUtilities.GetAttribute(Element, "runtimePackageName", null);
+                string runtimePackageName = XmlUtilities.GetAttribute(Element, "runtimePackageName", (string)null);
                 if (string.IsNullOrEmpty(runtimePackageName))
                     runtimePackageName = DefaultRuntimePackageName;
                 return runtimePackageName;
@@ -517,7 +516,7 @@ namespace GalreTo.Producers.Database.Oracle
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "defaultSchema", null);
+                return XmlUtilities.GetAttribute(Element, "defaultSchema", (string)null);
             }
             set
             {
@@ -530,7 +529,7 @@ namespace GalreTo.Producers.Database.Oracle
         {
             get
             {
-                string schema = XmlUtilities.GetAttribute(Element, "defaultSchema", null);
+                string schema = XmlUtilities.GetAttribute(Element, "defaultSchema", (string)null);
                 if (string.IsNullOrEmpty(schema))
                 {
                     // With no configured schema, the connected user's current schema is used, but
@@ -557,7 +556,7 @@ namespace GalreTo.Producers.Database.Oracle
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "defaultTimestampOptions", null);
+                return XmlUtilities.GetAttribute(Element, "defaultTimestampOptions", (string)null);
             }
             set
             {

@@ -6,7 +6,6 @@ using GalreTo.Model.Persistence;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model;
-using GalreTo.Model.Advanced;
 using GalreTo.Model.Common;
 using GalreTo.Runtime.Database;
 using GalreTo.Runtime.Oracle;

@@ -1,12 +1,9 @@
 using GalreTo.Model;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Producers.CodeDom;
 using System.Collections;
-using GalreTo.Model.Producers;
-using GalreTo.Model.Interception;
 using System.Collections.Generic;
 using GalreTo.Model.Common.Templating;
 
@@ -55,7 +52,7 @@ namespace GalreTo.Producers.SharePoint.WebParts
                 // An attribute named after the camel-cased TargetName plus "TargetPath" on the
                 // producer element overrides the location; a blank value is nullified and falls
                 // back to the default path.
-                var m = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", null), true);
+                var m = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", (string)null), true);
                 if (m == null)                
 				return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory, null);
 				return Producer.GetFullRelativeDirectoryPath(m);                

@@ -1,12 +1,9 @@
 using GalreTo.Model;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Utilities;
 using GalreTo.Model.Common;
 using GalreTo.Producers.CodeDom;
 using System.Collections;
-using GalreTo.Model.Producers;
-using GalreTo.Model.Interception;
 using System.Collections.Generic;
 using GalreTo.Model.Common.Templating;
 
@@ -53,7 +50,7 @@ namespace GalreTo.Producers.SharePoint.WebParts
             {
                 // A whitespace-only override counts as absent and the default derived path is
                 // used.
-                var m = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", null), true);
+                var m = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Producer.Element, ConvertUtilities.Camel(TargetName) + "TargetPath", (string)null), true);
                 if (m == null)                
 				return BaseType.GetFilePath(Producer.TargetBaseNamespace, TypeName, Namespace, Producer.FullTargetDirectory, null);
 				return Producer.GetFullRelativeDirectoryPath(m);                

@@ -174,11 +174,11 @@ namespace GalreTo.Model
         private void Init()
         {
             // Arguments:
-            string text = XmlUtilities.GetAttribute(this.Element, Constants.ArgumentsAttribute);
+            string text = XmlUtilities.GetAttribute(this.Element, ModelConstants.ArgumentsAttribute);
 
             if (text != null)
             {
-                NameValueCollectionCollection arguments = new NameValueCollectionCollection(text, Constants.ArgumentSeparatorChar, Constants.ArgumentNameValueSeparatorChar, Constants.ValuesSeparator, true, false);
+                NameValueCollectionCollection arguments = new NameValueCollectionCollection(text, ModelConstants.ArgumentSeparatorChar, ModelConstants.ArgumentQuoteChar, ModelConstants.ArgumentNameValueSeparatorChar, true, false);
 
                 foreach (NameValueCollection argument in arguments)
                 {

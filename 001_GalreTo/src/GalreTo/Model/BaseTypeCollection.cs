@@ -66,7 +66,7 @@ namespace GalreTo.Model
             // Without a project there are no lists to pass the change on to, so clearing is
             // refused.
             if (this.Parent == null)
-                throw new NotSupportedException(GalreToExceptionResources.GetString(GalreToResources.EntityCollectionCannotBeModified));
+                throw new NotSupportedException(Strings.GetString("entityCollectionCannotBeModified"));
             this.Parent.Entities.Clear();
             this.Parent.Enumerations.Clear();
             this.Parent.Sets.Clear();
@@ -79,7 +79,7 @@ namespace GalreTo.Model
         public override void Remove(BaseType item)
         {
             if (this.Parent == null)
-                throw new NotSupportedException(GalreToExceptionResources.GetString(GalreToResources.EntityCollectionCannotBeModified));
+                throw new NotSupportedException(Strings.GetString("entityCollectionCannotBeModified"));
             // Only entities and enumerations are passed on. Any other base type is ignored without
             // an error and without changing this collection.
             Entity entity = item as Entity;
@@ -105,7 +105,7 @@ namespace GalreTo.Model
         {
             // Inserting is refused when there is no project, as it is for clearing and removing.
             if (this.Parent == null)
-                throw new NotSupportedException(GalreToExceptionResources.GetString(GalreToResources.EntityCollectionCannotBeModified));
+                throw new NotSupportedException(Strings.GetString("entityCollectionCannotBeModified"));
             Entity entity = item as Entity;
             if (entity != null)
             {
@@ -129,7 +129,7 @@ namespace GalreTo.Model
         protected override void RemoveItem(int index)
         {
             if (this.Parent == null)
-                throw new NotSupportedException(GalreToExceptionResources.GetString("baseTypeCollectionCannotBeModified"));
+                throw new NotSupportedException(Strings.GetString("baseTypeCollectionCannotBeModified"));
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace GalreTo.Model
         protected override void SetItem(int index, BaseType item)
         {
             if (this.Parent == null)
-                throw new NotSupportedException(GalreToExceptionResources.GetString("baseTypeCollectionCannotBeModified"));
+                throw new NotSupportedException(Strings.GetString("baseTypeCollectionCannotBeModified"));
         }
 
         /// <summary>

@@ -131,9 +131,9 @@ namespace GalreTo.Model
         {
             if (RaiseListChangedEvents && Parent != null && Parent.Project != null)
             {
-                if (Parent.Project.Error.ErrorReporting)
+                if (Parent.Project.EventsController.DirtyFlag)
                 {
-                    Parent.Project.OnNodesChanged(Parent, new NodeChangedEventArgs(Parent, item, null));
+                    Parent.Project.OnNodeDirty(Parent, new NodeChangedEventArgs(Parent, item, null));
                 }
             }
         }
@@ -142,9 +142,9 @@ namespace GalreTo.Model
         {
             if (RaiseListChangedEvents && Parent != null && Parent.Project != null)
             {
-                if (Parent.Project.Error.ErrorReporting)
+                if (Parent.Project.EventsController.DirtyFlag)
                 {
-                    Parent.Project.OnNodesChanged(Parent, new NodeChangedEventArgs(Parent, null, item));
+                    Parent.Project.OnNodeDirty(Parent, new NodeChangedEventArgs(Parent, null, item));
                 }
             }
         }
@@ -331,9 +331,9 @@ namespace GalreTo.Model
         {
             if (RaiseListChangedEvents && Parent != null && Parent.Project != null)
             {
-                if (Parent.Project.Error.ErrorReporting)
+                if (Parent.Project.EventsController.DirtyFlag)
                 {
-                    Parent.Project.OnNodesChanged(Parent, new NodeChangedEventArgs(Parent, item, null));
+                    Parent.Project.OnNodeDirty(Parent, new NodeChangedEventArgs(Parent, item, null));
                 }
             }
         }
@@ -342,9 +342,9 @@ namespace GalreTo.Model
         {
             if (RaiseListChangedEvents && Parent != null && Parent.Project != null)
             {
-                if (Parent.Project.Error.ErrorReporting)
+                if (Parent.Project.EventsController.DirtyFlag)
                 {
-                    Parent.Project.OnNodesChanged(Parent, new NodeChangedEventArgs(Parent, null, item));
+                    Parent.Project.OnNodeDirty(Parent, new NodeChangedEventArgs(Parent, null, item));
                 }
             }
         }

@@ -195,7 +195,7 @@ namespace GalreTo.Model
 
             if (BaseProperty == null)
             {
-                Project.Throw(Project, new CodeFluentException(this, MessageResources.DerivedPropertyBasePropertyNotFound, Name, Entity.ClrFullTypeName));
+                Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(MessageResources.DerivedPropertyBasePropertyNotFound, Name, Entity.ClrFullTypeName)));
             }
         }
 

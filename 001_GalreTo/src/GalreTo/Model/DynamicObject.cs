@@ -215,7 +215,7 @@ namespace GalreTo.Model
 
         #region ICustomTypeDescriptor
 
-        AttributeCollection ICustomTypeDescriptor.GetAttributes()
+        System.ComponentModel.AttributeCollection ICustomTypeDescriptor.GetAttributes()
         {
             return TypeDescriptor.GetAttributes(this, true);
         }

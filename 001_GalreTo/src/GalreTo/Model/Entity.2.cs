@@ -590,7 +590,7 @@ namespace GalreTo.Model
 			{
                 if ((options & BindingPathOptions.PartialMatch) != BindingPathOptions.PartialMatch)
                 {
-                    Project.Throw(this.Project, new CodeFluentException(this, LocalizableMessages.InvalidEntityPath_2, expression, name, this.ClrFullTypeName));
+                    Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(LocalizableMessages.InvalidEntityPath_2, expression, name, this.ClrFullTypeName)));
                 }
 
                 return false;
@@ -637,7 +637,7 @@ namespace GalreTo.Model
 
 				InferIdentity();
 				LoadKeys();
-                LoadRoot();
+                FindRoot();
                 CheckSpecialProperties();
 				InferRelationshipNames();
                 LoadPropertiesPersistenceShortNames();
@@ -661,7 +661,7 @@ namespace GalreTo.Model
 
 					if (parentProperty != null)
 					{
-						Project.Throw(this.Project, new CodeFluentException(this, LocalizableMessages.PropertyDuplicateInEntities_3, property.Name, this.ClrFullTypeName, parentProperty.Entity.ClrFullTypeName));
+						Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(LocalizableMessages.PropertyDuplicateInEntities_3, property.Name, this.ClrFullTypeName, parentProperty.Entity.ClrFullTypeName)));
                     }
                 }
 
@@ -763,7 +763,7 @@ namespace GalreTo.Model
                         break;
 
                     default:
-                        Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), LocalizableMessages.InvalidNodeChild_2, element.Name, element.CloneNode(false).OuterXml));
+                        Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), MessageFormatter.Format(LocalizableMessages.InvalidNodeChild_2, element.Name, element.CloneNode(false).OuterXml)));
                         break;
                 }
             }
@@ -984,7 +984,7 @@ namespace GalreTo.Model
 						// reported as an error, but the copy is still made.
 						if (method.PersistenceName != null && method.PersistenceName.IndexOf("{0}") < 0)
 						{
-							Project.Throw(this.Project, new CodeFluentException(method, LocalizableMessages.WrongValueForPersistenceNameProperty_3, method.PersistenceName, method.DisplayName, this.DisplayName));
+							Project.Throw(this.Project, new CodeFluentException(method, MessageFormatter.Format(LocalizableMessages.WrongValueForPersistenceNameProperty_3, method.PersistenceName, method.DisplayName, this.DisplayName)));
 						}
 
                         // The copy shares the base method's XML element and relation. It is given

@@ -13,6 +13,7 @@ using GalreTo.Model.Code;
 using GalreTo.Model.UI;
 using GalreTo.Model.Common;
 
+using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Common.Design;
 using SytaRa.License;
@@ -488,7 +489,7 @@ namespace GalreTo.Model
             // 10.
             if (TryAddInflationProperty(_propertySortOrder, element))
             {
-                _propertySortOrder += CodeFluentModel.DefaultSortOrderStep * 2;
+                _propertySortOrder += ModelConstants.DefaultSortOrderStep * 2;
                 return;
             }
 
@@ -531,7 +532,7 @@ namespace GalreTo.Model
                 }
             }
 
-            _propertySortOrder += CodeFluentModel.DefaultSortOrderStep;
+            _propertySortOrder += ModelConstants.DefaultSortOrderStep;
             Properties.Add(property);
 
             // File metadata properties are added right after their owner, so they take the

@@ -894,11 +894,11 @@ namespace GalreTo.Model
 				// CLR type name.
 				if (value == null)
 				{
-					this.SetBaseTypeName(null);
+					this.SetBaseTypeNameAttribute(null);
 					return;
 				}
 
-				this.SetBaseTypeName(value.ClrFullTypeName);
+				this.SetBaseTypeNameAttribute(value.ClrFullTypeName);
       }
     }
 	}

@@ -58,7 +58,7 @@ namespace GalreTo.Model
 
             // The stored value may hold a "{0}" placeholder for the default namespace, which is
             // filled in here. Without a project the raw stored text is returned.
-            string ns = XmlUtilities.GetAttribute(this.Element, SytaRaValues.BaseTypeName_0, null);
+            string ns = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.BaseTypeName, null);
             if (ns != null && Project != null)
             {
                 // Uses string.Format, so any other brace in a stored name would throw
@@ -147,7 +147,7 @@ namespace GalreTo.Model
             // Nullify turns an empty string into null, so an empty value clears the base type and
             // removes the attribute.
             _internalErrorEntityName = ConvertUtilities.Nullify(value, true);
-            XmlUtilities.SetAttribute(this.Element, SytaRaValues.BaseTypeName_0, _internalErrorEntityName);
+            XmlUtilities.SetAttribute(this.Element, ModelAttributeNames.BaseTypeName, _internalErrorEntityName);
             // The field must be updated before the change handler runs, because the handler reads
             // the new base name. ClrFullTypeName is also announced because it depends on the base
             // type.
@@ -293,7 +293,7 @@ namespace GalreTo.Model
                 }
 
                 // Undefined is saved as a removed attribute rather than as the literal value.
-                XmlUtilities.SetAttribute(Element, SytaRaValues.DirectoryEntityType, value == DirectoryEntityType.Undefined ? null : value.ToString());
+                XmlUtilities.SetAttribute(Element, ModelAttributeNames.DirectoryEntityType, value == DirectoryEntityType.Undefined ? null : value.ToString());
             }
         }
 
@@ -340,7 +340,7 @@ namespace GalreTo.Model
             {
                 // Without a project the default is false, whereas BaseEqualsOverride falls back to
                 // true. Both setters write lowercase "true" or "false".
-                return XmlUtilities.GetAttribute(Element, SytaRaValues.BaseConstraintEnforce_0, Project == null ? false : Project.DefaultBaseConstraintEnforce);
+                return XmlUtilities.GetAttribute(Element, ModelAttributeNames.BaseConstraintEnforce, Project == null ? false : Project.DefaultBaseConstraintEnforce);
             }
             set
             {
@@ -362,7 +362,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, SytaRaValues.BaseEqualsOverride_0, Project == null ? true : Project.DefaultBaseEqualsOverride);
+                return XmlUtilities.GetAttribute(Element, ModelAttributeNames.BaseEqualsOverride, Project == null ? true : Project.DefaultBaseEqualsOverride);
             }
             set
             {
@@ -557,7 +557,7 @@ namespace GalreTo.Model
         /// </summary>
         internal static List<string> ReadImplementsInterfaces(XmlElement element, string ns)
         {
-            string s = XmlUtilities.GetAttribute(element, SytaRaValues.ImplementsInterfaces, null);
+            string s = XmlUtilities.GetAttribute(element, ModelAttributeNames.ImplementsInterfaces, null);
             List<string> list = new List<string>();
             if (s != null)
             {
@@ -619,7 +619,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, SytaRaValues.DefaultPersistenceEnforce_0, Project == null ? false : Project.DefaultPersistenceEnforce);
+                return XmlUtilities.GetAttribute(Element, ModelAttributeNames.PersistenceEnforce, Project == null ? false : Project.DefaultPersistenceEnforce);
             }
             set
             {
@@ -640,10 +640,10 @@ namespace GalreTo.Model
                 // The result is cached, and a detached entity reads null each time.
                 if (_persistenceName == null && !IsDetached)
                 {
-                    _persistenceName = XmlUtilities.GetAttribute(this.Element, SytaRaValues.PersistenceName_0, null);
+                    _persistenceName = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceName, null);
                     if (_persistenceName == null)
                     {
-                        _persistenceName = XmlUtilities.GetAttribute(this.Element, SytaRaValues.Name_2, null);
+                        _persistenceName = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.TableName, null);
                     }
 
                     if (_persistenceName == null)
@@ -690,12 +690,12 @@ namespace GalreTo.Model
             {
                 // An empty attribute counts as unset, so an empty format falls back to the project
                 // default or, without a project, to the built-in default.
-                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, SytaRaValues.ServiceInterfaceFormat_0, null), true);
+                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.ServiceInterfaceFormat, null), true);
                 if (f == null)
                 {
                     if (Project == null)
                     {
-                        f = SytaRaValues.ServiceInterfaceFormat_1;
+                        f = ModelConstants.DefaultServiceInterfaceFormat;
                     }
                     else
                     {
@@ -717,12 +717,12 @@ namespace GalreTo.Model
         {
             get
             {
-                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, SytaRaValues.ProxyServiceInterfaceFormat_0, null), true);
+                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.ProxyServiceInterfaceFormat, null), true);
                 if (f == null)
                 {
                     if (Project == null)
                     {
-                        f = SytaRaValues.ProxyServiceInterfaceFormat_1;
+                        f = ModelConstants.DefaultProxyServiceInterfaceFormat;
                     }
                     else
                     {
@@ -798,7 +798,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceTypeColumnName, Project == null ? SytaRaValues.PersistenceTypeColumnName_0 : Project.DefaultPersistenceTypeColumnName);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceTypeColumnName, Project == null ? ModelConstants.DefaultPersistenceTypeColumnName : Project.DefaultPersistenceTypeColumnName);
             }
             set
             {
@@ -818,7 +818,7 @@ namespace GalreTo.Model
             {
                 // Parsed with the current culture, while the setter writes value.ToString(), which
                 // also uses the current culture, so the two agree on the same machine.
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceTypeColumnLength, Project == null ? SytaRaValues.PersistenceTypeColumnLength_0 : Project.DefaultPersistenceTypeColumnLength, CultureInfo.CurrentCulture);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceTypeColumnLength, Project == null ? ModelConstants.DefaultPersistenceTypeColumnLength : Project.DefaultPersistenceTypeColumnLength, CultureInfo.CurrentCulture);
             }
             set
             {
@@ -836,7 +836,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceRowVersionColumnName, Project == null ? SytaRaValues.PersistenceRowVersionColumnName_0 : Project.DefaultPersistenceRowVersionColumnName);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceRowVersionColumnName, Project == null ? ModelConstants.DefaultPersistenceRowVersionColumnName : Project.DefaultPersistenceRowVersionColumnName);
             }
             set
             {
@@ -856,7 +856,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistencePageSizeParameterName, Project == null ? SytaRaValues.PersistencePageSizeParameterName_0 : Project.DefaultPersistencePageSizeParameterName);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistencePageSizeParameterName, Project == null ? ModelConstants.DefaultPersistencePageSizeParameterName : Project.DefaultPersistencePageSizeParameterName);
             }
             set
             {
@@ -883,7 +883,7 @@ namespace GalreTo.Model
                     CultureInfo.CurrentCulture);
 
                 if (value < 0 ||
-                    value > SytaRaValues.PersistenceOrderByParametersCount_2)
+                    value > ModelConstants.MaxPersistenceOrderByParametersCount)
                 {
                     value = 1;
                 }
@@ -895,7 +895,7 @@ namespace GalreTo.Model
                 // The value is checked before it is written, so an out-of-range input is saved as
                 // 1 rather than rejected.
                 if (value < 0 ||
-                    value > SytaRaValues.PersistenceOrderByParametersCount_2)
+                    value > ModelConstants.MaxPersistenceOrderByParametersCount)
                 {
                     value = 1;
                 }
@@ -914,7 +914,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceOrderByParameterNameFormat, Project == null ? SytaRaValues.PersistenceOrderByParameterNameFormat_0 : Project.DefaultPersistenceOrderByParameterNameFormat);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceOrderByParameterNameFormat, Project == null ? ModelConstants.DefaultPersistenceOrderByParameterNameFormat : Project.DefaultPersistenceOrderByParameterNameFormat);
             }
             set
             {
@@ -934,7 +934,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceOrderByParameterLength, Project == null ? SytaRaValues.PersistenceOrderByParameterLength_0 : Project.DefaultPersistenceOrderByParameterLength, CultureInfo.CurrentCulture);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceOrderByParameterLength, Project == null ? ModelConstants.DefaultPersistenceOrderByParameterLength : Project.DefaultPersistenceOrderByParameterLength, CultureInfo.CurrentCulture);
             }
             set
             {
@@ -952,7 +952,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceOrderByDirectionParameterNameFormat, Project == null ? SytaRaValues.PersistenceOrderByDirectionParameterNameFormat_0 : Project.DefaultPersistenceOrderByDirectionParameterNameFormat);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceOrderByDirectionParameterNameFormat, Project == null ? ModelConstants.DefaultPersistenceOrderByDirectionParameterNameFormat : Project.DefaultPersistenceOrderByDirectionParameterNameFormat);
             }
             set
             {
@@ -970,7 +970,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistencePageIndexParameterName, Project == null ? SytaRaValues.PersistencePageIndexParameterName_0 : Project.DefaultPersistencePageIndexParameterName);
+                return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistencePageIndexParameterName, Project == null ? ModelConstants.DefaultPersistencePageIndexParameterName : Project.DefaultPersistencePageIndexParameterName);
             }
             set
             {

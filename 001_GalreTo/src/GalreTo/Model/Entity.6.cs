@@ -370,15 +370,15 @@ namespace GalreTo.Model
             if (oldNamespace == newNamespace)
                 return;
 
-            // The contract is updated with the new Namespace and the old one before the set is
-            // moved, in that order.
-            if (Contract != null)
-                Contract.UpdateEntityNamespace(this, Namespace, oldNamespace);
+            // The project records the entity under its new namespace before the set is moved,
+            // in that order.
+            if (Project != null)
+                Project.SetNodeNamespace(this, Namespace, NamespaceTypeName);
 
             // set holds the set the Set getter created; if none was built yet there is
             // nothing to move.
-            if (set != null && Contract != null)
-                Contract.Sets.UpdateSetNamespace(oldNamespace, set);
+            if (set != null && Project != null)
+                Project.SetNodeNamespace(set, set.Namespace, set.Name);
 
             UpdateRelations();
             RebindDescendants();

@@ -309,7 +309,7 @@ namespace GalreTo.Model
                 nextKeys[i] = GetNextKeyValue(keys[i], index);
                 if (nextKeys[i] == null)
                 {
-                    throw new CodeFluentException(string.Format(InnerResources.MaxReachedForKeyProperty, ClrFullTypeName));
+                    throw new CodeFluentException(string.Format(NodeMessages.MaxReachedForKeyProperty, ClrFullTypeName));
                 }
             }
             return nextKeys;
@@ -535,7 +535,7 @@ namespace GalreTo.Model
                 key = GetNextKeyValue(key, index++);
                 if (key == null)
                 {
-                    throw new CodeFluentException(string.Format(InnerResources.MaxReachedForKeyProperty, ClrFullTypeName));
+                    throw new CodeFluentException(string.Format(NodeMessages.MaxReachedForKeyProperty, ClrFullTypeName));
                 }
                 validKeyFound = true;
                 if (keys.Contains(key))
@@ -570,7 +570,7 @@ namespace GalreTo.Model
             this.GetAllDeclaredKeyPropertiesRecursively(dictionary);
             if (throwIfNone && dictionary.Count == 0)
             {
-                Project.Throw(this.Project, new CodeFluentException(this, string.Format(InnerResources.EntityDoNotContainKeyProperty, this.ClrFullTypeName)));
+                Project.Throw(this.Project, new CodeFluentException(this, string.Format(NodeMessages.EntityDoNotContainKeyProperty, this.ClrFullTypeName)));
             }
             return dictionary;
         }

@@ -224,7 +224,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets the model element parent instance.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.One)]
 		[Description("Defines the parent instance.")]
 		[DisplayName("Instance")]
@@ -240,7 +240,7 @@ namespace GalreTo.Model
 		/// Gets or sets the property matching the value key.
 		/// </summary>
 		[ModelLevel(ModelLevel.One)]
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[Description("The associated property.")]
 		[DisplayName("Property")]
 		public Property Property
@@ -258,7 +258,7 @@ namespace GalreTo.Model
 			}
 		}
 
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[DisplayName("Cells")]
 		[ModelLevel(ModelLevel.One)]
 		[Description("Defines the collection of cells for this instance.")]
@@ -308,7 +308,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets or sets a boolean value indicating if the value is a null value or not.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.One)]
 		[DisplayName("Is Null")]
 		[Description("Determines if this value is the null value.")]
@@ -345,7 +345,7 @@ namespace GalreTo.Model
 		/// </summary>
 		[DisplayName("Name")]
 		[DefaultValue(null)]
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.One)]
 		[Description("Defines this value name. Must correspond to one of the declaring entity properties.")]
 		public string Name
@@ -458,7 +458,7 @@ namespace GalreTo.Model
 		/// <remarks>
 		/// Ex. 'nl-BE'.
 		/// </remarks>
-		[Category(CodeFluentCategoryNames.Model), DisplayName("Culture")]
+		[Category(GalreTo.Model.Common.Design.Category.Model), DisplayName("Culture")]
 		[ModelLevel(ModelLevel.One)]
 		[Description("Defines the culture of the specified value.")]
 		public string CultureName
@@ -484,7 +484,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets the culture of this value.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		public CultureInfo Culture
 		{
 			get
@@ -527,7 +527,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets the text corresponding to the typed value for this value.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.Two)]
 		[DisplayName("Typed Value Text")]
 		[Description("Defines the text corresponding to the typed value for this value.")]
@@ -582,7 +582,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets the Clr full type name of the corresponding to the typed value for this value.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.Two)]
 		[DisplayName("Typed Value Type Name")]
 		[Description("Defines the Clr full type name of the typed value for this value.")]
@@ -601,7 +601,7 @@ namespace GalreTo.Model
 		/// Gets the Clr full type name of the value.
 		/// </summary>
 		[DefaultValue(null)]
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.One)]
 		[DisplayName("Type Name")]
 		[Description("Defines the Clr full type name of this value.")]
@@ -635,31 +635,31 @@ namespace GalreTo.Model
 
 			if (typeName == typeof(DateTime).FullName)
 			{
-				if (value == CodeFluentModelConstants.UtcNow)
+				if (value == ModelConstants.UtcNow)
 					return project.Now;
 
-				if (value == CodeFluentModelConstants.UtcNowUniversal)
+				if (value == ModelConstants.UtcNowUniversal)
 					return project.Now.ToUniversalTime();
 
 				return null;
 			}
 			if (typeName == typeof(Guid).FullName)
 			{
-				if (value == CodeFluentModelConstants.NewGuid)
+				if (value == ModelConstants.NewGuid)
 					return Guid.NewGuid();
 
-				if (value == CodeFluentModelConstants.EmptyGuid)
+				if (value == ModelConstants.EmptyGuid)
 					return Guid.Empty;
 
 				return null;
 			}
 			if (typeName == typeof(int).FullName)
 			{
-				if (value == CodeFluentModelConstants.Minimum)
+				if (value == ModelConstants.Minimum)
 				{
 					return SytaRa.License.Handler.GetValue<int>(1756, Assembly.GetExecutingAssembly());
 				}
-				else if (value == CodeFluentModelConstants.Maximum)
+				else if (value == ModelConstants.Maximum)
 				{
 					return SytaRa.License.Handler.GetValue<int>(2254, Assembly.GetExecutingAssembly());
 				}
@@ -671,7 +671,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets the typed value.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.Two)]
 		[DisplayName("Typed Value")]
 		[Description("Defines the typed value for this value. The typed value has the target property type.")]
@@ -850,7 +850,7 @@ namespace GalreTo.Model
 						}
 						catch (ArgumentException e)
 						{
-							Project.Throw(property.Project, new CodeFluentException(property, instanceElement as IXmlLineInfo, ExceptionResources.GetFailedToChangeTypeException(value, typeName), e));
+							Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(instanceElement as IXmlLineInfo, ExceptionResources.GetFailedToChangeTypeException(value, typeName), e)));
 							return null;
 						}
 					}
@@ -911,7 +911,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Gets or sets a boolean value indicating whether the xml values should be preserved as it is once parsed.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.Two)]
 		[DisplayName("Preserve Escaping")]
 		[Description("Determines if Xml escaping must be preserved when the value is parsed.")]
@@ -940,7 +940,7 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Determines if the value must be Xml escaped when reused.
 		/// </summary>
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[ModelLevel(ModelLevel.One)]
 		[DisplayName("Escape")]
 		[Description("Determines if the value must be Xml escaped when reused.")]
@@ -961,7 +961,7 @@ namespace GalreTo.Model
 		/// Gets or sets the value as a <see cref="string"/>.
 		/// </summary>
 		[ModelLevel(ModelLevel.One)]
-		[Category(CodeFluentCategoryNames.Model)]
+		[Category(GalreTo.Model.Common.Design.Category.Model)]
 		[DisplayName("Value")]
 		[DefaultValue(null)]
 		[Description("Defines the value, as a string.")]

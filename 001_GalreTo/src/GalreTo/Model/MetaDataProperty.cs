@@ -2,7 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Xml;
+using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;
+using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Utilities;
 using SytaRa.License;
 
@@ -121,22 +123,22 @@ namespace GalreTo.Model
 
         private static XmlElement CreateMetaDataElement(Property owner, string metaDataName, string dataType, string getSet, bool isPersistent)
         {
-            XmlElement element = owner.Project.Element.OwnerDocument.CreateElement(LcmsSharp.Globals.ModelNamespace, EdmSharp.Globals.Property, LcmsSharp.Globals.ModelNamespace);
+            XmlElement element = owner.Project.Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, ModelConstants.PropertyElementName, Constants.CodeFluentNamespaceUri);
 
-            XmlUtilities.SetAttribute(element, EdmSharp.Globals.Name, string.Format(CultureInfo.CurrentCulture, owner.Project.MetaDataPropertyNameFormat, owner.Name, metaDataName));
+            XmlUtilities.SetAttribute(element, ModelAttributeNames.Name, string.Format(CultureInfo.CurrentCulture, owner.Project.MetaDataPropertyNameFormat, owner.Name, metaDataName));
 
             if (dataType != null)
             {
-                XmlUtilities.SetAttribute(element, LcmsSharp.Globals.TypeName, dataType);
+                XmlUtilities.SetAttribute(element, ModelAttributeNames.TypeName, dataType);
             }
             if (getSet != null)
             {
-                XmlUtilities.SetAttribute(element, LcmsSharp.Globals.GetSet, getSet);
+                XmlUtilities.SetAttribute(element, ModelAttributeNames.GetSet, getSet);
             }
 
             if (!isPersistent)
             {
-                XmlUtilities.SetAttribute(element, EdmSharp.Globals.IsPersistent, LcmsSharp.Globals.False);
+                XmlUtilities.SetAttribute(element, ModelAttributeNames.Persistent, "false");
             }
 
             return element;
@@ -159,10 +161,10 @@ namespace GalreTo.Model
                 throw new System.ArgumentNullException("property");
             }
 
-            string name = EdmSharp.Globals.FileName;
+            string name = nameof(BinaryLargeObjectMetaDatas.FileName);
 
             XmlElement element = CreateMetaDataElement(property, name, "System.String", "String", false);
-            MetaDataProperty meta = new MetaDataProperty(property, property.Entity._prime++, element);
+            MetaDataProperty meta = new MetaDataProperty(property, property.Entity.propertyIndex++, element);
             meta._baseName = name;
             property.MetaDataProperties.Add(meta);
             return meta;
@@ -185,10 +187,10 @@ namespace GalreTo.Model
                 throw new System.ArgumentNullException("property");
             }
 
-            string name = EdmSharp.Globals.Size;
+            string name = nameof(BinaryLargeObjectMetaDatas.Size);
 
             XmlElement element = CreateMetaDataElement(property, name, "System.Int64", false);
-            MetaDataProperty meta = new MetaDataProperty(property, property.Entity._prime++, element);
+            MetaDataProperty meta = new MetaDataProperty(property, property.Entity.propertyIndex++, element);
             meta._baseName = name;
             property.MetaDataProperties.Add(meta);
             return meta;
@@ -211,10 +213,10 @@ namespace GalreTo.Model
                 throw new System.ArgumentNullException("property");
             }
 
-            string name = EdmSharp.Globals.ContentType;
+            string name = nameof(BinaryLargeObjectMetaDatas.ContentType);
 
             XmlElement element = CreateMetaDataElement(property, name, "System.String", "String", false);
-            MetaDataProperty meta = new MetaDataProperty(property, property.Entity._prime++, element);
+            MetaDataProperty meta = new MetaDataProperty(property, property.Entity.propertyIndex++, element);
             meta._baseName = name;
             property.MetaDataProperties.Add(meta);
             return meta;
@@ -237,10 +239,10 @@ namespace GalreTo.Model
                 throw new System.ArgumentNullException("property");
             }
 
-            string name = EdmSharp.Globals.Attributes;
+            string name = nameof(BinaryLargeObjectMetaDatas.Attributes);
 
             XmlElement element = CreateMetaDataElement(property, name, typeof(System.IO.FileAttributes).FullName, null, false);
-            MetaDataProperty meta = new MetaDataProperty(property, property.Entity._prime++, element);
+            MetaDataProperty meta = new MetaDataProperty(property, property.Entity.propertyIndex++, element);
             meta._baseName = name;
             property.MetaDataProperties.Add(meta);
             return meta;
@@ -263,10 +265,10 @@ namespace GalreTo.Model
                 throw new System.ArgumentNullException("property");
             }
 
-            string name = EdmSharp.Globals.LastWriteTimeUtc;
+            string name = nameof(BinaryLargeObjectMetaDatas.LastWriteTimeUtc);
 
             XmlElement element = CreateMetaDataElement(property, name, "System.DateTime", false);
-            MetaDataProperty meta = new MetaDataProperty(property, property.Entity._prime++, element);
+            MetaDataProperty meta = new MetaDataProperty(property, property.Entity.propertyIndex++, element);
             meta._baseName = name;
             property.MetaDataProperties.Add(meta);
             return meta;
@@ -289,10 +291,10 @@ namespace GalreTo.Model
                 throw new System.ArgumentNullException("property");
             }
 
-            string name = EdmSharp.Globals.LastAccessTimeUtc;
+            string name = nameof(BinaryLargeObjectMetaDatas.LastAccessTimeUtc);
 
             XmlElement element = CreateMetaDataElement(property, name, "System.DateTime", false);
-            MetaDataProperty meta = new MetaDataProperty(property, property.Entity._prime++, element);
+            MetaDataProperty meta = new MetaDataProperty(property, property.Entity.propertyIndex++, element);
             meta._baseName = name;
             property.MetaDataProperties.Add(meta);
             return meta;
@@ -315,10 +317,10 @@ namespace GalreTo.Model
                 throw new System.ArgumentNullException("property");
             }
 
-            string name = EdmSharp.Globals.CreationTimeUtc;
+            string name = nameof(BinaryLargeObjectMetaDatas.CreationTimeUtc);
 
             XmlElement element = CreateMetaDataElement(property, name, "System.DateTime", false);
-            MetaDataProperty meta = new MetaDataProperty(property, property.Entity._prime++, element);
+            MetaDataProperty meta = new MetaDataProperty(property, property.Entity.propertyIndex++, element);
             meta._baseName = name;
             property.MetaDataProperties.Add(meta);
             return meta;

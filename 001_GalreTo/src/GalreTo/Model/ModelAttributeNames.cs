@@ -16,6 +16,14 @@ namespace GalreTo.Model
         public const string SerializeName = "serialize";
         public const string ServiceSerializableName = "serviceSerializable";
         public const string SerializationModeName = "serializationMode";
+        public const string AutoLightweightMergeMode = "autoLightweightMergeMode";
+
+        // Property relations
+        public const string RelationPropertyName = "relationPropertyName";
+        public const string PersistenceConstraintName = "persistenceConstraintName";
+        public const string UseReservedNames = "useReservedNames";
+        public const string GetSet = "getSet";
+        public const string Persistent = "persistent";
 
         // Entity
         public const string BaseTypeName = "baseTypeName";

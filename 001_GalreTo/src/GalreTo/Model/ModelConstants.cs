@@ -35,6 +35,15 @@ namespace GalreTo.Model
         /// </summary>
         public const string XmlLastUserAttributePrefix = "lastUser";
 
+        /// <summary>
+        /// The namespace of the attributes that give default values (prefix cfDefault in a
+        /// model file).
+        /// </summary>
+        public const string DefaultValuesNamespaceUri = GalreTo.Model.Common.Constants.CodeFluentNamespaceUri + "/default";
+
+        /// <summary>The local name of a property element.</summary>
+        public const string PropertyElementName = "property";
+
         /// <summary>The local name of the root element of a model file.</summary>
         public const string ProjectElementName = "project";
 

@@ -747,7 +747,7 @@ namespace GalreTo.Model
             ++_version;
             if (_part != null)
             {
-                _part.IncrementVersion();
+                _part.SetDirty();
             }
         }
         #endregion
@@ -782,7 +782,7 @@ namespace GalreTo.Model
                     _version++;
                     if (value && (_part != null))
                     {
-                        _part.IncrementVersion();
+                        _part.SetDirty();
                     }
                     this.OnPropertyChanged(Handler.GetValue<string>(1849, Assembly.GetExecutingAssembly()));
                 }

@@ -738,8 +738,8 @@ namespace GalreTo.Model
                         // seen as modified.
                         if (_part != null)
                         {
-                            _part.SfnpwfOpef(this);
-                            _part.JodsfnfouWfstjpo();
+                            _part.RemoveNode(this);
+                            _part.SetDirty();
                         }
 
                         _part = value;
@@ -748,8 +748,8 @@ namespace GalreTo.Model
 
                         if (_part != null)
                         {
-                            _part.JodsfnfouWfstjpo();
-                            _part.BeeOpef(this);
+                            _part.SetDirty();
+                            _part.AddNode(this);
                         }
 
                         OnPropertyChanged("Part");
@@ -761,22 +761,22 @@ namespace GalreTo.Model
                     {
                         if (_part != null)
                         {
-                            _part.SfnpwfOpef(this);
-                            _part.JodsfnfouWfstjpo();
+                            _part.RemoveNode(this);
+                            _part.SetDirty();
                         }
 
                         _part = value;
 
                         if (_part != null)
                         {
-                            _part.JodsfnfouWfstjpo();
+                            _part.SetDirty();
 
                             // The node is listed in the new part only when its parent is the
                             // project, or when its parent is an entity whose own part differs from
                             // the new part. Otherwise the node is covered by its parent's part.
                             if (_nodeParent is Project || (_nodeParent is Entity && _nodeParent.Part != null && (value != _nodeParent.Part)))
                             {
-                                _part.BeeOpef(this);
+                                _part.AddNode(this);
                             }
                         }
 

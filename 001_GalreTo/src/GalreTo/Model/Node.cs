@@ -387,6 +387,12 @@ namespace GalreTo.Model
             IsDetaching = false;
         }
 
+        /// <summary>
+        /// Set by a child collection while it runs the attach notification of this node, so
+        /// that a change the node makes meanwhile does not notify again.
+        /// </summary>
+        internal bool m_attachingToCollection;
+
         [Browsable(false)]
         public bool IsDetaching
         {

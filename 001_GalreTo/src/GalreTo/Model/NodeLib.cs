@@ -35,7 +35,7 @@ namespace GalreTo.Model
         /// </summary>
         private ProjectPart GetPart(XmlNode elt)
         {
-            var xmlFilePath = XmlUtilities.GetAttribute(elt, GalreToModel.XmlAttributePrefix, GalreToModel.XmlNamespace, (string)null);
+            var xmlFilePath = XmlUtilities.GetAttribute(elt, ModelConstants.XmlAttributePrefix, Constants.CodeFluentNamespaceUri, (string)null);
             if (xmlFilePath == null)
             {
                 if (elt.ParentNode != null)
@@ -59,9 +59,9 @@ namespace GalreTo.Model
         {
             project?.LoadingEventArgs.DisableRaiseEvents();
             if (part == null)
-                XmlUtilities.SetAttribute(elt, GalreToModel.XmlAttributePrefix, GalreToModel.XmlNamespace, (string)null);
+                XmlUtilities.SetAttribute(elt, ModelConstants.XmlAttributePrefix, Constants.CodeFluentNamespaceUri, (string)null);
             else
-                XmlUtilities.SetAttribute(elt, GalreToModel.XmlAttributePrefix, GalreToModel.XmlNamespace, part.FilePath);
+                XmlUtilities.SetAttribute(elt, ModelConstants.XmlAttributePrefix, Constants.CodeFluentNamespaceUri, part.FilePath);
             project?.LoadingEventArgs.EnableRaiseEvents();
         }
 
@@ -207,7 +207,7 @@ namespace GalreTo.Model
             if (writer == null)
                 throw new ArgumentNullException("writer");
 
-            writer.WriteStartElement(GalreToModel.XmlElementPrefix, ElementName, GalreToModel.XmlNamespace);
+            writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, ElementName, Constants.CodeFluentNamespaceUri);
         }
 
         /// <summary>
@@ -216,9 +216,9 @@ namespace GalreTo.Model
         /// </summary>
         internal static bool IsXmlAttributeXmlInformational(XmlAttribute attribute)
         {
-            if (attribute.NamespaceURI == GalreToModel.XmlNamespace
-                && (attribute.LocalName == GalreToModel.XmlAttributePrefix
-                    || attribute.LocalName == GalreToModel.XmlLastUserAttributePrefix))
+            if (attribute.NamespaceURI == Constants.CodeFluentNamespaceUri
+                && (attribute.LocalName == ModelConstants.XmlAttributePrefix
+                    || attribute.LocalName == ModelConstants.XmlLastUserAttributePrefix))
                 return true;
             return false;
         }
@@ -259,27 +259,27 @@ namespace GalreTo.Model
                     // is not a marker. A doubled marker inside an open span therefore never closes
                     // it: the first of the pair fails this test, and the second can close it if
                     // nothing follows.
-                    if (value[i] == GalreToModel.PreprocessingEndChar &&
-                        ((i + 1 < value.Length && value[i + 1] != GalreToModel.PreprocessingEndChar) ||
+                    if (value[i] == ModelConstants.PreprocessingEndChar &&
+                        ((i + 1 < value.Length && value[i + 1] != ModelConstants.PreprocessingEndChar) ||
                          i + 1 == value.Length))
                     {
                         // copy
                         sb.Append(value.Substring(start, i - start));
 
-                        sb.Append(GalreToModel.PreprocessingEndChar);
-                        sb.Append(GalreToModel.PreprocessingEndChar);
+                        sb.Append(ModelConstants.PreprocessingEndChar);
+                        sb.Append(ModelConstants.PreprocessingEndChar);
 
                         start = -1;
                     }
                 }
                 else
                 {
-                    if (value[i] == GalreToModel.PreprocessingEndChar)
+                    if (value[i] == ModelConstants.PreprocessingEndChar)
                     {
                         // A doubled marker outside a span is skipped past and is not read as an
                         // opening. Both characters still reach the output, one now and one at the
                         // bottom of the loop.
-                        if (i + 1 < value.Length && value[i + 1] == GalreToModel.PreprocessingEndChar)
+                        if (i + 1 < value.Length && value[i + 1] == ModelConstants.PreprocessingEndChar)
                             i++;
                         else
                             start = i;
@@ -314,8 +314,8 @@ namespace GalreTo.Model
             {
                 if (start)
                 {
-                    if (value[i] == GalreToModel.PreprocessingEndChar &&
-                        ((i + 1 < value.Length && value[i + 1] != GalreToModel.PreprocessingEndChar) ||
+                    if (value[i] == ModelConstants.PreprocessingEndChar &&
+                        ((i + 1 < value.Length && value[i + 1] != ModelConstants.PreprocessingEndChar) ||
                          i + 1 == value.Length))
                     {
                         return true;
@@ -323,9 +323,9 @@ namespace GalreTo.Model
                 }
                 else
                 {
-                    if (value[i] == GalreToModel.PreprocessingEndChar)
+                    if (value[i] == ModelConstants.PreprocessingEndChar)
                     {
-                        if (i + 1 < value.Length && value[i + 1] == GalreToModel.PreprocessingEndChar)
+                        if (i + 1 < value.Length && value[i + 1] == ModelConstants.PreprocessingEndChar)
                             i++;
                         else
                             start = true;
@@ -381,7 +381,7 @@ namespace GalreTo.Model
                 {
                     // Other attributes in the model namespace are not copied here. Those that map
                     // to model properties are written by WriteDefaultPropertyValue below.
-                    if (attribute.NamespaceURI == GalreToModel.XmlNamespace)
+                    if (attribute.NamespaceURI == Constants.CodeFluentNamespaceUri)
                         continue;
 
                     if (attribute.NamespaceURI == string.Empty)

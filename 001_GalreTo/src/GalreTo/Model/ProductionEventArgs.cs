@@ -285,7 +285,7 @@ namespace GalreTo.Model
         /// <returns>The out of process event.</returns>
         public static ProductionEventArgs CreateOutOfProcessInformationEvent(string filePath, Producer producer)
         {
-            return new ProductionEventArgs(ProductionEventType.OutOfProcess, "filePath", filePath, "producer", producer);
+            return new ProductionEventArgs(ProductionEventType.OutOfProcessInformation, "filePath", filePath, "producer", producer);
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace GalreTo.Model
         /// <returns>The parameter value.</returns>
         public static ProductionEventArgs CreateParameterValue(string name, object value)
         {
-            return new ProductionEventArgs(ProductionEventType.Parameter, "name", name, "value", value, "valueType", value != null ? value.GetType().FullName : null);
+            return new ProductionEventArgs(ProductionEventType.ParameterValue, "name", name, "value", value, "valueType", value != null ? value.GetType().FullName : null);
         }
 
         /// <summary>

@@ -193,6 +193,7 @@ namespace GalreTo.Model
         public DirectoryUser DirectoryUser
         {
             get { return directoryUser; }
+            private set { directoryUser = value; }
         }
 
         /// <summary>
@@ -202,6 +203,7 @@ namespace GalreTo.Model
         public DirectoryRole DirectoryRole
         {
             get { return directoryRole; }
+            private set { directoryRole = value; }
         }
 
         /// <summary>
@@ -211,6 +213,7 @@ namespace GalreTo.Model
         public DirectoryUserRole DirectoryUserRole
         {
             get { return directoryUserRole; }
+            private set { directoryUserRole = value; }
         }
 
         /// <summary>

@@ -249,7 +249,7 @@ namespace GalreTo.Model
         [Category("Defaults")]
         public int DefaultPersistenceOrderByParameterLength
         {
-            get { return XmlUtilities.GetAttribute(Element, "defaultPersistenceOrderByParameterLength", SytaRaValues.PersistenceOrderByParameterLength_0, CultureInfo.InvariantCulture); }
+            get { return XmlUtilities.GetAttribute(Element, "defaultPersistenceOrderByParameterLength", ModelConstants.DefaultPersistenceOrderByParameterLength, CultureInfo.InvariantCulture); }
             set { XmlUtilities.SetAttribute(Element, "defaultPersistenceOrderByParameterLength", value.ToString(CultureInfo.InvariantCulture)); }
         }
 
@@ -260,7 +260,7 @@ namespace GalreTo.Model
         [Category("Defaults")]
         public string DefaultPersistenceOrderByParameterNameFormat
         {
-            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistenceOrderByParameterNameFormat", (string)null), true) ?? SytaRaValues.PersistenceOrderByParameterNameFormat_0; }
+            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistenceOrderByParameterNameFormat", (string)null), true) ?? ModelConstants.DefaultPersistenceOrderByParameterNameFormat; }
             set { XmlUtilities.SetAttribute(Element, "defaultPersistenceOrderByParameterNameFormat", value); }
         }
 
@@ -271,7 +271,7 @@ namespace GalreTo.Model
         [Category("Defaults")]
         public string DefaultPersistenceOrderByDirectionParameterNameFormat
         {
-            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistenceOrderByDirectionParameterNameFormat", (string)null), true) ?? SytaRaValues.PersistenceOrderByDirectionParameterNameFormat_0; }
+            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistenceOrderByDirectionParameterNameFormat", (string)null), true) ?? ModelConstants.DefaultPersistenceOrderByDirectionParameterNameFormat; }
             set { XmlUtilities.SetAttribute(Element, "defaultPersistenceOrderByDirectionParameterNameFormat", value); }
         }
 
@@ -282,7 +282,7 @@ namespace GalreTo.Model
         [Category("Defaults")]
         public string DefaultPersistencePageIndexParameterName
         {
-            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistencePageIndexParameterName", (string)null), true) ?? SytaRaValues.PersistencePageIndexParameterName_0; }
+            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistencePageIndexParameterName", (string)null), true) ?? ModelConstants.DefaultPersistencePageIndexParameterName; }
             set { XmlUtilities.SetAttribute(Element, "defaultPersistencePageIndexParameterName", value); }
         }
 
@@ -293,7 +293,7 @@ namespace GalreTo.Model
         [Category("Defaults")]
         public string DefaultPersistencePageSizeParameterName
         {
-            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistencePageSizeParameterName", (string)null), true) ?? SytaRaValues.PersistencePageSizeParameterName_0; }
+            get { return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "defaultPersistencePageSizeParameterName", (string)null), true) ?? ModelConstants.DefaultPersistencePageSizeParameterName; }
             set { XmlUtilities.SetAttribute(Element, "defaultPersistencePageSizeParameterName", value); }
         }
 

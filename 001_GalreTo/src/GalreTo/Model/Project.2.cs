@@ -257,7 +257,7 @@ namespace GalreTo.Model
             }
             // The root part must be attached before Part and Element are read below. The null
             // checks that follow depend on this call.
-            this.TfuQbsu(package.RootModelPart);
+            this.Part = package.RootModelPart;
             if (this.Part == null)
             {
                 // If the first part failed to parse, its own error is rethrown, because it says
@@ -436,7 +436,7 @@ namespace GalreTo.Model
             XmlElement root = this.document.CreateElement(Handler.GetValue<string>(1439, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1414, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()));
             XmlUtilities.SetAttribute(root, Handler.GetValue<string>(1997, Assembly.GetExecutingAssembly()), xmlNamespace);
             this.document.AppendChild(root);
-            this.TfuQbsu(package.RootModelPart);
+            this.Part = package.RootModelPart;
             this.EventsController.iUlvIQuvl(this.document);
         }
 

@@ -84,7 +84,7 @@ namespace GalreTo.Model
 
                 importedProject = new Project();
                 importedProject.document = document;
-                importedProject.TfuQbsu(Part);
+                importedProject.Part = Part;
 
                 // A generated document has no file, so its children are not imported and href is
                 // cleared before the load below.
@@ -138,20 +138,20 @@ namespace GalreTo.Model
                 if (part != null)
                     part.Element = importNode as XmlElement;
 
-                importedProject.TfuQbsu(part);
+                importedProject.Part = part;
                 
                 if (importedProject.Part == null)
                 {
                     // As a fallback the part is looked up by the original relative href. If that
                     // also fails and the file exists, a new part is created and added to the
                     // package.
-                    importedProject.TfuQbsu((ProjectPart)((SortableBindingCollection<Part, string>)Part.Package.Parts)[originalHref]);
+                    importedProject.Part = (ProjectPart)((SortableBindingCollection<Part, string>)Part.Package.Parts)[originalHref];
 
                     if (importedProject.Part == null)
                     {
                         if (File.Exists(href))
                         {
-                            importedProject.TfuQbsu((ProjectPart)Part.Package.CreatePart(IOUtilities.PathMakeRelative(Part.Package.FilePath, href), null, href));
+                            importedProject.Part = (ProjectPart)Part.Package.CreatePart(IOUtilities.PathMakeRelative(Part.Package.FilePath, href), null, href);
                             Part.Package.Parts.Add(importedProject.Part);
                         }
                         else

@@ -318,7 +318,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 				Entity entity2 = this.Entities[entity.ClrFullTypeName];
 				if (entity2 != null)
 				{
-					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorEntityAlreadyExists(entity.ClrFullTypeName)));
+					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), NodeMessages.ErrorEntityAlreadyExists(entity.ClrFullTypeName)));
 					return node;
 				}
 				if (entity.IsPersistent && persistenceNames != null)
@@ -330,11 +330,11 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 					{
 						if (string.IsNullOrEmpty(entity.Schema))
 						{
-							this.Throw(new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorPersistentNameFound(entity.ClrFullTypeName, entity.PersistenceName)));
+							this.Throw(new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), NodeMessages.ErrorPersistentNameFound(entity.ClrFullTypeName, entity.PersistenceName)));
 						}
 						else
 						{
-							this.Throw(new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorPersistentNameSchemaFound(entity.ClrFullTypeName, entity.PersistenceName, entity.Schema)));
+							this.Throw(new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), NodeMessages.ErrorPersistentNameSchemaFound(entity.ClrFullTypeName, entity.PersistenceName, entity.Schema)));
 						}
 					}
 					else
@@ -362,7 +362,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 				this.enumerationIndex = (indexGen = this.enumerationIndex) + 1;
 				if (this.Enumerations[enumeration.ClrFullTypeName] != null)
 				{
-					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Messages.ErrorEnumerationAlreadyExists(enumeration.ClrFullTypeName)));
+					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), NodeMessages.ErrorEnumerationAlreadyExists(enumeration.ClrFullTypeName)));
 					return node;
 				}
 				this.CheckTypeNotExists(enumeration);
@@ -394,7 +394,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		{
 			if (entity.CategoryPath != null)
 			{
-				Category category = CategoryCollection.GetOrCreateCategory(this.RootCategory, entity.CategoryPath, null);
+				Category category = CategoryCollection.CreateCategory(this.RootCategory, entity.CategoryPath, null);
 				// An entity whose path resolves to null or to the root ends up in the root
 				// category but is not added to its entity list.
 				if (category != null && category != this.RootCategory)
@@ -410,7 +410,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		{
 			if (enumeration.CategoryPath != null)
 			{
-				Category category2 = CategoryCollection.GetOrCreateCategory(this.RootCategory, enumeration.CategoryPath, null);
+				Category category2 = CategoryCollection.CreateCategory(this.RootCategory, enumeration.CategoryPath, null);
 				if (category2 != null && category2 != this.RootCategory)
 				{
 					((Collection<Enumeration>)category2.Enumerations).Add(enumeration);
@@ -431,16 +431,16 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 				NodeType nodeType2 = nodeType;
 				if (nodeType2 == NodeType.Category)
 				{
-					text = Category.GetPath(xmlElement, null);
+					text = Category.GetCategoryPath(xmlElement, null);
 					if (text == null)
 					{
 						// A category element without a path is reported using a shallow clone so
 						// the message shows only the element's own tag and attributes.
-						Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, xmlElement as IXmlLineInfo), Messages.ErrorCategoryPathAttribute(xmlElement.CloneNode(false).OuterXml)));
+						Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, xmlElement as IXmlLineInfo), NodeMessages.ErrorCategoryPathAttribute(xmlElement.CloneNode(false).OuterXml)));
 					}
 					else
 					{
-						CategoryCollection.GetOrCreateCategory(this.RootCategory, text, xmlElement);
+						CategoryCollection.CreateCategory(this.RootCategory, text, xmlElement);
 					}
 				}
 			}
@@ -707,7 +707,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 			{
 				text = "object";
 			}
-			Throw(this, new CodeFluentException(baseType, Messages.ErrorTypeAlreadyExists(type.GetType().Name, type.ClrFullTypeName, text, baseType.GetType().Name)));
+			Throw(this, new CodeFluentException(baseType, NodeMessages.ErrorTypeAlreadyExists(type.GetType().Name, type.ClrFullTypeName, text, baseType.GetType().Name)));
 		}
 	}
 
@@ -726,14 +726,14 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		{
 			if (project.DisableInference || (project.LoadOptions & ProjectLoadOptions.ThrowErrors) == ProjectLoadOptions.ThrowErrors)
 			{
-				foreach (System.Exception current in (Collection<System.Exception>)project.Errors)
+				foreach (System.Exception current in project.Errors)
 				{
 					if (current.Message == exception.Message)
 					{
 						return;
 					}
 				}
-				((Collection<System.Exception>)project.Errors).Add(exception);
+				project.Errors.Add(exception);
 				return;
 			}
 		}

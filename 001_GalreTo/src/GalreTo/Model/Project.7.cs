@@ -45,14 +45,14 @@ namespace GalreTo.Model
                     {
                         // A duplicate is reported through Throw. The later relation still replaces
                         // the earlier one in the table.
-                        Throw(new CodeFluentException(relation, Resources.RelationPropertyAlreadyUsed, relation.Property.Name, entity.ClrFullTypeName, relation.DisplayName, e.DisplayName));
+                        Throw(new CodeFluentException(relation, MessageFormatter.Format(Resources.RelationPropertyAlreadyUsed, relation.Property.Name, entity.ClrFullTypeName, relation.DisplayName, e.DisplayName)));
                     }
                     rp[relation.Property] = relation;
 
                     e = (Relation) rrp[relation.RelatedProperty];
                     if (e != null)
                     {
-                        Throw(new CodeFluentException(relation, Resources.RelationPropertyAlreadyUsed, relation.RelatedProperty.Name, relation.RelatedEntity.ClrFullTypeName, relation.DisplayName, e.DisplayName));
+                        Throw(new CodeFluentException(relation, MessageFormatter.Format(Resources.RelationPropertyAlreadyUsed, relation.RelatedProperty.Name, relation.RelatedEntity.ClrFullTypeName, relation.DisplayName, e.DisplayName)));
                     }
                     rrp[relation.RelatedProperty] = relation;
 
@@ -81,7 +81,7 @@ namespace GalreTo.Model
                     // the match.
                     Property err = Property.GetProperty(entity, property.Name);
                     if (err != null)
-                        Throw(this, new CodeFluentException(property, Resources.PropertyNameAlreadyUsedInEntity, property.Name, entity.ClrFullTypeName, err.Entity.ClrFullTypeName));
+                        Throw(this, new CodeFluentException(property, MessageFormatter.Format(Resources.PropertyNameAlreadyUsedInEntity, property.Name, entity.ClrFullTypeName, err.Entity.ClrFullTypeName)));
                 }
                 // The entity model is prepared only after all of its properties are prepared.
                 entity.PrepareModel();
@@ -164,7 +164,7 @@ namespace GalreTo.Model
                                         // cannot be resolved. The error goes through Throw, and
                                         // done stays false, so if Throw returns, an implicit N:1
                                         // reverse is still added below.
-                                        Throw(this, new CodeFluentException(rrelation, Resources.CantResolveRelationOneManyInferenceOrAlreadyExists, relation.DisplayName, rrelation.DisplayName)); // 1:N <-> 1:N BAD=ERROR
+                                        Throw(this, new CodeFluentException(rrelation, MessageFormatter.Format(Resources.CantResolveRelationOneManyInferenceOrAlreadyExists, relation.DisplayName, rrelation.DisplayName))); // 1:N <-> 1:N BAD=ERROR
                                         continue; // error
                                     case RelationType.OneToOne:
                                         done = true;
@@ -251,7 +251,7 @@ namespace GalreTo.Model
                     XmlElement element = document.SelectSingleNode("/p:project", Constants.CodeFluentNamespaceManager) as XmlElement;
                     if (element == null)
                     {
-                        throw new CodeFluentException(Resources.NodeExpectedForXmlElement, "/" + Constants.RootElementName + ":" + Constants.ProjectElementName);
+                        throw new CodeFluentException(Resources.NodeExpectedForXmlElement, "/" + Constants.CodeFluentNamespacePrefix + ":" + ModelConstants.ProjectElementName);
                     }
                     // Events are suspended so that attaching the element raises no change
                     // notifications. Nothing here turns them back on if the setter throws.
@@ -451,7 +451,7 @@ namespace GalreTo.Model
 
                     if (_defaultNamespaceName == null)
                     {
-                        throw new CodeFluentException(this, Resources.ProjectDefaultNamespaceAttributeMissingInProject, Part.FilePath, Node.GetXPath(Element));
+                        throw new CodeFluentException(this, MessageFormatter.Format(Resources.ProjectDefaultNamespaceAttributeMissingInProject, Part.FilePath, Node.GetXPath(Element)));
                     }
 
                     // A single "." is accepted even though it is not a valid identifier. Other
@@ -483,7 +483,7 @@ namespace GalreTo.Model
         internal IEnumerable<string> GetDefaultAssemblies()
         {
             // defaultAssemblies is a comma-separated list in the project element.
-            return (XmlUtilities.GetAttribute<string>(Element, "defaultAssemblies", null)).SplitToList<string>(new[] { Constants.CommaChar });
+            return (XmlUtilities.GetAttribute<string>(Element, "defaultAssemblies", null)).SplitToList<string>(new[] { ModelConstants.CommaChar });
         }
 
         /// <summary>

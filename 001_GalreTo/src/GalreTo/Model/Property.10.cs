@@ -434,13 +434,13 @@ namespace GalreTo.Model
             {
                 SerializationMode defaultValue = SerializationMode.None;
 
-                string serializationModeValue = XmlUtilities.GetAttribute(Element, ModelNames.SerializeName, (string)null);
+                string serializationModeValue = XmlUtilities.GetAttribute(Element, ModelAttributeNames.SerializeName, (string)null);
 
                 // The legacy service-serializable attribute is used only when the serialize
                 // attribute is absent.
                 if (serializationModeValue == null)
                 {
-                    serializationModeValue = XmlUtilities.GetAttribute(Element, ModelNames.ServiceSerializableName, (string)null);
+                    serializationModeValue = XmlUtilities.GetAttribute(Element, ModelAttributeNames.ServiceSerializableName, (string)null);
                 }
 
                 // By default, simple properties (excluding binary large objects) are readable.
@@ -479,8 +479,8 @@ namespace GalreTo.Model
 
                 // An explicit serializationMode attribute overrides everything computed above. The
                 // setter writes "serializationMode", so it is assumed to equal
-                // ModelNames.SerializationModeName.
-                return XmlUtilities.GetAttribute(Element, ModelNames.SerializationModeName, defaultValue);
+                // ModelAttributeNames.SerializationModeName.
+                return XmlUtilities.GetAttribute(Element, ModelAttributeNames.SerializationModeName, defaultValue);
             }
             set { XmlUtilities.SetAttribute(Element, "serializationMode", value.ToString()); }
         }
@@ -521,7 +521,7 @@ namespace GalreTo.Model
 
                 bool? clrIsValueType = AssemblyUtilities.IsValueType(ClrFullTypeName + ", " + ClrAssemblyName);
 
-                string forceValueType = GetStringValue(ModelNames.IsValueTypeName, null);
+                string forceValueType = GetStringValue(ModelAttributeNames.IsValueTypeName, null);
 
                 // An explicit isValueType setting overrides the CLR answer. If the setting cannot
                 // be parsed, the CLR answer is used, or false when the type is unknown.
@@ -826,7 +826,7 @@ namespace GalreTo.Model
 
                 // The Inherit keyword is compared case-insensitively and always takes the project
                 // default, whether or not the project opts in.
-                if (string.Compare(value, ModelNames.Inherit, true) == 0)
+                if (string.Compare(value, ModelConstants.Inherit, true) == 0)
                 {
                     return this.Project.DefaultPageSearchStep;
                 }

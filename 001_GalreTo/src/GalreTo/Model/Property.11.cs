@@ -49,7 +49,7 @@ namespace GalreTo.Model
                 // A throwaway XML fragment is parsed so that a real Property can be built from the
                 // entity's loader and compute its types the normal way; the element name is a
                 // fresh GUID in "N" form, which starts with a letter or digit and has no dashes.
-                document.LoadXml($"{XmlDefinition1}{Model.Common.ProjectUtilities.XmlNamespace}{XmlDefinition2}{Model.Common.ProjectUtilities.XmlNamespaceForDefaultValues}{XmlDefinition3}{token}{XmlDefinition4}{ConvertUtilities.EscapeXml(clrFullTypeName)}{XmlDefinition5}");
+                document.LoadXml($"{XmlDefinition1}{Model.Common.Constants.CodeFluentNamespaceUri}{XmlDefinition2}{ModelConstants.DefaultValuesNamespaceUri}{XmlDefinition3}{token}{XmlDefinition4}{ConvertUtilities.EscapeXml(clrFullTypeName)}{XmlDefinition5}");
 
                 if (entity != null)
                 {

@@ -13,6 +13,15 @@ namespace GalreTo.Model
     /// </summary>
     public partial class Property
     {
+        // whether the element allows a reserved name (read once)
+        private bool? _useReservedNames;
+
+        // set once the declared relation of the property has been built
+        private bool _relationBuilt;
+
+        // the index given to the next child node (rule, imported property fragment)
+        private int _childNodeIndex;
+
         private string _clrFullTypeName;
         private string _clrAssemblyName;
         private string _userTypeName;

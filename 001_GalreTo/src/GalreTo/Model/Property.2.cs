@@ -62,7 +62,7 @@ namespace GalreTo.Model
                         XmlElement ruleElement = element;
                         // The counter counts rule elements only, so a rule's position is its index
                         // among its sibling rules, starting at zero.
-                        AddRule(ruleElement, vIUOovUul++);
+                        AddRule(ruleElement, _childNodeIndex++);
                         break;
                         
                     case NodeType.Layout:

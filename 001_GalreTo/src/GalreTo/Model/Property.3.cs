@@ -29,20 +29,20 @@ namespace GalreTo.Model
 		{
             // A property whose relation is already resolved returns null here, so the relation is
             // built and registered only once; the isForRule path bypasses this and builds again.
-            if ((this.LuOuIuvuLl) && ((isForRule) == (false)))
+            if ((this._relationBuilt) && ((isForRule) == (false)))
             {
 				return null;
             }
 
 			bool? personEnforce = null;
 
-			if (Element.Attributes[Import.Descriptions] != null)
+			if (Element.Attributes[ModelAttributeNames.PersistenceEnforce] != null)
 			{
 				personEnforce = PersistenceEnforce;
 			}
 
 			string foreignName = null;
-			foreignName = XmlUtilities.GetAttribute(Element, Import.PersistenceForeignName, (string) null);
+			foreignName = XmlUtilities.GetAttribute(Element, ModelAttributeNames.RelationPropertyName, (string) null);
 
 			RelationType relationType = this.RelationType;
 			Property foreignProperty = null;
@@ -55,7 +55,7 @@ namespace GalreTo.Model
 
 					if (foreignProperty == null)
 					{
-						Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.EntityDeclaredWantedMissingProperty, foreignName, ProjectEntity.ClrFullTypeName)));
+						Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.EntityDeclaredWantedMissingProperty, foreignName, ProjectEntity.ClrFullTypeName)));
 					}
 					else
 					{
@@ -63,7 +63,7 @@ namespace GalreTo.Model
 						{
 							if (foreignProperty.ProjectEntity.ClrFullTypeName != this.Entity.ClrFullTypeName)
 							{
-								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.EntityDeclaredWantedDoesntPointToEntityDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, foreignProperty.ProjectEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
+								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.EntityDeclaredWantedDoesntPointToEntityDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, foreignProperty.ProjectEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
 								return null;
 							}
 
@@ -75,7 +75,7 @@ namespace GalreTo.Model
 									break;
 
 								default:
-									Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.InvalidRelationTypeBetween2Entities, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, RelationType.OneToOne)));
+									Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.InvalidRelationTypeBetween2Entities, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, RelationType.OneToOne)));
 									return null;
 							}
 						}
@@ -83,7 +83,7 @@ namespace GalreTo.Model
 						{
 							if (foreignProperty.ProjectSet.ItemEntity.ClrFullTypeName != this.Entity.ClrFullTypeName)
 							{
-								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.EntityDeclaredWantedDoesntPointToEntityDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, foreignProperty.ProjectSet.ItemEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
+								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.EntityDeclaredWantedDoesntPointToEntityDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, foreignProperty.ProjectSet.ItemEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
 								return null;
 							}
 
@@ -95,13 +95,13 @@ namespace GalreTo.Model
 									break;
 
 								default:
-									Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.InvalidRelationTypeBetween2Entities, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, RelationType.ManyToOne)));
+									Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.InvalidRelationTypeBetween2Entities, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, RelationType.ManyToOne)));
 									return null;
 							}
 						}
 						else
 						{
-							Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.PropertyDeclaredWantedIsNeitherEntityNorSet, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, foreignProperty.ClrFullTypeName)));
+							Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.PropertyDeclaredWantedIsNeitherEntityNorSet, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectEntity.ClrFullTypeName, foreignProperty.ClrFullTypeName)));
 						}
 					}
 				}
@@ -170,13 +170,13 @@ namespace GalreTo.Model
 
 					if (foreignProperty == null)
 					{
-						Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.SetDeclaredWantedMissingProperty, foreignName, ProjectSet.ItemEntity.ClrFullTypeName)));
+						Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.SetDeclaredWantedMissingProperty, foreignName, ProjectSet.ItemEntity.ClrFullTypeName)));
 					}
 					else if (foreignProperty.ProjectEntity != null)
 					{
 						if (foreignProperty.ProjectEntity.ClrFullTypeName != this.Entity.ClrFullTypeName)
 						{
-							Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.EntityDeclaredWantedDoesntPointToSetDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, foreignProperty.ProjectEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
+							Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.EntityDeclaredWantedDoesntPointToSetDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, foreignProperty.ProjectEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
 						}
 
 						// Unlike the entity branch, an invalid relation type here is reported but
@@ -188,7 +188,7 @@ namespace GalreTo.Model
 								break;
 
 							default:
-								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.InvalidRelationTypeBetween2Sets, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, RelationType.OneToMany)));
+								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.InvalidRelationTypeBetween2Sets, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, RelationType.OneToMany)));
 								break;
 						}
 
@@ -198,7 +198,7 @@ namespace GalreTo.Model
 					{
 						if (foreignProperty.ProjectSet.ItemEntity.ClrFullTypeName != this.Entity.ClrFullTypeName)
 						{
-							Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.EntityDeclaredWantedDoesntPointToSetDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, foreignProperty.ProjectSet.ItemEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
+							Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.EntityDeclaredWantedDoesntPointToSetDeclaredProperty, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, foreignProperty.ProjectSet.ItemEntity.ClrFullTypeName, this.Entity.ClrFullTypeName)));
 						}
 
 						switch (relationType)
@@ -208,7 +208,7 @@ namespace GalreTo.Model
 								break;
 
 							default:
-								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.InvalidRelationTypeBetween2Sets, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, RelationType.ManyToMany)));
+								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.InvalidRelationTypeBetween2Sets, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, RelationType.ManyToMany)));
 								break;
 						}
 
@@ -223,7 +223,7 @@ namespace GalreTo.Model
 								break;
 
 							default:
-								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.InvalidRelationTypeBetween2Sets, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, RelationType.ManyToMany)));
+								Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.InvalidRelationTypeBetween2Sets, relationType, Name, this.Entity.ClrFullTypeName, foreignProperty.Name, ProjectSet.ItemEntity.ClrFullTypeName, RelationType.ManyToMany)));
 								break;
 						}
 
@@ -283,12 +283,12 @@ namespace GalreTo.Model
 			{
 				if (foreignName != null)
 				{
-					Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.ForeignPropertyNameDoesNotExistsInEntity, Name, this.Entity.ClrFullTypeName)));
+					Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.ForeignPropertyNameDoesNotExistsInEntity, Name, this.Entity.ClrFullTypeName)));
 				}
 
 				if ((relationType != RelationType.Undefined) && (relationType != RelationType.None))
 				{
-					Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.CantPointToUnkownElement, Name, this.Entity.ClrFullTypeName)));
+					Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.CantPointToUnkownElement, Name, this.Entity.ClrFullTypeName)));
 				}
 			}
 
@@ -305,7 +305,7 @@ namespace GalreTo.Model
 			{
 				if (foreignProperty != null)
 				{
-					personEnforce = XmlUtilities.GetAttribute(foreignProperty.Element, Import.Descriptions, Entity.DefaultPersistenceEnforce);
+					personEnforce = XmlUtilities.GetAttribute(foreignProperty.Element, ModelAttributeNames.PersistenceEnforce, Entity.DefaultPersistenceEnforce);
 				}
 				else
 				{
@@ -325,7 +325,7 @@ namespace GalreTo.Model
 				// is reported here; the relation is then skipped because foreignProperty is null.
 				if (relationType != RelationType.None)
 				{
-					Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.PropertyTypeCannotBeWithoutForeignPropertyDefined, Name, Entity.ClrFullTypeName, relationType)));
+					Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.PropertyTypeCannotBeWithoutForeignPropertyDefined, Name, Entity.ClrFullTypeName, relationType)));
 				}
 			}
 
@@ -359,7 +359,7 @@ namespace GalreTo.Model
                     relation = new Relation(this, foreignProperty, relationType, personEnforce.Value, list.ToArray());
                     relation.SetOrigin(RelationOrigin.Declared);
 
-                    string physical = XmlUtilities.GetAttribute(Element, Import.PersistenceDatabaseConstraintName, (string)null);
+                    string physical = XmlUtilities.GetAttribute(Element, ModelAttributeNames.PersistenceConstraintName, (string)null);
 
                     if (physical != null)
                     {
@@ -368,11 +368,11 @@ namespace GalreTo.Model
 
                     // The foreign property's UI type wins; this property's own UI type is used
                     // only when the foreign one is missing or empty.
-                    relation.uiTypeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(foreignProperty.Element, Import.UIType, (string)null), true);
+                    relation.uiTypeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(foreignProperty.Element, ModelAttributeNames.UIType, (string)null), true);
 
                     if (relation.uiTypeName == null)
                     {
-                        relation.uiTypeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, Import.UIType, (string)null), true);
+                        relation.uiTypeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, ModelAttributeNames.UIType, (string)null), true);
                     }
 
                     // With this flag set, each collection is checked by FullName first, so
@@ -410,11 +410,11 @@ namespace GalreTo.Model
                     {
                         if (this.IsKey)
                         {
-                            Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.CantDeclareSelfElementInKey, Name, this.Entity.ClrFullTypeName)));
+                            Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.CantDeclareSelfElementInKey, Name, this.Entity.ClrFullTypeName)));
                         }
 					}
 
-					OnPropertyChanged(ModelMembers.Relation);
+					OnPropertyChanged(ModelPropertyNames.Relation);
                 }
                 else if (ProjectEntity != null)
                     {
@@ -430,7 +430,7 @@ namespace GalreTo.Model
 
                 // Set on every path that reaches here, including when no relation is built, so
                 // later calls return null unless isForRule is true.
-                LuOuIuvuLl = true;
+                _relationBuilt = true;
 
 				return relation;
 			}
@@ -455,8 +455,8 @@ namespace GalreTo.Model
 
 			// An element that carries a name attribute uses the mixed format; otherwise the
 			// element's local name is the property name.
-			format = element.HasAttribute(Import.Name) ? PackageSaveOption.MixAttributesAndElements : PackageSaveOption.Old;
-            return XmlUtilities.GetAttribute(element, Import.Name, element.LocalName);
+			format = element.HasAttribute(ModelAttributeNames.Name) ? PackageSaveOption.MixAttributesAndElements : PackageSaveOption.Old;
+            return XmlUtilities.GetAttribute(element, ModelAttributeNames.Name, element.LocalName);
 		}
 
 		/// <summary>
@@ -477,7 +477,7 @@ namespace GalreTo.Model
 			{
 				// The counter is post-incremented, so each imported property fragment gets the
 				// next sequence number.
-				InternalParseProperty(element, vIUOovUul++);
+				InternalParseProperty(element, _childNodeIndex++);
 
 				return true;
 			}
@@ -509,27 +509,27 @@ namespace GalreTo.Model
 
                     if (_name == Node.UndefinedName)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.HasAnEmptyName, _name, Element.OuterXml)));
+                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.HasAnEmptyName, _name, Element.OuterXml)));
                         return _name;
                     }
 
                     if (Entity != null && _name == Entity.Name)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.PropertyHasTheEntityName, _name, Entity.ClrFullTypeName, Element.OuterXml)));
+                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.PropertyHasTheEntityName, _name, Entity.ClrFullTypeName, Element.OuterXml)));
 						return _name;
 					}
                 }
 
-                if (this.lLUiLIooO == null)
+                if (this._useReservedNames == null)
                 {
-                    this.lLUiLIooO = XmlUtilities.GetAttribute(this.Element, Import.UseReservedNames, false);
+                    this._useReservedNames = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.UseReservedNames, false);
                 }
 
                 // The reserved-name check runs on every read unless the element opts in to
                 // reserved names; that opt-in flag is read once and cached.
-                if ((!this.lLUiLIooO.Value) && IsReservedName(_name))
+                if ((!this._useReservedNames.Value) && IsReservedName(_name))
                 {
-                    Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(Messages.ReservedPropertyNameUsed, _name)));
+                    Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(NodeMessages.ReservedPropertyNameUsed, _name)));
 					return _name;
 				}
 
@@ -542,22 +542,22 @@ namespace GalreTo.Model
                 // rejected before the other checks.
                 if (string.Compare(Node.UndefinedName, value, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    throw new CodeFluentException(StringUtilities.Format(Messages.ReservedPropertyNameUsed, Node.UndefinedName));
+                    throw new CodeFluentException(StringUtilities.Format(NodeMessages.ReservedPropertyNameUsed, Node.UndefinedName));
                 }
 
                 if (String.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException(Import.Name, StringUtilities.Format(Messages.InvalidNameCantBeEmpty));
+                    throw new ArgumentNullException(ModelAttributeNames.Name, StringUtilities.Format(NodeMessages.InvalidNameCantBeEmpty));
                 }
 
                 if (!ConvertUtilities.IsValidIdentifier(value))
                 {
-                    throw new ArgumentNullException(Import.Name, StringUtilities.Format(Messages.InvalidNameX, value, NodeType));
+                    throw new ArgumentNullException(ModelAttributeNames.Name, StringUtilities.Format(NodeMessages.InvalidNameX, value, NodeType));
                 }
 
                 if (IsReservedName(value))
                 {
-                    throw new ArgumentNullException(Import.Name, StringUtilities.Format(Messages.ReservedPropertyNameUsed, value));
+                    throw new ArgumentNullException(ModelAttributeNames.Name, StringUtilities.Format(NodeMessages.ReservedPropertyNameUsed, value));
                 }
 
                 if (this.Entity != null)
@@ -566,7 +566,7 @@ namespace GalreTo.Model
 
                     if ((otherProperty != null) && (otherProperty != this))
                     {
-                        throw new ArgumentNullException(Import.Name, StringUtilities.Format(Messages.DuplicatedNameX, value, NodeType));
+                        throw new ArgumentNullException(ModelAttributeNames.Name, StringUtilities.Format(NodeMessages.DuplicatedNameX, value, NodeType));
                     }
                 }
 
@@ -577,14 +577,14 @@ namespace GalreTo.Model
 
                 LockName();
 
-                XmlUtilities.SetAttribute(Element, Import.Name, _name);
+                XmlUtilities.SetAttribute(Element, ModelAttributeNames.Name, _name);
 
                 // Renaming also renames matching values in the entity's instances, so instance
                 // data follows the new name.
                 if (oldName != value)
                 {
                     OnKeyChanged(oldName);
-                    OnPropertyChanged(ModelMembers.Name);
+                    OnPropertyChanged(ModelPropertyNames.Name);
 
                     UpdateCultureName(oldName);
                 }
@@ -628,12 +628,12 @@ namespace GalreTo.Model
 			get
 			{
                 // The DisplayType option takes precedence over DisplayTypeName when both are set.
-                if (Entity != null && Project != null && ((Project.LoadOptions & LoadOptions.DisplayType) == LoadOptions.DisplayType))
+                if (Entity != null && Project != null && ((Project.LoadOptions & ProjectLoadOptions.ShowFullNamesWithTypes) == ProjectLoadOptions.ShowFullNamesWithTypes))
 				{
 					return Entity.Name + @"." + Name + @"(ClrFullTypeName=" + ClrFullTypeName + @", DbType=" + DbType + @", UIType=" + UIType + @")";
 				}
 
-				if (Project != null && ((Project.LoadOptions & LoadOptions.DisplayTypeName) == LoadOptions.DisplayTypeName))
+				if (Project != null && ((Project.LoadOptions & ProjectLoadOptions.ShowFullNames) == ProjectLoadOptions.ShowFullNames))
 				{
 					return FullName;
 				}

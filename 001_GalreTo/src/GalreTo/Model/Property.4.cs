@@ -104,7 +104,7 @@ namespace GalreTo.Model
 				// not change it.
 				if (_isReadOnlyValue < 0)
 				{
-					_isReadOnlyValue = XmlUtilities.GetAttribute(Element, ConstAttributeNames.IsReadOnly, IsReadOnlyCalculated()) ? 1 : 0;
+					_isReadOnlyValue = XmlUtilities.GetAttribute(Element, ModelAttributeNames.IsReadOnly, IsReadOnlyCalculated()) ? 1 : 0;
 				}
 				return _isReadOnlyValue == 1;
             }
@@ -177,7 +177,7 @@ namespace GalreTo.Model
                 // UserDefined, even though the getter may report an inferred type.
                 if (_uiType != value)
                 {
-                    XmlUtilities.SetAttribute(Element, ConstAttributeNames.UIType, value.ToString());
+                    XmlUtilities.SetAttribute(Element, ModelAttributeNames.UIType, value.ToString());
                     this._uiType = value;
                 }
             }
@@ -507,7 +507,7 @@ namespace GalreTo.Model
         private void LoadTypeName(XmlElement element)
         {
             // A blank type name is turned into null, so it takes the hint and default path below.
-            string typeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, ConstAttributeNames.TypeName, (string)null), true);
+            string typeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, ModelAttributeNames.TypeName, (string)null), true);
             if (typeName != null)
             {
                 // A comma after the first character marks an assembly-qualified name. The assembly

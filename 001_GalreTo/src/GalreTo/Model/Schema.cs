@@ -272,7 +272,7 @@ namespace GalreTo.Model
 
 					if (this.name == null)
 					{
-						Project.Throw(this.Project, new CodeFluentException(this, ExceptionHelper.GetErrorString(ModelConstants.NameAttribute, Node.GetElementXml(this.Element))));
+						Project.Throw(this.Project, new CodeFluentException(this, ModelMessages.Format(NodeMessages.AttributeMissing, ModelConstants.NameAttribute, Node.GetElementXml(this.Element))));
 						return null;
 					}
 
@@ -289,7 +289,7 @@ namespace GalreTo.Model
 					return;
 
 				if (String.IsNullOrEmpty(value))
-					throw new ArgumentNullException(ModelConstants.NameAttribute, ExceptionHelper.EmptyValue("Name"));
+					throw new ArgumentNullException(ModelConstants.NameAttribute, NodeMessages.InvalidNameCantBeEmpty);
 
 				this.name = value;
 

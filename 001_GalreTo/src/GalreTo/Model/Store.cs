@@ -558,7 +558,7 @@ namespace GalreTo.Model
 
             // The element is created in the project's document but not appended to this store's
             // element here; the schema only joins the Schemas collection.
-            XmlElement element = Element.OwnerDocument.CreateElement(Namespaces.CodeFluent, ElementFactory.GetElementName(NodeType.Schema), Namespaces.CodeFluentUri);
+            XmlElement element = Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, ElementFactory.GetElementName(NodeType.Schema), Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, "name", name);
             return AddSchemaInternal(element);
         }
@@ -572,7 +572,7 @@ namespace GalreTo.Model
 
             // The element is created but never appended to the project document, so this implicit
             // store is not written back unless attached elsewhere.
-            XmlElement element = model.Element.OwnerDocument.CreateElement(Namespaces.CodeFluent, _elementName, Namespaces.CodeFluentUri);
+            XmlElement element = model.Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, _elementName, Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, "name", model.DefaultNamespace);
 
             // Work with no backend element added to the model...

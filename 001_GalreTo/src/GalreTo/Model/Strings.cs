@@ -161,5 +161,13 @@ namespace GalreTo.Model
 
             return imageList;
         }
+
+        /// <summary>
+        /// Gets the message of the exception thrown when a set collection is modified.
+        /// </summary>
+        public static string setCollectionCannotBeModified
+        {
+            get { return GetString("setCollectionCannotBeModified"); }
+        }
     }
 }

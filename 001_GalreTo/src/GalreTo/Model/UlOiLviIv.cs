@@ -301,7 +301,11 @@ namespace GalreTo.Model
 		/// Default = 4 equals DisableReflection alone, so inference stays enabled and the process
 		/// priority is unchanged.
 		/// </summary>
-		Default = 4
+		Default = 4,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		KillPreviousServer = 0x8000,
+		Hight = 0x10000,
+		InnerHight = 0x20000
 	}
 
 	[Flags]
@@ -380,7 +384,10 @@ namespace GalreTo.Model
 		/// Default = 0x53 combines Time (1), User (2), CreationState (0x10) and DeletionState
 		/// (0x40); ModelHistory, PersistenceHistory and NoPropertyChanged stay off.
 		/// </summary>
-		Default = 0x53
+		Default = 0x53,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		ModelOnly = 0x2000,
+		UnknownValue = 0x4000
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -617,7 +624,38 @@ namespace GalreTo.Model
 		MinExclusive,
 		MinInclusive,
 		Choice,
-		MinLength
+		MinLength,
+		// Node kinds the callers name that the enumeration lacked.
+		Comment,
+		Unknown,
+		Trigger,
+		Index,
+		Condition,
+		Class,
+		XmlComment,
+		WhiteSpace,
+		Unspecified,
+		UndefinedType,
+		Text,
+		Tag,
+		StandardVSPPropertiesProducer,
+		StandardNUnitProducer,
+		Shape,
+		RegisterNode,
+		PersistentViewProperty,
+		Package,
+		Notification,
+		None,
+		MethodParameter,
+		Management,
+		Layout,
+		Imported,
+		EnumerationMessage,
+		EntityDataProvider,
+		DocumentationProducer,
+		DatabaseTable,
+		BasedOn,
+		Association
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -661,7 +699,17 @@ namespace GalreTo.Model
 		/// CopyTimeTracking (0x200) | CopyUserTracking (0x400); the key, null and matching flags
 		/// (0x20-0x80) and 0x800 are off.
 		/// </summary>
-		Default = 0x71F
+		Default = 0x71F,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		SnippetBodyOptions = 0x1000,
+		AutoBind = 0x2000,
+		ReportNotPersistentErrors = 0x4000,
+		SelectTypeColumn = 0x8000,
+		SelectRowVersionColumn = 0x10000,
+		SelectTrackColumn = 0x20000,
+		SelectTrackUserColumn = 0x40000,
+		SkipSqlWhere = 0x80000,
+		ForceColumnUpdate = 0x100000
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -686,7 +734,13 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Default = 0x211 is ModelRaiseChanged (1) | ChangeState (0x10) | EntityKeyCheck (0x200).
 		/// </summary>
-		Default = 0x211
+		Default = 0x211,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		SuppressNotifyPropertyChanged = 0x1000,
+		MetaData = 0x2000,
+		Set = 0x4000,
+		Entity = 0x8000,
+		MemberwisePropertyNotification = 0x10000
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -818,7 +872,18 @@ namespace GalreTo.Model
 		Information = 0x8000000,
 		ProducerInitialized = 0x10000000,
 		FileTransform = 0x20000000,
-		AddToGeneratedFiles = 0x40000000
+		AddToGeneratedFiles = 0x40000000,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		ClearAllErrors = 0x80000000,
+		LoadSubProducer = 0x100000000,
+		NewProducer = 0x200000000,
+		NewSubProducer = 0x400000000,
+		LoadProducer = 0x800000000,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		OnBeforeSort = 0x1000000000,
+		OnBeforeRun = 0x2000000000,
+		OnAfterRun = 0x4000000000,
+		OnProjectCompleteExecution = 0x8000000000
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -843,7 +908,9 @@ namespace GalreTo.Model
 	{
 		Declared,
 		Implicit,
-		Indirect
+		Indirect,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		Reversed = 4
 	}
 
 	[Flags]
@@ -908,7 +975,19 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Default = 0x2000 is ShowFullNamesWithTypes alone, which is hidden from the editor.
 		/// </summary>
-		Default = 0x2000
+		Default = 0x2000,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		Minify = 0x200000,
+		IgnoreMissingImports = 0x400000,
+		UserVisible = 0x800000,
+		CompactFormat = 0x1000000,
+		RequiresValidation = 0x2000000,
+		Exception = 0x4000000,
+		NoModel = 0x8000000,
+		NoException = 0x10000000,
+		IgnoreErrors = 0x20000000,
+		ThrowErrors = 0x40000000,
+		DontResolveAssemblies = 0x200
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -955,7 +1034,11 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Default = 0x104 is OriginalFormat (4) | AddImportsFromFile (0x100).
 		/// </summary>
-		Default = 0x104
+		Default = 0x104,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		IfAlreadyLoaded = 0x80000,
+		ExtractImports = 0x100000,
+		KeepImports = 0x200000
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -1036,7 +1119,9 @@ namespace GalreTo.Model.Code
 		Min,
 		Max,
 		Count,
-		Average
+		Average,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		Text = 32
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -1161,7 +1246,9 @@ namespace GalreTo.Model.Code
 		/// <summary>
 		/// Default equals Inherits (0x80) alone; no UsedFor* flag is set by default.
 		/// </summary>
-		Default = 0x80
+		Default = 0x80,
+		// Members the callers use that the enumeration lacked (values after the existing ones).
+		Raw = 0x100
 	}
 
 	public enum MethodType

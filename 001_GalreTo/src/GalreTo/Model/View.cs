@@ -221,7 +221,7 @@ namespace GalreTo.Model
             if (!IsAutoLightWeight)
                 return false;
 
-            string name = XmlUtilities.GetAttribute<string>(Element, XmlUtilities.ModelNameAttributeName, (string)null);
+            string name = XmlUtilities.GetAttribute<string>(Element, ModelAttributeNames.Name, (string)null);
 
             if (string.IsNullOrEmpty(name))
             {
@@ -293,7 +293,7 @@ namespace GalreTo.Model
             // copied.
             foreach (XmlAttribute viewAttribute in element.Attributes)
             {
-                if (viewAttribute.Name == XmlUtilities.ModelNameAttributeName || viewAttribute.Name == XmlUtilities.ModelAutoLightweightMergeModeAttributeName)
+                if (viewAttribute.Name == ModelAttributeNames.Name || viewAttribute.Name == ModelAttributeNames.AutoLightweightMergeMode)
                     continue;
 
                 // Unqualified attributes are looked up and written by plain name. Namespaced ones
@@ -491,7 +491,7 @@ namespace GalreTo.Model
                     default:
                         // Unknown node types are reported through the project; the loop then
                         // continues with the next child.
-                        Project.Throw(Project, new CodeFluentException(Node.GetPositionFromElement(this, node as IXmlLineInfo), LanguageUtilities.GetMessage(CodeFluentCore.MessageSchemaDisplayUnknownNodeType, node.Name, node.CloneNode(false).OuterXml)));
+                        Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, node as IXmlLineInfo), MessageFormatter.Format(ModelMessages.UnknownViewElement, node.Name, node.CloneNode(false).OuterXml)));
                         break;
                 }
             }
@@ -547,7 +547,7 @@ namespace GalreTo.Model
             {
                 // Parse and type errors are reported through the project and return null; the
                 // caller then reports its own error and skips registration.
-                Project.Throw(Project, new CodeFluentException(this, LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayViewBodyParseError, Name, _entity.ClrFullTypeName, body.Text), ex));
+                Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(ModelMessages.ViewBodyParseError, Name, _entity.ClrFullTypeName, body.Text), ex));
                 return null;
             }
 
@@ -556,7 +556,7 @@ namespace GalreTo.Model
                 Result result = codeBody as Result;
                 if (result == null)
                 {
-                    Project.Throw(Project, new CodeFluentException(this, LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayViewBodyReturnValueTypeError, Name, _entity.ClrFullTypeName, body.Text)));
+                    Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(ModelMessages.ViewBodyReturnValueTypeError, Name, _entity.ClrFullTypeName, body.Text)));
                     return null;
                 }
                 result.Body = body;
@@ -567,7 +567,7 @@ namespace GalreTo.Model
                 Code code = codeBody as Code;
                 if (code == null)
                 {
-                    Project.Throw(Project, new CodeFluentException(this, LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayViewBodyExecutableTypeError, Name, _entity.ClrFullTypeName, body.Text)));
+                    Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(ModelMessages.ViewBodyExecutableTypeError, Name, _entity.ClrFullTypeName, body.Text)));
                     return null;
                 }
                 code.Body = body;
@@ -609,7 +609,7 @@ namespace GalreTo.Model
             BodyInfo bodyInfo = GetBodyInfo(body);
             if (bodyInfo == null)
             {
-                Project.Throw(Project, new CodeFluentException(Node.GetPositionFromElement(this, element as IXmlLineInfo), LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayViewBodyForTypeUnknownNodeType, Name, Entity.DisplayName, element.OuterXml)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), MessageFormatter.Format(ModelMessages.ViewBodyUnknownElement, Name, Entity.DisplayName, element.OuterXml)));
                 return;
             }
 
@@ -620,9 +620,9 @@ namespace GalreTo.Model
             {
                 string bodyLanguange = body.Language;
                 if (Body.IsUnspecifiedLanguage(bodyLanguange))
-                    bodyLanguange = XmlUtilities.ModelCodeTypeDefaultValue;
+                    bodyLanguange = Body.UnspecifiedLanguage;
 
-                Project.Throw(Project, new CodeFluentException(Node.GetPositionFromElement(this, element as IXmlLineInfo), LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayViewDuplicateCodeLanguage, Name, Entity.DisplayName, bodyLanguange)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), MessageFormatter.Format(ModelMessages.ViewDuplicateCodeLanguage, Name, Entity.DisplayName, bodyLanguange)));
                 return;
             }
 
@@ -638,7 +638,7 @@ namespace GalreTo.Model
 
             if (existingProperty != null)
             {
-                Project.Throw(Project, new CodeFluentException(Node.GetPositionFromElement(this, propertyElement as IXmlLineInfo), LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayDuplicatePropertyInViewFormat, viewProperty.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, propertyElement as IXmlLineInfo), MessageFormatter.Format(ModelMessages.DuplicatePropertyInView, viewProperty.Name)));
                 return;
             }
 
@@ -652,7 +652,7 @@ namespace GalreTo.Model
         /// <returns><b>true</b> if the specified element is a default view definition; otherwise, <b>false</b>.</returns>
         internal static bool IsViewElement(XmlElement element)
         {
-            string elementName = XmlUtilities.GetAttribute<string>(element, XmlUtilities.ModelNameAttributeName, (string)null);
+            string elementName = XmlUtilities.GetAttribute<string>(element, ModelAttributeNames.Name, (string)null);
             if (elementName == null)
                 return false;
 
@@ -675,7 +675,7 @@ namespace GalreTo.Model
             }
 
             XmlElement viewElement = entity.Element.OwnerDocument.CreateElement(XmlUtilities.ModelElementName, XmlUtilities.ModelNamespace, XmlUtilities.ViewElementName);
-            XmlUtilities.SetAttribute(viewElement, XmlUtilities.ModelNameAttributeName, name);
+            XmlUtilities.SetAttribute(viewElement, ModelAttributeNames.Name, name);
             // The new view's index is the current view count. The view is not added to
             // entity.Views here, and its element is not attached to the entity element.
             View view = new View(entity, entity.Views.Count, viewElement);
@@ -722,7 +722,7 @@ namespace GalreTo.Model
             }
 
             XmlElement defaultViewElement = entity.Element.OwnerDocument.CreateElement(XmlUtilities.ModelElementName, XmlUtilities.ModelNamespace, XmlUtilities.ViewElementName);
-            XmlUtilities.SetAttribute(defaultViewElement, XmlUtilities.ModelNameAttributeName, DefaultViewName);
+            XmlUtilities.SetAttribute(defaultViewElement, ModelAttributeNames.Name, DefaultViewName);
 
             DistinctDictionary<string> properties = new DistinctDictionary<string>(StringComparer.CurrentCultureIgnoreCase);
 
@@ -745,7 +745,7 @@ namespace GalreTo.Model
                     }
                     catch(XmlException ex)
                     {
-                        Project.Throw(entity.Project, new CodeFluentException(property, LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayInvalidPropertyName, property.Name, property.Entity.ClrFullTypeName), ex));
+                        Project.Throw(entity.Project, new CodeFluentException(property, MessageFormatter.Format(ModelMessages.InvalidPropertyName, property.Name, property.Entity.ClrFullTypeName), ex));
                         // An invalid name in an ancestor aborts and returns null. The same failure
                         // on the entity's own properties only skips that property.
                         return null;
@@ -768,7 +768,7 @@ namespace GalreTo.Model
                 }
                 catch(XmlException ex)
                 {
-                    Project.Throw(entity.Project, new CodeFluentException(property, LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayInvalidPropertyName, property.Name, property.Entity.ClrFullTypeName), ex));
+                    Project.Throw(entity.Project, new CodeFluentException(property, MessageFormatter.Format(ModelMessages.InvalidPropertyName, property.Name, property.Entity.ClrFullTypeName), ex));
                     continue;
                 }
 
@@ -1017,7 +1017,7 @@ namespace GalreTo.Model
                 // and other views use different default patterns.
                 if (_persistenceName == null && !IsDetached)
                 {
-                    _persistenceName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, XmlUtilities.PersistenceNameAttributeName, (string)null), true);
+                    _persistenceName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, ModelAttributeNames.PersistenceName, (string)null), true);
                     if (_persistenceName == null)
                     {
                         // This comparison is case-sensitive, unlike IsDefault, so a view named
@@ -1063,11 +1063,11 @@ namespace GalreTo.Model
                 // node is initialized with whatever value was read.
                 if (_name == null)
                 {
-                    _name = XmlUtilities.GetAttribute(Element, XmlUtilities.ModelNameAttributeName, (string)null);
+                    _name = XmlUtilities.GetAttribute(Element, ModelAttributeNames.Name, (string)null);
 
                     if (_name == null)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, LanguageUtilities.GetMessage(CodeFluentSchema.MessageSchemaDisplayMissingViewName, Node.GetLikelyElementName(Element))));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(ModelMessages.MissingViewName, Node.GetLikelyElementName(Element))));
                     }
 
                     InitializeNode();
@@ -1084,11 +1084,11 @@ namespace GalreTo.Model
 
                 if (string.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException(XmlUtilities.ModelNameAttributeName, LanguageUtilities.GetMessage(CodeFluentCore.MessageSchemaMissingName));
+                    throw new ArgumentNullException(ModelAttributeNames.Name, MessageFormatter.Format(ModelMessages.MissingName));
                 }
 
                 _name = value;
-                XmlUtilities.SetAttribute(Element, XmlUtilities.ModelNameAttributeName, value);
+                XmlUtilities.SetAttribute(Element, ModelAttributeNames.Name, value);
                 InitializeNode();
                 OnPropertyChanged("Name");
             }
@@ -1246,7 +1246,7 @@ namespace GalreTo.Model
                         Constraint constraint = value.GetForeignKey(_entity.Table, null);
                         if (constraint == null)
                         {
-                            Project.Throw(Project, new CodeFluentException(this, LanguageUtilities.GetMessage(CodeFluentModel.MessageSchemaDisplayForeignKeyNotFoundInViewForTypeFormat, value.Name, _entity.Table.Name, Name, _entity.ClrFullTypeName)));
+                            Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(ModelMessages.ForeignKeyNotFoundInView, value.Name, _entity.Table.Name, Name, _entity.ClrFullTypeName)));
                             return;
                         }
                     }
@@ -1435,7 +1435,7 @@ namespace GalreTo.Model
             // is true. The result may be null.
             if (string.IsNullOrEmpty(language))
             {
-                language = XmlUtilities.ModelCodeTypeDefaultValue;
+                language = Body.UnspecifiedLanguage;
             }
 
             Body body = Bodies[language];
@@ -1446,7 +1446,7 @@ namespace GalreTo.Model
             {
                 if (returnUnspecified)
                 {
-                    body = Bodies[XmlUtilities.ModelCodeTypeDefaultValue];
+                    body = Bodies[Body.UnspecifiedLanguage];
                 }
             }
 
@@ -1463,7 +1463,7 @@ namespace GalreTo.Model
             // Uses the same fallback rules as GetBody, applied to the parsed body infos.
             if (string.IsNullOrEmpty(language))
             {
-                language = XmlUtilities.ModelCodeTypeDefaultValue;
+                language = Body.UnspecifiedLanguage;
             }
 
             BodyInfo body;
@@ -1474,7 +1474,7 @@ namespace GalreTo.Model
             {
                 if (returnUnspecified)
                 {
-                    _bodiesByLanguage.TryGetValue(XmlUtilities.ModelCodeTypeDefaultValue, out body);
+                    _bodiesByLanguage.TryGetValue(Body.UnspecifiedLanguage, out body);
                 }
             }
 
@@ -1504,7 +1504,7 @@ namespace GalreTo.Model
         {
             // The persistence name is written from the raw attribute, not from PersistenceName, so
             // the formatted default is never saved.
-            WriteAttributeIfNotNull(writer, XmlUtilities.PersistenceNameAttributeName, XmlUtilities.GetAttribute(Element, XmlUtilities.PersistenceNameAttributeName, (string)null));
+            WriteAttributeIfNotNull(writer, ModelAttributeNames.PersistenceName, XmlUtilities.GetAttribute(Element, ModelAttributeNames.PersistenceName, (string)null));
             base.WriteAttributes(writer, options);
         }
 

@@ -3,7 +3,6 @@ using System.CodeDom;
 using GalreTo.Model;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using CodeDomUtilities = GalreTo.Model.Utilities.CodeDomUtilities;
 
 namespace GalreTo.Producers.CodeDom.UI.Web
 {

@@ -445,7 +445,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                             // With the NoDiff production flag, a NoDiffIndentedTextWriter is used
                             // in place of the plain IndentedTextWriter; the rest of the pipeline
                             // is the same.
-                            if ((_configuration.WebControlsProducer.ProductionFlags & ModelProductionFlags.NoDiff) == ModelProductionFlags.NoDiff)
+                            if ((_configuration.WebControlsProducer.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
                             {
                                 output = new NoDiffIndentedTextWriter(writer);
                             }
@@ -522,7 +522,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
             CodeCompileUnit unit = new CodeCompileUnit();
 
             CodeNamespace ns = _configuration.WebControlsProducer.AddNamespace(Namespace);
-            ns.Imports.Add(new CodeNamespaceImport("CodeFluent.Runtime.Web.UI"));
+            ns.Imports.Add(new CodeNamespaceImport("GalreTo.Runtime.Web.UI"));
 
             _configuration.WebControlsProducer.AddSignature(CodeType);
 

@@ -187,9 +187,9 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                         {
                             IndentedTextWriter iwriter;
 
-                            // The NoDiff production flag picks a writer variant; both write the
+                            // The RemoveDiffs production flag picks a writer variant; both write the
                             // same CodeDom output to the same stream.
-                            if ((_producer.ProductionFlags & ProductionFlags.NoDiff) == ProductionFlags.NoDiff)
+                            if ((_producer.ProductionFlags & ProductionFlags.RemoveDiffs) == ProductionFlags.RemoveDiffs)
                             {
                                 iwriter = new NoDiffIndentedTextWriter(writer);
                             }

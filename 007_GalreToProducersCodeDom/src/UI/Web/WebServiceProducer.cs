@@ -23,7 +23,6 @@ using System.IO;
 using System.Globalization;
 using GalreTo.Model.Common;
 using Method = GalreTo.Model.Code.Method;
-using Parameter = GalreTo.Model.Parameter;
 
 namespace GalreTo.Producers.CodeDom.UI.Web
 {
@@ -362,7 +361,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
                 new CodeArgumentReferenceExpression(nullifyName),
                 CodeDomUtilities.CreateCodePrimitiveExpression("' is not a Guid.")
             };
-            statements.Insert(2, new CodeConditionStatement(condition, CodeDomUtilities.CreateThrow(typeof(CodeFluentWebServiceException), CodeDomUtilities.StringConcat(messageParts))));
+            statements.Insert(2, new CodeConditionStatement(condition, CodeDomUtilities.CreateThrow(typeof(GalreTo.Runtime.Web.GalreToRuntimeWebException), CodeDomUtilities.StringConcat(messageParts))));
         }
 
         private void ResetMethodNames()
@@ -1136,7 +1135,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
 		/// <summary>
 		/// Emits code that loads an entity from key arguments and throws a
-		/// CodeFluentWebServiceException naming the key values when nothing is found.
+		/// GalreToRuntimeWebException (web runtime) naming the key values when nothing is found.
 		/// </summary>
 		private void AddLoadEntityCode(CodeTypeMember member, CodeStatementCollection statements, string parameterName, string parameterFullTypeName, bool appendParameterName, Entity entity, CodeExpression[] keyArguments)
 		{
@@ -1153,7 +1152,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 			CodeExpression[] errorStrings = new CodeExpression[errorStringsList.Count];
 			errorStringsList.CopyTo(errorStrings);
 			statements.Add(new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeVariableReferenceExpression(entityVariable.Name), CodeBinaryOperatorType.IdentityEquality, CodeDomUtilities.CreateCodePrimitiveExpression(null)),
-				CodeDomUtilities.CreateThrow(typeof(CodeFluentWebServiceException), CodeDomUtilities.StringConcat(errorStrings))));
+				CodeDomUtilities.CreateThrow(typeof(GalreTo.Runtime.Web.GalreToRuntimeWebException), CodeDomUtilities.StringConcat(errorStrings))));
 		}
 
 		/// <summary>

@@ -115,19 +115,19 @@ namespace GalreTo.Model.Code
         /// </summary>
         internal bool IsEquivalent(XmlElement element)
         {
-            string language = XmlUtilities.GetAttribute(element, GalreTo.Model.Common.BaseDocument.AttributeNames.Language, string.Empty);
+            string language = XmlUtilities.GetAttribute(element, ModelAttributeNames.Language, string.Empty);
             if (language != string.Empty && string.Compare(language, this.Language, StringComparison.OrdinalIgnoreCase) != 0)
                 return false;
 
-            string rawText = BodyTransform(this.Project, element, AttributeNames.Text, false, false, this.Project.DefaultNamespace);
+            string rawText = BodyTransform(this.Project, element, ModelAttributeNames.Text, false, false, this.Project.DefaultNamespace);
             if (string.IsNullOrEmpty(rawText))
-                rawText = BodyTransform(this.Project, element, AttributeNames.RawText, false, false, this.Project.DefaultNamespace);
+                rawText = BodyTransform(this.Project, element, ModelAttributeNames.RawText, false, false, this.Project.DefaultNamespace);
             if (string.Compare(rawText, this.Text, StringComparison.OrdinalIgnoreCase) != 0)
                 return false;
 
-            string originalRawText = BodyTransform(this.Project, element, AttributeNames.OriginalRawText, true, true, this.Project.DefaultNamespace);
+            string originalRawText = BodyTransform(this.Project, element, ModelAttributeNames.OriginalRawText, true, true, this.Project.DefaultNamespace);
             if (string.IsNullOrEmpty(originalRawText))
-                originalRawText = BodyTransform(this.Project, element, AttributeNames.OriginalText, true, true, this.Project.DefaultNamespace);
+                originalRawText = BodyTransform(this.Project, element, ModelAttributeNames.OriginalText, true, true, this.Project.DefaultNamespace);
             if (string.Compare(originalRawText, this.RawText, StringComparison.OrdinalIgnoreCase) != 0)
                 return false;
 
@@ -183,7 +183,7 @@ namespace GalreTo.Model.Code
             }
             if (value != null && !defaultTransform)
             {
-                bool formatBody = XmlUtilities.GetAttribute(element, AttributeNames.FormatBody, true);
+                bool formatBody = XmlUtilities.GetAttribute(element, ModelAttributeNames.FormatBody, true);
                 if (formatBody)
                 {
                     // The replacement order matters. The project namespace is first folded into
@@ -191,15 +191,15 @@ namespace GalreTo.Model.Code
                     // token becomes the requested namespace, and then any default token becomes
                     // the custom token.
                     if (project != null && defaultNamespace != project.DefaultNamespace)
-                        value = value.Replace(project.DefaultNamespace, Constants.Setup.CustomNamespace);
-                    value = value.Replace(Constants.Setup.PrettyCustomNamespace, Constants.Setup.DefaultNamespace);
-                    value = value.Replace(Constants.Setup.CustomNamespace, defaultNamespace);
-                    value = value.Replace(Constants.Setup.DefaultNamespace, Constants.Setup.CustomNamespace);
+                        value = value.Replace(project.DefaultNamespace, ModelConstants.Setup.CustomNamespace);
+                    value = value.Replace(ModelConstants.Setup.PrettyCustomNamespace, ModelConstants.Setup.DefaultNamespace);
+                    value = value.Replace(ModelConstants.Setup.CustomNamespace, defaultNamespace);
+                    value = value.Replace(ModelConstants.Setup.DefaultNamespace, ModelConstants.Setup.CustomNamespace);
                 }
             }
             // Trimming is on unless the trim attribute is set to false; a null value passes
             // through unchanged.
-            if (!defaultTransform && XmlUtilities.GetAttribute(element, AttributeNames.Trim, true))
+            if (!defaultTransform && XmlUtilities.GetAttribute(element, ModelAttributeNames.Trim, true))
             {
                 value = BodyTrim(value);
             }
@@ -214,14 +214,14 @@ namespace GalreTo.Model.Code
         {
             if (value == null)
                 return value;
-            return value.Replace(Constants.Setup.PrettyCustomNamespace, Constants.Setup.DotInternal).Replace(Constants.Setup.CustomNamespace, Constants.Setup.DefaultNamespace);
+            return value.Replace(ModelConstants.Setup.PrettyCustomNamespace, ModelConstants.Setup.DotInternal).Replace(ModelConstants.Setup.CustomNamespace, ModelConstants.Setup.DefaultNamespace);
         }
 
         internal static string BodyCfql(string value)
         {
             if (value == null)
                 return value;
-            return value.Replace(Constants.Setup.DotInternal, Constants.Setup.PrettyCustomNamespace).Replace(Constants.Setup.DefaultNamespace, Constants.Setup.CustomNamespace);
+            return value.Replace(ModelConstants.Setup.DotInternal, ModelConstants.Setup.PrettyCustomNamespace).Replace(ModelConstants.Setup.DefaultNamespace, ModelConstants.Setup.CustomNamespace);
         }
 
         /// <summary>
@@ -364,10 +364,10 @@ namespace GalreTo.Model.Code
         {
             if (name == null)
                 return new Pair<string, string>(null, null);
-            int indexStart = name.LastIndexOf(Constants.Setup.ParameterStart);
+            int indexStart = name.LastIndexOf(ModelConstants.Setup.ParameterStart);
             if (indexStart < 0)
                 return new Pair<string, string>(name, null);
-            int indexEnd = name.IndexOf(Constants.Setup.ParameterEnd, indexStart + 1);
+            int indexEnd = name.IndexOf(ModelConstants.Setup.ParameterEnd, indexStart + 1);
             if (indexEnd < 0)
                 return new Pair<string, string>(name, null);
             return new Pair<string, string>(name.Substring(0, indexStart), name.Substring(indexStart + 1, indexEnd - indexStart - 1));
@@ -424,13 +424,13 @@ namespace GalreTo.Model.Code
                 // it; only then is the name resolved and the replacement appended.
                 if (isName)
                 {
-                    if (c == Constants.Setup.RawText)
+                    if (c == ModelConstants.Setup.RawText)
                     {
                         string cfql = carry.ToString();
                         // The placeholder is split into up to three parts: entity (or property of
                         // the context entity, or enumeration value), then view, then property.
                         // Each part may carry a trailing format in parameter delimiters.
-                        string[] components = cfql.Split(Constants.Setup.ValuesSeparator);
+                        string[] components = cfql.Split(ModelConstants.Setup.ValuesSeparator);
                         Pair<string, string> nameFormat = new Pair<string, string>();
                         Entity entity = null;
                         Pair<string, string> viewFormat = new Pair<string, string>();
@@ -635,12 +635,12 @@ namespace GalreTo.Model.Code
                         {
                             transformer.AppendFinalName(cfqlName);
                         }
-                        else if (property != null && string.Compare(propertyFormat.Second, Constants.Setup.Full, true) == 0)
+                        else if (property != null && string.Compare(propertyFormat.Second, ModelConstants.Setup.Full, true) == 0)
                         {
                             // specific override for full
                             transformer.AppendFullPersistenceName(property, propertyFullPersistenceName);
                         }
-                        else if (viewProperty != null && string.Compare(propertyFormat.Second, Constants.Setup.Full, true) == 0)
+                        else if (viewProperty != null && string.Compare(propertyFormat.Second, ModelConstants.Setup.Full, true) == 0)
                         {
                             // specific override for full
                             transformer.AppendFullPersistenceName(viewProperty, viewProperty.FullPersistenceName);
@@ -669,7 +669,7 @@ namespace GalreTo.Model.Code
                                 {
                                     transformer.AppendName(aView.PersistenceView);
                                 }
-                                else if (string.Compare(viewFormat.Second, Constants.Setup.Columns, StringComparison.OrdinalIgnoreCase) == 0)
+                                else if (string.Compare(viewFormat.Second, ModelConstants.Setup.Columns, StringComparison.OrdinalIgnoreCase) == 0)
                                 {
                                     transformer.AppendColumns(aView.PersistenceView);
                                 }
@@ -702,7 +702,7 @@ namespace GalreTo.Model.Code
                                 }
                                 else
                                 {
-                                    transformer.AppendFormat(Constants.Setup.ReplaceParametersDefaultString, evalue);
+                                    transformer.AppendFormat(ModelConstants.Setup.ReplaceParametersDefaultString, evalue);
                                 }
                             }
                             else
@@ -721,7 +721,7 @@ namespace GalreTo.Model.Code
                             {
                                 transformer.AppendName(entity.Table);
                             }
-                            else if (string.Compare(nameFormat.Second, Constants.Setup.Columns, StringComparison.OrdinalIgnoreCase) == 0)
+                            else if (string.Compare(nameFormat.Second, ModelConstants.Setup.Columns, StringComparison.OrdinalIgnoreCase) == 0)
                             {
                                 transformer.AppendColumns(entity.Table);
                             }
@@ -745,7 +745,7 @@ namespace GalreTo.Model.Code
                     // A lone marker starts a placeholder name; a doubled marker is an escape that
                     // emits one literal marker and skips the second. A marker in the last position
                     // is copied as literal text.
-                    if (c == Constants.Setup.RawText && i <= (text.Length - 2) && text[i + 1] != Constants.Setup.RawText)
+                    if (c == ModelConstants.Setup.RawText && i <= (text.Length - 2) && text[i + 1] != ModelConstants.Setup.RawText)
                     {
                         isName = true;
                         carry.Length = 0;
@@ -753,7 +753,7 @@ namespace GalreTo.Model.Code
                     else
                     {
                         clrEnd.Append(c);
-                        if (c == Constants.Setup.RawText && i <= (text.Length - 2) && text[i + 1] == Constants.Setup.RawText)
+                        if (c == ModelConstants.Setup.RawText && i <= (text.Length - 2) && text[i + 1] == ModelConstants.Setup.RawText)
                             i++;
                     }
                 }
@@ -762,7 +762,7 @@ namespace GalreTo.Model.Code
             // the collected characters are written back unchanged rather than dropped.
             if (carry.Length > 0)
             {
-                clrEnd.Append(Constants.Setup.RawText);
+                clrEnd.Append(ModelConstants.Setup.RawText);
                 clrEnd.Append(carry);
             }
             return clrEnd.ToString();
@@ -773,7 +773,7 @@ namespace GalreTo.Model.Code
             parentProperty = null;
             if (fullname == null)
                 return null;
-            int index = fullname.IndexOf(Constants.Setup.PropertyPathSeparatorChar);
+            int index = fullname.IndexOf(ModelConstants.Setup.PropertyPathSeparatorChar);
             if (index < 0)
                 return null;
             string name = fullname.Substring(0, index);
@@ -807,7 +807,7 @@ namespace GalreTo.Model.Code
                         checkLevel = View.CheckLevel;
                     else
                         checkLevel = CheckLevel.Style;
-                    string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, GalreTo.Model.Common.BaseDocument.AttributeNames.CheckLevel, null), true);
+                    string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, ModelAttributeNames.CheckLevel, null), true);
                     if (value != null)
                     {
                         _checkLevel = ConvertUtilities.ToEnum<CheckLevel>(string.Format(CultureInfo.CurrentCulture, value, checkLevel), checkLevel);
@@ -822,7 +822,7 @@ namespace GalreTo.Model.Code
             set
             {
                 _checkLevel = value;
-                XmlUtilities.SetAttribute(Element, GalreTo.Model.Common.BaseDocument.AttributeNames.CheckLevel, value.ToString());
+                XmlUtilities.SetAttribute(Element, ModelAttributeNames.CheckLevel, value.ToString());
             }
         }
 
@@ -855,8 +855,8 @@ namespace GalreTo.Model.Code
                     _text = value;
                     string text = value;
                     if (text != null)
-                        text = text.Replace(Constants.Setup.TextSourceSequence, Constants.Setup.TextTargetSequence);
-                    XmlUtilities.SetAttribute(Element, AttributeNames.Text, text);
+                        text = text.Replace(ModelConstants.Setup.TextSourceSequence, ModelConstants.Setup.TextTargetSequence);
+                    XmlUtilities.SetAttribute(Element, ModelAttributeNames.Text, text);
                 }
             }
         }
@@ -888,17 +888,17 @@ namespace GalreTo.Model.Code
 
         private string GetText(string defaultNamespace, bool originalText)
         {
-            string rule = BodyTransform(this.Project, Element, AttributeNames.Text, false, false, originalText, defaultNamespace);
+            string rule = BodyTransform(this.Project, Element, ModelAttributeNames.Text, false, false, originalText, defaultNamespace);
             if (string.IsNullOrEmpty(rule))
-                rule = BodyTransform(this.Project, Element, AttributeNames.RawText, false, false, originalText, defaultNamespace);
+                rule = BodyTransform(this.Project, Element, ModelAttributeNames.RawText, false, false, originalText, defaultNamespace);
             return rule;
         }
 
         private string GetRawText(string defaultNamespace)
         {
-            string rule = BodyTransform(this.Project, Element, AttributeNames.OriginalRawText, true, true, defaultNamespace);
+            string rule = BodyTransform(this.Project, Element, ModelAttributeNames.OriginalRawText, true, true, defaultNamespace);
             if (string.IsNullOrEmpty(rule))
-                rule = BodyTransform(this.Project, Element, AttributeNames.OriginalText, true, true, defaultNamespace);
+                rule = BodyTransform(this.Project, Element, ModelAttributeNames.OriginalText, true, true, defaultNamespace);
             return rule;
         }
 
@@ -926,7 +926,7 @@ namespace GalreTo.Model.Code
                     // has been read or set yet, Text is set to the "raw" marker so the body is
                     // never raw-only.
                     RawText_ = value;
-                    XmlUtilities.SetAttribute(Element, AttributeNames.OriginalRawText, value);
+                    XmlUtilities.SetAttribute(Element, ModelAttributeNames.OriginalRawText, value);
                     // make sure we always have a text, if we have a raw text
                     if (RawText_ != null && _text == null)
                         this.Text = "raw";
@@ -1022,7 +1022,7 @@ namespace GalreTo.Model.Code
             {
                 if (this.Language == value)
                     return;
-                XmlUtilities.SetAttribute(Element, GalreTo.Model.Common.BaseDocument.AttributeNames.Language, value);
+                XmlUtilities.SetAttribute(Element, ModelAttributeNames.Language, value);
                 RecomputeUniqueIds();
             }
         }
@@ -1036,20 +1036,20 @@ namespace GalreTo.Model.Code
 
             // The element name used here is the raw text attribute name, not the "body" element
             // name.
-            XmlElement element = node.Element.OwnerDocument.CreateElement(Constants.Setup.Prefix, AttributeNames.RawText, Constants.Setup.NamespaceUri);
+            XmlElement element = node.Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, ModelAttributeNames.RawText, Constants.CodeFluentNamespaceUri);
             if (template != null)
                 XmlUtilities.MergeAttributes(template, element, new string[0]);
 
-            XmlUtilities.SetAttribute(element, AttributeNames.Text, text);
+            XmlUtilities.SetAttribute(element, ModelAttributeNames.Text, text);
             if (!IsUnspecifiedLanguage(language))
-                XmlUtilities.SetAttribute(element, GalreTo.Model.Common.BaseDocument.AttributeNames.Language, language);
+                XmlUtilities.SetAttribute(element, ModelAttributeNames.Language, language);
 
             // Original raw text is stored only when the text starts or ends with "raw", ignoring
             // case; otherwise rawText is dropped.
             if (!string.IsNullOrEmpty(rawText))
             {
                 if (text.StartsWith("raw", StringComparison.OrdinalIgnoreCase) || text.EndsWith("raw", StringComparison.OrdinalIgnoreCase))
-                    XmlUtilities.SetAttribute(element, AttributeNames.OriginalRawText, rawText);
+                    XmlUtilities.SetAttribute(element, ModelAttributeNames.OriginalRawText, rawText);
             }
             return element;
         }

@@ -121,7 +121,7 @@ namespace GalreTo.Model.Code
 
                 if (entity != null)
                 {
-                    Project.Throw(parameter.Project, new CodeFluentException(Parent, MessageResources.EntityParameterAlreadyExist, parameter.Name, entity.ClrFullTypeName));
+                    Project.Throw(parameter.Project, new CodeFluentException(Parent, MessageFormatter.Format(MessageResources.EntityParameterAlreadyExist, parameter.Name, entity.ClrFullTypeName)));
                 }
                 else
                 {
@@ -129,7 +129,7 @@ namespace GalreTo.Model.Code
 
                     if (method != null)
                     {
-                        Project.Throw(parameter.Project, new CodeFluentException(Parent, MessageResources.MethodParameterAlreadyExist, parameter.Name, method.Name));
+                        Project.Throw(parameter.Project, new CodeFluentException(Parent, MessageFormatter.Format(MessageResources.MethodParameterAlreadyExist, parameter.Name, method.Name)));
                     }
                     else
                     {

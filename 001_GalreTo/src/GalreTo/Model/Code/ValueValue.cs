@@ -53,16 +53,16 @@ namespace GalreTo.Model.Code
                     case TypeCode.Char:
                         // Chars and strings are wrapped in quotes; embedded quotes are not
                         // escaped.
-                        sb.Append(AssemblyConstants.Quote);
+                        sb.Append(ModelConstants.Quote);
                         sb.Append(Value);
-                        sb.Append(AssemblyConstants.Quote);
+                        sb.Append(ModelConstants.Quote);
                         break;
                     case TypeCode.DateTime:
                         // Dates are wrapped in sharp quotes, as date literals in the query syntax,
                         // and formatted with the current culture.
-                        sb.Append(AssemblyConstants.SharpQuote);
+                        sb.Append(ModelConstants.SharpQuote);
                         sb.Append(Value);
-                        sb.Append(AssemblyConstants.SharpQuote);
+                        sb.Append(ModelConstants.SharpQuote);
                         break;
                     case TypeCode.DBNull:
                         sb.Append(SR.Null);
@@ -71,9 +71,9 @@ namespace GalreTo.Model.Code
                         sb.Append(SR.Null);
                         break;
                     case TypeCode.String:
-                        sb.Append(AssemblyConstants.Quote);
+                        sb.Append(ModelConstants.Quote);
                         sb.Append(Value);
-                        sb.Append(AssemblyConstants.Quote);
+                        sb.Append(ModelConstants.Quote);
                         break;
                     case TypeCode.Object:
                         // Guids use the braced "B" format, for example

@@ -251,7 +251,7 @@ namespace GalreTo.Model.Design
                     if (_name == null)
                     {
                         // no name? throw!
-                        Project.Throw(OwnerProject, new CodeFluentException(this, SR.ModelAttributeMissing("name", GetFullXmlName(Element))));
+                        Project.Throw(OwnerProject, new CodeFluentException(this, SR.ModelAttributeMissing("name", Node.GetElementTrace(Element))));
                     }
                 }
                 return _name;

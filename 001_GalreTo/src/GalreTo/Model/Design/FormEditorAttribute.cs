@@ -45,7 +45,7 @@ namespace GalreTo.Model.Design
             // returning null.
             if (realForm == null)
             {
-                throw new CodeFluentException(string.Format(Model.Resources.ELTypeMustBeAWhereT, formEditorAttribute.EditorTypeName));
+                throw new CodeFluentException(string.Format(DesignResources.ELTypeMustBeAWhereT, formEditorAttribute.EditorTypeName));
             }
             return realForm;
         }

@@ -66,7 +66,7 @@ namespace GalreTo.Model.Design {
                 // duplicate lookup.
                 if (item.NamespaceUri == null)
                 {
-                    Project.Throw(item.Project, new CodeFluentException(Parent, SR.InvalidNamespaceUri(Node.GetName(item.Element))));
+                    Project.Throw(item.Project, new CodeFluentException(Parent, SR.InvalidNamespaceUri(Node.GetElementTrace(item.Element))));
                     // The return matters when Project.Throw only reports the error instead of
                     // throwing; the item is then not inserted.
                     return;

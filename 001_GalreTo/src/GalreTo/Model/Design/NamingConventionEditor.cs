@@ -79,19 +79,19 @@ namespace GalreTo.Model.Design
 				listBox.SelectedValueChanged += new EventHandler(this.OnSelectedValueChanged);
 
                 // The default entry has a null type name, so picking it sets the value to null.
-                ListItem item = new ListItem(Resources.DefaultListItem, null);
+                ListItem item = new ListItem(DesignResources.DefaultListItem, null);
                 listBox.Items.Add(item);
-                item = new ListItem(Resources.Decamelize, typeof(DecamelizeNamingConvention).AssemblyQualifiedName);
+                item = new ListItem(DesignResources.Decamelize, typeof(DecamelizeNamingConvention).AssemblyQualifiedName);
                 listBox.Items.Add(item);
-                item = new ListItem(Resources.Format, typeof(FormatNamingConvention).AssemblyQualifiedName);
+                item = new ListItem(DesignResources.Format, typeof(FormatNamingConvention).AssemblyQualifiedName);
                 listBox.Items.Add(item);
-                item = new ListItem(Resources.UpperCaseList, typeof(UpperCaseNamingConvention).AssemblyQualifiedName);
+                item = new ListItem(DesignResources.UpperCaseList, typeof(UpperCaseNamingConvention).AssemblyQualifiedName);
                 listBox.Items.Add(item);
-                item = new ListItem(Resources.LowerCaseList, typeof(LowerCaseNamingConvention).AssemblyQualifiedName);
+                item = new ListItem(DesignResources.LowerCaseList, typeof(LowerCaseNamingConvention).AssemblyQualifiedName);
                 listBox.Items.Add(item);
-                item = new ListItem(Resources.DecamelizeUpperCase, typeof(DecamelizeUpperCaseNamingConvention).AssemblyQualifiedName);
+                item = new ListItem(DesignResources.DecamelizeUpperCase, typeof(DecamelizeUpperCaseNamingConvention).AssemblyQualifiedName);
                 listBox.Items.Add(item);
-                item = new ListItem(Resources.DecamelizeLowerCase, typeof(DecamelizeLowerCaseNamingConvention).AssemblyQualifiedName);
+                item = new ListItem(DesignResources.DecamelizeLowerCase, typeof(DecamelizeLowerCaseNamingConvention).AssemblyQualifiedName);
                 listBox.Items.Add(item);
 
 				// Blocks until the drop-down closes, either by selection or by the user dismissing

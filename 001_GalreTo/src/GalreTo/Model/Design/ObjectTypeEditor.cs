@@ -196,9 +196,9 @@ namespace GalreTo.Model.Design
                 TypedValue value = new TypedValue();
                 // Attribute names derive from name: for "Default" the culture, type and array
                 // flags sit in "Default" plus the Culture, Type and IsArray suffixes.
-                value.Literal = XmlUtilities.GetAttribute(element, name, null);
-                value.CultureName = XmlUtilities.GetAttribute(element, name + DesignConstants.Culture, null);
-                value.TypeName = XmlUtilities.GetAttribute(element, name + DesignConstants.Type, null);
+                value.Literal = XmlUtilities.GetAttribute<string>(element, name, null);
+                value.CultureName = XmlUtilities.GetAttribute<string>(element, name + DesignConstants.Culture, null);
+                value.TypeName = XmlUtilities.GetAttribute<string>(element, name + DesignConstants.Type, null);
                 // A missing array attribute reads as false, matching Write, which omits it when
                 // false.
                 value.IsArray = XmlUtilities.GetAttribute(element, name + DesignConstants.IsArray, false);

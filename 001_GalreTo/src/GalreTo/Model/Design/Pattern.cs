@@ -348,7 +348,7 @@ namespace GalreTo.Model.Design
 
 				if (string.IsNullOrEmpty(value))
 				{
-					throw new ArgumentNullException(ProjectConstants.NameAttribute, Resources.NameCannotBeNull);
+					throw new ArgumentNullException(ProjectConstants.NameAttribute, DesignResources.NameCannotBeNull);
 				}
 
 				XmlUtilities.SetAttribute(Element, ProjectConstants.NameAttribute, value);
@@ -484,7 +484,7 @@ namespace GalreTo.Model.Design
 			{
 				// When Project.Throw returns instead of throwing, the caller gets null and must
 				// treat the implementation as absent.
-				Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(Resources.CouldNotLoadPattern, path), e));
+				Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(DesignResources.CouldNotLoadPattern, path), e));
 				return null;
 			}
 
@@ -537,11 +537,11 @@ namespace GalreTo.Model.Design
 
 				if (path == null)
 				{
-					Project.Throw(this.Project, new CodeFluentException(this, Resources.NamespaceUriRequiredOnPatternDeclaration));
+					Project.Throw(this.Project, new CodeFluentException(this, DesignResources.NamespaceUriRequiredOnPatternDeclaration));
 				}
 				else
 				{
-					Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(Resources.XPathReturnedWrongResultOnPatternImplementationOf01, path)));
+					Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(DesignResources.XPathReturnedWrongResultOnPatternImplementationOf01, path)));
 				}
 			}
 
@@ -563,11 +563,11 @@ namespace GalreTo.Model.Design
 			{
 				if (path == null)
 				{
-					Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(Resources.NamespaceUriCannotBeEmptyOn01, element.CloneNode(false).OuterXml)));
+					Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(DesignResources.NamespaceUriCannotBeEmptyOn01, element.CloneNode(false).OuterXml)));
 				}
 				else
 				{
-					Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(Resources.NamespaceUriCannotBeEmptyOnPathAnd01, path, element.CloneNode(false).OuterXml)));
+					Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(DesignResources.NamespaceUriCannotBeEmptyOnPathAnd01, path, element.CloneNode(false).OuterXml)));
 				}
 
 				return null;
@@ -603,7 +603,7 @@ namespace GalreTo.Model.Design
 
 						if (_namespaceUri == null)
 						{
-							Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(Resources.CouldNotGetXmlNamespaceOnPatternElement01, Node.GetElementString(Element))));
+							Project.Throw(this.Project, new CodeFluentException(this, StringUtilities.Format(DesignResources.CouldNotGetXmlNamespaceOnPatternElement01, Node.GetElementTrace(Element))));
 						}
 					}
 				}
@@ -1030,7 +1030,7 @@ namespace GalreTo.Model.Design
 					{
 						// Any other element type is reported as an error; if reporting does not
 						// throw, it is skipped.
-						Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), StringUtilities.Format(Resources.CouldNotCreateNodeOn01, element.Name, element.CloneNode(false).OuterXml)));
+						Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), StringUtilities.Format(DesignResources.CouldNotCreateNodeOn01, element.Name, element.CloneNode(false).OuterXml)));
 						break;
 					}
 				}
@@ -1055,7 +1055,7 @@ namespace GalreTo.Model.Design
 						}
 						catch (Exception e)
 						{
-							Project.Throw(this.Project, new CodeFluentException(GetNodeInfo(this), StringUtilities.Format(Resources.CouldNotInstanciateTypeName, typeName), e));
+							Project.Throw(this.Project, new CodeFluentException(GetNodeInfo(this), StringUtilities.Format(DesignResources.CouldNotInstanciateTypeName, typeName), e));
 							// A type that cannot be created stops loading of the implementation;
 							// the local child nodes loaded above are kept.
 							return;

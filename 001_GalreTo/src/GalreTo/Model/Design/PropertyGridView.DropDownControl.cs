@@ -252,7 +252,7 @@ namespace GalreTo.Model.Design
             {
                 while (Visible)
                 {
-                    typeof(Application).InvokeMember(Resources.Application_DoEvents, BindingFlags.InvokeMethod, null, null, null);
+                    typeof(Application).InvokeMember(DesignResources.Application_DoEvents, BindingFlags.InvokeMethod, null, null, null);
                     MsgWaitForMultipleObjectsEx(0, IntPtr.Zero, 100000, 0xff, MWMO_INPUTAVAILABLE);
                 }
             }

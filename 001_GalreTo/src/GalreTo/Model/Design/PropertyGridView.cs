@@ -672,7 +672,7 @@ namespace GalreTo.Model.Design
                             return null;
                     }
 
-                    return text + Resources.InvalidCulture;
+                    return text + DesignResources.InvalidCulture;
                 }
 
                 if (ValueType == typeof(Encoding))
@@ -688,11 +688,11 @@ namespace GalreTo.Model.Design
                             return null;
                     }
 
-                    return text + Resources.InvalidEncoding;
+                    return text + DesignResources.InvalidEncoding;
                 }
 
-                // Generic message, e.g. prefix + Resources.Invalid + "Int32" + ".".
-                return text + Resources.Invalid + ValueType.Name + ".";
+                // Generic message, e.g. prefix + DesignResources.Invalid + "Int32" + ".".
+                return text + DesignResources.Invalid + ValueType.Name + ".";
             }
 
             /// <summary>
@@ -1114,7 +1114,7 @@ namespace GalreTo.Model.Design
 
             this.ContextMenuStrip = new CommandStrip(this);
 
-            NullText = Resources.NullText;
+            NullText = DesignResources.NullText;
 
             // Every row the grid creates, including the placeholder, is a ROW, which the casts in
             // DataRow and CELL rely on.

@@ -112,20 +112,20 @@ namespace GalreTo.Model.Design
 
             editor.Focus();
 
-            this.Text += Resources.Edit;
+            this.Text += DesignResources.Edit;
             switch (formType)
             {
                 case MethodFormType.Snippet:
-                    this.Text += Resources.Method;
+                    this.Text += DesignResources.Method;
                     break;
                 case MethodFormType.BodySnippet:
-                    this.Text += Resources.BodySnippet;
+                    this.Text += DesignResources.BodySnippet;
                     break;
                 case MethodFormType.SetSnippet:
-                    this.Text += Resources.SetAccessor;
+                    this.Text += DesignResources.SetAccessor;
                     break;
                 case MethodFormType.SetBodySnippet:
-                    this.Text += Resources.SetBodySnippet;
+                    this.Text += DesignResources.SetBodySnippet;
                     break;
             }
             this.Text += " - " + methodName + "()";

@@ -286,7 +286,7 @@ namespace GalreTo.Model.Design
                 if (_name == null)
                 {
                     _name = XmlUtilities.GetAttribute(Element, "name", (string)null);
-                    if (_name == null) Project.Throw(this.Project, new CodeFluentException(this, SR.GetString("missingAttribute", GetElementName(Element))));
+                    if (_name == null) Project.Throw(this.Project, new CodeFluentException(this, SR.GetString("missingAttribute", Node.GetElementTrace(Element))));
                 }
 
                 return _name;

@@ -286,10 +286,10 @@ namespace GalreTo.Model.Design
                 // through the project.
                 if (_name == null)
                 {
-                    _name = XmlUtilities.GetAttribute(Element, "name", null);
+                    _name = XmlUtilities.GetAttribute<string>(Element, "name", null);
                     if (_name == null)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, String.Format(Strings.RequiredAttributeMissingFormat, Node.GetXPath(Element))));
+                        Project.Throw(Project, new CodeFluentException(this, DesignResources.RequiredAttributeMissing(Node.GetElementTrace(Element))));
                     }
                 }
                 return _name;
@@ -303,11 +303,11 @@ namespace GalreTo.Model.Design
                 }
                 if (String.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException("name", Strings.NameCantBeEmpty);
+                    throw new ArgumentNullException("name", DesignResources.NameCantBeEmpty);
                 }
                 // The old name is captured before the attribute is overwritten so key-change
                 // listeners can re-index the selector under its new key.
-                string oldName = XmlUtilities.GetAttribute(Element, "name", null);
+                string oldName = XmlUtilities.GetAttribute<string>(Element, "name", null);
                 XmlUtilities.SetAttribute(Element, "name", value);
                 _name = value;
                 SetToolTip();

@@ -205,7 +205,7 @@ namespace GalreTo.Model.Design
 			{
 				// A type descriptor context is required to build the model grid for instances.
 				if (context == null)
-					throw new ArgumentNullException(Resources.InstanceComponentRequired);
+					throw new ArgumentNullException(DesignResources.InstanceComponentRequired);
 
 				InstanceBindingList model = new InstanceBindingList(this.Context);
                 view = model;
@@ -285,14 +285,14 @@ namespace GalreTo.Model.Design
 				{
 					// On Cancel with pending edits, No discards them, Cancel keeps the dialog
 					// open, and Yes saves only if the data is valid.
-					DialogResult result = MessageBox.Show(this, Resources.SaveChangesQuestion, Resources.GridEditorCaption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
+					DialogResult result = MessageBox.Show(this, DesignResources.SaveChangesQuestion, DesignResources.GridEditorCaption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
 					if (result == DialogResult.Cancel)
 						e.Cancel = true;
 					else if (result == DialogResult.Yes)
 					{
 						if (this.DataIsValid == false)
 						{
-							MessageBox.Show(this, Resources.InvalidDataWarning, Resources.GridEditorCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+							MessageBox.Show(this, DesignResources.InvalidDataWarning, DesignResources.GridEditorCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 							e.Cancel = true; //user wants to save changes but content is invalid.
 						}
 						else

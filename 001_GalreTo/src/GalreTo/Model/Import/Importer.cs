@@ -60,34 +60,34 @@ namespace GalreTo.Model.Import {
             // Usage is recorded only when the runtime type's full name matches one of the listed
             // names; other subclasses record nothing here.
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(1746, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(1570, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(682, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(1570, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(682, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(2196, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(2981, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(3040, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(2981, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(3040, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(3241, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(1071, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(462, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(1071, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(462, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(3381, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(2684, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(2369, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(2684, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(2369, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(223, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(2306, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(1432, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(2306, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(1432, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(1569, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<long>(3066, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(1268, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<long>(3066, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(1268, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(2786, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<long>(1726, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(2702, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<long>(1726, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(2702, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(1199, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<long>(1761, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(2873, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<long>(1761, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(2873, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(2560, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(1344, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(1708, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(1344, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(1708, Assembly.GetExecutingAssembly()));
             }
             if ((this.GetType().FullName == SytaRa.License.Handler.GetValue<string>(1454, Assembly.GetExecutingAssembly()))) {
-                Project.TrackFeatureUsage(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(723, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(672, Assembly.GetExecutingAssembly()));
+                Project.CheckFeature(1, ((ulong)(SytaRa.License.Handler.GetValue<int>(723, Assembly.GetExecutingAssembly()))), SytaRa.License.Handler.GetValue<string>(672, Assembly.GetExecutingAssembly()));
             }
         }
         

@@ -47,6 +47,12 @@ namespace GalreTo.Model.Packaging
         /// <summary>
         /// Default
         /// </summary>
-        Default = Append | FixAbsolutePath
+        Default = Append | FixAbsolutePath,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        RemoveConcepts = 0x80,
+        RemoveNamespace = 0x100,
+        RemoveFilePath = 0x200,
+        RemoveType = 0x400,
+        EnableImport = 0x800
     }
 }

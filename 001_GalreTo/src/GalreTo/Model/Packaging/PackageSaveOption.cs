@@ -21,6 +21,10 @@ namespace GalreTo.Model.Packaging
         /// <summary>
         /// Normalized
         /// </summary>
-        Normalized = 2
+        Normalized = 2,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        Explicit = 4,
+        Old = 5,
+        MixAttributesAndElements = 6
     }
 }

@@ -1063,7 +1063,7 @@ namespace GalreTo.Model.Packaging
         /// Returns false for imported patterns and for node kinds this method does not handle, and
         /// the caller then leaves its node list alone.
         /// </summary>
-        private bool RemoveNode(Node node)
+        internal bool RemoveNode(Node node)
         {
             Application app = node as Application;
             if (app != null)
@@ -1179,7 +1179,7 @@ namespace GalreTo.Model.Packaging
         /// <summary>
         /// This mirrors RemoveNode, although the two methods handle different sets of node kinds.
         /// </summary>
-        private bool AddNode(Node node)
+        internal bool AddNode(Node node)
         {
             Application app = node as Application;
             if (app != null)
@@ -1542,7 +1542,7 @@ namespace GalreTo.Model.Packaging
 
                 // With UpdateOtherParts, the renamed part's own file on disk is reloaded and its
                 // imports are fixed too. Rename is cleared for that nested pass.
-                if ((renameOptions & PartRenameOptions.UpdateOtherParts) == PartRenameOptions.UpdateOtherParts)
+                if ((renameOptions & PartRenameOptions.FixFileImports) == PartRenameOptions.FixFileImports)
                 {
                     XmlDocument d = new XmlDocument();
                     d.Load(renamedPart.AbsoluteFilePath);
@@ -1550,7 +1550,7 @@ namespace GalreTo.Model.Packaging
                         oldAbsoluteFileName, 
                         renamedPart, 
                         d, 
-                        renameOptions & ~PartRenameOptions.Rename
+                        renameOptions & ~PartRenameOptions.MoveFile
                         );
                     d.Save(renamedPart.AbsoluteFilePath);
                 }
@@ -1566,7 +1566,7 @@ namespace GalreTo.Model.Packaging
             // Afterward it is only used to find imports that still point at the old name.
             string oldAbsoluteFileName = this.AbsoluteFilePath;
             base.Rename(newFileName, options);
-            if ((options & PartRenameOptions.UpdateImports) == PartRenameOptions.UpdateImports)
+            if ((options & PartRenameOptions.FixImports) == PartRenameOptions.FixImports)
             {
                 // Both the parent part and the project root document are updated, because either
                 // may import this file.
@@ -1653,7 +1653,7 @@ namespace GalreTo.Model.Packaging
                     // This must run before the root element is started.
                     Node.BeforeWrite(this.Package.Project, writer);
 
-                    writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, Constants.CodeFluentElementName, Constants.CodeFluentNamespaceUri);
+                    writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, ModelConstants.ProjectElementName, Constants.CodeFluentNamespaceUri);
                     // Only the root model part writes the project-level attributes. Every other
                     // part writes just its namespace and type.
                     if (this.IsRootModel)

@@ -27,6 +27,9 @@ namespace GalreTo.Model.Persistence
         /// <summary>
         /// Allow reuse (and share foreign keys and primary keys instance. That is user responsability)
         /// </summary>
-        Reuse = 0x08
+        Reuse = 0x08,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        ExcludeSafeRelations = 0x10,
+        FromDirectSource = 0x20
     }
 }

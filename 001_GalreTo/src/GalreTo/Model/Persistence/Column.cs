@@ -210,11 +210,11 @@ namespace GalreTo.Model.Persistence
                     // only when a method parameter exists.
                     if (parameter.MethodParameter != null)
                     {
-                        throw new CodeFluentException(procedure, MessageResolver.GetString(MessageType.Warn5DataTypeDefinition, type.ToString(), this.DisplayName, parameter.DisplayName, procedure.CheckLevel.ToString(), this.DbType, parameter.DbType, parameter.MethodParameter.ClrFullTypeName, procedure.Name));
+                        throw new CodeFluentException(procedure, ModelMessages.Format(ModelMessages.DataTypeMismatch, type.ToString(), this.DisplayName, parameter.DisplayName, procedure.CheckLevel.ToString(), this.DbType, parameter.DbType, parameter.MethodParameter.ClrFullTypeName, procedure.Name));
                     }
                     else
                     {
-                        throw new CodeFluentException(procedure, MessageResolver.GetString(MessageType.Warn5DataTypeDefinition2, type.ToString(), this.DisplayName, parameter.DisplayName, procedure.CheckLevel.ToString(), this.DbType, parameter.DbType, procedure.Name));
+                        throw new CodeFluentException(procedure, ModelMessages.Format(ModelMessages.DataTypeMismatch2, type.ToString(), this.DisplayName, parameter.DisplayName, procedure.CheckLevel.ToString(), this.DbType, parameter.DbType, procedure.Name));
                     }
                 }
             }
@@ -280,7 +280,7 @@ namespace GalreTo.Model.Persistence
             {
                 if (!AreCompatible(this.DbType, column.DbType))
                 {
-                    throw new CodeFluentException(procedure, MessageResolver.GetString(MessageType.Warn5DataTypeDefinition2, operationType.ToString(), this.DisplayName, column.DisplayName, procedure.CheckLevel.ToString(), this.DbType, column.DbType, procedure.Name));
+                    throw new CodeFluentException(procedure, ModelMessages.Format(ModelMessages.DataTypeMismatch2, operationType.ToString(), this.DisplayName, column.DisplayName, procedure.CheckLevel.ToString(), this.DbType, column.DbType, procedure.Name));
                 }
             }
         }
@@ -296,7 +296,7 @@ namespace GalreTo.Model.Persistence
             {
                 if (!AreCompatible(this.DbType, column.DbType))
                 {
-                    throw new CodeFluentException(view, MessageResolver.GetString(MessageType.Warn5DataTypeDefinition2, operationType.ToString(), this.DisplayName, column.DisplayName, view.ModelView.CheckLevel.ToString(), this.DbType, column.DbType, view.Name));
+                    throw new CodeFluentException(view, ModelMessages.Format(ModelMessages.DataTypeMismatch2, operationType.ToString(), this.DisplayName, column.DisplayName, view.ModelView.CheckLevel.ToString(), this.DbType, column.DbType, view.Name));
                 }
             }
         }
@@ -329,11 +329,11 @@ namespace GalreTo.Model.Persistence
                 {
                     if (parameter.MethodParameter != null)
                     {
-                        throw new CodeFluentException(view, MessageResolver.GetString(MessageType.Warn5DataTypeDefinition, operationType.ToString(), DisplayName, parameter.DisplayName, view.ModelView.CheckLevel.ToString(), DbType, parameter.DbType, parameter.MethodParameter.ClrFullTypeName, view.Name));
+                        throw new CodeFluentException(view, ModelMessages.Format(ModelMessages.DataTypeMismatch, operationType.ToString(), DisplayName, parameter.DisplayName, view.ModelView.CheckLevel.ToString(), DbType, parameter.DbType, parameter.MethodParameter.ClrFullTypeName, view.Name));
                     }
                     else
                     {
-                        throw new CodeFluentException(view, MessageResolver.GetString(MessageType.Warn5DataTypeDefinition2, operationType.ToString(), DisplayName, parameter.DisplayName, view.ModelView.CheckLevel.ToString(), DbType, parameter.DbType, view.Name));
+                        throw new CodeFluentException(view, ModelMessages.Format(ModelMessages.DataTypeMismatch2, operationType.ToString(), DisplayName, parameter.DisplayName, view.ModelView.CheckLevel.ToString(), DbType, parameter.DbType, view.Name));
                     }
                 }
             }

@@ -30,5 +30,7 @@ namespace GalreTo.Model.Persistence
         /// Unique constraint described by a type (in practice, usually a projection from one entity to another not given unique constraint).
         /// </summary>
         TypeUnique,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        UniqueMasterDetail = 7
     }
 }

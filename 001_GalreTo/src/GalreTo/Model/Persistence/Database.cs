@@ -206,7 +206,7 @@ namespace GalreTo.Model.Persistence
         {
             List<PendingForeignKey> foreignKeyConstraints = new List<PendingForeignKey>();
 
-            this.Project.OnProgress(20, "Initializing the table(s)");
+            this.Project.OnLoadingEvent(20, "Initializing the table(s)");
             foreach (Entity entity in Project.Entities)
             {
                 if (entity.IsPersistent)
@@ -234,7 +234,7 @@ namespace GalreTo.Model.Persistence
                 table.Columns.Sort();
             }
 
-            this.Project.OnProgress(40, "Initializing the relations");
+            this.Project.OnLoadingEvent(40, "Initializing the relations");
 
             foreach (Entity entity in Project.Entities)
             {
@@ -263,7 +263,7 @@ namespace GalreTo.Model.Persistence
             // build short names using tables placed in their schemas.
             BuildTableShortNames();
 
-            this.Project.OnProgress(60, "Initializing the table(s) keys");
+            this.Project.OnLoadingEvent(60, "Initializing the table(s) keys");
             // Resolving a key can queue more pending keys. The loop repeats until a pass queues
             // none.
             while (foreignKeyConstraints.Count > 0)
@@ -281,7 +281,7 @@ namespace GalreTo.Model.Persistence
 
             // for foreign keys constraints, build related columns collection, very
             // important for programmatic manipulation, thoug not mandatory for a .cfg file
-            this.Project.OnProgress(46, "Updating model");
+            this.Project.OnLoadingEvent(46, "Updating model");
             foreach (Table table in Tables)
             {
                 // for foreign keys constraints, build related columns collection, very
@@ -355,7 +355,7 @@ namespace GalreTo.Model.Persistence
         
         internal void BuildProcedures()
         {
-            Project.OnProgress(80, "Updating table(s) procedures");
+            Project.OnLoadingEvent(80, "Updating table(s) procedures");
 
             // BuiltIn procedures first.
             foreach (Table table in Tables)
@@ -441,7 +441,7 @@ namespace GalreTo.Model.Persistence
 
         internal void BuildViews()
         {
-            Project.OnProgress(82, "Updating table(s) views");
+            Project.OnLoadingEvent(82, "Updating table(s) views");
 
             // Nothing is built unless the CreateStrict flag is set. In that case the views list
             // and short names stay as they were.

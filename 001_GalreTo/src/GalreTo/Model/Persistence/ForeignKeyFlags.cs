@@ -27,6 +27,12 @@ namespace GalreTo.Model.Persistence
         View = 0x20,
         RootEntity = 0x40,
         SourceTable = 0x80,
-        ViewAscendant = 0x100
+        ViewAscendant = 0x100,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        CreateWithNoCheck = 0x200,
+        Inherit = 0x400,
+        FromDirectSource = 0x800,
+        FromAscendantTable = 0x1000,
+        FromTable = 0x2000
     }
 }

@@ -172,7 +172,7 @@ namespace GalreTo.Model.Persistence
         protected override void PopulateStores()
         {
             base.PopulateStores();
-            this.Stores.Difdl(this.Statements);
+            this.Stores.Merge(this.Statements);
         }
 
         #endregion

@@ -94,7 +94,7 @@ namespace GalreTo.Model.Persistence
         {
             base.PopulateStores();
             // The argument stores are merged in after the base ones.
-            this.Stores.Difdl(this.Arguments);
+            this.Stores.Merge(this.Arguments);
         }
 
         #endregion

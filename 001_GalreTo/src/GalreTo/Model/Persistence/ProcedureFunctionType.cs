@@ -44,6 +44,8 @@ namespace GalreTo.Model.Persistence
         /// <summary>
         /// default as defined in the <see cref="ProcedureOperationNode"/> instance.
         /// </summary>
-        Default = 8
+        Default = 8,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        DateTimeUtcNow = 11
     }
 }

@@ -181,15 +181,15 @@ namespace GalreTo.Model.Persistence
             base.PopulateStores();
             if (this.ConditionStatement != null)
             {
-                this.Stores.Difdl(this.ConditionStatement);
+                this.Stores.Merge(this.ConditionStatement);
             }
             if (this.TrueStatement != null)
             {
-                this.Stores.Difdl(this.TrueStatement);
+                this.Stores.Merge(this.TrueStatement);
             }
             if (this.FalseStatement != null)
             {
-                this.Stores.Difdl(this.FalseStatement);
+                this.Stores.Merge(this.FalseStatement);
             }
         }
 

@@ -132,6 +132,14 @@ namespace GalreTo.Model.Persistence
         /// <summary>
         /// AVG operator
         /// </summary>
-        Average
+        Average,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        Concatenate = 33,
+        IsNull = 34,
+        IsNotNull = 35,
+        IsNullOrEmpty = 36,
+        IsNotNullOrEmpty = 37,
+        IsEmpty = 38,
+        IsNotEmpty = 39
     }
 }

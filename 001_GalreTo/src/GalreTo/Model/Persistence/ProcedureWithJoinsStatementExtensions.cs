@@ -174,7 +174,7 @@ namespace GalreTo.Model.Persistence
 					joins.Where = new ProcedureExpressionStatement(joins, ProcedureOperationType.And, joins.Where, expr);
 			}
 
-			if (config.Method.MaxCount != ModelConstants.NoMaxCountValue && select != null)
+			if (config.Method.MaxCount != Method.UnspecifiedMaxCount && select != null)
 			{
 				select.MaxRows = config.Method.MaxCount;
 				select.IsMaxRowsPercentage = config.Method.IsMaxCountPercentage;

@@ -159,7 +159,7 @@ namespace GalreTo.Model.Persistence
 			{
 				RelationCollection relations = new RelationCollection();
 				relations.Add(Relation);
-				keyColumn.Relations.DpqzUp(relations);
+				keyColumn.Relations.AddTo(relations);
 
 				// GetUniqueColumnName matters when both sides have same-named keys, as in a self
 				// relation. If both sides have "Id", the related column becomes "Id2".
@@ -180,7 +180,7 @@ namespace GalreTo.Model.Persistence
 			{
 				RelationCollection relations = new RelationCollection();
 				relations.Add(Relation.SymmetricRelation);
-				keyColumn.Relations.DpqzUp(relations);
+				keyColumn.Relations.AddTo(relations);
 
 				Column column = new Column(this, keyColumn.Property, relations, GetUniqueColumnName(keyColumn.Name, null), true, false, keyColumn.Size, keyColumn.DbType, keyColumn.DefaultValue);
 				column.ovlolOou = Relation.SymmetricRelation.MustPersistenceEnforce;
@@ -360,7 +360,7 @@ namespace GalreTo.Model.Persistence
 
 					if (property.IsKey)
 					{
-						Column column = new Column(this, property, (RelationCollection)null, GetUniqueColumnName(property.QspqptfeQfstjtufodfObnf, null));
+						Column column = new Column(this, property, (RelationCollection)null, GetUniqueColumnName(property.ProposedPersistenceName, null));
 						column.KeyProperty = property;
 						Columns.Add(column);
 					}
@@ -390,7 +390,7 @@ namespace GalreTo.Model.Persistence
 			{
 				if (lightWeightProperty.IsPersistent)
 				{
-					string columnName = string.Format(Database.Project.PersistencePropertyNameFormat, _entity.PersistenceName, lightWeightProperty.QspqptfeQfstjtufodfObnf);
+					string columnName = string.Format(Database.Project.PersistencePropertyNameFormat, _entity.PersistenceName, lightWeightProperty.ProposedPersistenceName);
 
 					string format = XmlUtilities.GetAttribute<string>(property.Element, Handler.GetValue<string>(3002, typeof(Table).Assembly), null);
 					if (format == null)
@@ -448,7 +448,7 @@ namespace GalreTo.Model.Persistence
 
 					if (!property.IsKey)
 					{
-						Column column = new Column(this, property, (RelationCollection)null, GetUniqueColumnName(property.QspqptfeQfstjtufodfObnf, null));
+						Column column = new Column(this, property, (RelationCollection)null, GetUniqueColumnName(property.ProposedPersistenceName, null));
 						Columns.Add(column);
 					}
 				}
@@ -602,7 +602,7 @@ namespace GalreTo.Model.Persistence
 				Relation relation = relations[i];
 				if (builder.Length > 0)
 					builder.Append(_entity.Project.PersistenceTableIdentifierSeparatorChar);
-				builder.Append(relation.Property.QspqptfeQfstjtufodfObnf);
+				builder.Append(relation.Property.ProposedPersistenceName);
 			}
 			if (builder.Length > 0)
 				builder.Append(_entity.Project.PersistenceTableIdentifierSeparatorChar);

@@ -302,11 +302,11 @@ namespace GalreTo.Model.Production
                     {
                         if ((options & BackgroundOptions.DisableInference) == BackgroundOptions.DisableInference)
                         {
-                            loadOptions |= ProjectLoadOptions.NoInference;
+                            loadOptions |= ProjectLoadOptions.DisableInference;
                         }
                         if ((options & BackgroundOptions.DisableReflection) == BackgroundOptions.DisableReflection)
                         {
-                            loadOptions |= ProjectLoadOptions.NoReflection;
+                            loadOptions |= ProjectLoadOptions.DisableReflection;
                         }
                         ErrorCollection errors = new ErrorCollection(cmd.Parse(packageFilePath, loadOptions));
                         return errors;

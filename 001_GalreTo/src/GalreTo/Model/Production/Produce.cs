@@ -125,12 +125,12 @@ namespace GalreTo.Model.Production
             // Sort, run boundaries and project completion are logged at high importance; project
             // completion is logged as a warning so it stands out, and all other events are
             // low-importance messages.
-            if (e.EventType == CodeFluentProductionEventType.OnBeforeSort || 
-                e.EventType == CodeFluentProductionEventType.OnBeforeRun || 
-                e.EventType == CodeFluentProductionEventType.OnAfterRun ||
-                e.EventType == CodeFluentProductionEventType.OnProjectCompleteExecution)
+            if (e.EventType == ProductionEventType.OnBeforeSort || 
+                e.EventType == ProductionEventType.OnBeforeRun || 
+                e.EventType == ProductionEventType.OnAfterRun ||
+                e.EventType == ProductionEventType.OnProjectCompleteExecution)
             {
-                if (e.EventType == CodeFluentProductionEventType.OnProjectCompleteExecution)
+                if (e.EventType == ProductionEventType.OnProjectCompleteExecution)
                 {
                     this.Log.LogWarning(e.GetDisplayName(sender, false));
                 }

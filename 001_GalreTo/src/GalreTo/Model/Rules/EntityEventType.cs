@@ -132,6 +132,17 @@ namespace GalreTo.Model.Rules
         /// <summary>
         /// On Collection page add.
         /// </summary>
-        OnCollectionPageAdd
+        OnCollectionPageAdd,
+        // Members the callers use that the enumeration lacked (values after the existing ones).
+        OnAfterLoad = 33,
+        OnAfterFill = 34,
+        OnCopy = 35,
+        OnCopyFrom = 36,
+        OnAdd = 37,
+        OnAddDelete = 38,
+        OnAddLoad = 39,
+        OnAddSave = 40,
+        OnAddChecksum = 41,
+        OnAfterInsert = 42
     }
 }

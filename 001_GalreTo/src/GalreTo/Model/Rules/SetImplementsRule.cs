@@ -84,7 +84,7 @@ namespace GalreTo.Model.Rules
 
 				if (typeName == null)
 				{
-					Project.Throw(this.Rule.Project, new CodeFluentException(this.Rule, ExceptionHelper.GetErrorString("interfaceClrFullTypeName", this.Rule.Element.CloneNode(false).OuterXml)));
+					Project.Throw(this.Rule.Project, new CodeFluentException(this.Rule, ModelMessages.Format(NodeMessages.AttributeMissing, "interfaceClrFullTypeName", this.Rule.Element.CloneNode(false).OuterXml)));
 					return null;
 				}
 

@@ -256,12 +256,12 @@ namespace GalreTo.Model.Rules
 
 				if (ValidationType == TypedObjectValidationType.Object && !TypedObject.IsSet && !TypedObject.IsEntity)
 				{
-					Project.Throw(this.Rule.Project, new CodeFluentException(this.Rule, ExceptionHelper.GetErrorString("Validator for non-entity object '{0}' is not supported. Consider defining a custom validator using runtimeTypeName attribute.\r\n\r\n{1}", TypedObject.Name, this.Rule.Element.CloneNode(false).OuterXml)));
+					Project.Throw(this.Rule.Project, new CodeFluentException(this.Rule, MessageFormatter.Format("Validator for non-entity object '{0}' is not supported. Consider defining a custom validator using runtimeTypeName attribute.\r\n\r\n{1}", TypedObject.Name, this.Rule.Element.CloneNode(false).OuterXml)));
 				}
 
 				if (ValidationType == TypedObjectValidationType.Custom)
 				{
-					Project.Throw(this.Rule.Project, new CodeFluentException(this.Rule, ExceptionHelper.GetErrorString("Custom validation type should define a custom validator using runtimeTypeName attribute.\r\n\r\n{0}", this.Rule.Element.CloneNode(false).OuterXml)));
+					Project.Throw(this.Rule.Project, new CodeFluentException(this.Rule, MessageFormatter.Format("Custom validation type should define a custom validator using runtimeTypeName attribute.\r\n\r\n{0}", this.Rule.Element.CloneNode(false).OuterXml)));
 					return null;
 				}
 

@@ -1,6 +1,5 @@
 using System.Xml.Schema;
 using GalreTo.Model.Common;
-using Strings = GalreTo.Model.Resources.ResourceDesign;
 
 namespace GalreTo.Model.Security
 {
@@ -47,11 +46,11 @@ namespace GalreTo.Model.Security
         {
             if (RoleProperty is null)
             {
-                Project.Throw(Entity.Project, new CodeFluentException(Entity, Strings.DirectoryUserRoleMissingRolePropertyErrorText));
+                Project.Throw(Entity.Project, new CodeFluentException(Entity, GalreTo.Model.UI.UIResources.DirectoryUserRoleMissingRolePropertyErrorText));
             }
             if (UserProperty is null)
             {
-                Project.Throw(Entity.Project, new CodeFluentException(Entity, Strings.DirectoryUserRoleMissingUserPropertyErrorText));
+                Project.Throw(Entity.Project, new CodeFluentException(Entity, GalreTo.Model.UI.UIResources.DirectoryUserRoleMissingUserPropertyErrorText));
             }
         }
 

@@ -14,7 +14,7 @@ using System.IO;
 using GalreTo.Model.Common.Templating;
 using System.Collections;
 
-using SR = GalreTo.Model.ModelResources; // Resources string
+using SR = GalreTo.Model.UI.UIResources; // Resources string
 using GalreTo.Model.Common.Naming;
 using System.Globalization;
 
@@ -66,12 +66,12 @@ namespace GalreTo.Model.UI
                 }
                 else
                 {
-                    this.defaultCulture = Culture.CreateCulture(this);
+                    this.defaultCulture = Culture.Create(this);
                     Cultures.Add(this.defaultCulture);
                 }
                 // Runs only when no culture was flagged as default. Whether it came from the list
                 // or was just created, the fallback culture is given LCID 1.
-                this.defaultCulture.LCID = 1;
+                this.defaultCulture.IsDefault = true;
             }
 
 			foreach (Stylesheet stylesheet in Stylesheets)
@@ -92,7 +92,7 @@ namespace GalreTo.Model.UI
 				}
 				else
 				{
-					this.defaultStylesheet = Stylesheet.CreateStylesheet(this);
+					this.defaultStylesheet = Stylesheet.CreateDefault(this);
 					Stylesheets.Add(this.defaultStylesheet);
 				}
 			}
@@ -109,7 +109,7 @@ namespace GalreTo.Model.UI
 		public Application()
 		{
 			this.m_name = UndefinedName;
-            RecomputeUniqueId();
+            RecomputeUniqueIds();
 		}
 
 		public override string Key
@@ -196,9 +196,9 @@ namespace GalreTo.Model.UI
 		protected internal override void EnsureChildNodes()
 		{
 			base.EnsureChildNodes();
-			ChildNodes.ClearEmpties(Stylesheets);
-			ChildNodes.ClearEmpties(ControlDefinitions);
-			ChildNodes.ClearEmpties(Cultures);
+			ChildNodes.EnsureChildNodes(Stylesheets);
+			ChildNodes.EnsureChildNodes(ControlDefinitions);
+			ChildNodes.EnsureChildNodes(Cultures);
 		}
 
 		public static Application CreateApplication(Project project, string name)
@@ -214,7 +214,7 @@ namespace GalreTo.Model.UI
 
             // The element is created in the project's own document with the current persistence
             // prefix. That lets it be attached to the project tree later without an ImportNode.
-            XmlElement element = project.Element.OwnerDocument.CreateElement(ModelHelper.GetPrefixName(CodeFluentPersistence.DefaultInstance.DefaultVersion), XmlElementName, CodeFluentModel.CodeFluentNamespace);
+            XmlElement element = project.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, XmlElementName, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
 			XmlUtilities.SetAttribute(element, "name", name);
 			// Takes the next project item index and advances the project's counter.
 			Application application = new Application(project, project.m_indexCodeFluentItem++, element);
@@ -308,7 +308,7 @@ namespace GalreTo.Model.UI
 
 		private void LoadControlDefinition(XmlElement element, int index)
 		{
-            ControlDefinition controlDefinition = ControlDefinition.CreateControlDefinition(this, index, element);
+            ControlDefinition controlDefinition = ControlDefinition.Create(this, index, element);
             ControlDefinitions.Add(controlDefinition);
             // The definition joins the collection before its own children load.
             controlDefinition.LoadChildNodes();
@@ -467,7 +467,7 @@ namespace GalreTo.Model.UI
 				if (this.m_name == null)
 				{
 					this.m_name = XmlUtilities.GetAttribute(this.Element, "name", this.Element.LocalName);
-                    RecomputeUniqueId();
+                    RecomputeUniqueIds();
                 }
 				return this.m_name;
 			}
@@ -487,7 +487,7 @@ namespace GalreTo.Model.UI
 
 				this.m_name = value;
 				XmlUtilities.SetAttribute(this.Element, "name", value);
-                RecomputeUniqueId();
+                RecomputeUniqueIds();
 			}
 		}
 

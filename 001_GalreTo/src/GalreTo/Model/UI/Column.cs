@@ -137,7 +137,7 @@ namespace GalreTo.Model.UI
 
             // Fields are preloaded so the generic child node list sees the same field set as the
             // Fields collection.
-            ChildNodes.Preload(Fields);
+            ChildNodes.EnsureChildNodes(Fields);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace GalreTo.Model.UI
             if (tab == null)
                 throw new ArgumentNullException("tab");
 
-            XmlElement element = project.Element.OwnerDocument.CreateElement(Column.ElementTagName, Schema.Namespace, Helpers.GetNamespaceURI(tab));
+            XmlElement element = project.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, Column.ElementTagName, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
 
             return new Column(tab, id, element);
         }
@@ -326,7 +326,7 @@ namespace GalreTo.Model.UI
             if (tab == null)
                 throw new ArgumentNullException("tab");
 
-            XmlElement element = tab.Element.OwnerDocument.CreateElement(Column.ElementTagName, Schema.Namespace, Helpers.GetNamespaceURI(tab));
+            XmlElement element = tab.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, Column.ElementTagName, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
 
             if (createFields)
             {
@@ -569,7 +569,7 @@ namespace GalreTo.Model.UI
             if (this.Inherits)
             {
                 XmlUtilities.MergeAttributes(column.Element, this.Element);
-                column.Messages.CopyTo(this, this.Messages, true);
+                column.Messages.Copy(this, this.Messages, true);
             }
         }
 

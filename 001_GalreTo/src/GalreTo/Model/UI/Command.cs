@@ -55,7 +55,7 @@ namespace GalreTo.Model.UI
             // Name getter never reads an attribute that does not exist yet.
             this.index = 0;
             name = Node.UndefinedName;
-            OnNameChanged();
+            RecomputeUniqueIds();
         }
 
         #endregion
@@ -187,10 +187,10 @@ namespace GalreTo.Model.UI
                 // Project.Throw, and OnNameChanged still runs on whatever value is then cached.
                 if (name == null)
                 {
-                    name = XmlUtilities.GetAttribute(Element, "name", null);
+                    name = XmlUtilities.GetAttribute<string>(Element, "name", null);
                     if (name == null)
-                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(ModelResources.MissingAttribute, Node.GetNodeName(Element))));
-                    OnNameChanged();
+                        Project.Throw(Project, new CodeFluentException(this, StringUtilities.Format(ModelResources.MissingAttribute, Node.GetElementTrace(Element))));
+                    RecomputeUniqueIds();
                 }
                 return name;
             }
@@ -206,7 +206,7 @@ namespace GalreTo.Model.UI
                 // The stored value is nullified and may differ from value, while the key-change
                 // check below compares the old value with the raw input.
                 name = ConvertUtilities.Nullify(value, true);
-                OnNameChanged();
+                RecomputeUniqueIds();
                 XmlUtilities.SetAttribute(Element, "name", name);
                 // Key and property notifications are only raised on an actual change, with the
                 // previous name passed so the owner can find the old key.
@@ -373,7 +373,7 @@ namespace GalreTo.Model.UI
                 // conflicting attributes depends on MergeAttributes.
                 XmlUtilities.MergeAttributes(command.Element,Element);
 
-                command.Messages.Merge(this, this.Messages, true);
+                command.Messages.Copy(this, this.Messages, true);
             }
         }
 

@@ -20,7 +20,7 @@ using GalreTo.Model.Common.Design;
         internal new const string ElementTag = "control";
         Node m_node;
         string m_name;
-        NameValueCollection m_controlAttributes;
+        System.Collections.Specialized.NameValueCollection m_controlAttributes;
         ControlDefinition m_definition;
         int m_controlIndex;
         int m_nodeIndex;
@@ -97,7 +97,7 @@ using GalreTo.Model.Common.Design;
         {
             base.EnsureChildNodes();
             // child std groups
-            ChildNodes.EnsureChildNode(Controls);
+            ChildNodes.EnsureChildNodes(Controls);
         }
 
         public override string ElementName
@@ -244,7 +244,7 @@ using GalreTo.Model.Common.Design;
             string ns = ConvertUtilities.Nullify(element.GetNamespaceOfPrefix(prefix), true);
             if (ns == null)
                 return null;
-            if (ns == CodeDomNamespaces.Model201311)
+            if (ns == GalreTo.Model.Common.Constants.CodeFluentNamespaceUri)
                 return null;
             return ns;
         }
@@ -253,9 +253,9 @@ using GalreTo.Model.Common.Design;
         {
             // The type attribute in the model namespace takes precedence over a plain type
             // attribute of the same name.
-            string typeFullName = XmlUtilities.GetAttribute(element, "type", CodeDomNamespaces.Model201311, null);
+            string typeFullName = XmlUtilities.GetAttribute<string>(element, "type", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri, (string)null);
             if (typeFullName == null)
-                typeFullName = XmlUtilities.GetAttribute(element, "type", null);
+                typeFullName = XmlUtilities.GetAttribute<string>(element, "type", null);
             if (typeFullName != null)
             {
                 // A value shaped like "prefix:Name" takes its namespace from the XML prefix
@@ -286,7 +286,7 @@ using GalreTo.Model.Common.Design;
             // element's namespace URI.
             name = XmlUtilities.GetAttribute(element, "name", element.LocalName);
             ns = ConvertUtilities.Nullify(element.NamespaceURI, true);
-            if (ns == CodeDomNamespaces.Model201311)
+            if (ns == GalreTo.Model.Common.Constants.CodeFluentNamespaceUri)
                 ns = null;
             if (ns != null)
             {
@@ -303,9 +303,9 @@ using GalreTo.Model.Common.Design;
             // target framework attribute is read only when none came from the namespace.
             if (ns == null)
             {
-                ns = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "namespace", CodeDomNamespaces.Model201311, null), true);
+                ns = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(element, "namespace", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri, (string)null), true);
                 if (ns == null)
-                    ns = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "namespace", null), true);
+                    ns = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(element, "namespace", null), true);
             }
             if (ns != null)
             {
@@ -330,16 +330,16 @@ using GalreTo.Model.Common.Design;
             }
             if (targetFramework == null)
             {
-                targetFramework = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "targetFramework", CodeDomNamespaces.Model201311, null), true);
+                targetFramework = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(element, "targetFramework", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri, (string)null), true);
                 if (targetFramework == null)
-                    targetFramework = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "targetFramework", null), true);
+                    targetFramework = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(element, "targetFramework", null), true);
             }
         }
         internal static bool IsControlAttribute(XmlElement parent, XmlAttribute attribute)
         {
             // Attributes that describe the control itself are left out of ControlAttributes.
             // Anything in the model namespace always counts as such an attribute.
-            if (attribute.NamespaceURI == CodeDomNamespaces.Model201311)
+            if (attribute.NamespaceURI == GalreTo.Model.Common.Constants.CodeFluentNamespaceUri)
             {
                 return true;
             }
@@ -383,7 +383,7 @@ using GalreTo.Model.Common.Design;
             if (attribute.Name != id)
                 return false;
             // if 2 attributes it's the one of the model
-            XmlAttribute xa = parent.Attributes[attribute.Name, CodeDomNamespaces.Model201311];
+            XmlAttribute xa = parent.Attributes[attribute.Name, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri];
             if (xa != null)
                 return false;
             return true;
@@ -393,7 +393,7 @@ using GalreTo.Model.Common.Design;
         /// Gets the collection of control attributes.
         /// </summary>
         [Category("UI")]
-        public NameValueCollection ControlAttributes
+        public System.Collections.Specialized.NameValueCollection ControlAttributes
         {
             get
             {
@@ -401,7 +401,7 @@ using GalreTo.Model.Common.Design;
                 // element are not reflected.
                 if (m_controlAttributes == null)
                 {
-                    m_controlAttributes = new NameValueCollection();
+                    m_controlAttributes = new System.Collections.Specialized.NameValueCollection();
                     foreach (XmlAttribute xa in Element.Attributes)
                     {
                         if (!IsControlAttribute(Element, xa))
@@ -434,9 +434,9 @@ using GalreTo.Model.Common.Design;
             {
                 if (m_node == null)
                 {
-                    string nodeRef = XmlUtilities.GetAttribute((XmlNode)Element, "nodeRef", CodeDomNamespaces.Model201311, null);
+                    string nodeRef = XmlUtilities.GetAttribute<string>((XmlNode)Element, "nodeRef", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri, (string)null);
                     if (nodeRef == null)
-                        nodeRef = XmlUtilities.GetAttribute((XmlNode)Element, "nodeRef", null);
+                        nodeRef = XmlUtilities.GetAttribute<string>((XmlNode)Element, "nodeRef", null);
                     if (nodeRef != null)
                     {
                         // A nodeRef that is not a GUID becomes Guid.Empty, and a failed lookup is
@@ -459,7 +459,7 @@ using GalreTo.Model.Common.Design;
                 // the element.
                 if (m_node != null)
                 {
-                    XmlUtilities.SetAttribute((XmlNode)Element, "nodeRef", CodeDomNamespaces.Model201311, m_node.PermanentModelId.ToString());
+                    XmlUtilities.SetAttribute((XmlNode)Element, "nodeRef", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri, m_node.PermanentModelId.ToString());
                 }
             }
         }
@@ -550,7 +550,7 @@ using GalreTo.Model.Common.Design;
                     m_definition = Application.ControlDefinitions.GetByClrFullTypeName(ClrFullTypeName);
                     if (m_definition == null)
                     {
-                        return ControlDefinition.GetInvalidControlDefinition(this);
+                        return ControlDefinition.Create(this);
                     }
                 }
                 return m_definition;

@@ -31,7 +31,7 @@ namespace GalreTo.Model.UI
         private string _baseName;
         private string _assemblyName;
         private int _childControlIndex;
-        private NameValueCollection _attributes;
+        private System.Collections.Specialized.NameValueCollection _attributes;
         #endregion
 
         #region Constructors
@@ -48,7 +48,7 @@ namespace GalreTo.Model.UI
             this.Controls = new ControlCollection(this);
             // Name, namespace and assembly name come from the element's signature, so a definition
             // built through this constructor has them before any property is read.
-            Control.ExtractSignature(element, out _name, out _namespace, out _assemblyName);
+            Control.ReadElementClrFullTypeName(element, out _name, out _namespace, out _assemblyName);
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace GalreTo.Model.UI
         protected internal override void EnsureChildNodes()
         {
             base.EnsureChildNodes();
-            this.ChildNodes.AddRange(this.Controls);
+            this.ChildNodes.EnsureChildNodes(this.Controls);
         }
                         
         public override string ElementName
@@ -126,7 +126,7 @@ namespace GalreTo.Model.UI
             if (typeName == null) throw new ArgumentNullException("name");
             if (@namespace == null) throw new ArgumentNullException("namespace");
 
-            XmlElement element = application.Element.OwnerDocument.CreateElement(Project.GalreToPrefix, "control", Project.DefaultNamespaceUri);
+            XmlElement element = application.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, "control", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, "extendsId", baseType.PermanentModelId.ToString());
             XmlUtilities.SetAttribute(element, "name", typeName);
             XmlUtilities.SetAttribute(element, "namespace", @namespace);
@@ -164,7 +164,7 @@ namespace GalreTo.Model.UI
         {
             string name, @namespace, assemblyName;
 
-            Control.ExtractSignature(element, out name, out @namespace, out assemblyName);
+            Control.ReadElementClrFullTypeName(element, out name, out @namespace, out assemblyName);
 
             ControlDefinition definition = null;
 
@@ -223,11 +223,11 @@ namespace GalreTo.Model.UI
             {
                 // The attribute is re-read from the element on every get, first in the model
                 // namespace and then unqualified, so the cached field is only the last value read.
-                _baseName = XmlUtilities.GetAttribute(this.Element, BaseNameAttribute, Project.DefaultNamespaceUri, null);
+                _baseName = XmlUtilities.GetAttribute<string>(this.Element, BaseNameAttribute, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri, (string)null);
                 
                 if (_baseName == null)
                 {
-                    _baseName = XmlUtilities.GetAttribute(this.Element, BaseNameAttribute, null);
+                    _baseName = XmlUtilities.GetAttribute<string>(this.Element, BaseNameAttribute, null);
                 }
 
                 return _baseName;
@@ -248,11 +248,11 @@ namespace GalreTo.Model.UI
                 // null and is retried on the next get.
                 if (_node == null)
                 {
-                    string nodeId = XmlUtilities.GetAttribute(this.Element, "extendsId", Project.DefaultNamespaceUri, null);
+                    string nodeId = XmlUtilities.GetAttribute<string>(this.Element, "extendsId", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri, (string)null);
 
                     if (nodeId == null)
                     {
-                        nodeId = XmlUtilities.GetAttribute(this.Element, "extendsId", null);
+                        nodeId = XmlUtilities.GetAttribute<string>(this.Element, "extendsId", null);
                     }
 
                     if (nodeId != null)
@@ -264,7 +264,7 @@ namespace GalreTo.Model.UI
 
                         if (_node == null)
                         {
-                            Project.Throw(this.Project, new CodeFluentException(Resources.NodeNotFound0, nodeId));
+                            Project.Throw(this.Project, new CodeFluentException(UIResources.Format("NodeNotFound0", nodeId)));
                         }
                     }
                 }
@@ -397,7 +397,7 @@ namespace GalreTo.Model.UI
                         default:
                             // Any other enabled element type aborts loading, reporting the
                             // element's line information and its shallow XML.
-                            throw new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Resources.UnexpectedNode3, element.Name, element.CloneNode(false).OuterXml);
+                            throw new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), UIResources.Format("UnexpectedNode3", element.Name, element.CloneNode(false).OuterXml));
                     }
                 }
             }
@@ -422,7 +422,7 @@ namespace GalreTo.Model.UI
         #region ControlDefinitionAttributes
 
         [Category("UI")]
-        public NameValueCollection ControlDefinitionAttributes
+        public System.Collections.Specialized.NameValueCollection ControlDefinitionAttributes
         {
             get
             {
@@ -430,7 +430,7 @@ namespace GalreTo.Model.UI
                 // reflected.
                 if (_attributes == null)
                 {
-                    _attributes = new NameValueCollection();
+                    _attributes = new System.Collections.Specialized.NameValueCollection();
 
                     foreach (XmlAttribute attribute in this.Element.Attributes)
                     {
@@ -478,7 +478,7 @@ namespace GalreTo.Model.UI
 
         public Control CreateControl()
         {
-            XmlElement element = this.Element.OwnerDocument.CreateElement(Project.GalreToPrefix, "control", Project.DefaultNamespaceUri);
+            XmlElement element = this.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, "control", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
             
             // custom design node
             XmlUtilities.SetAttribute(element, "name", this.ClrFullTypeName);

@@ -32,7 +32,7 @@ namespace GalreTo.Model.UI
         public ControlDefinition GetByClrFullTypeName(string clrFullTypeName)
         {
             if (clrFullTypeName == null)
-                throw new ArgumentNullException(Resources.ClrFullTypeName);
+                throw new ArgumentNullException("clrFullTypeName");
 
             if (_namedObjects.TryGetValue(clrFullTypeName, out var obj))
             {

@@ -24,6 +24,8 @@ namespace GalreTo.Model.UI
         /// The culture XML element name.
         /// </summary>
         internal const string ElementNameConst = "culture";
+        private const string NameConst = "name";
+        private const string DefaultConst = "default";
 
         private CultureInfo m_cultureInfo;
         private string m_name;
@@ -46,7 +48,7 @@ namespace GalreTo.Model.UI
         {
             this.m_name = UndefinedName;
 
-            OnLoading();
+            RecomputeUniqueIds();
         }
 
         #endregion
@@ -98,10 +100,10 @@ namespace GalreTo.Model.UI
             if (cultureInfo == null)
                 throw new ArgumentNullException("cultureInfo");
 
-            XmlElement element = application.Element.OwnerDocument.CreateElement(ProjectNamespaceManager.GetPrefix(Namespaces.Model), ElementNameConst, Namespaces.Model);
+            XmlElement element = application.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, ElementNameConst, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, NameConst, cultureInfo.Name);
 
-            return new Culture(application, application.ChildIndex++, element);
+            return new Culture(application, application.m_indexCulture++, element);
         }
 
         /// <summary>
@@ -120,7 +122,7 @@ namespace GalreTo.Model.UI
             if (application == null)
                 throw new ArgumentNullException("application");
 
-                        XmlElement element = application.Project.Element.OwnerDocument.CreateElement(ProjectNamespaceManager.GetPrefix(Namespaces.Model), ElementNameConst, Namespaces.Model);
+                        XmlElement element = application.Project.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, ElementNameConst, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, DefaultConst, string.Empty);
             XmlUtilities.SetAttribute(element, NameConst, CultureInfo.CurrentUICulture.Name);
             
@@ -202,9 +204,9 @@ namespace GalreTo.Model.UI
                     this.m_name = XmlUtilities.GetAttribute(this.Element, NameConst, CultureInfo.CurrentUICulture.Name);
                     if (this.m_name == null)
                     {
-                        Model.Project.Throw(this.Project, new CodeFluentException(this, ModelReturnCode.IUINameAttributeRequired.GetExceptionText(this.application.Name, Node.BuildNodeString(this.Element))));
+                        Model.Project.Throw(this.Project, new CodeFluentException(this, ModelReturnCode.IUINameAttributeRequired.GetExceptionText(this.application.Name, Node.GetElementTrace(this.Element))));
                     }
-                    OnLoading();
+                    RecomputeUniqueIds();
                 }
                 return this.m_name;
             }
@@ -217,7 +219,7 @@ namespace GalreTo.Model.UI
                 this.m_name = value;
                 XmlUtilities.SetAttribute(this.Element, NameConst, value);
 
-                OnLoading();
+                RecomputeUniqueIds();
             }
         }
 

@@ -74,7 +74,7 @@ namespace GalreTo.Model.UI
                         break;
                     
                     default:
-                        Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, childElement as IXmlLineInfo), Multilanguage.GetString(Handler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), childElement.Name, childElement.CloneNode(false).OuterXml)));
+                        Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, childElement as IXmlLineInfo), UIResources.GetString(Handler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), childElement.Name, childElement.CloneNode(false).OuterXml)));
                         break;
                 }
             }
@@ -247,12 +247,12 @@ namespace GalreTo.Model.UI
                 if (String.Compare(Node.UndefinedName, value, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     throw new CodeFluentException(
-                                  Multilanguage.GetString(Handler.GetValue<string>(2986, Assembly.GetExecutingAssembly()), Node.UndefinedName)
+                                  UIResources.GetString(Handler.GetValue<string>(2986, Assembly.GetExecutingAssembly()), Node.UndefinedName)
                         );
                 }
 
                 if (string.IsNullOrEmpty(value))
-                    throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), Multilanguage.GetString(Handler.GetValue<string>(1262, Assembly.GetExecutingAssembly()))
+                    throw new ArgumentNullException(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), UIResources.GetString(Handler.GetValue<string>(1262, Assembly.GetExecutingAssembly()))
                         );
 
                 string oldName = name;
@@ -396,14 +396,14 @@ namespace GalreTo.Model.UI
                 Form form = type.Entity.Forms[formName];
                 if (form == null)
                 {
-                    form = Form.CreateFormUnsafe(((IProjectNode)type).Project, type.Entity, type.Entity.Forms.Count, formName);
+                    form = Form.Create(((IProjectNode)type).Project, type.Entity, type.Entity.Forms.Count, formName);
                     type.Entity.Forms.Add(form);
                 }
 
                 Tab tab = form.Tabs[tabName];
                 if (tab == null)
                 {
-                    tab = Tab.CreateTabUnsafe(((IProjectNode)type).Project, form, form.Tabs.Count, tabName);
+                    tab = Tab.Create(((IProjectNode)type).Project, form, form.Tabs.Count, tabName);
                     form.Tabs.Add(tab);
                 }
 
@@ -419,11 +419,11 @@ namespace GalreTo.Model.UI
                     // columns are plain ones at the next position.
                     if (tab.Columns.Count == 0)
                     {
-                        col = Column.CreateColumnUnsafe(tab, tab.AutoGenerateFields, tab.AutoGenerateInheritedFields);
+                        col = Column.CreateDefaultColumn(tab, tab.AutoGenerateFields, tab.AutoGenerateInheritedFields);
                     }
                     else
                     {
-                        col = Column.CreateColumnUnsafe(((IProjectNode)type).Project, tab, tab.Columns.Count);
+                        col = Column.Create(((IProjectNode)type).Project, tab, tab.Columns.Count);
                     }
 
                     tab.Columns.Add(col);
@@ -487,7 +487,7 @@ namespace GalreTo.Model.UI
 
             foreach (Renderer renderer in this.renderers)
             {
-                if (object.ReferenceEquals(renderer.MasterTypedObject, this.typedObject))
+                if (object.ReferenceEquals(renderer.BuiltInParent, this.typedObject))
                 {
                     list.Add(renderer);
                 }
@@ -511,7 +511,7 @@ namespace GalreTo.Model.UI
             SetTypedObject();
 
             if (this.typedObject != null)
-                this.renderers.CloneMerge(this.typedObject);
+                this.renderers.SetBuiltIn(this.typedObject);
         }
 
         /// <summary>
@@ -769,7 +769,7 @@ namespace GalreTo.Model.UI
             {
                 XmlUtilities.MergeAttributes((XmlNode)field.Element, this.Element, new string[0]);
 
-                field.Messages.CopyTo(this, Messages, true);
+                field.Messages.Copy(this, Messages, true);
             }
         }
 
@@ -826,7 +826,7 @@ namespace GalreTo.Model.UI
         {
             base.MessagesLoaded();
             if (Messages.Count == 0 && TypedObject != null && TypedObject.Messages.Count > 0)
-                TypedObject.Messages.CopyTo(this, Messages, true);
+                TypedObject.Messages.Copy(this, Messages, true);
         }
 
         protected override void WriteStartElement(XmlWriter writer, ProjectSaveOptions options)

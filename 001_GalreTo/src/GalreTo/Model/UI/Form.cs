@@ -374,7 +374,7 @@ namespace GalreTo.Model.UI
                 }
 
                 // Any other child kind is reported as an invalid child of the form.
-                Project.Throw(this.Project, new CodeFluentException(Node.CollectSourceError(this, element as IXmlLineInfo), Resources.Format("ErrorInvalidChild_3", element.Name, element.CloneNode(false).OuterXml)));
+                Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), UIResources.Format("ErrorInvalidChild_3", element.Name, element.CloneNode(false).OuterXml)));
             }
 
             // A form always ends up with a tab named "default"; one is generated when the XML
@@ -498,7 +498,7 @@ namespace GalreTo.Model.UI
             if (t != null)
             {
                 // A second tab with the same name is reported and not added; the first one wins.
-                Project.Throw(this.Project, new CodeFluentException(Node.CollectSourceError(this, element as IXmlLineInfo), Resources.Format("ErrorDuplicateElement2_5", tab.Name)));
+                Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), UIResources.Format("ErrorDuplicateElement2_5", tab.Name)));
                 return;
             }
 
@@ -522,7 +522,7 @@ namespace GalreTo.Model.UI
             if (c != null)
             {
                 // A duplicate command name is reported and the first declaration is kept.
-                Project.Throw(this.Project, new CodeFluentException(Node.CollectSourceError(this, element as IXmlLineInfo), Resources.Format("ErrorDuplicateElement2_5", command.Name)));
+                Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), UIResources.Format("ErrorDuplicateElement2_5", command.Name)));
                 return;
             }
 
@@ -613,12 +613,12 @@ namespace GalreTo.Model.UI
                 // The name is read lazily from the XML attribute once and then cached.
                 if (this._name == null)
                 {
-                    this._name = XmlUtilities.GetAttribute(this.Element, "name", null);
+                    this._name = XmlUtilities.GetAttribute<string>(this.Element, "name", null);
 
                     if (this._name == null)
                     {
                         // A missing name attribute is reported as a required attribute error.
-                        Project.Throw(this.Project, new CodeFluentException(this as INodeInfo, Resources.Format("ErrorRequiredAttribute_2", Node.GetElementLogName(this.Element))));
+                        Project.Throw(this.Project, new CodeFluentException(this as INodeInfo, UIResources.Format("ErrorRequiredAttribute_2", Node.GetElementTrace(this.Element))));
                     }
 
                     this.RecomputeUniqueIds();
@@ -636,12 +636,12 @@ namespace GalreTo.Model.UI
                 // The undefined placeholder name cannot be assigned, in any letter case.
                 if (string.Compare(UndefinedName, value, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    throw new CodeFluentException(Resources.Format("ErrorInvalidReferenceName_1", UndefinedName));
+                    throw new CodeFluentException(UIResources.Format("ErrorInvalidReferenceName_1", UndefinedName));
                 }
 
                 if (String.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException("name", Resources.GetString("ErrorArgumentNull_1"));
+                    throw new ArgumentNullException("name", UIResources.GetString("ErrorArgumentNull_1"));
                 }
 
                 string oldName = this._name;
@@ -675,7 +675,7 @@ namespace GalreTo.Model.UI
         private int GetValue(string attributeName, int defaultValue)
         {
             // A blank attribute counts as missing and yields the default.
-            string s = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, attributeName, null), true);
+            string s = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(this.Element, attributeName, null), true);
 
             if (s == null)
             {
@@ -982,7 +982,7 @@ namespace GalreTo.Model.UI
 
         internal static Form Create(Project project, Entity owner, int index, string name)
         {
-            XmlElement element = project.Element.OwnerDocument.CreateElement(Project.SchemaPrefix, "form", Project.SchemaUri);
+            XmlElement element = project.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, "form", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
 
             XmlUtilities.SetAttribute(element, "name", name);
 
@@ -991,7 +991,7 @@ namespace GalreTo.Model.UI
 
         internal static Form Create(Entity entity)
         {
-            XmlElement element = entity.Element.OwnerDocument.CreateElement(Project.SchemaPrefix, "form", Project.SchemaUri);
+            XmlElement element = entity.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, "form", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
             // Forms built from an entity, method or view are always named "default" and take index
             // 0.
             XmlUtilities.SetAttribute(element, "name", "default");
@@ -1003,7 +1003,7 @@ namespace GalreTo.Model.UI
 
         internal static Form Create(Code.Method method)
         {
-            XmlElement element = method.Element.OwnerDocument.CreateElement(Project.SchemaPrefix, "form", Project.SchemaUri);
+            XmlElement element = method.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, "form", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, "name", "default");
 
             Form form = new Form(method, 0, element);
@@ -1013,7 +1013,7 @@ namespace GalreTo.Model.UI
 
         internal static Form Create(View view)
         {
-            XmlElement element = view.Element.OwnerDocument.CreateElement(Project.SchemaPrefix, "form", Project.SchemaUri);
+            XmlElement element = view.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, "form", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, "name", "default");
 
             Form form = new Form(view, 0, element);
@@ -1100,7 +1100,7 @@ namespace GalreTo.Model.UI
             {
                 XmlUtilities.MergeAttributes(form.Element, this.Element);
 
-                form.Messages.CopyTo(this, this.Messages, true);
+                form.Messages.Copy(this, this.Messages, true);
             }
         }
 
@@ -1154,7 +1154,7 @@ namespace GalreTo.Model.UI
         /// <returns>The collection of available fields.</returns>
         public IEnumerable<string> GetAvailableFieldNames()
         {
-            return Field.GetAvailableFieldNames(this);
+            return Field.GetAllValueMembers(this);
         }
     }
 }

@@ -41,6 +41,11 @@ namespace GalreTo.Model.UI
 		internal ITypedObject _ownerTypedObject;
 		private int indexer;
 
+		/// <summary>
+		/// Gets or sets the typed object a built-in renderer was cloned from (null for a renderer declared here).
+		/// </summary>
+		internal ITypedObject BuiltInParent { get; set; }
+
 		#endregion
 
 		#region Ctors
@@ -52,12 +57,12 @@ namespace GalreTo.Model.UI
 		internal Renderer(ITypedObject typedOject, int index, XmlElement element)
 			: base((Node)typedOject, index, element)
 		{
-			this._name = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "name", null));
+			this._name = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(Element, "name", null));
 
-			this.InitializeCache();
+			this.RecomputeUniqueIds();
 
 			if (this._name == null)
-				this.Project.Throw(new CodeFluentException(this, ResourcesUI.RendererMustHaveANameException));
+				this.Project.Throw(new CodeFluentException(this, UIResources.RendererMustHaveANameException));
 
 			this.TypedObject = typedOject;
 		}
@@ -65,12 +70,12 @@ namespace GalreTo.Model.UI
 		internal Renderer(Node parent, int index, XmlElement element)
 			: base(parent, index, element)
 		{
-			this._name = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, "name", null));
+			this._name = ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(Element, "name", null));
 
 			if (this._name == null)
-				this.Project.Throw(new CodeFluentException(this, ResourcesUI.RendererMustHaveANameException));
+				this.Project.Throw(new CodeFluentException(this, UIResources.RendererMustHaveANameException));
 
-			this.InitializeCache();
+			this.RecomputeUniqueIds();
 		}
 
 		/// <summary>
@@ -80,7 +85,7 @@ namespace GalreTo.Model.UI
 		{
 			this._name = UndefinedName;
 
-			this.InitializeCache();
+			this.RecomputeUniqueIds();
 		}
 
 		#endregion
@@ -101,7 +106,7 @@ namespace GalreTo.Model.UI
 
 			// Equivalence is decided only by the XML elements, not by the owner or the cached
 			// state.
-			return Node.AreEquivalent(this.Element, other.Element);
+			return Node.AreElementsEquivalent(this.Element, other.Element);
 		}
 
 		#endregion
@@ -169,7 +174,7 @@ namespace GalreTo.Model.UI
 
 			// The element is created in the project's document but is not inserted into it. The
 			// constructor links the renderer to the typed object node.
-			XmlElement element = typedObject.Project.Element.OwnerDocument.CreateElement("unknown", Project.ModelNamespace, "renderer");
+			XmlElement element = typedObject.Project.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, "renderer", GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
 
 			XmlUtilities.SetAttribute(element, "name", name);
 			XmlUtilities.SetAttribute(element, "rendererType", rendererType.ToString());
@@ -374,7 +379,7 @@ namespace GalreTo.Model.UI
 			foreach (Enumeration enumeration in project.Enumerations)
 				Renderer.AddUniqueRenderers(results, enumeration.Renderers);
 
-			return ConvertUtilities.ToArray(results.Values);
+			return ConvertUtilities.ToArray<Renderer>(results.Values);
 		}
 
 		/// <summary>
@@ -650,12 +655,12 @@ namespace GalreTo.Model.UI
 					return;
 
 				if (string.IsNullOrEmpty(value))
-					throw new ArgumentNullException("name", ResourcesUI.RendererMustHaveANameException);
+					throw new ArgumentNullException("name", UIResources.RendererMustHaveANameException);
 
 				this._name = value;
 				XmlUtilities.SetAttribute(this.Element, "name", value);
 				// The cache is rebuilt after the element is updated, so that it sees the new name.
-				this.InitializeCache();
+				this.RecomputeUniqueIds();
 			}
 		}
 
@@ -672,7 +677,7 @@ namespace GalreTo.Model.UI
 		{
 			get
 			{
-				return ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, "productionCondition", null));
+				return ConvertUtilities.Nullify(XmlUtilities.GetAttribute<string>(this.Element, "productionCondition", null));
 			}
 			set
 			{

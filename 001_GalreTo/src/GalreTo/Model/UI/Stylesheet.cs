@@ -149,7 +149,7 @@ namespace GalreTo.Model.UI
                     if (this.name == null)
                         Project.Throw(Project, new CodeFluentException(this, ModelResources.GetString(Handler.GetValue<string>( 1847, Assembly.GetExecutingAssembly() ))));
 
-                    DoNameChanged();
+                    RecomputeUniqueIds();
                 }
                 return this.name;
             }

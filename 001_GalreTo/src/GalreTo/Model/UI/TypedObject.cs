@@ -153,11 +153,11 @@ namespace GalreTo.Model.UI
 
             // The element is created in the entity's own document so that it shares the namespace
             // context. It is never appended to the document tree.
-            XmlElement element = entity.Element.OwnerDocument.CreateElement(Constants.PropertyTagName, Constants.DefaultNamespaceURI, Constants.PrefixCodeFluentEntities);
+            XmlElement element = entity.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, UIConstants.PropertyElementName, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
 
-            XmlUtilities.SetAttribute(element, Constants.IdAttributeName, Constants.RowVersionClrName);
-            XmlUtilities.SetAttribute(element, Constants.TypeAttributeName, StandardType.String.ToString());
-            XmlUtilities.SetAttribute(element, Constants.ConcurrencyCheckAttributeName, true.ToString());
+            XmlUtilities.SetAttribute(element, ModelAttributeNames.Name, UIConstants.RowVersionPropertyName);
+            XmlUtilities.SetAttribute(element, ModelAttributeNames.TypeName, UIConstants.RowVersionTypeName);
+            XmlUtilities.SetAttribute(element, UIConstants.ConcurrencyCheckAttributeName, true.ToString());
 
             // The -1 index and the following Remove keep this synthetic property out of the
             // entity's Properties collection, so the model's real property list is left unchanged.
@@ -491,7 +491,7 @@ namespace GalreTo.Model.UI
                 {
                     localizedName = ConvertUtilities.Decamelize(typedObject.Name);
                     if (node != null)
-                        localizedName = node.GetMessageValue(Constants.NameExtensionName, Culture.CultureInfo, localizedName);
+                        localizedName = node.GetMessageValue(UIConstants.NameMessageName, Culture.CultureInfo, localizedName);
                 }
 
                 return localizedName;
@@ -704,7 +704,7 @@ namespace GalreTo.Model.UI
             }
 
             // Falls back to a default renderer when nothing matched or when there is no user type.
-            return Renderer.CreateDefault(typedObject, rendererType);
+            return Renderer.CreateDefaultRenderer(typedObject, rendererType);
         }
         #endregion
     }

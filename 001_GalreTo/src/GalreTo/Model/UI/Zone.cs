@@ -145,7 +145,7 @@ namespace GalreTo.Model.UI
             // Zone1 and Zone2 exist together after UpdateSplit, so checking Zone1 is enough.
             if (this.Zone1 != null)
             {
-                ChildNodes.EnsureChildNodes(this.Zone1, this.Zone2);
+                ChildNodes.EnsureChildNodes(new Node[] { this.Zone1, this.Zone2 });
             }
         }
 
@@ -185,7 +185,7 @@ namespace GalreTo.Model.UI
                         case NodeType.Attribute:
                             break;
                         default:
-                            Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelInvalidNodeInElement4Format(el.Name, el.CloneNode(false).OuterXml)));
+                            Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), UIResources.ModelInvalidNodeInElement4Format(el.Name, el.CloneNode(false).OuterXml)));
                             break;
                     }
                 }
@@ -221,7 +221,7 @@ namespace GalreTo.Model.UI
             Command existing = this.Commands[command.Name];
             if (existing != null)
             {
-                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelCodeAttributesDuplicateFormat(command.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), UIResources.ModelCodeAttributesDuplicateFormat(command.Name)));
                 return;
             }
             this.Commands.Add(command);
@@ -235,7 +235,7 @@ namespace GalreTo.Model.UI
         {
             if (this.Split != ZoneSplit.None)
             {
-                Project.Throw(Project, new CodeFluentException(this, Messages.ModelCommandWithSplitFormat(this.Name)));
+                Project.Throw(Project, new CodeFluentException(this, UIResources.ModelCommandWithSplitFormat(this.Name)));
                 return false;
             }
             return true;
@@ -427,7 +427,7 @@ namespace GalreTo.Model.UI
         {
             if (this.Split == ZoneSplit.None)
             {
-                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithoutSplitFormat(this.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), UIResources.ModelZoneWithoutSplitFormat(this.Name)));
                 return;
             }
 
@@ -441,7 +441,7 @@ namespace GalreTo.Model.UI
                 this.Zone2 = new Zone(this, 1, el);
                 return;
             }
-            Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelZoneWithNoMoreThanTwoFormat(this.Name)));
+            Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), UIResources.ModelZoneWithNoMoreThanTwoFormat(this.Name)));
         }
 
         private void AddTab(XmlElement el)
@@ -459,7 +459,7 @@ namespace GalreTo.Model.UI
             Tab existing = this.Tabs[tab.Name];
             if (existing != null)
             {
-                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), Messages.ModelTabDuplicateFormat(tab.Name)));
+                Project.Throw(Project, new CodeFluentException(Node.CreateNodeInfo(this, el as IXmlLineInfo), UIResources.ModelTabDuplicateFormat(tab.Name)));
                 return;
             }
             this.Tabs.Add(tab);
@@ -592,7 +592,7 @@ namespace GalreTo.Model.UI
                     this._name = XmlUtilities.GetAttribute(this.Element, ModelConstants.AttributeName);
                     if (this._name == null)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, Messages.ModelAttributeMissingFormat(ModelConstants.AttributeName, Node.GetNodeName(Element))));
+                        Project.Throw(Project, new CodeFluentException(this, UIResources.ModelAttributeMissingFormat(ModelConstants.AttributeName, Node.GetElementTrace(Element))));
                     }
                 }
                 return this._name;
@@ -605,7 +605,7 @@ namespace GalreTo.Model.UI
 
                 if (string.IsNullOrEmpty(value) == true)
                 {
-                    throw new ArgumentNullException(ModelConstants.AttributeName, Messages.EmptyNameNotAllowed);
+                    throw new ArgumentNullException(ModelConstants.AttributeName, UIResources.EmptyNameNotAllowed);
                 }
 
                 // The old name is taken from the XML before it is overwritten so OnKeyChanged can
@@ -698,7 +698,7 @@ namespace GalreTo.Model.UI
             {
                 // Values outside 0 to 100 inclusive are rejected before any comparison or write.
                 if (value < 0d || value > 100d)
-                    throw new ArgumentException(null, Messages.ModelZoneSplitRationOutOfRange);
+                    throw new ArgumentException(null, UIResources.ModelZoneSplitRationOutOfRange);
 
                 if (value == this.SplitRatio)
                     return;
@@ -788,7 +788,7 @@ namespace GalreTo.Model.UI
                 {
                     if ((base.Project != null))
                     {
-                        _defaultTab = Form.EnsureDefaultTab(Project, this);
+                        _defaultTab = Form.GetDefaultTab(Project, this);
                     }
                 }
                 return this._defaultTab;
@@ -982,7 +982,7 @@ namespace GalreTo.Model.UI
                 XmlUtilities.MergeAttributes(zone.Element, this.Element);
 
                 // messages
-                zone.Messages.CopyTo(this, this.Messages, true);
+                zone.Messages.Copy(this, this.Messages, true);
             }
         }
 

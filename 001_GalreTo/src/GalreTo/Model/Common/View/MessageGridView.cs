@@ -63,13 +63,13 @@ namespace GalreTo.Model.Common.View
                 // concatenating null adds nothing.
                 if (this._isEnums)
                 {
-                    return Resources.EnumResources;
+                    return DesignResources.EnumResources;
                 }
                 if (this._isEdit)
                 {
-                    return nodeName + Resources.EntityResources;
+                    return nodeName + DesignResources.EntityResources;
                 }
-                return nodeName + Resources.ErrorMessageResources;
+                return nodeName + DesignResources.ErrorMessageResources;
             }
         }
 
@@ -101,7 +101,7 @@ namespace GalreTo.Model.Common.View
                             {
                                 if (messageSet == ((DynamicMessage)this.BindingSource[i]).EditorName)
                                 {
-                                    return Resources.MessageSetError_WithSameNameAlreadyExists;
+                                    return DesignResources.MessageSetError_WithSameNameAlreadyExists;
                                 }
                             }
                         }
@@ -118,7 +118,7 @@ namespace GalreTo.Model.Common.View
                             {
                                 if (def == ((DynamicMessage)this.BindingSource[i]).EditorName)
                                 {
-                                    return Resources.EnumValueError_WithSameValueAlreadyExists;
+                                    return DesignResources.EnumValueError_WithSameValueAlreadyExists;
                                 }
                             }
                         }
@@ -142,9 +142,9 @@ namespace GalreTo.Model.Common.View
                             {
                                 if (this._isEnums)
                                 {
-                                    return Resources.EnumValueError_WithSameDefaultValueOrNameAlreadyExistsForSameCulture;
+                                    return DesignResources.EnumValueError_WithSameDefaultValueOrNameAlreadyExistsForSameCulture;
                                 }
-                                return Resources.EntityParameterError_WithSameNameOrLabelAlreadyExistsForSameCulture;
+                                return DesignResources.EntityParameterError_WithSameNameOrLabelAlreadyExistsForSameCulture;
                             }
                         }
                     }

@@ -78,7 +78,7 @@ namespace GalreTo.Model.Design.Rules
 			this.MinLength = XmlUtilities.GetAttribute(rule.Rule.Element, "minLength", -1);
 			this.MaxLength = XmlUtilities.GetAttribute(rule.Rule.Element, "maxLength", int.MaxValue);
 			this.Options = XmlUtilities.GetAttribute(rule.Rule.Element, "options", default(StringValidatorOptions));
-			this.InvalidCharacters = XmlUtilities.GetAttribute(rule.Rule.Element, "invalidChars", null);
+			this.InvalidCharacters = XmlUtilities.GetAttribute<string>(rule.Rule.Element, "invalidChars", null);
 		}
 
 		/// <summary>

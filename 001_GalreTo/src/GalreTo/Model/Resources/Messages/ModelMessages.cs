@@ -158,5 +158,70 @@ namespace GalreTo.Model
         {
             get { return Strings.GetString("ModelMessages_msgUnsolvedRelationJoin"); }
         }
+
+        internal static string UnknownViewElement
+        {
+            get { return Strings.GetString("ModelMessages_UnknownViewElement"); }
+        }
+
+        internal static string MissingViewName
+        {
+            get { return Strings.GetString("ModelMessages_MissingViewName"); }
+        }
+
+        internal static string MissingName
+        {
+            get { return Strings.GetString("ModelMessages_MissingName"); }
+        }
+
+        internal static string ViewBodyParseError
+        {
+            get { return Strings.GetString("ModelMessages_ViewBodyParseError"); }
+        }
+
+        internal static string ViewBodyReturnValueTypeError
+        {
+            get { return Strings.GetString("ModelMessages_ViewBodyReturnValueTypeError"); }
+        }
+
+        internal static string ViewBodyExecutableTypeError
+        {
+            get { return Strings.GetString("ModelMessages_ViewBodyExecutableTypeError"); }
+        }
+
+        internal static string ViewBodyUnknownElement
+        {
+            get { return Strings.GetString("ModelMessages_ViewBodyUnknownElement"); }
+        }
+
+        internal static string ViewDuplicateCodeLanguage
+        {
+            get { return Strings.GetString("ModelMessages_ViewDuplicateCodeLanguage"); }
+        }
+
+        internal static string DuplicatePropertyInView
+        {
+            get { return Strings.GetString("ModelMessages_DuplicatePropertyInView"); }
+        }
+
+        internal static string InvalidPropertyName
+        {
+            get { return Strings.GetString("ModelMessages_InvalidPropertyName"); }
+        }
+
+        internal static string ForeignKeyNotFoundInView
+        {
+            get { return Strings.GetString("ModelMessages_ForeignKeyNotFoundInView"); }
+        }
+
+        internal static string DataTypeMismatch
+        {
+            get { return Strings.GetString("ModelMessages_DataTypeMismatch"); }
+        }
+
+        internal static string DataTypeMismatch2
+        {
+            get { return Strings.GetString("ModelMessages_DataTypeMismatch2"); }
+        }
     }
 }

@@ -33,11 +33,11 @@ namespace GalreTo.Model.UI.ControlDefinitions
             {
                 // The attribute is read unqualified only; when it is missing, Project.Throw is
                 // called and null is returned if that does not throw.
-                string masterTitle = XmlUtilities.GetAttribute(this.Element, "masterWindowName", null);
+                string masterTitle = XmlUtilities.GetAttribute<string>(this.Element, "masterWindowName", null);
 
                 if (masterTitle == null)
                 {
-                    Project.Throw(this.Project, new CodeFluentException(this, Resources.MissingWindowAttribute, Element.OuterXml));
+                    Project.Throw(this.Project, new CodeFluentException(this, UIResources.Format("MissingWindowAttribute", Element.OuterXml)));
                 }
 
                 return masterTitle;
@@ -82,7 +82,7 @@ namespace GalreTo.Model.UI.ControlDefinitions
 
                     if (_masterWindow == null)
                     {
-                        Project.Throw(this.Project, new CodeFluentException(this, Resources.MasterWindowNotFound0, MasterWindowName));
+                        Project.Throw(this.Project, new CodeFluentException(this, UIResources.Format("MasterWindowNotFound0", MasterWindowName)));
                     }
 
                 }

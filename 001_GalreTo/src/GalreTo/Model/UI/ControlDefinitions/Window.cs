@@ -48,7 +48,7 @@ namespace GalreTo.Model.UI.ControlDefinitions
 
                 if (title == null)
                 {
-                    Project.Throw(this.Project, new CodeFluentException(this, Resources.MissingWindowAttribute, GetJson(Element)));
+                    Project.Throw(this.Project, new CodeFluentException(this, UIResources.Format("MissingWindowAttribute", Node.GetElementTrace(Element))));
                 }
 
                 return title;

@@ -1,0 +1,64 @@
+using System;
+using GalreTo.Model;
+using GalreTo.Producers.Database.Oracle;
+using GalreTo.Producers.PostgreSQL;
+using GalreTo.Runtime.Oracle;
+using Xunit;
+
+namespace GalreTo.Tests.DbProducers
+{
+    // Draft for issue 12 (needs GalreTo.Model + Producers.CodeDom to build first; then add the seven
+    // ProjectReferences to tests/GalreTo.Tests/GalreTo.Tests.csproj and move this file to DbProducers/).
+    public class DbProducerTests
+    {
+        // job 1: created from the typeName as Producer.GetNewInstance does (AssemblyUtilities.GetType + Activator).
+        [Theory]
+        [InlineData("GalreTo.Producers.SqlServer.SqlServerProducer, GalreTo.Producers.SqlServer")]
+        [InlineData("GalreTo.Producers.SqlServer.SqlAzureProducer, GalreTo.Producers.SqlServer")]
+        [InlineData("GalreTo.Producers.SqlServer.SqlPivotScriptProducer, GalreTo.Producers.SqlServer")]
+        [InlineData("GalreTo.Producers.SqlServer.BlobsProducer, GalreTo.Producers.SqlServer")]
+        [InlineData("GalreTo.Producers.MySQL.MySQLProducer, GalreTo.Producers.MySQL")]
+        [InlineData("GalreTo.Producers.PostgreSQL.PostgreSQLProducer, GalreTo.Producers.PostgreSQL")]
+        [InlineData("GalreTo.Producers.Database.Oracle.OracleProducer, GalreTo.Producers.Database")]
+        [InlineData("GalreTo.Producers.Database.Access.AccessProducer, GalreTo.Producers.Database")]
+        [InlineData("GalreTo.Producers.SqlServerCe.SqlServerCeProducer, GalreTo.Producers.SqlServerCe")]
+        [InlineData("GalreTo.Producers.Office.ListProducer, GalreTo.Producers.Office")]
+        [InlineData("GalreTo.Producers.SharePoint.WebPartsProducer, GalreTo.Producers.SharePoint")]
+        public void ProducerIsCreatedFromItsTypeName(string typeName)
+        {
+            Type type = GalreTo.Runtime.Utilities.AssemblyUtilities.GetType(typeName, true);
+            Assert.IsAssignableFrom<IProducer>(Activator.CreateInstance(type));
+        }
+
+        // job 3: name pieces usable without a project.
+        [Fact]
+        public void OracleProcedureNamesAreCutTo30WithACrc()
+        {
+            string longName = new string('a', 40);
+            string cut = OracleProducer.NormalizeProcedureName(longName);
+            Assert.Equal(30, cut.Length);
+            Assert.StartsWith(new string('a', 26), cut);
+            Assert.NotEqual(cut, OracleProducer.NormalizeProcedureName(new string('a', 39) + "b"));
+            Assert.Equal("Short", OracleProducer.NormalizeProcedureName("Short"));
+            Assert.Equal(GalreToOraclePersistenceHook.NormalizeIdentifier(longName), new OracleTablesProducerProbe().Normalize(longName));
+        }
+
+        [Fact]
+        public void PostgreSQLIdentifiersAreQuotedOnceAndShortened()
+        {
+            PostgreSQLProducer producer = new PostgreSQLProducer();
+            Assert.Equal("\"Customer\"", producer.EscapeIdentifier("Customer"));
+            Assert.Equal("\"Customer\"", producer.EscapeIdentifier("\"Customer\""));
+            Assert.Equal("a_b", producer.EscapeIdentifier("a\"b", false));
+            Assert.Equal(PostgreSQLProducer.MaxObjectLength, producer.EscapeIdentifier(new string('x', 100), false).Length);
+        }
+
+        private sealed class OracleTablesProducerProbe
+        {
+            public string Normalize(string name)
+            {
+                return new OracleTablesProducer(new OracleProducer()).NormalizeIdentifier(name);
+            }
+        }
+    }
+}

@@ -176,7 +176,7 @@ namespace GalreTo.Modeler.Package {
 				foreach (var subProducer in producer.SubProducers) {
 					var spInstance = subProducer.Instance as ServiceProducer;
 					if (spInstance != null)
-						return ((spInstance.JsonOptions & JsonOptions.Json) == JsonOptions.Json) ? ServiceProducerMode.Json : ServiceProducerMode.NoJson;
+						return ((spInstance.JsonOptions & JsonOptions.EnableJson) == JsonOptions.EnableJson) ? ServiceProducerMode.Json : ServiceProducerMode.NoJson;
 				}
 			}
 			return ServiceProducerMode.None;

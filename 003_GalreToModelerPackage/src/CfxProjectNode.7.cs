@@ -21,7 +21,6 @@ namespace GalreTo.Modeler.Package {
     using GalreTo.Runtime.Utilities;
     using GalreTo.Model.Common;
     using GalreTo.Producers;
-    using GalreTo.Producers.Settings;
     using GalreTo.Runtime.Diagnostics;
     using GalreTo.Runtime.Database;
     using GalreTo.Modeler.Diagnostics;

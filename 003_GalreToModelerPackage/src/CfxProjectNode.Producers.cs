@@ -39,7 +39,7 @@ namespace GalreTo.Modeler.Package
     {
         private bool UpdateTargetProjects(string targetProjectName, TargetProjectLayoutOptions layout, string producerId, string producerDisplayName, string[] files, IDesignProducer designProducer)
 		{
-			Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, "producer '" + producerDisplayName + "' files:" + files.Length + " targetProject:'" + targetProjectName + "' layout:" + layout);
+			Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, "producer '" + producerDisplayName + "' files:" + files.Length + " targetProject:'" + targetProjectName + "' layout:" + layout);
 		
 			// An empty file list is treated as no work, even when AddOnly is off. Files owned by
 			// this producer are then never removed.
@@ -95,7 +95,7 @@ namespace GalreTo.Modeler.Package
                 return false;
 			}
 
-			Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " targetProject:" + targetProject.Caption);
+			Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " targetProject:" + targetProject.Caption);
 
 			OutputLine("Producer '" + producerDisplayName + "' is updating target project '" + targetProject.Caption + "'");
 
@@ -143,7 +143,7 @@ namespace GalreTo.Modeler.Package
 	            }
 	            catch (Exception exception)
 	            {
-					Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: GetItemAttribute:" + exception);
+					Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: GetItemAttribute:" + exception);
 	            }
 	        }
 	        return producerId;
@@ -156,7 +156,7 @@ namespace GalreTo.Modeler.Package
             // file.
             if (!string.IsNullOrEmpty(itemUrl) && (!CanEdit(site, project.Url, false, tagVSQueryEditFlags.QEF_NoReload | tagVSQueryEditFlags.QEF_ReportOnly)))
 	        {
-                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: SetItemAttribute '" + project.Url + "' cannot edit");
+                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: SetItemAttribute '" + project.Url + "' cannot edit");
                 return false;
 	        }
 
@@ -169,7 +169,7 @@ namespace GalreTo.Modeler.Package
 	        }
             catch (Exception exception)
 	        {
-                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: SetItemAttribute:" + exception);
+                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: SetItemAttribute:" + exception);
                 return false;
 	        }
 	        return true;
@@ -210,7 +210,7 @@ namespace GalreTo.Modeler.Package
 	                }
                     catch (Exception exception)
                     {
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: AddProducerOwnedFiles:" + exception);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: AddProducerOwnedFiles:" + exception);
                     }
 	                if (ok)
 	                {
@@ -275,7 +275,7 @@ namespace GalreTo.Modeler.Package
             }
             catch (Exception exception)
             {
-                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: ExecuteCommand(" + command + ") on '" + designProducer + "': " + exception);
+                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: ExecuteCommand(" + command + ") on '" + designProducer + "': " + exception);
                 return false;
             }
             return true;
@@ -311,7 +311,7 @@ namespace GalreTo.Modeler.Package
 			// added or removed.
 			if (addedFiles.Count == 0 && existing.Count == 0)
 			{
-                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " nothing to add, nothing to remove");
+                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " nothing to add, nothing to remove");
 				return false;
 			}
 
@@ -319,7 +319,7 @@ namespace GalreTo.Modeler.Package
 			{
 				if (!File.Exists(addedFile))
 				{
-                    Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: file:" + addedFile + " does not exists!");
+                    Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: file:" + addedFile + " does not exists!");
 				}
 				else
 				{
@@ -334,7 +334,7 @@ namespace GalreTo.Modeler.Package
                         ProjectItems container = GetContainerForFile(targetProject.Project, Path.GetDirectoryName(addedFile), addedFile, out fileItem);
                         if (container == null)
                         {
-                            Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: container for file '" + addedFile + "' was not found!");
+                            Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: container for file '" + addedFile + "' was not found!");
                             continue;
                         }
                         if (fileItem == null)
@@ -344,7 +344,7 @@ namespace GalreTo.Modeler.Package
                     }
                     catch (COMException cex)
                     {
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: add file (hr=0x" + cex.ErrorCode.ToString("X8") + "):" + cex);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: add file (hr=0x" + cex.ErrorCode.ToString("X8") + "):" + cex);
                         // With this HRESULT, the file is skipped and the next one is tried. Any
                         // other COM error stops the whole update.
                         if (cex.ErrorCode == unchecked((int)0x80004005))
@@ -355,7 +355,7 @@ namespace GalreTo.Modeler.Package
                     }
                     catch (Exception exception)
                     {
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: add file:" + exception);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: add file:" + exception);
                         // A cancelled add is only recognised by the text of the exception message,
                         // so the check depends on that exact wording.
                         if (exception.Message != null && exception.Message.Contains("ADDRESULT_Cancel"))
@@ -394,7 +394,7 @@ namespace GalreTo.Modeler.Package
 					
 					try
 					{
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " delete itemid:" + projectItem.Value.Name + " file:" + projectItem.Key);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " delete itemid:" + projectItem.Value.Name + " file:" + projectItem.Key);
 
                         // On Visual Studio 2012 or higher the item is only removed from the
                         // project. On older versions Delete is tried first, with Remove as the
@@ -413,7 +413,7 @@ namespace GalreTo.Modeler.Package
                             }
                             catch (Exception exception)
                             {
-                                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ArgumentException:" + exception);
+                                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ArgumentException:" + exception);
                                 projectItem.Value.Remove();
                             }
                         }
@@ -424,11 +424,11 @@ namespace GalreTo.Modeler.Package
 					}
 					catch (ArgumentException aex)
 					{
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ArgumentException:" + aex);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ArgumentException:" + aex);
 					}
 					catch (COMException cex)
 					{
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " COMException:" + cex);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " COMException:" + cex);
                         // These two HRESULTs are logged and skipped so that the remaining removals
                         // still go ahead. Any other COM error is rethrown.
                         if (cex.ErrorCode != unchecked((int)0x80004005) && cex.ErrorCode != unchecked((int)0x8004000C))
@@ -499,7 +499,7 @@ namespace GalreTo.Modeler.Package
             // and the caller skips the file.
             if (!IOUtilities.PathIsChildOrEqual(projectPath, path))
 			{
-                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: folder path '" + path + "' is not relative to project path '" + projectPath + "'");
+                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: folder path '" + path + "' is not relative to project path '" + projectPath + "'");
 				return null;
 			}
 
@@ -549,7 +549,7 @@ namespace GalreTo.Modeler.Package
 							}
                             catch (InvalidOperationException exception)
 							{
-                                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: cannot add folder '" + folders[i] + "' ioex:" + exception.Message);
+                                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: cannot add folder '" + folders[i] + "' ioex:" + exception.Message);
                                 try
                                 {
                                     // When a folder cannot be added, the file itself is included
@@ -560,17 +560,17 @@ namespace GalreTo.Modeler.Package
                                     pi = projItems.Item(folders[i]);
                                     if (pi == null)
                                     {
-                                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: folder segment '" + folders[i] + "' does not exists");
+                                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: folder segment '" + folders[i] + "' does not exists");
                                     }
                                 }
                                 catch (Exception exception6)
                                 {
-                                    Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: cannot add file for folder '" + folders[i] + "' ex4:" + exception6.Message);
+                                    Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: cannot add file for folder '" + folders[i] + "' ex4:" + exception6.Message);
                                 }
                             }
                             catch (Exception exception5)
                             {
-                                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: cannot add folder '" + folders[i] + "' ex5:" + exception5.Message);
+                                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: cannot add folder '" + folders[i] + "' ex5:" + exception5.Message);
                             }
 						}
 					}
@@ -593,28 +593,28 @@ namespace GalreTo.Modeler.Package
                             }
                             catch (Exception exception3)
 							{
-                                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: cannot add file for folder '" + folders[i] + "' ex3:" + exception3.Message);
+                                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: cannot add file for folder '" + folders[i] + "' ex3:" + exception3.Message);
 							}
 						}
                         catch (Exception exception2)
 						{
-                            Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: cannot create folder '" + folders[i] + "' ex2:" + exception2.Message);
+                            Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: cannot create folder '" + folders[i] + "' ex2:" + exception2.Message);
 						}
 					}
 					catch (COMException cex)
 					{
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: cex1:" + cex.Message);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: cex1:" + cex.Message);
 					}
                     catch (Exception exception)
 					{
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: ex1:" + exception.Message);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: ex1:" + exception.Message);
 					}
 					
 					if (pi == null)
 					{
 						// This can occur. VS needs a timeout or something. Just retry
 						retryCount++;
-                        Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: retry count:" + retryCount + " max:" + maxRetry);
+                        Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: retry count:" + retryCount + " max:" + maxRetry);
 					}
 					else
 					{
@@ -624,7 +624,7 @@ namespace GalreTo.Modeler.Package
 
 				if (pi == null)
 				{
-                    Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: folder segment '" + folders[i] + "' does not exists in item '" + previousFileItemName + "'");
+                    Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: folder segment '" + folders[i] + "' does not exists in item '" + previousFileItemName + "'");
 					return null;
 				}
 			}
@@ -638,7 +638,7 @@ namespace GalreTo.Modeler.Package
 		[DebuggerNonUserCode]
         private bool AddReference(string producerDisplayName, VSProject vsp, string asmLocation)
 		{
-            Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, "asmLocation:" + asmLocation);
+            Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, "asmLocation:" + asmLocation);
 			
 			// Paths are compared, not names, so a reference to the same assembly at another
 			// location is still added.
@@ -646,7 +646,7 @@ namespace GalreTo.Modeler.Package
 			{
                 if (IOUtilities.PathIsEqual(refe.Path, asmLocation))
 				{
-					Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " asm found, r:" + refe.Name);
+					Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " asm found, r:" + refe.Name);
 					return false;
 				}
 			}
@@ -668,7 +668,7 @@ namespace GalreTo.Modeler.Package
 			}
 			catch (ArgumentException fx)
 			{
-                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, " ERROR: cannot add reference '" + asmLocation + "'. ex:" + fx.Message);
+                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: cannot add reference '" + asmLocation + "'. ex:" + fx.Message);
 			}
 
 			return false;
@@ -703,7 +703,7 @@ namespace GalreTo.Modeler.Package
 		{
 			VSLangProj.VSProject vsp = project.Object as VSLangProj.VSProject;
 
-            Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, "vsp:" + vsp);
+            Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, "vsp:" + vsp);
 
 			if (vsp == null)
 				return false;
@@ -718,7 +718,7 @@ namespace GalreTo.Modeler.Package
 				targetFxMinor = node.TargetFrameworkVersionMinor;
 				slVersion = node.SilverlightProjectType;
 
-                Tracer.TraceRanges.Trace(TraceLevel.CodeFluentProducerEngineLevel_50165, "target fx " + node.TargetFrameworkVersionMajor + "." + node.TargetFrameworkVersionMinor);
+                Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, "target fx " + node.TargetFrameworkVersionMajor + "." + node.TargetFrameworkVersionMinor);
 			}
 			
 			{

@@ -36,7 +36,7 @@ namespace GalreTo.Modeler.Package
                 try
                 {
                     templateFileDoc.Load(templateFilePath);
-                    XmlElement modelPart = templateFileDoc.SelectSingleNode("./msb:Project/msb:ItemGroup/msb:RootModelPart", Constants.MsBuildNamespaceManager) as XmlElement;
+                    XmlElement modelPart = templateFileDoc.SelectSingleNode("./msb:Project/msb:ItemGroup/msb:RootModelPart", GalreTo.Model.Common.Constants.MsBuildNamespaceManager) as XmlElement;
 
                     if (modelPart != null)
                     {

@@ -65,34 +65,34 @@ namespace GalreTo.Modeler.Portable
 			// clearing OwnerItem detaches it from that binding.
 			projectContextMenuStrip.OwnerItem = null;
 
-			newEntityToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Entity);
-			newEnumerationToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Enumeration);
-			newValueToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.EnumerationValue);
-			newInstanceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Instance);
-			newMethodToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Method);
-			newPropertyToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Property);
-			newRuleToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Rule);
-			newViewToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.View);
+			newEntityToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentEntity);
+			newEnumerationToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentEnumeration);
+			newValueToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentEnumerationValue);
+			newInstanceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentInstance);
+			newMethodToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentMethod);
+			newPropertyToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentProperty);
+			newRuleToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentRule);
+			newViewToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentView);
 			layoutToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Layout);
-			namespacesToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Namespace);
+			namespacesToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentNamespace);
 			addNewSurfaceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.PaintSurfaceHS);
-			solarToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Solar);
-			saveAsImageToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Save);
-			saveAsToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Save);
-			saveSurfaceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Surface);
-			saveToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Save);
+			solarToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentSolarView);
+			saveAsImageToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentSave);
+			saveAsToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentSave);
+			saveSurfaceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentSurface);
+			saveToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentSave);
 			copyAsXmlToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Xml);
-			pasteSpecialToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.PasteSpecial);
-			deleteToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Delete);
-			searchToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Search);
-			buildToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Build);
-			removeFromSurfaceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.SurfaceRemove);
+			pasteSpecialToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentPasteSpecial);
+			deleteToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentDelete);
+			searchToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentSearch);
+			buildToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentBuild);
+			removeFromSurfaceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentRemoveSurface);
 			removeSurfaceToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.PaintSurfaceRemove);
 			conceptActionsToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.FlagToolsPan);
-			addToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Add);
-			newAttributeToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.AttributeCustom);
-			modelGridToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Collection);
-			newRelationToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Relation);
+			addToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentAdd);
+			newAttributeToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentAttribute);
+			modelGridToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentCollection);
+			newRelationToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentRelation);
 
 			this._cutToolStripMenuItem = new OptionalShortcutMenuItem(this);
 			this._cutToolStripMenuItem.Name = "cutToolStripMenuItem";
@@ -100,7 +100,7 @@ namespace GalreTo.Modeler.Portable
 			this._cutToolStripMenuItem.Size = new System.Drawing.Size(188, 22);
 			this._cutToolStripMenuItem.Text = "Cu&t";
 			this._cutToolStripMenuItem.Click += new System.EventHandler(this.cutToolStripMenuItem_Click);
-			this._cutToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Cut);
+			this._cutToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentCut);
 			// The insert positions depend on the item order in InitializeComponent and on each
 			// earlier insert. Cut goes in at 10, just after the separator. Copy then goes in at
 			// 11, which pushes Copy as Xml to 12 and Paste Special to 13. Paste then takes 13, so
@@ -113,7 +113,7 @@ namespace GalreTo.Modeler.Portable
 			this._copyToolStripMenuItem.Size = new System.Drawing.Size(188, 22);
 			this._copyToolStripMenuItem.Text = "&Copy";
 			this._copyToolStripMenuItem.Click += new System.EventHandler(this.copyToolStripMenuItem_Click);
-			this._copyToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Copy);
+			this._copyToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentCopy);
 			projectContextMenuStrip.Items.Insert(11, this._copyToolStripMenuItem);
 			this._pasteToolStripMenuItem = new OptionalShortcutMenuItem(this);
 			this._pasteToolStripMenuItem.Name = "pasteToolStripMenuItem";
@@ -121,7 +121,7 @@ namespace GalreTo.Modeler.Portable
 			this._pasteToolStripMenuItem.Size = new System.Drawing.Size(188, 22);
 			this._pasteToolStripMenuItem.Text = "&Paste";
 			this._pasteToolStripMenuItem.Click += new System.EventHandler(this.pasteToolStripMenuItem_Click);
-			this._pasteToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.Paste);
+			this._pasteToolStripMenuItem.Image = ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentPaste);
 			projectContextMenuStrip.Items.Insert(13, this._pasteToolStripMenuItem);
 
 			// The grid stays hidden until SafeReload shows it for a loaded project.
@@ -276,9 +276,9 @@ namespace GalreTo.Modeler.Portable
 
 		private void OnModelGridAfterSelect(object sender, TreeViewListNodeEventArgs e)
 		{
-			Node n = (e.Node as ModelTreeViewNode).Node.SelectedObject as Node;
-			if (n == null && (e.Node as ModelTreeViewNode).Node.Tag != null)
-				n = (e.Node as ModelTreeViewNode).Node.Tag as Node;
+			Node n = e.Node.Node.SelectedObject as Node;
+			if (n == null && e.Node.Node.Tag != null)
+				n = e.Node.Node.Tag as Node;
 
 			_propertyGrid.SelectedObject = n;
 		}
@@ -782,7 +782,7 @@ namespace GalreTo.Modeler.Portable
 			if (e.Namespace.DefaultPartContainsAllTypes())
 				return;
 
-			NamespaceTypesPart part = new NamespaceTypesPart(e.Namespace, NamespaceTypesPartMode.AddDiscardButton);
+			NamespaceTypesPart part = new NamespaceTypesPart(e.Namespace, NamespaceTypesPartMode.SetDefaultPart);
 			if (part.ShowDialog(this) == DialogResult.Cancel)
 				return;
 
@@ -1681,7 +1681,7 @@ namespace GalreTo.Modeler.Portable
 			// ChangeLayout swaps in a TreeSurface, so the casts must follow it. The tree runs
 			// horizontally and is centred on the focused type, if any.
 			host.ChangeLayout(ModelerSurfaceLayout.Tree, ModelerSurfaceLayoutOptions.DontSaveLayout);
-			((TreeSurface)host.ModelerSurface).Orientation = WalkerOrientation.Horizontal;
+			((TreeSurface)host.ModelerSurface).Orientation = WalkerOrientation.East;
 			((TreeSurface)host.ModelerSurface).Center = FocusUtilities.SelectedObject as BaseType;
 			host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
 		}
@@ -1704,7 +1704,7 @@ namespace GalreTo.Modeler.Portable
 			{
 				Namespace ns = (Namespace)selectedObject;
 
-				this.conceptActionsToolStripMenuItem.DropDownItems.Add("&Rename Namespace", ImageLibrary.GetImage(ImageLibraryIndex.RenameHS), delegate(object sender, EventArgs e)
+				this.conceptActionsToolStripMenuItem.DropDownItems.Add("&Rename Namespace", ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentRename), delegate(object sender, EventArgs e)
 				{
 					NewName n = new NewName(ns.FullName);
 					if (n.ShowDialog(this) == DialogResult.OK)
@@ -1742,7 +1742,7 @@ namespace GalreTo.Modeler.Portable
 			if (selectedObject is Project)
 			{
 				this.conceptActionsToolStripMenuItem.DropDownItems.Add("&Project Resources", ImageLibrary.GetImage(ImageLibraryIndex.XmlEditor), OnAddGlobalResource);
-				this.conceptActionsToolStripMenuItem.DropDownItems.Add("&Manage Membership Entities", ImageLibrary.GetImage(ImageLibraryIndex.Membership), OnAddMembershipEntities);
+				this.conceptActionsToolStripMenuItem.DropDownItems.Add("&Manage Membership Entities", ImageLibrary.GetImage(ImageLibraryIndex.CodeFluentMembership), OnAddMembershipEntities);
 			}
 		}
 

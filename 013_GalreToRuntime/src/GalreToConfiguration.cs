@@ -247,8 +247,11 @@ namespace GalreTo.Runtime
         /// <summary>Gets the assembly-qualified name of the connection type: the "persistenceTypeName" attribute, else the SQL Server connection.</summary>
         public virtual string PersistenceTypeName
         {
-            get { return XmlUtilities.GetAttribute(Element, "persistenceTypeName", (string)null).Nullify(true) ?? typeof(SqlConnection).AssemblyQualifiedName; }
+            get { return _persistenceTypeName ?? XmlUtilities.GetAttribute(Element, "persistenceTypeName", (string)null).Nullify(true) ?? typeof(SqlConnection).AssemblyQualifiedName; }
+            set { _persistenceTypeName = value; }
         }
+
+        private string _persistenceTypeName;
 
         /// <summary>Gets the persistence hook named by the "persistenceHookTypeName" attribute, or null.</summary>
         public virtual IGalreToPersistenceHook PersistenceHook

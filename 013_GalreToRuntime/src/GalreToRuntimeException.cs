@@ -117,6 +117,25 @@ namespace GalreTo.Runtime
         }
 
         /// <summary>
+        /// Gets the distinct, non-empty messages of a list, in order.
+        /// </summary>
+        public static string[] GetAllMessages(IList<string> messages)
+        {
+            List<string> list = new List<string>();
+            if (messages != null)
+            {
+                foreach (string message in messages)
+                {
+                    if (!string.IsNullOrEmpty(message) && !list.Contains(message))
+                    {
+                        list.Add(message);
+                    }
+                }
+            }
+            return list.ToArray();
+        }
+
+        /// <summary>
         /// Gets the exception that tells what happened: reflection and type-initializer wrappers are skipped.
         /// </summary>
         public static Exception GetInterestingException(Exception exception)

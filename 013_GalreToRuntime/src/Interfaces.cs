@@ -440,6 +440,13 @@ namespace GalreTo.Runtime.Utilities
         Silverlight4 = 0x8,
         WindowsPhone70 = 0x10,
         WindowsPhone71 = 0x20,
+        SL = 0x40,
+        NotSilverlight = None,
+        Silverlight = Silverlight1,
+        Version3 = Silverlight3,
+        Version4 = Silverlight4,
+        VersionWindowsPhone = WindowsPhone70,
+        VersionWindowsPhone71 = WindowsPhone71,
     }
 
     /// <summary>

@@ -848,7 +848,7 @@ namespace GalreTo.View
                 // Producers and statement inference are turned off because only the surface layout
                 // is needed for the image. The extra flag bits are passed through exactly as they
                 // are.
-                project.Load(filePath, ProjectLoadOptions.DisableCreateProducers | ProjectLoadOptions.DisableInferStatements | (ProjectLoadOptions)0x1A0);
+                project.Load(filePath, ProjectLoadOptions.DisableProducers | ProjectLoadOptions.DisableInference | (ProjectLoadOptions)0x1A0);
                 SaveModelImage(project, imgPath);
             }
             catch (Exception exp)
@@ -939,11 +939,11 @@ namespace GalreTo.View
             ProjectLoadOptions options;
             if (menuFullNames.Checked)
             {
-                options = ProjectLoadOptions.EnableUseFlatName;
+                options = ProjectLoadOptions.ShowFullNames;
             }
             else if (menuFullNamesWithTypes.Checked)
             {
-                options = ProjectLoadOptions.EnableUseFlatNameWithTypes;
+                options = ProjectLoadOptions.ShowFullNamesWithTypes;
             }
             else
             {
@@ -952,15 +952,15 @@ namespace GalreTo.View
 
             if (menuDisableProducers.Checked)
             {
-                options |= ProjectLoadOptions.DisableCreateProducers;
+                options |= ProjectLoadOptions.DisableProducers;
             }
             if (menuDisableImports.Checked)
             {
-                options |= ProjectLoadOptions.DisableLoadXml | ProjectLoadOptions.DisableLoadXsd;
+                options |= ProjectLoadOptions.DisableImports;
             }
             if (_disableInference)
             {
-                options |= ProjectLoadOptions.DisableInferStatements;
+                options |= ProjectLoadOptions.DisableInference;
             }
             return options;
         }

@@ -1,6 +1,6 @@
 // Stand-in for the data source reference (DSRef) interop of Visual Studio (IDSRefConsumer, __DSREFTYPE).
 // Visual Studio's data tools build these references when a Server Explorer node is dragged; only the
-// members the package calls are declared.
+// members the package calls are declared. The flag values are this stand-in's own (distinct bits).
 using System;
 
 namespace Microsoft.VisualStudio.Data.Interop

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
+using Control = System.Windows.Forms.Control;
 using System.Drawing;
 using GalreTo.Model.UI;
 using GalreTo.Modeler.Resources;

@@ -94,7 +94,7 @@ namespace GalreTo.Modeler.Design
             {
                 if (_targetField != null)
                 {
-                    foreach (FormsEditorFieldControl control in this.EnumerateChildControls<FormsEditorFieldControl>())
+                    foreach (FormsEditorFieldControl control in FormUtilities.EnumerateChildControls<FormsEditorFieldControl>(this))
                     {
                         if (control.IsDropTarget)
                         {
@@ -136,7 +136,7 @@ namespace GalreTo.Modeler.Design
             if (field == null)
                 throw new ArgumentNullException("field");
 
-            foreach (FormsEditorFieldControl fieldControl in this.EnumerateChildControls<FormsEditorFieldControl>())
+            foreach (FormsEditorFieldControl fieldControl in FormUtilities.EnumerateChildControls<FormsEditorFieldControl>(this))
             {
                 if (fieldControl.Field == field)
                     return fieldControl;
@@ -151,7 +151,7 @@ namespace GalreTo.Modeler.Design
         /// </summary>
         public FormsEditorFieldControl GetFieldControlAt(Point screenPosition)
         {
-            foreach (FormsEditorFieldControl fieldControl in this.EnumerateChildControls<FormsEditorFieldControl>())
+            foreach (FormsEditorFieldControl fieldControl in FormUtilities.EnumerateChildControls<FormsEditorFieldControl>(this))
             {
                 if (fieldControl.ClientRectangle.Contains(fieldControl.PointToClient(screenPosition)))
                     return fieldControl;
@@ -174,7 +174,7 @@ namespace GalreTo.Modeler.Design
 
             List<FormsEditorFieldControl> fieldControls = new List<FormsEditorFieldControl>();
 
-            foreach (FormsEditorFieldControl fieldControl in this.EnumerateChildControls<FormsEditorFieldControl>())
+            foreach (FormsEditorFieldControl fieldControl in FormUtilities.EnumerateChildControls<FormsEditorFieldControl>(this))
             {
                 // The placeholder itself is left out so it never counts as a neighbour.
                 if (!fieldControl.IsDropTarget)

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using GalreTo.Model.UI;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Modeler.Utilities;
+using static GalreTo.Modeler.Resources.SR;
 
 namespace GalreTo.Modeler.Design
 {
@@ -78,7 +79,7 @@ namespace GalreTo.Modeler.Design
         private void OnToolStripMenuItemAddCommand_Click(object sender, EventArgs e)
         {
             // The new command goes to the nearest enclosing zone control.
-            FormControl.AddCommand(this.GetParentOfType<FormsEditorZoneControl>());
+            FormControl.AddCommand(FormUtilities.GetParentOfType<FormsEditorZoneControl>(this));
         }
 
         private void OnToolStripMenuItemRemoveCommand_Click(object sender, EventArgs e)
@@ -99,7 +100,7 @@ namespace GalreTo.Modeler.Design
         /// </summary>
         internal void ReloadCommands()
         {
-            Controls.RemoveControlsOfType(typeof(FormsEditorCommandControl));
+            FormUtilities.RemoveControlsOfType(this, typeof(FormsEditorCommandControl));
             // Sorts the node's own Commands list in place, so the model order changes too.
             CommandsNode.Commands.Sort(new ReverseCommandOrder());
 
@@ -114,7 +115,7 @@ namespace GalreTo.Modeler.Design
 
         public FormsEditorCommandControl GetCommandControlAt(Point screenPoint)
         {
-            foreach (FormsEditorCommandControl commandControl in this.EnumerateChildControls<FormsEditorCommandControl>())
+            foreach (FormsEditorCommandControl commandControl in FormUtilities.EnumerateChildControls<FormsEditorCommandControl>(this))
             {
                 if (commandControl.ClientRectangle.Contains(commandControl.PointToClient(screenPoint)))
                     return commandControl;
@@ -129,7 +130,7 @@ namespace GalreTo.Modeler.Design
             if (command == null)
                 return null;
 
-            foreach (FormsEditorCommandControl commandControl in this.EnumerateChildControls<FormsEditorCommandControl>())
+            foreach (FormsEditorCommandControl commandControl in FormUtilities.EnumerateChildControls<FormsEditorCommandControl>(this))
             {
                 if (commandControl.Command == command)
                     return commandControl;

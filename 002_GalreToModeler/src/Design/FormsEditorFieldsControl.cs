@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
+using Control = System.Windows.Forms.Control;
 using GalreTo.Model;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.UI;

@@ -6,6 +6,10 @@ namespace GalreTo.Modeler.Design
     using System.Collections.Generic;
 
     using System.Windows.Forms;
+
+    using Control = System.Windows.Forms.Control;
+
+    using Message = System.Windows.Forms.Message;
     using System.Xml;
 
     using GalreTo.Model;
@@ -19,7 +23,7 @@ namespace GalreTo.Modeler.Design
     /// <summary>
     /// Represents a zone editor.
     /// </summary>
-    public class FormsEditorZoneControl : Control
+    public class FormsEditorZoneControl : System.Windows.Forms.Control
     {
 		/// <summary>
 		/// Property-grid wrapper for a zone. It snapshots the zone's values, and every edit writes

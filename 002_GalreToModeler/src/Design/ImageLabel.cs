@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using GalreTo.Modeler.Utilities;
+using static GalreTo.Modeler.Resources.SR;
 
 namespace GalreTo.Modeler.Design
 {

@@ -160,7 +160,7 @@ namespace GalreTo.Modeler.Design
 			if (_project == null)
 				return;
 
-			TreeNode node = AddNode("Business Object Layer", ImageLibraryIndex.Project, _project);
+			TreeNode node = AddNode("Business Object Layer", ImageLibraryIndex.CodeFluentProject, _project);
 
 			TreeNode nodeModel = AddNode(node, "Model", ImageLibraryIndex.CKBiz);
 			AddNamespaces(_project.RootNamespaces, nodeModel);
@@ -168,7 +168,7 @@ namespace GalreTo.Modeler.Design
 			TreeNode nodeResources = AddNode(node, "Project Resources", ImageLibraryIndex.ProjectResources);
 			AddResources(nodeResources);
 
-			TreeNode nodeRules = AddNode(node, "Global Rules", ImageLibraryIndex.Rule);
+			TreeNode nodeRules = AddNode(node, "Global Rules", ImageLibraryIndex.CodeFluentRule);
 			foreach (Rule rl in _project.Rules)
 				AddRule(nodeRules, rl);
 
@@ -182,7 +182,7 @@ namespace GalreTo.Modeler.Design
 				foreach (Pattern p in _project.Patterns)
 					AddPattern(nodePatterns, p);
 				{
-					TreeNode nodeProducers = AddNode("Producers", ImageLibraryIndex.Producer);
+					TreeNode nodeProducers = AddNode("Producers", ImageLibraryIndex.CodeFluentProducer);
 
 					foreach (Producer p in _project.Producers)
 						AddProducer(nodeProducers, p);
@@ -193,13 +193,13 @@ namespace GalreTo.Modeler.Design
 						TreeNode nodeDatabase = AddNode("Platform-Independent Database Layer", ImageLibraryIndex.Database, _project.Database);
 
 						{
-							TreeNode nodeTables = AddNode(nodeDatabase, "Tables", ImageLibraryIndex.DbTable);
+							TreeNode nodeTables = AddNode(nodeDatabase, "Tables", ImageLibraryIndex.CodeFluentTable);
 							AddTables(nodeTables);
 							{
 								TreeNode nodeViews = AddNode(nodeDatabase, "Views", ImageLibraryIndex.StaticData);
 								AddViews(nodeViews);
 								{
-									TreeNode nodeConst = AddNode(nodeDatabase, "Constraints", ImageLibraryIndex.DbColumn);
+									TreeNode nodeConst = AddNode(nodeDatabase, "Constraints", ImageLibraryIndex.CodeFluentColumn);
 									AddConstraints(nodeConst);
 									{
 										TreeNode nodeProcs = AddNode(nodeDatabase, "Procedures", ImageLibraryIndex.Procedure);
@@ -211,7 +211,7 @@ namespace GalreTo.Modeler.Design
 												TreeNode nodeUI = AddNode("Platform-Independent UI Layer", ImageLibraryIndex.WindowsApplication);
 												{
 													{
-														TreeNode nodeApps = AddNode(nodeUI, "Application Model", ImageLibraryIndex.Application);
+														TreeNode nodeApps = AddNode(nodeUI, "Application Model", ImageLibraryIndex.CodeFluentApplication);
 														AddApplications(nodeApps);
 														{
 															TreeNode nodeForms = AddNode(nodeUI, "Forms Model", ImageLibraryIndex.FormsDesigner);

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 
+using Message = System.Windows.Forms.Message;
 namespace GalreTo.Modeler.Design
 {
 	/// <summary>

@@ -4,6 +4,7 @@ using System.Drawing;
 using GalreTo.Model;
 using GalreTo.Model.Design;
 using GalreTo.Model.Design.Rules;
+using GalreTo.Modeler.Automation;
 using GalreTo.Modeler.Configuration;
 using GalreTo.Runtime.Utilities;
 using System.Reflection;

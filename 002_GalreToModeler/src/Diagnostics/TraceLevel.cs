@@ -81,7 +81,7 @@ namespace GalreTo.Modeler.Diagnostics
         Tasks                    = 50480,
 
         /// <summary>
-        /// Shape has the highest value.
+        /// Shape has the highest value of the modeler's own ranges; the package's follow it.
         /// </summary>
         Shape                    = 50500,
 
@@ -96,5 +96,55 @@ namespace GalreTo.Modeler.Diagnostics
 
         Ribbon                   = 50037,
         NavigateTo               = 50038,
+
+        // ranges the Visual Studio package traces to
+        Verbose                  = 50600,
+        Infos                    = 50601,
+        Hierarchy                = 50602,
+        E_NOTIMPL                = 50603,
+        Info                     = 50604,
+        RunDL                    = 50605,
+        ProjectNode              = 50606,
+        HierarchyError           = 50607,
+        Management               = 50608,
+        VeryVerbose              = 50609,
+        Global                   = 50610,
+        TraceRanges0             = 50611,
+        External                 = 50612,
+        SymbolDisplay            = 50613,
+        Ranges                   = 50614,
+        ModelLibrary             = 50615,
+        Methods                  = 50616,
+        Information              = 50617,
+        RunRanges                = 50618,
+        DesignTime               = 50619,
+        IDE                      = 50620,
+        Exceptions               = 50621,
+        Initialize               = 50622,
+        DesignPartBuild          = 50623,
+        TraceRunResolution       = 50624,
+        DragDrop                 = 50625,
+        CfPackage                = 50626,
+        TraceRanges2             = 50627,
+        ErrorHandled             = 50628,
+        Design                   = 50629,
+        WCF                      = 50630,
+        TraceRanges3             = 50631,
+        TraceDatamodelReader     = 50632,
+        Event                    = 50633,
+        Entering                 = 50634,
+        BuildToolbox             = 50635,
+        All                      = 50636,
+        RunSurface               = 50637,
+        Rename3                  = 50638,
+        Property                 = 50639,
+        ParsingDelete            = 50640,
+        PackageVerbose           = 50641,
+        Method                   = 50642,
+        HierarchyHelp            = 50643,
+        General                  = 50644,
+        Error                    = 50645,
+        Details                  = 50646,
+        Debug                    = 50647,
     }
 }

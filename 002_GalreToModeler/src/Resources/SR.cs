@@ -126,6 +126,14 @@ namespace GalreTo.Modeler.Resources
             return res;
         }
 
+        /// <summary>
+        /// The product name shown in message box titles.
+        /// </summary>
+        public static string ApplicationName
+        {
+            get { return GetString("ApplicationName"); }
+        }
+
         public static string GetString(string name)
         {
             return SR.GetString(null, name);

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using GalreTo.Modeler.Controls;
 using GalreTo.Modeler.Utilities;
+using GalreTo.Modeler.Automation;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model;
 using GalreTo.Modeler.Design;

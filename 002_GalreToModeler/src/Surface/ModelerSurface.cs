@@ -35,6 +35,8 @@ namespace GalreTo.Modeler.Surface
 
         internal ISite _site;
         private readonly ScrollViewer _scrollViewer;
+        private readonly RectangleSelectionGesture _selection;
+        private readonly Pan _pan;
         private readonly List<CommentShape> _commentShapes = new List<CommentShape>();
         private Dictionary<string, ShapeLayout> _shapesLayout;
         private string _entityNameFormat;
@@ -67,6 +69,11 @@ namespace GalreTo.Modeler.Surface
             _scrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             _scrollViewer.Content = ScrollCanvas;
             Content = _scrollViewer;
+
+            // Ctrl+wheel zooms, a drag on the canvas pans or moves shapes, Shift+drag selects
+            MapZoom zoom = new MapZoom(ScrollCanvas);
+            _selection = new RectangleSelectionGesture(ContentCanvas);
+            _pan = new Pan(ContentCanvas, zoom, _selection);
 
             Options options = Options.Current;
             EntityNameFormat = options.EntityNameFormat;
@@ -690,6 +697,40 @@ namespace GalreTo.Modeler.Surface
         }
 
         /// <summary>
+        /// After an import added shapes: puts the other shapes back where the state (from
+        /// GetShapesState) had them and draws the new shapes' links.
+        /// </summary>
+        public void RefreshShapesState(object state, IEnumerable<Shape> newShapes)
+        {
+            Dictionary<string, ShapeLayout> layout = state as Dictionary<string, ShapeLayout>;
+            HashSet<Shape> added = new HashSet<Shape>(newShapes ?? Enumerable.Empty<Shape>());
+            if (layout != null)
+            {
+                foreach (Shape shape in KeyShapes.ToList())
+                {
+                    ShapeLayout shapeLayout;
+                    if (!added.Contains(shape) && shape.Key != null && layout.TryGetValue(shape.Key, out shapeLayout))
+                    {
+                        shapeLayout.Apply(shape);
+                    }
+                }
+            }
+
+            foreach (Shape shape in added)
+            {
+                RefreshLinks(shape);
+            }
+        }
+
+        /// <summary>
+        /// Gives the shape the focus (it becomes the selected object).
+        /// </summary>
+        public void Focus(Shape shape)
+        {
+            FocusUtilities.Focus(shape);
+        }
+
+        /// <summary>
         /// Captures the layout before the view is replaced (see ModelerSurfaceHost.ChangeLayout);
         /// Reset captures nothing.
         /// </summary>
@@ -1191,6 +1232,41 @@ namespace GalreTo.Modeler.Surface
                 editor.EditValue(new TypeDescriptorContext(node, descriptor, _site), new ServiceProvider(_site), descriptor.GetValue(node));
                 OnModelNodeChanged(this, new ModelNodeEventArgs(node));
             }
+        }
+
+        /// <summary>
+        /// Takes the type (or namespace) off this surface: its selector excludes it from now on
+        /// and its shape goes. The model is not changed.
+        /// </summary>
+        public void Remove(object node)
+        {
+            BaseType type = node as BaseType;
+            if (type != null)
+            {
+                Surface.RemoveBaseTypeSelectors(type);
+                Surface.ExcludeBaseType(type);
+                RemoveAssociatedShape(type);
+                ((Node)Surface).RaiseOnPropertyChanged("Selectors");
+                return;
+            }
+
+            Namespace ns = node as Namespace;
+            if (ns != null)
+            {
+                Surface.RemoveNamespaceSelectors(ns.FullName);
+                Surface.ExcludeNamespace(ns.FullName);
+                Shape shape = GetShape(ns);
+                if (shape != null)
+                {
+                    RemoveShape(shape);
+                }
+                ((Node)Surface).RaiseOnPropertyChanged("Selectors");
+            }
+        }
+
+        public void AddMembershipEntities()
+        {
+            ShowDialog(new MembershipEntities(Project));
         }
 
         public void PasteFromClipboard()

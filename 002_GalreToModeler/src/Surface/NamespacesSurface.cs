@@ -9,6 +9,8 @@ using GalreTo.Runtime;
 using GalreTo.Modeler.Design;
 using GalreTo.Modeler.Utilities;
 using GalreTo.Runtime.Utilities;
+using Hsb = GalreTo.Modeler.Utilities.Hsb;
+using RibbonStyle = GalreTo.Modeler.Design.RibbonStyle;
 
 namespace GalreTo.Modeler.Surface
 {

@@ -381,10 +381,10 @@ namespace GalreTo.Modeler.Surface
             switch (relation.RelationType)
             {
                 case RelationType.OneToOne:
-                case RelationType.NToOne:
+                case RelationType.ManyToOne:
                     return relation.Property.IsPersistenceNullable ? "0..1" : "1";
                 case RelationType.NToNToOne:
-                case RelationType.OneToN:
+                case RelationType.OneToMany:
                     return relation.Property.IsPersistenceNullable ? "0..*" : "1..*";
                 case RelationType.ManyToMany:
                     return "E";
@@ -409,9 +409,9 @@ namespace GalreTo.Modeler.Surface
             switch (relation.RelationType)
             {
                 case RelationType.OneToOne:
-                case RelationType.OneToN:
+                case RelationType.OneToMany:
                     return relation.RelatedProperty.IsPersistenceNullable ? "0..1" : "1";
-                case RelationType.NToOne:
+                case RelationType.ManyToOne:
                 case RelationType.NToNToOne:
                     return relation.RelatedProperty.IsPersistenceNullable ? "0..*" : "1..*";
                 case RelationType.ManyToMany:

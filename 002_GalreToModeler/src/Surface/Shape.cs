@@ -13,6 +13,7 @@ using GalreTo.Model;
 using GalreTo.Runtime.Utilities;
 using System.Xml;
 using GalreTo.Modeler.Utilities;
+using GalreTo.Modeler.Automation;
 using GalreTo.Modeler.Controls;
 using System.Globalization;
 using System.Windows.Input;

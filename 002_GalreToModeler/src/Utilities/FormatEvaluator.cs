@@ -1970,7 +1970,7 @@ namespace GalreTo.Modeler.Utilities
                             right = ConvertUtilities.ChangeType(right, leftType);
                             return left.Equals(right);
                         }
-                        string stringRight = ConvertUtilities.ChangeType<string>(right, null);
+                        string stringRight = ConvertUtilities.ChangeType<string>(right, (string)null);
                         if (stringRight == null)
                         {
                             return false;
@@ -1988,7 +1988,7 @@ namespace GalreTo.Modeler.Utilities
                             right = ConvertUtilities.ChangeType(right, leftType);
                             return !left.Equals(right);
                         }
-                        stringRight = ConvertUtilities.ChangeType<string>(right, null);
+                        stringRight = ConvertUtilities.ChangeType<string>(right, (string)null);
                         if (stringRight == null)
                         {
                             return true;
@@ -1997,12 +1997,12 @@ namespace GalreTo.Modeler.Utilities
 
                     case ConditionOperator.Contains:
                     case ConditionOperator.ContainsInsensitive:
-                        string context = ConvertUtilities.ChangeType<string>(left, null);
+                        string context = ConvertUtilities.ChangeType<string>(left, (string)null);
                         if (String.IsNullOrEmpty(context))
                         {
                             return false;
                         }
-                        string substring = ConvertUtilities.ChangeType<string>(right, null);
+                        string substring = ConvertUtilities.ChangeType<string>(right, (string)null);
                         if (String.IsNullOrEmpty(substring))
                         {
                             return false;
@@ -2015,12 +2015,12 @@ namespace GalreTo.Modeler.Utilities
 
                     case ConditionOperator.EndsWith:
                     case ConditionOperator.EndsWithInsensitive:
-                        context = ConvertUtilities.ChangeType<string>(left, null);
+                        context = ConvertUtilities.ChangeType<string>(left, (string)null);
                         if (String.IsNullOrEmpty(context))
                         {
                             return false;
                         }
-                        substring = ConvertUtilities.ChangeType<string>(right, null);
+                        substring = ConvertUtilities.ChangeType<string>(right, (string)null);
                         if (String.IsNullOrEmpty(substring))
                         {
                             return false;
@@ -2033,12 +2033,12 @@ namespace GalreTo.Modeler.Utilities
 
                     case ConditionOperator.StartsWith:
                     case ConditionOperator.StartsWithInsensitive:
-                        context = ConvertUtilities.ChangeType<string>(left, null);
+                        context = ConvertUtilities.ChangeType<string>(left, (string)null);
                         if (String.IsNullOrEmpty(context))
                         {
                             return false;
                         }
-                        substring = ConvertUtilities.ChangeType<string>(right, null);
+                        substring = ConvertUtilities.ChangeType<string>(right, (string)null);
                         if (String.IsNullOrEmpty(substring))
                         {
                             return false;

@@ -23,6 +23,7 @@ using Microsoft.VisualStudio.Shell;
 using GalreTo.Modeler.Package.Utilities;
 using GalreTo.Modeler.Surface;
 using GalreTo.Modeler.Utilities;
+using SubProducer = GalreTo.Model.SubProducer;
 
 namespace GalreTo.Modeler.Package.Design
 {

@@ -31,6 +31,7 @@ using GalreTo.Runtime;
 
 using Project = EnvDTE.Project;
 using Property = EnvDTE.Property;
+using SubProducer = GalreTo.Model.SubProducer;
 
 namespace GalreTo.Modeler.Package.Design
 {

@@ -188,7 +188,7 @@ namespace GalreTo.Modeler.Package.Utilities
                                     // Only projects loaded with nodes, documentation and line
                                     // numbers preserved are searched. Other projects contribute
                                     // nothing to search results.
-                                    if ((projectNode.Package.Project.LoadOptions & LoadOptions.PreserveNodesDocumentationAndLineNumbers) == LoadOptions.PreserveNodesDocumentationAndLineNumbers)
+                                    if ((projectNode.Package.Project.LoadOptions & ProjectLoadOptions.PreserveNodesDocumentationAndLineNumbers) == ProjectLoadOptions.PreserveNodesDocumentationAndLineNumbers)
                                     {
                                         Options options1 = Options.Current;
                                         // The 2 is passed through to Search unchanged. The maximum

@@ -215,7 +215,7 @@ namespace GalreTo.Modeler.Package.Utilities
                     }
 
                     // Only projects loaded with the Design option are searched.
-                    if ((projectNode.Package.Project.LoadOptions & LoadOptions.Design) != LoadOptions.Design)
+                    if ((projectNode.Package.Project.LoadOptions & ProjectLoadOptions.Design) != ProjectLoadOptions.Design)
                     {
                         continue;
                     }

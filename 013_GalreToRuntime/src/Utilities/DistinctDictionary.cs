@@ -25,6 +25,13 @@ namespace GalreTo.Runtime.Utilities
             AddRange(items);
         }
 
+        /// <summary>Initializes a new instance holding distinct items of a sequence, compared with a comparer.</summary>
+        public DistinctDictionary(IEnumerable<T> items, IEqualityComparer comparer)
+            : this(comparer)
+        {
+            AddRange(items);
+        }
+
         /// <summary>Initializes a new instance of the <see cref="DistinctDictionary{T}"/> class with a comparer.</summary>
         public DistinctDictionary(IEqualityComparer comparer)
         {
@@ -35,6 +42,24 @@ namespace GalreTo.Runtime.Utilities
         public int Count
         {
             get { return _items.Count; }
+        }
+
+        /// <summary>Gets the item at an index, in the order items were added.</summary>
+        public T this[int index]
+        {
+            get
+            {
+                if (index < 0 || index >= _items.Count)
+                    throw new ArgumentOutOfRangeException("index");
+
+                int i = 0;
+                foreach (object key in _items.Keys)
+                {
+                    if (i++ == index)
+                        return (T)key;
+                }
+                throw new ArgumentOutOfRangeException("index");
+            }
         }
 
         /// <summary>Gets a value indicating whether the collection is read-only.</summary>

@@ -320,7 +320,7 @@ namespace GalreTo.Model
 
                 if (string.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException("name", Resources.GetString("NameCannotBeNullOrEmpty"));
+                    throw new ArgumentNullException("name", Strings.GetString("NameCannotBeNullOrEmpty"));
                 }
 
                 // The cache and the XML are updated together so that they stay consistent.

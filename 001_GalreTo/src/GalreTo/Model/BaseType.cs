@@ -247,13 +247,13 @@ namespace GalreTo.Model
 			// Namespaces under the project default namespace are saved relative to the package
 			// origin name so the file stays valid if the default namespace changes. With default
 			// "Acme", origin "Pkg" and namespace "Acme.Sales", this writes "Pkg.Sales".
-			if (this.Project != null && this.Project.Package != null && this.Project.Package.OriginName != null && this.Namespace != null &&
+			if (this.Project != null && this.Project.Package != null && this.Project.Package.SavingDefaultNamespace != null && this.Namespace != null &&
 				((this.Namespace == this.Project.DefaultNamespace) || (this.Namespace.StartsWith(this.Project.DefaultNamespace + "."))))
 			{
 				if (this.Namespace == this.Project.DefaultNamespace)
-					ns = this.Project.Package.OriginName;
+					ns = this.Project.Package.SavingDefaultNamespace;
 				else
-					ns = this.Project.Package.OriginName + this.Namespace.Substring(this.Project.DefaultNamespace.Length);
+					ns = this.Project.Package.SavingDefaultNamespace + this.Namespace.Substring(this.Project.DefaultNamespace.Length);
 
 				writer.WriteAttributeString("namespace", ns);
 			}
@@ -274,16 +274,16 @@ namespace GalreTo.Model
 
 			// category
 			string category = XmlUtilities.GetAttribute<string>(Element, "category", null);
-			if (this.Project != null && this.Project.Package != null && this.Project.Package.OriginName != null && category != null)
+			if (this.Project != null && this.Project.Package != null && this.Project.Package.SavingDefaultNamespace != null && category != null)
 			{
 				// The category path is rebased the same way as the namespace. With default "Acme",
 				// origin "Pkg" and category "/Acme/Sub", this writes "/Pkg/Sub".
 				if (category == "/" + this.Project.DefaultNamespace || category.StartsWith("/" + this.Project.DefaultNamespace + "/"))
 				{
 					if (category == ("/" + this.Project.DefaultNamespace))
-						category = "/" + this.Project.Package.OriginName;
+						category = "/" + this.Project.Package.SavingDefaultNamespace;
 					else
-						category = "/" + this.Project.Package.OriginName + category.Substring((this.Project.DefaultNamespace.Length + 1));
+						category = "/" + this.Project.Package.SavingDefaultNamespace + category.Substring((this.Project.DefaultNamespace.Length + 1));
 				}
 			}
 			WriteAttributeIfNotNull(writer, "category", category);

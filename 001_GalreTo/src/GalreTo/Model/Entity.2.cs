@@ -734,15 +734,15 @@ namespace GalreTo.Model
                     case NodeType.Method:
                         // The post-increment gives each method, set and condition an ordinal in
                         // document order.
-                        this.AddMethod(element, this.vlUQIuLLO++);
+                        this.AddMethod(element, this.methodIndex++);
                         break;
 
                     case NodeType.Set:
-                        this.AddSet(element, this.oQlOlivvQl++);
+                        this.AddSet(element, this.childIndex++);
                         break;
 
                     case NodeType.Condition:
-                        this.AddCondition(element, this.oLQoOoloOl++);
+                        this.AddCondition(element, this.childIndex++);
                         break;
 
                     case NodeType.Rule:
@@ -958,7 +958,7 @@ namespace GalreTo.Model
 				return;
 			}
 
-			if (this.OUuoivLul)
+			if (this._importVerified)
 			{
 				return;
 			}
@@ -996,7 +996,7 @@ namespace GalreTo.Model
 				}
 			}
 
-			this.OUuoivLul = true;
+			this._importVerified = true;
         }
 
 

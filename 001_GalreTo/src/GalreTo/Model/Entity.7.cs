@@ -303,7 +303,7 @@ namespace GalreTo.Model
                 // repeated on every read.
                 if ((this._existingBaseType == null) && !this._existingBaseTypeResolved)
                 {
-                    string existingBaseType = this.iOoILIOUI();
+                    string existingBaseType = this.GetBaseTypeNameAttribute();
 
                     // Project-derived entities never get an existing base type; their base comes
                     // from the model.
@@ -448,7 +448,7 @@ namespace GalreTo.Model
                 // Each key accessor fills the four cached arrays on first use; they stay in step
                 // with each other because they are built together.
                 this.UpdateKeyValues();
-                return this.oUuUiQioo;
+                return this._allKeyProperties;
             }
         }
 
@@ -487,11 +487,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return this.uiOvooULUl;
+                return this._saveProcedure;
             }
             internal set
             {
-                this.uiOvooULUl = value;
+                this._saveProcedure = value;
             }
         }
 
@@ -500,11 +500,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return this.QlOILiOIQl;
+                return this._deleteProcedure;
             }
             internal set
             {
-                this.QlOILiOIQl = value;
+                this._deleteProcedure = value;
             }
         }
 
@@ -538,7 +538,7 @@ namespace GalreTo.Model
             this._allKeyPropertiesClrFullTypeNames = new string[clrFullTypeNames.Count];
             clrFullTypeNames.CopyTo(this._allKeyPropertiesClrFullTypeNames);
 
-            this.oUuUiQioo = properties.ToArray();
+            this._allKeyProperties = properties.ToArray();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using GalreTo.Model.Code;
+using GalreTo.Model.Persistence;
 using GalreTo.Model.UI;
 
 namespace GalreTo.Model
@@ -44,5 +45,9 @@ namespace GalreTo.Model
         private Interface _proxyServiceInterface;
         private Interface _serviceInterface;
         private View _autoLightWeightView;
+        private Property[] _allKeyProperties;
+        private Procedure _saveProcedure;
+        private Procedure _deleteProcedure;
+        private bool _importVerified;
     }
 }

@@ -108,7 +108,7 @@ namespace GalreTo.Model
                 }
                 if (list.Count == 0)
                 {
-                    Project.Throw(entity.Project, new CodeFluentException(entity, Resources.EntityDesignXmlSerializeErrorEntityMissingKey(entity.ClrFullTypeName)));
+                    Project.Throw(entity.Project, new CodeFluentException(entity, NodeMessages.EntityDesignXmlSerializeErrorEntityMissingKey(entity.ClrFullTypeName)));
                     return null;
                 }
                 properties = list;
@@ -141,7 +141,7 @@ namespace GalreTo.Model
                 {
                     if (importer.InstanceImportOptions.SkipUnmappedInstanceRowValues == false)
                     {
-                        Project.Throw(entity.Project, new CodeFluentException(keyProperty, Resources.InstanceImportErrorNoMatchingInstanceValue(keyProperty.Name, keyProperty.Columns.Count > 0 ? keyProperty.Columns[0].Name : keyProperty.PersistenceName, entity.ClrFullTypeName, FormatRow(row))));
+                        Project.Throw(entity.Project, new CodeFluentException(keyProperty, NodeMessages.InstanceImportErrorNoMatchingInstanceValue(keyProperty.Name, keyProperty.Columns.Count > 0 ? keyProperty.Columns[0].Name : keyProperty.PersistenceName, entity.ClrFullTypeName, FormatRow(row))));
                         return null;
                     }
 
@@ -153,7 +153,7 @@ namespace GalreTo.Model
 
             if (keys.Count == 0)
             {
-                Project.Throw(entity.Project, new CodeFluentException(entity, Resources.InstanceImportErrorNoKey(entity.ClrFullTypeName, FormatRow(row))));
+                Project.Throw(entity.Project, new CodeFluentException(entity, NodeMessages.InstanceImportErrorNoKey(entity.ClrFullTypeName, FormatRow(row))));
                 return null;
             }
 
@@ -475,7 +475,7 @@ namespace GalreTo.Model
                     {
                         if (requireDefaultKeys == false)
                         {
-                            CodeFluentException ex = new CodeFluentException(this, Resources.InstanceImportErrorNoInstanceValue(keyProperty.Name, this.Entity.ClrFullTypeName, Element.OuterXml));
+                            CodeFluentException ex = new CodeFluentException(this, NodeMessages.InstanceImportErrorNoInstanceValue(keyProperty.Name, this.Entity.ClrFullTypeName, Element.OuterXml));
                             Project.Throw(ex);
                         }
 
@@ -484,14 +484,14 @@ namespace GalreTo.Model
 
                     if (keyValue.TypedValue == null)
                     {
-                        CodeFluentException ex = new CodeFluentException(keyValue, Resources.InstanceImportErrorInstanceValueNull(keyProperty.Name, this.Entity.ClrFullTypeName, Element.OuterXml));
+                        CodeFluentException ex = new CodeFluentException(keyValue, NodeMessages.InstanceImportErrorInstanceValueNull(keyProperty.Name, this.Entity.ClrFullTypeName, Element.OuterXml));
                         Project.Throw(ex);
                         continue;
                     }
 
                     if (keyValue.TypedValue.Equals(keyProperty.TypedDefaultValue) && keyProperty.MustUsePersistenceDefaultValue)
                     {
-                        CodeFluentException ex = new CodeFluentException(keyValue, Resources.CodeFluentInstanceCheckKeyNotNullOrDefault(keyProperty.Name, this.Entity.ClrFullTypeName, keyValue.TypedValue, keyValue.TypedValue.GetType().FullName, Element.OuterXml));
+                        CodeFluentException ex = new CodeFluentException(keyValue, NodeMessages.CodeFluentInstanceCheckKeyNotNullOrDefault(keyProperty.Name, this.Entity.ClrFullTypeName, keyValue.TypedValue, keyValue.TypedValue.GetType().FullName, Element.OuterXml));
                         Project.Throw(ex);
                         continue;
                     }
@@ -532,7 +532,7 @@ namespace GalreTo.Model
                         case NodeType.Comment:
                             continue;
                         default:
-                            this.Project.Throw(new CodeFluentException(Node.CreateNodeInfo(this, elem as IXmlLineInfo), Resources.UnknownNode(elem.Name, elem.CloneNode(false).OuterXml)));
+                            this.Project.Throw(new CodeFluentException(Node.CreateNodeInfo(this, elem as IXmlLineInfo), NodeMessages.UnknownNode(elem.Name, elem.CloneNode(false).OuterXml)));
                             continue;
                     }
                 }
@@ -576,7 +576,7 @@ namespace GalreTo.Model
                     if (value == null && defaultValue == null)
                     {
                         Project.Throw(
-                            new CodeFluentException(this, Resources.InstanceImportErrorNoInstanceValue(
+                            new CodeFluentException(this, NodeMessages.InstanceImportErrorNoInstanceValue(
                                 property.Name, Entity.ClrFullTypeName, Element.OuterXml)));
                     }
                     else
@@ -591,13 +591,13 @@ namespace GalreTo.Model
                         if (value.TypedValue == null)
                         {
                             Project.Throw(
-                                new CodeFluentException(value, Resources.InstanceImportErrorInstanceValueNull(
+                                new CodeFluentException(value, NodeMessages.InstanceImportErrorInstanceValueNull(
                                     property.Name, Entity.ClrFullTypeName, value.TypedValue, Element.OuterXml)));
                         }
                         else if (value.TypedValue.Equals(property.TypedDefaultValue) && property.MustUsePersistenceDefaultValue)
                         {
                             Project.Throw(
-                                new CodeFluentException(value, Resources.CodeFluentInstanceCheckKeyNotNullOrDefault(property.Name,
+                                new CodeFluentException(value, NodeMessages.CodeFluentInstanceCheckKeyNotNullOrDefault(property.Name,
                                     Entity.ClrFullTypeName, value.TypedValue, value.TypedValue.GetType().FullName,
                                     Element.OuterXml)));
                         }
@@ -628,7 +628,7 @@ namespace GalreTo.Model
             Property property = this.Entity.AllProperties[propertyName];
             if (property == null)
             {
-                GalreTo.Model.Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, elem as IXmlLineInfo), Resources.MissingPropertyNode(propertyName, this.Entity.ClrFullTypeName)));
+                GalreTo.Model.Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, elem as IXmlLineInfo), NodeMessages.MissingPropertyNode(propertyName, this.Entity.ClrFullTypeName)));
                 return;
             }
 

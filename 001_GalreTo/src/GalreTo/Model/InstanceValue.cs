@@ -334,7 +334,7 @@ namespace GalreTo.Model
 			string name = XmlUtilities.GetAttribute(element, NodeNames.Name, element.LocalName);
 			if (name == null)
 			{
-				Project.Throw(project, new CodeFluentException(project, element as IXmlLineInfo, ExceptionResources.GetInstanceValueNameNotDefinedException(element.CloneNode(false).OuterXml)));
+				Project.Throw(project, new CodeFluentException(project, MessageFormatter.Format(element as IXmlLineInfo, ExceptionResources.GetInstanceValueNameNotDefinedException(element.CloneNode(false).OuterXml))));
 				return null;
 			}
 			return name;
@@ -819,7 +819,7 @@ namespace GalreTo.Model
 						// A missing value for a non-nullable entity reference is reported, and
 						// null is still returned when reporting does not throw.
 						if (!property.IsPersistenceNullable)
-							Project.Throw(property.Project, new CodeFluentException(property, instanceElement as IXmlLineInfo, ExceptionResources.GetIsValueNotNullableException(property.Name, property.Entity.ClrFullTypeName, instanceElement.OuterXml)));
+							Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(instanceElement as IXmlLineInfo, ExceptionResources.GetIsValueNotNullableException(property.Name, property.Entity.ClrFullTypeName, instanceElement.OuterXml))));
 
 						return null;
 					}

@@ -273,6 +273,17 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Gets or sets the full name of the class that implements a service interface (model
+        /// attribute "implementationName"); null when not set.
+        /// </summary>
+        [ModelLevel(ModelLevel.ModelAndRuntime), DisplayName("Implementation Name"), Description("Defines the class that implements the service interface."), Category("Model")]
+        public string ImplementationName
+        {
+            get { return XmlUtilities.GetAttribute(this.Element, "implementationName", (string)null); }
+            set { XmlUtilities.SetAttribute(this.Element, "implementationName", value); }
+        }
+
+        /// <summary>
         /// Gets the parent collection, if this is a collection interface.
         /// </summary>
         [Category("Model"), ModelLevel(ModelLevel.ModelAndRuntime), Description("Defines the parent collection, if this is a collection interface."), DisplayName("Collection")]

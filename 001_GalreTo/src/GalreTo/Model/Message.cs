@@ -48,6 +48,14 @@ namespace GalreTo.Model
         /// Defines the default type message class.
         /// </summary>
         public const string TypeClassName = "_type";
+        /// <summary>
+        /// Defines the class of validation error messages.
+        /// </summary>
+        public const string ErrorClass = "_error";
+        /// <summary>
+        /// Defines the class of the messages shown when a delete fails.
+        /// </summary>
+        public const string DeleteErrorClass = "_deleteError";
         private const char langSep = '\0';
         private readonly int _hashCode;
         private int _index;

@@ -344,23 +344,23 @@ namespace GalreTo.Model
             {
                 throw new ArgumentNullException(Handler.GetValue<string>(2336, Assembly.GetExecutingAssembly()));
             }
-            Message message = this[Message.GetMessageKey(name, @class, culture)];
+            Message message = this[Message.GetModelId(name, @class, culture)];
             if (message != null) return message;
             // The invariant culture is its own parent, which stops the fallback from repeating the
             // same lookup.
             if (culture != culture.Parent)
             {
-                message = this[Message.GetMessageKey(name, @class, culture.Parent)];
+                message = this[Message.GetModelId(name, @class, culture.Parent)];
                 if (message != null) return message;
             }
             // A null, empty or default class stops after the culture fallbacks.
             if (string.IsNullOrEmpty(@class) || @class == Handler.GetValue<string>(2023, Assembly.GetExecutingAssembly()))
                 return null;
-            message = this[Message.GetMessageKey(name, @class, culture) + Handler.GetValue<string>(2181, Assembly.GetExecutingAssembly()) + culture.Name + Handler.GetValue<string>(1737, Assembly.GetExecutingAssembly()) + @class + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly())];
+            message = this[Message.GetModelId(name, @class, culture) + Handler.GetValue<string>(2181, Assembly.GetExecutingAssembly()) + culture.Name + Handler.GetValue<string>(1737, Assembly.GetExecutingAssembly()) + @class + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly())];
             if (message != null) return message;
             if (culture != culture.Parent)
             {
-                message = this[Message.GetMessageKey(name, @class, culture.Parent) + Handler.GetValue<string>(2181, Assembly.GetExecutingAssembly()) + culture.Parent.Name + Handler.GetValue<string>(1737, Assembly.GetExecutingAssembly()) + @class + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly())];
+                message = this[Message.GetModelId(name, @class, culture.Parent) + Handler.GetValue<string>(2181, Assembly.GetExecutingAssembly()) + culture.Parent.Name + Handler.GetValue<string>(1737, Assembly.GetExecutingAssembly()) + @class + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly())];
                 if (message != null) return message;
             }
             return null;

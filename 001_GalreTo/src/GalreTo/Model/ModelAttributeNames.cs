@@ -17,6 +17,9 @@ namespace GalreTo.Model
         public const string ServiceSerializableName = "serviceSerializable";
         public const string SerializationModeName = "serializationMode";
         public const string AutoLightweightMergeMode = "autoLightweightMergeMode";
+        public const string AutoLightweight = "autoLightweight";
+        public const string TrackingModes = "trackingModes";
+        public const string ConcurrencyMode = "concurrencyMode";
 
         // Property relations
         public const string RelationPropertyName = "relationPropertyName";
@@ -55,5 +58,6 @@ namespace GalreTo.Model
         public const string OriginalRawText = "originalRawText";
         public const string FormatBody = "formatBody";
         public const string Trim = "trim";
+        public const string Body = "body";
     }
 }

@@ -77,6 +77,25 @@ namespace GalreTo.Model
 
         #endregion
 
+        #region View code
+
+        /// <summary>The child element of a view that holds its code.</summary>
+        public const string ViewCodeElementName = "code";
+
+        /// <summary>The child element of a view that holds code replacing the generated one.</summary>
+        public const string ViewCodeReplaceElementName = "codeReplace";
+
+        /// <summary>The language of view code that names none.</summary>
+        public const string CSharpLanguageName = "csharp";
+
+        /// <summary>Starts view code that runs statements rather than giving an expression.</summary>
+        public const string ViewCodeExecutableTag = "code:";
+
+        /// <summary>Starts view code that gives the result of an expression.</summary>
+        public const string ViewCodeResultTag = "result = ";
+
+        #endregion
+
         #region Default values
 
         /// <summary>The step between the sort orders given to generated properties.</summary>

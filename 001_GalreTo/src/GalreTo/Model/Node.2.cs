@@ -34,7 +34,7 @@ namespace GalreTo.Model
         [Category("Document Object Model")]
         public int ModelIndex
         {
-            get { return this.LQQoIiLlol; }
+            get { return this._tmpIndex; }
         }
         #endregion
 
@@ -52,8 +52,8 @@ namespace GalreTo.Model
         [Category("Document Object Model")]
         public uint ModelCheckSum
         {
-            get { return this.vuIuLQIUol; }
-            private set { this.vuIuLQIUol = value; }
+            get { return this._modelCheckSum; }
+            private set { this._modelCheckSum = value; }
         }
         #endregion
 
@@ -212,9 +212,9 @@ namespace GalreTo.Model
         #region OnWriting
         protected virtual void OnWriting(object sender, XmlWriteEventArgs e)
         {
-            if (this.iiuiIovuo != null)
+            if (this.writingEvent != null)
             {
-                this.iiuiIovuo(this, e);
+                this.writingEvent(this, e);
             }
         }
         #endregion
@@ -402,7 +402,7 @@ namespace GalreTo.Model
             bool background = true;
             bool recursive = true;
 
-            QUpdateModeUniqueIdParameters p = QUpdateModeUniqueIdParameters.Create(this, recursive);
+            CheckSumSnapshot p = CheckSumSnapshot.Create(this, recursive);
             if (p == null)
             {
                 return;
@@ -427,7 +427,7 @@ namespace GalreTo.Model
         /// </summary>
         private static void UpdateModeUniqueId(object state)
         {
-            QUpdateModeUniqueIdParameters p = (QUpdateModeUniqueIdParameters)state;
+            CheckSumSnapshot p = (CheckSumSnapshot)state;
             uint crc = uint.MaxValue;
             crc = Crc32.UpdateCrc32(p.safeNode._element.Name, crc);
             foreach (XmlAttribute attribute in p.xmlAttributes)
@@ -436,7 +436,7 @@ namespace GalreTo.Model
             }
             foreach (Node node in p.safeChildNodes)
             {
-                crc = Crc32.UpdateCrc32(node.ModelCheckSum, crc);
+                crc = Crc32.UpdateCrc32(BitConverter.GetBytes(node.ModelCheckSum), crc);
             }
             p.safeNode.ModelCheckSum = crc;
 
@@ -700,11 +700,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return IuIluivuQ;
+                return _syntaxType;
             }
             set
             {
-                IuIluivuQ = value;
+                _syntaxType = value;
             }
         }
 
@@ -1154,11 +1154,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return this.ulliIUioul;
+                return this._attributeCollection;
             }
             private set
             {
-                this.ulliIUioul = value;
+                this._attributeCollection = value;
             }
         }
         #endregion

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
+using GalreTo.Model.Packaging;
 
 namespace GalreTo.Model
 {
@@ -9,6 +11,12 @@ namespace GalreTo.Model
     /// </summary>
     public abstract partial class Node
     {
+        // the checksum of the node's XML (see ModelCheckSum)
+        private uint _modelCheckSum;
+
+        // the XML syntax the node is saved with (see SyntaxType)
+        private PackageSaveOption _syntaxType;
+
         internal Project _project;
         private string _modelUniqueIdText;
         private string _modelUniqueShortId;
@@ -70,6 +78,63 @@ namespace GalreTo.Model
             public override void WriteRaw(char[] buffer, int index, int count) { _writer.WriteRaw(buffer, index, count); }
             public override void WriteRaw(string data) { _writer.WriteRaw(data); }
             public override void Close() { _writer.Close(); }
+        }
+
+        /// <summary>
+        /// Recomputes <see cref="ModelCheckSum"/> now, on the calling thread (and the parents'
+        /// checksums after it).
+        /// </summary>
+        internal void RecomputeModelCheckSum()
+        {
+            CheckSumSnapshot snapshot = CheckSumSnapshot.Create(this, true);
+            if (snapshot != null)
+            {
+                UpdateModeUniqueId(snapshot);
+            }
+        }
+
+        /// <summary>
+        /// What the checksum of a node is computed from, copied so that a background thread can
+        /// compute it while the model changes.
+        /// </summary>
+        private sealed class CheckSumSnapshot
+        {
+            internal Node safeNode;
+            internal XmlAttribute[] xmlAttributes;
+            internal Node[] safeChildNodes;
+            internal CheckSumSnapshot safeParent;
+
+            /// <summary>
+            /// Takes the snapshot of a node (and, when recursive, of its parents); null for a node
+            /// without XML.
+            /// </summary>
+            internal static CheckSumSnapshot Create(Node node, bool recursive)
+            {
+                if (node == null || node._element == null)
+                    return null;
+
+                CheckSumSnapshot snapshot = new CheckSumSnapshot();
+                snapshot.safeNode = node;
+                snapshot.xmlAttributes = new XmlAttribute[node._element.Attributes.Count];
+                node._element.Attributes.CopyTo(snapshot.xmlAttributes, 0);
+
+                List<Node> children = new List<Node>();
+                if (node.ChildNodes != null)
+                {
+                    foreach (Node child in node.ChildNodes)
+                    {
+                        children.Add(child);
+                    }
+                }
+
+                snapshot.safeChildNodes = children.ToArray();
+                if (recursive && node.ModelParent != null && !ReferenceEquals(node.ModelParent, node))
+                {
+                    snapshot.safeParent = Create(node.ModelParent, true);
+                }
+
+                return snapshot;
+            }
         }
     }
 }

@@ -57,12 +57,12 @@ namespace GalreTo.Model
         /// </summary>
         internal static void SetPart(Project project, XmlNode elt, ProjectPart part)
         {
-            project?.LoadingEventArgs.DisableRaiseEvents();
+            project?.EventsController.Disable();
             if (part == null)
                 XmlUtilities.SetAttribute(elt, ModelConstants.XmlAttributePrefix, Constants.CodeFluentNamespaceUri, (string)null);
             else
                 XmlUtilities.SetAttribute(elt, ModelConstants.XmlAttributePrefix, Constants.CodeFluentNamespaceUri, part.FilePath);
-            project?.LoadingEventArgs.EnableRaiseEvents();
+            project?.EventsController.Enable();
         }
 
         #endregion
@@ -99,14 +99,14 @@ namespace GalreTo.Model
                 return;
 
             Project project = InternalProject;
-            if (project != null && project.LoadingEventArgs.DoNotRaiseEvents)
+            if (project != null && !project.EventsController.DirtyFlag)
                 return;
 
             handler(sender, new PropertyChangedEventArgs(name));
 
             // Passes the change up to another node, with this node as sender, only when the
             // project asks for propagation.
-            if (_nodeParent != null && _project != null && _project.PropagateEvents)
+            if (_nodeParent != null && _project != null && _project.BubbleEvent)
                 _nodeParent.OnPropertyChanged(this, name);
         }
 

@@ -260,7 +260,7 @@ namespace GalreTo.Model
                 return string.Compare(typeName, childTypeName, StringComparison.OrdinalIgnoreCase) == 0;
             }
 
-            return Node.iLolUOvOQl(Element, node.Element);
+            return Node.AreElementsEquivalent(Element, node.Element);
         }
 
         /// <summary>

@@ -686,6 +686,38 @@ namespace GalreTo.Model
             return new ProductionEventArgs(ProductionEventType.ProcessExecute, "path", path, "arguments", arguments);
         }
 
+        /// <summary>
+        /// Creates the event raised before a producer is initialized.
+        /// </summary>
+        public static ProductionEventArgs CreateInitializationEvent(string name, Producer producer)
+        {
+            return new ProductionEventArgs(ProductionEventType.ProducerInitialize, "name", name, "producer", producer);
+        }
+
+        /// <summary>
+        /// Creates the event raised once a producer is initialized.
+        /// </summary>
+        public static ProductionEventArgs CreateInitializationSucceedEvent(string name, Producer producer)
+        {
+            return new ProductionEventArgs(ProductionEventType.ProducerInitialized, "name", name, "producer", producer);
+        }
+
+        /// <summary>
+        /// Creates the event raised when a producer starts producing.
+        /// </summary>
+        public static ProductionEventArgs CreateProductionEvent(string name, Producer producer)
+        {
+            return new ProductionEventArgs(ProductionEventType.ProducerStart, "name", name, "producer", producer);
+        }
+
+        /// <summary>
+        /// Creates the event raised when a producer has terminated.
+        /// </summary>
+        public static ProductionEventArgs CreateTerminationEvent(string name, Producer producer)
+        {
+            return new ProductionEventArgs(ProductionEventType.ProducerTerminate, "name", name, "producer", producer);
+        }
+
         internal static ProductionEventArgs CreateNewProducerEvent(string name, Producer producer)
         {
             return new ProductionEventArgs(ProductionEventType.NewProducer, "name", name, "subProducer", producer);

@@ -274,7 +274,7 @@ namespace GalreTo.Model
                 throw new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(1317, Assembly.GetExecutingAssembly()), package.FilePath));
             }
             // The document is handed to the tracker only after it is known to be non-null.
-            this.EventsController.iUlvIQuvl(this.document);
+            this.EventsController.Register(this.document);
             this.LoadOptions = options;
             ProjectLoadOptions documentOptions = XmlUtilities.GetAttribute<ProjectLoadOptions>((XmlNode)this.Element, Handler.GetValue<string>(2222, Assembly.GetExecutingAssembly()), ProjectLoadOptions.None);
             if (documentOptions != ProjectLoadOptions.None)
@@ -309,7 +309,7 @@ namespace GalreTo.Model
             string path = XmlUtilities.GetAttribute<string>((XmlNode)import, Handler.GetValue<string>(1842, Assembly.GetExecutingAssembly()), (string)null);
             if (path == null)
             {
-                Throw((Node)this, new CodeFluentException(vlOloioOIl((Node)this, import as IXmlLineInfo), MessageFormatter.Format(Handler.GetValue<string>(3020, Assembly.GetExecutingAssembly()))));
+                Throw(this, new CodeFluentException(Node.CreateNodeInfo((Node)this, import as IXmlLineInfo), MessageFormatter.Format(Handler.GetValue<string>(3020, Assembly.GetExecutingAssembly()))));
                 return null;
             }
             CultureInfo culture = CultureInfo.CurrentCulture;
@@ -324,7 +324,7 @@ namespace GalreTo.Model
                 // checked.
                 if (String.Compare(path, this.Part.FilePath, true, CultureInfo.CurrentCulture) == 0)
                 {
-                    Throw((Node)this, new CodeFluentException(vlOloioOIl((Node)this, import as IXmlLineInfo), MessageFormatter.Format(Handler.GetValue<string>(436, Assembly.GetExecutingAssembly()), this.Part.FilePath)));
+                    Throw(this, new CodeFluentException(Node.CreateNodeInfo((Node)this, import as IXmlLineInfo), MessageFormatter.Format(Handler.GetValue<string>(436, Assembly.GetExecutingAssembly()), this.Part.FilePath)));
                     return null;
                 }
             }
@@ -373,7 +373,7 @@ namespace GalreTo.Model
             }
             // Categories are read from the document before any template output replaces its
             // content. Do not move this line below the template block.
-            this.rootCategory = Category.iooviuoIl(this, this.document);
+            this.rootCategory = Category.Create(this, this.document);
             // A template import runs the file as a template. The Project and the import element
             // are passed as parameters, and the generated XML replaces the document's content.
             if (runTemplate)
@@ -407,22 +407,22 @@ namespace GalreTo.Model
                     // call instead of carrying on with a half-loaded document.
                     if (string.IsNullOrEmpty(xml))
                     {
-                        Throw((Node)this, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(218, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath), ex));
+                        Throw(this, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(218, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath), ex));
                         return;
                     }
                     // Invalid template output is saved next to the source file with a changed
                     // extension, so it can be inspected. The path appears in the error message.
                     string outputPath = Path.ChangeExtension(filePath, Handler.GetValue<string>(2476, Assembly.GetExecutingAssembly()));
                     File.WriteAllText(outputPath, xml);
-                    Throw((Node)this, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(416, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath, outputPath), ex));
+                    Throw(this, new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(416, Assembly.GetExecutingAssembly()), ex.Message, this.Part.FilePath, outputPath), ex));
                     return;
                 }
             }
             // The tracker brackets the two load passes; keep this begin/end pair around them. The
             // first pass must finish before the second, which also receives the imported flag.
             this.EventsController.Disable();
-            this.IUvQvOOQvl(options);
-            this.QOOiIvvUQl(options, imported);
+            this.LoadProjectOptions(options);
+            this.Parse(options, imported);
             this.EventsController.Enable();
         }
 
@@ -437,7 +437,7 @@ namespace GalreTo.Model
             XmlUtilities.SetAttribute(root, Handler.GetValue<string>(1997, Assembly.GetExecutingAssembly()), xmlNamespace);
             this.document.AppendChild(root);
             this.Part = package.RootModelPart;
-            this.EventsController.iUlvIQuvl(this.document);
+            this.EventsController.Register(this.document);
         }
 
         #endregion
@@ -456,7 +456,7 @@ namespace GalreTo.Model
             {
                 throw new ArgumentNullException(Handler.GetValue<string>(870, Assembly.GetExecutingAssembly()));
             }
-            XmlElement element = Producer.vuUiloolU(this, typeName, name, false);
+            XmlElement element = Producer.CreateXmlElement(this, typeName, name, false);
             // Producer ids come from a counter that increases on every call and is never reused,
             // even if a producer is later removed.
             Producer producer = new Producer(this, this.producerIndex++, element);

@@ -181,7 +181,7 @@ namespace GalreTo.Model
 			// returned.
 			if (string.IsNullOrEmpty(fileName))
 			{
-				throw new CodeFluentException(Resources.GetString(ResourceNames.CodeFluentFileNotFound, exe));
+				throw new CodeFluentException(Strings.GetString("CodeFluentFileNotFound", exe));
 			}
 
 			// A missing target framework, or one below 4, keeps the platform-specific executable.
@@ -282,7 +282,7 @@ namespace GalreTo.Model
 
 			if(DesignMode)
 			{
-				throw new CodeFluentException(Resources.GetString(ResourceNames.CannotProduceDesignMode));
+				throw new CodeFluentException(Strings.GetString("CannotProduceDesignMode"));
 			}
 
 			if(options == null)

@@ -189,10 +189,10 @@ namespace GalreTo.Model
                 }
             }
 
-            EventsController.iUlvIQuvl(importedProject.document);
+            EventsController.Register(importedProject.document);
 
             // The imported project must be loaded before its element is read below.
-            importedProject.lIIiulOUQl(this, href, options, importChildren, true, importNode as XmlElement);
+            importedProject.LoadDocument(this, href, options, importChildren, true, importNode as XmlElement);
 
 			importedProject.DefaultTypeNamespace = DefaultTypeNamespace;
 
@@ -216,15 +216,15 @@ namespace GalreTo.Model
 
                     if (e != null)
                     {
-                        if (child.LocalName != "comments" || child.NamespaceURI != Namespace.Namespace)
+                        if (child.LocalName != "comments" || child.NamespaceURI != Constants.CodeFluentNamespaceUri)
                         {
                             if (this.Element.OwnerDocument != null)
                             {
                                 XmlElement importedElement = (XmlElement)this.Element.OwnerDocument.ImportNode(e, true);
 
-                                if (IQiQLUUuO(importedProject, this.Element, importedElement, false, NodeType.Project))
+                                if (MergeAttributesOfNodesWithoutMatch(importedProject, this.Element, importedElement, false, NodeType.Project))
                                 {
-                                    Node.UuiLiUQQO(this, importedElement, importedProject.Part);
+                                    Node.SetPart(this, importedElement, importedProject.Part);
                                     this.Element.AppendChild(importedElement);
                                 }
                             }
@@ -241,7 +241,7 @@ namespace GalreTo.Model
 
                 if (parameterElement != null)
                 {
-                    if (parameterElement.LocalName != "import" || parameterElement.NamespaceURI != Namespace.Namespace)
+                    if (parameterElement.LocalName != "import" || parameterElement.NamespaceURI != Constants.CodeFluentNamespaceUri)
                         continue;
 
 					string xpath = XmlUtilities.GetAttribute<string>(parameterElement, "xpath", null);
@@ -385,14 +385,14 @@ namespace GalreTo.Model
 
 							// An element outside the model namespace cannot simply take a name
 							// attribute, so it is replaced by a renamed copy.
-							if (element.NamespaceURI != Namespace.Namespace)
-								element = Node.QLLQOLuoLl(element, name);
+							if (element.NamespaceURI != Constants.CodeFluentNamespaceUri)
+								element = Node.ResetElementName(element, name);
 							else
 								XmlUtilities.SetAttribute(element, "name", name);
 						}
 					}
 
-					Entity entity = (Entity)iuQuIIOUl(element, null);
+					Entity entity = (Entity)LoadTypeNode(element, null);
 					if (entity != null)
 					{
 						// The imported node is registered in the collection before its default
@@ -418,8 +418,8 @@ namespace GalreTo.Model
 
 							name = ConvertUtilities.GetUniqueName(names, name, StringComparison.OrdinalIgnoreCase);
 
-							if (element.NamespaceURI != Namespace.Namespace)
-								element = Node.QLLQOLuoLl(element, name);
+							if (element.NamespaceURI != Constants.CodeFluentNamespaceUri)
+								element = Node.ResetElementName(element, name);
 							else
 								XmlUtilities.SetAttribute(element, "name", name);
 						}

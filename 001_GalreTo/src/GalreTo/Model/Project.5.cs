@@ -550,7 +550,7 @@ namespace GalreTo.Model
                             // Unknown elements raise an error unless they are untyped and have no
                             // namespace; plain elements with no namespace are ignored silently.
                             if (type != NodeType.Undefined || element.NamespaceURI.Length != 0)
-                                Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), Resources.Format(LicenseHandler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), element.Name, element.CloneNode(false).OuterXml)));
+                                Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), MessageFormatter.Format(LicenseHandler.GetValue<string>(1968, Assembly.GetExecutingAssembly()), element.Name, element.CloneNode(false).OuterXml)));
                             break;
                     }
                 }
@@ -595,7 +595,7 @@ namespace GalreTo.Model
                     {
                         // A relation whose entity cannot be found is reported and skipped, so the
                         // remaining relations are still processed.
-                        Throw(this, new CodeFluentException(this, Resources.Format(LicenseHandler.GetValue<string>(2211, Assembly.GetExecutingAssembly()), relation.Entity, relation.RelationNode.OuterXml)));
+                        Throw(this, new CodeFluentException(this, MessageFormatter.Format(LicenseHandler.GetValue<string>(2211, Assembly.GetExecutingAssembly()), relation.Entity, relation.RelationNode.OuterXml)));
                         continue;
                     }
                 }

@@ -45,14 +45,14 @@ namespace GalreTo.Model
                     {
                         // A duplicate is reported through Throw. The later relation still replaces
                         // the earlier one in the table.
-                        Throw(new CodeFluentException(relation, MessageFormatter.Format(Resources.RelationPropertyAlreadyUsed, relation.Property.Name, entity.ClrFullTypeName, relation.DisplayName, e.DisplayName)));
+                        Throw(new CodeFluentException(relation, MessageFormatter.Format(NodeMessages.RelationPropertyAlreadyUsed, relation.Property.Name, entity.ClrFullTypeName, relation.DisplayName, e.DisplayName)));
                     }
                     rp[relation.Property] = relation;
 
                     e = (Relation) rrp[relation.RelatedProperty];
                     if (e != null)
                     {
-                        Throw(new CodeFluentException(relation, MessageFormatter.Format(Resources.RelationPropertyAlreadyUsed, relation.RelatedProperty.Name, relation.RelatedEntity.ClrFullTypeName, relation.DisplayName, e.DisplayName)));
+                        Throw(new CodeFluentException(relation, MessageFormatter.Format(NodeMessages.RelationPropertyAlreadyUsed, relation.RelatedProperty.Name, relation.RelatedEntity.ClrFullTypeName, relation.DisplayName, e.DisplayName)));
                     }
                     rrp[relation.RelatedProperty] = relation;
 
@@ -81,7 +81,7 @@ namespace GalreTo.Model
                     // the match.
                     Property err = Property.GetProperty(entity, property.Name);
                     if (err != null)
-                        Throw(this, new CodeFluentException(property, MessageFormatter.Format(Resources.PropertyNameAlreadyUsedInEntity, property.Name, entity.ClrFullTypeName, err.Entity.ClrFullTypeName)));
+                        Throw(this, new CodeFluentException(property, MessageFormatter.Format(NodeMessages.PropertyNameAlreadyUsedInEntity, property.Name, entity.ClrFullTypeName, err.Entity.ClrFullTypeName)));
                 }
                 // The entity model is prepared only after all of its properties are prepared.
                 entity.PrepareModel();
@@ -164,7 +164,7 @@ namespace GalreTo.Model
                                         // cannot be resolved. The error goes through Throw, and
                                         // done stays false, so if Throw returns, an implicit N:1
                                         // reverse is still added below.
-                                        Throw(this, new CodeFluentException(rrelation, MessageFormatter.Format(Resources.CantResolveRelationOneManyInferenceOrAlreadyExists, relation.DisplayName, rrelation.DisplayName))); // 1:N <-> 1:N BAD=ERROR
+                                        Throw(this, new CodeFluentException(rrelation, MessageFormatter.Format(NodeMessages.CantResolveRelationOneManyInferenceOrAlreadyExists, relation.DisplayName, rrelation.DisplayName))); // 1:N <-> 1:N BAD=ERROR
                                         continue; // error
                                     case RelationType.OneToOne:
                                         done = true;
@@ -246,12 +246,12 @@ namespace GalreTo.Model
                     if (document == null)
                     {
                         // Accessing Element before the document is loaded is an error.
-                        throw new CodeFluentException(Resources.XmlMergeableDocumentNotLoaded);
+                        throw new CodeFluentException(NodeMessages.XmlMergeableDocumentNotLoaded);
                     }
                     XmlElement element = document.SelectSingleNode("/p:project", Constants.CodeFluentNamespaceManager) as XmlElement;
                     if (element == null)
                     {
-                        throw new CodeFluentException(Resources.NodeExpectedForXmlElement, "/" + Constants.CodeFluentNamespacePrefix + ":" + ModelConstants.ProjectElementName);
+                        throw new CodeFluentException(MessageFormatter.Format(NodeMessages.NodeExpectedForXmlElement, "/" + Constants.CodeFluentNamespacePrefix + ":" + ModelConstants.ProjectElementName));
                     }
                     // Events are suspended so that attaching the element raises no change
                     // notifications. Nothing here turns them back on if the setter throws.
@@ -451,7 +451,7 @@ namespace GalreTo.Model
 
                     if (_defaultNamespaceName == null)
                     {
-                        throw new CodeFluentException(this, MessageFormatter.Format(Resources.ProjectDefaultNamespaceAttributeMissingInProject, Part.FilePath, Node.GetXPath(Element)));
+                        throw new CodeFluentException(this, MessageFormatter.Format(NodeMessages.ProjectDefaultNamespaceAttributeMissingInProject, Part.FilePath, Node.GetXPath(Element)));
                     }
 
                     // A single "." is accepted even though it is not a valid identifier. Other
@@ -459,7 +459,7 @@ namespace GalreTo.Model
                     // value is still cached.
                     if (!_defaultNamespaceName.IsValidNamespaceIdentifier() && _defaultNamespaceName != ".")
                     {
-                        Throw(this.Project, new CodeFluentException(this, Resources.InvalidDefaultNamespace, _defaultNamespaceName));
+                        Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(NodeMessages.InvalidDefaultNamespace, _defaultNamespaceName)));
                     }
 
                     defaultNamespace = GetOrCreateNamespace(_defaultNamespaceName);

@@ -743,14 +743,14 @@ namespace GalreTo.Model
                 // UnspecifiedMaxLength.
                 if (IsOtherType || (ProjectEntity != null && ProjectRelation == null))
                 {
-                    LOoliLOOUl = -1;
+                    _maxLengthValue = -1;
                 }
 
                 // Zero doubles as "not computed yet", so a stored maxLength of 0 is read again on
                 // every call. The setter resets the field to 0 to force a re-read.
                 if (_maxLengthValue == 0)
                 {
-                    _maxLengthValue = GetInt32Value("maxLength", XmlUtilities.GetAttribute<int>(Element, "maxLength", LOoliLOOUl), CultureInfo.CurrentCulture);
+                    _maxLengthValue = GetInt32Value("maxLength", XmlUtilities.GetAttribute<int>(Element, "maxLength", _maxLengthValue), CultureInfo.CurrentCulture);
 
                     // Any negative value other than UnspecifiedMaxLength is folded into it. For
                     // example, -5 becomes UnspecifiedMaxLength, and the type-based defaults below

@@ -22,6 +22,12 @@ namespace GalreTo.Model
         // the index given to the next child node (rule, imported property fragment)
         private int _childNodeIndex;
 
+        private bool _isComputed;
+        private string _persistenceLightWeightTransposeFormat;
+        private string _persistenceShortName;
+        private bool _existingEnumerationTypeResolved;
+        private int _existingPropertyIndex = -1;
+
         private string _clrFullTypeName;
         private string _clrAssemblyName;
         private string _userTypeName;

@@ -28,7 +28,7 @@ namespace GalreTo.Model
         protected internal override void LoadChildNodes()
         {
             LoadRelations();
-            uOiUvlOoll = new RendererCollection(this);
+            _uiRenderers = new RendererCollection(this);
             _rules = new RuleCollection(this);
 
             foreach (XmlNode child in this.Element.ChildNodes)
@@ -54,7 +54,7 @@ namespace GalreTo.Model
                         XmlElement rendererElement = element;
                         // Renderers have their own counter, so renderer and rule positions are
                         // numbered separately; two renderers and a rule get positions 0, 1 and 0.
-                        AddRenderer(rendererElement, uouvvllLLl++);
+                        AddRenderer(rendererElement, _rendererIndex++);
                         break;
 
                     // rules
@@ -95,7 +95,7 @@ namespace GalreTo.Model
         private void AddRenderer(XmlElement rendererElement, int position)
         {
             Renderer renderer = new Renderer(this, position, rendererElement);
-            uOiUvlOoll.Add(renderer);
+            _uiRenderers.Add(renderer);
             // The renderer is added to the collection before its own children are loaded, so it is
             // already attached to this property when they load.
             renderer.LoadChildNodes();

@@ -516,7 +516,7 @@ namespace GalreTo.Model
                 if (typeName.IndexOf(ConstChar._comma) > 0)
                 {
                     AssemblyUtilities.ParsedType p = AssemblyUtilities.ParsedType.Parse(typeName);
-                    this.uQoliIQlOl = p.AssemblyName;
+                    this._clrAssemblyName = p.AssemblyName;
                     typeName = p.ToString(AssemblyUtilities.ParsedType.OutputOptions.FullNameNoGeneric);
                 }
 
@@ -525,7 +525,7 @@ namespace GalreTo.Model
                 // there.
                 if (typeName.IndexOf(ConstChar._dot) > 0)
                 {
-                    this.uQoliIQlOl = AssemblyUtilities.GetAssemblyName(typeName);
+                    this._clrAssemblyName = AssemblyUtilities.GetAssemblyName(typeName);
                     typeName = AssemblyUtilities.GetFullName(typeName);
                 }
 
@@ -556,7 +556,7 @@ namespace GalreTo.Model
             {
                 // With no project, a missing type name defaults to "String", and hints and project
                 // defaults are not consulted.
-                this.QIOOvovIOl = (typeName == null) ? "String" : typeName;
+                this._typeName = (typeName == null) ? "String" : typeName;
                 return;
             }
 
@@ -565,7 +565,7 @@ namespace GalreTo.Model
                 // The type name is used as a format string with the default namespace as argument
                 // 0. For example, "{0}.Customer" with "MyApp" gives "MyApp.Customer". A name with
                 // unmatched braces makes string.Format throw.
-                this.QIOOvovIOl = string.Format(CultureInfo.CurrentCulture, typeName, Project.DefaultNamespace);
+                this._typeName = string.Format(CultureInfo.CurrentCulture, typeName, Project.DefaultNamespace);
                 return;
             }
 
@@ -576,8 +576,8 @@ namespace GalreTo.Model
                 AutoPropertyTypeNameHint apth = h as AutoPropertyTypeNameHint;
                 if (apth != null)
                 {
-                    this.QIOOvovIOl = apth.GetAutoTypeName(Name);
-                    if (this.QIOOvovIOl != null)
+                    this._typeName = apth.GetAutoTypeName(Name);
+                    if (this._typeName != null)
                     {
                         break;
                     }
@@ -585,16 +585,16 @@ namespace GalreTo.Model
             }
 
             // default value
-            if (this.QIOOvovIOl == null)
+            if (this._typeName == null)
             {
                 // Keys and other properties have separate project-wide default type names.
                 if (this.IsKey)
                 {
-                    this.QIOOvovIOl = Project.DefaultKeyPropertyTypeName;
+                    this._typeName = Project.DefaultKeyPropertyTypeName;
                 }
                 else
                 {
-                    this.QIOOvovIOl = Project.DefaultPropertyTypeName;
+                    this._typeName = Project.DefaultPropertyTypeName;
                 }
             }
         }

@@ -563,7 +563,7 @@ namespace GalreTo.Model
                 {
                     if (string.IsNullOrEmpty(this.mNativeMemberInfo.PropertyType.FullName))
                     {
-                        Project.Throw(this.Project, new CodeFluentException(this, Project.LanguageProvider.CreateText(global::SytaRa.License.Handler.GetValue<string>(14, Assembly.GetExecutingAssembly()), Name, this.Entity.ClrFullTypeName)));
+                        Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(global::SytaRa.License.Handler.GetValue<string>(14, Assembly.GetExecutingAssembly()), Name, this.Entity.ClrFullTypeName)));
                     }
                     else
                     {
@@ -609,7 +609,7 @@ namespace GalreTo.Model
                 // setting has been loaded.
                 if (this.mIsUnbounded && this.Entity != null && this.Entity.IsLightWeight)
                 {
-                    Project.Throw(this.Project, new CodeFluentException(this, Project.LanguageProvider.CreateText(global::SytaRa.License.Handler.GetValue<string>(1093, Assembly.GetExecutingAssembly()), this.Entity.ClrFullTypeName)));
+                    Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(global::SytaRa.License.Handler.GetValue<string>(1093, Assembly.GetExecutingAssembly()), this.Entity.ClrFullTypeName)));
                 }
             }
         }

@@ -26,11 +26,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return QLUovllivl;
+                return _isComputed;
             }
             private set
             {
-                QLUovllivl = value;
+                _isComputed = value;
             }
         }
 
@@ -201,9 +201,9 @@ namespace GalreTo.Model
                 // Each dictionary entry maps a constraint name to its index; a null or unparsable
                 // value gives index 0. A new array is built on every read, so changing the
                 // returned objects does not update the model.
-                UniqueConstraint[] ucsa = new UniqueConstraint[olooOluol.Count];
+                UniqueConstraint[] ucsa = new UniqueConstraint[_uniqueConstraints.Count];
                 int i = 0;
-                foreach (DictionaryEntry de in olooOluol)
+                foreach (DictionaryEntry de in _uniqueConstraints)
                 {
                     int index;
                     if (de.Value == null)
@@ -296,8 +296,8 @@ namespace GalreTo.Model
         internal void InternalSetKey(bool value)
         {
             _isKey = (value ? 1 : 0);
-            QIOOvovIOl = null;
-            QQLOluoOul = null;
+            _typeName = null;
+            _clrFullTypeName = null;
             _typeEntity = null;
             EnsureAssignKeyToNode();
         }

@@ -35,23 +35,23 @@ namespace GalreTo.Model
         {
             get
             {
-                // The result is cached. IQUOOiLULI records that a lookup was done, so a failed
+                // The result is cached. _existingEnumerationTypeResolved records that a lookup was done, so a failed
                 // lookup is not repeated. The flag is set only when a type name existed, so a null
                 // name is tried again on the next call.
-                if (_existingEnumerationType == null && !IQUOOiLULI)
+                if (_existingEnumerationType == null && !_existingEnumerationTypeResolved)
                 {
                     string fullClrTypeName;
-                    // When uQoliIQlOl is set, it is appended to ClrFullTypeName after a separator
+                    // When _clrAssemblyName is set, it is appended to ClrFullTypeName after a separator
                     // string before the type is resolved.
-                    if (!string.IsNullOrEmpty(uQoliIQlOl))
-                        fullClrTypeName = ClrFullTypeName + LicenseHandler.GetValue<string>(1048, Assembly.GetExecutingAssembly()) + uQoliIQlOl;
+                    if (!string.IsNullOrEmpty(_clrAssemblyName))
+                        fullClrTypeName = ClrFullTypeName + LicenseHandler.GetValue<string>(1048, Assembly.GetExecutingAssembly()) + _clrAssemblyName;
                     else
                         fullClrTypeName = ClrFullTypeName;
 
                     if (fullClrTypeName != null)
                     {
                         _existingEnumerationType = AssemblyUtilities.GetType(fullClrTypeName, false);
-                        IQUOOiLULI = true;
+                        _existingEnumerationTypeResolved = true;
                         // A type that resolves but is not an enum is dropped. Because the flag is
                         // already set, later calls keep returning null for it.
                         if (_existingEnumerationType != null && !_existingEnumerationType.IsEnum)
@@ -295,8 +295,8 @@ namespace GalreTo.Model
         {
             get
             {
-                // With no attribute, the value defaults to true when iQLlQiOQLI is set.
-                return GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(Element, "override", iQLlQiOQLI != null);
+                // With no attribute, the value defaults to true when _existingProperty is set.
+                return GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(Element, "override", _existingProperty != null);
             }
             set
             {

@@ -340,11 +340,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return IUQliOiuu;
+                return _persistenceLightWeightTransposeFormat;
             }
             internal set
             {
-                IUQliOiuu = value;
+                _persistenceLightWeightTransposeFormat = value;
             }
         }
 
@@ -413,11 +413,11 @@ namespace GalreTo.Model
         {
             get
             {
-                return ouLiuQOilI;
+                return _persistenceShortName;
             }
             internal set
             {
-                ouLiuQOilI = value;
+                _persistenceShortName = value;
             }
         }
 

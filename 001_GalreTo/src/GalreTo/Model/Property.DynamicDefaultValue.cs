@@ -355,7 +355,7 @@ namespace GalreTo.Model
             }
             else if (propertyName == "ExistingPropertyIndex")
             {
-                value = this.uQUiooUvQ;
+                value = this._existingPropertyIndex;
             }
             else if (propertyName == "SortOrder")
             {

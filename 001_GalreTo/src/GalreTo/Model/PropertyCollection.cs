@@ -195,7 +195,7 @@ namespace GalreTo.Model
                         (property.Project,
                          new CodeFluentException
                              (parent,
-                             Strings.PropertyAlreadyExistsException.FormatCurrent(property.Name, parent.ClrFullTypeName),
+                             MessageFormatter.Format(Strings.PropertyAlreadyExistsException, property.Name, parent.ClrFullTypeName),
                              ex));
                 }
                 else

@@ -199,7 +199,7 @@ namespace GalreTo.Model
                 // getter returns null if that handler does not throw.
                 if (ComputedName == null)
                 {
-                    Project.Throw(Project, new CodeFluentException(this, Strings.ReferenceNameMissingException.FormatCurrent(Node.GetElementDescription(Element))));
+                    Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Strings.ReferenceNameMissingException, Node.GetElementDescription(Element))));
                 }
 
                 return 
@@ -213,7 +213,7 @@ namespace GalreTo.Model
 
                 if (String.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException("value", Strings.ReferenceNameException.FormatCurrent());
+                    throw new ArgumentNullException("value", Strings.ReferenceNameException);
                 }
 
                 string oldName = this._name;
@@ -378,7 +378,7 @@ namespace GalreTo.Model
                         // circular reference.
                         if (Project.Part.Package.IsPart(value))
                         {
-                            Project.Throw(this.Project, new CodeFluentException(this, Strings.CircularReferenceException.FormatCurrent(value)));
+                            Project.Throw(this.Project, new CodeFluentException(this, MessageFormatter.Format(Strings.CircularReferenceException, value)));
                         }
                     }
 
@@ -648,7 +648,7 @@ namespace GalreTo.Model
                     }
                     catch (Exception ex)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, Strings.CannotLoadAssemblyException.FormatCurrent(ReferencedPath), ex));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Strings.CannotLoadAssemblyException, ReferencedPath), ex));
                     }
                 }
 
@@ -681,7 +681,7 @@ namespace GalreTo.Model
 
                     if (Project.Part.Package.IsPart(path))
                     {
-                        Project.Throw(Project, new CodeFluentException(this, Strings.CircularReferenceException.FormatCurrent(path)));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Strings.CircularReferenceException, path)));
                         return null;
                     }
 
@@ -694,7 +694,7 @@ namespace GalreTo.Model
                     }
                     catch (Exception ex)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, Strings.CannotLoadProjectException.FormatCurrent(path), ex));
+                        Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Strings.CannotLoadProjectException, path), ex));
                     }
                 }
 

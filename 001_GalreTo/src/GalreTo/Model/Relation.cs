@@ -17,7 +17,7 @@ namespace GalreTo.Model
     /// together, so removing or persisting one side can reach the other.
     /// </summary>
     [DebuggerDisplay("{DisplayName}")]
-    public sealed class Relation : IKeyable<string>, IDisplayNamedObject, IEquivalent<Relation>
+    public sealed class Relation : IKeyable<string>, IDisplayNamedObject, IEquivalent<Relation>, INodeInfo
     {
         private readonly Property _property;
         private readonly Property _relatedProperty;
@@ -536,5 +536,40 @@ namespace GalreTo.Model
         {
             return DisplayName;
         }
+
+        #region INodeInfo
+
+        // A relation is located where its property is declared.
+        private INodeInfo Location
+        {
+            get { return Property; }
+        }
+
+        Guid INodeInfo.Id
+        {
+            get { return Location == null ? Guid.Empty : Location.Id; }
+        }
+
+        string INodeInfo.FilePath
+        {
+            get { return Location == null ? null : Location.FilePath; }
+        }
+
+        bool IXmlLineInfo.HasLineInfo()
+        {
+            return Location != null && Location.HasLineInfo();
+        }
+
+        int IXmlLineInfo.LineNumber
+        {
+            get { return Location == null ? 0 : Location.LineNumber; }
+        }
+
+        int IXmlLineInfo.LinePosition
+        {
+            get { return Location == null ? 0 : Location.LinePosition; }
+        }
+
+        #endregion
     }
 }

@@ -174,7 +174,7 @@ namespace GalreTo.Model
                     default:
                         Project.Throw(Project,
                                       new CodeFluentException(Node.GetNodeNameNoLoad(this, childElement as IXmlLineInfo),
-                                      string.Format(CultureInfo.CurrentCulture, Resources.ProductFormattedInvalidElementInParent, childElement.Name, childElement.CloneNode(false).OuterXml)));
+                                      string.Format(CultureInfo.CurrentCulture, NodeMessages.ProductFormattedInvalidElementInParent, childElement.Name, childElement.CloneNode(false).OuterXml)));
                         break;
                 }
             }
@@ -464,7 +464,7 @@ namespace GalreTo.Model
                     _name = XmlUtilities.GetAttribute(Element, "name");
                     if (_name == null)
                     {
-                        Project.Throw(Project, new CodeFluentException(this, string.Format(CultureInfo.CurrentCulture, Resources.PropertyAttributeMissing, Node.GetNodeType(Element))));
+                        Project.Throw(Project, new CodeFluentException(this, string.Format(CultureInfo.CurrentCulture, NodeMessages.PropertyAttributeMissing, Node.GetNodeType(Element))));
                         return null;
                     }
 
@@ -483,7 +483,7 @@ namespace GalreTo.Model
                 // is refused before any other check.
                 if (IsDefault)
                 {
-                    throw new CodeFluentException(Resources.DefaultStoreNameCannotBeChanged);
+                    throw new CodeFluentException(NodeMessages.DefaultStoreNameCannotBeChanged);
                 }
 
                 // Comparing against the Name getter forces the lazy load first, so assigning the
@@ -495,14 +495,14 @@ namespace GalreTo.Model
 
                 if (string.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException("name", Resources.ObjectNameCannotBeNullOrEmpty);
+                    throw new ArgumentNullException("name", NodeMessages.ObjectNameCannotBeNullOrEmpty);
                 }
 
                 // Uniqueness is checked by name across the project's stores. A store that is not
                 // attached to a project skips this check.
                 if (Project != null && Project.Stores[value] != null)
                 {
-                    throw new ArgumentNullException("name", string.Format(CultureInfo.CurrentCulture, Resources.ProductFormattedElementNameAlreadyExists, value, NodeType));
+                    throw new ArgumentNullException("name", string.Format(CultureInfo.CurrentCulture, NodeMessages.ProductFormattedElementNameAlreadyExists, value, NodeType));
                 }
 
                 _name = value;
@@ -617,7 +617,7 @@ namespace GalreTo.Model
             // by name.
             if (item != null && item.Name == null)
             {
-                throw new CodeFluentException(Parent, string.Format(CultureInfo.CurrentCulture, Resources.PropertyAttributeMissing, Node.GetNodeType(item.Element)));
+                throw new CodeFluentException(Parent, string.Format(CultureInfo.CurrentCulture, NodeMessages.PropertyAttributeMissing, Node.GetNodeType(item.Element)));
             }
             base.InsertItem(index, item);
         }

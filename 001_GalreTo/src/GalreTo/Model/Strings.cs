@@ -169,5 +169,91 @@ namespace GalreTo.Model
         {
             get { return GetString("setCollectionCannotBeModified"); }
         }
+
+        #region Names and texts the model reads
+
+        // parameter names passed to ArgumentNullException
+        public const string E_nameIsNull = "name";
+        public const string E_nsIsNull = "ns";
+        public const string E_objIsNull = "obj";
+        public const string E_newNameIsNull = "newName";
+        public const string E_otherIsNull = "other";
+        public const string E_partIsNull = "part";
+        public const string E_projectIsNull = "project";
+        public const string E_typeIsNull = "type";
+
+        // separators of the display texts of rows
+        public const string SPACESEPARATOR = " ";
+        public const string SEPARATOR = "(";
+        public const string CLOSEPARENTHESIS = ")";
+        public const string EQUALITY = "=";
+
+        /// <summary>Gets the text of the CannotLoadAssemblyException message.</summary>
+        public static string CannotLoadAssemblyException
+        {
+            get { return GetString("CannotLoadAssemblyException"); }
+        }
+
+        /// <summary>Gets the text of the CannotLoadProjectException message.</summary>
+        public static string CannotLoadProjectException
+        {
+            get { return GetString("CannotLoadProjectException"); }
+        }
+
+        /// <summary>Gets the text of the CircularReferenceException message.</summary>
+        public static string CircularReferenceException
+        {
+            get { return GetString("CircularReferenceException"); }
+        }
+
+        /// <summary>Gets the text of the PropertyAlreadyExistsException message.</summary>
+        public static string PropertyAlreadyExistsException
+        {
+            get { return GetString("PropertyAlreadyExistsException"); }
+        }
+
+        /// <summary>Gets the text of the ReferenceNameException message.</summary>
+        public static string ReferenceNameException
+        {
+            get { return GetString("ReferenceNameException"); }
+        }
+
+        /// <summary>Gets the text of the ReferenceNameMissingException message.</summary>
+        public static string ReferenceNameMissingException
+        {
+            get { return GetString("ReferenceNameMissingException"); }
+        }
+
+        /// <summary>Gets the text of the EmptyStringErrorText message.</summary>
+        public static string EmptyStringErrorText
+        {
+            get { return GetString("EmptyStringErrorText"); }
+        }
+
+        /// <summary>Gets the text of the InvalidSetTypeNameErrorText message.</summary>
+        public static string InvalidSetTypeNameErrorText
+        {
+            get { return GetString("InvalidSetTypeNameErrorText"); }
+        }
+
+        /// <summary>Gets the text of the InvalidXmlElementErrorText message.</summary>
+        public static string InvalidXmlElementErrorText
+        {
+            get { return GetString("InvalidXmlElementErrorText"); }
+        }
+
+        /// <summary>Gets the text of the NullElementErrorText message.</summary>
+        public static string NullElementErrorText
+        {
+            get { return GetString("NullElementErrorText"); }
+        }
+
+        /// <summary>Gets the text of the TypeAttributeNameErrorText message.</summary>
+        public static string TypeAttributeNameErrorText
+        {
+            get { return GetString("TypeAttributeNameErrorText"); }
+        }
+
+        #endregion
     }
 }

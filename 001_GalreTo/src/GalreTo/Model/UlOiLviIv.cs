@@ -461,17 +461,17 @@ namespace GalreTo.Model
 		UI,
 		End,
 		/// <summary>
-		/// ProjectTypesInference,
-		// steps of the project load that run after the inference steps above
+		/// ProjectTypesInference is declared after End, so its numeric value is greater than End's,
+		/// even though the names suggest it belongs earlier in the import.
+		/// </summary>
+		ProjectTypesInference,
+		// steps of the project load and of the entity inference named by their callers
 		Types,
 		Properties,
 		Views,
 		Attributes,
 		Static,
-		Dynamic is declared after End, so its numeric value is greater than End's,
-		/// even though the names suggest it belongs earlier in the import.
-		/// </summary>
-		ProjectTypesInference
+		Dynamic
 	}
 
 	public interface IMessageValue

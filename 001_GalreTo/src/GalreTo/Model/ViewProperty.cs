@@ -1063,7 +1063,7 @@ namespace GalreTo.Model
                         // Typing an explicit type name also overwrites _dbType, _uiType and
                         // _projectUserType, so those fields depend on ClrFullTypeName having been
                         // read at least once.
-                        Property.ComputeAttribute(this.Project, _view.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
+                        Property.ComputeTypeCache(this.Project, _view.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
 
 						// notify possible project UserType of its use (for future Modelling validation)
 						if (_projectUserType != null)
@@ -1081,11 +1081,11 @@ namespace GalreTo.Model
                             // compute from entity instead of mapping
                             if (_view != null && _view.Entity != null)
                             {
-                                Property.ComputeAttribute(this.Project, _view.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
+                                Property.ComputeTypeCache(this.Project, _view.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
                             }
                             else if (this.ProjectProperty.Entity != null)
                             {
-                                Property.ComputeAttribute(this.Project, this.ProjectProperty.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
+                                Property.ComputeTypeCache(this.Project, this.ProjectProperty.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
                             }
 
                             // The UI type is taken from the entity property after ComputeAttribute
@@ -1110,7 +1110,7 @@ namespace GalreTo.Model
                         _fullTypeName = this.Project.DefaultPropertyTypeName;
                         if (_view != null && _view.Entity != null)
                         {
-                            Property.ComputeAttribute(this.Project, _view.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
+                            Property.ComputeTypeCache(this.Project, _view.Entity, false, ref _fullTypeName, out _dbType, out _uiType, out _projectUserType, out isNullable);
                         }
 	                    if (_projectUserType != null)
 		                    _projectUserType.TypedObjects.Add(this);
@@ -1446,7 +1446,7 @@ namespace GalreTo.Model
 							Boolean? tempIsNullable;
 							// Only the UI type is kept here; the temporary outputs leave the
 							// cached DbType and user type untouched.
-							Property.ComputeAttribute(this.Project, _view.Entity, false, ref fullTypeName, out tempDbType, out _uiType, out tempUserType, out tempIsNullable);
+							Property.ComputeTypeCache(this.Project, _view.Entity, false, ref fullTypeName, out tempDbType, out _uiType, out tempUserType, out tempIsNullable);
 						}
 					}
 				}

@@ -673,16 +673,16 @@ namespace GalreTo.Model.Code
                 return;
 
             if (this.Settings[Str(1138)] == null)
-                this.Settings.Add(Setting.Create(this.OwnerProject, this, this.settingIndex++, Str(1138), this.PermanentModelId.ToString(Str(2525))));
+                this.Settings.Add(Setting.CreateSetting(this.Project, this, this.settingIndex++, Str(1138), this.PermanentModelId.ToString(Str(2525))));
 
             if (this.Settings[Str(2255)] == null)
-                this.Settings.Add(Setting.Create(this.OwnerProject, this, this.settingIndex++, Str(2255), this.Entity.ClrFullTypeName + Str(635) + this.UniqueReadableName));
+                this.Settings.Add(Setting.CreateSetting(this.Project, this, this.settingIndex++, Str(2255), this.Entity.ClrFullTypeName + Str(635) + this.UniqueReadableName));
 
             if (this.Settings[Str(2934)] == null)
-                this.Settings.Add(Setting.Create(this.OwnerProject, this, this.settingIndex++, Str(2934), this.Name));
+                this.Settings.Add(Setting.CreateSetting(this.Project, this, this.settingIndex++, Str(2934), this.Name));
 
             if (this.Settings[Str(262)] == null)
-                this.Settings.Add(Setting.Create(this.OwnerProject, this, this.settingIndex++, Str(262), this.BindingFlags.ToString()));
+                this.Settings.Add(Setting.CreateSetting(this.Project, this, this.settingIndex++, Str(262), this.BindingFlags.ToString()));
         }
 
         /// <summary>
@@ -1395,7 +1395,7 @@ namespace GalreTo.Model.Code
                         if (this.returnTypeName == null)
                             return;
 
-                        Property.ResolveType(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
+                        Property.ComputeTypeCache(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
 
                         if (this.Project == null || this.Project.Types == null)
                             return;
@@ -1428,7 +1428,7 @@ namespace GalreTo.Model.Code
                         if (this.returnTypeName == null)
                             return;
 
-                        Property.ResolveType(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
+                        Property.ComputeTypeCache(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
 
                         if (this.Project == null || this.Project.Types == null)
                             return;
@@ -1459,7 +1459,7 @@ namespace GalreTo.Model.Code
                     if (this.returnTypeName == null)
                         return;
 
-                    Property.ResolveType(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
+                    Property.ComputeTypeCache(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
 
                     if (this.Project == null || this.Project.Types == null)
                         return;
@@ -1480,7 +1480,7 @@ namespace GalreTo.Model.Code
                     this.returnTypeName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, Str(1163), (string)null), true);
                     if (this.returnTypeName != null)
                     {
-                        Property.ResolveType(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
+                        Property.ComputeTypeCache(this.Project, this.Entity, true, ref this.returnTypeName, out this.returnDbType, out uiType, out userType, out isNullable);
 
                         if (this.Project != null && this.Project.Types != null)
                             this.returnProjectType = this.Project.Types.Find(this.returnTypeName);

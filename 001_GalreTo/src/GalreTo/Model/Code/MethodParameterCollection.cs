@@ -133,7 +133,7 @@ namespace GalreTo.Model.Code
                     }
                     else
                     {
-                        Project.Throw(parameter.Project, new CodeFluentException(Parent, MessageResources.MethodParameterAlreadyExist2, parameter.Name));
+                        Project.Throw(parameter.Project, new CodeFluentException(Parent, MessageFormatter.Format(MessageResources.MethodParameterAlreadyExist2, parameter.Name)));
                     }
                 }
 

@@ -191,10 +191,26 @@ namespace GalreTo.Model.Design
         CodeFluentMetroCopyAsXml = 157,
         MetroReference = 158,
         CodeFluentMetroPart = 159,
-        /// <summary>
-        /// This is the highest defined index. Casting a larger number still compiles but matches no
-        /// name.
-        /// </summary>
-        CodeFluentRelation = 160
+        CodeFluentRelation = 160,
+
+        // pictures the modeler names that no other member stands for (blank placeholders like all pictures)
+        Assembly = 161,
+        CKBiz = 162,
+        DataFile = 163,
+        FlagToolsPan = 164,
+        FolderSelected = 165,
+        FormsDesigner = 166,
+        Fragment = 167,
+        Layout = 168,
+        Link2 = 169,
+        None = 0,
+        PaintSurfaceHS = 171,
+        PaintSurfaceRemove = 172,
+        ProjectResources = 173,
+        Statement = 174,
+        StaticData = 175,
+        WindowsApplication = 176,
+        Xml = 177,
+        XmlEditor = 178,
     }
 }

@@ -367,7 +367,7 @@ namespace GalreTo.Model.Design
                 return null;
 
             if (property.ProjectEnumeration != null)
-                return ConvertUtilities.ConcatenateCollection(property.ProjectEnumeration.Parse(value), "Name", ", ");
+                return ConvertUtilities.ConcatenateCollection(property.ProjectEnumeration.Parse(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)), "Name", ", ");
 
             if (property.ProjectEntity != null)
                 return ProjectEntityTypeConverter.GetKey(value);

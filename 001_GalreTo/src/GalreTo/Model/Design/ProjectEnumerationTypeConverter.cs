@@ -62,7 +62,7 @@ namespace GalreTo.Model.Design
 
                             // Each enumeration value that Parse yields for the value is listed by
                             // name, joined by a separator added before every name but the first.
-                            foreach (EnumerationValue enumerationValue in enumeration.Parse(value))
+                            foreach (EnumerationValue enumerationValue in enumeration.Parse(Convert.ToString(value, CultureInfo.InvariantCulture)))
                             {
                                 if (builder.Length > 0)
                                     builder.Append(SytaRa.License.Handler.GetValue<string>(1048, System.Reflection.Assembly.GetExecutingAssembly()));

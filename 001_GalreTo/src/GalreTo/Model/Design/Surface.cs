@@ -588,7 +588,7 @@ namespace GalreTo.Model.Design
             // category
             if (categoryPaths != null && categoryPaths.Count == 1)
             {
-                Category category = Project.Categories.GetCategory(categoryPaths[0]);
+                Category category = Project.Categories.FindByPath(categoryPaths[0]);
                 if (category != null)
                 {
                     return new List<Node>(EnumeratorConverter<BaseType, Node>.GetEnumerable(category.Types));

@@ -27,6 +27,15 @@ namespace GalreTo.Model.Packaging
         /// This is non-null only during a Save call that passes a new default namespace.
         /// </summary>
         internal string _newDefaultNamespace;
+
+        /// <summary>
+        /// Gets the default namespace a save in progress writes in place of the project's one
+        /// (see SaveAs with a new default namespace); null outside such a save.
+        /// </summary>
+        internal string SavingDefaultNamespace
+        {
+            get { return _newDefaultNamespace; }
+        }
         private int _searchEngineMaxTokenSize;
         private int _searchEngineMinTokenSize;
         private bool _searchEngineFullWords;

@@ -110,7 +110,7 @@ namespace GalreTo.Model.Packaging
                 && IOUtilities.FileExists(this.AbsoluteFilePath)
                 && !this.IsModel)
             {
-                throw new CodeFluentException(node, Strings.Duplicate(Resources.SR.ERR_PartAlreadyDefinesAtPosition,  this.AbsoluteFilePath));
+                throw new CodeFluentException(node, MessageFormatter.Format(Resources.SR.ERR_PartAlreadyDefinesAtPosition,  this.AbsoluteFilePath));
             }
             this._nodes.Add(node);
         }
@@ -680,7 +680,7 @@ namespace GalreTo.Model.Packaging
                     Part part = this.ChildParts[e.NewIndex] as Part;
                     if (!(part is ProjectPart))
                     {
-                        throw new CodeFluentException(Strings.Duplicate(Resources.SR.ERR_ThePartMustBeOfTypeProjectPart, part.AbsoluteFilePath));
+                        throw new CodeFluentException(MessageFormatter.Format(Resources.SR.ERR_ThePartMustBeOfTypeProjectPart, part.AbsoluteFilePath));
                     }
                     break;
                 case ListChangedType.ItemDeleted:
@@ -1324,7 +1324,7 @@ namespace GalreTo.Model.Packaging
         /// <returns>The file contents.</returns>
         public string SaveAsText(ProjectSaveOptions options)
         {
-            options = ProjectPackage.GetSaveOptions(options, this.SaveOptions);
+            options = ProjectPackage.SetSaveBehavior(options, this.SaveOptions);
             using (MemoryStream writeStream = new MemoryStream())
             {
                 // The encoding is built without a byte order mark, so the returned string never
@@ -1613,7 +1613,7 @@ namespace GalreTo.Model.Packaging
                 return;
             }
 
-            options = ProjectPackage.GetSaveOptions(options, this.SaveOptions);
+            options = ProjectPackage.SetSaveBehavior(options, this.SaveOptions);
 
             try
             {
@@ -1818,7 +1818,7 @@ namespace GalreTo.Model.Packaging
             }
 
             // Unspecified bits in the options are filled from the part's own SaveOptions.
-            options = ProjectPackage.GetSaveOptions(options, this.SaveOptions);
+            options = ProjectPackage.SetSaveBehavior(options, this.SaveOptions);
 
             if (filePath == null)
             {

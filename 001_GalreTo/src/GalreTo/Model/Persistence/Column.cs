@@ -58,6 +58,12 @@ namespace GalreTo.Model.Persistence
         private RelationCollection _relations;
         private string _uniqueShortName;
         internal Column _rootColumn;
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the database enforces the relation the column
+        /// stands for (taken from the relation when the column is built).
+        /// </summary>
+        internal bool PersistenceEnforce { get; set; }
         private bool _isRowVersion;
         private bool _isTrackCreationUser;
         private bool _isTrackCreationTime;

@@ -155,13 +155,13 @@ namespace GalreTo.Model.Persistence
                 {
                     if (throwOnError)
                     {
-                        Project.Throw(property.Project, new CodeFluentException(property, Resources.FormatString("13135", property.DisplayName)));
+                        Project.Throw(property.Project, new CodeFluentException(property, Strings.GetString("Resource_13135", property.DisplayName)));
                     }
                     return null;
                 }
                 if (throwOnError)
                 {
-                    Project.Throw(property.Project, new CodeFluentException(property, Resources.FormatString("118", property.DisplayName, columns.Count)));
+                    Project.Throw(property.Project, new CodeFluentException(property, Strings.GetString("Resource_118", property.DisplayName, columns.Count)));
                 }
                 return null;
 
@@ -232,7 +232,7 @@ namespace GalreTo.Model.Persistence
             // A name is required because it is the key in the case-insensitive name map.
             if (column.Name == null)
             {
-                throw new ArgumentException(Resources.FormatString("129", column.GetType().FullName), "column");
+                throw new ArgumentException(Strings.GetString("Resource_129", column.GetType().FullName), "column");
             }
             Column column2;
             // A column whose name is already present is silently ignored. It is added neither to
@@ -551,7 +551,7 @@ namespace GalreTo.Model.Persistence
                 // reference.
                 if (this.TableRef.Table != column.Table)
                 {
-                    throw new ArgumentException(Resources.FormatString("146", tableRef.TableFullName, column.FullName), "column");
+                    throw new ArgumentException(Strings.GetString("Resource_146", tableRef.TableFullName, column.FullName), "column");
                 }
             }
         }

@@ -133,14 +133,14 @@ namespace GalreTo.Model.Persistence
             Table table = Table.CreateFromEntity(this, 0, new Hashtable(StringComparer.CurrentCultureIgnoreCase), foreignKeyConstraints, entity);
             // Identity, unique and index building must run before the column sort and before
             // foreign keys are resolved. This follows the order used in BuildModel.
-            table.BuildIdentityConstraint(0);
+            table.CreateAscendencyForeignKeys(0);
             
             // build MUST called for tables who have no columns and have been directly added trough API,
             // since if upper level does not call build method, table columns and constraints are not valid
-            table.BuildUniqueConstraints();
+            table.CreateUniqueConstraints();
 
             // rebuild indexes.
-            table.BuildIndexes();
+            table.CreateIndexes();
 
             table.Columns.Sort();
 
@@ -222,14 +222,14 @@ namespace GalreTo.Model.Persistence
             // build schema relative constraints 
             foreach (Table table in Tables)
             {
-                table.BuildIdentityConstraint(0);
+                table.CreateAscendencyForeignKeys(0);
 
                 // build method MUST be called when tables has no columns and constraints have been directly added since
                 // we are building our primary model for non generated code based on classes directly rather than tables stored on cfg file.
-                table.BuildUniqueConstraints();
+                table.CreateUniqueConstraints();
 
                 // rebuild indexes.
-                table.BuildIndexes();
+                table.CreateIndexes();
 
                 table.Columns.Sort();
             }

@@ -108,7 +108,7 @@ namespace GalreTo.Model.Persistence
                 throw new CodeFluentInternalException();
             }
             // Always adds CreateWithNoCheck to the source flags, and passes no pending list.
-            keyColumns[0].Table.DsfbufGpsfjhoLfz(level, null, foreignKey.ForeignKeyFlags | ForeignKeyFlags.CreateWithNoCheck, foreignKey.Relation, foreignKey.Relation, foreignKey.ReferencedTable, columns, foreignKey.ReferencedColumns);
+            keyColumns[0].Table.CreateForeignKey(level, null, foreignKey.ForeignKeyFlags | ForeignKeyFlags.CreateWithNoCheck, foreignKey.Relation, foreignKey.Relation, foreignKey.ReferencedTable, columns, foreignKey.ReferencedColumns);
         }
 
         public void Create(Database database, int level, List<PendingForeignKey> pending)
@@ -124,12 +124,12 @@ namespace GalreTo.Model.Persistence
                 {
                     return;
                 }
-                Relation.Entity.Table.DsfbufGpsfjhoLfz(level, pending, Flags, Relation, Relation, Relation.RelatedEntity.Table, Columns, Relation.RelatedEntity.Table.PrimaryKey.Columns);
+                Relation.Entity.Table.CreateForeignKey(level, pending, Flags, Relation, Relation, Relation.RelatedEntity.Table, Columns, Relation.RelatedEntity.Table.PrimaryKey.Columns);
                 // For a derived related entity, a second key with Inherit is added to the root
                 // entity's table over the same columns.
                 if (Relation.RelatedEntity.IsProjectDerived)
                 {
-                    Relation.Entity.Table.DsfbufGpsfjhoLfz(level, pending, ForeignKeyFlags.Inherit, Relation, Relation, Relation.RelatedEntity.RootEntity.Table, Columns, Relation.RelatedEntity.RootEntity.Table.PrimaryKey.Columns);
+                    Relation.Entity.Table.CreateForeignKey(level, pending, ForeignKeyFlags.Inherit, Relation, Relation, Relation.RelatedEntity.RootEntity.Table, Columns, Relation.RelatedEntity.RootEntity.Table.PrimaryKey.Columns);
                 }
                 return;
             }
@@ -202,7 +202,7 @@ namespace GalreTo.Model.Persistence
                 {
                     throw new CodeFluentInternalException();
                 }
-                descendant.Table.DsfbufGpsfjhoLfz(level + 1, pending, ForeignKey.ForeignKeyFlags, ForeignKey.Relation, ForeignKey.Relation, ForeignKey.ReferencedTable, columns, ForeignKey.ReferencedColumns);
+                descendant.Table.CreateForeignKey(level + 1, pending, ForeignKey.ForeignKeyFlags, ForeignKey.Relation, ForeignKey.Relation, ForeignKey.ReferencedTable, columns, ForeignKey.ReferencedColumns);
             }
         }
     }

@@ -400,7 +400,7 @@ namespace GalreTo.Model.Persistence
 									join = joins.GetCompatibleJoin(prop.Columns[0].Table, constraints);
 
 									if (join != null)
-										join.SolvedProperty = prop;
+										join.Property = prop;
 								}
 
 								return CreateRecordColumn(parent, table, prop, joins, join);
@@ -1117,7 +1117,7 @@ namespace GalreTo.Model.Persistence
 						join = joins.AddConstraint(cons, join, AddConstraintOptions.AllowReverse);
 
 						if (join != null)
-							join.SolvedProperty = prop;
+							join.Property = prop;
 
 						solved = true;
 						break;
@@ -1135,7 +1135,7 @@ namespace GalreTo.Model.Persistence
 						join = joins.AddConstraint(cons, join, AddConstraintOptions.Deep | AddConstraintOptions.AllowReverse);
 
 						if (join != null)
-							join.SolvedProperty = prop;
+							join.Property = prop;
 
 						ProcedureJoinStatement.ApplyJoinConstraint(cons, join);
 						solved = true;

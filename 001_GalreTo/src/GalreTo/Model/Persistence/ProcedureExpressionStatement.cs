@@ -487,24 +487,24 @@ namespace GalreTo.Model.Persistence
 			if (this._leftExpression.RefColumn != null && this._rightExpression.Parameter != null)
 			{
                 if (parentProcedure == null)
-				    this._leftExpression.RefColumn.Column.VerifyOperation(_leftExpression.View, operation, _rightExpression.Parameter);
+				    this._leftExpression.RefColumn.Column.CheckOperation(_leftExpression.View, operation, _rightExpression.Parameter);
                 else
-                    this._leftExpression.RefColumn.Column.VerifyOperation(parentProcedure, operation, _rightExpression.Parameter);
+                    this._leftExpression.RefColumn.Column.CheckOperation(parentProcedure, operation, _rightExpression.Parameter);
             }
 			else if (this._leftExpression.Parameter != null && this._rightExpression.RefColumn != null)
 			{
                 if (parentProcedure == null)
-                    this._rightExpression.RefColumn.Column.VerifyOperation(_leftExpression.View, operation, this._leftExpression.Parameter);
+                    this._rightExpression.RefColumn.Column.CheckOperation(_leftExpression.View, operation, this._leftExpression.Parameter);
                 else
-                    this._rightExpression.RefColumn.Column.VerifyOperation(parentProcedure, operation, this._leftExpression.Parameter);
+                    this._rightExpression.RefColumn.Column.CheckOperation(parentProcedure, operation, this._leftExpression.Parameter);
             }
 			else if (this._leftExpression.RefColumn != null && this._rightExpression.RefColumn != null)
 			{
                 // For two columns, the right column checks the operation against the left column.
                 if (parentProcedure == null)
-                    this._rightExpression.RefColumn.Column.VerifyOperation(_leftExpression.View, operation, this._leftExpression.RefColumn.Column);
+                    this._rightExpression.RefColumn.Column.CheckOperation(_leftExpression.View, operation, this._leftExpression.RefColumn.Column);
                 else
-                    this._rightExpression.RefColumn.Column.VerifyOperation(parentProcedure, operation, this._leftExpression.RefColumn.Column);
+                    this._rightExpression.RefColumn.Column.CheckOperation(parentProcedure, operation, this._leftExpression.RefColumn.Column);
             }
 		}
 
@@ -666,23 +666,23 @@ namespace GalreTo.Model.Persistence
 
 			if (this._leftExpression != null)
 			{
-				Stores.Push(this._leftExpression);
+				Stores.Merge(this._leftExpression);
 			}
 
 			if (this._rightExpression != null)
 			{
-				Stores.Push(this._rightExpression);
+				Stores.Merge(this._rightExpression);
 			}
 
 			// A parameter contributes its table only when it is bound to a column.
 			if (this._parameter != null && this._parameter.Column != null)
 			{
-				Stores.Push(this._parameter.Column.Table);
+				Stores.Merge(this._parameter.Column.Table);
 			}
 
 			if (this._refColumn != null)
 			{
-				Stores.Push(this._refColumn.Column.Table);
+				Stores.Merge(this._refColumn.Column.Table);
 			}
 		}
 

@@ -92,6 +92,12 @@ namespace GalreTo.Model.Persistence
 			}
 		}
 
+		/// <summary>
+		/// Gets or sets the property this join was made to reach (a relation property of the
+		/// query); null for joins the builder adds by itself.
+		/// </summary>
+		public Property Property { get; set; }
+
 		internal Property _CorrelateProperty
 		{
 			get
@@ -414,13 +420,13 @@ namespace GalreTo.Model.Persistence
 
 			if (this.Table != null)
 			{
-				this.Stores.Check(this.Table);
+				this.Stores.Merge(this.Table);
 			}
 			if (this.ReferencedTable != null)
 			{
-				this.Stores.Check(this.ReferencedTable);
+				this.Stores.Merge(this.ReferencedTable);
 			}
-			this.Stores.Check(_joins);
+			this.Stores.Merge(_joins);
 		}
 
 		#region Relative Properties
@@ -496,7 +502,7 @@ namespace GalreTo.Model.Persistence
 				{
 					if (!_foreignkey.Table.IsEquivalent(this.Table) && !_foreignkey.Table.IsEquivalent(this.ReferencedTable) && !_foreignkey.ReferencedTable.IsEquivalent(this.Table) && !_foreignkey.ReferencedTable.IsEquivalent(this.ReferencedTable))
 					{
-						throw new CodeFluentInternalException(Resources.InvalidJoin + this.DisplayName + Resources.With + _foreignkey.DisplayName);
+						throw new CodeFluentInternalException(NodeMessages.InvalidJoin + this.DisplayName + NodeMessages.With + _foreignkey.DisplayName);
 					}
 				}
 				return _constraints;

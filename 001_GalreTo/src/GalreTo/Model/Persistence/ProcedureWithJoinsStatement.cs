@@ -127,12 +127,12 @@ namespace GalreTo.Model.Persistence
 		{
 			base.PopulateStores();
 
-			Stores.Populate(Tables);
-			Stores.Populate(Joins);
+			Stores.Merge(Tables);
+			Stores.Merge(Joins);
 
 			if (_where != null)
 			{
-				Stores.Populate(_where);
+				Stores.Merge(_where);
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace GalreTo.Model.Persistence
 							if (string.Compare(relation.RelatedProperty.Name, propertyName, StringComparison.OrdinalIgnoreCase) == 0)
 							{
 								TableRef tableRef = null;
-								ProcedureJoinStatement joinStatement = join.GetConstraintJoin(column.Table);
+								ProcedureJoinStatement joinStatement = join.FindJoinWithTable(column.Table);
 								if (joinStatement != null)
 								{
 									tableRef = joinStatement.TableRef;
@@ -290,13 +290,13 @@ namespace GalreTo.Model.Persistence
 
 			foreach (ProcedureJoinStatement join in _joins)
 			{
-				ProcedureJoinStatement j = join.GetConstraintJoin(constraints);
+				ProcedureJoinStatement j = join.FindJoinWithConstraint(constraints);
 				if( j != null)
 				{
 					if(j.ReferencedTable == table)
 						return j;
 
-					j = join.GetConstraintJoin(table);
+					j = join.FindJoinWithTable(table);
 					if (j != null)
 					{
 						return j;
@@ -628,7 +628,7 @@ namespace GalreTo.Model.Persistence
 					// level.
 					foreach (ProcedureJoinStatement j in this._joins)
 					{
-						existingJoin = j.GetConstraintJoin(symmetricConstraint);
+						existingJoin = j.FindJoinWithConstraint(symmetricConstraint);
 						if (existingJoin != null)
 						{
 							break;
@@ -787,7 +787,7 @@ namespace GalreTo.Model.Persistence
 				{
 					// recursion exit
 
-					if (join.ContainsConstraintJoin(ancestorJoin))
+					if (join.JoinsEquals(ancestorJoin))
 					{
 						RemovedJoin toReplace = new RemovedJoin();
 						toReplace.Remove = join;
@@ -809,7 +809,7 @@ namespace GalreTo.Model.Persistence
 				ProcedureJoinStatement childJoin = (ProcedureJoinStatement)join.Joins[0];
 				RemoveInvalidJoins(childJoin.Joins);
 
-				if (childJoin.Joins.Count == 0 && childJoin.ContainsConstraintJoin(join))
+				if (childJoin.Joins.Count == 0 && childJoin.JoinsEquals(join))
 				{
 					// same constraint
 
@@ -839,7 +839,7 @@ namespace GalreTo.Model.Persistence
 				{
 					// check for all other siblings
 
-					int index = existingChildren.FindIndex(delegate(ProcedureJoinStatement cjoin) { return cjoin.ContainsConstraintJoin(join1); });
+					int index = existingChildren.FindIndex(delegate(ProcedureJoinStatement cjoin) { return cjoin.JoinsEquals(join1); });
 					if (index >= 0)
 					{
 						// update joins: merge
@@ -946,7 +946,7 @@ namespace GalreTo.Model.Persistence
 				// An equivalent join is reused when it has no property, has the same property, or
 				// when the new join has a single relation-backed constraint whose property or
 				// related property is the existing join's property.
-				if (join.ContainsConstraintJoin(joinStatement, false))
+				if (join.JoinsEquals(joinStatement, false))
 				{
 					if (join.Property == null)
 					{

@@ -81,7 +81,7 @@ namespace GalreTo.Model.Persistence
 		/// other relation type and when the relation property is not set. The tables hashtable,
 		/// keyed by persistence name, is shared across the whole recursive build.
 		/// </summary>
-		internal static Table vUuiIlULU(Database database, int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, Relation relation)
+		internal static Table CreateFromRelation(Database database, int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, Relation relation)
 		{
 			if (database == null)
 				throw new ArgumentNullException(Handler.GetValue<string>(640, typeof(Table).Assembly));
@@ -150,8 +150,8 @@ namespace GalreTo.Model.Persistence
 		/// </summary>
 		private void CreateRelationTableColumns(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys)
 		{
-			Table entityTable = UlOoviOuil(Database, depth + 1, tables, foreignKeys, Relation.Entity);
-			Table relatedTable = UlOoviOuil(Database, depth + 1, tables, foreignKeys, Relation.RelatedEntity);
+			Table entityTable = CreateFromEntity(Database, depth + 1, tables, foreignKeys, Relation.Entity);
+			Table relatedTable = CreateFromEntity(Database, depth + 1, tables, foreignKeys, Relation.RelatedEntity);
 
 			// keys
 			int sortOrder = 0;
@@ -164,7 +164,7 @@ namespace GalreTo.Model.Persistence
 				// GetUniqueColumnName matters when both sides have same-named keys, as in a self
 				// relation. If both sides have "Id", the related column becomes "Id2".
 				Column column = new Column(this, keyColumn.Property, relations, GetUniqueColumnName(keyColumn.Name, null), true, false, keyColumn.Size, keyColumn.DbType, keyColumn.DefaultValue);
-				column.ovlolOou = Relation.MustPersistenceEnforce;
+				column.PersistenceEnforce = Relation.MustPersistenceEnforce;
 				column.KeyProperty = keyColumn.KeyProperty;
 				column.SortOrder = sortOrder++;
 				Columns.Add(column);
@@ -174,7 +174,7 @@ namespace GalreTo.Model.Persistence
 
 			// The foreign key to the entity table is built only from the columns collected in the
 			// loop above, paired against that table's primary key columns.
-			DsfbufGpsfjhoLfz(depth + 1, foreignKeys, ForeignKeyFlags.Entity, Relation, Relation, entityTable, RelationKeyColumns, entityTable.PrimaryKey.Columns);
+			CreateForeignKey(depth + 1, foreignKeys, ForeignKeyFlags.Entity, Relation, Relation, entityTable, RelationKeyColumns, entityTable.PrimaryKey.Columns);
 
 			foreach (Column keyColumn in relatedTable.PrimaryKey.Columns)
 			{
@@ -183,7 +183,7 @@ namespace GalreTo.Model.Persistence
 				keyColumn.Relations.AddTo(relations);
 
 				Column column = new Column(this, keyColumn.Property, relations, GetUniqueColumnName(keyColumn.Name, null), true, false, keyColumn.Size, keyColumn.DbType, keyColumn.DefaultValue);
-				column.ovlolOou = Relation.SymmetricRelation.MustPersistenceEnforce;
+				column.PersistenceEnforce = Relation.SymmetricRelation.MustPersistenceEnforce;
 				column.KeyProperty = keyColumn.KeyProperty;
 				column.SortOrder = sortOrder++;
 				Columns.Add(column);
@@ -191,14 +191,14 @@ namespace GalreTo.Model.Persistence
 				RelationRelatedKeyColumns.Add(column);
 			}
 
-			DsfbufGpsfjhoLfz(depth + 1, foreignKeys, ForeignKeyFlags.RelatedEntity, Relation, Relation, relatedTable, RelationRelatedKeyColumns, relatedTable.PrimaryKey.Columns);
+			CreateForeignKey(depth + 1, foreignKeys, ForeignKeyFlags.RelatedEntity, Relation, Relation, relatedTable, RelationRelatedKeyColumns, relatedTable.PrimaryKey.Columns);
 		}
 
 		/// <summary>
 		/// Builds or reuses the table of an entity. For a derived entity, the root entity table is
 		/// resolved first. The same cycle rule applies as for relation tables.
 		/// </summary>
-		internal static Table UlOoviOuil(Database database, int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, Entity entity)
+		internal static Table CreateFromEntity(Database database, int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys, Entity entity)
 		{
 			if (database == null)
 				throw new ArgumentNullException(Handler.GetValue<string>(640, typeof(Table).Assembly));
@@ -234,7 +234,7 @@ namespace GalreTo.Model.Persistence
 			tables.Add(table.Name, table);
 			// A non-derived table is its own root. RootTable throws if this field was never set.
 			if (entity.IsProjectDerived)
-				table._rootTable = UlOoviOuil(database, depth, tables, foreignKeys, entity.RootEntity);
+				table._rootTable = CreateFromEntity(database, depth, tables, foreignKeys, entity.RootEntity);
 			else
 				table._rootTable = table;
 			// _isCreating is cleared after the key columns and before the non-key columns. A
@@ -257,7 +257,7 @@ namespace GalreTo.Model.Persistence
 		/// ignoring case, wins. Then come the entity's views, the database tables and the database
 		/// views. Returns null for no sources, or after reporting an error when nothing matches.
 		/// </summary>
-		internal static Table QloULIOLIl(lIvoOIOvo sources, Entity entity, Method method)
+		internal static Table CreateFromSources(lIvoOIOvo sources, Entity entity, Method method)
 		{
 			if (sources.Count == 0)
 				return null;
@@ -521,7 +521,7 @@ namespace GalreTo.Model.Persistence
 						return;
 					}
 
-					UlOoviOuil(Database, depth + 1, tables, foreignKeys, currentRelation.RelatedEntity);
+					CreateFromEntity(Database, depth + 1, tables, foreignKeys, currentRelation.RelatedEntity);
 					ColumnCollection subColumns = new TableColumnCollection(this);
 
 					// Each nested key relation produces an indirect many-to-one relation. These
@@ -581,7 +581,7 @@ namespace GalreTo.Model.Persistence
 					{
 						column.KeyProperty = keyProperty;
 						column.SortOrder = rootRelation.Property.PersistenceSortOrder + sortOrder++;
-						column.ovlolOou = currentRelation.MustPersistenceEnforce;
+						column.PersistenceEnforce = currentRelation.MustPersistenceEnforce;
 						Columns.Add(column);
 						keyColumns.Add(column);
 					}
@@ -637,7 +637,7 @@ namespace GalreTo.Model.Persistence
 		/// when no columns are given. A column missing from this table, or no pairing at all, is an
 		/// internal error.
 		/// </summary>
-		internal Constraint DsfbufGpsfjhoLfz(int depth, List<PendingForeignKey> foreignKeys, ForeignKeyFlags flags, Relation relation, Relation constraintRelation, Table referencedTable, ColumnCollection columns, ColumnCollection referencedColumns)
+		internal Constraint CreateForeignKey(int depth, List<PendingForeignKey> foreignKeys, ForeignKeyFlags flags, Relation relation, Relation constraintRelation, Table referencedTable, ColumnCollection columns, ColumnCollection referencedColumns)
 		{
 			if (columns.Count == 0)
 				return null;
@@ -696,7 +696,7 @@ namespace GalreTo.Model.Persistence
 		/// many-to-many table, it also adds foreign keys from each side's key columns to the
 		/// ascendants of a derived entity on that side.
 		/// </summary>
-		internal void DsfbufBtdfoefodzGpsfjhoLfzt(int depth)
+		internal void CreateAscendencyForeignKeys(int depth)
 		{
 			if (_entity != null && _entity.IsProjectDerived)
 			{
@@ -779,7 +779,7 @@ namespace GalreTo.Model.Persistence
 					_primaryKey.Columns.Add(column);
 					if (_entity != null && _entity.IsProjectDerived)
 					{
-						column.UovQLILOO = column;
+						column._rootColumn = column;
 					}
 				}
 			}
@@ -796,13 +796,13 @@ namespace GalreTo.Model.Persistence
 		private void CreateDerivedPrimaryKey(int depth, System.Collections.Hashtable tables, List<PendingForeignKey> foreignKeys)
 		{
 			_primaryKey = new Constraint(this, this, null, null, ConstraintType.PrimaryKey, null, new XmlElement[] { _entity.Element }, new Nullable<bool>(false));
-			_rootTable = UlOoviOuil(Database, depth, tables, foreignKeys, _entity.RootEntity);
+			_rootTable = CreateFromEntity(Database, depth, tables, foreignKeys, _entity.RootEntity);
 
 			int sortOrder = 0;
 			foreach (Column rootColumn in _rootTable.PrimaryKey.Columns)
 			{
 				Column column = new Column(this, rootColumn.Property, rootColumn.Relations, rootColumn.Name, rootColumn.IsPrimaryKey, rootColumn.IsNullable, rootColumn.Size, rootColumn.DbType, rootColumn.DefaultValue);
-				column.UovQLILOO = rootColumn;
+				column._rootColumn = rootColumn;
 				column.KeyProperty = rootColumn.KeyProperty;
 				column.SortOrder = sortOrder++;
 				Columns.Add(column);
@@ -820,7 +820,7 @@ namespace GalreTo.Model.Persistence
 		/// constraint name comes from the group's own name first, then from the group key when the
 		/// project requires constraint names.
 		/// </summary>
-		internal void DsfbufVojrvfDpotusbjout()
+		internal void CreateUniqueConstraints()
 		{
 			if (_entity == null)
 				return;
@@ -920,7 +920,7 @@ namespace GalreTo.Model.Persistence
 		/// Builds one index per index group of the entity. An empty group, or a property that maps
 		/// to no column, is an internal error.
 		/// </summary>
-		internal void DsfbufJoefyft()
+		internal void CreateIndexes()
 		{
 			if (_entity == null)
 				return;
@@ -1328,9 +1328,9 @@ namespace GalreTo.Model.Persistence
 			return GetForeignKey(referencedTable, (Relation)null);
 		}
 
-		internal Constraint HfuGpsfjhoLfz(int depth, Table referencedTable, Relation relation)
+		internal Constraint GetForeignKey(int depth, Table referencedTable, Relation relation)
 		{
-			return HfuGpsfjhoLfz(depth, referencedTable, relation, ForeignKeyFlags.None);
+			return GetForeignKey(depth, referencedTable, relation, ForeignKeyFlags.None);
 		}
 
 		/// <summary>
@@ -1350,14 +1350,14 @@ namespace GalreTo.Model.Persistence
 		{
 			if (referencedTable == null)
 				throw new ArgumentNullException("referencedTable");
-			return HfuGpsfjhoLfz(0, referencedTable, relation, requiredFlags);
+			return GetForeignKey(0, referencedTable, relation, requiredFlags);
 		}
 
 		/// <summary>
 		/// Tries the exact relation first, then its symmetric relation, then any relation to the
 		/// referenced table.
 		/// </summary>
-		internal Constraint HfuGpsfjhoLfz(int depth, Table referencedTable, Relation relation, ForeignKeyFlags requiredFlags)
+		internal Constraint GetForeignKey(int depth, Table referencedTable, Relation relation, ForeignKeyFlags requiredFlags)
 		{
 			Constraint foreignKey = FindForeignKey(referencedTable, relation, requiredFlags);
 			if (foreignKey == null && relation != null)

@@ -1134,7 +1134,7 @@ namespace GalreTo.Model.Persistence
                                     constraint = joins.GetCompatibleJoin(property.Columns[0].Table, entityConstraints);
                                     if (constraint != null)
                                     {
-                                        constraint.AssociatedProperty = property;
+                                        constraint.Property = property;
                                     }
                                 }
                                 return ProcedureStatementUtilities.CreatePropertyExpression(parentSelectParametersStatement, table, property, joins, constraint);
@@ -1432,7 +1432,7 @@ namespace GalreTo.Model.Persistence
                             constraint = joins.AddConstraint(foreignKey, constraint, AddConstraintOptions.ExcludeSafeRelations | AddConstraintOptions.FromDirectSource);
                             if (constraint != null)
                             {
-                                constraint.AssociatedProperty = property;
+                                constraint.Property = property;
                             }
                             joined = true;
                             break;
@@ -1449,7 +1449,7 @@ namespace GalreTo.Model.Persistence
                             constraint = joins.AddConstraint(foreignKey, constraint, AddConstraintOptions.ExcludeSafeRelations | AddConstraintOptions.FromDirectSource);
                             if (constraint != null)
                             {
-                                constraint.AssociatedProperty = property;
+                                constraint.Property = property;
                             }
                             ProcedureJoinStatement.Link(foreignKey, constraint);
                             joined = true;

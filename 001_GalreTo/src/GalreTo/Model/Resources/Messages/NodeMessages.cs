@@ -137,5 +137,115 @@ namespace GalreTo.Model
         {
             get { return Strings.GetString("NodeMessages_EntityDoNotContainKeyProperty"); }
         }
+
+        internal static string RelationPropertyAlreadyUsed
+        {
+            get { return Strings.GetString("NodeMessages_RelationPropertyAlreadyUsed"); }
+        }
+
+        internal static string PropertyAttributeMissing
+        {
+            get { return Strings.GetString("NodeMessages_PropertyAttributeMissing"); }
+        }
+
+        internal static string XmlMergeableDocumentNotLoaded
+        {
+            get { return Strings.GetString("NodeMessages_XmlMergeableDocumentNotLoaded"); }
+        }
+
+        internal static string InvalidJoin
+        {
+            get { return Strings.GetString("NodeMessages_InvalidJoin"); }
+        }
+
+        internal static string With
+        {
+            get { return Strings.GetString("NodeMessages_With"); }
+        }
+
+        internal static string UnknownNode(object arg0, object arg1)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_UnknownNode", new object[] { arg0, arg1 });
+        }
+
+        internal static string PropertyNameAlreadyUsedInEntity
+        {
+            get { return Strings.GetString("NodeMessages_PropertyNameAlreadyUsedInEntity"); }
+        }
+
+        internal static string ProjectDefaultNamespaceAttributeMissingInProject
+        {
+            get { return Strings.GetString("NodeMessages_ProjectDefaultNamespaceAttributeMissingInProject"); }
+        }
+
+        internal static string ProductFormattedInvalidElementInParent
+        {
+            get { return Strings.GetString("NodeMessages_ProductFormattedInvalidElementInParent"); }
+        }
+
+        internal static string ProductFormattedElementNameAlreadyExists
+        {
+            get { return Strings.GetString("NodeMessages_ProductFormattedElementNameAlreadyExists"); }
+        }
+
+        internal static string ObjectNameCannotBeNullOrEmpty
+        {
+            get { return Strings.GetString("NodeMessages_ObjectNameCannotBeNullOrEmpty"); }
+        }
+
+        internal static string NodeExpectedForXmlElement
+        {
+            get { return Strings.GetString("NodeMessages_NodeExpectedForXmlElement"); }
+        }
+
+        internal static string MissingPropertyNode(object arg0, object arg1)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_MissingPropertyNode", new object[] { arg0, arg1 });
+        }
+
+        internal static string InvalidDefaultNamespace
+        {
+            get { return Strings.GetString("NodeMessages_InvalidDefaultNamespace"); }
+        }
+
+        internal static string InstanceImportErrorNoMatchingInstanceValue(object arg0, object arg1, object arg2, object arg3)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_InstanceImportErrorNoMatchingInstanceValue", new object[] { arg0, arg1, arg2, arg3 });
+        }
+
+        internal static string InstanceImportErrorNoKey(object arg0, object arg1)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_InstanceImportErrorNoKey", new object[] { arg0, arg1 });
+        }
+
+        internal static string InstanceImportErrorNoInstanceValue(object arg0, object arg1, object arg2)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_InstanceImportErrorNoInstanceValue", new object[] { arg0, arg1, arg2 });
+        }
+
+        internal static string InstanceImportErrorInstanceValueNull(object arg0, object arg1, object arg2)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_InstanceImportErrorInstanceValueNull", new object[] { arg0, arg1, arg2 });
+        }
+
+        internal static string EntityDesignXmlSerializeErrorEntityMissingKey(object arg0)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_EntityDesignXmlSerializeErrorEntityMissingKey", new object[] { arg0 });
+        }
+
+        internal static string DefaultStoreNameCannotBeChanged
+        {
+            get { return Strings.GetString("NodeMessages_DefaultStoreNameCannotBeChanged"); }
+        }
+
+        internal static string CodeFluentInstanceCheckKeyNotNullOrDefault(object arg0, object arg1, object arg2, object arg3, object arg4)
+        {
+            return Strings.GetString(CultureInfo.CurrentCulture, "NodeMessages_CodeFluentInstanceCheckKeyNotNullOrDefault", new object[] { arg0, arg1, arg2, arg3, arg4 });
+        }
+
+        internal static string CantResolveRelationOneManyInferenceOrAlreadyExists
+        {
+            get { return Strings.GetString("NodeMessages_CantResolveRelationOneManyInferenceOrAlreadyExists"); }
+        }
     }
 }

@@ -10,11 +10,8 @@ using System.Drawing;
 using GalreTo.Model;
 using GalreTo.Model.Common;
 using GalreTo.Model.Design;
-using GalreTo.Model.Soa;
 using GalreTo.Model.Packaging;
 using GalreTo.Modeler.Surface;
-using GalreTo.Model.Utilities;
-using GalreTo.Model.Design.Menu;
 using GalreTo.Model.Common.Design;
 using GalreTo.Model.Production;
 using GalreTo.Model.Common.Packaging;
@@ -23,8 +20,6 @@ using GalreTo.Modeler.Utilities;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Xml.Intellisense;
-using GalreTo.Model.Xml.Editor;
 
 namespace GalreTo.Modeler.Portable
 {

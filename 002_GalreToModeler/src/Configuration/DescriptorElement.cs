@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Xml;
 using GalreTo.Modeler.Design;
@@ -59,31 +60,71 @@ namespace GalreTo.Modeler.Configuration
             get { return (bool)base["enabled"]; }
         }
 
-        /// <summary>
-        /// The entry as it stands in the configuration.
-        /// </summary>
-        public XmlElement Element { get; private set; }
+        private readonly System.Collections.Generic.List<KeyValuePair<string, string>> _otherAttributes = new System.Collections.Generic.List<KeyValuePair<string, string>>();
+        private readonly System.Collections.Generic.List<string> _childElements = new System.Collections.Generic.List<string>();
+        private XmlElement _element;
 
-        protected override void DeserializeElement(XmlReader reader, bool serializeCollectionKey)
+        /// <summary>
+        /// The entry as it stands in the configuration: its attributes (declared or not) and its
+        /// child elements.
+        /// </summary>
+        public XmlElement Element
         {
-            XmlDocument document = new XmlDocument();
-            Element = (XmlElement)document.ReadNode(reader);
-            document.AppendChild(Element);
-            using (XmlNodeReader nodeReader = new XmlNodeReader(Element))
+            get
             {
-                nodeReader.MoveToContent();
-                base.DeserializeElement(nodeReader, serializeCollectionKey);
+                if (_element == null)
+                {
+                    XmlDocument document = new XmlDocument();
+                    _element = document.CreateElement(ElementName);
+                    document.AppendChild(_element);
+                    foreach (PropertyInformation property in ElementInformation.Properties)
+                    {
+                        if (property.ValueOrigin == PropertyValueOrigin.SetHere && property.Value != null)
+                        {
+                            _element.SetAttribute(property.Name, Convert.ToString(property.Value, System.Globalization.CultureInfo.InvariantCulture));
+                        }
+                    }
+                    foreach (KeyValuePair<string, string> attribute in _otherAttributes)
+                    {
+                        _element.SetAttribute(attribute.Key, attribute.Value);
+                    }
+                    foreach (string child in _childElements)
+                    {
+                        XmlDocumentFragment fragment = document.CreateDocumentFragment();
+                        fragment.InnerXml = child;
+                        _element.AppendChild(fragment);
+                    }
+                }
+                return _element;
+            }
+        }
+
+        /// <summary>
+        /// The XML name of the entry ("producerDescriptor"...): the class name, first letter lower case, without
+        /// "Element".
+        /// </summary>
+        protected virtual string ElementName
+        {
+            get
+            {
+                string name = GetType().Name;
+                if (name.EndsWith("Element", StringComparison.Ordinal))
+                {
+                    name = name.Substring(0, name.Length - "Element".Length);
+                }
+                return char.ToLowerInvariant(name[0]) + name.Substring(1);
             }
         }
 
         protected override bool OnDeserializeUnrecognizedAttribute(string name, string value)
         {
+            _otherAttributes.Add(new KeyValuePair<string, string>(name, value));
             return true;
         }
 
         protected override bool OnDeserializeUnrecognizedElement(string elementName, XmlReader reader)
         {
-            reader.Skip();
+            _childElements.Add(reader.ReadOuterXml());
             return true;
         }
 

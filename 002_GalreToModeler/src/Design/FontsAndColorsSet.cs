@@ -13,6 +13,7 @@ namespace GalreTo.Modeler.Design
     /// copied but not changed or deleted.
     /// </summary>
     [XmlType("fontsAndColorsSet")]
+    [TypeDescriptionProvider(typeof(FontsAndColorsSet.DescriptionProvider))]
     public class FontsAndColorsSet : INotifyPropertyChanged, IComparable<FontsAndColorsSet>, IComparable
     {
         private static FontsAndColorsSet _classDesignerStyle;
@@ -524,6 +525,57 @@ namespace GalreTo.Modeler.Design
         public override string ToString()
         {
             return Name;
+        }
+
+        /// <summary>
+        /// Describes a set by its browsable properties only. The WPF brushes and fonts are
+        /// [Browsable(false)]; their types are never resolved here, so the set can be shown in a
+        /// property grid where WPF does not exist.
+        /// </summary>
+        private sealed class DescriptionProvider : TypeDescriptionProvider
+        {
+            public DescriptionProvider()
+                : base(TypeDescriptor.GetProvider(typeof(object)))
+            {
+            }
+
+            public override ICustomTypeDescriptor GetTypeDescriptor(Type objectType, object instance)
+            {
+                return new Descriptor(base.GetTypeDescriptor(objectType, instance));
+            }
+        }
+
+        private sealed class Descriptor : CustomTypeDescriptor
+        {
+            private static PropertyDescriptorCollection _properties;
+
+            public Descriptor(ICustomTypeDescriptor parent)
+                : base(parent)
+            {
+            }
+
+            public override PropertyDescriptorCollection GetProperties()
+            {
+                if (_properties == null)
+                {
+                    System.Collections.Generic.List<PropertyDescriptor> list = new System.Collections.Generic.List<PropertyDescriptor>();
+                    foreach (System.Reflection.PropertyInfo property in typeof(FontsAndColorsSet).GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+                    {
+                        BrowsableAttribute browsable = (BrowsableAttribute)System.Attribute.GetCustomAttribute(property, typeof(BrowsableAttribute));
+                        if (browsable != null && !browsable.Browsable)
+                            continue;
+
+                        list.Add(TypeDescriptor.CreateProperty(typeof(FontsAndColorsSet), property.Name, property.PropertyType));
+                    }
+                    _properties = new PropertyDescriptorCollection(list.ToArray(), true);
+                }
+                return _properties;
+            }
+
+            public override PropertyDescriptorCollection GetProperties(System.Attribute[] attributes)
+            {
+                return GetProperties();
+            }
         }
     }
 }

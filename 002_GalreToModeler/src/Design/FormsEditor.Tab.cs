@@ -8,7 +8,6 @@ using System.Drawing;
 using GalreTo.Model.UI;
 using GalreTo.Modeler.Resources;
 using GalreTo.Modeler.Utilities;
-using GalreTo.Model.List;
 using GalreTo.Model;
 using GalreTo.Model.Design;
 using GalreTo.Runtime;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Control = System.Windows.Forms.Control;
-using GalreTo.Model.UI.Design;
 using GalreTo.Model.UI;
 using GalreTo.Model.Design;
 using System.ComponentModel;

@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using GalreTo.Modeler.Utilities;
 using System.Windows.Threading;
 using GalreTo.Modeler.Surface;
-using TreeView = GalreTo.Modeler.Controls.TreeView;
 using GalreTo.Modeler.Configuration;
 
 namespace GalreTo.Modeler.Design

@@ -16,7 +16,6 @@ using GalreTo.Model.Common;
 using GalreTo.Model.Common.Naming;
 using GalreTo.Model.Code;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Common.Versioning;
 
 namespace GalreTo.Modeler.Design
 {

@@ -13,7 +13,6 @@ namespace GalreTo.Modeler.Design
     using GalreTo.Model.Code;
     using GalreTo.Model.Design;
     using GalreTo.Model.UI;
-    using GalreTo.Model.UI.Converters;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Model.UI.ControlDefinitions;
 

@@ -11,7 +11,6 @@ using GalreTo.Model.Common.Templating;
 using GalreTo.Runtime.Web.UI;
 using GalreTo.Runtime.Utilities;
 
-using ModelerTranslations = GalreTo.Modeler.Resources.Translations;
 
 #endregion
 

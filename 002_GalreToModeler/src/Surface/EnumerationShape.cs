@@ -11,8 +11,6 @@ namespace GalreTo.Modeler.Surface
 
     using GalreTo.Model;
     using GalreTo.Model.Packaging;
-    using GalreTo.Model.Renderers;
-    using GalreTo.Model.Utilities;
 
     using GalreTo.Runtime.Diagnostics;
 

@@ -11,7 +11,6 @@ using GalreTo.Runtime.Utilities;
 
 using System.Windows.Media;
 using GalreTo.Model.Design;
-using GalreTo.Model.Utilities;
 using System.Windows.Controls.Primitives;
 
 namespace GalreTo.Modeler.Surface

@@ -18,7 +18,6 @@ using System.ComponentModel.Design.Serialization;
 using System.CodeDom;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
-using GalreTo.Model.Utilities;
 using GalreTo.Runtime.Design;
 
 namespace GalreTo.Modeler.Surface

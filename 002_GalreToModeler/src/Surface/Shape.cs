@@ -18,7 +18,6 @@ using GalreTo.Modeler.Controls;
 using System.Globalization;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
-using GalreTo.Model.Utilities;
 using System.Collections.Generic;
 using System.Windows.Shapes;
 

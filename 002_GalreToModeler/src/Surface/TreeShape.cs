@@ -5,7 +5,6 @@ using System.Windows;
 using GalreTo.Modeler.Controls;
 
 using GalreTo.Model;
-using GalreTo.Model.Utilities;
 
 namespace GalreTo.Modeler.Surface
 {

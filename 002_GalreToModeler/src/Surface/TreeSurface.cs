@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using GalreTo.Model;
 using GalreTo.Model.Design;
-using GalreTo.Model.Utilities;
 using GalreTo.Modeler.Utilities;
 using GalreTo.Modeler.Controls;
 

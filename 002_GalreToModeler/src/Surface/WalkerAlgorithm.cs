@@ -1,7 +1,6 @@
 namespace GalreTo.Modeler.Surface;
 
 using System.Windows;
-using GalreTo.Model.Utilities;
 using GalreTo.Modeler.Utilities;
 
 /// <summary>

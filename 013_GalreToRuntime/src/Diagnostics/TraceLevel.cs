@@ -9,5 +9,6 @@ namespace GalreTo.Runtime.Diagnostics
         UnhandledException = 10010,
         BinaryLargeObject = 10020,
         Warning = 10030,
+        Error = 10040,
     }
 }

@@ -231,7 +231,7 @@ namespace GalreTo.Model
                         default:
                             // Any other node kind is reported through the project, and the message
                             // includes the element's location and its shallow outer XML.
-                            this.Project.Throw(new CodeFluentException(this.GetLocationMessage(element as IXmlLineInfo, CodeFluentModelException.StringFormat("Node '{0}' is not valid here. Outer XML is '{1}'.", element.Name, element.CloneNode(false).OuterXml))));
+                            this.Project.Throw(new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), MessageFormatter.Format("Node '{0}' is not valid here. Outer XML is '{1}'.", element.Name, element.CloneNode(false).OuterXml)));
                             break;
                     }
                 }
@@ -303,7 +303,7 @@ namespace GalreTo.Model
 
                     if (this._name == null)
                     {
-                        this.Project.Throw(new CodeFluentException(this, CodeFluentModelException.StringFormat("Cannot get {0} '{1}' value. Outer XML is '{2}'.", NodeName, "name", Node.GetOuterXml(this.Element))));
+                        this.Project.Throw(new CodeFluentException(this, MessageFormatter.Format("Cannot get {0} '{1}' value. Outer XML is '{2}'.", NodeName, "name", Node.GetElementXml(this.Element))));
                     }
                 }
 

@@ -91,10 +91,10 @@ namespace GalreTo.Model
 				// without reading. An empty value is nullified and reported as missing.
 				if (this.type == null && IsDetached == false)
 				{
-					this.type = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, @"type", null), true);
+					this.type = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, @"type", (string)null), true);
 
 					if (this.type == null)
-						Project.Throw(this.Project, new CodeFluentException(this, MessageResource.MissingNameError(@"type", Node.XmlName(this.Element))));
+						Project.Throw(this.Project, new CodeFluentException(this, MessageResource.MissingNameError(@"type", Node.GetElementXml(this.Element))));
 				}
 
 				return this.type;
@@ -130,10 +130,10 @@ namespace GalreTo.Model
 				// without rereading the element.
 				if (this.expression == null && IsDetached == false)
 				{
-					this.expression = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, @"expression", null), true);
+					this.expression = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, @"expression", (string)null), true);
 
 					if (this.expression == null)
-						Project.Throw(this.Project, new CodeFluentException(this, MessageResource.MissingNameError(@"expression", Node.XmlName(this.Element))));
+						Project.Throw(this.Project, new CodeFluentException(this, MessageResource.MissingNameError(@"expression", Node.GetElementXml(this.Element))));
 				}
 
 				return this.expression;

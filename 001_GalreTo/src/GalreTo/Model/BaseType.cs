@@ -456,11 +456,11 @@ namespace GalreTo.Model
 			saveOption = PackageSaveOption.Normalized;
 
 			if (element.LocalName == "entity")
-				name = XmlUtilities.GetAttribute(element, "name", null).Nullify(true);
+				name = XmlUtilities.GetAttribute(element, "name", (string)null).Nullify(true);
 			else if (element.LocalName == "service")
-				name = XmlUtilities.GetAttribute(element, "name", null).Nullify(true);
+				name = XmlUtilities.GetAttribute(element, "name", (string)null).Nullify(true);
 			else if (element.LocalName == "enumeration")
-				name = XmlUtilities.GetAttribute(element, "name", null).Nullify(true);
+				name = XmlUtilities.GetAttribute(element, "name", (string)null).Nullify(true);
 
 			// if not fully defined, one checks if it is normalized or allows long names
 			if (name == null)
@@ -524,7 +524,7 @@ namespace GalreTo.Model
 		{
 			get
 			{
-				return XmlUtilities.GetAttribute(Element, "namespaceUrl", null).Nullify(true) != null;
+				return XmlUtilities.GetAttribute(Element, "namespaceUrl", (string)null).Nullify(true) != null;
 			}
 		}
 
@@ -542,7 +542,7 @@ namespace GalreTo.Model
 		{
 			get
 			{
-				return XmlUtilities.GetAttribute(Element, "namespaceUrl", null);
+				return XmlUtilities.GetAttribute(Element, "namespaceUrl", (string)null);
 			}
 			set
 			{
@@ -565,7 +565,7 @@ namespace GalreTo.Model
                 // trimmed.
                 if (_namespaceUrl == null && !IsDetached)
                 {
-                    _namespaceUrl = XmlUtilities.GetAttribute(Element, "namespaceUrl", null).Nullify(true);
+                    _namespaceUrl = XmlUtilities.GetAttribute(Element, "namespaceUrl", (string)null).Nullify(true);
                     if (_namespaceUrl == null)
                         _namespaceUrl = "http://{0}/CodeFluent/Model/{1}";
                     _namespaceUrl = String.Format(_namespaceUrl, this.Project.NamespaceUrl, String.IsNullOrEmpty(this.RelativeNamespace) ? null : ("/" + this.RelativeNamespace.Replace('.', '/').ToLower(CultureInfo.CurrentCulture)));
@@ -1054,7 +1054,7 @@ namespace GalreTo.Model
 		{
 			get
 			{
-				string proxyImplementationFormat = XmlUtilities.GetAttribute(Element, "proxyFormat", null).Nullify(true);
+				string proxyImplementationFormat = XmlUtilities.GetAttribute(Element, "proxyFormat", (string)null).Nullify(true);
 				if (proxyImplementationFormat == null)
 				{
 					if (Project != null)
@@ -1074,7 +1074,7 @@ namespace GalreTo.Model
 		{
 			get
 			{
-				string serviceImplementationFormat = XmlUtilities.GetAttribute(Element, "serviceFormat", null).Nullify(true);
+				string serviceImplementationFormat = XmlUtilities.GetAttribute(Element, "serviceFormat", (string)null).Nullify(true);
 				if (serviceImplementationFormat == null)
 				{
 					if (Project != null)

@@ -38,7 +38,7 @@ namespace GalreTo.Model
 			Debug.Assert(element != null);
 			// The name comes from the XML name attribute; when absent it stays null, and IsRoot
 			// treats a null name as the root.
-			_name = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.Name, null);
+			_name = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.Name, (string)null);
 			// The project-level category is its own parent, so Path and AlternatePath rely on
 			// IsRoot being checked before Parent is followed.
 			Parent = this;
@@ -53,7 +53,7 @@ namespace GalreTo.Model
             // The position in the parent becomes the sort order used whenever the XML carries no
             // sortOrder attribute.
             _defaultSortOrder = index;
-            _name = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.Name, null);
+            _name = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.Name, (string)null);
 			Parent = parent;
 			SubCategories = new CategoryCollection(this);
 			Entities = new EntityCollection(null);

@@ -27,6 +27,7 @@ namespace GalreTo.Model
 	using GalreTo.Model.Security;
 	using GalreTo.Model.Packaging;
 	using GalreTo.Model.Resources;
+	using UniqueConstraint = GalreTo.Model.Persistence.UniqueConstraint;
 
 	#endregion
 
@@ -352,7 +353,7 @@ namespace GalreTo.Model
 
             // The schema is copied from the raw XML attribute, not from the computed Schema
             // property, so a default derived from the project is never written out.
-            WriteAttributeIfNotNull(writer, SR.AttSchema, XmlUtilities.GetAttribute(this.Element, SR.AttSchema, null));
+            WriteAttributeIfNotNull(writer, SR.AttSchema, XmlUtilities.GetAttribute(this.Element, SR.AttSchema, (string)null));
 
 			if (this.IsPersistent)
 			{
@@ -437,7 +438,7 @@ namespace GalreTo.Model
 
 			// The name is resolved in place. The database, UI, user type and enum outputs are
 			// ignored, and the possibly rewritten name is returned.
-			Property.ResolveType(this.Project, this, true, ref name, out dbType, out uiType, out userType, out isEnum);
+			Property.ComputeTypeCache(this.Project, this, true, ref name, out dbType, out uiType, out userType, out isEnum);
 
 			return name;
 		}
@@ -636,11 +637,11 @@ namespace GalreTo.Model
                 this.Project.CheckForDuplicatedSetsAndInterfaces(this);
 
 				InferIdentity();
-				LoadKeys();
-                FindRoot();
-                CheckSpecialProperties();
+				PartialInitializeEntity();
+                PartialInitializeLevel();
+                PartialUpdateCollecCollectionKeyPropertyS();
 				InferRelationshipNames();
-                LoadPropertiesPersistenceShortNames();
+                PartialInitializeCollectPropertiesFirstOrderShortNames();
 
                 Relation relation;
 
@@ -657,7 +658,7 @@ namespace GalreTo.Model
 
 					// A property name already declared on a related entity (found through
 					// Property.Lookup) is reported as a duplicate across entities.
-					Property parentProperty = Property.Lookup(this, property.Name);
+					Property parentProperty = Property.GetProperty(this, property.Name);
 
 					if (parentProperty != null)
 					{
@@ -734,7 +735,7 @@ namespace GalreTo.Model
                     case NodeType.Method:
                         // The post-increment gives each method, set and condition an ordinal in
                         // document order.
-                        this.AddMethod(element, this.methodIndex++);
+                        this.AddMethod(element);
                         break;
 
                     case NodeType.Set:
@@ -823,7 +824,7 @@ namespace GalreTo.Model
 							// attribute.
 							if (ps == PackageSaveOption.Free)
 							{
-								element = Node.SetName(element, uniqueName);
+								element = Node.ResetElementName(element, uniqueName);
 							}
 							else
 							{

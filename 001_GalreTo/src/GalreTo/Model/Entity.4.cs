@@ -48,7 +48,7 @@ namespace GalreTo.Model
             {
               if (property.CanBeKey)
               {
-                property.SetKey(true);
+                property.InternalSetKey(true);
                 KeyProperties.Add(property);
                 // Only one key is inferred; the loop stops at the first match, so the property's
                 // order in Properties decides which one wins.
@@ -62,7 +62,7 @@ namespace GalreTo.Model
             {
               if (property.IsPersistent && property.CanBeKey)
               {
-                property.SetKey(true);
+                property.InternalSetKey(true);
                 KeyProperties.Add(property);
                 break;
               }
@@ -457,7 +457,7 @@ namespace GalreTo.Model
     {
       get
       {
-        return XmlUtilities.GetAttribute(this.Element, "collectionKeyComparer", null);
+        return XmlUtilities.GetAttribute(this.Element, "collectionKeyComparer", (string)null);
       }
       set
       {

@@ -58,7 +58,7 @@ namespace GalreTo.Model
 
             // The stored value may hold a "{0}" placeholder for the default namespace, which is
             // filled in here. Without a project the raw stored text is returned.
-            string ns = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.BaseTypeName, null);
+            string ns = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.BaseTypeName, (string)null);
             if (ns != null && Project != null)
             {
                 // Uses string.Format, so any other brace in a stored name would throw
@@ -557,7 +557,7 @@ namespace GalreTo.Model
         /// </summary>
         internal static List<string> ReadImplementsInterfaces(XmlElement element, string ns)
         {
-            string s = XmlUtilities.GetAttribute(element, ModelAttributeNames.ImplementsInterfaces, null);
+            string s = XmlUtilities.GetAttribute(element, ModelAttributeNames.ImplementsInterfaces, (string)null);
             List<string> list = new List<string>();
             if (s != null)
             {
@@ -640,10 +640,10 @@ namespace GalreTo.Model
                 // The result is cached, and a detached entity reads null each time.
                 if (_persistenceName == null && !IsDetached)
                 {
-                    _persistenceName = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceName, null);
+                    _persistenceName = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceName, (string)null);
                     if (_persistenceName == null)
                     {
-                        _persistenceName = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.TableName, null);
+                        _persistenceName = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.TableName, (string)null);
                     }
 
                     if (_persistenceName == null)
@@ -670,7 +670,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "persistenceShortName", null);
+                return XmlUtilities.GetAttribute(Element, "persistenceShortName", (string)null);
             }
             set
             {
@@ -690,7 +690,7 @@ namespace GalreTo.Model
             {
                 // An empty attribute counts as unset, so an empty format falls back to the project
                 // default or, without a project, to the built-in default.
-                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.ServiceInterfaceFormat, null), true);
+                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.ServiceInterfaceFormat, (string)null), true);
                 if (f == null)
                 {
                     if (Project == null)
@@ -717,7 +717,7 @@ namespace GalreTo.Model
         {
             get
             {
-                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.ProxyServiceInterfaceFormat, null), true);
+                string f = Runtime.Utilities.ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.ProxyServiceInterfaceFormat, (string)null), true);
                 if (f == null)
                 {
                     if (Project == null)

@@ -30,7 +30,6 @@ namespace GalreTo.Model
         private string _internalErrorEntityName;
         private List<string> _implementsInterfaces;
         private string _persistenceName;
-        private ViewCollection allViews;
         private MethodCollection _allMethods;
         private MethodCollection _loadMethods;
         private Method _loadByKeyMethod;

@@ -592,7 +592,7 @@ namespace GalreTo.Model
                         {
                             Project.Throw(
                                 new CodeFluentException(value, NodeMessages.InstanceImportErrorInstanceValueNull(
-                                    property.Name, Entity.ClrFullTypeName, value.TypedValue, Element.OuterXml)));
+                                    property.Name, Entity.ClrFullTypeName, Element.OuterXml)));
                         }
                         else if (value.TypedValue.Equals(property.TypedDefaultValue) && property.MustUsePersistenceDefaultValue)
                         {

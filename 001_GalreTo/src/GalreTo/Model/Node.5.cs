@@ -1059,7 +1059,7 @@ namespace GalreTo.Model
 
             public bool Contains(string prefix, string localName)
             {
-                return ((KeyedCollection<string, string>)_names).Contains(prefix + ":" + localName);
+                return _names.Contains(prefix + ":" + localName);
             }
 
             public override void Close()

@@ -318,17 +318,17 @@ namespace GalreTo.Model
             /// </summary>
             public static PropertyNodesInfo Build(Node node, bool headComposite)
             {
-                if (node.XmlNode == null)
+                if (node.Element == null)
                 {
                     return null;
                 }
 
                 PropertyNodesInfo info = new PropertyNodesInfo();
                 info.OwnerNode = node;
-                info.Attributes = new XmlAttribute[node.XmlNode.Attributes.Count];
+                info.Attributes = new XmlAttribute[node.Element.Attributes.Count];
                 for (int i = 0; i < info.Attributes.Length; ++i)
                 {
-                    info.Attributes[i] = node.XmlNode.Attributes[i];
+                    info.Attributes[i] = node.Element.Attributes[i];
                 }
 
                 info.Nodes = node.ChildNodes.ToArray();

@@ -81,6 +81,105 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// The members of the tracking writer that record what is written: every element name
+        /// (prefix:localName) goes into the set <c>Contains</c> reads; the rest passes through.
+        /// </summary>
+        private partial class TrackingXmlWriter
+        {
+            public override WriteState WriteState
+            {
+                get { return _writer.WriteState; }
+            }
+
+            public override void WriteStartDocument()
+            {
+                _writer.WriteStartDocument();
+            }
+
+            public override void WriteStartDocument(bool standalone)
+            {
+                _writer.WriteStartDocument(standalone);
+            }
+
+            public override void WriteStartElement(string prefix, string localName, string ns)
+            {
+                string key = prefix + ":" + localName;
+                if (!_names.Contains(key))
+                {
+                    _names.Add(key);
+                }
+
+                _writer.WriteStartElement(prefix, localName, ns);
+            }
+
+            public override void WriteStartAttribute(string prefix, string localName, string ns)
+            {
+                _writer.WriteStartAttribute(prefix, localName, ns);
+            }
+
+            public override void WriteString(string text)
+            {
+                _writer.WriteString(text);
+            }
+
+            public override void WriteSurrogateCharEntity(char lowChar, char highChar)
+            {
+                _writer.WriteSurrogateCharEntity(lowChar, highChar);
+            }
+
+            public override void WriteWhitespace(string ws)
+            {
+                _writer.WriteWhitespace(ws);
+            }
+        }
+
+        /// <summary>
+        /// Gets the text an object shows on the clipboard: its display name when it has one,
+        /// else its ToString text; null for null.
+        /// </summary>
+        private static string ToString(object obj)
+        {
+            if (obj == null)
+                return null;
+
+            GalreTo.Model.Common.Naming.IDisplayNamedObject named = obj as GalreTo.Model.Common.Naming.IDisplayNamedObject;
+            if (named != null && named.DisplayName != null)
+                return named.DisplayName;
+
+            return obj.ToString();
+        }
+
+        /// <summary>
+        /// Gets the node type an element stands for; Undefined when it stands for none.
+        /// </summary>
+        public static NodeType GetNodeType(XmlElement element)
+        {
+            return GetNodeType(element, NodeType.Undefined);
+        }
+
+        /// <summary>
+        /// Gets the name an element gives its node: its name attribute, else its local name; null
+        /// for null.
+        /// </summary>
+        public static string GetName(XmlElement element)
+        {
+            if (element == null)
+                return null;
+
+            string name = element.GetAttribute(ModelAttributeNames.Name);
+            return string.IsNullOrEmpty(name) ? element.LocalName : name;
+        }
+
+        /// <summary>
+        /// Gets the XML of an element without its children (its start tag), for messages; null
+        /// for null.
+        /// </summary>
+        public static string GetElementXml(XmlElement element)
+        {
+            return element == null ? null : element.CloneNode(false).OuterXml;
+        }
+
+        /// <summary>
         /// Recomputes <see cref="ModelCheckSum"/> now, on the calling thread (and the parents'
         /// checksums after it).
         /// </summary>

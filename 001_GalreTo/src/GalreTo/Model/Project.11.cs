@@ -92,7 +92,7 @@ namespace GalreTo.Model
             UserType userType;
             bool? isDbTypeNativeClrType;
 
-            Property.ComputeType(this, null, true, ref typeName2, out dbType, out uiType, out userType, out isDbTypeNativeClrType);
+            Property.ComputeTypeCache(this, null, true, ref typeName2, out dbType, out uiType, out userType, out isDbTypeNativeClrType);
 
             return typeName2;
         }
@@ -105,7 +105,7 @@ namespace GalreTo.Model
         {
             UserType userType;
             DbType dbType;
-            Property.ComputeType(this, null, true, ref typeName, out dbType, out uiType, out userType, out isDbTypeNativeClrType);
+            Property.ComputeTypeCache(this, null, true, ref typeName, out dbType, out uiType, out userType, out isDbTypeNativeClrType);
         }
 
         #endregion

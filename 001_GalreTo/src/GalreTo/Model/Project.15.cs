@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Xml;
 using GalreTo.Model.Common;
 using GalreTo.Runtime.Utilities;
@@ -70,5 +72,12 @@ namespace GalreTo.Model
 
             return Path.Combine(root, relativePath);
         }
+
+        /// <summary>
+        /// Windows Installer: gets the path of an installed component of a product (0 or more is
+        /// the install state; the buffer receives the path).
+        /// </summary>
+        [DllImport("msi.dll", CharSet = CharSet.Unicode, EntryPoint = "MsiGetComponentPathW")]
+        private static extern int MsiGetComponentPath(string product, string component, StringBuilder path, ref int pathLength);
     }
 }

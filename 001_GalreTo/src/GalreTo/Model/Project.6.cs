@@ -32,7 +32,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 {
 	private void LoadSurface(XmlElement element)
 	{
-		ProjectPart part = Node.GetProjectPart(this, element);
+		ProjectPart part = Node.FindPart(this, element);
 		if (part == null || part.PartType != ProjectPartType.Surface)
 		{
 			return;
@@ -654,7 +654,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		foreach (Entity current in (Collection<Entity>)this.Entities)
 		{
-			current.DetermineIfDerived();
+			current.PartialInitializeInheritance();
 		}
 	}
 
@@ -667,14 +667,14 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		{
 			if (!current.IsProjectDerived)
 			{
-				current.FindKeys();
+				current.PartialInitializeEntity();
 			}
 		}
 		foreach (Entity current2 in (Collection<Entity>)this.Entities)
 		{
 			if (current2.IsProjectDerived)
 			{
-				current2.FindKeys();
+				current2.PartialInitializeEntity();
 			}
 		}
 	}
@@ -684,10 +684,10 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		OnLoadingEvent(Handler.GetValue<int>(2944, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(551, Assembly.GetExecutingAssembly()));
 		foreach (Entity current in (Collection<Entity>)this.Entities)
 		{
-			current.FindRoot();
-			current.CheckSpecialProperties();
-			current.HandleDerivedProperties();
-			current.BuildPropertiesPersistenceShortNames();
+			current.PartialInitializeLevel();
+			current.PartialUpdateCollecCollectionKeyPropertyS();
+			current.PartialInitializeSpecialProperties();
+			current.PartialInitializeCollectPropertiesFirstOrderShortNames();
 		}
 	}
 

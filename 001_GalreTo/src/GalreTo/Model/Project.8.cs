@@ -32,7 +32,7 @@ namespace GalreTo.Model
 		#region CodeFluent
 
 		/// <summary>
-		/// Looks up an installed component path through IuQouQIIul and returns the folder two
+		/// Looks up an installed component path through MsiGetComponentPath and returns the folder two
 		/// levels above the found file, combined with path. It returns null when no lookup fills
 		/// the buffer or when any step throws, because every exception is swallowed.
 		/// </summary>
@@ -52,7 +52,7 @@ namespace GalreTo.Model
 
 				// The first pass uses the flag that matches the host: 1 inside Visual Studio, 0
 				// otherwise. Only the second id differs between the three tries.
-				IuQouQIIul(
+				MsiGetComponentPath(
 					GetComponentId(0, 0, f, is64bit),
 					GetComponentId(2, LicenseHandler.GetValue<int>(458, Assembly.GetExecutingAssembly()), f, is64bit),
 					sb,
@@ -62,7 +62,7 @@ namespace GalreTo.Model
 				// lookup wins and later ids are never queried.
 				if (sb.Length == 0)
 				{
-					IuQouQIIul(
+					MsiGetComponentPath(
 						GetComponentId(0, 0, f, is64bit),
 						GetComponentId(2, LicenseHandler.GetValue<int>(495, Assembly.GetExecutingAssembly()), f, is64bit),
 						sb,
@@ -70,7 +70,7 @@ namespace GalreTo.Model
 
 					if (sb.Length == 0)
 					{
-						IuQouQIIul(
+						MsiGetComponentPath(
 							GetComponentId(0, 0, f, is64bit),
 							GetComponentId(2, LicenseHandler.GetValue<int>(1743, Assembly.GetExecutingAssembly()), f, is64bit),
 							sb,
@@ -85,7 +85,7 @@ namespace GalreTo.Model
 					// native
 					f = (f == 1) ? 0 : 1;
 
-					IuQouQIIul(
+					MsiGetComponentPath(
 						GetComponentId(0, 0, f, is64bit),
 						GetComponentId(2, LicenseHandler.GetValue<int>(458, Assembly.GetExecutingAssembly()), f, is64bit),
 						sb,
@@ -93,7 +93,7 @@ namespace GalreTo.Model
 
 					if (sb.Length == 0)
 					{
-						IuQouQIIul(
+						MsiGetComponentPath(
 							GetComponentId(0, 0, f, is64bit),
 							GetComponentId(2, LicenseHandler.GetValue<int>(495, Assembly.GetExecutingAssembly()), f, is64bit),
 							sb,
@@ -101,7 +101,7 @@ namespace GalreTo.Model
 
 						if (sb.Length == 0)
 						{
-							IuQouQIIul(
+							MsiGetComponentPath(
 								GetComponentId(0, 0, f, is64bit),
 								GetComponentId(2, LicenseHandler.GetValue<int>(1743, Assembly.GetExecutingAssembly()), f, is64bit),
 								sb,

@@ -103,6 +103,39 @@ namespace GalreTo.Model
             int result;
             return text != null && int.TryParse(text, NumberStyles.Integer, provider, out result) ? result : value;
         }
+
+        /// <summary>
+        /// Gets the property of that name declared by one of the project entities the entity
+        /// derives from (nearest first), or null; used to report a name declared twice along an
+        /// inheritance chain.
+        /// </summary>
+        internal static Property GetProperty(Entity entity, string name)
+        {
+            if (entity == null || name == null)
+                return null;
+
+            int guard = entity.Project == null ? 0 : entity.Project.Entities.Count;
+            Entity current = entity.IsProjectDerived ? entity.BaseEntity : null;
+            while (current != null && !ReferenceEquals(current, entity) && guard-- > 0)
+            {
+                Property property = current.Properties[name];
+                if (property != null)
+                    return property;
+
+                current = current.IsProjectDerived ? current.BaseEntity : null;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Marks or unmarks the property as its entity's collection key (the cached value; the
+        /// element keeps its own attribute).
+        /// </summary>
+        internal void SetCollectionKey(bool value)
+        {
+            _isCollectionKey = value ? 1 : 0;
+        }
     }
 
     /// <summary>
@@ -121,6 +154,6 @@ namespace GalreTo.Model
         /// <summary>
         /// The property's editor kind is fixed and not derived from its type.
         /// </summary>
-        Fixed = 2,
+        Fixed = 2
     }
 }

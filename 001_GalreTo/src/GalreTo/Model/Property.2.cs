@@ -284,10 +284,10 @@ namespace GalreTo.Model
 
             WriteAttributeIfNotNull(writer, SemanticDesign.Property.TableColumnAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.TableColumnAttributeName, (string)null));
 
-            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceSchemaAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceSchemaAttributeName, null));
-            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceViewAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceViewAttributeName, null));
-            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceContainerAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceContainerAttributeName, null));
-            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceContainerKeywordAttributeName, this.GetPersistenceAttribute(SemanticDesign.Property.PersistenceContainerKeywordAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceSchemaAttributeName, this.GetStringValue(SemanticDesign.Property.PersistenceSchemaAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceViewAttributeName, this.GetStringValue(SemanticDesign.Property.PersistenceViewAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceContainerAttributeName, this.GetStringValue(SemanticDesign.Property.PersistenceContainerAttributeName, null));
+            WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceContainerKeywordAttributeName, this.GetStringValue(SemanticDesign.Property.PersistenceContainerKeywordAttributeName, null));
             
             if (this.Indexes != null && this.Indexes.Length > 0)
             {

@@ -368,7 +368,7 @@ namespace GalreTo.Model
                 if (p.UIType == UIType.TelerikUpload)
                     return "CodeFluent.Client.File.Components.UploadButtonModel";
 
-                return "CodeFluent.Runtime.BinaryServices.BinaryLargeObject";
+                return "GalreTo.Runtime.BinaryServices.BinaryLargeObject";
             }
             else if (p.ClrFullTypeName == typeof(string).FullName)
             {

@@ -9,6 +9,7 @@ using GalreTo.Model.Persistence;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
+using Constraint = GalreTo.Model.Persistence.Constraint;
 namespace GalreTo.Model
 {
     public partial class Property : KeyNode<string>, GalreTo.Model.Common.Design.IDynamicDefaultValueProvider, GalreTo.Model.Common.Naming.IClrAssemblyName, GalreTo.Model.Common.Naming.IClrFullTypeNamedObject, GalreTo.Model.Common.Naming.IDisplayNamedObject, GalreTo.Model.Common.Naming.IEditableNamedObject, GalreTo.Model.Common.Naming.IFullNamedObject, GalreTo.Model.Common.Naming.INamedObject, GalreTo.Model.Common.Naming.IUniqueNamedObject, IComparable<GalreTo.Model.Property>, GalreTo.Runtime.Utilities.IEquivalent<GalreTo.Model.Property>, IMessageValue, IPartTypedObject, IProjectNode, IRuleCollectionNode, ITypedObject, IComparable, GalreTo.Model.UI.IRendererCollectionNode

@@ -14,6 +14,7 @@ namespace GalreTo.Model
     using GalreTo.Runtime.UI;
     using GalreTo.Runtime.Utilities;
     using GalreTo.Model.Resources;
+    using UniqueConstraint = GalreTo.Model.Persistence.UniqueConstraint;
 
     public partial class Property : KeyNode<string>, IDynamicDefaultValueProvider, IRendererCollectionNode
     {

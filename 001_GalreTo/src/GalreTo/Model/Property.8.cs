@@ -15,6 +15,7 @@ namespace GalreTo.Model
     using GalreTo.Model.Common;
     using GalreTo.Runtime.UI;
     using GalreTo.Model.UI;
+    using Column = GalreTo.Model.Persistence.Column;
     using LicenseHandler = SytaRa.License.Handler;
 
     /// <summary>
@@ -495,7 +496,7 @@ namespace GalreTo.Model
                     defaultValue = this.Project != null ? this.Project.DefaultPropertyIsNullable : true;
 
                 bool result = GetBooleanValue("nullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "nullable", defaultValue));
-                string forcedValue = GetStringValue("nullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "nullable", null));
+                string forcedValue = GetStringValue("nullable", GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(this.Element, "nullable", (string)null));
 
                 if (forcedValue != null)
                 {
@@ -539,10 +540,10 @@ namespace GalreTo.Model
                 // it up again.
                 if (_view == null && !IsDetached)
                 {
-                    string viewName = ConvertUtilities.Nullify(GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(Element, "typeView", null), true);
+                    string viewName = ConvertUtilities.Nullify(GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(Element, "typeView", (string)null), true);
                     // The older typeViewName attribute is read only when typeView is absent.
                     if (viewName == null) // obsolete 
-                        viewName = ConvertUtilities.Nullify(GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(Element, "typeViewName", null), true);
+                        viewName = ConvertUtilities.Nullify(GalreTo.Runtime.Utilities.XmlUtilities.GetAttribute(Element, "typeViewName", (string)null), true);
                     if (viewName != null)
                     {
                         Entity referencedEntity = null;

@@ -17,6 +17,8 @@ using System.Text;
 using System.Xml;
 using SytaRa.License;
 using System.Reflection;
+using Column = GalreTo.Model.Persistence.Column;
+using ColumnCollection = GalreTo.Model.Persistence.ColumnCollection;
 
 namespace GalreTo.Model
 {

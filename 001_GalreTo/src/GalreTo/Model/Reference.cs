@@ -150,7 +150,7 @@ namespace GalreTo.Model
                 // name attribute is overridden by one derived from a non-empty path.
                 if (_name == null)
                 {
-                    _name = XmlUtilities.GetAttribute(Element, "name", null);
+                    _name = XmlUtilities.GetAttribute(Element, "name", (string)null);
 
                     string path = ReferencedPath;
 
@@ -199,7 +199,7 @@ namespace GalreTo.Model
                 // getter returns null if that handler does not throw.
                 if (ComputedName == null)
                 {
-                    Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Strings.ReferenceNameMissingException, Node.GetElementDescription(Element))));
+                    Project.Throw(Project, new CodeFluentException(this, MessageFormatter.Format(Strings.ReferenceNameMissingException, Node.GetElementXml(Element))));
                 }
 
                 return 
@@ -353,7 +353,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return XmlUtilities.GetAttribute(Element, "path", null);
+                return XmlUtilities.GetAttribute(Element, "path", (string)null);
             }
             set
             {

@@ -46,7 +46,7 @@ namespace GalreTo.Model
             // into the collection.
             if (item != null && item.Name == null)
             {
-                throw new CodeFluentException(Parent, MessageFormatter.Format(Strings.ReferenceNameMissingException, Node.GetElementDescription(item.Element)));
+                throw new CodeFluentException(Parent, MessageFormatter.Format(Strings.ReferenceNameMissingException, Node.GetElementXml(item.Element)));
             }
 
             base.InsertItem(index, item);

@@ -112,7 +112,7 @@ namespace GalreTo.Model
 				// edits made elsewhere are not seen until the setter resets the cache.
 				if (this.name == null)
 				{
-					this.name = XmlUtilities.GetAttribute(this.Element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), null);
+					this.name = XmlUtilities.GetAttribute(this.Element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), (string)null);
 				}
 				return this.name;
 			}
@@ -309,7 +309,7 @@ namespace GalreTo.Model
 			{
 				// The assembly name may be derived from the full type name when the attribute
 				// alone does not give it.
-				string value = Property.GetClrAssemblyName(this.ClrFullTypeName, XmlUtilities.GetAttribute(this.Element, "assemblyName", null));
+				string value = Property.GetClrAssemblyName(this.ClrFullTypeName, XmlUtilities.GetAttribute(this.Element, "assemblyName", (string)null));
 				return value;
 			}
 			set

@@ -219,7 +219,7 @@ namespace GalreTo.Model
                 {
                     return this.Name;
                 }
-                string typeName = CodeFluent.Model.Producer.GetTypeName(m_element);
+                string typeName = GalreTo.Model.Producer.GetTypeName(m_element);
                 if (string.IsNullOrEmpty(typeName))
                 {
                     return null;
@@ -327,7 +327,7 @@ namespace GalreTo.Model
             {
                 // Types not found among loaded assemblies are looked up as template types as a
                 // fallback.
-                type = CodeFluent.Model.Common.Templating.Template.GetTemplateType(TypeName);
+                type = GalreTo.Model.Common.Templating.Template.GetTemplateType(TypeName);
             }
             if (type == null)
             {
@@ -544,7 +544,7 @@ namespace GalreTo.Model
             Type type = AssemblyUtilities.GetType(TypeName, false);
             if (type == null)
             {
-                type = CodeFluent.Model.Common.Templating.Template.GetTemplateType(TypeName);
+                type = GalreTo.Model.Common.Templating.Template.GetTemplateType(TypeName);
             }
 
             if (type == null)
@@ -605,7 +605,7 @@ namespace GalreTo.Model
                 }
             }
 
-            return CodeFluent.Runtime.Utilities.ConvertUtilities.Format(this, format, formatProvider);
+            return GalreTo.Runtime.Utilities.ConvertUtilities.Format(this, format, formatProvider);
         }
         #endregion
 

@@ -293,7 +293,7 @@ namespace GalreTo.Model
                 // and reused after that.
                 if (_name == null)
                 {
-                    _name = XmlUtilities.GetAttribute(this.Element, "name", null);
+                    _name = XmlUtilities.GetAttribute(this.Element, "name", (string)null);
                     if (_name == null)
                     {
                         // A missing name is reported through the project; if Throw returns, _name
@@ -480,7 +480,7 @@ namespace GalreTo.Model
         [DisplayName("Content Type")]
         public string ContentType
         {
-            get { return XmlUtilities.GetAttribute(this.Element, "contentType", null); }
+            get { return XmlUtilities.GetAttribute(this.Element, "contentType", (string)null); }
             set
             {
                 if (this.ContentType != value)

@@ -6,13 +6,11 @@ using System.Data.Common;
 using System.Text;
 using System.IO;
 
-using CommonMessageContainer = GalreTo.Model.Common.MessageContainer;
 using System.Xml.Serialization;
 using System.Drawing.Design;
 
 using GalreTo.Model.Common.Design;
 
-using GalreTo.Model.Utilities;
 
 using GalreTo.Model.Import;
 using GalreTo.Model.Packaging;

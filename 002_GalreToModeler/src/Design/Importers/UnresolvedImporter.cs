@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using GalreTo.Importers.Database;
 using GalreTo.Model;
-using GalreTo.Model.Common.Configuration;
 using GalreTo.Model.Design;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;

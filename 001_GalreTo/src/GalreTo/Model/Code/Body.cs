@@ -807,7 +807,7 @@ namespace GalreTo.Model.Code
                         checkLevel = View.CheckLevel;
                     else
                         checkLevel = CheckLevel.Style;
-                    string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, ModelAttributeNames.CheckLevel, null), true);
+                    string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(Element, ModelAttributeNames.CheckLevel, (string)null), true);
                     if (value != null)
                     {
                         _checkLevel = ConvertUtilities.ToEnum<CheckLevel>(string.Format(CultureInfo.CurrentCulture, value, checkLevel), checkLevel);

@@ -23,6 +23,14 @@ namespace GalreTo.Model.Persistence
 			this._constraint = constraint;
 		}
 
+		/// <summary>
+		/// Initializes a collection that belongs to no constraint (the columns of a view).
+		/// </summary>
+		internal ColumnCollection()
+			: this(null)
+		{
+		}
+
 		#endregion
 
 		/// <summary>

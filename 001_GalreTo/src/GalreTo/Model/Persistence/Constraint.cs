@@ -90,7 +90,7 @@ namespace GalreTo.Model.Persistence
                     throw new CodeFluentInternalException();
                 // Items are copied into a collection owned by this constraint, so later changes to
                 // the caller's collection do not affect it.
-                columns.CopyItemsTo(this.Columns);
+                columns.CopyTo(this.Columns);
                 foreach (Column column in columns)
                 {
                     // Checked after copying, so a failing check throws with Columns already
@@ -111,7 +111,7 @@ namespace GalreTo.Model.Persistence
             {
                 if (referencedColumns.Count == 0)
                     throw new CodeFluentInternalException();
-                referencedColumns.CopyItemsTo(this.ReferencedColumns);
+                referencedColumns.CopyTo(this.ReferencedColumns);
                 foreach (Column column in referencedColumns)
                 {
                     if (!referencedTable.IsEquivalent(column.Table))
@@ -189,7 +189,7 @@ namespace GalreTo.Model.Persistence
                 // returned if that call comes back, so callers must handle a null name.
                 if (this.Columns.Count == 0)
                 {
-                    Project.Throw(this.Table.Database.Project, new CodeFluentException(this, Messages.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table.Name, this.ReferencedTable.Name)));
+                    Project.Throw(this.Table.Database.Project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table.Name, this.ReferencedTable.Name)));
                     return null;
                 }
                 foreach (Column column in this.Columns)
@@ -583,7 +583,7 @@ namespace GalreTo.Model.Persistence
             {
                 // Placeholder names are used for missing tables so the error can be reported even
                 // for a detached constraint.
-                Project.Throw(project, new CodeFluentException(this, Messages.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table != null ? this.Table.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()), this.ReferencedTable != null ? this.ReferencedTable.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()))));
+                Project.Throw(project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(1608, System.Reflection.Assembly.GetExecutingAssembly()), this.ConstraintType, this.Table != null ? this.Table.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()), this.ReferencedTable != null ? this.ReferencedTable.Name : Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()))));
                 return null;
             }
 
@@ -594,7 +594,7 @@ namespace GalreTo.Model.Persistence
                 // reads DisplayName and ShortName, and ShortName may compute and cache a name.
                 if (names.ContainsKey(column.Name))
                 {
-                    Project.Throw(project, new CodeFluentException(this, Messages.Format(Handler.GetValue<string>(3035, System.Reflection.Assembly.GetExecutingAssembly()), column.DisplayName, this.DisplayName, this.ShortName)));
+                    Project.Throw(project, new CodeFluentException(this, MessageFormatter.Format(Handler.GetValue<string>(3035, System.Reflection.Assembly.GetExecutingAssembly()), column.DisplayName, this.DisplayName, this.ShortName)));
                     return null;
                 }
                 else

@@ -2972,10 +2972,10 @@ namespace GalreTo.Model.Persistence
             {
                 referencingDeleteStatement = new ProcedureDeleteStatement(statement);
                 referencingDeleteStatement.Tables.Add(referencingTable);
-                referencingDeleteStatement.AddConstraints(recursiveLevel, referencingTable.GetForeignKey(table, (Relation)null), null, AddConstraintOptions.None);
+                referencingDeleteStatement.AddConstraint(recursiveLevel, referencingTable.GetForeignKey(table, (Relation)null), null, AddConstraintOptions.None);
 
                 if (!table.IsEquivalent(practStart))
-                    referencingDeleteStatement.AddConstraints(recursiveLevel, table.GetForeignKey(practStart, (Relation)null), null, AddConstraintOptions.None);
+                    referencingDeleteStatement.AddConstraint(recursiveLevel, table.GetForeignKey(practStart, (Relation)null), null, AddConstraintOptions.None);
 
                 referencingDeleteStatement.Where = ProcedureExpressionStatement.CreateEntityPrimaryKeyWhere(referencingDeleteStatement, practStart, null, procedure, true);
                 referencingDeleteStatement.CompleteConstraints(recursiveLevel);
@@ -3024,7 +3024,7 @@ namespace GalreTo.Model.Persistence
 
                                 Constraint consparent = currentSourceTable.GetForeignKey(table, relations[relations.Count - 1]);
                                 if (consparent != null)
-                                    deleteStatement.AddConstraints(recursiveLevel, consparent, null, AddConstraintOptions.None);
+                                    deleteStatement.AddConstraint(recursiveLevel, consparent, null, AddConstraintOptions.None);
 
                                 deleteStatement.Where = ProcedureExpressionStatement.CreateColumnWhereEquals(deleteStatement, relations[relations.Count - 1], procedure);
                             }
@@ -3034,7 +3034,7 @@ namespace GalreTo.Model.Persistence
                                 deleteStatement.Tables.Add(relations[relations.Count - 1].RelatedEntity.Table);
                                 Constraint cons = currentSourceTable.GetForeignKey(table, relations[relations.Count - 1]);
                                 if (cons != null)
-                                    deleteStatement.AddConstraints(recursiveLevel, cons, null, AddConstraintOptions.None);
+                                    deleteStatement.AddConstraint(recursiveLevel, cons, null, AddConstraintOptions.None);
                             }
 
                         }
@@ -3055,7 +3055,7 @@ namespace GalreTo.Model.Persistence
 
                             foreach (Constraint c in cs)
                             {
-                                deleteStatement.AddConstraints(recursiveLevel, c.GetSymmetricConstraint(), null, AddConstraintOptions.Deep | AddConstraintOptions.AllowReverse);
+                                deleteStatement.AddConstraint(recursiveLevel, c.GetSymmetricConstraint(), null, AddConstraintOptions.Deep | AddConstraintOptions.AllowReverse);
                             }
                         }
 
@@ -3068,7 +3068,7 @@ namespace GalreTo.Model.Persistence
 
                             d1 = new ProcedureDeleteStatement(statement, ascendantTable, deleteStatement.Where);
 
-                            d1.AddConstraints(recursiveLevel, deleteStatement.Tables[0].GetAscendantConstraint(ascendantTable), null, AddConstraintOptions.None);
+                            d1.AddConstraint(recursiveLevel, deleteStatement.Tables[0].GetAscendantConstraint(ascendantTable), null, AddConstraintOptions.None);
 
                             for (int i = 0; i < relations.Count; i++)
                             {
@@ -3086,7 +3086,7 @@ namespace GalreTo.Model.Persistence
 
                                 foreach (Constraint c in cs)
                                 {
-                                    d1.AddConstraints(recursiveLevel, c, null, AddConstraintOptions.AllowReverse);
+                                    d1.AddConstraint(recursiveLevel, c, null, AddConstraintOptions.AllowReverse);
                                 }
                             }
 
@@ -3104,7 +3104,7 @@ namespace GalreTo.Model.Persistence
 
                             d2 = new ProcedureDeleteStatement(statement, ascendantTable, deleteStatement.Where);
 
-                            d2.AddConstraints(recursiveLevel, ascendantTable.GetAscendantConstraint(deleteStatement.Tables[0]), null, AddConstraintOptions.None);
+                            d2.AddConstraint(recursiveLevel, ascendantTable.GetAscendantConstraint(deleteStatement.Tables[0]), null, AddConstraintOptions.None);
 
                             for (int i = relations.Count - 1; i >= 0; i--)
                             {
@@ -3122,7 +3122,7 @@ namespace GalreTo.Model.Persistence
 
                                 foreach (Constraint c in cs)
                                 {
-                                    d2.AddConstraints(recursiveLevel, c, null, AddConstraintOptions.Deep | AddConstraintOptions.AllowReverse);
+                                    d2.AddConstraint(recursiveLevel, c, null, AddConstraintOptions.Deep | AddConstraintOptions.AllowReverse);
                                 }
                             }
 

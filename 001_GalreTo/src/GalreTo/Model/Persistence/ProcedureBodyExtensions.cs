@@ -390,7 +390,7 @@ namespace GalreTo.Model.Persistence
 								// The ascendant constraints must be joined before the column is
 								// referenced. Otherwise the column would belong to a table missing
 								// from the statement.
-								joins.AddConstraints(constraints, join);
+								joins.AddConstraints(constraints, join, AddConstraintOptions.None);
 
 								// With no explicit join, a property whose first column's table is
 								// not yet in the statement reuses a compatible existing join,

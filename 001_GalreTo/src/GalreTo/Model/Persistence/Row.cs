@@ -112,7 +112,7 @@ namespace GalreTo.Model.Persistence
                     sb.Append(Strings.EQUALITY);
                     sb.Append(cell.Value);
                 }
-                return (Table == null ? Runtime.Strings.NULL : Table.Name) + Strings.SPACESEPARATOR + Strings.SEPARATOR + sb.ToString() + Strings.CLOSEPARENTHESIS;
+                return (Table == null ? "null" : Table.Name) + Strings.SPACESEPARATOR + Strings.SEPARATOR + sb.ToString() + Strings.CLOSEPARENTHESIS;
             }
             set
             {

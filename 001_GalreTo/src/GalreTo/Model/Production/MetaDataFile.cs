@@ -242,7 +242,7 @@ namespace GalreTo.Model.Production
             }
             foreach (XmlNode fileNode in rootElement.ChildNodes)
             {
-                string fileName = XmlUtilities.GetAttribute(fileNode, "name", null);
+                string fileName = XmlUtilities.GetAttribute(fileNode, "name", (string)null);
                 // File and property nodes without a name attribute are skipped silently, which
                 // also skips comments and whitespace nodes.
                 if (fileName == null)
@@ -267,13 +267,13 @@ namespace GalreTo.Model.Production
                 _collections[fileColl.FullPath] = fileColl;
                 foreach (XmlNode propNode in fileNode.ChildNodes)
                 {
-                    string name = XmlUtilities.GetAttribute(propNode, "name", null);
+                    string name = XmlUtilities.GetAttribute(propNode, "name", (string)null);
                     if (name == null)
                     {
                         continue;
                     }
 
-                    string stringValue = XmlUtilities.GetAttribute(propNode, "value", null);
+                    string stringValue = XmlUtilities.GetAttribute(propNode, "value", (string)null);
                     // A missing type attribute means string, matching Save, which writes strings
                     // without a type.
                     string typeName = XmlUtilities.GetAttribute(propNode, "type", typeof(string).AssemblyQualifiedName);

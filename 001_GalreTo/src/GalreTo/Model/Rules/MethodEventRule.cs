@@ -54,7 +54,7 @@ namespace GalreTo.Model.Rules
 		{
 			get
 			{
-				string value = XmlUtilities.GetAttribute(this.Rule.Element, Handler.GetValue<string>(1800, Assembly.GetExecutingAssembly()), null);
+				string value = XmlUtilities.GetAttribute(this.Rule.Element, Handler.GetValue<string>(1800, Assembly.GetExecutingAssembly()), (string)null);
 				// A blank or whitespace-only name is treated as absent and replaced by the event
 				// type plus a fixed suffix.
 				if (value == null || value.Trim().Length == 0)

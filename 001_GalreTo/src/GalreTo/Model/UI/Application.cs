@@ -71,7 +71,7 @@ namespace GalreTo.Model.UI
                 }
                 // Runs only when no culture was flagged as default. Whether it came from the list
                 // or was just created, the fallback culture is given LCID 1.
-                this.defaultCulture.IsDefault = true;
+                this.defaultCulture.LCID = 1;
             }
 
 			foreach (Stylesheet stylesheet in Stylesheets)

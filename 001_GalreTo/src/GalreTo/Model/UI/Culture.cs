@@ -162,6 +162,16 @@ namespace GalreTo.Model.UI
         }
 
         /// <summary>
+        /// Gets or sets the default flag as held in memory (1 default, 0 not, -1 not read yet); setting it does not write
+        /// the element, which the application uses for the culture it falls back to.
+        /// </summary>
+        internal int LCID
+        {
+            get { return this.m_default; }
+            set { this.m_default = value; }
+        }
+
+        /// <summary>
         /// Gets or sets a value indicating whether this <see cref="Culture"/> is default.
         /// </summary>
 #if !Silverlight

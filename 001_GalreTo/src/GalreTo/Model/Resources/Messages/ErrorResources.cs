@@ -8,14 +8,14 @@ namespace GalreTo.Model
     /// </summary>
     internal static class ErrorResources
     {
-        internal static string NamingConventionTypeIsNotFound(object arg0)
+        internal static string NamingConventionTypeIsNotFound(object arg0, object arg1)
         {
-            return Strings.GetString(CultureInfo.CurrentCulture, "ErrorResources_NamingConventionTypeIsNotFound", new object[] { arg0 });
+            return Strings.GetString(CultureInfo.CurrentCulture, "ErrorResources_NamingConventionTypeIsNotFound", new object[] { arg0, arg1 });
         }
 
-        internal static string NamingConventionTypeCouldNotBeCreated(object arg0)
+        internal static string NamingConventionTypeCouldNotBeCreated(object arg0, object arg1)
         {
-            return Strings.GetString(CultureInfo.CurrentCulture, "ErrorResources_NamingConventionTypeCouldNotBeCreated", new object[] { arg0 });
+            return Strings.GetString(CultureInfo.CurrentCulture, "ErrorResources_NamingConventionTypeCouldNotBeCreated", new object[] { arg0, arg1 });
         }
     }
 }

@@ -117,7 +117,7 @@ namespace GalreTo.Model
             if (element != null)
             {
                 category.Element = element;
-                MessageCollection.LoadMessages(element, category, category.Messages);
+                MessageCollection.LoadCollection(element, category, category.Messages);
             }
 
             return category;

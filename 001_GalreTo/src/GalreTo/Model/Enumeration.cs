@@ -177,38 +177,52 @@ namespace GalreTo.Model
         }
 
         /// <summary>
-        /// Gets the smallest value, or null when there is none.
+        /// Gets the value with the smallest number, or null when there is none.
         /// </summary>
         [Browsable(false)]
-        public object MinValue
+        public EnumerationValue MinValue
         {
             get
             {
-                long? min = null;
+                EnumerationValue min = null;
                 foreach (EnumerationValue value in _values)
                 {
                     if (min == null || value.Value < min.Value)
-                        min = value.Value;
+                        min = value;
                 }
                 return min;
             }
         }
 
         /// <summary>
-        /// Gets the largest value, or null when there is none.
+        /// Gets the value with the largest number, or null when there is none.
         /// </summary>
         [Browsable(false)]
-        public object MaxValue
+        public EnumerationValue MaxValue
         {
             get
             {
-                long? max = null;
+                EnumerationValue max = null;
                 foreach (EnumerationValue value in _values)
                 {
                     if (max == null || value.Value > max.Value)
-                        max = value.Value;
+                        max = value;
                 }
                 return max;
+            }
+        }
+
+        /// <summary>
+        /// Gets the value <see cref="DefaultValue"/> names, or null (several names for flags, or
+        /// an unknown name, give null).
+        /// </summary>
+        [Browsable(false)]
+        public EnumerationValue DefaultEnumerationValue
+        {
+            get
+            {
+                string name = DefaultValue;
+                return name == null ? null : _values[name];
             }
         }
 
@@ -437,6 +451,16 @@ namespace GalreTo.Model
         /// <summary>
         /// Gets the enumeration the value belongs to.
         /// </summary>
+        /// <summary>
+        /// Gets the full name of the value as code names it: the enumeration's full type name, a
+        /// dot and the value's name.
+        /// </summary>
+        [Browsable(false)]
+        public string ClrFullTypeName
+        {
+            get { return Enumeration == null ? Name : Enumeration.ClrFullTypeName + "." + Name; }
+        }
+
         [Browsable(false)]
         public Enumeration Enumeration
         {

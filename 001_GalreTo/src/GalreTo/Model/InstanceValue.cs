@@ -196,7 +196,7 @@ namespace GalreTo.Model
 		{
 			if (!this.MustWriteValueAsAttribute(options))
 			{
-				writer.WriteAttributeString(NodeNames.Name, this.Name);
+				writer.WriteAttributeString(ModelAttributeNames.Name, this.Name);
 			}
 			base.WriteAttributes(writer, options);
 			// The type name is written only if the element already had one. The resolved
@@ -330,11 +330,11 @@ namespace GalreTo.Model
 			// If the element has a name attribute, the syntax is Normalized. Otherwise the
 			// element's own local name is the value name (Free syntax), so a value can be written
 			// as an element named after the property.
-			syntaxType = element.HasAttribute(NodeNames.Name) ? PackageSaveOption.Normalized : PackageSaveOption.Free;
-			string name = XmlUtilities.GetAttribute(element, NodeNames.Name, element.LocalName);
+			syntaxType = element.HasAttribute(ModelAttributeNames.Name) ? PackageSaveOption.Normalized : PackageSaveOption.Free;
+			string name = XmlUtilities.GetAttribute(element, ModelAttributeNames.Name, element.LocalName);
 			if (name == null)
 			{
-				Project.Throw(project, new CodeFluentException(project, MessageFormatter.Format(element as IXmlLineInfo, ExceptionResources.GetInstanceValueNameNotDefinedException(element.CloneNode(false).OuterXml))));
+				Project.Throw(project, new CodeFluentException(project, ExceptionResources.GetInstanceValueNameNotDefinedException(element.CloneNode(false).OuterXml)));
 				return null;
 			}
 			return name;
@@ -373,7 +373,7 @@ namespace GalreTo.Model
 					return;
 
 				if (string.IsNullOrEmpty(value))
-					throw new ArgumentNullException(NodeNames.Name, CodeFluentModelResources.InstanceValue_NameNull);
+					throw new ArgumentNullException(ModelAttributeNames.Name, CodeFluentModelResources.InstanceValue_NameNull);
 
 				// check if not already defined.
 				if (this.Instance != null)
@@ -382,7 +382,7 @@ namespace GalreTo.Model
 					// value's own current key is allowed.
 					InstanceValue v = this.Instance.Values[value];
 					if (v != null && v != this)
-						throw new ArgumentNullException(NodeNames.Name, CodeFluentModelResources.GetAlreadyDefinedException(value, this.NodeType));
+						throw new ArgumentNullException(ModelAttributeNames.Name, CodeFluentModelResources.GetAlreadyDefinedException(value, this.NodeType));
 				}
 
 				string oldName = this._name;
@@ -399,7 +399,7 @@ namespace GalreTo.Model
 				// Normalized form.
 				this.SyntaxType = PackageSaveOption.Normalized;
 
-				XmlUtilities.SetAttribute(this.Element, NodeNames.Name, this._name);
+				XmlUtilities.SetAttribute(this.Element, ModelAttributeNames.Name, this._name);
 
 				if (oldName != value)
 				{
@@ -819,7 +819,7 @@ namespace GalreTo.Model
 						// A missing value for a non-nullable entity reference is reported, and
 						// null is still returned when reporting does not throw.
 						if (!property.IsPersistenceNullable)
-							Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(instanceElement as IXmlLineInfo, ExceptionResources.GetIsValueNotNullableException(property.Name, property.Entity.ClrFullTypeName, instanceElement.OuterXml))));
+							Project.Throw(property.Project, new CodeFluentException(property, ExceptionResources.GetIsValueNotNullableException(property.Name, property.Entity.ClrFullTypeName, instanceElement.OuterXml)));
 
 						return null;
 					}
@@ -850,7 +850,7 @@ namespace GalreTo.Model
 						}
 						catch (ArgumentException e)
 						{
-							Project.Throw(property.Project, new CodeFluentException(property, MessageFormatter.Format(instanceElement as IXmlLineInfo, ExceptionResources.GetFailedToChangeTypeException(value, typeName), e)));
+							Project.Throw(property.Project, new CodeFluentException(property, ExceptionResources.GetFailedToChangeTypeException(value, typeName), e));
 							return null;
 						}
 					}
@@ -1017,7 +1017,7 @@ namespace GalreTo.Model
 
 			XmlElement element = project.Element.OwnerDocument.CreateElement(XmlNames.CodeFluentNamespace, NodeNames.ElementName, XmlNames.CodeFluentNamespaceUri);
 
-			XmlUtilities.SetAttribute(element, NodeNames.Name, property.Name);
+			XmlUtilities.SetAttribute(element, ModelAttributeNames.Name, property.Name);
 			XmlUtilities.SetAttribute(element, NodeNames.Value, value);
 
 			InstanceValue instanceValue = new InstanceValue(instance, elementId, element);

@@ -99,11 +99,11 @@ namespace GalreTo.Model
 
             if (add)
             {
-                node.Messages.NotifyAdd(this);
+                node.Messages.AttachToIndex(this);
             }
             else
             {
-                node.Messages.NotifyRemove(this);
+                node.Messages.DetachFromIndex(this);
             }
         }
 

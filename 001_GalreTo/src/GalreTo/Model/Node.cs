@@ -16,6 +16,7 @@ namespace GalreTo.Model
     using GalreTo.Model.Common.Naming;
     using GalreTo.Model.Design;
     using GalreTo.Model.Packaging;
+    using GalreTo.Runtime;
     using GalreTo.Runtime.Diagnostics;
     using GalreTo.Runtime.Utilities;
 
@@ -26,7 +27,7 @@ namespace GalreTo.Model
     [Category("Model")]
     [DebuggerDisplay("{NodeType}, Id={ModelUniqueId}")]
     [ModelPropertyTab]
-    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, INodeInternal, IXmlLineInfo
+    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, IXmlLineInfo
     {
         internal const string PrivateElementName = "_";
 

@@ -15,6 +15,7 @@ using GalreTo.Model.Design;
 using GalreTo.Model.Import;
 using GalreTo.Model.Packaging;
 using GalreTo.Model.Rules;
+using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Utilities;
@@ -24,7 +25,7 @@ namespace GalreTo.Model
     /// <summary>
     /// Represents a public abstract Node class.
     /// </summary>	
-    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, IFindReplaceable, IXmlLineInfo
+    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, IXmlLineInfo
     {
         #region Properties
 

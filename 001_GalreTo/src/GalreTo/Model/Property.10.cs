@@ -242,7 +242,7 @@ namespace GalreTo.Model
                 // declared default value.
                 if (_defaultValue == null && !IsModelNullable && IsEnumeration && ProjectEnumeration.DefaultValue != null)
                 {
-                    _defaultValue = ProjectEnumeration.DefaultValue.ClrFullTypeName;
+                    _defaultValue = ProjectEnumeration.DefaultEnumerationValue?.ClrFullTypeName;
                 }
 
                 return _defaultValue;

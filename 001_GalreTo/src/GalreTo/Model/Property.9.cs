@@ -1,3 +1,4 @@
+using System;
 using GalreTo.Model.Code;
 using GalreTo.Model.Common;
 using GalreTo.Model.Common.Design;

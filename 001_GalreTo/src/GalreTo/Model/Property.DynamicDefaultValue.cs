@@ -236,7 +236,7 @@ namespace GalreTo.Model
                 }
                 else if (!IsModelNullable && IsEnumeration && ProjectEnumeration.DefaultValue != null)
                 {
-                    value = ProjectEnumeration.DefaultValue.ClrFullTypeName;
+                    value = ProjectEnumeration.DefaultEnumerationValue?.ClrFullTypeName;
                 }
                 else
                     value = null;

@@ -61,6 +61,15 @@ namespace GalreTo.Model
             }
         }
 
+        /// <summary>
+        /// Recomputes the state that depends on the name: the store named after the project's
+        /// default namespace is the project's default store.
+        /// </summary>
+        private void Initialize()
+        {
+            IsDefault = _name != null && Project != null && string.Equals(_name, Project.DefaultNamespace, StringComparison.Ordinal);
+        }
+
         #region INamedObject
 
         /// <summary>
@@ -142,7 +151,7 @@ namespace GalreTo.Model
             // Schemas live in their own collection, so they are pushed into ChildNodes after the
             // base has loaded the others.
             base.EnsureChildNodes();
-            ChildNodes.Ensure(Schemas);
+            ChildNodes.EnsureChildNodes(Schemas);
         }
 
         private void LoadNodes()
@@ -173,7 +182,7 @@ namespace GalreTo.Model
 
                     default:
                         Project.Throw(Project,
-                                      new CodeFluentException(Node.GetNodeNameNoLoad(this, childElement as IXmlLineInfo),
+                                      new CodeFluentException(Node.CreateNodeInfo(this, childElement as IXmlLineInfo),
                                       string.Format(CultureInfo.CurrentCulture, NodeMessages.ProductFormattedInvalidElementInParent, childElement.Name, childElement.CloneNode(false).OuterXml)));
                         break;
                 }
@@ -558,7 +567,7 @@ namespace GalreTo.Model
 
             // The element is created in the project's document but not appended to this store's
             // element here; the schema only joins the Schemas collection.
-            XmlElement element = Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, ElementFactory.GetElementName(NodeType.Schema), Constants.CodeFluentNamespaceUri);
+            XmlElement element = Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, Schema.XmlElementName, Constants.CodeFluentNamespaceUri);
             XmlUtilities.SetAttribute(element, "name", name);
             return AddSchemaInternal(element);
         }

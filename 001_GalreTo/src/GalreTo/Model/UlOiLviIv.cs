@@ -267,7 +267,21 @@ namespace GalreTo.Model
 		/// (0x40) | ToOneRelationProperty (0x80).
 		/// </summary>
 		RelationProperties = 0xE0,
-		Default = 0x3FF
+		Default = 0x3FF,
+		// Other names the tree uses for these members.
+		DataSource = MethodParameter,
+		Delete = Method,
+		File = Set,
+		Get = Property,
+		Load = MethodParameter,
+		Member = Property,
+		Parameter = MethodParameter,
+		Run = Entity,
+		Save = Method,
+		SummaryActionArguments = MethodParameter,
+		SummaryMethods = Method,
+		TypeDeclaration = Entity,
+		Value = EnumerationValue,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -305,7 +319,9 @@ namespace GalreTo.Model
 		// Members the callers use that the enumeration lacked (values after the existing ones).
 		KillPreviousServer = 0x8000,
 		Hight = 0x10000,
-		InnerHight = 0x20000
+		InnerHight = 0x20000,
+		// Members the tree uses that the enumeration lacked.
+		AvoidOutput = 0x40000,
 	}
 
 	[Flags]
@@ -315,7 +331,10 @@ namespace GalreTo.Model
 		None = 0,
 		PersistentOnly = 1,
 		NoAscendency = 2,
-		PartialMatch = 4
+		PartialMatch = 4,
+		// Other names the tree uses for these members.
+		Default = None,
+		IgnoreMatch = PartialMatch,
 	}
 
 	[Flags]
@@ -335,7 +354,10 @@ namespace GalreTo.Model
 		TreatPersistenceSnippetsAsError = 1,
 		DisallowRawOrderByColumns = 2,
 		DisallowRawMethods = 4,
-		DisallowLooseTyping = 8
+		DisallowLooseTyping = 8,
+		// Other names the tree uses for these members.
+		Medium = Default,
+		Style = Default,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -349,7 +371,10 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Default is an alias for Optimistic (1); Same is hidden from code editors.
 		/// </summary>
-		Default = 1
+		Default = 1,
+		// Other names the tree uses for these members.
+		RowVersion = Optimistic,
+		UseRowVersion = Optimistic,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -362,7 +387,12 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Default is an alias for Public (3).
 		/// </summary>
-		Default = 3
+		Default = 3,
+		// Members the tree uses that the enumeration lacked.
+		AllowClone = 4,
+		CloneableShallowAndDeep = 5,
+		Copy = 6,
+		CopyReference = 7,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -387,7 +417,10 @@ namespace GalreTo.Model
 		Default = 0x53,
 		// Members the callers use that the enumeration lacked (values after the existing ones).
 		ModelOnly = 0x2000,
-		UnknownValue = 0x4000
+		UnknownValue = 0x4000,
+		// Members the tree uses that the enumeration lacked.
+		AutomaticTransitionToModified = 0x8000,
+		AutomaticTransitionToNew = 0x10000,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -486,7 +519,9 @@ namespace GalreTo.Model
 		Private,
 		Public,
 		Protected,
-		Internal
+		Internal,
+		// Members the tree uses that the enumeration lacked.
+		ProtectedInternal = 5,
 	}
 
 	[CLSCompliant(false)]
@@ -655,7 +690,53 @@ namespace GalreTo.Model
 		DocumentationProducer,
 		DatabaseTable,
 		BasedOn,
-		Association
+		Association,
+		// Other names the tree uses for these members, and members only the tree names.
+		Root = Project,
+		EnumerationItem = EnumerationValue,
+		Action = 109,
+		Alias = 110,
+		Argument = 111,
+		Authentication = 112,
+		ClrAttribute = 113,
+		Code = 114,
+		CodeVariable = 115,
+		Composite = 116,
+		Connection = 117,
+		CustomEntity = 118,
+		CustomMethod = 119,
+		Data = 120,
+		DataReference = 121,
+		DataTypeArgument = 122,
+		Deployment = 123,
+		Editor = 124,
+		EntityType = 125,
+		GrantRule = 126,
+		HandlerDeclarations = 127,
+		HiddenProperty = 128,
+		ImportedProject = 129,
+		Job = 130,
+		Localization = 131,
+		MethodCall = 132,
+		MissingImportedProject = 133,
+		NamedMembersTreeNode = 134,
+		Part = 135,
+		PrimitiveProperty = 136,
+		ProjectSource = 137,
+		Role = 138,
+		SchemaImport = 139,
+		Section = 140,
+		Service = 141,
+		Settings = 142,
+		Structure = 143,
+		TransformationParameter = 144,
+		Type = 145,
+		TypeCreate = 146,
+		ValidationRule = 147,
+		ViewCustomMethod = 148,
+		ViewHandmadeMethod = 149,
+		ViewMethod = 150,
+		WebSite = 151,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -669,7 +750,19 @@ namespace GalreTo.Model
 		/// <summary>
 		/// Default is an alias for Model (2).
 		/// </summary>
-		Default = 2
+		Default = 2,
+		// Members the tree uses that the enumeration lacked.
+		Advanced = 5,
+		Client = 6,
+		Clustered = 7,
+		Controlled = 8,
+		Declaration = 9,
+		Dynamic = 10,
+		Mixed = 11,
+		OnlyDefault = 12,
+		Optional = 13,
+		Required = 14,
+		Uncontrolled = 15,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -751,7 +844,12 @@ namespace GalreTo.Model
 		Internal,
 		PublicByReference,
 		PublicByValue,
-		PublicByKeys
+		PublicByKeys,
+		// Other names the tree uses for these members, and members only the tree names.
+		CopyKeys = PublicByKeys,
+		CopyReference = PublicByReference,
+		DeepCopy = PublicByValue,
+		SetRelation = 6,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -772,7 +870,15 @@ namespace GalreTo.Model
 		List,
 		Collection,
 		ListCollection,
-		None
+		None,
+		// Members the tree uses that the enumeration lacked.
+		Compound = 4,
+		Default = 5,
+		Entity = 6,
+		Full = 7,
+		Lazy = 8,
+		Normal = 9,
+		Readonly = 10,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -801,7 +907,10 @@ namespace GalreTo.Model
 		Undefined,
 		None,
 		Before,
-		After
+		After,
+		// Other names the tree uses for these members.
+		AfterParents = After,
+		BeforeParents = Before,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -830,7 +939,12 @@ namespace GalreTo.Model
 		RemoveDiffs = 8,
 		[Description("Continue On Error")]
 		ContinueOnError = 0x10,
-		Default = 0
+		Default = 0,
+		// Members the tree uses that the enumeration lacked.
+		ClearTempFiles = 0x20,
+		DisableProcedureEmilatorEnvironmentVersion = 0x40,
+		DoNotProduceModelVersion = 0x80,
+		SourceControlEnabled = 0x100,
 	}
 
 	public interface IChildNode
@@ -883,7 +997,10 @@ namespace GalreTo.Model
 		OnBeforeSort = 0x1000000000,
 		OnBeforeRun = 0x2000000000,
 		OnAfterRun = 0x4000000000,
-		OnProjectCompleteExecution = 0x8000000000
+		OnProjectCompleteExecution = 0x8000000000,
+		// Members the tree uses that the enumeration lacked.
+		Verbose = 0x10000000000,
+		GenerationWatcher = 0x20000000000,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -901,7 +1018,21 @@ namespace GalreTo.Model
 		OneToMany,
 		ManyToMany,
 		ManyToOne,
-		Embedded
+		Embedded,
+		// Other names the tree uses for these members, and members only the tree names.
+		Unknown = Undefined,
+		Aggregation = 7,
+		Bucket = 8,
+		Composition = 9,
+		CustomOne = 10,
+		Extension = 11,
+		NToNToOne = 12,
+		One = 13,
+		OneWay = 14,
+		Secondary = 15,
+		ToManyExternal = 16,
+		ToManyInternal = 17,
+		ZeroOrOneToOne = 18,
 	}
 
 	public enum RelationOrigin
@@ -910,7 +1041,16 @@ namespace GalreTo.Model
 		Implicit,
 		Indirect,
 		// Members the callers use that the enumeration lacked (values after the existing ones).
-		Reversed = 4
+		Reversed = 4,
+		// Other names the tree uses for these members, and members only the tree names.
+		Unspecified = Declared,
+		Property = Declared,
+		Child = 5,
+		Current = 6,
+		ChildToParent = 7,
+		ParentToChild = 8,
+		CodeFluentEntities = 9,
+		Internal = 10,
 	}
 
 	[Flags]
@@ -919,7 +1059,11 @@ namespace GalreTo.Model
 		None = 0,
 		DontSaveInstances = 1,
 		DontProduceInstances = 2,
-		DontSaveBlobInstances = 4
+		DontSaveBlobInstances = 4,
+		// Other names the tree uses for these members, and members only the tree names.
+		DoNotUpdateInstances = DontSaveInstances,
+		DoNotUpdateLargeObjects = DontSaveBlobInstances,
+		DoNotProduceFiles = 0x8,
 	}
 
 	public delegate void XmlWriteEventHandler(object sender, XmlWriteEventArgs e);
@@ -941,7 +1085,7 @@ namespace GalreTo.Model
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
 	[Flags]
-	public enum ProjectLoadOptions
+	public enum ProjectLoadOptions : long
 	{
 		None = 0,
 		ValidateSchema = 1,
@@ -987,7 +1131,36 @@ namespace GalreTo.Model
 		NoException = 0x10000000,
 		IgnoreErrors = 0x20000000,
 		ThrowErrors = 0x40000000,
-		DontResolveAssemblies = 0x200
+		DontResolveAssemblies = 0x200,
+		// Other names the tree uses for these members, and members only the tree names.
+		WithSearchEngine = EnableSearchEngine,
+		IgnoreDesign = DisableShapesLoad,
+		NoErrors = IgnoreErrors,
+		AddBuildServices = 0x80000000,
+		Annotations = 0x100000000,
+		AutoBackup = 0x200000000,
+		Background = 0x400000000,
+		CreateInstances = 0x800000000,
+		Design = 0x1000000000,
+		DisableAutoGenerate = 0x2000000000,
+		DisableDocumentFormat = 0x4000000000,
+		DoNotPreserveErrors = 0x8000000000,
+		Download = 0x10000000000,
+		Find = 0x20000000000,
+		IgnoreCompilations = 0x40000000000,
+		IgnoreExtensibility = 0x80000000000,
+		ImplicitIncludePartSearch = 0x100000000000,
+		LoadPatterns = 0x200000000000,
+		LoadReferences = 0x400000000000,
+		LoadSurfaces = 0x800000000000,
+		NoConfiguration = 0x1000000000000,
+		NoMerge = 0x2000000000000,
+		NoValidation = 0x4000000000000,
+		PhysicalSchema = 0x8000000000000,
+		PreserveExternal = 0x10000000000000,
+		PreserveKeys = 0x20000000000000,
+		PreserveNodesDocumentationAndLineNumbers = 0x40000000000000,
+		SearchProducerLocalPath = 0x80000000000000,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -1004,7 +1177,7 @@ namespace GalreTo.Model
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
 	[Flags]
-	public enum ProjectSaveOptions
+	public enum ProjectSaveOptions : long
 	{
 		/// <summary>
 		/// The Free, Normalized and Original names are hidden aliases that carry the same values as
@@ -1038,7 +1211,37 @@ namespace GalreTo.Model
 		// Members the callers use that the enumeration lacked (values after the existing ones).
 		IfAlreadyLoaded = 0x80000,
 		ExtractImports = 0x100000,
-		KeepImports = 0x200000
+		KeepImports = 0x200000,
+		// Other names the tree uses for these members, and members only the tree names.
+		NoDesigner = DontSaveShapes,
+		Model = ModelPartsOnly,
+		PrettyPrint = NormalizedFormat,
+		EnableXmlFormatting = NormalizedFormat,
+		UseRealImports = KeepImports,
+		All = 0x400000,
+		SaveAll = All,
+		SetCodeFluentVersion = 0x800000,
+		CurrentProjectVersion = SetCodeFluentVersion,
+		MainPackage = 0x1000000,
+		MainPackageKeepIndentation = MainPackage | OriginalFormat,
+		Backup = 0x2000000,
+		Compress = 0x4000000,
+		DisablePackageReserved = 0x8000000,
+		EnableNotMerged = 0x10000000,
+		GenerateOldDefaultNamespace = 0x20000000,
+		KeepEditorSignature = 0x40000000,
+		Overwrites = 0x80000000,
+		ProducerIsLatest = 0x100000000,
+		SaveDeleted = 0x200000000,
+		SaveIds = 0x400000000,
+		SaveSerialized = 0x800000000,
+		SaveSurface = 0x1000000000,
+		Silent = 0x2000000000,
+		SynchronizeXmlFromModel = 0x4000000000,
+		UpdateModelDate = 0x8000000000,
+		UpdateProducers = 0x10000000000,
+		WithRecent = 0x20000000000,
+		Xml = 0x40000000000,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -1084,7 +1287,10 @@ namespace GalreTo.Model.Code
 		[Description("MySQL")]
 		MySQL,
 		[Description("PostgreSQL")]
-		PGSQL
+		PGSQL,
+		// Other names the tree uses for these members.
+		PostgreSQL = PGSQL,
+		Sql = TSql,
 	}
 
 	public enum ExpressionType
@@ -1121,7 +1327,17 @@ namespace GalreTo.Model.Code
 		Count,
 		Average,
 		// Members the callers use that the enumeration lacked (values after the existing ones).
-		Text = 32
+		Text = 32,
+		// Other names the tree uses for these members, and members only the tree names.
+		Addition = Add,
+		Subtraction = Substract,
+		Multiplication = Multiply,
+		Division = Divide,
+		Negation = Negate,
+		All = 33,
+		EndsWith = 34,
+		Like = 35,
+		Matches = 36,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -1218,7 +1434,9 @@ namespace GalreTo.Model.Code
 		[Description("C#")]
 		CSharp,
 		[Description("VB.NET")]
-		VisualBasic
+		VisualBasic,
+		// Other names the tree uses for these members.
+		None = Undefined,
 	}
 
 	public enum MethodBindingType
@@ -1227,7 +1445,14 @@ namespace GalreTo.Model.Code
 		InstancePerClass,
 		SharedInstancePerClass,
 		InstancePerType,
-		SharedInstancePerType
+		SharedInstancePerType,
+		// Other names the tree uses for these members, and members only the tree names.
+		Static = InstancePerMethod,
+		Instance = InstancePerClass,
+		InstanceClass = SharedInstancePerClass,
+		Type = InstancePerType,
+		TypeClass = SharedInstancePerType,
+		Custom = 5,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -1248,7 +1473,16 @@ namespace GalreTo.Model.Code
 		/// </summary>
 		Default = 0x80,
 		// Members the callers use that the enumeration lacked (values after the existing ones).
-		Raw = 0x100
+		Raw = 0x100,
+		// Other names the tree uses for these members, and members only the tree names.
+		UseInSave = UsedForSave,
+		Exclude = 0x200,
+		Ignore = 0x400,
+		Out = 0x800,
+		Parameter = 0x1000,
+		PersistenceParameter = 0x2000,
+		Return = 0x4000,
+		UseStartIndex = 0x8000,
 	}
 
 	public enum MethodType
@@ -1265,7 +1499,52 @@ namespace GalreTo.Model.Code
 		Count,
 		Raw,
 		WellKnown,
-		Search
+		Search,
+		// Other names the tree uses for these members, and members only the tree names.
+		Default = Undefined,
+		LoadOne = Load,
+		LoadAll = SetLoad,
+		LoadByCollection = SetLoad,
+		SearchMethod = Search,
+		Script = 13,
+		Add2 = 14,
+		AfterGetControl = 15,
+		Attach = 16,
+		BeforeSetControl = 17,
+		Constructor = 18,
+		Custom = 19,
+		Detach = 20,
+		EntityStatic = 21,
+		Extension = 22,
+		ExternalMethodReference = 23,
+		ExternalRule = 24,
+		FindBy = 25,
+		FindByUid = 26,
+		Get = 27,
+		GetByForeignKey = 28,
+		GetByPrimaryKey = 29,
+		GetBySecondaryKey = 30,
+		GetByTextIdentifier = 31,
+		GetForeignKeys = 32,
+		GetSetByForeignKey = 33,
+		GetSetByRelation = 34,
+		InstanceFactoryRule = 35,
+		InstanceLoadingRule = 36,
+		Io = 37,
+		Launch2 = 38,
+		LoadScalar = 39,
+		MethodReference = 40,
+		NodeMethod = 41,
+		Page = 42,
+		Relate = 43,
+		Save = 44,
+		ServiceReferenceIoMethod = 45,
+		ServiceReferenceMethod = 46,
+		SetStatic = 47,
+		SetStaticNoTransaction = 48,
+		TableValuedFunction = 49,
+		Unrelate = 50,
+		Update = 51,
 	}
 
 	[Editor(typeof(EnumEditor), typeof(UITypeEditor))]
@@ -1278,7 +1557,10 @@ namespace GalreTo.Model.Code
 		Undefined,
 		Default,
 		True,
-		False
+		False,
+		// Other names the tree uses for these members.
+		Enabled = True,
+		Yes = True,
 	}
 }
 
@@ -1298,6 +1580,14 @@ namespace GalreTo.Model.Design
 		/// (8); XmlAsText (4) is not part of either.
 		/// </summary>
 		Default = 0xB,
-		All = 0xB
+		All = 0xB,
+		// Other names the tree uses for these members, and members only the tree names.
+		CopyAsString = TextFormat,
+		Appearance = 0x10,
+		CollectionType = 0x20,
+		Containers = 0x40,
+		Details = 0x80,
+		DropDown = 0x100,
+		Shape = 0x200,
 	}
 }

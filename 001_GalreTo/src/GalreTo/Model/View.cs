@@ -1156,7 +1156,7 @@ namespace GalreTo.Model
                 // the opposite direction of the property merge above. It runs only when this view
                 // opts in through Inherits.
                 XmlUtilities.MergeAttributes(viewElement.Element, Element, new string[0]);
-                viewElement.Messages.Merge(this, Messages, true);
+                viewElement.Messages.Copy(this, Messages, true);
             }
         }
 

@@ -203,8 +203,8 @@ namespace GalreTo.Model
         protected internal override void EnsureChildNodes()
         {
             base.EnsureChildNodes();
-            this.ChildNodes.Add(this.Rules);
-            this.ChildNodes.Add(this.Renderers);
+            this.ChildNodes.EnsureChildNodes(this.Rules);
+            this.ChildNodes.EnsureChildNodes(this.Renderers);
         }
 
         public override string ElementName
@@ -256,7 +256,7 @@ namespace GalreTo.Model
 						default:
                             // Any other element type is reported with its location and a shallow
                             // copy of the element's XML.
-                            Project.Throw(this.Project, new CodeFluentException(GetElementErrorMessage(this, childElement as IXmlLineInfo), Resource.Format(License.Handler.GetValue<String>(1968, System.Reflection.Assembly.GetExecutingAssembly()), childElement.Name, childElement.CloneNode(false).OuterXml)));
+                            Project.Throw(this.Project, new CodeFluentException(Node.CreateNodeInfo(this, childElement as IXmlLineInfo), MessageFormatter.Format(License.Handler.GetValue<String>(1968, System.Reflection.Assembly.GetExecutingAssembly()), childElement.Name, childElement.CloneNode(false).OuterXml)));
 							break;
                     }
                 }
@@ -432,14 +432,14 @@ namespace GalreTo.Model
 					return this.Name;
 
 				// show property type details when requested by load options
-				if ((this.Project.LoadOptions & GalreTo.Model.LoadOptions.ShowPropertyType) != 0)
+				if ((this.Project.LoadOptions & ProjectLoadOptions.ShowFullNamesWithTypes) != 0)
 				{
 					return this.Entity.Name + License.Handler.GetValue<String>(635, System.Reflection.Assembly.GetExecutingAssembly()) + this.Name +
 						License.Handler.GetValue<String>(2896, System.Reflection.Assembly.GetExecutingAssembly()) + this.ClrFullTypeName +
 						License.Handler.GetValue<String>(2482, System.Reflection.Assembly.GetExecutingAssembly()) + this.DbType +
 						License.Handler.GetValue<String>(863, System.Reflection.Assembly.GetExecutingAssembly()) + this.UIType + License.Handler.GetValue<String>(3114, System.Reflection.Assembly.GetExecutingAssembly());
 				}
-				else if ((this.Project.LoadOptions & GalreTo.Model.LoadOptions.ShowEntity) != 0)
+				else if ((this.Project.LoadOptions & ProjectLoadOptions.ShowFullNames) != 0)
 				{
 					return this.Entity.Name + License.Handler.GetValue<String>(635, System.Reflection.Assembly.GetExecutingAssembly()) + this.Name;
 				}
@@ -513,17 +513,17 @@ namespace GalreTo.Model
 					return;
 
 				if (String.IsNullOrEmpty(value))
-					throw new ArgumentNullException(License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), Resource.GetString(License.Handler.GetValue<String>(1262, System.Reflection.Assembly.GetExecutingAssembly())));
+					throw new ArgumentNullException(License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), Strings.GetString(License.Handler.GetValue<String>(1262, System.Reflection.Assembly.GetExecutingAssembly())));
 
 				if (!ConvertUtilities.IsValidIdentifier(value))
-					throw new ArgumentNullException(License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), Resource.Format(License.Handler.GetValue<String>(1918, System.Reflection.Assembly.GetExecutingAssembly()), value, this.NodeType));
+					throw new ArgumentNullException(License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), MessageFormatter.Format(License.Handler.GetValue<String>(1918, System.Reflection.Assembly.GetExecutingAssembly()), value, this.NodeType));
 
 				if (this.View != null)
 				{
 					// Names must be unique within the view; finding this same instance is allowed.
 					ViewProperty prop = this.View.Properties[value];
 					if (prop != null && prop != this)
-						throw new ArgumentException(License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), Resource.Format(License.Handler.GetValue<String>(1105, System.Reflection.Assembly.GetExecutingAssembly()), value, this.NodeType));
+						throw new ArgumentException(License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), MessageFormatter.Format(License.Handler.GetValue<String>(1105, System.Reflection.Assembly.GetExecutingAssembly()), value, this.NodeType));
 				}
 
 				// The old key is passed along so that keyed collections can re-index this node.
@@ -657,7 +657,7 @@ namespace GalreTo.Model
 				// Copies the source's attributes onto this element, then loads its messages into
 				// this property.
 				XmlUtilities.MergeAttributes(viewProperty.Element, this.Element, new String[0]);
-				viewProperty.Messages.Load(this, this.Messages, true);
+				viewProperty.Messages.Copy(this, this.Messages, true);
 			}
 		}
 
@@ -1240,7 +1240,7 @@ namespace GalreTo.Model
 				// default value name, and that name is cached like an explicit value.
 				if (this._defaultValue == null && !this.IsModelNullable && this.IsEnumeration)
 				{
-					this._defaultValue = this.ProjectEnumeration.DefaultValue.Name;
+					this._defaultValue = this.ProjectEnumeration.DefaultEnumerationValue?.Name;
 				}
 
                 return _defaultValue;
@@ -1695,7 +1695,7 @@ namespace GalreTo.Model
                 {
                     if (this.ProjectProperty.Messages.Count > 0)
                     {
-                        this.ProjectProperty.Messages.Load(this, this.Messages, true);
+                        this.ProjectProperty.Messages.Copy(this, this.Messages, true);
                     }
                 }
             }

@@ -212,5 +212,9 @@ namespace GalreTo.Model.Design
         WindowsApplication = 176,
         Xml = 177,
         XmlEditor = 178,
+        // Other names the tree uses for these members.
+        Database = CodeFluentDbEngine,
+        GalreToProject = CodeFluentProject,
+        Procedure = CodeFluentCfqlProcedure,
     }
 }

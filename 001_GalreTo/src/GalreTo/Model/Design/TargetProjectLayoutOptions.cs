@@ -40,6 +40,15 @@ namespace GalreTo.Model.Design
         /// <summary>
         /// Default options.
         /// </summary>
-        Default = UpdateReferences | UpdateItems
+        Default = UpdateReferences | UpdateItems,
+        // Other names the tree uses for these members, and members only the tree names.
+        AddOnly = DontRemove,
+        AddReferences = UpdateReferences,
+        IncludeProjectItems = UpdateItems,
+        NoStaticFiles = 0x8,
+        Partial = 0x10,
+        OutputFileName = 0x20,
+        SchemaOptions = 0x40,
+        WinStore = 0x80,
     }
 }

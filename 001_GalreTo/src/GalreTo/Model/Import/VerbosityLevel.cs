@@ -16,6 +16,10 @@ namespace GalreTo.Model.Import
         /// <summary>
         /// All Warning, Info and Errors
         /// </summary>
-        Information = 2
+        Information = 2,
+        // Other names the tree uses for these members, and members only the tree names.
+        Normal = Information,
+        High = 3,
+        DetailedSchemaDescription = 4,
     }
 }

@@ -53,6 +53,26 @@ namespace GalreTo.Model.Packaging
         RemoveNamespace = 0x100,
         RemoveFilePath = 0x200,
         RemoveType = 0x400,
-        EnableImport = 0x800
+        EnableImport = 0x800,
+        // Other names the tree uses for these members, and members only the tree names.
+        Nothing = None,
+        AddDependency = 0x1000,
+        AddToBuild = 0x2000,
+        CopyFile = 0x4000,
+        DoLoad = 0x8000,
+        DoNotAllowImportEvenForExistentResources = 0x10000,
+        DoRead = 0x20000,
+        DoSave = 0x40000,
+        DoWrite = 0x80000,
+        NotifyAspects = 0x100000,
+        ProjectAndReferences = 0x200000,
+        RefreshMembers = 0x400000,
+        RefreshParts = 0x800000,
+        Schema = 0x1000000,
+        ShowInSolutionExplorer = 0x2000000,
+        SkipIfDuplicate = 0x4000000,
+        SkipIfOverlap = 0x8000000,
+        Visible = 0x10000000,
+        WriteToReferenceList = 0x20000000,
     }
 }

@@ -168,7 +168,7 @@ namespace GalreTo.Model.Packaging
         		// and CreateNew copies them into Project.Errors once the project exists.
         		base.OnPartsListChanged(sender, e);
         	}
-        	catch (GalreToWarning warning)
+        	catch (CodeFluentWarning warning)
         	{
         		if (_warnings == null)
         		{
@@ -314,7 +314,7 @@ namespace GalreTo.Model.Packaging
             {
                 this.Project.Errors.AddRange(_warnings.ToArray());
             }
-            this.Project.CreateNewProject(this, defaultNamespace, options);
+            this.Project.Design(this, defaultNamespace, options);
         }
 
         /// <summary>
@@ -391,7 +391,7 @@ namespace GalreTo.Model.Packaging
                 options |= (ProjectLoadOptions)Handler.GetValue<int>(1557, Assembly.GetExecutingAssembly());
             }
             
-            this.Project.OpenProject(this, options);
+            this.Project.Load(this, options);
         }
 
 		/// <summary>
@@ -420,7 +420,7 @@ namespace GalreTo.Model.Packaging
                      
             // The manifest document is attached to the root part before it is added, so
             // list-change handlers already see its content.
-            part.XmlDocument = doc;
+            part._modelDocument = doc;
             this.Parts.Add(part);
             // RootModelPart forwards to Project only when Project is set. OpenProject assigns
             // Project before base.Open, so this assignment reaches it.
@@ -471,7 +471,7 @@ namespace GalreTo.Model.Packaging
 		                        // name plus the same suffix that the manifest entry below records,
 		                        // so the two must stay in step.
 		                        ProjectPart tmp = this.CreatePart(Path.Combine(this.DirectoryPath, partFileName + Handler.GetValue<string>(3243, Assembly.GetExecutingAssembly())));
-		                        tmp.XmlDocument = xdoc;
+		                        tmp._modelDocument = xdoc;
 		                        this.Parts.Add(tmp);
 		
 		                        XmlElement manifestPart = doc.CreateElement(Handler.GetValue<string>(1439, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2198, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()));
@@ -700,7 +700,7 @@ namespace GalreTo.Model.Packaging
 
                     if (this.Project != null)
                     {
-                        this.Project.SetRootModelPart(value);
+                        this.Project.Part = value;
                     }
                 }
             }

@@ -12,6 +12,12 @@ namespace GalreTo.Model.Packaging
         /// <summary>
         /// Surface part
         /// </summary>
-        Surface = 1
+        Surface = 1,
+        // Other names the tree uses for these members, and members only the tree names.
+        Dependency = Surface,
+        Root = 2,
+        PostEvent = 3,
+        Source = 4,
+        CodeModel = 5,
     }
 }

@@ -16,6 +16,10 @@ namespace GalreTo.Model.Persistence
         /// <summary>
         /// Dynamic
         /// </summary>
-        Dynamic
+        Dynamic,
+        // Other names the tree uses for these members, and members only the tree names.
+        None = 3,
+        NotSpecified = None,
+        Ignore = None,
     }
 }

@@ -46,6 +46,9 @@ namespace GalreTo.Model.Persistence
         /// </summary>
         Default = 8,
         // Members the callers use that the enumeration lacked (values after the existing ones).
-        DateTimeUtcNow = 11
+        DateTimeUtcNow = 11,
+        // Other names the tree uses for these members, and members only the tree names.
+        SnippetExpression = Snippet,
+        DotNet = 12,
     }
 }

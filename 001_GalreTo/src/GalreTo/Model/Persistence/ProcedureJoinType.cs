@@ -20,6 +20,8 @@ namespace GalreTo.Model.Persistence
         /// <summary>
         /// Full Join
         /// </summary>
-        FullOuter
+        FullOuter,
+        // Other names the tree uses for these members.
+        Default = Inner,
     }
 }

@@ -140,6 +140,19 @@ namespace GalreTo.Model.Persistence
         IsNullOrEmpty = 36,
         IsNotNullOrEmpty = 37,
         IsEmpty = 38,
-        IsNotEmpty = 39
+        IsNotEmpty = 39,
+        // Members the tree uses that the enumeration lacked.
+        Exists = 40,
+        NotExists = 41,
+        All = 42,
+        Any = 43,
+        Some = 44,
+        VirtualNot = 45,
+        VirtualPlus = 46,
+        VirtualMinus = 47,
+        VirtualAvg = 48,
+        VirtualMax = 49,
+        VirtualMin = 50,
+        VirtualSum = 51,
     }
 }

@@ -56,6 +56,15 @@ namespace GalreTo.Model.Persistence
         /// <summary>
         /// Search
         /// </summary>
-        Search
+        Search,
+        // Other names the tree uses for these members, and members only the tree names.
+        Load = LoadMethod,
+        Save = SaveEntity,
+        SaveUnique = SaveByUniqueConstraint,
+        BlobKey = 13,
+        CascadeDelete = 14,
+        ClearCount = 15,
+        Insert = 16,
+        Update = 17,
     }
 }

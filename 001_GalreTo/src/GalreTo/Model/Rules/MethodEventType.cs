@@ -10,6 +10,19 @@ namespace GalreTo.Model.Rules
         OnAfter,
         OnBefore,
         OnAfterRead,
-        OnBeforeRead
+        OnBeforeRead,
+        // Other names the tree uses for these members.
+        After = OnAfter,
+        Post = OnAfter,
+        Executed = OnAfter,
+        Success = OnAfter,
+        Created = OnAfter,
+        Pre = OnBefore,
+        Executing = OnBefore,
+        Invoking = OnBefore,
+        Creating = OnBefore,
+        ParametersRegistered = OnAddParameters,
+        LoadReader = OnBeforeRead,
+        ItemCreated = OnAfterRead,
     }
 }

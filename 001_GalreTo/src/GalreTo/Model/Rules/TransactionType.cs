@@ -29,6 +29,8 @@ namespace GalreTo.Model.Rules
         /// TransactionScope
         /// </summary>
         [Description("Transaction Scope")]
-        TransactionScope
+        TransactionScope,
+        // Members the tree uses that the enumeration lacked.
+        Automatic = 0x4,
     }
 }

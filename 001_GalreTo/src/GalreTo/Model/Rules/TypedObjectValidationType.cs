@@ -48,6 +48,17 @@ namespace GalreTo.Model.Rules
         /// <summary>
         /// Lookup validation
         /// </summary>
-        Lookup
+        Lookup,
+        // Other names the tree uses for these members, and members only the tree names.
+        EmailAddress = Email,
+        RegEx = RegularExpression,
+        None = Undefined,
+        TypedObject = Object,
+        Array = 11,
+        DateTime = 12,
+        Enum = 13,
+        Length = 14,
+        Range = 15,
+        Timer = 16,
     }
 }

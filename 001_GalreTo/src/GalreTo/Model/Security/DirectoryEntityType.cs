@@ -24,6 +24,8 @@ namespace GalreTo.Model.Security
         /// <summary>
         /// UserRole
         /// </summary>
-        UserRole
+        UserRole,
+        // Other names the tree uses for these members.
+        None = Undefined,
     }
 }

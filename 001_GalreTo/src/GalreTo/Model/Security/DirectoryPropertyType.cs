@@ -161,5 +161,8 @@ namespace GalreTo.Model.Security
         /// </summary>
         [Description("UserRole - User")]
         User,
+        // Other names the tree uses for these members, and members only the tree names.
+        GroupName = RoleName,
+        GroupKey = 30,
     }
 }

@@ -31,6 +31,9 @@ namespace GalreTo.Model.UI
         /// <summary>
         /// Windows Forms (WINFORMS)
         /// </summary>
-        Winforms = 0x08
+        Winforms = 0x08,
+        // Other names the tree uses for these members.
+        WPF = Wpf,
+        WinForms = Winforms,
     }
 }

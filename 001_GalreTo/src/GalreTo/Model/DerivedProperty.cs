@@ -156,10 +156,7 @@ namespace GalreTo.Model
 
                 string old = m_name;
                 m_name = value;
-
-                // The key is updated before OnKeyChanged receives the old name, so listeners see
-                // the new key.
-                InternalSetKey();
+                // The key is the name, so listeners of OnKeyChanged already see the new key.
 
                 OnKeyChanged(old);
                 OnPropertyChanged("Name");

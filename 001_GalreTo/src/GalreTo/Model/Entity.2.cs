@@ -673,7 +673,7 @@ namespace GalreTo.Model
 			// disables inference. The step is still recorded below.
 			if (intStep >= (int)ImportStep.Dynamic && !this.Project.DisableInference)
 			{
-                this.Project.Database.InferTypesStaticSteps(this);
+                this.InferTypesDynamicSteps();
 			}
 
             this.InferenceStep = step;
@@ -686,7 +686,7 @@ namespace GalreTo.Model
             // This lookup is keyed case-insensitively using the current culture.
             this._uniqueConstraints = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
 
-            this._propertySortOrder = this.ProjectDefaults.DefaultSortOrderStep;
+            this._propertySortOrder = this.Project != null ? this.Project.DefaultSortOrderStep : ModelConstants.DefaultSortOrderStep;
 
             #region New lists
 
@@ -935,7 +935,7 @@ namespace GalreTo.Model
 
         internal void InferTypesDynamicSteps()
         {
-            MethodCollection.AddDefaultMethods(this);
+            Method.EnsureWellKnownMethods(this);
             MethodCollection.InferMethodsAttributes(this);
             MethodCollection.InferLongClrTypeNames(this);
             MethodCollection.InferLinkedProperties(this);

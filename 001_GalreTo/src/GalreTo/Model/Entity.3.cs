@@ -43,7 +43,7 @@ namespace GalreTo.Model
                 // never match the view type.
                 NodeType nodeType = Node.GetNodeType(element, NodeType.Property);
 
-                if ((int)nodeType == Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()) && View.CanCreate(element))
+                if ((int)nodeType == Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()) && View.IsViewElement(element))
                     return AddView(element);
             }
 
@@ -77,7 +77,7 @@ namespace GalreTo.Model
             // Default methods are created before declared methods are added, so AddMethod can find
             // a system-defined method with the same signature and either replace it or report it.
             if (!Project.DisableInference)
-                MethodCollection.CreateDefaultMethods(this);
+                Method.EnsureWellKnownMethods(this);
 
             foreach (XmlNode child in Element)
             {
@@ -573,7 +573,7 @@ namespace GalreTo.Model
             // unique constraints.
             if (property.IsTypeUnique)
             {
-                string usconstraintname = Constraint.GetUniqueConstraintName(property, true);
+                string usconstraintname = Constraint.GetDefaultNameFromProperty(property, true);
                 PropertyCollection properties = (PropertyCollection)this._uniqueConstraints[usconstraintname];
                 if (properties == null)
                 {
@@ -595,7 +595,7 @@ namespace GalreTo.Model
 
             foreach (Property property in Properties)
                 if (property.Indexes != null)
-                    foreach (Index index in property.Indexes)
+                    foreach (PropertyIndex index in property.Indexes)
                     {
                         PropertyCollection properties = (PropertyCollection)htindexes[index.Name];
                         if (properties == null)

@@ -162,7 +162,7 @@ namespace GalreTo.Model
         private static void AddKeyTypesAndDefaultValues(Entity entity, List<string> types, List<object> values) {
             // Explicit key properties win; only when there are none are the primary key properties
             // used.
-            IEnumerable<Property> properties = (entity.KeyProperties.Count == 0) ? entity.GetPrimaryKeyProperties(false) : entity.KeyProperties;
+            IEnumerable<Property> properties = (entity.KeyProperties.Count == 0) ? entity.GetAllDeclaredKeyPropertiesRecursively(false) : entity.KeyProperties;
             foreach (Property property in properties) {
                 if (property.ProjectEntity != null)
                 {

@@ -26,11 +26,7 @@ namespace GalreTo.Model
         /// </summary>
         internal DirectoryEntityType GetDirectoryEntityType()
         {
-            DirectoryEntityType type = DirectoryEntityType.Undefined;
-            if (Element != null)
-            {
-                type = XmlUtilities.GetAttribute(Element, ModelAttributeNames.DirectoryEntityType, DirectoryEntityType.Undefined);
-            }
+            DirectoryEntityType type = Element == null ? DirectoryEntityType.Undefined : GetDirectoryEntityTypeAttribute();
 
             DirectoryEntityType = type;
             return type;
@@ -82,6 +78,15 @@ namespace GalreTo.Model
             set = new Set(this, index, element, this);
             if (Project != null && Project.Sets[set.ClrFullTypeName] == null)
                 Project.Sets.Add(set);
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the entity's element sets baseConstraintEnforce itself
+        /// (otherwise the root entity's value applies).
+        /// </summary>
+        internal bool IsBaseConstraintEnforceDefined
+        {
+            get { return Element != null && Element.HasAttribute(ModelAttributeNames.BaseConstraintEnforce); }
         }
     }
 }

@@ -162,7 +162,7 @@ namespace GalreTo.Model
                 // collection.
                 foreach(Entity child in item.Descendants) {
                     child.BaseEntity = null;
-                    child.DetermineIfDerived();
+                    child.PartialInitializeInheritance();
                 }
             }
             Project project = this.Parent as Project;

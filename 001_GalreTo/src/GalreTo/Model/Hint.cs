@@ -91,7 +91,7 @@ namespace GalreTo.Model {
         /// </summary>
         internal static HintCollection CreateHints(Project project, int capacity) {
             HintCollection hints = new HintCollection(project);
-            AutoPropertyTypeNameHint.CreateAutoPropertyTypeNameHint(project, hints, capacity);
+            AutoPropertyTypeNameHint.WriteDefaultAutoPropertyTypeNames(project, hints, capacity);
             return hints;
         }
         

@@ -165,7 +165,7 @@ namespace GalreTo.Model
 
             foreach (DataColumn column in row.Table.Columns)
             {
-                Property property = entity.AllProperties.GetByColumnName(column.ColumnName, StringComparison.CurrentCultureIgnoreCase);
+                Property property = entity.AllProperties.FindByColumn(column.ColumnName, StringComparison.CurrentCultureIgnoreCase);
                 if (property == null)
                 {
                     if (entity.Table != null)
@@ -238,7 +238,7 @@ namespace GalreTo.Model
                 value.IsNull = IsNullValue(row, column);
 
                 instance.Values.Add(value);
-                value.AutoSetSyntaxType();
+                value.CopyShape();
             }
 
 
@@ -274,7 +274,7 @@ namespace GalreTo.Model
                 }
                 valueInstance.IsNull = isNull;
                 instance.Values.Add(valueInstance);
-                valueInstance.AutoSetSyntaxType();
+                valueInstance.CopyShape();
             }
 
             return instance;
@@ -583,7 +583,7 @@ namespace GalreTo.Model
                     {
                         if (value == null)
                         {
-                            value = InstanceValue.Create(Project, this,
+                            value = InstanceValue.CreateExternalInstanceValue(Project, this,
                                 this.m_nextValueIndex++, property, defaultValue.ToString());
                             Values.Add(value);
                         }
@@ -611,7 +611,7 @@ namespace GalreTo.Model
                         InstanceValue value = Values[property];
                         if (value == null)
                         {
-                            value = InstanceValue.Create(Project, this,
+                            value = InstanceValue.CreateExternalInstanceValue(Project, this,
                                 this.m_nextValueIndex++, property, defaultValue.ToString());
                             Values.Add(value);
                         }
@@ -623,7 +623,7 @@ namespace GalreTo.Model
         private void LoadInstanceValue(XmlElement elem)
         {
             GalreTo.Model.Packaging.PackageSaveOption syntax;
-            string propertyName = InstanceValue.GetPropertyName(this.Project, elem, out syntax);
+            string propertyName = InstanceValue.GetNameAndSyntaxType(this.Project, elem, out syntax);
 
             Property property = this.Entity.AllProperties[propertyName];
             if (property == null)

@@ -42,12 +42,12 @@ namespace GalreTo.Model
 		private string _name;
 		private Property _property;
 		private int _elementId;
-		private CellCollection _cells;
+		private GalreTo.Model.Persistence.CellCollection _cells;
 
 		internal InstanceValue(Instance modelParent, int elementId, XmlElement element)
 			: base(modelParent, elementId, element)
 		{
-			this._cells = new CellCollection(this);
+			this._cells = new GalreTo.Model.Persistence.CellCollection(this);
 			// Left null so the Value getter reads it lazily from the element's attribute or
 			// content on first use.
 			this._value = null;
@@ -58,7 +58,7 @@ namespace GalreTo.Model
 		/// </summary>
 		public InstanceValue()
 		{
-			this._cells = new CellCollection(this);
+			this._cells = new GalreTo.Model.Persistence.CellCollection(this);
 			this._name = Node.UndefinedName;
 			InitInheritance();
 		}
@@ -262,7 +262,7 @@ namespace GalreTo.Model
 		[DisplayName("Cells")]
 		[ModelLevel(ModelLevel.One)]
 		[Description("Defines the collection of cells for this instance.")]
-		public CellCollection Cells
+		public GalreTo.Model.Persistence.CellCollection Cells
 		{
 			get
 			{
@@ -404,12 +404,12 @@ namespace GalreTo.Model
 				if (oldName != value)
 				{
 					this.OnKeyChanged(oldName);
-					this.OnPropertyChanged(CommonNames.Name);
+					this.OnPropertyChanged(ModelPropertyNames.Name);
 
 					// Re-keys this value in the parent's collection so lookups by the new name
 					// find it.
 					if (this.Instance != null)
-						this.Instance.Values.ChangeKey(oldName, this);
+						this.Instance.Values.Update(oldName, this);
 				}
 			}
 		}

@@ -27,6 +27,8 @@ namespace GalreTo.Model
         public const string UseReservedNames = "useReservedNames";
         public const string GetSet = "getSet";
         public const string Persistent = "persistent";
+        public const string NotMerged = "NotMerged";
+        public const string ExamineFormat = "ExamineFormat";
 
         // Entity
         public const string BaseTypeName = "baseTypeName";

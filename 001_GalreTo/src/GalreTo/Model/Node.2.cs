@@ -402,7 +402,7 @@ namespace GalreTo.Model
             bool background = true;
             bool recursive = true;
 
-            CheckSumSnapshot p = CheckSumSnapshot.Create(this, recursive);
+            PropertyNodesInfo p = PropertyNodesInfo.Build(this, recursive);
             if (p == null)
             {
                 return;
@@ -427,24 +427,24 @@ namespace GalreTo.Model
         /// </summary>
         private static void UpdateModeUniqueId(object state)
         {
-            CheckSumSnapshot p = (CheckSumSnapshot)state;
+            PropertyNodesInfo p = (PropertyNodesInfo)state;
             uint crc = uint.MaxValue;
-            crc = Crc32.UpdateCrc32(p.safeNode._element.Name, crc);
-            foreach (XmlAttribute attribute in p.xmlAttributes)
+            crc = Crc32.UpdateCrc32(p.OwnerNode._element.Name, crc);
+            foreach (XmlAttribute attribute in p.Attributes)
             {
                 crc = Crc32.UpdateCrc32(attribute.Name + '\0' + attribute.Value, crc);
             }
-            foreach (Node node in p.safeChildNodes)
+            foreach (Node node in p.Nodes)
             {
                 crc = Crc32.UpdateCrc32(BitConverter.GetBytes(node.ModelCheckSum), crc);
             }
-            p.safeNode.ModelCheckSum = crc;
+            p.OwnerNode.ModelCheckSum = crc;
 
             // Recomputing the parent after the child keeps ancestor checksums in step with the
             // changed child, up to the first snapshot with no parent.
-            if (p.safeParent != null)
+            if (p.ParentInfo != null)
             {
-                UpdateModeUniqueId(p.safeParent);
+                UpdateModeUniqueId(p.ParentInfo);
             }
         }
 

@@ -433,7 +433,7 @@ namespace GalreTo.Model
             // live collection while enumerating it would invalidate the enumeration. Any
             // destination attribute that the source lacks (matched by local name and namespace) is
             // removed, so afterwards the destination holds exactly the source's attributes.
-            foreach (XmlAttribute attribute in new List<XmlAttribute>(Node.AsEnumerable<XmlAttribute>(destination.Element.Attributes)))
+            foreach (XmlAttribute attribute in new List<XmlAttribute>(System.Linq.Enumerable.Cast<XmlAttribute>(destination.Element.Attributes)))
             {
                 if (source.Element.Attributes[attribute.LocalName, attribute.NamespaceURI] == null)
                 {

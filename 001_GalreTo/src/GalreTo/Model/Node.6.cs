@@ -239,7 +239,7 @@ namespace GalreTo.Model
                         {
                             // Any compile failure is wrapped with the owner node and the XPath
                             // text, so the error points at the query and the node it ran against.
-                            throw new CodeFluentException(_owner, AssemblyResources.Format("Exception_InvalidXPath", _xpath), ex);
+                            throw new CodeFluentException(_owner, Strings.GetString("Exception_InvalidXPath", _xpath), ex);
                         }
 
                         if (_xpathNamespaces != null)

@@ -14,9 +14,6 @@ namespace GalreTo.Model
         // the checksum of the node's XML (see ModelCheckSum)
         private uint _modelCheckSum;
 
-        // the XML syntax the node is saved with (see SyntaxType)
-        private PackageSaveOption _syntaxType;
-
         internal Project _project;
         private string _modelUniqueIdText;
         private string _modelUniqueShortId;
@@ -185,54 +182,10 @@ namespace GalreTo.Model
         /// </summary>
         internal void RecomputeModelCheckSum()
         {
-            CheckSumSnapshot snapshot = CheckSumSnapshot.Create(this, true);
+            PropertyNodesInfo snapshot = PropertyNodesInfo.Build(this, true);
             if (snapshot != null)
             {
                 UpdateModeUniqueId(snapshot);
-            }
-        }
-
-        /// <summary>
-        /// What the checksum of a node is computed from, copied so that a background thread can
-        /// compute it while the model changes.
-        /// </summary>
-        private sealed class CheckSumSnapshot
-        {
-            internal Node safeNode;
-            internal XmlAttribute[] xmlAttributes;
-            internal Node[] safeChildNodes;
-            internal CheckSumSnapshot safeParent;
-
-            /// <summary>
-            /// Takes the snapshot of a node (and, when recursive, of its parents); null for a node
-            /// without XML.
-            /// </summary>
-            internal static CheckSumSnapshot Create(Node node, bool recursive)
-            {
-                if (node == null || node._element == null)
-                    return null;
-
-                CheckSumSnapshot snapshot = new CheckSumSnapshot();
-                snapshot.safeNode = node;
-                snapshot.xmlAttributes = new XmlAttribute[node._element.Attributes.Count];
-                node._element.Attributes.CopyTo(snapshot.xmlAttributes, 0);
-
-                List<Node> children = new List<Node>();
-                if (node.ChildNodes != null)
-                {
-                    foreach (Node child in node.ChildNodes)
-                    {
-                        children.Add(child);
-                    }
-                }
-
-                snapshot.safeChildNodes = children.ToArray();
-                if (recursive && node.ModelParent != null && !ReferenceEquals(node.ModelParent, node))
-                {
-                    snapshot.safeParent = Create(node.ModelParent, true);
-                }
-
-                return snapshot;
             }
         }
     }

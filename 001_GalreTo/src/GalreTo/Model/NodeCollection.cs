@@ -134,7 +134,7 @@ namespace GalreTo.Model
                 // The count taken before the Add is the index of the appended node.
                 OnChildCollectionChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, c));
             }
-            node.EnsureProperties();
+            node.EnsureChildNodes();
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace GalreTo.Model
             // The node's part is cleared and true is returned even when the node was not in the
             // list, and then no event is raised.
             node.Part = null;
-            _parent.EnsureProperties();
+            _parent.EnsureChildNodes();
             return true;
         }
 
@@ -223,7 +223,7 @@ namespace GalreTo.Model
             // throws instead of returning false.
             if (!_parent.AddingChildNode(node))
             {
-                throw new CodeFluentException(_parent, AssemblyResources.Format("Exception_CannotAddNodeInNode", node.NodeType, Parent.NodeType));
+                throw new CodeFluentException(_parent, Strings.GetString("Exception_CannotAddNodeInNode", node.NodeType, Parent.NodeType));
             }
         }
 

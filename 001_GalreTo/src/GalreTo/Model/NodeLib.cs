@@ -344,7 +344,7 @@ namespace GalreTo.Model
         /// </summary>
         internal static bool IsXmlAttributeDefault(XmlAttribute attribute)
         {
-            if (attribute.LocalName == GalreToNames.NotMergedName
+            if (attribute.LocalName == ModelAttributeNames.NotMerged
                 || attribute.LocalName == "Default")
             {
                 if (!ConvertUtilities.ChangeType(attribute.Value, true))
@@ -394,7 +394,7 @@ namespace GalreTo.Model
                         if (attribute.LocalName.IndexOf(':') < 0)
                         {
                             if (
-                                attribute.LocalName.StartsWith(GalreToElements.ExamineFormatProperty + '_') || IsXmlAttributeDefault(attribute))
+                                attribute.LocalName.StartsWith(ModelAttributeNames.ExamineFormat + '_') || IsXmlAttributeDefault(attribute))
                             {
                                 nsWriter.WriteAttributeString(string.Empty, attribute.LocalName, attribute.NamespaceURI,
                                     attribute.Value);
@@ -558,13 +558,11 @@ namespace GalreTo.Model
                         string stringValue;
                         if (valueAttribute.WriteAsLowerCase)
                         {
-                            stringValue = string.Format(Project.Culture,
-                                GalreToPersistence.StringAttributeFormatProvider, value).ToLower(Project.Culture);
+                            stringValue = Convert.ToString(value, GalreToPersistence.StringAttributeFormatProvider).ToLower(Project.Culture);
                         }
                         else
                         {
-                            stringValue = string.Format(Project.Culture,
-                                GalreToPersistence.StringAttributeFormatProvider, value);
+                            stringValue = Convert.ToString(value, GalreToPersistence.StringAttributeFormatProvider);
                         }
                         // Values created by formatting get the same marker escaping that copied
                         // attributes get.
@@ -606,7 +604,7 @@ namespace GalreTo.Model
             {
                 if (entity.IsLightWeight)
                     return "conhelp_entity_lw.htm";
-                if (entity.DirectoryEntityType != DirectoryEntityType.None)
+                if (entity.DirectoryEntityType != GalreTo.Model.Security.DirectoryEntityType.Undefined)
                     return "conhelp_entity_dir.htm";
                 return "conhelp_entity.htm";
             }

@@ -638,14 +638,14 @@ namespace GalreTo.Model
 			}
 
 			// OnImporting can veto the element. OnImported runs only after ImportElement has run.
-			if (!OnImporting(element))
+			if (!OnImportingEvent(element))
 			{
 				return;
 			}
 
-			ImportElement(element, op, import, defaultImport);
+			LoadImport(element, op, import, defaultImport);
 
-			OnImported(element);
+			OnImportedEvent(element);
 		}
 
 		/// <summary>
@@ -762,14 +762,14 @@ namespace GalreTo.Model
 				return;
 			}
 
-			if (!OnImporting(element))
+			if (!OnImportingEvent(element))
 			{
 				return;
 			}
 
-			ImportElement(element, op, import, modelling);
+			LoadImport(element, op, import, modelling);
 
-			OnImported(element);
+			OnImportedEvent(element);
 		}
 
 		#endregion

@@ -537,7 +537,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		}
 		foreach (View view3 in list2)
 		{
-			view3.AddAutoLightWeightProperties();
+			view3.PrepareAutoLightWeight();
 		}
 		if (!this.DisableInference)
 		{

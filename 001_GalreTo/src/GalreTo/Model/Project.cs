@@ -111,7 +111,7 @@ namespace GalreTo.Model
         /// dropped at compile time.
         /// </summary>
         [Conditional("TRACE")]
-        internal static void Trace(OouvlLI category, object value)
+        internal static void Trace(object category, object value)
         {
         }
 
@@ -121,7 +121,7 @@ namespace GalreTo.Model
         }
 
         [Conditional("TRACE")]
-        internal static void TraceFormat(OouvlLI category, object format, params object[] args)
+        internal static void TraceFormat(object category, object format, params object[] args)
         {
         }
 

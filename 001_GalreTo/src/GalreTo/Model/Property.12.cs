@@ -27,6 +27,7 @@ namespace GalreTo.Model
         private string _persistenceShortName;
         private bool _existingEnumerationTypeResolved;
         private int _existingPropertyIndex = -1;
+        private string _resolvedTypeName;
 
         private string _clrFullTypeName;
         private string _clrAssemblyName;
@@ -135,6 +136,27 @@ namespace GalreTo.Model
         internal void SetCollectionKey(bool value)
         {
             _isCollectionKey = value ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Gets the type name a property without one takes: the project's default property type
+        /// name, else the built-in default.
+        /// </summary>
+        internal static string GetDefaultTypeName(Property property)
+        {
+            if (property != null && property.Project != null && !string.IsNullOrEmpty(property.Project.DefaultPropertyTypeName))
+                return property.Project.DefaultPropertyTypeName;
+
+            return Project.DefaultDefaultPropertyTypeName;
+        }
+
+        /// <summary>
+        /// Tells the listeners that the type-dependent values are to be read again.
+        /// </summary>
+        private void OnTypeInformationReset()
+        {
+            OnPropertyChanged("TypeName");
+            OnPropertyChanged("ClrFullTypeName");
         }
     }
 

@@ -298,7 +298,7 @@ namespace GalreTo.Model
                 else
                 {
                     string indexAttribute = null;
-                    foreach (GalreTo.Model.Persistence.Index index in this.Indexes)
+                    foreach (PropertyIndex index in this.Indexes)
                     {
                         // Entries are joined with ";", and a position of zero is left out. Index
                         // "A" at position 0 followed by persistence name "ix" at position 2 gives

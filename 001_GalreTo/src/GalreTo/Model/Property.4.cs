@@ -513,7 +513,7 @@ namespace GalreTo.Model
                 // A comma after the first character marks an assembly-qualified name. The assembly
                 // name is kept, and the type name is reduced to its full name without generic
                 // arguments.
-                if (typeName.IndexOf(ConstChar._comma) > 0)
+                if (typeName.IndexOf(',') > 0)
                 {
                     AssemblyUtilities.ParsedType p = AssemblyUtilities.ParsedType.Parse(typeName);
                     this._clrAssemblyName = p.AssemblyName;
@@ -523,7 +523,7 @@ namespace GalreTo.Model
                 // A dotted name also sets the assembly name, derived from the type name itself.
                 // This runs after the comma step, so it can overwrite the assembly name found
                 // there.
-                if (typeName.IndexOf(ConstChar._dot) > 0)
+                if (typeName.IndexOf('.') > 0)
                 {
                     this._clrAssemblyName = AssemblyUtilities.GetAssemblyName(typeName);
                     typeName = AssemblyUtilities.GetFullName(typeName);

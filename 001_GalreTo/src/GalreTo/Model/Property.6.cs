@@ -30,7 +30,7 @@ namespace GalreTo.Model
             bool? nullable;
             // The type name is passed by ref, so ParseType may rewrite the local copy. The
             // caller's string is left unchanged.
-            ParseType(this.Project, this.Entity, false, ref clrFullTypeName, out dbtype, out model, out type, out nullable);
+            ComputeTypeCache(this.Project, this.Entity, false, ref clrFullTypeName, out dbtype, out model, out type, out nullable);
             return model;
         }
 
@@ -620,7 +620,7 @@ namespace GalreTo.Model
                 bool isTrue = XmlUtilities.GetAttribute(Element, "isIndex", false);
                 if (isTrue)
                 {
-                    value = Index.GetNameFromProperty(this);
+                    value = PropertyIndex.GetNameFromProperty(this);
                 }
                 else
                 {
@@ -647,12 +647,12 @@ namespace GalreTo.Model
         }
 
         [Browsable(false)]
-        public Index[] Indexes
+        public PropertyIndex[] Indexes
         {
             get
             {
                 EnsureIndexes();
-                Index[] indexArray = new Index[_indices.Count];
+                PropertyIndex[] indexArray = new PropertyIndex[_indices.Count];
                 int num = 0;
                 foreach (DictionaryEntry entry in _indices)
                 {
@@ -666,7 +666,7 @@ namespace GalreTo.Model
                         // A missing or non-numeric position falls back to 0.
                         position = ConvertUtilities.ToInt32(entry.Value.ToString(), 0);
                     }
-                    Index index = new Index(position, (string)entry.Key);
+                    PropertyIndex index = new PropertyIndex(position, (string)entry.Key);
                     indexArray[num++] = index;
                     index.IsTrue = XmlUtilities.GetAttribute(Element, "isIndex", false);
                 }

@@ -23,6 +23,18 @@ namespace GalreTo.Model
     public sealed class PropertyCollection : ChildNodeCollection<Property>
     {
         /// <summary>
+        /// Gets or sets the database name of the constraint or index this group of properties
+        /// stands for (a unique constraint or an index declared on several properties).
+        /// </summary>
+        internal string PersistenceName { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the unique constraint of this group also covers
+        /// the type column (unique per derived type).
+        /// </summary>
+        internal bool IsTypeUniqueConstraint { get; set; }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="PropertyCollection"/> class.
         /// </summary>
         /// <param name="parent">The owner of the collection.</param>

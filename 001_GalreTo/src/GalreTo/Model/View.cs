@@ -896,7 +896,7 @@ namespace GalreTo.Model
                 if (IsDetached)
                     return true;
 
-                if (IsInternalUIEnabled(Element))
+                if (Node.HasUIEnabledAttribute(Element))
                 {
                     return IsUIEnabled(Element);
                 }

@@ -1031,7 +1031,7 @@ namespace GalreTo.Model
                 if (this.ProjectProperty != null)
                     return this.ProjectProperty.ClrAssemblyName;
 
-                return Property.GetAssemblyName(this.ClrFullTypeName, XmlUtilities.GetAttribute(this.Element, License.Handler.GetValue<String>(3110, System.Reflection.Assembly.GetExecutingAssembly()), (String)null));
+                return Property.ResolveAssemblyName(this.ClrFullTypeName, XmlUtilities.GetAttribute(this.Element, License.Handler.GetValue<String>(3110, System.Reflection.Assembly.GetExecutingAssembly()), (String)null));
 			}
 			set 
 			{
@@ -1410,7 +1410,7 @@ namespace GalreTo.Model
 			{
 				// An explicit setting on this element takes precedence over the entity property's
 				// value.
-				if (ContainsUIEnabled(this.Element))
+				if (Node.HasUIEnabledAttribute(this.Element))
 					return IsUIEnabled(this.Element);
 
 				if (this.ProjectProperty != null)

@@ -163,7 +163,7 @@ namespace GalreTo.Model.Code
 
             if (method != null)
             {
-                method.InternalKeyChange(signature);
+                method.ResetKey(signature);
             }
         }
 
@@ -190,7 +190,7 @@ namespace GalreTo.Model.Code
                 // The parameter is detached only when the parent is a Method; for an entity parent
                 // its Method link is left unchanged.
                 parameter.Method = null;
-                method.InternalKeyChange(signature);
+                method.ResetKey(signature);
             }
         }
 

@@ -262,7 +262,7 @@ namespace GalreTo.Model.Design
 			{
 				foreach (Message message in Messages)
 				{
-					if (message.Class == DescriptionAttribute.DefaultName)
+					if (message.Class == Message.CodeDocClassName)
 					{
 						return message.Value;
 					}

@@ -191,7 +191,7 @@ namespace GalreTo.Model.Naming
 			// Only a Constraint has a short name here; every other object yields null.
 			Constraint c = obj as Constraint;
 			if (c != null)
-				s2 = c.GetShortName();
+				s2 = c.BuildShortName();
 
 			return s2;
 		}
@@ -275,7 +275,7 @@ namespace GalreTo.Model.Naming
 			// Only a Constraint has a full name here; other objects yield null.
 			Constraint c = obj as Constraint;
 			if (c != null)
-				s = c.GetFullName();
+				s = c.BuildFullName();
 
 			return s;
 		}

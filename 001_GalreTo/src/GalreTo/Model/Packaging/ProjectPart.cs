@@ -1651,7 +1651,7 @@ namespace GalreTo.Model.Packaging
                     }
 
                     // This must run before the root element is started.
-                    Node.BeforeWrite(this.Package.Project, writer);
+                    Node.EnsureNodeLineInfo(this.Package.Project, writer);
 
                     writer.WriteStartElement(Constants.CodeFluentNamespacePrefix, ModelConstants.ProjectElementName, Constants.CodeFluentNamespaceUri);
                     // Only the root model part writes the project-level attributes. Every other
@@ -1753,14 +1753,14 @@ namespace GalreTo.Model.Packaging
                         // part, only the members of it that this part holds are written.
                         if (node.Part == this)
                         {
-                            Node.Write(node, writer, options);
+                            Node.WriteInternal(node, writer, options);
                         }
                         else
                         {
                             List<Node> nodes;
                             if (lists.TryGetValue(node, out nodes))
                             {
-                                Node.WriteMembers(node, writer, options, nodes != null ? nodes.ToArray() : null);
+                                Node.WriteAsParentInternal(node, writer, options, nodes != null ? nodes.ToArray() : null);
                             }
                         }
                     }

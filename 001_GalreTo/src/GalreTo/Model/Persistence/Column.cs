@@ -1030,11 +1030,11 @@ namespace GalreTo.Model.Persistence
                 // The format depends on project load options: the full form includes the cached
                 // _shortName field, which may still be null, so reading it never triggers
                 // short-name generation.
-                if ((Table.Database.Project.LoadOptions & LoadOptions.PersistenceFieldDisplayNames) == LoadOptions.PersistenceFieldDisplayNames)
+                if ((Table.Database.Project.LoadOptions & ProjectLoadOptions.ShowFullNamesWithTypes) == ProjectLoadOptions.ShowFullNamesWithTypes)
                 {
                     return Table.FullName + "." + Name + " (" + _shortName + " -> " + DbType + ").[]";
                 }
-                else if ((Table.Database.Project.LoadOptions & LoadOptions.PersistenceCurrentTableShortDisplayNames) == LoadOptions.PersistenceCurrentTableShortDisplayNames)
+                else if ((Table.Database.Project.LoadOptions & ProjectLoadOptions.ShowFullNames) == ProjectLoadOptions.ShowFullNames)
                 {
                     return FullName;
                 }

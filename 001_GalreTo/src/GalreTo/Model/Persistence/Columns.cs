@@ -17,7 +17,7 @@ namespace GalreTo.Model.Persistence
     /// </summary>
     [System.ComponentModel.TypeConverter(typeof(GalreTo.Runtime.Design.CollectionTypeConverter))]
     [DebuggerDisplay("{ToString(\"Item[]\", null)}")]
-    public class TableColumnCollection : ColumnCollection, ICodeGeneratorHelperContainer
+    public class TableColumnCollection : ColumnCollection, INameSet
     {
         Table m_table;
         /// <summary>
@@ -244,13 +244,13 @@ namespace GalreTo.Model.Persistence
             }
         }
 
-        #region ICodeGeneratorHelperContainer Membres
+        #region INameSet Membres
 
         /// <summary>
         /// Lets the code generator test whether a column name is already taken, using the same
         /// case-insensitive rule.
         /// </summary>
-        bool ICodeGeneratorHelperContainer.Contains(string name)
+        bool INameSet.Contains(string name)
         {
             return this[name] != null;
         }
@@ -357,6 +357,16 @@ namespace GalreTo.Model.Persistence
         [DisplayName("Position")]
         [ModelLevel(ModelLevel.Minimum)]
         public int Position { get; private set; }
+
+        /// <summary>
+        /// Gets the number that names the property's "uniqueConstraint_n" attribute (the position,
+        /// counted from zero).
+        /// </summary>
+        [Browsable(false)]
+        public int ZeroBasedIndex
+        {
+            get { return Position; }
+        }
         /// <summary>
         /// Returns a <see cref="System.String"/> that represents this instance.
         /// </summary>

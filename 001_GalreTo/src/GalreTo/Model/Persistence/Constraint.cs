@@ -540,6 +540,42 @@ namespace GalreTo.Model.Persistence
         #endregion
 
         /// <summary>
+        /// Gets the text unique constraint names start with (the prefix of
+        /// <see cref="ConstraintType.Unique"/>).
+        /// </summary>
+        public static string UniqueConstraintPrefix
+        {
+            get { return GetPrefix(ConstraintType.Unique); }
+        }
+
+        /// <summary>
+        /// Gets the text unique constraint names end with (none).
+        /// </summary>
+        public static string UniqueConstraintSuffix
+        {
+            get { return string.Empty; }
+        }
+
+        /// <summary>
+        /// Gets the name of the unique constraint a single property declares: the unique (or
+        /// type-unique) prefix, the entity's persistence name, the project's table identifier
+        /// separator and the property's persistence name.
+        /// </summary>
+        internal static string GetDefaultNameFromProperty(Property property, bool typeUnique)
+        {
+            if (property == null)
+                throw new ArgumentNullException("property");
+
+            string prefix = GetPrefix(typeUnique ? ConstraintType.TypeUnique : ConstraintType.Unique);
+            string entityName = property.Entity == null ? null : property.Entity.PersistenceName;
+            if (string.IsNullOrEmpty(entityName))
+                return prefix + property.PersistenceName + UniqueConstraintSuffix;
+
+            char separator = property.Project == null ? '_' : property.Project.PersistenceTableIdentifierSeparatorChar;
+            return prefix + entityName + separator + property.PersistenceName + UniqueConstraintSuffix;
+        }
+
+        /// <summary>
         /// Gets the prefix of an object name depending on the type of the constraint.
         /// </summary>
         /// <param name="constraintType">Type of the constraint.</param>

@@ -157,7 +157,7 @@ namespace GalreTo.Model.Persistence
                             project = constraint.Table.Database.Project;
                         }
                     }
-                    Project.Throw(project, new CodeFluentException(constraint, ErrorResourceManager.GetString("ConstraintBug", sb.ToString())));
+                    Project.Throw(project, new CodeFluentException(constraint, Strings.GetString("ConstraintBug", sb.ToString())));
                     // If Project.Throw returns instead of throwing, the constraint is not inserted
                     // and none of the steps below run.
                     return;

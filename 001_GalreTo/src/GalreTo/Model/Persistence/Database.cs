@@ -172,7 +172,7 @@ namespace GalreTo.Model.Persistence
 
                 foreach (PendingForeignKey constraint in foreignKeyConstraints)
                 {
-                    constraint.Resolve(this, 0, newOneToManyConstraints);
+                    constraint.Create(this, 0, newOneToManyConstraints);
                 }
                 foreignKeyConstraints = newOneToManyConstraints;
             }
@@ -272,7 +272,7 @@ namespace GalreTo.Model.Persistence
 
                 foreach (PendingForeignKey constraint in foreignKeyConstraints)
                 {
-                    constraint.Resolve(this, 0, newOneToManyConstraints);
+                    constraint.Create(this, 0, newOneToManyConstraints);
                 }
                 foreignKeyConstraints = newOneToManyConstraints;
             }
@@ -366,7 +366,7 @@ namespace GalreTo.Model.Persistence
                 {
                     Procedures.Add(procedure);
                 }
-                Procedure procedure2 = Procedure.CreateTableProcedure(this, table);
+                Procedure procedure2 = Procedure.CreateSaveProcedure(this, table);
 
                 if (procedure2 != null)
                 {
@@ -385,7 +385,7 @@ namespace GalreTo.Model.Persistence
                     }
                 }
 
-                foreach (Procedure procedure in Procedure.CreateTableExtraProcedures(this, table))
+                foreach (Procedure procedure in Procedure.CreateEntityProcedures(this, table))
                 {
                     Procedures.Add(procedure);
                 }
@@ -407,7 +407,7 @@ namespace GalreTo.Model.Persistence
                         {
                             if (method.Bodies.Count == 0 || string.IsNullOrEmpty(method.Bodies[0].RawText))
                             {
-                                throw new CodeFluentException(method, ErrorResourceManager.GetString("MethodHasEmptyBody", entity.ClrFullTypeName, method.Name));
+                                throw new CodeFluentException(method, Strings.GetString("MethodHasEmptyBody", entity.ClrFullTypeName, method.Name));
                             }
                         }
                         // Only load, set-load, delete, count, raw and search methods get a
@@ -421,7 +421,7 @@ namespace GalreTo.Model.Persistence
                             case MethodType.Raw:
                             case MethodType.Search:
                                 {
-                                    Procedure proc = Procedure.CreateMethodProcedure(this, method);
+                                    Procedure proc = Procedure.CreateBodyForEntity(this, method);
                                     // A null result from CreateMethodProcedure is skipped, not
                                     // added.
                                     if (proc != null)

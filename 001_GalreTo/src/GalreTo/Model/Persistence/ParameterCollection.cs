@@ -13,7 +13,7 @@ namespace GalreTo.Model.Persistence
 {
     [DebuggerDisplay("{ToString(\"Item[]\", null)}")]
     [TypeConverter( typeof(CollectionTypeConverter) )]
-    public class ParameterCollection : SortableBindingCollection<Parameter, string>, INamedCollection
+    public class ParameterCollection : SortableBindingCollection<Parameter, string>, INameSet
     {
         private readonly Procedure _procedure;
         private readonly Dictionary<string, ParameterCollection> _parametersByMethodParameter;
@@ -182,7 +182,7 @@ namespace GalreTo.Model.Persistence
             return null;
         }
 
-        bool INamedCollection.Contains(string name)
+        bool INameSet.Contains(string name)
         {
             return (this[name] != null);
         }

@@ -651,11 +651,11 @@ namespace GalreTo.Model.Persistence
 				
 				if(View != null)
 				{
-					throw new CodeFluentException(Lang.Format(Handler.GetValue<string>(2912, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
+					throw new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(2912, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
 				}
 				else
 				{
-					throw new CodeFluentException(Lang.Format(Handler.GetValue<string>(1902, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
+					throw new CodeFluentException(MessageFormatter.Format(Handler.GetValue<string>(1902, Assembly.GetExecutingAssembly()), constraint.DisplayName, this.Name, this.DisplayName));
 				}
 			}
 
@@ -751,11 +751,11 @@ namespace GalreTo.Model.Persistence
 				{
 					if(View != null)
 					{
-						throw new CSTargetUnreachable(this, Lang.Format(Handler.GetValue<string>(1812, Assembly.GetExecutingAssembly()), Name, table.Name, DisplayName));
+						throw new CSTargetUnreachable(this, MessageFormatter.Format(Handler.GetValue<string>(1812, Assembly.GetExecutingAssembly()), Name, table.Name, DisplayName));
 					}
 					else
 					{
-						throw new CSTargetUnreachable(this, Lang.Format(Handler.GetValue<string>(1134, Assembly.GetExecutingAssembly()), Name, table.Name, DisplayName));
+						throw new CSTargetUnreachable(this, MessageFormatter.Format(Handler.GetValue<string>(1134, Assembly.GetExecutingAssembly()), Name, table.Name, DisplayName));
 					}
 				}
 			}

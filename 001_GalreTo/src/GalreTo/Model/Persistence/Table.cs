@@ -317,7 +317,7 @@ namespace GalreTo.Model.Persistence
 		/// across calls. Example: "Name" exists and the counter is 2, so the result is "Name2" and
 		/// the counter becomes 3. If "Name2" also existed, the loop would go on to "Name23".
 		/// </summary>
-		internal static string lUuOuOUuol(Project project, UOIliQQIvl columns, string name, string prefix, ref int suffix)
+		internal static string lUuOuOUuol(Project project, INameSet columns, string name, string prefix, ref int suffix)
 		{
 			while (columns.Contains(name))
 			{
@@ -627,7 +627,7 @@ namespace GalreTo.Model.Persistence
 				String shortName = (string)entry.Key;
 				string name = (string)entry.Value;
 				Column column = Columns[name];
-				column.IllLQQool = shortName;
+				column._shortName = shortName;
 			}
 		}
 
@@ -702,7 +702,7 @@ namespace GalreTo.Model.Persistence
 			{
 				// additional constraint for child tables
 				bool isEnabled = this._entity.RootEntity.BaseConstraintEnforce;
-				if (this._entity.JtCbtfDpotusbjouFogpsdfEfgjofe)
+				if (this._entity.IsBaseConstraintEnforceDefined)
 					isEnabled = this._entity.BaseConstraintEnforce;
 				foreach (Table ascendantTable in AscendantTables)
 				{
@@ -831,7 +831,7 @@ namespace GalreTo.Model.Persistence
 				PropertyCollection properties = (PropertyCollection)entry.Value;
 
 				properties.SortByUniqueConstraintPosition();
-				ConstraintType constraintType = properties.iUQLQQuQol ? ConstraintType.UniqueMasterDetail : ConstraintType.Unique;
+				ConstraintType constraintType = properties.IsTypeUniqueConstraint ? ConstraintType.UniqueMasterDetail : ConstraintType.Unique;
 
 				XmlElement[] elements = new XmlElement[properties.Count];
 				for (int i = 0; i < properties.Count; i++)
@@ -841,10 +841,10 @@ namespace GalreTo.Model.Persistence
 
 				Constraint constraint = new Constraint(this, this, null, null, constraintType, null, elements, new bool?(false));
 
-				if (properties.OoOiLUvli != null)
+				if (properties.PersistenceName != null)
 				{
-					constraint.FullName = properties.OoOiLUvli;
-					constraint.ShortName = properties.OoOiLUvli;
+					constraint.FullName = properties.PersistenceName;
+					constraint.ShortName = properties.PersistenceName;
 				}
 				else if (Database.Project.MustUseConstraintNames)
 				{
@@ -856,7 +856,7 @@ namespace GalreTo.Model.Persistence
 				if (properties.Count == 0)
 					throw new CodeFluentInternalException();
 
-				if (properties.iUQLQQuQol)
+				if (properties.IsTypeUniqueConstraint)
 				{
 					// Without a type-name column a master-detail constraint cannot be formed. It
 					// is reported and processing stops.
@@ -1111,7 +1111,7 @@ namespace GalreTo.Model.Persistence
 			}
 		}
 
-		internal string UoiQOLLiI;
+		internal string _shortName;
 
 		private Entity _entity;
 
@@ -1438,20 +1438,24 @@ namespace GalreTo.Model.Persistence
 			{
 				// Computed once, unique among the short names other tables have already computed,
 				// using the entity short name when one is set.
-				if (UoiQOLLiI == null && Database != null)
+				if (_shortName == null && Database != null)
 				{
 					DistinctDictionary<string> existingNames = new DistinctDictionary<string>(StringComparer.CurrentCultureIgnoreCase);
 					foreach (Table table in Database.Tables)
 					{
-						if (table != this && table.UoiQOLLiI != null)
+						if (table != this && table._shortName != null)
 							existingNames.Add(table.ShortName);
 					}
 					string baseName = Name;
 					if (Entity != null && !string.IsNullOrEmpty(Entity.PersistenceShortName))
 						baseName = Entity.PersistenceShortName;
-					UoiQOLLiI = ShortNameUtilities.CreateShortName(existingNames, Database.Project.PersistenceShortNameLength, baseName);
+					_shortName = ShortNameUtilities.CreateShortName(existingNames, Database.Project.PersistenceShortNameLength, baseName);
 				}
-				return UoiQOLLiI;
+				return _shortName;
+			}
+			internal set
+			{
+				_shortName = value;
 			}
 		}
 

@@ -11,10 +11,77 @@ internal class ParameterNode : SyntaxNode
 	private StringLiteralExpression parameterType;
 	private StringLiteralExpression owner;
 
+	private QueryIdentifierExpression nameIdentifier;
+	private QueryIdentifierExpression typeIdentifier;
+	private bool isWildcard;
+	private bool includeAllProperties;
+
 	internal ParameterNode(StringLiteralExpression parameterType, StringLiteralExpression owner)
 	{
 		ParameterType = parameterType;
 		Owner = owner;
+	}
+
+	/// <summary>
+	/// A parameter of a query's parameter list: its name and, when given, its type.
+	/// </summary>
+	internal ParameterNode(QueryIdentifierExpression nameIdentifier, QueryIdentifierExpression typeIdentifier)
+	{
+		this.nameIdentifier = nameIdentifier;
+		this.typeIdentifier = typeIdentifier;
+	}
+
+	/// <summary>
+	/// The wildcard parameter list ('*': the key properties, '**': all properties).
+	/// </summary>
+	internal ParameterNode(bool includeAllProperties)
+	{
+		this.isWildcard = true;
+		this.includeAllProperties = includeAllProperties;
+	}
+
+	/// <summary>
+	/// Gets the parameter name.
+	/// </summary>
+	public QueryIdentifierExpression NameIdentifier
+	{
+		get
+		{
+			return nameIdentifier;
+		}
+	}
+
+	/// <summary>
+	/// Gets the parameter type, or null when the type is inferred from the property of that name.
+	/// </summary>
+	public QueryIdentifierExpression TypeIdentifier
+	{
+		get
+		{
+			return typeIdentifier;
+		}
+	}
+
+	/// <summary>
+	/// Gets a value indicating whether the parameter list is a wildcard.
+	/// </summary>
+	public bool IsWildcard
+	{
+		get
+		{
+			return isWildcard;
+		}
+	}
+
+	/// <summary>
+	/// Gets a value indicating whether a wildcard stands for all properties rather than the keys.
+	/// </summary>
+	public bool IncludeAllProperties
+	{
+		get
+		{
+			return includeAllProperties;
+		}
 	}
 
 	/// <summary>
@@ -87,6 +154,11 @@ internal class ParameterNode : SyntaxNode
 	{
 		get
 		{
+			if (NameIdentifier != null)
+				return TypeIdentifier != null ? TypeIdentifier.DisplayName + " " + NameIdentifier.DisplayName : NameIdentifier.DisplayName;
+			if (IsWildcard)
+				return IncludeAllProperties ? "**" : "*";
+
 			// An entity-bound parameter shows the quoted CLR type name of the entity followed by
 			// the parameter type, ignoring Owner.
 			if (Parameter != null && Parameter.ProjectEntity != null)

@@ -6,22 +6,22 @@ using SytaRa.License;
 /// A reference to a named query parameter.
 /// </summary>
 internal class QueryParameterExpression : QueryExpression {
-	private QuerySymbol _symbol;
-	internal QueryParameterExpression(QuerySymbol symbol) : base(null, GalreTo.Model.Code.ExpressionType.ParameterReference, null) {
-		Symbol = symbol;
+	private QueryIdentifierExpression _identifier;
+	internal QueryParameterExpression(QueryIdentifierExpression identifier) : base(null, GalreTo.Model.Code.ExpressionType.ParameterReference, null) {
+		Identifier = identifier;
 	}
-	public QuerySymbol Symbol {
+	public QueryIdentifierExpression Identifier {
 		get {
-			return _symbol;
+			return _identifier;
 		}
 		private set {
-			_symbol = value;
+			_identifier = value;
 		}
 	}
 	public override String DisplayName {
 		get {
-			// Shown with an @ prefix, for example a symbol named Id displays as @Id.
-			return "@" + Symbol.Name;
+			// Shown with an @ prefix, for example a parameter named Id displays as @Id.
+			return "@" + Identifier.Name;
 		}
 	}
 }

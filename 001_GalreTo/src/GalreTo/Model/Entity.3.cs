@@ -482,7 +482,7 @@ namespace GalreTo.Model
             AmbientParameters.Add(parameter);
         }
 
-        void AddProperty(XmlElement element)
+        internal void AddProperty(XmlElement element)
         {
             // Inflation properties advance the sort counter by two steps, versus one for ordinary
             // properties. For example, with a step of 10, the counter goes from 0 to 20 instead of

@@ -94,6 +94,15 @@ namespace GalreTo.Model
         /// <summary>Starts view code that gives the result of an expression.</summary>
         public const string ViewCodeResultTag = "result = ";
 
+        /// <summary>Name of the light-weight entity of a view that names none ({1}: entity namespace, {2}: view name).</summary>
+        public const string DefaultAutoLightWeightEntityName = "{1}.{2}";
+
+        /// <summary>Persistence name of an entity's default view ({0}: entity persistence name).</summary>
+        public const string DefaultPersistenceViewName = "vw{0}";
+
+        /// <summary>Persistence name of an entity's other views ({0}: entity persistence name, {1}: view name).</summary>
+        public const string DefaultPersistenceViewPropertyName = "vw{0}_{1}";
+
         #endregion
 
         #region Default values

@@ -85,7 +85,7 @@ namespace GalreTo.Model
             {
                 return;
             }
-            if (!uouUliOivl(feature, flags))
+            if (!IsFeatureLicensed(feature, flags))
             {
                 throw new GalreToLicenseException(Handler.GetValue<string>(1117, Assembly.GetExecutingAssembly()) + featureName + Handler.GetValue<string>(1587, Assembly.GetExecutingAssembly()));
             }
@@ -106,7 +106,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return Handler.GetValue<DateTime>(IvvoiLilul).ToLocalTime();
+                return Handler.GetValue<DateTime>(FirstActivationDateKey).ToLocalTime();
             }
         }
 
@@ -117,7 +117,7 @@ namespace GalreTo.Model
         {
             get
             {
-                return Handler.GetValue<DateTime>(oliLuluoO).ToLocalTime();
+                return Handler.GetValue<DateTime>(ExpirationDateKey).ToLocalTime();
             }
         }
 

@@ -252,12 +252,12 @@ namespace GalreTo.Model
 				CheckFeature(1, 8, LicenseHelper.Model32, LicenseHelper.Studio);
 			}
 
-			if (!vuvoiQvul)
+			if (!IsLicensedEnvironment)
 			{
 				LicenseViolation(1, 8, "env");
 			}
 
-			if (!IsLicensed(LicenseHelper.Model) && !IsLicensed(LicenseHelper.Studio) && !IsLicensed(LicenseHelper.Server))
+			if (!IsEditionLicensed(LicenseHelper.Model) && !IsEditionLicensed(LicenseHelper.Studio) && !IsEditionLicensed(LicenseHelper.Server))
 			{
 				LicenseViolation(1, 111, "hyph");
 			}

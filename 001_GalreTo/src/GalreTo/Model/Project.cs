@@ -317,6 +317,10 @@ namespace GalreTo.Model
         #region Licencing header
 
         private const int MaximumEntitiesKey = -10000;
+
+        // Keys of the licence dates, next to MaximumEntitiesKey (their original ids were lost).
+        private const int FirstActivationDateKey = -10001;
+        private const int ExpirationDateKey = -10002;
         private const int LicenseeEmailKey = -10001;
         private const int LicenseeKey = -10002;
         private const int LicenseKey3003 = -3003;

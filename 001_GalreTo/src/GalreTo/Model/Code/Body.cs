@@ -230,6 +230,11 @@ namespace GalreTo.Model.Code
         [Category("Model"), ModelLevel(ModelLevel.Expert)]
         [Description("Determines if the body contains raw SQL code.")]
         [DisplayName("Is Raw")]
+        /// <summary>
+        /// Gets or sets the table alias the body's statement gives its source, or null.
+        /// </summary>
+        internal string TableAlias { get; set; }
+
         public bool IsRaw
         {
             get

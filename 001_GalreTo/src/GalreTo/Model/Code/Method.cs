@@ -581,10 +581,10 @@ namespace GalreTo.Model.Code
 			if (this.IsWellKnown)
 				this.methodType = (MethodType)Val<int>(1318);
 
-            string text = Body.ReadText(this.Project, this.Element, Str(1243), true, false, true, this.Project != null ? this.Project.DefaultNamespace : null);
+            string text = Body.BodyTransform(this.Project, this.Element, Str(1243), true, false, true, this.Project != null ? this.Project.DefaultNamespace : null);
             if (!string.IsNullOrEmpty(text))
             {
-                string lang = ConvertUtilities.Nullify(Body.ReadText(this.Project, this.Element, Str(1943), true, true, true, this.Project != null ? this.Project.DefaultNamespace : null), true);
+                string lang = ConvertUtilities.Nullify(Body.BodyTransform(this.Project, this.Element, Str(1943), true, true, true, this.Project != null ? this.Project.DefaultNamespace : null), true);
                 XmlElement bodyElement = Body.CreateElement(this, text, lang, XmlUtilities.GetAttribute(this.Element, Str(2406), Str(123)), this.Element);
                 this.HandleBodyElement(bodyElement);
             }
@@ -1760,7 +1760,7 @@ namespace GalreTo.Model.Code
 		/// itself by name. An expression not already enclosed in the bracket markers is wrapped in
 		/// quote characters. No ambient parameters means no filter (null).
 		/// </summary>
-		internal static FilterExpression CreateAmbientWhere(Entity entity, XmlElement element, MethodParameterOptions mask, string operatorText)
+		internal static QueryExpression CreateAmbientWhere(Entity entity, XmlElement element, MethodParameterOptions mask, string operatorText)
 		{
 			StringBuilder queryExpression = new StringBuilder();
 
@@ -2121,6 +2121,23 @@ namespace GalreTo.Model.Code
             return node;
         }
 
+        /// <summary>
+        /// Gets each body with its parsed statement, in the form the procedures are built from (by
+        /// method type: load, search, count, delete, or store code).
+        /// </summary>
+        internal IList<MethodNamedBody> MethodBodies
+        {
+            get
+            {
+                List<MethodNamedBody> list = new List<MethodNamedBody>();
+                foreach (Body body in this.Bodies)
+                {
+                    list.Add(MethodNamedBody.Create(this, body, this.GetBodyNode(body.Language, false)));
+                }
+                return list;
+            }
+        }
+
         internal SyntaxNodeCollection BodyNodes
         {
             get
@@ -2128,7 +2145,7 @@ namespace GalreTo.Model.Code
                 SyntaxNodeCollection nodes = new SyntaxNodeCollection();
                 foreach (BodyNode bodyNode in this.bodyNodes.Values)
                 {
-                    nodes.AddNode(bodyNode);
+                    nodes.Add(bodyNode);
                 }
                 return nodes;
             }
@@ -2709,7 +2726,7 @@ namespace GalreTo.Model.Code
 
 				StringBuilder text = new StringBuilder();
 
-                SearchEngineAppendAttributes(text, new string[] { Str(1243), Str(1943), Str(2436), Str(2279) });
+                this.ExtractXmlAttributes(text, new string[] { Str(1243), Str(1943), Str(2436), Str(2279) });
 
 				switch (this.MethodType)
 				{
@@ -2721,7 +2738,7 @@ namespace GalreTo.Model.Code
 					case MethodType.Raw:
 						break;
                     default:
-                        SearchEngineAppendChildNodes(text);
+                        this.ExtractXmlChildNodes(text);
                         break;
                 }
 
@@ -2761,7 +2778,7 @@ namespace GalreTo.Model.Code
 					// cached once one is found.
 					foreach (Form form in this.Forms)
 					{
-						if (form.IsDefaultForm())
+						if (form.IsDefault)
 						{
 							this.defaultForm = form;
 							break;
@@ -2809,7 +2826,7 @@ namespace GalreTo.Model.Code
                 this.IsMaxCountPercentage = true;
 				xmlMaxCount = xmlMaxCount.Substring(0, xmlMaxCount.Length - 1);
 			}
-			this.maxCount = ConvertUtilities.ToInt64(xmlMaxCount, Val<long>(2681), CultureInfo.CurrentCulture);
+			this.maxCount = ConvertUtilities.ToInt64(xmlMaxCount, Val<long>(2681));
 		}
 
         #region Literal

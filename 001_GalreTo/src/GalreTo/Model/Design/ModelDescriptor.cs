@@ -118,7 +118,7 @@ namespace GalreTo.Model.Design
                 return null;
             }
             // Only properties flagged Required are checked; every other property passes with null.
-            if ((desc.Options & ModelOptions.Required) != ModelOptions.Required)
+            if ((desc.Options & ModelOptions.Mandatory) != ModelOptions.Mandatory)
             {
                 return null;
             }
@@ -130,7 +130,7 @@ namespace GalreTo.Model.Design
             }
             // A required value whose text is empty fails unless AllowEmptyString is also set; the
             // same message is used for both failures.
-            if ((desc.Options & ModelOptions.AllowEmptyString) != ModelOptions.AllowEmptyString)
+            if ((desc.Options & ModelOptions.EmptyAllowed) != ModelOptions.EmptyAllowed)
             {
                 if(value.ToString().Length == 0)
                 {

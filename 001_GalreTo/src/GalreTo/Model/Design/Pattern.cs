@@ -152,8 +152,8 @@ namespace GalreTo.Model.Design
 		{
 			base.EnsureChildNodes();
 
-			ChildNodes.Fill(Descriptors);
-			ChildNodes.Fill(RendererDescriptors);
+			ChildNodes.EnsureChildNodes(Descriptors);
+			ChildNodes.EnsureChildNodes(RendererDescriptors);
 		}
 
 		/// <summary>

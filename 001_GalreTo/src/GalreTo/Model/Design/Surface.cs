@@ -98,7 +98,7 @@ namespace GalreTo.Model.Design
         {
             base.EnsureChildNodes();
 
-            ChildNodes.AddRange(Selectors);
+            ChildNodes.EnsureChildNodes(Selectors);
         }
 
         protected override bool MergeContent(Node destination)
@@ -662,7 +662,7 @@ namespace GalreTo.Model.Design
         public static Surface GetSurface(ProjectPart part)
         {
             if (part == null) throw new ArgumentNullException("part");
-            return part.GetDesignSurface();
+            return part.GetSurface();
         }
 
         #endregion

@@ -84,7 +84,7 @@ namespace GalreTo.Model.Persistence
                     {
                         case MethodType.Load:
                         case MethodType.SetLoad:
-                            foreach (MethodMultistoreableBody item in method.Bodies)
+                            foreach (MethodMultistoreableBody item in method.MethodBodies)
                             {
                                 procedure = CreateBodyForLoadMethod(database, table, item);
                                 if (procedure != null)
@@ -291,7 +291,7 @@ namespace GalreTo.Model.Persistence
         {
             Procedure procedure = null;
 
-            foreach (object item in method.Bodies)
+            foreach (object item in method.MethodBodies)
             {
                 IMethodBody methodBodyImpl = item as IMethodBody;
                 if (methodBodyImpl != null)
@@ -363,7 +363,7 @@ namespace GalreTo.Model.Persistence
                 Procedure procedure;
                 foreach (Method method in table.Entity.Methods)
                 {
-                    foreach (object body in method.Bodies)
+                    foreach (object body in method.MethodBodies)
                     {
                         IMethodBody item = body as IMethodBody;
                         if (item == null)

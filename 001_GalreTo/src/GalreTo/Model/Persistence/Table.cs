@@ -257,32 +257,32 @@ namespace GalreTo.Model.Persistence
 		/// ignoring case, wins. Then come the entity's views, the database tables and the database
 		/// views. Returns null for no sources, or after reporting an error when nothing matches.
 		/// </summary>
-		internal static Table CreateFromSources(lIvoOIOvo sources, Entity entity, Method method)
+		internal static Table CreateFromSources(SyntaxNodeCollection sources, Entity entity, Method method)
 		{
 			if (sources.Count == 0)
 				return null;
 
 			Table table = null;
-			vLuUlvOOOl source = (vLuUlvOOOl)sources[0];
-			if (string.Compare(source.ULiOULOuv, entity.Name, true) == 0)
+			SourceNode source = (SourceNode)sources[0];
+			if (string.Compare(source.Name, entity.Name, true) == 0)
 				table = entity.Table;
 			else
 			{
-				GalreTo.Model.View view = entity.Views[source.ULiOULOuv];
+				GalreTo.Model.View view = entity.Views[source.Name];
 				if (view != null)
 					table = view.PersistenceView;
 			}
 			if (table == null)
 			{
 				// table/view not found in CF? get it from db if that is not a projection.
-				table = entity.Project.Database.Tables.Find(source.ULiOULOuv);
+				table = entity.Project.Database.Tables.Find(source.Name);
 				if (table == null)
 				{
-					table = entity.Project.Database.Views.Find(source.ULiOULOuv);
+					table = entity.Project.Database.Views.Find(source.Name);
 					if (table == null)
 					{
 						Project.Throw(entity.Project, new CodeFluentException(method,
-							MessageFormatter.Format(Handler.GetValue<string>(1886, typeof(Table).Assembly), source.ULiOULOuv, method.Name, entity.ClrFullTypeName)));
+							MessageFormatter.Format(Handler.GetValue<string>(1886, typeof(Table).Assembly), source.Name, method.Name, entity.ClrFullTypeName)));
 						return null;
 					}
 				}

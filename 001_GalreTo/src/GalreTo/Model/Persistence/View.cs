@@ -355,7 +355,7 @@ namespace GalreTo.Model.Persistence
                 ViewSelectStatement selectStatement = null;
                 ProcedureWithJoinsStatement selectWithJoins = null;
                 
-                SnippetBody expressionBlock = _modelView.BodyNodes[i] as SnippetBody;
+                SnippetBodyNode expressionBlock = _modelView.BodyNodes[i] as SnippetBodyNode;
                 if (expressionBlock != null)
                 {
                     // A snippet body is stored as raw SQL. It has no select statement, so the
@@ -487,12 +487,12 @@ namespace GalreTo.Model.Persistence
                             Project.Throw(ModelView.Project, new CodeFluentException(viewMappingProperty, MessageResource.GetString(MessageResource.PropertyFromViewDefinesNothingPersistOnXImplementedInYZ, viewMappingProperty.Name, ModelView.Name, ModelView.Entity.ClrFullTypeName)));
                             return;
                         }
-                        IdentifierScriptExpression expressionStatement = new IdentifierScriptExpression(persistenceExpression);
+                        QueryIdentifierExpression expressionStatement = new QueryIdentifierExpression(persistenceExpression);
 
                         // A partial select body is built around the single expression so that the
                         // script parser used for WHERE clauses can also resolve it. The body node
                         // is removed from the property's children once resolution is done.
-                        SqlSelectBody expressionBody = new SqlSelectPartialBody(false, (SqlBodyParser)null, null);
+                        SqlSelectBody expressionBody = new SqlSelectPartialBody(false, (QueryParser)null, null);
                         expressionBody.ViewProperty = viewMappingProperty;
                         XmlElement expressionElement = GalreTo.Model.Code.Body.CreateElement(viewMappingProperty, persistenceExpression, null, null, viewMappingProperty.Element);
                         expressionBody.Body = new GalreTo.Model.Code.Body(viewMappingProperty, 0, expressionElement);
@@ -985,7 +985,7 @@ namespace GalreTo.Model.Persistence
         /// <param name="language">The language.</param>
         /// <returns>The expression statement, or null.</returns>
         /// <exception cref="CodeFluentInternalException">CodeFluentInternalException</exception>
-        private ProcedureExpressionStatement CreateSelect(ProcedureStatement parentSelectParametersStatement, ViewProperty viewProperty, int level, SqlSelectBody parentOperatorStatement, ScriptExpression statement, Table table, ProcedureWithJoinsStatement joins, RelationCollection entityRelations, ProcedureJoinStatement constraint, string language)
+        private ProcedureExpressionStatement CreateSelect(ProcedureStatement parentSelectParametersStatement, ViewProperty viewProperty, int level, SqlSelectBody parentOperatorStatement, QueryExpression statement, Table table, ProcedureWithJoinsStatement joins, RelationCollection entityRelations, ProcedureJoinStatement constraint, string language)
         {
             if (statement == null)
             {
@@ -1002,13 +1002,13 @@ namespace GalreTo.Model.Persistence
             // operation applied to each pair of parts.
             if (multiLeftStatement != null)
             {
-                return multiRightStatement != null ? ProcedureExpressionStatement.CombineMultiple(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.Type), multiLeftStatement, multiRightStatement, parentOperatorStatement) : ProcedureExpressionStatement.CombineMultipleLeft(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.Type), multiLeftStatement, rightStatement, parentOperatorStatement);
+                return multiRightStatement != null ? ProcedureExpressionStatement.CombineMultiple(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), multiLeftStatement, multiRightStatement, parentOperatorStatement) : ProcedureExpressionStatement.CombineMultipleLeft(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), multiLeftStatement, rightStatement, parentOperatorStatement);
             }
             if (multiRightStatement != null)
             {
-                return ProcedureExpressionStatement.CombineMultipleRight(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.Type), leftStatement, multiRightStatement, parentOperatorStatement);
+                return ProcedureExpressionStatement.CombineMultipleRight(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), leftStatement, multiRightStatement, parentOperatorStatement);
             }
-            switch (statement.Type)
+            switch (statement.ExpressionType)
             {
                 case ExpressionType.Exists:
                     return ProcedureConditionStatement.CreateIsNotNull(parentSelectParametersStatement, leftStatement);
@@ -1016,10 +1016,10 @@ namespace GalreTo.Model.Persistence
                 case ExpressionType.In:
                     {
                         ProcedureInStatement result = new ProcedureInStatement(parentSelectParametersStatement, leftStatement);
-                        ListScriptExpression right = statement.Right as ListScriptExpression;
+                        QueryTupleExpression right = statement.Right as QueryTupleExpression;
                         if (right != null)
                         {
-                            foreach (ScriptExpression curStatement in right.Expressions)
+                            foreach (QueryExpression curStatement in right.Expressions)
                             {
                                 ProcedureExpressionStatement curResult = CreateSelect(parentSelectParametersStatement, viewProperty, level, parentOperatorStatement, curStatement, table, joins, entityRelations, constraint, language);
                                 if (curResult != null)
@@ -1040,9 +1040,9 @@ namespace GalreTo.Model.Persistence
                     }
 
                 case ExpressionType.Value:
-                    // The cast assumes that the parser always builds a ValueScriptExpression for
+                    // The cast assumes that the parser always builds a QueryValueExpression for
                     // this type.
-                    return new ProcedureExpressionStatement(parentSelectParametersStatement, ((ValueScriptExpression)statement).Value);
+                    return new ProcedureExpressionStatement(parentSelectParametersStatement, ((QueryValueExpression)statement).Value);
 
                 case ExpressionType.ParameterReference:
                     // View filters cannot take parameters. The reference is reported and removed
@@ -1051,7 +1051,7 @@ namespace GalreTo.Model.Persistence
                     return null;
 
                 case ExpressionType.Identifier:
-                    IdentifierScriptExpression infoStatement = (IdentifierScriptExpression)statement;
+                    QueryIdentifierExpression infoStatement = (QueryIdentifierExpression)statement;
                     if (infoStatement.Name.IndexOf('.') < 0)
                     {
                         // Only at the top level can a plain name refer to a view property. Nested
@@ -1121,7 +1121,7 @@ namespace GalreTo.Model.Persistence
                                 {
                                     // A set property expands to "Name.*", which selects through
                                     // its relation at the next level.
-                                    IdentifierScriptExpression tempStatement = new IdentifierScriptExpression(property.Name + ".*");
+                                    QueryIdentifierExpression tempStatement = new QueryIdentifierExpression(property.Name + ".*");
                                     return CreateRelatedPropertyExpression(parentSelectParametersStatement, viewProperty, level + 1, parentOperatorStatement, tempStatement, table, joins, entityRelations, constraint, language);
                                 }
 
@@ -1233,7 +1233,7 @@ namespace GalreTo.Model.Persistence
                     {
                         return null;
                     }
-                    return new ProcedureExpressionStatement(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.Type), rightStatement, leftStatement);
+                    return new ProcedureExpressionStatement(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), rightStatement, leftStatement);
 
                 case ExpressionType.Equals:
                 case ExpressionType.NotEquals:
@@ -1257,11 +1257,11 @@ namespace GalreTo.Model.Persistence
                     {
                         return null;
                     }
-                    ProcedureOperationType operationType = ProcedureStatementUtilities.ParseOperationType(statement.Type);
+                    ProcedureOperationType operationType = ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType);
                     return new ProcedureExpressionStatement(parentSelectParametersStatement, operationType, leftStatement, rightStatement);
 
                 default:
-                    throw new CodeFluentInternalException("Unknown expression type " + statement.Type);
+                    throw new CodeFluentInternalException("Unknown expression type " + statement.ExpressionType);
             }
         }
 
@@ -1279,7 +1279,7 @@ namespace GalreTo.Model.Persistence
         /// <param name="constraint">The constraint.</param>
         /// <param name="language">The language.</param>
         /// <returns>The expression statement, or null.</returns>
-        private ProcedureExpressionStatement ResolveDottedIdentifier(ProcedureStatement currentStatement, ViewProperty viewProperty, int level, SqlSelectBody parentStatement, IdentifierScriptExpression statement, Table table, ProcedureWithJoinsStatement joins, RelationCollection entityRelations, ProcedureJoinStatement constraint, string language)
+        private ProcedureExpressionStatement ResolveDottedIdentifier(ProcedureStatement currentStatement, ViewProperty viewProperty, int level, SqlSelectBody parentStatement, QueryIdentifierExpression statement, Table table, ProcedureWithJoinsStatement joins, RelationCollection entityRelations, ProcedureJoinStatement constraint, string language)
         {
             ProcedureExpressionStatement result = CreateRelatedPropertyExpression(currentStatement, viewProperty, level, parentStatement, statement, table, joins, entityRelations, constraint, language);
             if (result != null)
@@ -1304,7 +1304,7 @@ namespace GalreTo.Model.Persistence
         /// <param name="statement">The statement.</param>
         /// <param name="table">The table.</param>
         /// <returns>The expression statement, or null.</returns>
-        private static ProcedureExpressionStatement ParseEnumerationValue(ProcedureStatement selectStatement, IdentifierScriptExpression statement, Table table)
+        private static ProcedureExpressionStatement ParseEnumerationValue(ProcedureStatement selectStatement, QueryIdentifierExpression statement, Table table)
         {
             int pos = statement.Name.IndexOf('.');
             if (pos <= 0)
@@ -1365,7 +1365,7 @@ namespace GalreTo.Model.Persistence
         /// <param name="constraint">The constraint.</param>
         /// <param name="language">The language.</param>
         /// <returns>The expression statement, or null.</returns>
-        private ProcedureExpressionStatement CreateRelatedPropertyExpression(ProcedureStatement currentStatement, ViewProperty viewProperty, int level, SqlSelectBody parentStatement, IdentifierScriptExpression statement, Table table, ProcedureWithJoinsStatement joins, RelationCollection entityRelations, ProcedureJoinStatement constraint, string language)
+        private ProcedureExpressionStatement CreateRelatedPropertyExpression(ProcedureStatement currentStatement, ViewProperty viewProperty, int level, SqlSelectBody parentStatement, QueryIdentifierExpression statement, Table table, ProcedureWithJoinsStatement joins, RelationCollection entityRelations, ProcedureJoinStatement constraint, string language)
         {
             int pos = statement.Name.IndexOf('.');
             if (pos <= 0)
@@ -1404,7 +1404,7 @@ namespace GalreTo.Model.Persistence
                 joins.AddConstraint(matchingAscendancyConstraint, constraint, AddConstraintOptions.None);
             }
 
-            IdentifierScriptExpression partialStatement = new IdentifierScriptExpression(statement.Name.Substring(pos + 1));
+            QueryIdentifierExpression partialStatement = new QueryIdentifierExpression(statement.Name.Substring(pos + 1));
 
             Relation foundRelation = property.ProjectRelation;
             Table nextTable = foundRelation.RelatedEntity.Table;
@@ -1476,7 +1476,7 @@ namespace GalreTo.Model.Persistence
             // the related table.
             if (partialStatement.Name.Trim().Length == 0)
             {
-                result = CreateSelect(currentStatement, viewProperty, level + 1, parentStatement, new IdentifierScriptExpression(property.Name), nextTable, joins, entityRelations, constraint, language);
+                result = CreateSelect(currentStatement, viewProperty, level + 1, parentStatement, new QueryIdentifierExpression(property.Name), nextTable, joins, entityRelations, constraint, language);
             }
             else
             {

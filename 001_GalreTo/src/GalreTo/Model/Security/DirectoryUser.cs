@@ -224,7 +224,7 @@ namespace GalreTo.Model.Security
 
             // Exactly one candidate is accepted, and it must have the flag checked below. Zero
             // candidates and several candidates are both errors.
-            List<Property> userKeyProperties = new List<Property>(entity.HfuVompbefeFoujuzLfzQspqfsujft(false));
+            List<Property> userKeyProperties = new List<Property>(entity.GetAllDeclaredKeyPropertiesRecursively(false));
 
             if (userKeyProperties.Count > 1 || userKeyProperties.Count == 0 || (userKeyProperties.Count == 1 && !userKeyProperties[0].CanBeSimpleKey))
             {

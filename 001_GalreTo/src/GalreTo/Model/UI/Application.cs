@@ -217,7 +217,7 @@ namespace GalreTo.Model.UI
             XmlElement element = project.Element.OwnerDocument.CreateElement(GalreTo.Model.Common.Constants.CodeFluentNamespacePrefix, XmlElementName, GalreTo.Model.Common.Constants.CodeFluentNamespaceUri);
 			XmlUtilities.SetAttribute(element, "name", name);
 			// Takes the next project item index and advances the project's counter.
-			Application application = new Application(project, project.m_indexCodeFluentItem++, element);
+			Application application = new Application(project, project.applicationIndex++, element);
 		    application.IsDirty = false;
 		    return application;
 		}

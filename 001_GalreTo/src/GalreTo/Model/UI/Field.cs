@@ -833,7 +833,7 @@ namespace GalreTo.Model.UI
         {
             // In free syntax the field name becomes the element name, made XML-valid, so
             // WriteAttributes leaves out the name attribute.
-            if (WriteFreeSyntax(options))
+            if (IsFreeSyntax(options))
             {
                 writer.WriteStartElement(ConvertUtilities.GetValidXmlName(this.Name));
             }
@@ -845,7 +845,7 @@ namespace GalreTo.Model.UI
 
         protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
         {
-            if (!WriteFreeSyntax(options))
+            if (!IsFreeSyntax(options))
             {
                 writer.WriteAttributeString(Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), this.Name);
             }

@@ -36,6 +36,8 @@ namespace GalreTo.Tests.Web
                 File.WriteAllText(Path.Combine(dir, files[i]), files[i + 1]);
             }
             // Mono reads "/path?query" as an absolute file URI unless told to behave as .NET (the handler parses RawUrl).
+            // Uri reads the variable once per domain: touch it here first so only the web domain behaves as .NET.
+            GC.KeepAlive(new Uri("/", UriKind.RelativeOrAbsolute));
             Environment.SetEnvironmentVariable("MONO_URI_DOTNETRELATIVEORABSOLUTE", "true");
             return (AspNetHost)ApplicationHost.CreateApplicationHost(typeof(AspNetHost), "/", dir);
         }

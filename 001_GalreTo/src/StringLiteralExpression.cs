@@ -52,6 +52,14 @@ internal class StringLiteralExpression : BinaryExpression
         private set { isQuoted = value; }
     }
 
+    /// <summary>
+    /// Gets a value indicating whether the literal designates a type (written quoted).
+    /// </summary>
+    public bool IsTypeName
+    {
+        get { return isQuoted; }
+    }
+
     public bool IsProcessed
     {
         get { return isProcessed; }

@@ -102,7 +102,9 @@ namespace GalreTo.Producers.CodeDom
             {
                 if (_codeDomProvider == null)
                 {
-                    _codeDomProvider = CodeDomProvider.CreateProvider(LanguageCode == LanguageCode.VisualBasic ? "VisualBasic" : "CSharp");
+                    string language = LanguageCode == LanguageCode.VisualBasic ? "VisualBasic" : "CSharp";
+                    Dictionary<string, string> options = GetCodeDomProviderOptions();
+                    _codeDomProvider = options.Count > 0 ? CodeDomProvider.CreateProvider(language, options) : CodeDomProvider.CreateProvider(language);
                 }
                 return _codeDomProvider;
             }
@@ -128,19 +130,29 @@ namespace GalreTo.Producers.CodeDom
         }
 
         /// <summary>
-        /// Gets the extension of the produced source files, with its leading dot (".cs", ".vb").
+        /// Gets or sets the extension of the produced source files, with its leading dot (".cs",
+        /// ".vb"). Unless set, it is the language's.
         /// </summary>
         [Browsable(false)]
         public virtual string FileExtension
         {
             get
             {
-                string extension = CodeDomProvider.FileExtension;
+                string extension = XmlUtilities.GetAttribute(Element, "fileExtension", (string)null);
+                if (string.IsNullOrEmpty(extension))
+                {
+                    extension = CodeDomProvider.FileExtension;
+                }
                 if (!extension.StartsWith(".", StringComparison.Ordinal))
                 {
                     extension = "." + extension;
                 }
                 return extension;
+            }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "fileExtension", value);
+                OnPropertyChanged("FileExtension");
             }
         }
 
@@ -321,6 +333,94 @@ namespace GalreTo.Producers.CodeDom
         }
 
         /// <summary>
+        /// Gets or sets the namespaces imported project-wide when compiling Visual Basic
+        /// (separated by ';' or ',').
+        /// </summary>
+        [Category("Compilation")]
+        [DisplayName("Namespace Imports")]
+        [Description("Defines the namespaces imported project-wide when compiling Visual Basic, separated by ';'.")]
+        [DefaultValue(null)]
+        [ModelLevel(ModelLevel.Advanced)]
+        public virtual string EditorNamespaceImports
+        {
+            get
+            {
+                return XmlUtilities.GetAttribute(Element, "namespaceImports", (string)null);
+            }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "namespaceImports", value);
+                OnPropertyChanged("NamespaceImports");
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the options of the CodeDom provider, as "name=value" pairs separated by ';'
+        /// (e.g. "CompilerVersion=v4.0").
+        /// </summary>
+        [Category("Compilation")]
+        [DisplayName("CodeDom Provider Options")]
+        [Description("Defines the options of the compiler provider, as name=value pairs separated by ';' (for example CompilerVersion=v4.0).")]
+        [DefaultValue(null)]
+        [ModelLevel(ModelLevel.Advanced)]
+        public virtual string EditorCodeDomProviderOptions
+        {
+            get
+            {
+                return XmlUtilities.GetAttribute(Element, "codeDomProviderOptions", (string)null);
+            }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "codeDomProviderOptions", value);
+                _codeDomProvider = null;
+                OnPropertyChanged("CodeDomProviderOptions");
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the type holding the Main method of a compiled executable.
+        /// </summary>
+        [Category("Compilation")]
+        [DisplayName("Main Class Name")]
+        [Description("Defines the type holding the Main method when the output is an executable.")]
+        [DefaultValue(null)]
+        [ModelLevel(ModelLevel.Advanced)]
+        public virtual string EditorCompileMainClassName
+        {
+            get
+            {
+                return XmlUtilities.GetAttribute(Element, "compileMainClassName", (string)null);
+            }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "compileMainClassName", value);
+                OnPropertyChanged("CompileMainClassName");
+            }
+        }
+
+        /// <summary>
+        /// Gets the CodeDom provider options read from <see cref="EditorCodeDomProviderOptions"/>.
+        /// </summary>
+        protected virtual Dictionary<string, string> GetCodeDomProviderOptions()
+        {
+            Dictionary<string, string> options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            string text = EditorCodeDomProviderOptions;
+            if (string.IsNullOrEmpty(text))
+            {
+                return options;
+            }
+            foreach (string pair in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int equals = pair.IndexOf('=');
+                if (equals > 0)
+                {
+                    options[pair.Substring(0, equals).Trim()] = pair.Substring(equals + 1).Trim();
+                }
+            }
+            return options;
+        }
+
+        /// <summary>
         /// Gets or sets a value indicating whether the production of files is skipped; only the
         /// Visual Studio project update runs.
         /// </summary>
@@ -352,6 +452,11 @@ namespace GalreTo.Producers.CodeDom
                     return parent.TargetProductionOptions;
                 }
                 return XmlUtilities.GetAttribute<TargetProductionOptions>(Element, "targetProductionOptions", TargetProductionOptions.Default);
+            }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "targetProductionOptions", value.ToString());
+                OnPropertyChanged("TargetProductionOptions");
             }
         }
 
@@ -554,6 +659,16 @@ namespace GalreTo.Producers.CodeDom
             parameters.GenerateExecutable = string.Equals(Path.GetExtension(outputPath), ".exe", StringComparison.OrdinalIgnoreCase);
             parameters.GenerateInMemory = false;
             parameters.CompilerOptions = GetDefaultCompilerOptions(preparedDefault);
+            string imports = EditorNamespaceImports;
+            if (LanguageCode == LanguageCode.VisualBasic && !string.IsNullOrEmpty(imports))
+            {
+                string list = string.Join(",", imports.Replace(" ", string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries));
+                parameters.CompilerOptions = (parameters.CompilerOptions + " /imports:" + list).Trim();
+            }
+            if (parameters.GenerateExecutable && !string.IsNullOrEmpty(EditorCompileMainClassName))
+            {
+                parameters.MainClass = EditorCompileMainClassName;
+            }
 
             CreateFileDirectory(outputPath, this);
             PathUnprotect(outputPath, this);

@@ -1744,7 +1744,7 @@ namespace GalreTo.View
                 {
                     ListViewItem item = listView.Items.Add(value.Name);
                     item.Tag = value;
-                    if (value.IsDefault)
+                    if (value == enumeration.DefaultEnumerationValue)
                     {
                         item.BackColor = Color.Yellow;
                     }
@@ -2880,71 +2880,6 @@ namespace GalreTo.View
             dbe.ShowDialog(this);
         }
 
-        /// <summary>
-        /// Collects distinct connection strings: the project default, then one per enabled producer
-        /// that exposes a non-empty ConnectionString as a database or SQL Server producer.
-        /// Producers whose initialization throws are skipped. Initialization runs before the
-        /// Enabled check, so disabled producers are initialized too.
-        /// </summary>
-        private static DistinctDictionary<string> GetAvailableConnectionStrings(GalreTo.Model.Project project)
-        {
-            DistinctDictionary<string> cnx = new DistinctDictionary<string>();
-            if (project == null)
-            {
-                return cnx;
-            }
-
-            cnx.Add(project.DefaultConnectionString);
-            foreach (Producer producer in project.Producers)
-            {
-                try
-                {
-                    IProducer p = producer.Instance;
-                    if (p != null)
-                    {
-                        p.Initialize(project, producer);
-                    }
-                }
-                catch
-                {
-                    continue;
-                }
-
-                if (!producer.Enabled)
-                {
-                    continue;
-                }
-
-                try
-                {
-                    GalreTo.Producers.Database.DatabaseProducer dp = producer.Instance as GalreTo.Producers.Database.DatabaseProducer;
-                    if (dp != null && !String.IsNullOrEmpty(dp.ConnectionString))
-                    {
-                        cnx.Add(dp.ConnectionString);
-                        continue;
-                    }
-                }
-                catch
-                {
-                }
-
-                try
-                {
-                    GalreTo.Producers.SqlServer.SqlServerProducer sp = producer.Instance as GalreTo.Producers.SqlServer.SqlServerProducer;
-                    if (sp != null && !String.IsNullOrEmpty(sp.ConnectionString))
-                    {
-                        cnx.Add(sp.ConnectionString);
-                        continue;
-                    }
-                }
-                catch
-                {
-                }
-            }
-
-            return cnx;
-        }
-
 		private void menuItemDatabaseExplorer_Click(object sender, EventArgs e)
 		{
 			if (_project == null)
@@ -2952,7 +2887,7 @@ namespace GalreTo.View
 				return;
 			}
 
-            DistinctDictionary<string> cnx = GetAvailableConnectionStrings(_project);
+            DistinctDictionary<string> cnx = GalreTo.Modeler.Design.DbExplorer.GetAvailableConnectionStrings(_project);
             string constr;
             // No candidates opens the explorer with a null connection string. Exactly one is used
             // directly. Several ask the user, and a null choice cancels.

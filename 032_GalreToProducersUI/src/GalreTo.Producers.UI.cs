@@ -249,7 +249,7 @@ namespace GalreTo.Producers.UI
         {
             get
             {
-                return XmlUtilities.GetAttribute<ModelTreeViewRenderOptions>(this.Element, "treeViewRenderOptions", ModelTreeViewRenderOptions.ColorNode | ModelTreeViewRenderOptions.ColorText | ModelTreeViewRenderOptions.TextNode);
+                return XmlUtilities.GetAttribute<ModelTreeViewRenderOptions>(this.Element, "treeViewRenderOptions", ModelTreeViewRenderOptions.Default);
             }
             set
             {

@@ -394,9 +394,9 @@ namespace GalreTo.Producers.WebSite
 
 			t.TypeCreate += new TypeCreateHandler(OnTemplateTypeCreate);
 
-			// Includes and assembly references are skipped because only the directives are read
-			// here.
-			t.Load(filePath, TemplateOptions.SkipIncludes | TemplateOptions.SkipAssemblyReferences);
+			// Only the directives are read here: loading parses the text without compiling it, so
+			// no include or assembly reference is resolved.
+			t.Load(filePath, TemplateOptions.None);
 
 			foreach (Directive d in t.Directives)
 			{

@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Configuration;
 using GalreTo.Model;
 using GalreTo.Modeler.Design.Producers;
+using GalreTo.Producers.CodeDom;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Modeler.Configuration
@@ -53,6 +55,32 @@ namespace GalreTo.Modeler.Configuration
             }
 
             InternalInstance = Activator.CreateInstance(type);
+        }
+
+        /// <summary>
+        /// Initializes a code generation sub producer the way its parent producer does before
+        /// producing (the parent must be initialized already).
+        /// </summary>
+        public static void Initialize(GalreTo.Model.SubProducer subProducer)
+        {
+            if (subProducer == null)
+                throw new ArgumentNullException("subProducer");
+
+            CodeDomBaseProducer parent = subProducer.Parent == null ? null : subProducer.Parent.Instance as CodeDomBaseProducer;
+            if (parent == null)
+                return;
+
+            foreach (GalreTo.Producers.CodeDom.SubProducer codeDomSubProducer in parent.SubProducers)
+            {
+                if (codeDomSubProducer.ModelSubProducer != subProducer)
+                    continue;
+
+                if (parent.Context == null)
+                {
+                    parent.Context = new Hashtable();
+                }
+                codeDomSubProducer.Instance.Initialize(parent, codeDomSubProducer, parent.Context);
+            }
         }
     }
 

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using GalreTo.Runtime.Database.Management;
+using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Modeler.Design
 {
@@ -32,6 +33,71 @@ namespace GalreTo.Modeler.Design
             comboBoxKind.Items.AddRange(DatabaseKinds);
             comboBoxKind.SelectedIndex = 0;
             textBoxConnectionString.Text = connectionString;
+        }
+
+        /// <summary>
+        /// Collects distinct connection strings: the project default, then one per enabled producer
+        /// that exposes a non-empty ConnectionString as a database or SQL Server producer.
+        /// Producers whose initialization throws are skipped. Initialization runs before the
+        /// Enabled check, so disabled producers are initialized too.
+        /// </summary>
+        public static DistinctDictionary<string> GetAvailableConnectionStrings(GalreTo.Model.Project project)
+        {
+            DistinctDictionary<string> cnx = new DistinctDictionary<string>();
+            if (project == null)
+            {
+                return cnx;
+            }
+
+            cnx.Add(project.DefaultConnectionString);
+            foreach (GalreTo.Model.Producer producer in project.Producers)
+            {
+                try
+                {
+                    GalreTo.Model.IProducer p = producer.Instance;
+                    if (p != null)
+                    {
+                        p.Initialize(project, producer);
+                    }
+                }
+                catch
+                {
+                    continue;
+                }
+
+                if (!producer.Enabled)
+                {
+                    continue;
+                }
+
+                try
+                {
+                    GalreTo.Producers.Database.DatabaseProducer dp = producer.Instance as GalreTo.Producers.Database.DatabaseProducer;
+                    if (dp != null && !String.IsNullOrEmpty(dp.ConnectionString))
+                    {
+                        cnx.Add(dp.ConnectionString);
+                        continue;
+                    }
+                }
+                catch
+                {
+                }
+
+                try
+                {
+                    GalreTo.Producers.SqlServer.SqlServerProducer sp = producer.Instance as GalreTo.Producers.SqlServer.SqlServerProducer;
+                    if (sp != null && !String.IsNullOrEmpty(sp.ConnectionString))
+                    {
+                        cnx.Add(sp.ConnectionString);
+                        continue;
+                    }
+                }
+                catch
+                {
+                }
+            }
+
+            return cnx;
         }
 
         /// <summary>

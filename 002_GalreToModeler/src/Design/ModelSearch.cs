@@ -112,7 +112,7 @@ namespace GalreTo.Modeler.Design
 
             this._list.ContextMenu = this._menu;
 
-            LayoutOptions.Current.LoadForm(this);
+            LayoutOptions.Current.LoadForm(this, null);
         }
 
         void OnListDoubleClick(object sender, EventArgs e)
@@ -307,7 +307,7 @@ namespace GalreTo.Modeler.Design
 
         private void ModelSearch_FormClosing(object sender, FormClosingEventArgs e)
         {
-            LayoutOptions.Current.SaveForm(this);   
+            LayoutOptions.Current.SaveForm(this, null);   
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using GalreTo.Model;
@@ -15,9 +16,71 @@ namespace GalreTo.Modeler.Design
         public ModelTreeViewList()
         {
             Dock = System.Windows.Forms.DockStyle.Fill;
+
+            System.Windows.Forms.ContextMenuStrip menu = new System.Windows.Forms.ContextMenuStrip();
+            menu.Items.Add("Go To XML", null, OnGoToXmlClick);
+            ContextMenuStrip = menu;
         }
 
         public Project Project { get; set; }
+
+        /// <summary>
+        /// Raised by the context menu's "Go To XML" for the selected row.
+        /// </summary>
+        public event EventHandler<TreeViewListNodeEventArgs> GoToXml;
+
+        private void OnGoToXmlClick(object sender, EventArgs e)
+        {
+            TreeViewListNode node = SelectedTreeNode;
+            EventHandler<TreeViewListNodeEventArgs> handler = GoToXml;
+            if (node != null && handler != null)
+            {
+                handler(this, new TreeViewListNodeEventArgs(node));
+            }
+        }
+
+        public void Clear()
+        {
+            LoadObject(null);
+        }
+
+        public void LoadProject()
+        {
+            LoadObject(Project);
+        }
+
+        public void LoadNamespace(Namespace ns)
+        {
+            LoadObject(ns);
+        }
+
+        public void LoadType(BaseType type)
+        {
+            LoadObject(type);
+        }
+
+        /// <summary>
+        /// Shows the types, one root row each.
+        /// </summary>
+        public void LoadTypes(IEnumerable<BaseType> types)
+        {
+            BeginUpdate();
+            try
+            {
+                Nodes.Clear();
+                if (types == null)
+                    return;
+
+                foreach (BaseType type in types)
+                {
+                    AddRoot(type);
+                }
+            }
+            finally
+            {
+                EndUpdate();
+            }
+        }
 
         /// <summary>
         /// Shows the object (nothing for null).
@@ -31,41 +94,46 @@ namespace GalreTo.Modeler.Design
                 if (value == null)
                     return;
 
-                if (Columns.Count == 0)
-                {
-                    Columns.Add("Name", 200);
-                    Columns.Add("Value", 200);
-                }
-
-                TreeViewListNode root = Nodes.Add(value.ToString());
-                root.Tag = value;
-                root.SelectedObject = value;
-                foreach (PropertyDescriptor descriptor in TypeDescriptor.GetProperties(value))
-                {
-                    if (!descriptor.IsBrowsable || typeof(ICollection).IsAssignableFrom(descriptor.PropertyType))
-                        continue;
-
-                    TreeViewListNode row = root.Nodes.Add(descriptor.DisplayName);
-                    row.SelectedObject = value;
-                    row.SubItems.AddDataBound(descriptor.Name);
-                }
-
-                Node node = value as Node;
-                if (node != null)
-                {
-                    foreach (Node child in node.ChildNodes)
-                    {
-                        TreeViewListNode row = root.Nodes.Add(child.ToString());
-                        row.Tag = child;
-                        row.SelectedObject = child;
-                    }
-                }
-                root.Expand();
+                AddRoot(value);
             }
             finally
             {
                 EndUpdate();
             }
+        }
+
+        private void AddRoot(object value)
+        {
+            if (Columns.Count == 0)
+            {
+                Columns.Add("Name", 200);
+                Columns.Add("Value", 200);
+            }
+
+            TreeViewListNode root = Nodes.Add(value.ToString());
+            root.Tag = value;
+            root.SelectedObject = value;
+            foreach (PropertyDescriptor descriptor in TypeDescriptor.GetProperties(value))
+            {
+                if (!descriptor.IsBrowsable || typeof(ICollection).IsAssignableFrom(descriptor.PropertyType))
+                    continue;
+
+                TreeViewListNode row = root.Nodes.Add(descriptor.DisplayName);
+                row.SelectedObject = value;
+                row.SubItems.AddDataBound(descriptor.Name);
+            }
+
+            Node node = value as Node;
+            if (node != null)
+            {
+                foreach (Node child in node.ChildNodes)
+                {
+                    TreeViewListNode row = root.Nodes.Add(child.ToString());
+                    row.Tag = child;
+                    row.SelectedObject = child;
+                }
+            }
+            root.Expand();
         }
 
         /// <summary>

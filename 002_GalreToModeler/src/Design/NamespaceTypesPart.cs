@@ -80,7 +80,7 @@ namespace GalreTo.Modeler.Design
 
             if (ns.DefaultPart == null)
             {
-                mode = NamespaceTypesPartMode.ChangeTypes;
+                mode = NamespaceTypesPartMode.SetDefaultPart;
             }
 
             Mode = mode;

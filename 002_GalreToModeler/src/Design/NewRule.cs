@@ -346,12 +346,12 @@ namespace GalreTo.Modeler.Design
 
             // This runs after the baselines are captured, so a restored size goes through Resize
             // correctly.
-            LayoutOptions.Current.LoadForm(this);
+            LayoutOptions.Current.LoadForm(this, null);
         }
 
         private void NewRule_FormClosing(object sender, FormClosingEventArgs e)
         {
-            LayoutOptions.Current.SaveForm(this);
+            LayoutOptions.Current.SaveForm(this, null);
         }
     }
 }

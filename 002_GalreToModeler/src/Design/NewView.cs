@@ -383,7 +383,7 @@ namespace GalreTo.Modeler.Design
 					}
 				}
 			}
-			GalreTo.Model.Design.LayoutOptions.Current.SaveForm(this);
+			GalreTo.Model.Design.LayoutOptions.Current.SaveForm(this, null);
 		}
 
 		private void ListViewPropertiesItemChecked(object sender, ItemCheckedEventArgs e)
@@ -555,7 +555,7 @@ namespace GalreTo.Modeler.Design
 			this._buttonCancelInitialPosition = this.buttonCancel.Location;
 			this._buttonWhereInitialPosition = this.buttonWhere.Location;
 
-			GalreTo.Model.Design.LayoutOptions.Current.LoadForm(this);
+			GalreTo.Model.Design.LayoutOptions.Current.LoadForm(this, null);
 		}
 
 		private void buttonWhere_Click(object sender, EventArgs e)

@@ -573,6 +573,16 @@ public class TraceRangeCollection : IEnumerable
     }
 
     /// <summary>
+    /// Traces the calling method alone.
+    /// </summary>
+    /// <param name="level">The associated trace level.</param>
+    [Conditional("TRACE")]
+    public void Trace(Enum level)
+    {
+        this.Trace(level, 3, (object)null);
+    }
+
+    /// <summary>
     /// Dumps a value to the listener.
     /// </summary>
     /// <param name="level">The associated trace level.</param>

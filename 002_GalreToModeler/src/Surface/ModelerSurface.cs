@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -37,6 +38,9 @@ namespace GalreTo.Modeler.Surface
         private readonly ScrollViewer _scrollViewer;
         private readonly RectangleSelectionGesture _selection;
         private readonly Pan _pan;
+        private readonly MapZoom _zoom;
+        private int _updateCount;
+        private bool _raiseLayoutChangesBeforeUpdate;
         private readonly List<CommentShape> _commentShapes = new List<CommentShape>();
         private Dictionary<string, ShapeLayout> _shapesLayout;
         private string _entityNameFormat;
@@ -51,6 +55,7 @@ namespace GalreTo.Modeler.Surface
         public event EventHandler<RelationCreatedEventArgs> RelationCreated;
         public event EventHandler<EnumerationReferencedEventArgs> EnumerationReferenced;
         public event EventHandler<TypeSetEventArgs> TypeSet;
+        public event EventHandler<ShapeEventArgs> ShapeRemoved;
 
         protected ModelerSurface(GalreTo.Model.Design.Surface surface)
         {
@@ -71,9 +76,9 @@ namespace GalreTo.Modeler.Surface
             Content = _scrollViewer;
 
             // Ctrl+wheel zooms, a drag on the canvas pans or moves shapes, Shift+drag selects
-            MapZoom zoom = new MapZoom(ScrollCanvas);
+            _zoom = new MapZoom(ScrollCanvas);
             _selection = new RectangleSelectionGesture(ContentCanvas);
-            _pan = new Pan(ContentCanvas, zoom, _selection);
+            _pan = new Pan(ContentCanvas, _zoom, _selection);
 
             Options options = Options.Current;
             EntityNameFormat = options.EntityNameFormat;
@@ -351,6 +356,12 @@ namespace GalreTo.Modeler.Surface
             {
                 _commentShapes.Remove(comment);
             }
+
+            EventHandler<ShapeEventArgs> handler = ShapeRemoved;
+            if (handler != null)
+            {
+                handler(this, new ShapeEventArgs(shape));
+            }
         }
 
         /// <summary>
@@ -362,6 +373,14 @@ namespace GalreTo.Modeler.Surface
             if (shape != null)
             {
                 RemoveShape(shape);
+            }
+        }
+
+        public void DeleteAllComments()
+        {
+            foreach (CommentShape comment in new List<CommentShape>(_commentShapes))
+            {
+                RemoveShape(comment);
             }
         }
 
@@ -661,7 +680,7 @@ namespace GalreTo.Modeler.Surface
             if (!RaiseLayoutChanges)
                 return;
 
-            if (e != null && e.MakesDirty)
+            if (e != null && e.IsDirty)
             {
                 Surface.ShapesChanged();
             }
@@ -728,6 +747,78 @@ namespace GalreTo.Modeler.Surface
         public void Focus(Shape shape)
         {
             FocusUtilities.Focus(shape);
+        }
+
+        /// <summary>
+        /// Gives the focus to the node's shape (or to the shape itself), if this surface shows it.
+        /// </summary>
+        public void Focus(object node)
+        {
+            Focus(node, false);
+        }
+
+        public void Focus(object node, bool zoomTo)
+        {
+            Shape shape = node as Shape ?? GetShape(node);
+            if (shape == null)
+                return;
+
+            if (zoomTo)
+            {
+                shape.ZoomTo();
+            }
+            Focus(shape);
+        }
+
+        /// <summary>
+        /// The view's scale (1 is 100%).
+        /// </summary>
+        public double Zoom
+        {
+            get { return _zoom.Scale; }
+        }
+
+        public void ChangeZoom(double zoom)
+        {
+            _zoom.Scale = zoom;
+        }
+
+        /// <summary>
+        /// Starts a batch of model changes: layout changes are not raised until the matching EndUpdate.
+        /// </summary>
+        public void BeginUpdate()
+        {
+            if (_updateCount++ == 0)
+            {
+                _raiseLayoutChangesBeforeUpdate = RaiseLayoutChanges;
+                RaiseLayoutChanges = false;
+            }
+        }
+
+        public void EndUpdate()
+        {
+            if (_updateCount > 0 && --_updateCount == 0)
+            {
+                RaiseLayoutChanges = _raiseLayoutChangesBeforeUpdate;
+            }
+        }
+
+        /// <summary>
+        /// The objects the property window lists along with the page object: the property grid
+        /// objects of the surface's shapes and comments.
+        /// </summary>
+        public ICollection GetSelectableNodes(object pageObject)
+        {
+            List<object> list = new List<object>();
+            foreach (Shape shape in Shapes.Concat(CommentShapes))
+            {
+                object o = shape.PropertyGridObject;
+                if (o != null && !o.Equals(pageObject))
+                {
+                    list.Add(o);
+                }
+            }
+            return list;
         }
 
         /// <summary>
@@ -1074,14 +1165,19 @@ namespace GalreTo.Modeler.Surface
         #region Commands
 
         /// <summary>
-        /// Runs a WinForms dialog from the surface; OK marks the surface's project changed.
+        /// Runs a WinForms dialog from the surface and disposes it.
         /// </summary>
-        private bool ShowDialog(System.Windows.Forms.Form form)
+        public System.Windows.Forms.DialogResult ShowDialog(System.Windows.Forms.Form form)
         {
             using (form)
             {
-                return form.ShowDialog() == System.Windows.Forms.DialogResult.OK;
+                return form.ShowDialog();
             }
+        }
+
+        private bool ShowDialogOK(System.Windows.Forms.Form form)
+        {
+            return ShowDialog(form) == System.Windows.Forms.DialogResult.OK;
         }
 
         private string GetProposedNamespace()
@@ -1111,7 +1207,7 @@ namespace GalreTo.Modeler.Surface
         public void AddNewEntity()
         {
             NewEntity form = new NewEntity(Project, GetProposedNamespace());
-            if (ShowDialog(form))
+            if (ShowDialogOK(form))
             {
                 ShowNewShape(form.Entity);
             }
@@ -1120,7 +1216,7 @@ namespace GalreTo.Modeler.Surface
         public void AddNewEnumeration()
         {
             NewEnumeration form = new NewEnumeration(Project, GetProposedNamespace());
-            if (ShowDialog(form))
+            if (ShowDialogOK(form))
             {
                 ShowNewShape(form.Enumeration);
             }
@@ -1139,7 +1235,7 @@ namespace GalreTo.Modeler.Surface
             if (entity == null)
                 return;
 
-            if (ShowDialog(new NewProperty(entity)))
+            if (ShowDialogOK(new NewProperty(entity)))
             {
                 Shape shape = GetShape(entity);
                 if (shape != null)
@@ -1155,7 +1251,7 @@ namespace GalreTo.Modeler.Surface
                 return;
 
             ChooseMethodType choose = new ChooseMethodType();
-            if (!ShowDialog(choose))
+            if (!ShowDialogOK(choose))
                 return;
 
             if (choose.MethodType == MethodFormType.Cfql || choose.MethodType == MethodFormType.RawCfql)
@@ -1166,6 +1262,17 @@ namespace GalreTo.Modeler.Surface
             {
                 ShowDialog(new SnippetMethodForm(entity, choose.MethodType, null));
             }
+        }
+
+        /// <summary>
+        /// Opens the forms editor of the entity.
+        /// </summary>
+        public void AddNewForm(Entity entity)
+        {
+            if (entity == null)
+                return;
+
+            ShowDialog(new FormsEditor(entity));
         }
 
         public void AddNewView(Entity entity)
@@ -1201,7 +1308,7 @@ namespace GalreTo.Modeler.Surface
         {
             Entity entity = node == null ? null : Node.GetParentNode<Entity>(node);
             Property property = node as Property;
-            if (ShowDialog(new NewRelation(Project, entity, null, property, null, false)) && entity != null)
+            if (ShowDialogOK(new NewRelation(Project, entity, null, property, null, false)) && entity != null)
             {
                 Shape shape = GetShape(entity);
                 if (shape != null)
@@ -1269,6 +1376,16 @@ namespace GalreTo.Modeler.Surface
             ShowDialog(new MembershipEntities(Project));
         }
 
+        public void CopyToClipboard()
+        {
+            Node.CopyToClipboard(FocusUtilities.SelectedObject);
+        }
+
+        public void CopyToClipboard(ClipboardOptions options, ProjectSaveOptions saveOptions)
+        {
+            Node.CopyToClipboard(FocusUtilities.SelectedObject, options, saveOptions);
+        }
+
         public void PasteFromClipboard()
         {
             Node node = FocusUtilities.SelectedObject as Node ?? Project;
@@ -1300,7 +1417,7 @@ namespace GalreTo.Modeler.Surface
         public object Search()
         {
             SearchShape form = new SearchShape(this);
-            return ShowDialog(form) ? form.Node : null;
+            return ShowDialogOK(form) ? form.Node : null;
         }
 
         /// <summary>
@@ -1309,7 +1426,7 @@ namespace GalreTo.Modeler.Surface
         public object ModelSearch()
         {
             GalreTo.Modeler.Design.ModelSearch form = new GalreTo.Modeler.Design.ModelSearch(Project);
-            return ShowDialog(form) ? form.Node : null;
+            return ShowDialogOK(form) ? form.Node : null;
         }
 
         #endregion

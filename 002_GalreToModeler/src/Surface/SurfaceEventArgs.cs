@@ -1,5 +1,6 @@
 using System;
 using GalreTo.Model;
+using GalreTo.Modeler.Controls;
 
 namespace GalreTo.Modeler.Surface
 {
@@ -14,6 +15,22 @@ namespace GalreTo.Modeler.Surface
         }
 
         public object Node { get; private set; }
+
+        /// <summary>
+        /// The model node behind Node: a tree node's or a shape's model node, else Node itself.
+        /// </summary>
+        public object ModelNode
+        {
+            get
+            {
+                ModelTreeViewNode treeNode = Node as ModelTreeViewNode;
+                if (treeNode != null)
+                    return treeNode.ModelNode;
+
+                Shape shape = Node as Shape;
+                return shape != null ? shape.ModelNode : Node;
+            }
+        }
     }
 
     /// <summary>
@@ -49,7 +66,7 @@ namespace GalreTo.Modeler.Surface
     }
 
     /// <summary>
-    /// A shape moved, was resized or changed order; MakesDirty tells whether the surface's saved
+    /// A shape moved, was resized or changed order; IsDirty tells whether the surface's saved
     /// layout is out of date.
     /// </summary>
     public class LayoutChangedEventArgs : EventArgs
@@ -57,12 +74,12 @@ namespace GalreTo.Modeler.Surface
         public LayoutChangedEventArgs(Shape shape, bool makesDirty)
         {
             Shape = shape;
-            MakesDirty = makesDirty;
+            IsDirty = makesDirty;
         }
 
         public Shape Shape { get; private set; }
 
-        public bool MakesDirty { get; private set; }
+        public bool IsDirty { get; private set; }
     }
 
     /// <summary>

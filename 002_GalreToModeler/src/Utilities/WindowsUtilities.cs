@@ -29,5 +29,16 @@ namespace GalreTo.Modeler.Utilities
 
             Process.Start("iexplore.exe", "\"" + path + "\"");
         }
+
+        /// <summary>
+        /// Opens the address in the user's default web browser.
+        /// </summary>
+        public static void OpenDefaultBrowser(string url)
+        {
+            if (url == null)
+                throw new ArgumentNullException("url");
+
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+        }
     }
 }

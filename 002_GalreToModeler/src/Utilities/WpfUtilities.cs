@@ -28,6 +28,28 @@ namespace GalreTo.Modeler.Utilities
             get { return (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift; }
         }
 
+        public static bool IsControlKeyDown
+        {
+            get { return (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control; }
+        }
+
+        /// <summary>
+        /// The element itself when it is a T, else its nearest visual (or logical) parent that is one.
+        /// </summary>
+        public static T GetSelfOrParent<T>(DependencyObject element) where T : DependencyObject
+        {
+            while (element != null)
+            {
+                T found = element as T;
+                if (found != null)
+                    return found;
+
+                DependencyObject parent = element is Visual ? VisualTreeHelper.GetParent(element) : null;
+                element = parent ?? LogicalTreeHelper.GetParent(element);
+            }
+            return null;
+        }
+
         /// <summary>
         /// Runs the action later on the object's dispatcher thread.
         /// </summary>

@@ -212,7 +212,7 @@ namespace GalreTo.Model
                 XmlElement element = node as XmlElement;
 
                 // Elements that are disabled for design are skipped entirely and get no index.
-                if (element != null && this.Project.IsDesignEnabled(element))
+                if (element != null && Project.IsDesignEnabled(this.Project, element))
                 {
                     // Elements of an unrecognised kind are classified as AttributeArgument by
                     // default, so bare children still load as arguments.

@@ -71,7 +71,7 @@ namespace GalreTo.Model
 			SubCategories = new CategoryCollection(this);
 			Entities = new EntityCollection(null);
 			Enumerations = new EnumerationCollection(null);
-			Initialize();
+			RecomputeUniqueIds();
 		}
 
 		#endregion
@@ -344,14 +344,14 @@ namespace GalreTo.Model
                 // a root through this setter.
                 if (string.IsNullOrEmpty(value))
                 {
-                    throw new ArgumentNullException(ModelAttributeNames.Name, VersionModule.Instance.GetExceptionMessage(ExceptionMessages.WrongCategoryName));
+                    throw new ArgumentNullException(ModelAttributeNames.Name, ExceptionMessages.WrongCategoryName);
                 }
                 string oldValue = Name;
                 // The XML attribute and the field are updated before OnKeyChanged, so anything
                 // handling the key change already sees the new name through Key.
                 XmlUtilities.SetAttribute(this.Element, ModelAttributeNames.Name, value);
                 _name = value;
-                Initialize();
+                RecomputeUniqueIds();
                 // Key is Name, so collections keyed by name are told the old key to re-index this
                 // category.
                 OnKeyChanged(oldValue);

@@ -164,7 +164,7 @@ namespace GalreTo.Model
                                                 // type. The lookup is made on
                                                 // ExistingType.GetType(), not on a type stored in
                                                 // ExistingType.
-                                                MethodInfo method = ExistingType.GetType().GetMethod(ReflectionUtilities.CloneMethodName, ReflectionUtilities.StandardBindingFlags, null, System.Type.EmptyTypes, null);
+                                                MethodInfo method = ExistingType.GetType().GetMethod("Clone", BindingFlags.Public | BindingFlags.Instance, null, System.Type.EmptyTypes, null);
 
                                                 if (method == null)
                                                 {
@@ -540,7 +540,7 @@ namespace GalreTo.Model
 			leftOver = expression;
 
 			string name = expression;
-			int index = expression.IndexOf(Const.PropertyPathSeparatorChar);
+			int index = expression.IndexOf('.');
 			if (index >= 0)
 			{
 				name = expression.Substring(0, index);

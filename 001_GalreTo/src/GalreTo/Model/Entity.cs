@@ -690,7 +690,7 @@ namespace GalreTo.Model
             {
                 throw new ArgumentNullException("row");
             }
-            return Instance.AddInstance(importer, this, row);
+            return Instance.FromDataRow(importer, this, row);
         }
 
         /// <summary>

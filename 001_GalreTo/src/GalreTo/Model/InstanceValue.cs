@@ -1015,7 +1015,7 @@ namespace GalreTo.Model
 			if (project.Element.OwnerDocument == null)
 				throw new ArgumentException(null, "project");
 
-			XmlElement element = project.Element.OwnerDocument.CreateElement(XmlNames.CodeFluentNamespace, NodeNames.ElementName, XmlNames.CodeFluentNamespaceUri);
+			XmlElement element = project.Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, NodeNames.ElementName, Constants.CodeFluentNamespaceUri);
 
 			XmlUtilities.SetAttribute(element, ModelAttributeNames.Name, property.Name);
 			XmlUtilities.SetAttribute(element, NodeNames.Value, value);

@@ -113,7 +113,7 @@ namespace GalreTo.Model
             // the list when the exception is thrown.
             if (instanceValue.Property == null)
             {
-                throw new ArgumentException(MiscellaneousUtilities.Substitute(Handler.GetValue<string>(241, Assembly.GetExecutingAssembly())), Handler.GetValue<string>(2446, Assembly.GetExecutingAssembly()));
+                throw new ArgumentException(Handler.GetValue<string>(241, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(2446, Assembly.GetExecutingAssembly()));
             }
             // The indexer overwrites rather than adds, so a second value for the same property
             // name replaces the lookup entry while both stay in the list.

@@ -61,7 +61,7 @@ namespace GalreTo.Model
                 this.clrFullTypeName = this.namespaceValue + Handler.GetValue<string>(635, Assembly.GetExecutingAssembly()) + this.name;
             }
 
-            PostInit();
+            RecomputeUniqueIds();
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace GalreTo.Model
             // name.
             this.clrFullTypeName = UndefinedName;
 
-            PostInit();
+            RecomputeUniqueIds();
         }
 
         #endregion

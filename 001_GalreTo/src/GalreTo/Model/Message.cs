@@ -580,7 +580,7 @@ namespace GalreTo.Model
         /// Gets a value indicating wether Xml escaping must be preserved or not.
         /// </summary>
         [ModelLevel(ModelLevel.Standard | ModelLevel.Hidden)]
-        [PropertyGridView(InitialColumnWidth = 130)]
+        [PropertyGridView(130)]
         [DefaultValue(false)]
         [DisplayName("Preserve Escaping")]
         [Description("Determines if Xml escaping must be preserved when the value is parsed.")]
@@ -626,7 +626,7 @@ namespace GalreTo.Model
         [Editor(typeof(MultilineStringEditor), typeof(System.Drawing.Design.UITypeEditor))]
         [DisplayName("Value")]
         [Category("Model")]
-        [PropertyGridView(InitialColumnWidth = 200)]
+        [PropertyGridView(200)]
         [Description("Defines the message value.")]
         public string Value
         {
@@ -1107,7 +1107,7 @@ namespace GalreTo.Model
             // The element is created in the project's document and schema namespace, so it can be
             // attached to that document.
             XmlElement element = project.Element.OwnerDocument.CreateElement("message",
-                ModelSchema.NamespaceUri);
+                Constants.CodeFluentNamespaceUri);
 
             // Null values are passed straight through for name, class and culture, as XmlUtilities
             // decides how to store them.

@@ -261,7 +261,7 @@ namespace GalreTo.Model
             {
                 using (XmlTextWriter writer = new XmlTextWriter(stringWriter))
                 {
-                    WriteNode(this, writer, (ProjectSaveOptions)GetLicensedValue<int>(2626));
+                    WriteInternal(this, writer, (ProjectSaveOptions)GetLicensedValue<int>(2626));
                     return stringWriter.ToString();
                 }
             }
@@ -516,7 +516,7 @@ namespace GalreTo.Model
             if (_scopeProject != null)
             {
                 _scopeProject.PermanentNodes[PermanentModelId] = this;
-                UpdateModelIds(false);
+                RecomputeUniqueIds();
             }
         }
 

@@ -1363,7 +1363,7 @@ namespace GalreTo.Model
                     if (this.Project.IsOutOfProcessMode)
                     {
                         string filePath, componentName;
-                        e.QbstfXbsojoh(out filePath, out componentName);
+                        e.GetExceptionAndMessage(out filePath, out componentName);
 
                         // Warnings are relayed to the parent process in marked form, so its parser
                         // reads them back as warning events. The event is also forwarded to the
@@ -1380,6 +1380,41 @@ namespace GalreTo.Model
         }
 
         #endregion
+
+        /// <summary>
+        /// Reads a line of an out-of-process production's output: a warning the child relayed in
+        /// marked form (see OnProductionEvent) becomes a warning event again; any other line is
+        /// information.
+        /// </summary>
+        internal static ProductionEventArgs ParseProductionEvent(Project project, string line)
+        {
+            if (string.IsNullOrEmpty(line))
+                return null;
+
+            string marker = Handler.GetValue<string>(3401, Assembly.GetExecutingAssembly());
+            if (string.IsNullOrEmpty(marker) || !line.StartsWith(marker, StringComparison.Ordinal))
+                return ProductionEventArgs.CreateInformationEvent(line);
+
+            string text = line.Substring(marker.Length);
+            string end = Handler.GetValue<string>(1543, Assembly.GetExecutingAssembly());
+            string componentName = GetMarkedValue(text, Handler.GetValue<string>(2804, Assembly.GetExecutingAssembly()), end);
+            string filePath = GetMarkedValue(text, Handler.GetValue<string>(3407, Assembly.GetExecutingAssembly()), end);
+            return ProductionEventArgs.CreateWarningEvent(filePath, componentName);
+        }
+
+        private static string GetMarkedValue(string text, string start, string end)
+        {
+            if (string.IsNullOrEmpty(start))
+                return null;
+
+            int index = text.IndexOf(start, StringComparison.Ordinal);
+            if (index < 0)
+                return null;
+
+            index += start.Length;
+            int last = string.IsNullOrEmpty(end) ? -1 : text.IndexOf(end, index, StringComparison.Ordinal);
+            return last < 0 ? text.Substring(index) : text.Substring(index, last - index);
+        }
 
         /// <summary>
         /// Represents the method that will handle producer production events.

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Reflection;
 using System.Xml;
+using SytaRa.License;
 using GalreTo.Model.Common;
 using GalreTo.Runtime.Utilities;
 
@@ -74,10 +77,28 @@ namespace GalreTo.Model
         }
 
         /// <summary>
-        /// Windows Installer: gets the path of an installed component of a product (0 or more is
-        /// the install state; the buffer receives the path).
+        /// Gets the signature of the editor that last saved the project (model attribute written by
+        /// WriteAttributes), or null.
         /// </summary>
-        [DllImport("msi.dll", CharSet = CharSet.Unicode, EntryPoint = "MsiGetComponentPathW")]
-        private static extern int MsiGetComponentPath(string product, string component, StringBuilder path, ref int pathLength);
+        /// <summary>
+        /// Gets the nodes of the project by permanent model id (nodes register when attached).
+        /// </summary>
+        internal Dictionary<Guid, Node> PermanentNodes
+        {
+            get
+            {
+                if (_permanentNodes == null)
+                    _permanentNodes = new Dictionary<Guid, Node>();
+                return _permanentNodes;
+            }
+        }
+
+        private Dictionary<Guid, Node> _permanentNodes;
+
+        internal string EditorSignature
+        {
+            get { return XmlUtilities.GetAttribute(this.Element, Handler.GetValue<string>(2385, Assembly.GetExecutingAssembly()), (string)null); }
+        }
+
     }
 }

@@ -63,16 +63,16 @@ namespace GalreTo.Model
 			}
 
 			string cfFlags = null;
-			if (options.Flags != ProductionFlags.None)
+			if (options.Flags != ProductionOptionsFlags.None)
 			{
 				cfFlags = "/f:" + ((int) options.Flags) + " ";
 			}
 
 			string language = null;
-			string lang = options.GetEnabledArg();
+			string lang = options.GetEnabledStatesString();
 			if (!string.IsNullOrEmpty(lang))
 			{
-				language = "/mfl:" + options.GetEnabledArg() + " ";
+				language = "/mfl:" + options.GetEnabledStatesString() + " ";
 			}
 
 			string isNonLatin = null;
@@ -577,7 +577,7 @@ namespace GalreTo.Model
 			{
 				foreach (XmlElement element in nodes)
 				{
-					LoadOptionsElement(element);
+					LoadElement(element, op, false);
 				}
 			}
 		}

@@ -30,6 +30,24 @@ namespace GalreTo.Model
         /// generator or a file, loads it against this project, copies its attributes and child
         /// elements, applies the nested parameter rules, then optionally saves the merged document.
         /// </summary>
+        /// <summary>
+        /// Copies the attributes of an imported element onto this project's element; an attribute
+        /// the target already has is replaced only when <paramref name="overwrite"/> is true.
+        /// </summary>
+        private static void CopyAttributes(XmlElement source, XmlElement target, bool overwrite)
+        {
+            foreach (XmlAttribute attribute in source.Attributes)
+            {
+                if (attribute.Name.StartsWith("xmlns", StringComparison.Ordinal))
+                    continue;
+
+                if (!overwrite && target.HasAttribute(attribute.LocalName, attribute.NamespaceURI))
+                    continue;
+
+                target.SetAttribute(attribute.LocalName, attribute.NamespaceURI, attribute.Value);
+            }
+        }
+
         private void LoadImport(XmlNode importNode, ProjectLoadOptions options, bool importChildren, bool allowGenerator)
         {
             // The outdir value is a format string: {0} is this part's file path, {1} the default
@@ -39,7 +57,7 @@ namespace GalreTo.Model
             if (outputPath != null)
                 outputPath = Path.GetFullPath(string.Format(CultureInfo.CurrentCulture, outputPath, Part.FilePath, DefaultNamespace, Path.GetDirectoryName(Part.FilePath)));
 
-            bool ignoreMissingModel = ProjectPart.LLuLIOooUl(importNode as XmlElement);
+            bool ignoreMissingModel = ProjectPart.IsNotModel(importNode as XmlElement);
 
             Project importedProject;
 
@@ -203,7 +221,7 @@ namespace GalreTo.Model
             // When copyProjectAttributes is true (the default), the imported project's attributes
             // are copied onto this project element. voa, also true by default, is passed through.
             if (copyProjectAttributes)
-                ioQuvuulLI(importedProject.Element, this.Element, NodeType.Project, voa);
+                CopyAttributes(importedProject.Element, this.Element, voa);
 
             if (copyComments)
             {
@@ -376,7 +394,7 @@ namespace GalreTo.Model
 						{
 							clrTypeName = AssemblyUtilities.GetName(clrTypeName);
 
-							string name = iuuLQQvlvl(Project, clrTypeName);
+							string name = GetFormattedCopyName(Project, clrTypeName);
 
 							foreach (BaseType t in Types)
 								names.Add(t.Name);
@@ -411,7 +429,7 @@ namespace GalreTo.Model
 						{
 							clrTypeName = AssemblyUtilities.GetName(clrTypeName);
 
-							string name = iuuLQQvlvl(Project, clrTypeName);
+							string name = GetFormattedCopyName(Project, clrTypeName);
 
 							foreach (BaseType t in Types)
 								names.Add(t.Name);
@@ -425,7 +443,7 @@ namespace GalreTo.Model
 						}
 					}
 
-					Enumeration enumeration = (Enumeration)iuQuIIOUl(element, null);
+					Enumeration enumeration = (Enumeration)LoadTypeNode(element, null);
 					if (enumeration != null)
 					{
 						Enumerations.AttachToCollection(enumeration);
@@ -446,7 +464,7 @@ namespace GalreTo.Model
                         {
                             if (Producers[producerName] != null)
                             {
-                                string name = iuuLQQvlvl(Project, producerName);
+                                string name = GetFormattedCopyName(Project, producerName);
 
                                 foreach (Producer t in Producers)
                                     if (!string.IsNullOrEmpty(t.Name))
@@ -461,7 +479,7 @@ namespace GalreTo.Model
 
 					// The result is not added to any collection here, unlike entities and
 					// enumerations.
-					iuQuIIOUl(element, null);
+					LoadTypeNode(element, null);
 
 					return true;
 			}

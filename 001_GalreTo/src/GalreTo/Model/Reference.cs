@@ -309,6 +309,11 @@ namespace GalreTo.Model
         /// <summary>
         /// <para>Determines if a path is a valid path for the reference.</para>
         /// </summary>
+        /// <summary>
+        /// The extension of model project files.
+        /// </summary>
+        internal const string ProjectExtension = ".cfp";
+
         public static bool IsFileReference(string path)
         {
             if (path == null)
@@ -730,7 +735,7 @@ namespace GalreTo.Model
                 throw new ArgumentNullException("referencedProject");
             }
 
-            XmlElement element = project.Element.OwnerDocument.CreateElement(Part.XmlNamespacePrefix, ReferenceElementName, Part.XmlNamespace);
+            XmlElement element = project.Element.OwnerDocument.CreateElement(Constants.CodeFluentNamespacePrefix, ReferenceElementName, Constants.CodeFluentNamespaceUri);
             Reference reference = new Reference(project, index, element);
             // The project is assigned directly so no path is written; it is set before the binding
             // modes attribute and the element is not yet attached to the document.

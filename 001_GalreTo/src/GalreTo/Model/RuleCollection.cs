@@ -8,7 +8,6 @@ using System.ComponentModel;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Rules;
-using GalreTo.Model.Schema;
 using GalreTo.Model.Security;
 using GalreTo.Model.Code;
 using SytaRa.License;
@@ -482,7 +481,7 @@ namespace GalreTo.Model
 
             // Each inserted rule is reparented to this collection's owning node, which is the node
             // whose rules these are, not the collection itself.
-            rule.SetParent(this.Parent);
+            rule.SetParent(this.Parent, this.Parent.GetNextIndex(rule));
         }
     }
 }

@@ -10,7 +10,7 @@ using GalreTo.Model.UI;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
-using Strings = GalreTo.Model.Resources.ResourceDesign;
+
 
 namespace GalreTo.Model
 {

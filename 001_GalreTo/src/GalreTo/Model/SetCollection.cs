@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
-using Strings = GalreTo.Model.Resources.ResourceDesign;
+
 
 namespace GalreTo.Model
 {

@@ -10,7 +10,7 @@ using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.UI;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
-using Strings = GalreTo.Model.Resources.ResourceDesign;
+
 
 namespace GalreTo.Model
 {
@@ -120,7 +120,7 @@ namespace GalreTo.Model
 
                     if (m_name is null)
                     {
-                        Project.Throw(this.Project, new CodeFluentException(this, string.Format(CultureInfo.CurrentCulture, Strings.NullElementErrorText, Node.GetNodePath(Element))));
+                        Project.Throw(this.Project, new CodeFluentException(this, string.Format(CultureInfo.CurrentCulture, Strings.NullElementErrorText, Node.GetElementTrace(Element))));
                     }
                 }
 
@@ -174,7 +174,7 @@ namespace GalreTo.Model
             {
                 UIType type;
                 bool? isNullable;
-                Project.ResolveClrFullTypeName(ref m_typeName, out type, out isNullable);
+                m_typeName = Project.ResolveClrFullTypeName(m_typeName);
             }
 
             m_broke = true;

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
-using Strings = GalreTo.Model.Resources.ResourceDesign;
+
 
 namespace GalreTo.Model
 {

@@ -165,8 +165,8 @@ namespace GalreTo.Model
         {
             base.EnsureChildNodes();
             // Rules are ordered before renderers in the child node list.
-            this.ChildNodes.EnsureSetOrder(this.Rules);
-            this.ChildNodes.EnsureSetOrder(this.Renderers);
+            this.ChildNodes.EnsureChildNodes(this.Rules);
+            this.ChildNodes.EnsureChildNodes(this.Renderers);
         }
 
         /// <summary>
@@ -585,13 +585,13 @@ namespace GalreTo.Model
         [Category("Model")]
         [Description("Defines the metadata for a binary large object property.")]
         [ModelLevel(ModelLevel.Metadata)]
-        [DefaultValue(BinaryLargeObjectMetaDatas.SizedImageSizedSoundSizedVideoSizedDataSizedTextSized)]
+        [DefaultValue(BinaryLargeObjectMetaDatas.Default)]
         [DisplayName("Binary Large Object MetaDatas")]
         public BinaryLargeObjectMetaDatas BinaryLargeObjectMetaDatas
         {
             // Flags are written with ToString, so a combined value is stored as a comma-separated
             // list of names.
-            get { return XmlUtilities.GetAttribute(this.Element, "binaryLargeObjectMetaDatas", BinaryLargeObjectMetaDatas.SizedImageSizedSoundSizedVideoSizedDataSizedTextSized); }
+            get { return XmlUtilities.GetAttribute(this.Element, "binaryLargeObjectMetaDatas", BinaryLargeObjectMetaDatas.Default); }
             set
             {
                 if (this.BinaryLargeObjectMetaDatas != value)

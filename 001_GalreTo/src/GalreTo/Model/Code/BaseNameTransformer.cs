@@ -7,6 +7,8 @@ using GalreTo.Runtime.Diagnostics;
 
 namespace GalreTo.Model.Code
 {
+    using View = GalreTo.Model.Persistence.View;
+
     /// <summary>
     /// Default name builder for generated scripts: appends plain names to the shared builder and
     /// serves when no producer supplies its own transformer.

@@ -489,7 +489,7 @@ namespace GalreTo.Model.Code
                                         // from the current table's entity columns instead of the
                                         // property's own persistence name.
                                         if (!property.Entity.IsEquivalent(entity) && entity.IsProjectDerived && property.IsKey)
-                                            propertyFullPersistenceName = Property.FormatJoined(entity.Table.Columns.GetEntityColumns(property), true);
+                                            propertyFullPersistenceName = Property.GetPersistenceColumnsName(entity.Table.Columns.GetEntityColumns(property), true);
                                     }
                                     else if (view != null && view.Entity != null && view.Entity.AllProperties[nameFormat.First] != null)
                                     {
@@ -507,7 +507,7 @@ namespace GalreTo.Model.Code
                                         propertyFullPersistenceName = property.FullPersistenceName;
 
                                         if (!property.Entity.IsEquivalent(entity) && entity.IsProjectDerived && property.IsKey)
-                                            propertyFullPersistenceName = Property.FormatJoined(entity.Table.Columns.GetEntityColumns(property), true);
+                                            propertyFullPersistenceName = Property.GetPersistenceColumnsName(entity.Table.Columns.GetEntityColumns(property), true);
                                     }
                                     else
                                     {
@@ -628,7 +628,7 @@ namespace GalreTo.Model.Code
                                         propertyFullPersistenceName = property.FullPersistenceName;
                                     }
                                     if (!property.Entity.IsEquivalent(entity) && entity.IsProjectDerived && property.IsKey)
-                                        propertyFullPersistenceName = Property.FormatJoined(entity.Table.Columns.GetEntityColumns(property), true);
+                                        propertyFullPersistenceName = Property.GetPersistenceColumnsName(entity.Table.Columns.GetEntityColumns(property), true);
                                 }
                             }
                         }

@@ -126,7 +126,7 @@ namespace GalreTo.Model.Code {
                     // Inside this branch RelatedProperty is always specified, because of the early
                     // return above. So the first test can never pass and only the last two
                     // branches can run.
-                    if (entity.ManyToManyFullName) {
+                    if (entity.ManyToManyFullNames) {
                         string relatedName;
                         if (relation.RelatedProperty.IsUnspecified) {
                             relatedName = "Load" + relation.Property.Name + entity.Project.ByToken + relation.RelatedEntity.Name;

@@ -360,6 +360,17 @@ namespace GalreTo.Model.Design
 		}
 
 		private string _preferredPrefix;
+		private bool _isMatched;
+
+		/// <summary>
+		/// Gets a value indicating whether the pattern's implementation was found: exactly one pattern element matched
+		/// in its implementation document.
+		/// </summary>
+		[Browsable(false)]
+		internal bool IsMatched
+		{
+			get { return _isMatched; }
+		}
 		/// <summary>
 		/// Preferred prefix.
 		/// </summary>
@@ -526,6 +537,7 @@ namespace GalreTo.Model.Design
 			// the root element.
 			if (children.Count == 1)
 			{
+				_isMatched = true;
 				return children[0] as XmlElement;
 			}
 			else
@@ -1220,8 +1232,11 @@ namespace GalreTo.Model.Design
 		/// </summary>
 		internal class PatternInfo
 		{
+			private const string CheckSumAttribute = "checkSum";
+
 			public ImportStep Step;
 			public string Name;
+			public string CheckSum;
 
 			/// <summary>
 			/// Loaded nodes are preferred; if none of them is a non-import pattern, the first
@@ -1265,6 +1280,7 @@ namespace GalreTo.Model.Design
 				// Pattern.Step default.
 				info.Step = XmlUtilities.GetAttribute<ImportStep>(element, ProjectConstants.StepAttribute, ImportStep.Start);
 				info.Name = XmlUtilities.GetAttribute<string>(element, ProjectConstants.NameAttribute, null);
+				info.CheckSum = XmlUtilities.GetAttribute<string>(element, CheckSumAttribute, null);
 
 				return info;
 			}
@@ -1275,6 +1291,7 @@ namespace GalreTo.Model.Design
 
 				info.Step = pattern.Step;
 				info.Name = pattern.Name;
+				info.CheckSum = pattern.Element != null ? XmlUtilities.GetAttribute<string>(pattern.Element, CheckSumAttribute, null) : null;
 
 				return info;
 			}

@@ -3,6 +3,7 @@ namespace GalreTo.Model.Design
 	using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Diagnostics.CodeAnalysis;
     using System.Xml;
 	using GalreTo.Runtime;
@@ -235,6 +236,48 @@ namespace GalreTo.Model.Design
         /// Yields only shape nodes that carry both a key and a type. Others are skipped silently. A
         /// null surface or element yields nothing.
         /// </summary>
+        /// <summary>
+        /// Writes the shapes of the surface into the same-named surface of a saved file, replacing the shapes it held
+        /// (the reverse of <see cref="OverwriteShapes"/>). A file without that surface is left as it is.
+        /// </summary>
+        internal static void SaveNShapeSurface(Surface surface, string filePath, bool wrapSharingViolations)
+        {
+            if (surface == null || surface.Element == null || filePath == null)
+                return;
+
+            XmlDocument xml = new XmlDocument();
+            if (wrapSharingViolations)
+            {
+                IOUtilities.WrapSharingViolations(delegate() { xml.Load(filePath); });
+            }
+            else
+            {
+                xml.Load(filePath);
+            }
+
+            XmlElement e = xml.SelectSingleNode(Surface.SurfacesElementName + "/" + Surface.SurfaceElementName + "[@Name='" + surface.Name + "']", Constants.CodeFluentNamespaceManager) as XmlElement;
+            if (e == null)
+                return;
+
+            foreach (XmlNode n in new List<XmlNode>(e.SelectNodes(ShapeElementName).Cast<XmlNode>()))
+            {
+                e.RemoveChild(n);
+            }
+            foreach (XmlNode n in surface.Element.SelectNodes(ShapeElementName))
+            {
+                e.AppendChild(xml.ImportNode(n, true));
+            }
+
+            if (wrapSharingViolations)
+            {
+                IOUtilities.WrapSharingViolations(delegate() { xml.Save(filePath); });
+            }
+            else
+            {
+                xml.Save(filePath);
+            }
+        }
+
         internal static IEnumerable<ShapeElement> GetShapes(Surface surface)
         {
             if (surface != null)

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using GalreTo.Runtime.Utilities;
 
-namespace GalreTo.View
+namespace GalreTo.Modeler.Design
 {
     /// <summary>
     /// Lets the user pick one of the project's connection strings. ConnectionString stays null

@@ -1,11 +1,10 @@
 using System;
 using System.Windows.Forms;
 using GalreTo.Model;
-using GalreTo.Modeler.Surface;
 using GalreTo.Modeler.Utilities;
 using GalreTo.Runtime.Design;
 
-namespace GalreTo.Modeler.Portable
+namespace GalreTo.Modeler.Surface
 {
     /// <summary>
     /// A surface tab's content: the runtime's WinForms ribbon on top of the modeler's WPF surface

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using GalreTo.Model;
 
-namespace GalreTo.Modeler.Portable
+namespace GalreTo.Modeler.Design
 {
     /// <summary>
     /// Lets the user pick the project's producer a new sub producer is attached to.

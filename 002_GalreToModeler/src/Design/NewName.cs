@@ -2,14 +2,14 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace GalreTo.Modeler.Portable
+namespace GalreTo.Modeler.Design
 {
     /// <summary>
     /// Asks for a new name, starting from the current one; the caller reads textBoxName.
     /// </summary>
     public class NewName : Form
     {
-        internal TextBox textBoxName;
+        public TextBox textBoxName;
         private Button buttonOk;
         private Button buttonCancel;
 

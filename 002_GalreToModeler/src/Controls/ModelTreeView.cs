@@ -5,9 +5,9 @@ using System.Windows;
 using System.Windows.Media;
 using GalreTo.Model;
 using GalreTo.Model.Design;
-using GalreTo.Modeler.Controls;
+using GalreTo.Modeler.Surface;
 
-namespace GalreTo.Modeler.Surface
+namespace GalreTo.Modeler.Controls
 {
     /// <summary>
     /// The member tree shown inside a container shape.
@@ -80,6 +80,14 @@ namespace GalreTo.Modeler.Surface
         }
 
         public object ModelNode { get; private set; }
+
+        /// <summary>
+        /// The text a tree node shows for the model node.
+        /// </summary>
+        public static string GetNodeText(object modelNode)
+        {
+            return modelNode == null ? null : modelNode.ToString();
+        }
 
         /// <summary>
         /// The model node as a Node (null for a header or a non-node value).
@@ -315,7 +323,7 @@ namespace GalreTo.Modeler.Surface
                 if (_text != null)
                     return _text;
 
-                return Node == null ? null : Node.ToString();
+                return ModelTreeViewNode.GetNodeText(Node);
             }
         }
 

@@ -2,9 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using GalreTo.Model;
-using GalreTo.Modeler.Design;
 
-namespace GalreTo.Modeler.Portable
+namespace GalreTo.Modeler.Design
 {
     /// <summary>
     /// Lets the user pick a known format string for entity headers (typeof(Entity)) or for

@@ -35,6 +35,19 @@ namespace GalreTo.Model.Common.Templating
 
 		Undefined = 0x40000000,
 
+		// Other options the model and producers pass; the engine reads none of them.
+		Debug = 0x00010000,
+
+		Fix = 0x00020000,
+
+		Order = 0x00040000,
+
+		Line = 0x00080000,
+
+		Directives = 0x00100000,
+
+		Silent = 0x00200000,
+
 		Default = RazorAuto | XmlAuto | PdfAuto | RtfAuto
 	}
 }

@@ -27,9 +27,9 @@ namespace GalreTo.Model.Design.Rules
 			this.MinLength = -1;
 			this.MaxLength = int.MaxValue;
 			this.Options = default(StringValidatorOptions);
-			// The listed failure codes are every StringValidator.FailureCode name plus the
-			// additional code.
-			this.FailureCodes = ConvertUtilities.Concatenate(Enum.GetNames(typeof(StringValidator.FailureCode)), StringValidator.AdditionalFailureCode);
+			// The listed failure codes are every StringValidator.FailureCode name, comma separated
+			// as the other validate rule descriptors list theirs.
+			this.FailureCodes = ConvertUtilities.Concatenate(Enum.GetNames(typeof(StringValidator.FailureCode)), ",");
 		}
 
 		#endregion

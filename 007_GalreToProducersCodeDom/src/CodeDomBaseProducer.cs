@@ -667,7 +667,8 @@ namespace GalreTo.Producers.CodeDom
             }
             if (parameters.GenerateExecutable && !string.IsNullOrEmpty(EditorCompileMainClassName))
             {
-                parameters.MainClass = EditorCompileMainClassName;
+                // as a compiler option: Mono's providers don't pass CompilerParameters.MainClass on
+                parameters.CompilerOptions = (parameters.CompilerOptions + " /main:" + EditorCompileMainClassName).Trim();
             }
 
             CreateFileDirectory(outputPath, this);

@@ -53,7 +53,7 @@ namespace GalreTo.Producers.CodeDom
             {
                 // "this" parameters and return parameters do not become declared parameters.
                 // "this" is passed as the instance reference instead.
-                if (!parameter.IsThis && !parameter.IsOption(MethodParameterOptions.Return))
+                if (!parameter.IsThis && (parameter.Options & MethodParameterOptions.Return) != MethodParameterOptions.Return)
                 {
                     CodeTypeReference type;
                     if (parameter.ProjectEntity != null)
@@ -481,7 +481,7 @@ namespace GalreTo.Producers.CodeDom
             foreach (MethodParameter parameter in method.Parameters)
             {
                 // Raw methods also declare "this" parameters. Only return parameters are left out.
-                if (!parameter.IsOption(MethodParameterOptions.Return))
+                if ((parameter.Options & MethodParameterOptions.Return) != MethodParameterOptions.Return)
                 {
                     CodeTypeReference type;
                     if (parameter.ProjectEntity != null)

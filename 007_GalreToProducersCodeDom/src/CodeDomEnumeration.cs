@@ -81,19 +81,19 @@ namespace GalreTo.Producers.CodeDom
             CodeType.IsPartial = true;
 
             CodeType.IsEnum = true;
-            if (Enumeration.EnumType != null)
+            if (Enumeration.UnderlyingType != null)
             {
                 // int is the implicit underlying type, so a base type is written only for other
                 // types such as byte or long.
-                if (Enumeration.EnumType != typeof(int))
+                if (Enumeration.UnderlyingType != typeof(int))
                 {
-                    CodeType.BaseTypes.Add(new CodeTypeReference(Enumeration.EnumType));
+                    CodeType.BaseTypes.Add(new CodeTypeReference(Enumeration.UnderlyingType));
                 }
             }
 
             foreach (EnumerationValue ev in Enumeration.Values)
             {
-                CodeMemberField field = new CodeMemberField(Enumeration.EnumTypeName, ev.Name);
+                CodeMemberField field = new CodeMemberField(Enumeration.UnderlyingType.FullName, ev.Name);
                 // The value as written in the model ("4", "0x10", "Read|Write", ...); the model's
                 // EnumerationValue.Value is the computed number.
                 string valueText = XmlUtilities.GetAttribute(ev.Element, "value", (string)null);

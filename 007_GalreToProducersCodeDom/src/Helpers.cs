@@ -3703,12 +3703,12 @@ namespace GalreTo.Producers.CodeDom
                 if (enumeration == null)
                 {
                     enumType = AssemblyUtilities.GetType(typedObject.ClrFullTypeName);
-                    methodName += "Enum" + Enumeration.GetEnumTypeName(enumType);
+                    methodName += "Enum" + Enum.GetUnderlyingType(enumType).Name;
                     enumDefaultValue = new CodeObjectCreateExpression(enumType);
                 }
                 else
                 {
-                    methodName += "Enum" + enumeration.EnumType.Name;
+                    methodName += "Enum" + enumeration.UnderlyingType.Name;
                     enumDefaultValue = GetDefaultValue(enumeration);
                 }
 
@@ -3790,7 +3790,7 @@ namespace GalreTo.Producers.CodeDom
             }
 
             // For Visual Basic, AddRawParameter values of enumeration type are cast first. A
-            // project enumeration is cast to its EnumType, and an existing CLR enum to its
+            // project enumeration is cast to its underlying type, and an existing CLR enum to its
             // underlying integer type.
             if (producer.LanguageCode == LanguageCode.VisualBasic)
             {
@@ -3800,7 +3800,7 @@ namespace GalreTo.Producers.CodeDom
                     {
                         // This is for VB.NET
                         Enumeration enumTypeName = property.ProjectEnumeration;
-                        value = new CodeCastExpression(enumTypeName.EnumType, value);
+                        value = new CodeCastExpression(enumTypeName.UnderlyingType, value);
                         parameters = new CodeExpression[] { name, value };
                     }
                     else if (property.ExistingEnumerationType != null)

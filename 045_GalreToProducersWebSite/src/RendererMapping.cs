@@ -19,7 +19,6 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Producers;
 using GalreTo.Producers.CodeDom;
-using GalreTo.Producers.UI;
 using GalreTo.Producers.WebSite.Resources;
 using GalreTo.Producers.Office;
 using RD = GalreTo.Runtime.UI.RendererType;

@@ -1577,6 +1577,14 @@ namespace GalreTo.Model
 			}
 		}
 
+		/// <summary>
+		/// Gets a value indicating whether the view property names its persistence explicitly.
+		/// </summary>
+		internal bool HasPersistenceName
+		{
+			get { return XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.PersistenceName, (string)null) != null; }
+		}
+
 		internal String GetFullPersistenceName(Boolean throwOnError)
 		{
 			return Property.GetFullPersistenceName(Columns, throwOnError);

@@ -217,6 +217,24 @@ namespace GalreTo.Model.Code
             return value.Replace(ModelConstants.Setup.PrettyCustomNamespace, ModelConstants.Setup.DotInternal).Replace(ModelConstants.Setup.CustomNamespace, ModelConstants.Setup.DefaultNamespace);
         }
 
+        /// <summary>
+        /// Removes the carriage returns of a snippet (lines end with line feeds only).
+        /// </summary>
+        internal static string RemoveCr(string value)
+        {
+            if (value == null)
+                return value;
+            return value.Replace("\r", string.Empty);
+        }
+
+        /// <summary>
+        /// Wraps a name in the raw-name markers, so TransformRawNames resolves it.
+        /// </summary>
+        internal static string PrepareRawName(string name)
+        {
+            return ModelConstants.Setup.RawText + name + ModelConstants.Setup.RawText;
+        }
+
         internal static string BodyCfql(string value)
         {
             if (value == null)

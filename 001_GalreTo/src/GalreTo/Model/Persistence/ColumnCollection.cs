@@ -69,7 +69,7 @@ namespace GalreTo.Model.Persistence
 				// The column is already inserted before this report, so a failing add still leaves
 				// it in the list; the project comes from the constraint's table database first,
 				// then from its relation's entity, and may stay null.
-				Project.Throw(project, new CodeFluentException(this._constraint, string.Format(Assembly.GetExecutingAssembly().ResourceManagerModel().GetString("PersistenceProviderConstraintColumnMustBelongToTable"), column.Name)));
+				Project.Throw(project, new CodeFluentException(this._constraint, Strings.GetString("PersistenceProviderConstraintColumnMustBelongToTable", column.Name)));
 			}
 		}
 	}

@@ -145,7 +145,7 @@ namespace GalreTo.Model.Persistence
             {
                 // The save-procedure flag is read from the XML only when elements were supplied;
                 // otherwise it stays false.
-                this.m_mustCreateSaveProcedure = XmlUtilities.GetAttribute(this.m_elements, Handler.GetValue<string>(259, System.Reflection.Assembly.GetExecutingAssembly()), true, false);
+                this.m_mustCreateSaveProcedure = this.m_elements.Length > 0 && XmlUtilities.GetAttribute(this.m_elements[0], Handler.GetValue<string>(259, System.Reflection.Assembly.GetExecutingAssembly()), false);
             }
         }
 

@@ -667,6 +667,17 @@ namespace GalreTo.Model.Persistence
         }
 
 
+        /// <summary>
+        /// Adds to a view's block the raw text that comes with its select body, if any.
+        /// </summary>
+        internal static void InitializeSqlSelectBody(View view, SqlSelectBody selectBody, ProcedureBlockStatement block, string language)
+        {
+            if (selectBody == null || selectBody.Body == null)
+                return;
+
+            CreateBodyForExpression(view, new MethodExplicitBody(null, selectBody.Body, selectBody), block, language);
+        }
+
         internal static void CreateBodyForExpression(View view, IMethodBody methodBody, ProcedureBlockStatement block, string language)
         {
             string i = ConvertUtilities.Nullify(methodBody.RawText, true);
@@ -1704,7 +1715,7 @@ namespace GalreTo.Model.Persistence
                 this.Database.Packages.Add(package);
             }
 
-            package.InternalInsertProcedure(this);
+            package.AddProcedure(this);
             this.Package = package;
             this.IntraPackageName = overrideName;
         }
@@ -2542,7 +2553,7 @@ namespace GalreTo.Model.Persistence
 
                     ProcedureBlockStatement block = ProcedureBlockStatement.CreateRollbackBlock(Body, updateStatement);
 
-                    ConstraintCollection constraints = relation.RelatedEntity.Table.Constraints.GetConstraints(relation.SymmetricRelation);
+                    ConstraintCollection constraints = relation.RelatedEntity.Table.Constraints.SearchConstraints(relation.SymmetricRelation);
                     if (constraints.Count > 0)
                     {
                         foreach (Constraint cons in constraints)

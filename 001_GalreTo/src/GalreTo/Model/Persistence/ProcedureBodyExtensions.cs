@@ -119,13 +119,13 @@ namespace GalreTo.Model.Persistence
 			if (l != null)
 			{
 				if (r != null)
-					return ProcedureExpressionStatement.Construct(parent, ConvertOperatorType(currentConfig.ExpressionType), l, r, config);
+					return ProcedureExpressionStatement.CreateFromMultipleBoth(parent, ConvertOperatorType(currentConfig.ExpressionType), l, r, config);
 
-				return ProcedureExpressionStatement.Construct(parent, ConvertOperatorType(currentConfig.ExpressionType), l, right, config);
+				return ProcedureExpressionStatement.CreateFromMultipleLeft(parent, ConvertOperatorType(currentConfig.ExpressionType), l, right, config);
 			}
 
 			if (r != null)
-				return ProcedureExpressionStatement.Construct(parent, ConvertOperatorType(currentConfig.ExpressionType), left, r, config);
+				return ProcedureExpressionStatement.CreateFromMultipleRight(parent, ConvertOperatorType(currentConfig.ExpressionType), left, r, config);
 
 			switch (currentConfig.ExpressionType)
 			{
@@ -397,7 +397,7 @@ namespace GalreTo.Model.Persistence
 								// recording the property it serves.
 								if (join == null && prop.Columns.Count > 0 && joins.Tables[prop.Columns[0].Table.Key] == null)
 								{
-									join = joins.GetCompatibleJoin(prop.Columns[0].Table, constraints);
+									join = joins.GetJoin(prop.Columns[0].Table, constraints);
 
 									if (join != null)
 										join.Property = prop;
@@ -444,7 +444,7 @@ namespace GalreTo.Model.Persistence
 							}
 						}
 
-						var myUni = joins.FindFieldStatement(parent, astrec.Name);
+						var myUni = joins.GetExpression(parent, astrec.Name);
 
 						if (myUni != null)
 							return myUni;
@@ -695,8 +695,8 @@ namespace GalreTo.Model.Persistence
 				// Each use adds a new string input parameter to the procedure, named by
 				// camel-casing the extracted parameter name.
 				var functionParameter = new Parameter(procedure, null, ConvertUtilities.Camel(parameterName), DbType.AnsiString, ModelConstants.DefaultFunctionParameterSize, false, null, null, ParameterDirection.Input, false);
-				functionParameter.IsFunction = true;
-				functionParameter.SetFunctionName(functionName, isQualified);
+				functionParameter.IsFunctionParameter = true;
+				functionParameter.EvalFunctionName(functionName, isQualified);
 				procedure.Parameters.Add(functionParameter);
 				return new ProcedureExpressionStatement(parent, functionParameter);
 			}
@@ -808,11 +808,11 @@ namespace GalreTo.Model.Persistence
 
 			// Columns are qualified with the join's table reference only when the join has a
 			// compatible join for the columns' table; otherwise they stay unqualified.
-			ProcedureJoinStatement joina = null;
+			TableRef joina = null;
 			{
 				if (join != null)
 				{
-					var p = join.GetCompatibleJoin(columns[0].Table);
+					var p = join.FindJoinWithTable(columns[0].Table);
 
 					if (p != null)
 						joina = p.TableRef;
@@ -820,7 +820,7 @@ namespace GalreTo.Model.Persistence
 
 				// If the column's table cannot be uniquely referenced in the statement, the column
 				// is reported as ambiguous rather than emitted.
-				if (!joins.IsAvailable(columns[0].Table))
+				if (!joins.ContainsTable(columns[0].Table))
 				{
 					Project.Throw(prop.Project, new CodeFluentException(ModelMessages.Format(ModelMessages.msgAmbiguousColumn, joins.Name, columns[0].Table.FullName)));
 					return null;
@@ -852,7 +852,7 @@ namespace GalreTo.Model.Persistence
 		{
 			bool self = sort != null && sort.IsSelf && sort.IsEquivalent(table.Relation);
 
-			joins.AddManyToManyConstraint(0, sort, join, AddConstraintOptions.None, self);
+			joins.AddJoin(0, sort, join, AddConstraintOptions.None, self);
 			var mlist = new ProcedureMultipleExpressionStatement(parent);
 			TableRef joinTable = join != null ? join.TableRef : null;
 			TableColumnCollection columns;
@@ -880,7 +880,7 @@ namespace GalreTo.Model.Persistence
 					}
 				}
 
-				if (!joins.IsAvailable(columns[0].Table))
+				if (!joins.ContainsTable(columns[0].Table))
 				{
 					Project.Throw(se.Project, new CodeFluentException(ModelMessages.Format(ModelMessages.msgAmbiguousColumn, joins.Name, columns[0].Table.FullName)));
 					return mlist;
@@ -897,7 +897,7 @@ namespace GalreTo.Model.Persistence
 				{
 					columns = table.Columns.GetEntityColumns(keyProp);
 
-					if (columns.Count == 0 || !joins.IsAvailable(columns[0].Table))
+					if (columns.Count == 0 || !joins.ContainsTable(columns[0].Table))
 					{
 						Project.Throw(se.Project, new CodeFluentException(ModelMessages.Format(ModelMessages.msgUnknownColumnEntity, se.ClrFullTypeName)));
 						return mlist;
@@ -1088,7 +1088,7 @@ namespace GalreTo.Model.Persistence
 			if (!prop.Entity.IsEquivalent(table.Entity))
 			{
 				Constraint ascendant = table.Entity.Table.GetAscendantConstraint(prop.Entity.Table);
-				joins.AddViewConstraint(ascendant, join, AddConstraintOptions.None);
+				joins.AddViewConstraints(ascendant, join, AddConstraintOptions.None);
 				joins.AddConstraint(ascendant, join, AddConstraintOptions.None);
 			}
 
@@ -1103,7 +1103,7 @@ namespace GalreTo.Model.Persistence
 			// wins, and none is an error.
 			if (relation.RelationType == RelationType.ManyToMany)
 			{
-				join = joins.AddManyToManyConstraint(0, relation, join, AddConstraintOptions.None, false);
+				join = joins.AddJoin(0, relation, join, AddConstraintOptions.None, false);
 				solved = true;
 			}
 
@@ -1113,7 +1113,7 @@ namespace GalreTo.Model.Persistence
 				{
 					if (cons.ConstraintType == ConstraintType.ForeignKey && cons.Relation != null && cons.Relation.IsEquivalent(relation.SymmetricRelation))
 					{
-						joins.AddViewConstraint(cons, join, AddConstraintOptions.None);
+						joins.AddViewConstraints(cons, join, AddConstraintOptions.None);
 						join = joins.AddConstraint(cons, join, AddConstraintOptions.AllowReverse);
 
 						if (join != null)
@@ -1131,13 +1131,13 @@ namespace GalreTo.Model.Persistence
 				{
 					if (cons.ConstraintType == ConstraintType.ForeignKey && relation.IsEquivalent(cons.Relation))
 					{
-						joins.AddViewConstraint(cons, join, AddConstraintOptions.None);
+						joins.AddViewConstraints(cons, join, AddConstraintOptions.None);
 						join = joins.AddConstraint(cons, join, AddConstraintOptions.Deep | AddConstraintOptions.AllowReverse);
 
 						if (join != null)
 							join.Property = prop;
 
-						ProcedureJoinStatement.ApplyJoinConstraint(cons, join);
+						ProcedureJoinStatement.CreateReferenceJoin(cons, join);
 						solved = true;
 						break;
 					}

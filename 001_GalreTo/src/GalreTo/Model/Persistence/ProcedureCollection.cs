@@ -37,7 +37,7 @@ namespace GalreTo.Model.Persistence
         /// </summary>
         internal static string GetKey(ProcedurePackage package, string name, string language)
         {
-            string k = package != null ? (package.Key + '\0') : null;
+            string k = package != null ? (package.KeyName + '\0') : null;
 
             if (Body.IsUnspecifiedLanguage(language))
             {

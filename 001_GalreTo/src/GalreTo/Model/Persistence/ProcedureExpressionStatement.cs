@@ -10,7 +10,6 @@ using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Model.Resources;
 
-using Property = GalreTo.Model.Entity.Property;
 
 namespace GalreTo.Model.Persistence
 {
@@ -875,7 +874,7 @@ namespace GalreTo.Model.Persistence
 
 		#region Next Gen Methods
 
-		internal static ProcedureExpressionStatement CreateFromMultipleLeft(ProcedureStatement parent, ProcedureOperationType operation, ProcedureMultipleExpressionStatement leftExpressions, ProcedureExpressionStatement rightExpression, ParameterBinding binding)
+		internal static ProcedureExpressionStatement CreateFromMultipleLeft(ProcedureStatement parent, ProcedureOperationType operation, ProcedureMultipleExpressionStatement leftExpressions, ProcedureExpressionStatement rightExpression, QueryConfiguration binding)
 		{
 			// A Null function on the right means the comparison can never match. Returning null
 			// drops the whole condition, and callers must handle a null result.
@@ -923,7 +922,7 @@ namespace GalreTo.Model.Persistence
 			return expReturned;
 		}
 
-		internal static ProcedureExpressionStatement CreateFromMultipleBoth(ProcedureStatement parent, ProcedureOperationType operation, ProcedureMultipleExpressionStatement leftExpressions, ProcedureMultipleExpressionStatement rightExpressions, ParameterBinding binding)
+		internal static ProcedureExpressionStatement CreateFromMultipleBoth(ProcedureStatement parent, ProcedureOperationType operation, ProcedureMultipleExpressionStatement leftExpressions, ProcedureMultipleExpressionStatement rightExpressions, QueryConfiguration binding)
 		{
 			// Empty sides are reported through Project.Throw, and null is returned when that call
 			// comes back without throwing.
@@ -1071,7 +1070,7 @@ namespace GalreTo.Model.Persistence
 			return null;
 		}
 
-		internal static ProcedureExpressionStatement CreateFromMultipleRight(ProcedureStatement parent, ProcedureOperationType operation, ProcedureExpressionStatement leftExpression, ProcedureMultipleExpressionStatement rightExpressions, ParameterBinding binding)
+		internal static ProcedureExpressionStatement CreateFromMultipleRight(ProcedureStatement parent, ProcedureOperationType operation, ProcedureExpressionStatement leftExpression, ProcedureMultipleExpressionStatement rightExpressions, QueryConfiguration binding)
 		{
 			if (leftExpression.Function == ProcedureFunctionType.Null)
 			{
@@ -1520,7 +1519,7 @@ namespace GalreTo.Model.Persistence
 			// The constraints are looked up on the related entity's table, for the symmetric
 			// relation, not for this relation.
 			Relation reSymmetric = relation.SymmetricRelation;
-			ConstraintCollection conCol = relation.RelatedEntity.Table.Constraints.GetConstraints(reSymmetric);
+			ConstraintCollection conCol = relation.RelatedEntity.Table.Constraints.SearchConstraints(reSymmetric);
 
 			// A relation with no such constraint is an internal error.
 			if (conCol.Count == 0)
@@ -1662,7 +1661,7 @@ namespace GalreTo.Model.Persistence
 
 			foreach (ProcedureJoinStatement pjs in joins)
 			{
-				ProcedureJoinStatement pjsEntity = pjs.GetCompatibleJoin(relation.SymmetricRelation.Constraints);
+				ProcedureJoinStatement pjsEntity = pjs.FindJoinWithConstraint(relation.SymmetricRelation.Constraints);
 				if (pjsEntity != null)
 				{
 					foreach (Column cColumn in relation.RelatedProperty.Columns)

@@ -133,7 +133,7 @@ namespace GalreTo.Model.Persistence
 			ProcedureJoinStatement copy = parent as ProcedureJoinStatement;
 			if (copy == null)
 			{
-				throw new ArgumentException(CommonSR.NotTypedParent("ProcedureJoinStatement"), "parent");
+				throw new ArgumentException(Strings.GetString("NotTypedParent", "ProcedureJoinStatement"), "parent");
 			}
 
 			base.CopyTo(parent, deep);
@@ -201,11 +201,11 @@ namespace GalreTo.Model.Persistence
 			{
 				if (constraint.ConstraintType != ConstraintType.ForeignKey)
 				{
-					throw new ArgumentException(Constraint.ExpressionSR.GetString("NonWrapped_StringFormatArgumentOutOfRange", i), ExceptionResources.ArgumentNull_Generic);
+					throw new ArgumentException(Strings.GetString("NonWrapped_StringFormatArgumentOutOfRange", i), ExceptionResources.ArgumentNull_Generic);
 				}
 				if (referenceTables.Contains(constraint.ReferencedTable.Name))
 				{
-					throw new ArgumentException(Constraint.ExpressionSR.GetString("NonWrapped_TwoConstraintsWithSameFullName", constraint.ReferencedTable.Name, i), ExceptionResources.ArgumentNull_Generic);
+					throw new ArgumentException(Strings.GetString("NonWrapped_TwoConstraintsWithSameFullName", constraint.ReferencedTable.Name, i), ExceptionResources.ArgumentNull_Generic);
 				}
 				referenceTables.Add(constraint.ReferencedTable.Name);
 

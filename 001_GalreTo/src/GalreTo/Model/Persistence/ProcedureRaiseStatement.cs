@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using GalreTo.Model.Common.Design;
-using SF = GalreTo.Runtime.SF;
 
 namespace GalreTo.Model.Persistence
 {
@@ -98,7 +97,7 @@ namespace GalreTo.Model.Persistence
         {
             if (parent == null)
             {
-                throw new ArgumentNullException(SF.GetString(SFC.ModelResources.ArgumentNull_Parent));
+                throw new ArgumentNullException("parent");
             }
             base.CopyTo(parent, deep);
             // The target is cast to ProcedureRaiseStatement, so passing any other statement type
@@ -117,7 +116,7 @@ namespace GalreTo.Model.Persistence
         {
             if (parent == null)
             {
-                throw new ArgumentNullException(SF.GetString(SFC.ModelResources.ArgumentNull_Parent));
+                throw new ArgumentNullException("parent");
             }
             // Returns a block holding a rollback followed by the raise. The order matters: a raise
             // placed first would be emitted before the rollback.

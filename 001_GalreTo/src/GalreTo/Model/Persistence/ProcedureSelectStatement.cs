@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Reflection;
@@ -642,6 +643,19 @@ namespace GalreTo.Model.Persistence
         /// </summary>
         /// <value><c>true</c> if is distinct; otherwise, <c>false</c>.</value>
         [Category("Persistence")]
+        /// <summary>
+        /// Returns whether a column can't be part of a DISTINCT select (XML and large object
+        /// columns can't be compared).
+        /// </summary>
+        internal static bool IsNonDistinctColumn(Column column)
+        {
+            if (column == null)
+                return false;
+            if (column.DbType == DbType.Xml || column.DbType == DbType.Object)
+                return true;
+            return column.Property != null && column.Property.IsBinaryLargeObject;
+        }
+
         [DisplayName("Is Distinct")]
         [DefaultValue(true)]
         [ModelLevel(ModelLevel.Default)]

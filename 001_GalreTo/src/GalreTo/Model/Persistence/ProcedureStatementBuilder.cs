@@ -82,6 +82,23 @@ namespace GalreTo.Model.Persistence
     }
 
     /// <summary>
+    /// A table a statement needs is neither listed in it nor reachable through its joins.
+    /// </summary>
+    [Serializable]
+    public class CSTargetUnreachable : CodeFluentException
+    {
+        public CSTargetUnreachable(object location, string message)
+            : base(location as INodeInfo, message)
+        {
+        }
+
+        protected CSTargetUnreachable(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
     /// An expression of a view column can't be bound (its operands don't match).
     /// </summary>
     [Serializable]

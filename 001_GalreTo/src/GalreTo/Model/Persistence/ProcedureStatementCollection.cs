@@ -178,7 +178,7 @@ namespace GalreTo.Model.Persistence
             // A join is accepted if either its table key or its referenced table name resolves in
             // the owner's tables.
             if (parent.Tables[join.Table.Key] == null && parent.Tables[join.ReferencedTable.Name] == null)
-                throw new CodeFluentException(FrameworkStrings.ProcedureJoinCannotResolveTable(Handler.GetValue<string>(1290, Assembly.GetExecutingAssembly()), join.DisplayName, parent.DisplayName));
+                throw new CodeFluentException(Strings.GetString("ProcedureJoinCannotResolveTable", Handler.GetValue<string>(1290, Assembly.GetExecutingAssembly()), join.DisplayName, parent.DisplayName));
         }
 
         /// <summary>Enumerates as specific statement.</summary>

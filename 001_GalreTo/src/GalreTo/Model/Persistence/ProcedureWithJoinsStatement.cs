@@ -980,7 +980,7 @@ namespace GalreTo.Model.Persistence
 				{
 					// found with reversed tables => referenced table is a direct child table
 
-					ProcedureJoinStatement j = joinStatement.ReverseMoveInto(parent, join.Joins);
+					ProcedureJoinStatement j = joinStatement.CreateSymmetricJoin(parent, join.Joins);
 					return j;
 				}
 			}
@@ -1005,7 +1005,7 @@ namespace GalreTo.Model.Persistence
 
 					if (join.ReferencedTable.IsEquivalent(joinStatement.ReferencedTable))
 					{
-						ProcedureJoinStatement j = joinStatement.ReverseMoveInto(parent, join.Joins);
+						ProcedureJoinStatement j = joinStatement.CreateSymmetricJoin(parent, join.Joins);
 						return j;
 					}
 				}
@@ -1095,7 +1095,7 @@ namespace GalreTo.Model.Persistence
 							{
 								if (expression.RefColumn.TableRef != null)
 								{
-									ProcedureJoinStatement j = equivalent.GetConstraintJoinByRefStatement(expression.RefColumn.TableRef.OwnerStatement);
+									ProcedureJoinStatement j = equivalent.FindJoinWithJoin(expression.RefColumn.TableRef.OwnerStatement);
 									if (j != null)
 									{
 										expression.RefColumn.TableRef = j.TableRef;
@@ -1105,7 +1105,7 @@ namespace GalreTo.Model.Persistence
 								ViewColumn viewColumn = expression.RefColumn.Column as ViewColumn;
 								if (viewColumn != null && viewColumn.Expression != null && viewColumn.Expression.RefColumn != null && viewColumn.Expression.RefColumn.TableRef != null)
 								{
-									ProcedureJoinStatement j = equivalent.GetConstraintJoinByRefStatement(viewColumn.Expression.RefColumn.TableRef.OwnerStatement);
+									ProcedureJoinStatement j = equivalent.FindJoinWithJoin(viewColumn.Expression.RefColumn.TableRef.OwnerStatement);
 									if (j != null)
 									{
 										viewColumn.Expression.RefColumn.TableRef = j.TableRef;

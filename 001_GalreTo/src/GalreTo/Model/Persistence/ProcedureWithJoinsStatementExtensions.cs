@@ -157,7 +157,7 @@ namespace GalreTo.Model.Persistence
 				}
 			}
 
-			returnTable.Constraints.ResolveForeignKeys(0, procedure.Database.Project);
+			returnTable.Constraints.Update(0, procedure.Database.Project);
 			ProcedureWithJoinsStatementExtensions.AddManyToOneAssociationJoins(joins, returnTable, table, parameters);
 
 			joins.Where = ProcedureBodyExtensions.CreateConditions(procedure, joins, config, parameters, optimistic, config, returnTable, joins, null);

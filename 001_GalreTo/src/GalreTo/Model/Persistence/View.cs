@@ -702,7 +702,7 @@ namespace GalreTo.Model.Persistence
                         // kept, and the WHERE clause reuses them.
                         if (!skip)
                         {
-                            ProcedureJoinStatement.Clear(selectWithJoins.Joins);
+                            selectWithJoins.Joins.Clear();
                         }
                         // The WHERE clause is resolved against the source table, while column
                         // binding used the entity table. Identifiers without a dot are matched
@@ -1002,11 +1002,11 @@ namespace GalreTo.Model.Persistence
             // operation applied to each pair of parts.
             if (multiLeftStatement != null)
             {
-                return multiRightStatement != null ? ProcedureExpressionStatement.CombineMultiple(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), multiLeftStatement, multiRightStatement, parentOperatorStatement) : ProcedureExpressionStatement.CombineMultipleLeft(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), multiLeftStatement, rightStatement, parentOperatorStatement);
+                return multiRightStatement != null ? ProcedureExpressionStatement.CreateFromMultipleBoth(parentSelectParametersStatement, ProcedureBodyExtensions.ConvertOperatorType(statement.ExpressionType), multiLeftStatement, multiRightStatement, parentOperatorStatement) : ProcedureExpressionStatement.CreateFromMultipleLeft(parentSelectParametersStatement, ProcedureBodyExtensions.ConvertOperatorType(statement.ExpressionType), multiLeftStatement, rightStatement, parentOperatorStatement);
             }
             if (multiRightStatement != null)
             {
-                return ProcedureExpressionStatement.CombineMultipleRight(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), leftStatement, multiRightStatement, parentOperatorStatement);
+                return ProcedureExpressionStatement.CreateFromMultipleRight(parentSelectParametersStatement, ProcedureBodyExtensions.ConvertOperatorType(statement.ExpressionType), leftStatement, multiRightStatement, parentOperatorStatement);
             }
             switch (statement.ExpressionType)
             {
@@ -1125,19 +1125,19 @@ namespace GalreTo.Model.Persistence
                                     return CreateRelatedPropertyExpression(parentSelectParametersStatement, viewProperty, level + 1, parentOperatorStatement, tempStatement, table, joins, entityRelations, constraint, language);
                                 }
 
-                                joins.AddAscendencyConstraints(entityConstraints, constraint);
+                                joins.AddAscendantsConstraints(entityConstraints, constraint);
 
                                 // A join is looked for only when the caller supplied none and the
                                 // property's table is not joined yet.
                                 if (constraint == null && joins.Tables[property.Columns[0].Table.Key] == null)
                                 {
-                                    constraint = joins.GetCompatibleJoin(property.Columns[0].Table, entityConstraints);
+                                    constraint = joins.GetJoin(property.Columns[0].Table, entityConstraints);
                                     if (constraint != null)
                                     {
                                         constraint.Property = property;
                                     }
                                 }
-                                return ProcedureStatementUtilities.CreatePropertyExpression(parentSelectParametersStatement, table, property, joins, constraint);
+                                return ProcedureBodyExtensions.CreateRecordColumn(parentSelectParametersStatement, table, property, joins, constraint);
                             }
                         }
                         else
@@ -1146,12 +1146,12 @@ namespace GalreTo.Model.Persistence
                             // matched by entity name, ignoring case.
                             if (string.Compare(table.Relation.RelatedEntity.Name, infoStatement.Name, StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                return ProcedureStatementUtilities.CreateEntityExpression(parentSelectParametersStatement, joins, table, table.Relation.RelatedEntity, null, constraint);
+                                return ProcedureBodyExtensions.CreateColumnIdentifierSelection(parentSelectParametersStatement, joins, table, table.Relation.RelatedEntity, null, constraint);
 
                             }
                             if (string.Compare(table.Relation.Entity.Name, infoStatement.Name, StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                return ProcedureStatementUtilities.CreateEntityExpression(parentSelectParametersStatement, joins, table, table.Relation.Entity, null, constraint);
+                                return ProcedureBodyExtensions.CreateColumnIdentifierSelection(parentSelectParametersStatement, joins, table, table.Relation.Entity, null, constraint);
                             }
                         }
 
@@ -1177,7 +1177,7 @@ namespace GalreTo.Model.Persistence
                             }
                         }
                         // look for system parameters
-                        ProcedureExpressionStatement systemResult = joins.GetExpressionStatement(parentSelectParametersStatement, infoStatement.Name);
+                        ProcedureExpressionStatement systemResult = joins.GetExpression(parentSelectParametersStatement, infoStatement.Name);
                         if (systemResult != null)
                         {
                             return systemResult;
@@ -1197,7 +1197,7 @@ namespace GalreTo.Model.Persistence
                     }
                     catch (CodeFluentException)
                     {
-                        throw new CodeFluentSnippetException(parentSelectParametersStatement, MessageResource.GetString(MessageResource.PropertyNameIsNotDefinedOnXImplementedInYCheckLevelZInViewW, infoStatement.Name, parentOperatorStatement.Body.DisplayName, parentOperatorStatement.Entity.ClrFullTypeName, ModelView.CheckLevel.ToString(), ModelView.Name));
+                        throw new CodeFluentSnippetException(parentSelectParametersStatement, MessageResource.GetString(MessageResource.PropertyNameIsNotDefinedOnXImplementedInYCheckLevelZInViewW, infoStatement.Name, parentOperatorStatement.Body.DisplayName, parentOperatorStatement.Owner.ClrFullTypeName, ModelView.CheckLevel.ToString(), ModelView.Name));
                     }
 
                 case ExpressionType.Or:
@@ -1233,7 +1233,7 @@ namespace GalreTo.Model.Persistence
                     {
                         return null;
                     }
-                    return new ProcedureExpressionStatement(parentSelectParametersStatement, ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType), rightStatement, leftStatement);
+                    return new ProcedureExpressionStatement(parentSelectParametersStatement, ProcedureBodyExtensions.ConvertOperatorType(statement.ExpressionType), rightStatement, leftStatement);
 
                 case ExpressionType.Equals:
                 case ExpressionType.NotEquals:
@@ -1257,7 +1257,7 @@ namespace GalreTo.Model.Persistence
                     {
                         return null;
                     }
-                    ProcedureOperationType operationType = ProcedureStatementUtilities.ParseOperationType(statement.ExpressionType);
+                    ProcedureOperationType operationType = ProcedureBodyExtensions.ConvertOperatorType(statement.ExpressionType);
                     return new ProcedureExpressionStatement(parentSelectParametersStatement, operationType, leftStatement, rightStatement);
 
                 default:
@@ -1383,7 +1383,7 @@ namespace GalreTo.Model.Persistence
 
             if (property.ProjectEntity != null && property.ProjectEntity.IsLightWeight)
             {
-                return ProcedureStatementUtilities.CreateLightWeightPropertyExpression(currentStatement, property, statement.Name.Substring(pos + 1));
+                return ProcedureBodyExtensions.CreateLightWeightPropertyExpression(currentStatement, property, statement.Name.Substring(pos + 1));
             }
 
             if (!property.IsPersistent)
@@ -1400,7 +1400,7 @@ namespace GalreTo.Model.Persistence
             if (!property.Entity.IsEquivalent(table.Entity))
             {
                 Constraint matchingAscendancyConstraint = table.Entity.Table.GetAscendantConstraint(property.Entity.Table);
-                joins.AddViewsConstraints(matchingAscendancyConstraint, constraint, AddConstraintOptions.None);
+                joins.AddViewConstraints(matchingAscendancyConstraint, constraint, AddConstraintOptions.None);
                 joins.AddConstraint(matchingAscendancyConstraint, constraint, AddConstraintOptions.None);
             }
 
@@ -1416,7 +1416,7 @@ namespace GalreTo.Model.Persistence
             {
                 if (foundRelation.RelationType == RelationType.ManyToMany)
                 {
-                    constraint = joins.AddManyToManyConstraints(0, foundRelation, constraint, AddConstraintOptions.None, false);
+                    constraint = joins.AddJoin(0, foundRelation, constraint, AddConstraintOptions.None, false);
                     joined = true;
                 }
                 if (!joined)
@@ -1428,7 +1428,7 @@ namespace GalreTo.Model.Persistence
                     {
                         if (foreignKey.ConstraintType == ConstraintType.ForeignKey && foreignKey.Relation != null && foreignKey.Relation.IsEquivalent(foundRelation.SymmetricRelation))
                         {
-                            joins.AddViewsConstraints(foreignKey, constraint, AddConstraintOptions.None);
+                            joins.AddViewConstraints(foreignKey, constraint, AddConstraintOptions.None);
                             constraint = joins.AddConstraint(foreignKey, constraint, AddConstraintOptions.ExcludeSafeRelations | AddConstraintOptions.FromDirectSource);
                             if (constraint != null)
                             {
@@ -1445,13 +1445,13 @@ namespace GalreTo.Model.Persistence
                     {
                         if (foreignKey.ConstraintType == ConstraintType.ForeignKey && foundRelation.IsEquivalent(foreignKey.Relation))
                         {
-                            joins.AddViewsConstraints(foreignKey, constraint, AddConstraintOptions.None);
+                            joins.AddViewConstraints(foreignKey, constraint, AddConstraintOptions.None);
                             constraint = joins.AddConstraint(foreignKey, constraint, AddConstraintOptions.ExcludeSafeRelations | AddConstraintOptions.FromDirectSource);
                             if (constraint != null)
                             {
                                 constraint.Property = property;
                             }
-                            ProcedureJoinStatement.Link(foreignKey, constraint);
+                            ProcedureJoinStatement.CreateReferenceJoin(foreignKey, constraint);
                             joined = true;
                             break;
                         }

@@ -51,7 +51,7 @@ namespace GalreTo.Model.Persistence
 
             // For a prefixed name such as "dbo.Orders", the lookup is retried with the text after
             // the first delimiter, "Orders".
-            int dotIndex = name.IndexOf(NamingTools.PersistenceNameDelimiter);
+            int dotIndex = name.IndexOf('.');
             
             if (dotIndex < 0)
             {

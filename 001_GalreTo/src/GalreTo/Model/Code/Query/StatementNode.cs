@@ -111,6 +111,35 @@ internal abstract class QueryConfiguration : BodyNode
         get { return !string.IsNullOrEmpty(Name); }
     }
 
+    /// <summary>
+    /// Gets or sets the entity-typed property whose key columns a multi-column comparison stands
+    /// for (the owner's first key property when none was set), for the messages about mismatched
+    /// operands.
+    /// </summary>
+    public Property ItemProperty
+    {
+        get
+        {
+            if (_itemProperty == null && Owner != null && Owner.KeyProperties.Count > 0)
+                return Owner.KeyProperties[0];
+            return _itemProperty;
+        }
+        internal set { _itemProperty = value; }
+    }
+
+    /// <summary>
+    /// Gets or sets the collection property a multi-column comparison stands for (else as
+    /// <see cref="ItemProperty"/>).
+    /// </summary>
+    public Property CollectionProperty
+    {
+        get { return _collectionProperty ?? ItemProperty; }
+        internal set { _collectionProperty = value; }
+    }
+
+    private Property _itemProperty;
+    private Property _collectionProperty;
+
     public override string DisplayName
     {
         get { return Name; }

@@ -1,0 +1,39 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using GalreTo.Model.Production;
+using Microsoft.Build.Framework;
+using Xunit;
+
+namespace GalreTo.Tests.Producers
+{
+    // Job 2: producing a model that declares the CodeDom producer through the MSBuild task (LoadOnly=false) ends in the
+    // licence refusal (no licence file here), not in a missing type.
+    public class ProduceTaskTests
+    {
+        [Fact]
+        public void ProducingThroughTheTaskEndsInTheLicenceRefusal()
+        {
+            Engine engine = new Engine();
+            Produce task = new Produce { BuildEngine = engine, LoadOnly = false, Source = Path.Combine("Producers", "Models", "Bom.cfxml") };
+
+            Assert.False(task.Execute());
+            Assert.Contains(engine.Errors, e => e.Contains("does not have an appropriate license"));
+            Assert.DoesNotContain(engine.Errors, e => e.Contains("Could not load type") || e.Contains("GalreTo.Producers."));
+        }
+
+        private sealed class Engine : IBuildEngine
+        {
+            public readonly List<string> Errors = new List<string>();
+            public bool ContinueOnError { get { return false; } }
+            public int LineNumberOfTaskNode { get { return 0; } }
+            public int ColumnNumberOfTaskNode { get { return 0; } }
+            public string ProjectFileOfTaskNode { get { return string.Empty; } }
+            public bool BuildProjectFile(string projectFileName, string[] targetNames, IDictionary globalProperties, IDictionary targetOutputs) { return false; }
+            public void LogCustomEvent(CustomBuildEventArgs e) { }
+            public void LogErrorEvent(BuildErrorEventArgs e) { Errors.Add(e.Message); }
+            public void LogMessageEvent(BuildMessageEventArgs e) { }
+            public void LogWarningEvent(BuildWarningEventArgs e) { }
+        }
+    }
+}

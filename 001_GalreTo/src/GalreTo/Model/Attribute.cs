@@ -42,6 +42,31 @@ namespace GalreTo.Model
         /// sort order, so attributes with no explicit "sortOrder" keep their document order when
         /// sorted.
         /// </summary>
+        /// <summary>
+        /// Returns whether a .NET attribute whose usage is <paramref name="validOn"/> can be put on
+        /// the code generated for a node of the given type.
+        /// </summary>
+        internal static bool IsValidOn(NodeType nodeType, AttributeTargets validOn)
+        {
+            switch (nodeType)
+            {
+                case NodeType.Entity:
+                    return (validOn & AttributeTargets.Class) != 0;
+                case NodeType.Property:
+                    return (validOn & (AttributeTargets.Property | AttributeTargets.Field)) != 0;
+                case NodeType.Enumeration:
+                    return (validOn & AttributeTargets.Enum) != 0;
+                case NodeType.EnumerationValue:
+                    return (validOn & AttributeTargets.Field) != 0;
+                case NodeType.Method:
+                    return (validOn & AttributeTargets.Method) != 0;
+                case NodeType.MethodParameter:
+                    return (validOn & AttributeTargets.Parameter) != 0;
+                default:
+                    return validOn == AttributeTargets.All;
+            }
+        }
+
         internal Attribute(Node parent, int index, XmlElement element)
             : base(parent, index, element)
         {
@@ -113,7 +138,7 @@ namespace GalreTo.Model
             base.EnsureChildNodes();
             // The base hierarchy is built first. The argument collection is then appended as one
             // child node, so the model tree shows the arguments grouped under it.
-            this.ChildNodes.Add(this.Arguments);
+            this.ChildNodes.EnsureChildNodes(this.Arguments);
         }
 
         internal override int GetNextIndex(Node child)
@@ -360,7 +385,7 @@ namespace GalreTo.Model
             {
                 // The class text is normalised by the editor's parser before it is stored, so the
                 // stored value can differ from the text assigned.
-                XmlUtilities.SetAttribute(this.Element, "class", AttributeClassEditor.ParseClass(value));
+                XmlUtilities.SetAttribute(this.Element, "class", AttributeClassEditor.GetAttributeClassName(value));
             }
         }
 

@@ -690,7 +690,7 @@ namespace GalreTo.Model
 				{
 					_category = Project.Categories.FindByPath(this.CategoryPath);
 					if (_category == null)
-						_category = CategoryCollection.RecursiveFindCategory(Project.RootCategory, this.CategoryPath, null);
+						_category = Project.RootCategory != null ? Project.RootCategory.SubCategories.FindByPath(this.CategoryPath) : null;
 					// An unknown path falls back to the root category rather than leaving the
 					// category unset.
 					if (_category == null)

@@ -296,7 +296,7 @@ namespace GalreTo.Model
                             // A node with no element, or one flagged as needing a new one, gets a
                             // fresh element from the parent's owner document; otherwise its
                             // existing element is moved.
-                            if (node.Element == null || node.NeedNewElement)
+                            if (node.Element == null || node.Element.OwnerDocument != parent.Element.OwnerDocument)
                             {
                                 element = parent.Element.OwnerDocument.CreateElement(Handler.GetValue<string>(1439, Assembly.GetExecutingAssembly()), node.ElementName, Handler.GetValue<string>(3245, Assembly.GetExecutingAssembly()));
                                 node.AttachDomAttributes(element);
@@ -305,7 +305,7 @@ namespace GalreTo.Model
                             {
                                 element = node.Element;
                             }
-                            node.InternalInsert(parent, parent.GetNextIndex(node), element, false);
+                            node.SetParent(parent, parent.GetNextIndex(node), element, false);
                             return node;
                         }
                     }

@@ -333,12 +333,12 @@ namespace GalreTo.Model
         [Category("Persistence")]
         [ModelLevel(ModelLevel.Advanced)]
         [DisplayName("Instances Sort Order")]
-        [ModelValue(vLIQlQoUv)]
+        [ModelValue(DefaultInstancesSortOrder)]
         public int InstancesSortOrder
         {
             get
             {
-                return XmlUtilities.GetAttribute<int>(Element, "instancesSortOrder", vLIQlQoUv);
+                return XmlUtilities.GetAttribute<int>(Element, "instancesSortOrder", DefaultInstancesSortOrder);
             }
             set
             {
@@ -573,7 +573,7 @@ namespace GalreTo.Model
                 }
                 else if (view.Inherits)
                 {
-                    view.Merge(baseView);
+                    view.MergeView(baseView);
                 }
             }
         }
@@ -715,7 +715,7 @@ namespace GalreTo.Model
                 {
                     foreach (Form form in Forms)
                     {
-                        if (form.IsDefaultForm())
+                        if (form.IsDefault)
                         {
                             createForm = form;
                             break;
@@ -740,7 +740,7 @@ namespace GalreTo.Model
                 schema = Store.Schemas[Schema];
                 if (schema == null)
                 {
-                    schema = Store.CreateSchema(Schema);
+                    schema = Store.AddSchema(Schema);
                 }
             }
         }

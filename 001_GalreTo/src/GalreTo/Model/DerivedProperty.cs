@@ -38,6 +38,12 @@ namespace GalreTo.Model
         {
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the derived property overrides a property of the
+        /// base entity with the same name.
+        /// </summary>
+        internal bool Override { get; set; }
+
         #endregion
 
         internal override int GetNextIndex(Node child)
@@ -203,7 +209,7 @@ namespace GalreTo.Model
         /// <param name="options">The options.</param>
         protected override void WriteStartElement(XmlWriter writer, ProjectSaveOptions options)
         {
-            if (IsErdmNull(options))
+            if (IsFreeSyntax(options))
             {
                 // In this save mode the element is named after the property, made XML-safe,
                 // instead of "property", and WriteAttributes then leaves out the name attribute.
@@ -217,7 +223,7 @@ namespace GalreTo.Model
 
         protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
         {
-            if (!IsErdmNull(options))
+            if (!IsFreeSyntax(options))
             {
                 writer.WriteAttributeString("name", Name);
             }

@@ -49,7 +49,7 @@ namespace GalreTo.Model
         /// </summary>
         internal void WriteEmbedded(XmlWriter writer, ProjectSaveOptions options)
         {
-            if (WriteFreeSyntax(options))
+            if (IsFreeSyntax(options))
             {
                 writer.WriteStartElement(ConvertUtilities.GetValidXmlName(embedding.EmbeddedName));
             }

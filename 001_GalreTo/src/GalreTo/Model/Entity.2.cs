@@ -334,7 +334,7 @@ namespace GalreTo.Model
 		{
             // The name is written only when the entity is not part of the configuration being
             // saved. The namespace is always written.
-            if (!this.IsPartOfConfiguration(options))
+            if (!this.IsFreeSyntax(options))
             {
                 writer.WriteAttributeString(SR.AttName, Name);
             }
@@ -344,7 +344,7 @@ namespace GalreTo.Model
 
 		protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
 		{
-			if (!this.IsPartOfConfiguration(options))
+			if (!this.IsFreeSyntax(options))
             {
                 writer.WriteAttributeString(SR.AttName, Name);
             }
@@ -775,7 +775,7 @@ namespace GalreTo.Model
 
             if (!this.IsExisting)
 			{
-                this._internalErrorEntityName = GetInternalErrorEntityName();
+                this._internalErrorEntityName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.BaseTypeName, (string)null), true);
 			}
 		}
 
@@ -909,7 +909,7 @@ namespace GalreTo.Model
 						}
 					}
 
-                    this.AddForm(element);
+                    this.MergeForm(element);
                     return true;
 
                 case NodeType.Index:

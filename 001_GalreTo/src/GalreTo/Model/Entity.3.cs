@@ -181,7 +181,7 @@ namespace GalreTo.Model
             // Inference runs after explicit methods are added, so inferred methods can see the
             // declared ones. It is skipped entirely when inference is disabled.
             if (!Project.DisableInference)
-                Method.InferMethods(this);
+                Method.EnsureWellKnownMethods(this);
 
             // Methods are sorted last so inferred methods are included in the order.
             this.Methods.Sort();
@@ -284,7 +284,7 @@ namespace GalreTo.Model
             if (viewExist == null)
                 Views.Add(node);
             else
-                viewExist.Merge(node);
+                viewExist.MergeView(node);
 
             // The new node is returned even when it was merged, so callers get the parsed
             // element's view and not the stored one.
@@ -364,7 +364,7 @@ namespace GalreTo.Model
             // This attribute is forced to false on every snippet element, including elements that
             // come straight from the XML.
             XmlUtilities.SetAttribute(element, Handler.GetValue<string>(2863, Assembly.GetExecutingAssembly()), false.ToString().ToLowerInvariant());
-            string bodyName = Body.DeduceBodyName(Project, element, Handler.GetValue<string>(1243, Assembly.GetExecutingAssembly()), true, false, Project.DefaultNamespace);
+            string bodyName = Body.BodyTransform(Project, element, Handler.GetValue<string>(1243, Assembly.GetExecutingAssembly()), true, false, Project.DefaultNamespace);
             // An element from which no body name can be deduced is reported and skipped.
             if (bodyName == null)
             {
@@ -381,7 +381,7 @@ namespace GalreTo.Model
 
             // The snippet method takes its index from the method counter, so it shares one
             // numbering with declared methods.
-            Method m = Method.CreateBodyMethod(this, methodIndex++, key, bodyName, XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(2406, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(123, Assembly.GetExecutingAssembly())), element.LocalName == Handler.GetValue<string>(904, Assembly.GetExecutingAssembly()), element);
+            Method m = Method.CreateSnippet(this, methodIndex++, key, bodyName, XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(2406, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(123, Assembly.GetExecutingAssembly())), element.LocalName == Handler.GetValue<string>(904, Assembly.GetExecutingAssembly()), element);
 
             // Only namespace-qualified attributes are copied onto the method element; plain
             // attributes were already used to build the method.
@@ -450,7 +450,7 @@ namespace GalreTo.Model
             GalreTo.Runtime.UI.UIType uiType;
             UserType up;
             bool? nullable;
-            Property.ResolveType(Project, this, false, ref userType, out dbType, out uiType, out up, out nullable);
+            Property.ComputeTypeCache(Project, this, false, ref userType, out dbType, out uiType, out up, out nullable);
 
             // Simple CLR types cannot be embedded, so they are reported. Returning false then lets
             // the element load as an ordinary property.
@@ -460,17 +460,14 @@ namespace GalreTo.Model
                 return false;
             }
 
-            var ip = new InflationProperty
-            {
-                Element = element,
-                Parent = this,
-                Index = id,
-                TypeName = userType,
-                Name = XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), element.LocalName),
-                Datas = ConvertUtilities.SplitToList<string>(XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(1110, Assembly.GetExecutingAssembly()), (string)null))
-            };
+            // The embedded relation waits in the project's pending list until every entity exists;
+            // AdjustRelationsForProperties then copies the target's properties into this entity.
+            var ip = new Embedding(this, element, userType, id);
+            ip.EmbeddedName = XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(2802, Assembly.GetExecutingAssembly()), element.LocalName);
+            ip.Namespace = ip.EmbeddedName;
+            ip._properties.AddRange(ConvertUtilities.SplitToList<string>(XmlUtilities.GetAttribute((XmlNode)element, Handler.GetValue<string>(1110, Assembly.GetExecutingAssembly()), (string)null)));
 
-            Project.InflationProperties.Add(ip);
+            Project.pendingEntityItems.Add(ip);
 
             return true;
         }

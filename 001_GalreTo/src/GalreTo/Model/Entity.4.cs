@@ -87,9 +87,9 @@ namespace GalreTo.Model
             Project.Throw(new CodeFluentException(keyproperty, CodeFluentModelResources.FormatPropertyCannotBeJoinKeyTypeHasToBe(keyproperty.Name, Name, keyproperty.ClrFullTypeName, keyproperty.UIType.ToString())));
         }
 
-        // A project-derived entity that still has entries in PxoLfzQspqfsujft after its keys are
+        // A project-derived entity that still has entries in OwnKeyProperties after its keys are
         // set is reported as missing an extend.
-        if (IsProjectDerived && PxoLfzQspqfsujft.Count != 0)
+        if (IsProjectDerived && OwnKeyProperties.Count != 0)
           Project.Throw(new CodeFluentException(this, CodeFluentModelResources.FormatMissingExtendForEntity(ClrFullTypeName)));
       }
 
@@ -181,7 +181,7 @@ namespace GalreTo.Model
       List<Property> toRemove = new List<Property>();
       foreach (Property p in Properties)
       {
-        Property bprop = Property.GetBaseProperty(this, p.Name);
+        Property bprop = BaseEntity != null ? BaseEntity.Properties[p.Name] : null;
         if (bprop != null)
         {
           // When derived properties are not allowed, the first name clash stops the whole pass,
@@ -196,7 +196,7 @@ namespace GalreTo.Model
           derived.Name = p.Name;
           DerivedProperties.Add(derived);
 
-          XmlUtilities.MergeAttributes(p.Element, derived.Element, AppDomainConfiguration.NotInheritableAttributes);
+          XmlUtilities.MergeAttributes(p.Element, derived.Element, NotInheritableAttributes);
           toRemove.Add(p);
         }
       }

@@ -151,7 +151,7 @@ namespace GalreTo.Model
             // The field must be updated before the change handler runs, because the handler reads
             // the new base name. ClrFullTypeName is also announced because it depends on the base
             // type.
-            OnBaseTypeNameChange();
+            PartialInitializeInheritance();
             OnPropertyChanged(ModelPropertyNames.ClrFullTypeName);
             OnPropertyChanged(ModelPropertyNames.BaseTypeName);
         }

@@ -151,7 +151,7 @@ namespace GalreTo.Model
             // Types and default values are collected in key order, and ParseEntityKey matches the
             // split parts to them by position.
             AddKeyTypesAndDefaultValues(this, types, values);
-            return GalreToPersistence.ParseEntityKey(entityKey, types.ToArray(), values.ToArray(), separators);
+            return GalreToPersistence.ParseEntityKey(entityKey, types.ConvertAll(delegate(string t) { return System.Type.GetType(t, false); }).ToArray(), values.ToArray(), separators);
         }
 
         /// <summary>
@@ -398,7 +398,7 @@ namespace GalreTo.Model
             // Only a set already built is updated with the new SetTypeName; an unbuilt one picks
             // up the new name when Set first reads it.
             if (set != null)
-                set.Update(SetTypeName);
+                set.SetName(SetTypeName);
 
             UpdateRelations();
             RebindDescendants();
@@ -781,7 +781,7 @@ namespace GalreTo.Model
                     // Turning lightweight on drops the built set and resets the set order; turning
                     // it off leaves the field null, so Set builds a new one on its next read.
                     if (value && set != null) {
-                        Project.Sets.ResetSetOrder(set);
+                        Project.Sets.Remove(set);
                         set = null;
                     }
 

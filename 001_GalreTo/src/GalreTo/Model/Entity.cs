@@ -749,8 +749,8 @@ namespace GalreTo.Model
         /// </summary>
         protected override void WriteStartElement(XmlWriter writer, ProjectSaveOptions options)
         {
-            this.embeddedProperties = new DistinctDictionary<EmbeddedPropertyKey>();
-            if (this.WriteFreeSyntax(options))
+            this.embeddedProperties = new DistinctDictionary<Embedding>();
+            if (this.IsFreeSyntax(options))
             {
                 writer.WriteStartElement(ConvertUtilities.GetValidXmlName(this.Name));
                 return;
@@ -846,7 +846,7 @@ namespace GalreTo.Model
 
         private Form createForm;
 
-        private DistinctDictionary<EmbeddedPropertyKey> embeddedProperties;
+        private DistinctDictionary<Embedding> embeddedProperties;
 
         private System.Type entityType;
 

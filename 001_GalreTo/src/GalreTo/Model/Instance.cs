@@ -430,6 +430,14 @@ namespace GalreTo.Model
         [Description("Defines this instance display name. Used in design mode only.")]
         [DisplayName("Display Name")]
         [ModelLevel(ModelLevel.Partial)]
+        /// <summary>
+        /// Gets the name of the instance: its key value within its entity.
+        /// </summary>
+        public string Name
+        {
+            get { return this.EntityKey; }
+        }
+
         public string DisplayName
         {
             get

@@ -13,6 +13,29 @@ namespace GalreTo.Model
     public sealed class InstanceCollection : ChildNodeCollection<Instance>
     {
         private Project _project;
+
+        /// <summary>
+        /// Gets the entity keys of the instances, separated by the entity key separator.
+        /// </summary>
+        internal string ToKeysString()
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (Instance instance in this)
+            {
+                if (sb.Length > 0)
+                    sb.Append(GalreTo.Runtime.GalreToConfiguration.EntityKeySeparator);
+                sb.Append(instance.EntityKey);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Same as <see cref="ToKeysString"/> (the text a type converter shows for the collection).
+        /// </summary>
+        internal string ToKeyString()
+        {
+            return ToKeysString();
+        }
         private Property _parentProperty;
 
         #region Constructors

@@ -60,7 +60,7 @@ namespace GalreTo.Model
 		{
 			this._cells = new GalreTo.Model.Persistence.CellCollection(this);
 			this._name = Node.UndefinedName;
-			InitInheritance();
+			RecomputeUniqueIds();
 		}
 
 		/// <summary>
@@ -117,7 +117,7 @@ namespace GalreTo.Model
 			// When the value is written in attribute style, the element itself is named after the
 			// value, made into a valid XML name. Otherwise the normal element name is used and the
 			// name goes into an attribute.
-			if (this.MustWriteValueAsAttribute(options))
+			if (this.IsFreeSyntax(options))
 				writer.WriteStartElement(ConvertUtilities.GetValidXmlName(this.Name));
 			else
 				base.WriteStartElement(writer, options);
@@ -194,7 +194,7 @@ namespace GalreTo.Model
 
 		protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
 		{
-			if (!this.MustWriteValueAsAttribute(options))
+			if (!this.IsFreeSyntax(options))
 			{
 				writer.WriteAttributeString(ModelAttributeNames.Name, this.Name);
 			}
@@ -205,7 +205,7 @@ namespace GalreTo.Model
 			{
 				if (this.Property != null)
 				{
-					writer.WriteAttributeString(NodeNames.TypeName, GalreTo.Model.Property.GetClrFullTypeNameAttribute(this.Property));
+					writer.WriteAttributeString(NodeNames.TypeName, this.Property.ClrFullTypeName);
 				}
 				else
 				{
@@ -356,10 +356,10 @@ namespace GalreTo.Model
 				{
 					PackageSaveOption syntaxType;
 
-					// The name must be set before InitInheritance and SyntaxType are applied,
+					// The name must be set before the ids are recomputed and SyntaxType is applied,
 					// since both may depend on it.
 					this._name = InstanceValue.GetNameAndSyntaxType(this.Project, this.Element, out syntaxType);
-					this.InitInheritance();
+					this.RecomputeUniqueIds();
 
 					this.SyntaxType = syntaxType;
 				}
@@ -389,7 +389,7 @@ namespace GalreTo.Model
 				// Nullify with trimming, so the stored name may differ from the value passed in by
 				// surrounding spaces.
 				this._name = ConvertUtilities.Nullify(value, true);
-				this.InitInheritance();
+				this.RecomputeUniqueIds();
 
 				// Dropping the cached property makes the next Property read resolve it again under
 				// the new name.
@@ -531,6 +531,16 @@ namespace GalreTo.Model
 		[ModelLevel(ModelLevel.Two)]
 		[DisplayName("Typed Value Text")]
 		[Description("Defines the text corresponding to the typed value for this value.")]
+		/// <summary>
+		/// Recomputes the typed value from the value text (after the text was set).
+		/// </summary>
+		internal void SetPropertyValueFromValueText()
+		{
+			this._typedValue = null;
+			if (this._property != null)
+				this._typedValue = GetTypedValue(this._property, this.Instance != null ? this.Instance.Element : null, this.Culture, this.TypeName, this.MustEscape, this.Value);
+		}
+
 		public string TypedValueText
 		{
 			get

@@ -123,7 +123,7 @@ namespace GalreTo.Model
             {
                 // The owning instance is notified only when the collection has one; a cloned empty
                 // collection has no parent.
-                instance.Fix(true);
+                instance.ComputeKeys(true);
             }
         }
 

@@ -500,7 +500,9 @@ namespace GalreTo.Model
             else
             {
                 bool? isArray;
-                Project.ResolveType(ref _typeName, out _uiType, out isArray);
+                System.Data.DbType dbType;
+                UserType userType;
+                Property.ComputeTypeCache(Project, null, false, ref _typeName, out dbType, out _uiType, out userType, out isArray);
             }
 
             _lie = true;

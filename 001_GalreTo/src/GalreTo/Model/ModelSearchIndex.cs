@@ -34,6 +34,37 @@ namespace GalreTo.Model
         /// <summary>
         /// Drops what is indexed for the id, then, when a text is given, indexes its words.
         /// </summary>
+        /// <summary>
+        /// Returns the ids of the entries holding the words of <paramref name="text"/>: entries
+        /// holding every word when <paramref name="all"/> is true, else entries holding any of them.
+        /// Words shorter than <paramref name="minTokenSize"/> are ignored.
+        /// </summary>
+        public ICollection<string> Find(string text, bool all, int minTokenSize)
+        {
+            HashSet<string> result = null;
+            if (string.IsNullOrEmpty(text))
+                return new string[0];
+
+            foreach (string word in text.Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (word.Length < minTokenSize)
+                    continue;
+
+                string token = MaxTokenSize > 0 && word.Length > MaxTokenSize ? word.Substring(0, MaxTokenSize) : word;
+                HashSet<string> ids;
+                if (!_idsByToken.TryGetValue(token, out ids))
+                    ids = new HashSet<string>();
+
+                if (result == null)
+                    result = new HashSet<string>(ids, StringComparer.Ordinal);
+                else if (all)
+                    result.IntersectWith(ids);
+                else
+                    result.UnionWith(ids);
+            }
+            return (ICollection<string>)result ?? new string[0];
+        }
+
         public void RemoveData(string id, string text)
         {
             if (id == null)

@@ -119,7 +119,7 @@ namespace GalreTo.Model
             IEnumerable<XmlElement> filtered = Node.GetChildElements(parentElement, nodeType, defaultNodeType);
             foreach (XmlElement child in filtered)
             {
-                if (child.HaveSameAttributes(element, true, attributeNames))
+                if (HaveSameAttributes(child, element, true, attributeNames))
                 {
                     return child;
                 }

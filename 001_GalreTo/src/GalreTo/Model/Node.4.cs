@@ -24,7 +24,7 @@ namespace GalreTo.Model
 	/// <summary>
 	/// Represents a node in the code generation model.
 	/// </summary>
-    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, iQvovIIoll, IXmlLineInfo
+    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, IXmlLineInfo
     {
         #region InnerText
 
@@ -223,7 +223,7 @@ namespace GalreTo.Model
                 return null;
             }
 
-            return new QLlvUIvUv(Project, this, options);
+            return new GalreTo.Model.CodeEditor.ModelXPathNavigator(Project, this, options);
         }
 
         /// <summary>

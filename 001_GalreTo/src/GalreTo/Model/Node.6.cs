@@ -27,7 +27,7 @@ namespace GalreTo.Model
     /// <summary>
     /// The base class for a model node.
     /// </summary>
-    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, INodeComparable, IXmlLineInfo
+    public abstract partial class Node : INodeInfo, IClassNameObject, ITraceable, IEquivalent<Node>, IDataErrorInfo, INotifyPropertyChanged, IChildNode, ICompatible, IProjectNode, IXmlElementOwner, IFormattable, IWriteComparable, IXmlLineInfo
     {
         #region Private methods.
         private partial class XmlWriterWrapper : XmlWriter
@@ -88,7 +88,7 @@ namespace GalreTo.Model
         }
 
         /// <summary>
-        /// Orders nodes through INodeComparable, so the order is whatever the left-hand node
+        /// Orders nodes through IWriteComparable, so the order is whatever the left-hand node
         /// defines; a null left argument throws before any comparison is made.
         /// </summary>
         private class NodeComparer : IComparer<Node>
@@ -99,7 +99,7 @@ namespace GalreTo.Model
 
             int IComparer<Node>.Compare(Node x, Node y)
             {
-                return ((INodeComparable)x).CompareTo(y);
+                return ((IWriteComparable)x).CompareTo(y);
             }
         }
 
@@ -143,7 +143,7 @@ namespace GalreTo.Model
             public XPathNavigator _nav;
             public XPathExpression _expr;
             public XPathNodeIterator _iterator;
-            public QuickModelNodeInfo _info;
+            public GalreTo.Model.CodeEditor.ModelXPathNavigator _info;
             public Node _nodeItem;
 
             [DebuggerHidden]
@@ -262,16 +262,16 @@ namespace GalreTo.Model
 
                 while (_iterator.MoveNext())
                 {
-                    // The cast assumes the navigator yields QuickModelNodeInfo items, and throws
+                    // The cast assumes the navigator yields ModelXPathNavigator items, and throws
                     // InvalidCastException if it does not. A null item is skipped instead of
                     // ending the loop.
-                    _info = (QuickModelNodeInfo)_iterator.Current;
+                    _info = (GalreTo.Model.CodeEditor.ModelXPathNavigator)_iterator.Current;
                     if (_info == null)
                     {
                         continue;
                     }
 
-                    _nodeItem = _info.Node;
+                    _nodeItem = _info.CurrentNode;
                     // Distinct mode drops nodes the storage already holds. Contains is expected to
                     // record a node it has not seen yet, because nothing else here adds to the
                     // storage.

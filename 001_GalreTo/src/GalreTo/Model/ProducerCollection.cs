@@ -75,7 +75,7 @@ namespace GalreTo.Model
         /// </summary>
         protected override void InsertItem(int index, Producer item)
         {
-            item.InsertionIndex = Count;
+            item.creationIndex = Count;
             base.InsertItem(index, item);
 
             if (item.Name != null)

@@ -25,7 +25,6 @@ namespace GalreTo.Model
     using GalreTo.Model.Common.Packaging;
     using GalreTo.Runtime.Design;
     using System.Drawing.Design;
-    using Package=GalreTo.Model.Packaging.Package;
     #region Project
 
     /// <summary>

@@ -213,7 +213,7 @@ namespace GalreTo.Model
         public DirectoryUserRole DirectoryUserRole
         {
             get { return directoryUserRole; }
-            private set { directoryUserRole = value; }
+            internal set { directoryUserRole = value; }
         }
 
         /// <summary>

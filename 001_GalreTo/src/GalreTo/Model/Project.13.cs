@@ -210,6 +210,66 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Gets or sets the default clone order of key properties (model attribute "cloneOrderForKeyProperty").
+        /// </summary>
+        [Category("Defaults")]
+        public int CloneOrderForKeyProperty
+        {
+            get { return XmlUtilities.GetAttribute(Element, "cloneOrderForKeyProperty", 1); }
+            set { XmlUtilities.SetAttribute(Element, "cloneOrderForKeyProperty", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+
+        /// <summary>
+        /// Gets or sets the default clone order of collection key properties (model attribute "cloneOrderForCollectionKeyProperty").
+        /// </summary>
+        [Category("Defaults")]
+        public int CloneOrderForCollectionKeyProperty
+        {
+            get { return XmlUtilities.GetAttribute(Element, "cloneOrderForCollectionKeyProperty", 2); }
+            set { XmlUtilities.SetAttribute(Element, "cloneOrderForCollectionKeyProperty", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+
+        /// <summary>
+        /// Gets or sets the default clone order of binary large object properties (model attribute "cloneOrderForBlobProperty").
+        /// </summary>
+        [Category("Defaults")]
+        public int CloneOrderForBlobProperty
+        {
+            get { return XmlUtilities.GetAttribute(Element, "cloneOrderForBlobProperty", 3); }
+            set { XmlUtilities.SetAttribute(Element, "cloneOrderForBlobProperty", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+
+        /// <summary>
+        /// Gets or sets the default clone order of metadata properties (model attribute "cloneOrderForMetadataProperty").
+        /// </summary>
+        [Category("Defaults")]
+        public int CloneOrderForMetadataProperty
+        {
+            get { return XmlUtilities.GetAttribute(Element, "cloneOrderForMetadataProperty", 4); }
+            set { XmlUtilities.SetAttribute(Element, "cloneOrderForMetadataProperty", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+
+        /// <summary>
+        /// Gets or sets the default clone order of collection properties (model attribute "cloneOrderForSetProperty").
+        /// </summary>
+        [Category("Defaults")]
+        public int CloneOrderForSetProperty
+        {
+            get { return XmlUtilities.GetAttribute(Element, "cloneOrderForSetProperty", 5); }
+            set { XmlUtilities.SetAttribute(Element, "cloneOrderForSetProperty", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+
+        /// <summary>
+        /// Gets or sets the default clone order of entity reference properties (model attribute "cloneOrderForEntityProperty").
+        /// </summary>
+        [Category("Defaults")]
+        public int CloneOrderForEntityProperty
+        {
+            get { return XmlUtilities.GetAttribute(Element, "cloneOrderForEntityProperty", 6); }
+            set { XmlUtilities.SetAttribute(Element, "cloneOrderForEntityProperty", value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+
+        /// <summary>
         /// Gets or sets the project-wide default of the matching entity, property or method
         /// setting (model attribute "defaultProducerProductionFlags").
         /// </summary>

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Xml;
 using SytaRa.License;
 using GalreTo.Model.Common;
+using GalreTo.Model.Common.Design;
 using GalreTo.Runtime.Utilities;
 
 namespace GalreTo.Model
@@ -94,6 +95,31 @@ namespace GalreTo.Model
         }
 
         private Dictionary<Guid, Node> _permanentNodes;
+
+        /// <summary>
+        /// Gets the display name of the project: its default namespace.
+        /// </summary>
+        public string DisplayName
+        {
+            get { return this.DefaultNamespace; }
+        }
+
+        /// <summary>
+        /// The project computes no dynamic defaults: every setting has its declared default.
+        /// </summary>
+        bool IDynamicDefaultValueProvider.TryGetDefaultValue(string propertyName, out object value)
+        {
+            value = null;
+            return false;
+        }
+
+        /// <summary>
+        /// The nodes a multiple selection on the project offers: its entities.
+        /// </summary>
+        System.Collections.ICollection IMultiNodeSelector.GetSelectableNodes(object node)
+        {
+            return this.Entities;
+        }
 
         internal string EditorSignature
         {

@@ -30,24 +30,6 @@ namespace GalreTo.Model
         /// generator or a file, loads it against this project, copies its attributes and child
         /// elements, applies the nested parameter rules, then optionally saves the merged document.
         /// </summary>
-        /// <summary>
-        /// Copies the attributes of an imported element onto this project's element; an attribute
-        /// the target already has is replaced only when <paramref name="overwrite"/> is true.
-        /// </summary>
-        private static void CopyAttributes(XmlElement source, XmlElement target, bool overwrite)
-        {
-            foreach (XmlAttribute attribute in source.Attributes)
-            {
-                if (attribute.Name.StartsWith("xmlns", StringComparison.Ordinal))
-                    continue;
-
-                if (!overwrite && target.HasAttribute(attribute.LocalName, attribute.NamespaceURI))
-                    continue;
-
-                target.SetAttribute(attribute.LocalName, attribute.NamespaceURI, attribute.Value);
-            }
-        }
-
         private void LoadImport(XmlNode importNode, ProjectLoadOptions options, bool importChildren, bool allowGenerator)
         {
             // The outdir value is a format string: {0} is this part's file path, {1} the default
@@ -221,7 +203,7 @@ namespace GalreTo.Model
             // When copyProjectAttributes is true (the default), the imported project's attributes
             // are copied onto this project element. voa, also true by default, is passed through.
             if (copyProjectAttributes)
-                CopyAttributes(importedProject.Element, this.Element, voa);
+                MergeAttributes(importedProject.Element, this.Element, NodeType.Project, voa);
 
             if (copyComments)
             {

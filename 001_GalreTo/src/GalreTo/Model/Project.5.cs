@@ -431,7 +431,7 @@ namespace GalreTo.Model
                 CreateDirectoryValues();
                 CreateAutoComplexTypes();
                 CreateRuleClasses();
-                AddDirectoryReferences();
+                AddDirectoryMethods();
 
                 // The lists are sorted after the types are complete and before tables and methods
                 // are built from them.
@@ -581,7 +581,7 @@ namespace GalreTo.Model
         /// </summary>
         void AdjustRelationsForProperties()
         {
-            foreach (Entity.EntityRelation relation in pendingEntityItems)
+            foreach (Entity.Embedding relation in pendingEntityItems)
             {
                 Entity entity = Entities.Find(relation.Entity);
                 if (entity == null)
@@ -605,7 +605,7 @@ namespace GalreTo.Model
                 {
                     if (property != null && relation._properties.FindIndex(delegate(string item) { return property.IsAnyNameEqual(item); }) < 0)
                     {
-                        property.Embed(relation.Direction, index++, relation);
+                        property.AddEmbeddedProperty(relation.Parent, index++, relation);
                     }
                 }
             }

@@ -75,7 +75,7 @@ namespace GalreTo.Model
                 // First, we prepare all properties.
                 foreach (Property property in entity.Properties)
                 {
-                    property.PrepareProperty(false, false);
+                    property.GetDeclaredRelation(false, false);
                     // The lookup runs after the property is prepared. When it finds a non-null
                     // match, the name is reported as already used, naming the entity that holds
                     // the match.
@@ -84,7 +84,7 @@ namespace GalreTo.Model
                         Throw(this, new CodeFluentException(property, MessageFormatter.Format(NodeMessages.PropertyNameAlreadyUsedInEntity, property.Name, entity.ClrFullTypeName, err.Entity.ClrFullTypeName)));
                 }
                 // The entity model is prepared only after all of its properties are prepared.
-                entity.PrepareModel();
+                entity.PartialInitializeSpecialProperties();
             }
 
             {

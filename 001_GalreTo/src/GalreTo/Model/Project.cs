@@ -38,7 +38,7 @@ namespace GalreTo.Model
         /// Pending entity items collected during loading; kept internal so loading code in other
         /// classes can fill and drain it.
         /// </summary>
-        internal List<Entity.EntityRelation> pendingEntityItems = new List<Entity.EntityRelation>();
+        internal List<Entity.Embedding> pendingEntityItems = new List<Entity.Embedding>();
 
         #region Model Loading Description
 

@@ -44,7 +44,7 @@ namespace GalreTo.Model
         {
             get
             {
-                bool value = UUvuOlivol;
+                bool value = false;
 
                 XmlAttribute attribute = null;
 
@@ -91,7 +91,7 @@ namespace GalreTo.Model
                 throw new InvalidOperationException();
             }
 
-            entity.GenerateBinaryLargeObjectMetaDataProperties(this);
+            entity.CreateBinaryLargeObjectMetaDataProperties(this);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace GalreTo.Model
                     value = BinaryLargeObjectMetaDatas.Default;
                 }
                 
-                return (BinaryLargeObjectMetaDatas)GetEnumValue(BinaryLargeObjectMetaDatasName, XmlUtilities.GetAttribute<BinaryLargeObjectMetaDatas>(Element, BinaryLargeObjectMetaDatasName, value));
+                return XmlUtilities.GetAttribute<BinaryLargeObjectMetaDatas>(Element, BinaryLargeObjectMetaDatasName, value);
             }
             set
             {

@@ -211,7 +211,7 @@ namespace GalreTo.Model
             // the candidate assemblies.
             clrFullTypeName = AssemblyUtilities.GetOpenGenericTypeName(clrFullTypeName, true);
 
-            if (string.Compare(clrAssemblyName, Entity.UriClrAssemblyName, true, CultureInfo.CurrentCulture) == 0)
+            if (string.Compare(clrAssemblyName, Entity.CoreClrAssemblyName, true, CultureInfo.CurrentCulture) == 0)
                 return typeof(string).Assembly.FullName;
 
             if (string.Compare(clrAssemblyName, Entity.UriClrAssemblyName, true, CultureInfo.CurrentCulture) == 0)
@@ -362,7 +362,7 @@ namespace GalreTo.Model
                 // and to 10 otherwise. The word "default", in any case, always uses the project
                 // default. Unparsable or non-positive numbers become 10, so the result is always
                 // at least 1 in those paths.
-                var value = GetDefaultValue("pageSize", XmlUtilities.GetAttribute(Element, "pageSize", (string)null));
+                var value = XmlUtilities.GetAttribute(Element, "pageSize", (string)null);
                 
                 if (string.IsNullOrEmpty(value))
                 {
@@ -399,7 +399,7 @@ namespace GalreTo.Model
             {
                 // Same resolution as PageSize, but the fallback is 1 cache page. For example, "0"
                 // and "abc" both yield 1.
-                var value = GetDefaultValue("pageCount", XmlUtilities.GetAttribute(Element, "pageCount", (string)null));
+                var value = XmlUtilities.GetAttribute(Element, "pageCount", (string)null);
                 if (string.IsNullOrEmpty(value))
                 {
                     if (Project != null && Project.ApplyDefaultPageCount)
@@ -560,7 +560,7 @@ namespace GalreTo.Model
                fields = string.Format(CultureInfo.CurrentCulture, fields, Name, _ordinal, SortOrder);
             }
 
-            _fields = Model.UI.Field.GetFields(this, fields);
+            _fields = Model.UI.Field.LoadFieldsFromUIOrderPaths(this, fields);
         }
 
         [Category("Model"), Description("Defines the collection of User Interface fields associated with this property."), DisplayName("Fields")]
@@ -590,7 +590,7 @@ namespace GalreTo.Model
             }
         }
 
-        internal void AddEmbeddedProperty(Entity entity, int ordinal, Entity.EmbeddedPropertyCallback7 callback)
+        internal void AddEmbeddedProperty(Entity entity, int ordinal, Entity.Embedding callback)
         {
             // Key properties never get embedded copies.
             if (IsKey)

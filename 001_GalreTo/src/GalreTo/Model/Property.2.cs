@@ -27,7 +27,9 @@ namespace GalreTo.Model
         // loads the children
         protected internal override void LoadChildNodes()
         {
-            LoadRelations();
+            // Relations are built from the property type on first use; a reload starts over.
+            _relations.Clear();
+            _relationBuilt = false;
             _uiRenderers = new RendererCollection(this);
             _rules = new RuleCollection(this);
 
@@ -94,7 +96,7 @@ namespace GalreTo.Model
         // adds a renderer
         private void AddRenderer(XmlElement rendererElement, int position)
         {
-            Renderer renderer = new Renderer(this, position, rendererElement);
+            Renderer renderer = new Renderer((ITypedObject)this, position, rendererElement);
             _uiRenderers.Add(renderer);
             // The renderer is added to the collection before its own children are loaded, so it is
             // already attached to this property when they load.
@@ -237,7 +239,7 @@ namespace GalreTo.Model
         protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
         {
             // The name is left out for a lazy-loading dummy.
-            if (!IsLazyLoadingDummy(options)) writer.WriteAttributeString(SemanticDesign.ProgrammingLanguageNode.NameAttributeName, this.Name);
+            if (!IsFreeSyntax(options)) writer.WriteAttributeString(SemanticDesign.ProgrammingLanguageNode.NameAttributeName, this.Name);
             // isComputed is written only when true, in lowercase, as "true".
             if (this.IsComputed) writer.WriteAttributeString(SemanticDesign.Property.IsComputedAttributeName, this.IsComputed.ToString().ToLowerInvariant());
 
@@ -255,7 +257,7 @@ namespace GalreTo.Model
             {
                 // The type is left out when it equals the project default, unless UserIsSuffixed
                 // reports true for this name; then it is written even when it equals the default.
-                if (userTypeName != this.Project.DefaultPropertyTypeName || AutoPropertyTypeNameHint.UserIsSuffixed(this.Project, this.Name))
+                if (userTypeName != this.Project.DefaultPropertyTypeName || AutoPropertyTypeNameHint.IsConfigured(this.Project, this.Name))
                     writer.WriteAttributeString(SemanticDesign.Property.TypeAttributeName, userTypeName);
             }
             else
@@ -305,7 +307,7 @@ namespace GalreTo.Model
                         // "A;" + prefix + "ix" + suffix + ":2".
                         if (indexAttribute != null) indexAttribute += ";";
                         
-                        if (!index.PersistenceName.IsEmpty())
+                        if (!string.IsNullOrEmpty(index.PersistenceName))
                             indexAttribute += SemanticDesign.Property.IndexPersistenceNamePrefix + index.PersistenceName + SemanticDesign.Property.IndexPersistenceNameSuffix;
                         else indexAttribute += index.Name;
                         
@@ -319,8 +321,8 @@ namespace GalreTo.Model
             // under the data-cleanup name. The prefix attribute is written only when neither is
             // set.
             string cleanup = this.Element.GetAttribute(SemanticDesign.Property.PersistenceCleanupAttributeName);
-            if (cleanup.IsEmpty()) cleanup = this.Element.GetAttribute(SemanticDesign.Property.DataCleanupAttributeName);
-            if (!cleanup.IsEmpty()) writer.WriteAttributeString(SemanticDesign.Property.DataCleanupAttributeName, cleanup);
+            if (string.IsNullOrEmpty(cleanup)) cleanup = this.Element.GetAttribute(SemanticDesign.Property.DataCleanupAttributeName);
+            if (!string.IsNullOrEmpty(cleanup)) writer.WriteAttributeString(SemanticDesign.Property.DataCleanupAttributeName, cleanup);
             else WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceCleanupPrefix, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.PersistenceCleanupPrefix, (string)null));
             WriteAttributeIfNotNull(writer, SemanticDesign.Property.PersistenceCleanupRegexAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.PersistenceCleanupRegexAttributeName, (string)null));
             WriteAttributeIfNotNull(writer, SemanticDesign.Property.DataMappingXPathAttributeName, XmlUtilities.GetAttribute(this.Element, SemanticDesign.Property.DataMappingXPathAttributeName, (string)null));

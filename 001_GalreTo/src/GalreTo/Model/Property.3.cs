@@ -418,7 +418,7 @@ namespace GalreTo.Model
                 }
                 else if (ProjectEntity != null)
                     {
-                    UpdateUIType();
+                    OnTypeInformationReset();
 
                     // A property that targets an entity but gets no relation cannot persist as
                     // Object, so it falls back to Binary.
@@ -477,7 +477,7 @@ namespace GalreTo.Model
 			{
 				// The counter is post-incremented, so each imported property fragment gets the
 				// next sequence number.
-				InternalParseProperty(element, _childNodeIndex++);
+				Entity.AddProperty(element);
 
 				return true;
 			}
@@ -504,7 +504,7 @@ namespace GalreTo.Model
                 {
 					PackageSaveOption format;
                     _name = GetName(Element, out format);
-                    LockName();
+                    RecomputeUniqueIds();
 					SyntaxType = format;
 
                     if (_name == Node.UndefinedName)
@@ -575,7 +575,7 @@ namespace GalreTo.Model
                 // old name with the raw value.
                 _name = ConvertUtilities.Nullify(value, true);
 
-                LockName();
+                RecomputeUniqueIds();
 
                 XmlUtilities.SetAttribute(Element, ModelAttributeNames.Name, _name);
 
@@ -713,7 +713,7 @@ namespace GalreTo.Model
 				// leaves the element untouched.
 				if (_dbType != value)
 				{
-					XmlUtilities.SetAttribute(Element, Import.PersistenceDatabaseType, value.ToString());
+					XmlUtilities.SetAttribute(Element, "dbtype", value.ToString());
 					_dbType = value;
 				}
 			}

@@ -610,7 +610,7 @@ namespace GalreTo.Model
             if (typeName == null)
                 throw new ArgumentNullException("typeName");
 
-            return lUUvlUQQv.Contains(typeName);
+            return IsClrSimpleTypeName(typeName);
         }
     }
 }

@@ -28,9 +28,36 @@ namespace GalreTo.Model
         /// explicit "dbtype" attribute, native or fixed editor kind, explicit "uitype" attribute,
         /// then boundary.
         /// </summary>
+        /// <summary>
+        /// Reads the declared CLR type name of the property (its type attribute).
+        /// </summary>
+        private void LoadClrName(XmlElement element)
+        {
+            this._clrName = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, "typeName", (string)null), true) ?? this.TypeName;
+        }
+
+        /// <summary>
+        /// Reports a property whose declared type name is empty.
+        /// </summary>
+        private void CheckIntegrity(string clrName)
+        {
+            if (string.IsNullOrEmpty(clrName))
+                throw new CodeFluentException(this, MessageFormatter.Format(Strings.GetString("PropertyTypeNameMissing"), this.Name));
+        }
+
+        /// <summary>
+        /// Applies an explicit "size" attribute to the estimated size computed from the type.
+        /// </summary>
+        private void GetValueSize()
+        {
+            int size = XmlUtilities.GetAttribute(Element, "size", -1);
+            if (size > 0)
+                this.mEstimatedSize = size;
+        }
+
         private void LoadType()
         {
-            this._clrAssemblyName = ResolveClrShortAssemblyName(TypeName, GetAttribute(global::SytaRa.License.Handler.GetValue<string>(3110, Assembly.GetExecutingAssembly()), (string)null));
+            this._clrAssemblyName = ResolveAssemblyName(TypeName, GetAttribute(global::SytaRa.License.Handler.GetValue<string>(3110, Assembly.GetExecutingAssembly()), (string)null));
 
             // An unspecified type becomes an Object column with the default editor, and only the
             // value size is computed; none of the integrity, enum or override steps below run.
@@ -495,7 +522,7 @@ namespace GalreTo.Model
                     }
                     else
                     {
-                        this._clrAssemblyName = ResolveClrShortAssemblyName(this._clrFullTypeName, this._clrAssemblyName);
+                        this._clrAssemblyName = ResolveAssemblyName(this._clrFullTypeName, this._clrAssemblyName);
                     }
                 }
 
@@ -554,7 +581,7 @@ namespace GalreTo.Model
                 // precedence over the type-name tests, enum detection, native reflection and the user-login
                 // override; moving any of those below this line would silently ignore the
                 // attribute.
-                this._dbType = LoadEnum<DbType>("dbtype", _dbType);
+                this._dbType = XmlUtilities.GetAttribute<DbType>(Element, "dbtype", _dbType);
 
                 // With a native member the editor kind is recomputed from its real property type,
                 // replacing the type-name result; an empty type full name is reported as an error
@@ -567,7 +594,7 @@ namespace GalreTo.Model
                     }
                     else
                     {
-                        this._uiType = GetUIType(this.mNativeMemberInfo.PropertyType.FullName);
+                        this._uiType = GetPropertyUIType(this.mNativeMemberInfo.PropertyType.FullName);
                     }
                 }
                 else if ((this.mPropertyCategory & PropertyCategory.Fixed) == PropertyCategory.Fixed)
@@ -581,7 +608,7 @@ namespace GalreTo.Model
                 // Likewise an explicit "uitype" attribute wins over both the type-name result and the
                 // editor kind recomputed from native reflection or the fixed category, because it
                 // is read last.
-                this._uiType = LoadEnum<UIType>("uitype", this._uiType); 
+                this._uiType = XmlUtilities.GetAttribute<UIType>(Element, "uitype", this._uiType); 
 
                 // A value type is forced nullable when its entity turns on automatic nullable
                 // properties and the property is nullable; otherwise a native member is nullable

@@ -198,7 +198,7 @@ namespace GalreTo.Model
         {
             get
             {
-                EnsureOnGetUniqueConstraints();
+                EnsureUniqueConstraints();
                 // Each dictionary entry maps a constraint name to its index; a null or unparsable
                 // value gives index 0. A new array is built on every read, so changing the
                 // returned objects does not update the model.
@@ -300,7 +300,7 @@ namespace GalreTo.Model
             _typeName = null;
             _clrFullTypeName = null;
             _typeEntity = null;
-            EnsureAssignKeyToNode();
+            RecomputeUniqueIds();
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace GalreTo.Model
 
                     // The display property may depend on the collection key, so it is reloaded
                     // after the flags of all properties have been rewritten.
-                    Entity.LoadDisplayProperty(true, true);
+                    Entity.MicrosoftTryUpdateDisplayProperties(true, true);
                 }
             }
         }
@@ -569,7 +569,7 @@ namespace GalreTo.Model
                             XmlUtilities.SetAttribute(p.Element, "entityDisplay", false.ToString().ToLowerInvariant());
                     }
 
-                    Entity.LoadDisplayProperty(true, true);
+                    Entity.MicrosoftTryUpdateDisplayProperties(true, true);
                 }
             }
         }

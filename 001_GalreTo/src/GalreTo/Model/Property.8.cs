@@ -566,7 +566,7 @@ namespace GalreTo.Model
                                 {
                                     var viewMembers = ConvertUtilities.SplitToList<string>(viewName, new char[] { (char)LicenseHandler.GetValue<int>(2903, Assembly.GetExecutingAssembly()) });
 
-                                    _view = View.uUQiLLlOIl(referencedEntity, LicenseHandler.GetValue<string>(3205, Assembly.GetExecutingAssembly()) + Name, viewMembers.ToArray());
+                                    _view = View.CreateView(referencedEntity, LicenseHandler.GetValue<string>(3205, Assembly.GetExecutingAssembly()) + Name, viewMembers.ToArray());
                                     referencedEntity.Views.Add(_view);
                                 }
                                 // When the named view is missing, this call returns the entity's

@@ -317,7 +317,7 @@ namespace GalreTo.Model
             _relations = new RelationCollection();
 
             _name = UndefinedName;
-            InitializeProperty();
+            RecomputeUniqueIds();
             _projectIndex = -1;
         }
 
@@ -488,7 +488,7 @@ namespace GalreTo.Model
         {
             // When ResolveStyle is true, the property name itself becomes the element name.
             // GetValidXmlName keeps names that are not legal XML from breaking the writer.
-            if (ResolveStyle(options))
+            if (IsFreeSyntax(options))
             {
                 writer.WriteStartElement(ConvertUtilities.GetValidXmlName(this.Name));
             }

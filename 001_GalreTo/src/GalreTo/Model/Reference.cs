@@ -314,6 +314,14 @@ namespace GalreTo.Model
         /// </summary>
         internal const string ProjectExtension = ".cfp";
 
+        /// <summary>
+        /// Gets a value indicating whether the reference points at a model project file.
+        /// </summary>
+        internal bool CanBeProject
+        {
+            get { return IsFileReference(ReferencedPath); }
+        }
+
         public static bool IsFileReference(string path)
         {
             if (path == null)
@@ -517,6 +525,24 @@ namespace GalreTo.Model
             }
 
             return String.Compare(path, otherPath, StringComparison.OrdinalIgnoreCase) == 0;
+        }
+
+        /// <summary>
+        /// Loads an assembly by path or name; returns null when it can't be loaded, unless
+        /// <paramref name="throwOnError"/> is true.
+        /// </summary>
+        internal static Assembly TryLoad(Project project, string path, bool throwOnError)
+        {
+            try
+            {
+                return LoadAssembly(project, path, false);
+            }
+            catch
+            {
+                if (throwOnError)
+                    throw;
+                return null;
+            }
         }
 
         internal static Assembly LoadAssembly(Project project, string path, bool reflectionOnly)

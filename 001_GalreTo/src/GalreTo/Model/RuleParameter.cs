@@ -309,7 +309,7 @@ namespace GalreTo.Model
 			{
 				// The assembly name may be derived from the full type name when the attribute
 				// alone does not give it.
-				string value = Property.GetClrAssemblyName(this.ClrFullTypeName, XmlUtilities.GetAttribute(this.Element, "assemblyName", (string)null));
+				string value = Property.ResolveAssemblyName(this.ClrFullTypeName, XmlUtilities.GetAttribute(this.Element, "assemblyName", (string)null));
 				return value;
 			}
 			set

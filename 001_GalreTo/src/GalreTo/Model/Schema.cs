@@ -33,7 +33,7 @@ namespace GalreTo.Model
 		{
 			this.name = UndefinedName;
 
-			ClearErrors();
+			RecomputeUniqueIds();
 		}
 
 		/// <summary>
@@ -278,7 +278,7 @@ namespace GalreTo.Model
 
 					this.name = String.Format(CultureInfo.CurrentCulture, name, this.Project.DefaultNamespace, this.OriginName, this.RelativeOriginName);
 
-					ClearErrors();
+					RecomputeUniqueIds();
 				}
 
 				return this.name;
@@ -295,7 +295,7 @@ namespace GalreTo.Model
 
 				XmlUtilities.SetAttribute(this.Element, ModelConstants.NameAttribute, value);
 
-				ClearErrors();
+				RecomputeUniqueIds();
 			}
 		}
 

@@ -208,7 +208,7 @@ namespace GalreTo.Model
                 // makes the next read load them again.
                 if (m_implementsInterfaces is null)
                 {
-                    m_implementsInterfaces = Entity.ReadInterfaces(Element, Project != null ? Project.DefaultNamespace : null);
+                    m_implementsInterfaces = Entity.ReadImplementsInterfaces(Element, Project != null ? Project.DefaultNamespace : null);
                 }
 
                 // Returns a copy, so changing the array does not change the set.
@@ -252,6 +252,7 @@ namespace GalreTo.Model
         public Interface ProxyServiceInterface
         {
             get { return m_proxyServiceInterface; }
+            internal set { m_proxyServiceInterface = value; }
         }
 
 		/// <summary>

@@ -1116,6 +1116,15 @@ namespace GalreTo.Model
             }
         }
 
+        /// <summary>
+        /// Gets a value indicating whether a default form is inferred for this view (model
+        /// attribute "createDefaultForm", true by default).
+        /// </summary>
+        internal bool CreateDefaultForm
+        {
+            get { return XmlUtilities.GetAttribute(Element, "createDefaultForm", true); }
+        }
+
         internal void MergeView(View viewElement)
         {
             if (viewElement == null)

@@ -51,7 +51,7 @@ namespace GalreTo.Model
         protected override void AttachingToCollection(View item)
         {
             base.AttachingToCollection(item);
-            item.OnAttachedToCollection();
+            item.RecomputeUniqueIds();
         }
 
         public override void Remove(View view)

@@ -91,7 +91,7 @@ namespace GalreTo.Model
 			// This parameterless form has no XML element from a view; Clone relies on it and then
 			// copies in the attributes.
 			_name = License.Handler.GetValue<String>(123, System.Reflection.Assembly.GetExecutingAssembly());
-			SetCustomNodeName();
+			RecomputeUniqueIds();
 
 			this.Rules = new RuleCollection(this);
 			this.Renderers = new RendererCollection(this);
@@ -249,7 +249,7 @@ namespace GalreTo.Model
 						case NodeType.PersistentViewProperty:
                             if (_view != null && _view.Entity != null)
                             {
-                                _view.Entity.LoadDesignProperty(childElement);
+                                _view.Entity.AddProperty(childElement);
                             }
 							break;
 							
@@ -279,7 +279,7 @@ namespace GalreTo.Model
 
         private void LoadRenderer(XmlElement element, int index)
         {
-			Renderer renderer = new Renderer(this, index, element);
+			Renderer renderer = new Renderer((ITypedObject)this, index, element);
 			this.Renderers.Add(renderer);
 			renderer.LoadChildNodes();
         }
@@ -502,7 +502,7 @@ namespace GalreTo.Model
                         _name = this.Element.LocalName;
 						this.SyntaxType = Packaging.PackageSaveOption.Free;
                     }
-					SetCustomNodeName();
+					RecomputeUniqueIds();
 				}
 				return _name;
 			}
@@ -532,7 +532,7 @@ namespace GalreTo.Model
 				_name = value;
 				XmlUtilities.SetAttribute(this.Element, License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), value);
 
-				SetCustomNodeName();
+				RecomputeUniqueIds();
 
 				if (oldKey != value)
 				{
@@ -1471,7 +1471,7 @@ namespace GalreTo.Model
 			if (fieldText != null)
 				fieldText = String.Format(CultureInfo.CurrentCulture, fieldText, this.Name, _innerIndex, this.SortOrder);
 
-			this.Fields = GalreTo.Model.UI.Field.CreateFields(this, fieldText);
+			this.Fields = GalreTo.Model.UI.Field.LoadFieldsFromUIOrderPaths(this, fieldText);
 		}
 
 		[Category("Model")]
@@ -1587,7 +1587,7 @@ namespace GalreTo.Model
 
 		internal String GetFullPersistenceName(Boolean throwOnError)
 		{
-			return Property.GetFullPersistenceName(Columns, throwOnError);
+			return Property.GetPersistenceColumnsName(Columns, true);
 		}
 
 		[Category("Persistence")]
@@ -1742,7 +1742,7 @@ namespace GalreTo.Model
         {
             // With a custom node name, the element is written under the property's name and no
             // name attribute is added.
-            if (this.HasCustomNodeName(options))
+            if (this.IsFreeSyntax(options))
             {
                 writer.WriteStartElement(ConvertUtilities.GetValidXmlName(this.Name));
                 return;
@@ -1758,12 +1758,12 @@ namespace GalreTo.Model
         /// <param name="options">The project designer options.</param>
         protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
         {
-            if (!this.HasCustomNodeName(options))
+            if (!this.IsFreeSyntax(options))
                 writer.WriteAttributeString(License.Handler.GetValue<String>(2802, System.Reflection.Assembly.GetExecutingAssembly()), this.Name);
 
 			// The type name is written as a hint type, and only when one was set explicitly.
 			if (XmlUtilities.GetAttribute<String>(this.Element, License.Handler.GetValue<String>(870, System.Reflection.Assembly.GetExecutingAssembly()), (String)null) != null)
-				WriteAttributeIfNotNull(writer, License.Handler.GetValue<String>(870, System.Reflection.Assembly.GetExecutingAssembly()), Property.GetHintType(this));
+				WriteAttributeIfNotNull(writer, License.Handler.GetValue<String>(870, System.Reflection.Assembly.GetExecutingAssembly()), XmlUtilities.GetAttribute<String>(this.Element, License.Handler.GetValue<String>(870, System.Reflection.Assembly.GetExecutingAssembly()), (String)null));
 
 			// Nullability is written only when it was explicit, using the cached value.
 			if (XmlUtilities.GetAttribute<Boolean?>(this.Element, License.Handler.GetValue<String>(2656, System.Reflection.Assembly.GetExecutingAssembly()), null) != null)

@@ -170,7 +170,7 @@ namespace GalreTo.Model.Code
             // The default transform reads the stored value without CDATA and applies no namespace
             // rewriting or trimming.
             bool includeCDATA = !defaultTransform;
-            string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, name, includeCDATA, null), true);
+            string value = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(element, name, includeCDATA, (string)null), true);
             if (value == null)
             {
                 if (originalText)
@@ -331,7 +331,7 @@ namespace GalreTo.Model.Code
             {
                 _view = value;
                 if (_view != null)
-                    _view.ParseBody(this, this.Element);
+                    _view.BuildBodyCode(this, this.Element);
             }
         }
 
@@ -408,7 +408,7 @@ namespace GalreTo.Model.Code
                 throw new ArgumentNullException("entity");
             if (text == null)
                 throw new ArgumentNullException("text");
-            return BodyTextParser.Parse(entity, text, true);
+            return QueryParser.Parse(entity, text, true);
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace GalreTo.Model.Code
 				body.Method = method;
 				// Runs after Method is set, so the element is registered against the owning
 				// method.
-				method.SetElementMethod(body, body.Element);
+				method.AddBody(body, body.Element);
 			}
 		}
 

@@ -13,6 +13,23 @@ namespace GalreTo.Model.Code {
     [TypeConverter(typeof(CollectionTypeConverter))]
     public sealed class MethodCollection : ChildNodeCollection<Method> {
         /// <summary>
+        /// Dynamic inference steps of an entity's methods whose bodies are not in the tree: method
+        /// attributes, long CLR type names and linked properties are read by each method and parameter
+        /// when first used, so nothing is inferred ahead.
+        /// </summary>
+        internal static void InferMethodsAttributes(Entity entity)
+        {
+        }
+
+        internal static void InferLongClrTypeNames(Entity entity)
+        {
+        }
+
+        internal static void InferLinkedProperties(Entity entity)
+        {
+        }
+
+        /// <summary>
         /// Keyed by relation full name, ignoring case in the current culture. Dictionary.Add throws
         /// on a duplicate, so each relation can be registered at most once.
         /// </summary>

@@ -22,7 +22,7 @@ namespace GalreTo.Model.Code
     [DebuggerDisplay("{DisplayName}")]
     public sealed class MethodParameter : KeyNode<string>, ITypedObject
     {
-        private readonly Method _method;
+        private Method _method;
         private readonly Entity _entity;
         private readonly Property _property;
         private readonly RuleCollection _rules;
@@ -172,6 +172,7 @@ namespace GalreTo.Model.Code
         public Method Method
         {
             get { return _method; }
+            internal set { _method = value; }
         }
 
         /// <summary>
@@ -729,7 +730,7 @@ namespace GalreTo.Model.Code
                 fields = string.Format(System.Globalization.CultureInfo.CurrentCulture, fields, Name);
             }
 
-            _fields = Field.GetFields(this, fields);
+            _fields = Field.LoadFieldsFromUIOrderPaths(this, fields);
         }
 
         #endregion

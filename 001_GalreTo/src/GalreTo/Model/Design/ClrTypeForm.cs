@@ -808,7 +808,7 @@ private void AddStandardAssemblies()
                 // The resolve handler is attached in the domain that loads the assemblies, so
                 // dependencies of referenced assemblies can be found while their types are
                 // enumerated.
-                AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(ProjectPackage.ResolveAssemblyHandler);
+                AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(ProjectPackage.ProjectAssemblyResolver);
                 ClrTypeFormOptions clrTypeFormOptions = (ClrTypeFormOptions)options;
                 ClrTypeForm form = new ClrTypeForm(assemblyNames, clrTypeFormOptions, selectedTypeName);
 

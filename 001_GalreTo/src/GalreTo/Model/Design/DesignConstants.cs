@@ -23,5 +23,11 @@ namespace GalreTo.Model.Design
 
         public const string ErrorStoreNameAlreadyExists = "A store already exists with the name ";
         public const string ErrorDot = ".";
+
+        /// <summary>
+        /// The folder of a project directory that holds the binary large object files (offered by the file editors when
+        /// it exists).
+        /// </summary>
+        public const string BlobsFolderName = "Blobs";
     }
 }

@@ -82,7 +82,7 @@ namespace GalreTo.Model.Design
             if (project != null)
             {
                 dlg.CustomPlaces.Add(project.Package.DirectoryPath);
-                string projectDirectory = Path.Combine(project.Package.DirectoryPath, StringUtilities.CodeFluentBlobsFolderName);
+                string projectDirectory = Path.Combine(project.Package.DirectoryPath, DesignConstants.BlobsFolderName);
                 if (IOUtilities.DirectoryExists(projectDirectory))
                 {
                     dlg.CustomPlaces.Add(projectDirectory);

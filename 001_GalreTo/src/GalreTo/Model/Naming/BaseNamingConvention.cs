@@ -110,7 +110,7 @@ namespace GalreTo.Model.Naming
 
 			// Only View, Table, Procedure, Column and Parameter are recognised, tested in this
 			// order; any other object falls through and the method returns null.
-			View v = obj as View;
+			GalreTo.Model.Persistence.View v = obj as GalreTo.Model.Persistence.View;
 			if (v != null)
 				s2 = v.GetName(context);
 			else

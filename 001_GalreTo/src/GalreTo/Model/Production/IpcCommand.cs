@@ -11,7 +11,7 @@ namespace GalreTo.Model.Production
 
         public Exception[] Parse(string packageFilePath, ProjectLoadOptions loadOptions)
         {
-            TraceRangeCollection.Current.Trace(TraceEntryCategory.Information, "Start execute IpcCommand : Load command [file=" + packageFilePath + ", options=" + loadOptions);
+            TraceRangeCollection.Current.Trace((int)System.Diagnostics.TraceLevel.Info, "Start execute IpcCommand : Load command [file=" + packageFilePath + ", options=" + loadOptions);
             Project project = new Project();
 
             // make sure that build is valid

@@ -315,7 +315,7 @@ namespace GalreTo.Model.Production
                     {
                         if (retry >= ServerStartRetryCount)
                         {
-                            throw new CodeFluentException(ResourceStrings.GetString("CodeFluentServerDoNotRespond"), ex);
+                            throw new CodeFluentException(Strings.GetString("CodeFluentServerDoNotRespond"), ex);
                         }
                         StartServer(buildPlatform, options);
                         Thread.Sleep(ServerStartTimeout);

@@ -91,7 +91,7 @@ namespace GalreTo.Model.Production
 
             try
             {
-                this.Log.LogMessage(CodeFluentModelOption.Title + AssemblyUtilities.GetInformationalVersion(Assembly.GetExecutingAssembly()));
+                this.Log.LogMessage(Assembly.GetExecutingAssembly().GetName().Name + " " + AssemblyUtilities.GetInformationalVersion(Assembly.GetExecutingAssembly()));
                 this.Log.LogMessage("CodeFluent is a registered trademark of SytaRa SAS. Copyright " + DateTime.Now.Year + " SytaRa SAS. All rights reserved.");
                 this.Log.LogMessage("This build needs a CodeFluent license of type " + Project.LicenseUsage);
 

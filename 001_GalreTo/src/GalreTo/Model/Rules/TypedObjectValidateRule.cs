@@ -220,7 +220,7 @@ namespace GalreTo.Model.Rules
 			if (this.Rule.Project != null)
 				this.Rule.Project.AllMessages.Remove(message);
 
-			message.Name = String.Format(format, Interpreter.GetCSharpKeyword(this.Rule.Project.DefaultNamespace), ValidationType, name, message.EditorName, message, TypedObject, this.Rule, this);
+			message.Name = String.Format(format, this.Rule.Project.DefaultNamespace, ValidationType, name, message.EditorName, message, TypedObject, this.Rule, this);
 
 			if (this.Rule.Project != null && this.Rule.Project.AllMessages[message.Key] == null)
 				this.Rule.Project.AllMessages.Add(message);

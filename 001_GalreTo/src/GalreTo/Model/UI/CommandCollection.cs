@@ -5,6 +5,7 @@ using System.ComponentModel;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Design;
 using GalreTo.Runtime.Utilities;
+using GalreTo.Model.Resources;
 
 namespace GalreTo.Model.UI
 {

@@ -67,5 +67,25 @@ namespace GalreTo.Model.Properties
         {
             get { return Strings.GetString("Resources_PreassemblyOrderSeparator"); }
         }
+
+        internal static string PreassemblyForeignKeySqlNamePrefix
+        {
+            get { return Strings.GetString("Resources_PreassemblyForeignKeySqlNamePrefix"); }
+        }
+
+        internal static string PreassemblyForeignKeySqlNameSuffix
+        {
+            get { return Strings.GetString("Resources_PreassemblyForeignKeySqlNameSuffix"); }
+        }
+
+        internal static string GridInstanceNameError
+        {
+            get { return Strings.GetString("Resources_GridInstanceNameError"); }
+        }
+
+        internal static string GridInstanceKeyMissing
+        {
+            get { return Strings.GetString("Resources_GridInstanceKeyMissing"); }
+        }
     }
 }

@@ -3761,6 +3761,8 @@ namespace GalreTo.Producers.CodeDom
             return property;
         }
 
+// Left out until 001's RendererDescriptor has a public constructor and settable Name/Category (nothing calls these builders).
+#if RENDERER_DESCRIPTOR_BUILDER
         /// <summary>
         /// Builds a renderer descriptor.
         /// </summary>
@@ -3779,6 +3781,7 @@ namespace GalreTo.Producers.CodeDom
             property.Name = name;
             return property;
         }
+#endif
 
         /// <summary>
         /// Builds the descriptor.
@@ -3795,6 +3798,8 @@ namespace GalreTo.Producers.CodeDom
             return BuildDescriptor(this, DescriptorsCategory, NamespaceUri, PreferredPrefix, name, typeName, defaultValue, displayName, description, targets);
         }
 
+// Left out until 001's RendererDescriptor has a public constructor and settable Name/Category (nothing calls these builders).
+#if RENDERER_DESCRIPTOR_BUILDER
         /// <summary>
         /// Builds the renderer descriptor.
         /// </summary>
@@ -3805,6 +3810,7 @@ namespace GalreTo.Producers.CodeDom
         {
             return BuildRendererDescriptor(this, DescriptorsCategory, name);
         }
+#endif
 
         /// <summary>
         /// Occurs on descriptors build.

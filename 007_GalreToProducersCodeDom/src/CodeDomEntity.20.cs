@@ -214,9 +214,14 @@ namespace GalreTo.Producers.CodeDom
                 // The failure handler is always the first parameter, ahead of the rule's own
                 // declared parameters in their declared order.
                 _parameters.Add(new CodeDomEntity.RulePi("failureHandler", typeof(GalreTo.Runtime.Rules.IValueValidationFailureHandler)));
-                foreach (RuleParameter rp in rule.Rule.Parameters)
+                // The model's Rule has no parameter collection yet (producers-needs.md): the rule's
+                // parameter elements are read here.
+                foreach (System.Xml.XmlElement parameter in rule.Rule.Element.SelectNodes("*[local-name()='parameter']"))
                 {
-                    _parameters.Add(new RulePi(rp));
+                    Type type = ConvertUtilities.GetType(XmlUtilities.GetAttribute(parameter, "typeName", (string)null));
+                    string defaultValue = ConvertUtilities.Nullify(XmlUtilities.GetAttribute(parameter, "defaultValue", (string)null), true);
+                    string name = XmlUtilities.GetAttribute(parameter, "name", (string)null);
+                    _parameters.Add(defaultValue == null || type == null ? new RulePi(name, type) : new RulePi(name, type, ConvertUtilities.ChangeType(defaultValue, type, null)));
                 }
             }
 

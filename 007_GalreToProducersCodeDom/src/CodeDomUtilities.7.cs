@@ -364,6 +364,18 @@ namespace GalreTo.Producers.CodeDom
             {
                 throw new ArgumentNullException("enumFlagsType");
             }
+            return CreateEnumFlagsTest(left, new CodeTypeReference(enumFlagsType), enumFlagsValue, flagsSet);
+        }
+
+        /// <summary>
+        /// Creates a flags test over an enumeration type named by reference.
+        /// </summary>
+        public static CodeBinaryOperatorExpression CreateEnumFlagsTest(CodeExpression left, CodeTypeReference enumFlagsType, string enumFlagsValue, bool flagsSet)
+        {
+            if (enumFlagsType == null)
+            {
+                throw new ArgumentNullException("enumFlagsType");
+            }
             if (enumFlagsValue == null)
             {
                 throw new ArgumentNullException("enumFlagsValue");

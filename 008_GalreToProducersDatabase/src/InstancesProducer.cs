@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using GalreTo.Model;
 using System.CodeDom.Compiler;
@@ -165,7 +166,7 @@ namespace GalreTo.Producers.Database
 
 			// Instances handled by a template count toward the total but not toward batch size.
 			// Only instances written by WriteInstance fill a batch.
-			foreach (Instance instance in this.Project.Instances)
+			foreach (Instance instance in this.Project.Entities.SelectMany(e => e.Instances))
 			{
 				if (this.MustProduce(instance))
 				{

@@ -226,9 +226,9 @@ namespace GalreTo.Producers.ServiceModel
 			// argument; for example a set whose key property is an int becomes
 			// CodeFluentEntityCollection<int, ProxyType>.
 			if (set.IsCollection)
-				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(CodeFluentEntityCollection<,>), ResolveType(null, set.ItemEntity.CollectionKeyProperty.ClrFullTypeName, TypeConversion.All).BaseType, set.ItemEntity.ProxyClrFullTypeName));
+				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType("GalreTo.Runtime.ServiceModel.CodeFluentEntityCollection`2", ResolveType(null, set.ItemEntity.CollectionKeyProperty.ClrFullTypeName, TypeConversion.All).BaseType, set.ItemEntity.ProxyClrFullTypeName));
 			else
-				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(CodeFluentEntityList<>), set.ItemEntity.ProxyClrFullTypeName));
+				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType("GalreTo.Runtime.ServiceModel.CodeFluentEntityList`1", set.ItemEntity.ProxyClrFullTypeName));
 
 			proxyType.BaseTypes.Add(typeof(IGalreToSet));
 			proxyType.BaseTypes.Add(typeof(ITraceable));

@@ -1,6 +1,7 @@
 #region Using directives
 
 using System;
+using System.Linq;
 using System.Xml;
 using System.IO;
 using System.Collections;
@@ -1385,7 +1386,7 @@ namespace GalreTo.Producers.SqlServer
                     // init needed variables
                     producer.ProduceInit(writer, blobs);
 
-                    foreach (Instance instance in this.Project.Instances)
+                    foreach (Instance instance in this.Project.Entities.SelectMany(e => e.Instances))
                     {
                         // An instance must pass both the input producer's filter and this
                         // producer's own enabled flag.

@@ -1,6 +1,7 @@
 namespace GalreTo.Producers.SqlServer
 {
     using System;
+using System.Linq;
     using System.CodeDom.Compiler;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -296,6 +297,30 @@ namespace GalreTo.Producers.SqlServer
         }
 
         /// <summary>
+        /// Tells if a type takes a "(precision,scale)": decimal and numeric.
+        /// </summary>
+        public static bool HasNumericPrecisionAndScale(string dataType)
+        {
+            if (dataType == null)
+                return false;
+
+            string type = GetDataTypeWithoutPrecisionAndScale(dataType).ToLowerInvariant();
+            return type == "decimal" || type == "numeric";
+        }
+
+        /// <summary>
+        /// Gets a type declaration without its "(...)" part, for example "decimal(18,2)" gives "decimal".
+        /// </summary>
+        public static string GetDataTypeWithoutPrecisionAndScale(string dataType)
+        {
+            if (dataType == null)
+                return null;
+
+            int pos = dataType.IndexOf('(');
+            return (pos < 0 ? dataType : dataType.Substring(0, pos)).Trim();
+        }
+
+        /// <summary>
         /// Tells if two type declarations are the same type (case and blanks ignored).
         /// </summary>
         public static bool IsSameType(string dataType1, string dataType2)
@@ -588,7 +613,7 @@ namespace GalreTo.Producers.SqlServer
         protected virtual void ProduceInstances(IndentedTextWriter writer, XmlDocument blobs)
         {
             InstanceProducer.ProduceInit(writer, blobs);
-            foreach (Instance instance in Project.Instances)
+            foreach (Instance instance in Project.Entities.SelectMany(e => e.Instances))
             {
                 if (instance.Entity != null && MustProduce(instance.Entity))
                     InstanceProducer.ProduceInstance(writer, blobs, instance);

@@ -404,7 +404,7 @@ namespace GalreTo.Producers.SqlServer
             string sqlDataType = _sqlServerProducer.GetSqlDataType(column);
             // Types with precision and scale get the model size appended, for example "numeric"
             // with size "18,2" becomes "numeric(18,2)", so the comparison sees the full type.
-            if (SqlServerColumn.HasNumericPrecisionAndScale(sqlDataType))
+            if (SqlServerProducer.HasNumericPrecisionAndScale(sqlDataType))
             {
                 string sqlSize = _sqlServerProducer.GetSqlSize(column);
                 if (sqlSize != null)
@@ -773,7 +773,7 @@ namespace GalreTo.Producers.SqlServer
 
             SqlServerTable existingTable = existingColumn.Parent;
 
-            string dataTypeWithoutPrecisionAndScale = SqlServerColumn.GetDataTypeWithoutPrecisionAndScale(existingColumn.GalreToType.DataType);
+            string dataTypeWithoutPrecisionAndScale = SqlServerProducer.GetDataTypeWithoutPrecisionAndScale(existingColumn.GalreToType.DataType);
             // CanBeAltered is checked against the existing type with precision and scale removed,
             // for example "decimal(18,2)" is checked as "decimal".
             string alterError = SqlServerProducer.CanBeAltered(_sqlServerProducer.TargetVersion, dataTypeWithoutPrecisionAndScale, sqlDataType, _sqlServerProducer.MustForceColumnAlter);

@@ -1227,7 +1227,7 @@ namespace GalreTo.Producers.Office
 
             CodeTypeDeclaration entityType = (CodeTypeDeclaration)this.ModelProducer.AllTypes[view.Entity];
 
-            CodeMemberProperty rowVersionProperty = UserData.GetRowVersionProperty(entityType);
+            PropertyDefinition rowVersionProperty = UserData.GetRowVersionProperty(entityType);
             if (rowVersionProperty != null)
             {
                 setRowValues.Statements.Add(new CodeAssignStatement(
@@ -1239,7 +1239,7 @@ namespace GalreTo.Producers.Office
                     new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(view.Entity.ParameterName), rowVersionProperty.PropertyGet.Name)));
             }
 
-            CodeMemberProperty entityStateProperty = UserData.GetEntityStateProperty(entityType);
+            PropertyDefinition entityStateProperty = UserData.GetEntityStateProperty(entityType);
             if (entityStateProperty != null)
             {
                 setRowValues.Statements.Add(new CodeAssignStatement(
@@ -1999,7 +1999,7 @@ namespace GalreTo.Producers.Office
                                 CodeDomLocal.CreateGetStringWithDefaultExpression(this.ModelProducer, value.ModelUniqueId, ConvertUtilities.Decamelize(value.Name))));
                         }
 
-                        dv = CodeDomLocal.CreateGetStringWithDefaultExpression(this.ModelProducer, property.ProjectEnumeration.DefaultValue.ModelUniqueId, ConvertUtilities.Decamelize(property.ProjectEnumeration.DefaultValue.Name));
+                        dv = CodeDomLocal.CreateGetStringWithDefaultExpression(this.ModelProducer, property.ProjectEnumeration.DefaultEnumerationValue.ModelUniqueId, ConvertUtilities.Decamelize(property.ProjectEnumeration.DefaultEnumerationValue.Name));
                         needDefaultValue = true;
                     }
                     else

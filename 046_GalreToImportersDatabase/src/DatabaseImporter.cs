@@ -714,7 +714,7 @@ namespace GalreTo.Importers.Database
 			DataTable rows = database.ToDataTable("select * from " + table.FullName);
 			for (int i = 0; i < rows.Rows.Count && i < MaxInstances; i++)
 			{
-				Instance instance = ImportInstance(entity, rows.Rows[i]);
+				Instance instance = entity.AddInstance(this, rows.Rows[i]);
 				if (instance != null && InstancesTargetPart != null)
 				{
 					instance.Part = InstancesTargetPart;

@@ -353,7 +353,7 @@ namespace GalreTo.Modeler.Design
                 listview.Dock = DockStyle.Fill;
                 listview.FullRowSelect = true;
                 listview.HeaderStyle = ColumnHeaderStyle.Nonclickable;
-                listview.View = View.Details;
+                listview.View = System.Windows.Forms.View.Details;
                 listview.MultiSelect = false;
 
                 listview.Columns.Add("Error");

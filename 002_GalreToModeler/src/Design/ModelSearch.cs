@@ -245,7 +245,7 @@ namespace GalreTo.Modeler.Design
                 this._nodes.Clear();
                 this._list.Nodes.Clear();
 
-                IList<Node> nodes = this._project.Search(this.textBoxQuery.Text.Trim(), this._options.ProjectSearchOptions, this._options.SearchEngineMinTokenSize, this._options.SearchMaximumResults);
+                IEnumerable<Node> nodes = this._project.Search(this.textBoxQuery.Text.Trim(), this._options.ProjectSearchOptions, this._options.SearchEngineMinTokenSize, this._options.SearchMaximumResults);
                 foreach (Node concept in nodes)
                 {
                     this.GetOrAddNode(concept);

@@ -244,8 +244,7 @@ namespace GalreTo.Modeler.Design
                             return;
                         }
                     }
-                    _enumeration = new Enumeration();
-                    _enumeration.Name = textBoxEnumerationName.Text;
+                    _enumeration = new Enumeration(textBoxEnumerationName.Text);
                     _enumeration.Namespace = ns;
 
                     // A CodeFluentException from adding the enumeration or from SetNewTypePart is

@@ -76,9 +76,9 @@ namespace GalreTo.Producers.SharePoint.WebParts
         {
             base.OnProducerCodeDomProduction(sender, e);
 
-            // Only before security compilation are the MSBuild assemblies added, taken from the
+            // Before compilation (when references are added) the MSBuild assemblies added, taken from the
             // running framework's runtime directory rather than a fixed path.
-            if (e.EventType == CodeDomProductionEventType.SecurityBeforeCompilation)
+            if (e.EventType == CodeDomProductionEventType.AddCompilationReferences)
             {
                 Producer.AddReferencedAssembly(System.IO.Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "Microsoft.Build.Framework.dll"));
                 Producer.AddReferencedAssembly(System.IO.Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "Microsoft.Build.Utilities.dll"));
@@ -91,7 +91,7 @@ namespace GalreTo.Producers.SharePoint.WebParts
                 return true;
 
             // A listener can cancel this file by setting Cancel.
-            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.ProjectDescriptorProducing, this, true);
+            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.WebPartProjectDescriptorProducing, this, true);
             Producer.RaiseCodeDomProduction(this, e);
             return !e.Cancel;
         }
@@ -102,7 +102,7 @@ namespace GalreTo.Producers.SharePoint.WebParts
                 return;
 
             // Raised after generation; not cancellable.
-            Producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.ProjectDescriptorProduced, this, false));
+            Producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.WebPartProjectDescriptorProduced, this, false));
         }
     }
 }

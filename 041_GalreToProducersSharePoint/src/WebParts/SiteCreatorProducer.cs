@@ -73,7 +73,7 @@ namespace GalreTo.Producers.SharePoint.WebParts
 
             // A listener may set Cancel to suppress this file; with no producer, generation
             // proceeds.
-            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.SiteCreatorProducing, this, true);
+            CodeDomProductionEventArgs e = new CodeDomProductionEventArgs(CodeDomProductionEventType.SiteCreatorTaskProducing, this, true);
             Producer.RaiseCodeDomProduction(this, e);
             return !e.Cancel;
         }
@@ -84,7 +84,7 @@ namespace GalreTo.Producers.SharePoint.WebParts
                 return;
 
             // Notification only, sent after the file is generated.
-            Producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.SiteCreatorProduced, this, false));
+            Producer.RaiseCodeDomProduction(this, new CodeDomProductionEventArgs(CodeDomProductionEventType.SiteCreatorTaskProduced, this, false));
         }
 
     }

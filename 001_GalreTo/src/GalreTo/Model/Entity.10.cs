@@ -114,6 +114,38 @@ namespace GalreTo.Model
                 HandleSnippetElement(element);
         }
 
+        /// <summary>
+        /// Gets the relations of all the entities derived from this one.
+        /// </summary>
+        internal IEnumerable<Relation> AllDescendantsRelations
+        {
+            get
+            {
+                List<Relation> relations = new List<Relation>();
+                foreach (Entity descendant in AllDescendants)
+                {
+                    foreach (Relation relation in descendant.Relations)
+                        relations.Add(relation);
+                }
+                return relations;
+            }
+        }
+
+        /// <summary>
+        /// Brings the entity's inference up to <paramref name="step"/> before its table is built.
+        /// </summary>
+        internal void RepairWrapperFromConfiguration(ImportStep step)
+        {
+            InferTypesStaticSteps(step);
+        }
+
+        /// <summary>
+        /// The entity's table is built by Table.CreateFromEntity; nothing is prepared before it.
+        /// </summary>
+        internal void ManageWrapper()
+        {
+        }
+
         private void AddCollectionKeyProperty(Property property)
         {
             CollectionKeyProperty = property;

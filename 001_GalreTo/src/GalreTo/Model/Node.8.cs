@@ -34,6 +34,37 @@ namespace GalreTo.Model
         /// Line information comes with the element (read from an XmlLineInfoDocument); nothing is
         /// computed before nodes are compared.
         /// </summary>
+        /// <summary>
+        /// Copies the attributes of a reloaded node's element onto the local node's element, so
+        /// references held to the local node see the reloaded values.
+        /// </summary>
+        internal static void Merge(Node source, Node target)
+        {
+            if (source == null || target == null || source.Element == null || target.Element == null)
+                return;
+
+            GalreTo.Runtime.Utilities.XmlUtilities.MergeAttributes(source.Element, target.Element);
+            target.RecomputeUniqueIds();
+        }
+
+        /// <summary>
+        /// Marks the node and all its descendants dirty.
+        /// </summary>
+        internal void DeepNotifyDirty()
+        {
+            IsDirty = true;
+            foreach (Node child in ChildNodes)
+                child.DeepNotifyDirty();
+        }
+
+        /// <summary>
+        /// Re-keys the node after its element changed (its name may have changed).
+        /// </summary>
+        internal void UpdateNameFromXml()
+        {
+            RecomputeUniqueIds();
+        }
+
         internal void EnsureLineInfo()
         {
         }

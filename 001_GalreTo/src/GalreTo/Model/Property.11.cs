@@ -503,13 +503,13 @@ namespace GalreTo.Model
                 var renderers = new Model.UI.RendererCollection(null);
 
                 // Renderers are built for the first application's default culture only.
-                var field = new Model.UI.TypedObject(application.DefaultCulture, this);
-                renderers.Add(field.GetRenderer(RendererType.Checkbox, null));
-                renderers.Add(field.GetRenderer(RendererType.RadioButton, null));
-                renderers.Add(field.GetRenderer(RendererType.Combobox, null));
-                renderers.Add(field.GetRenderer(RendererType.DatePicker, null));
-                renderers.Add(field.GetRenderer(RendererType.Hyperlink, null));
-                renderers.Add(field.GetRenderer(RendererType.Label, null));
+                var typedObject = new Model.UI.TypedObject(application.DefaultCulture, this);
+                renderers.Add(typedObject.GetRenderer(RendererType.Checkbox, null));
+                renderers.Add(typedObject.GetRenderer(RendererType.RadioButton, null));
+                renderers.Add(typedObject.GetRenderer(RendererType.Combobox, null));
+                renderers.Add(typedObject.GetRenderer(RendererType.DatePicker, null));
+                renderers.Add(typedObject.GetRenderer(RendererType.Hyperlink, null));
+                renderers.Add(typedObject.GetRenderer(RendererType.Label, null));
 
                 this.Project.EventsController.Enable();
                 return renderers;

@@ -8,6 +8,24 @@ namespace GalreTo.Model
         /// <summary>
         /// Returns whether the name is this property's name, ignoring case.
         /// </summary>
+        /// <summary>
+        /// Gets the name the procedures give the parameters that stand for this property.
+        /// </summary>
+        internal string PersistenceProcedureOrParameterName
+        {
+            get { return PersistenceName; }
+        }
+
+        /// <summary>
+        /// Drops the cached type information after the property's project was reloaded, so the
+        /// type is resolved again against the reloaded types.
+        /// </summary>
+        internal void RestorePropertyReference(bool isForRule, bool resetType)
+        {
+            if (resetType)
+                OnTypeInformationReset();
+        }
+
         internal bool IsAnyNameEqual(string name)
         {
             return string.Compare(this.Name, name, StringComparison.OrdinalIgnoreCase) == 0;

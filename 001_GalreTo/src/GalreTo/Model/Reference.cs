@@ -545,6 +545,24 @@ namespace GalreTo.Model
             }
         }
 
+        /// <summary>
+        /// Resolves a reference path: an absolute path as is, a relative one against the project
+        /// package's directory; with <paramref name="mustExist"/>, a path with no file gives null.
+        /// </summary>
+        internal static void ResolveReferenceAssemblyPath(Project project, string path, bool mustExist, out string resolvedPath)
+        {
+            resolvedPath = null;
+            if (string.IsNullOrEmpty(path))
+                return;
+
+            string fullPath = path;
+            if (!System.IO.Path.IsPathRooted(path) && project != null && project.Part != null && project.Part.Package != null)
+                fullPath = System.IO.Path.Combine(project.Part.Package.DirectoryPath, path);
+
+            if (!mustExist || System.IO.File.Exists(fullPath))
+                resolvedPath = fullPath;
+        }
+
         internal static Assembly LoadAssembly(Project project, string path, bool reflectionOnly)
         {
             string location;

@@ -268,7 +268,7 @@ namespace GalreTo.Model
 			// Renderers from the entity property are merged in only after the local renderer
 			// elements have been loaded.
 			if (this.ProjectProperty != null)
-				Renderers.Load(this.ProjectProperty);
+				Renderers.SetBuiltIn(this.ProjectProperty);
         }
 
         private void LoadRule(XmlElement element, int index)

@@ -112,19 +112,11 @@ namespace ActiproSoftware.SyntaxEditor.Addons.Dynamic
             }
         }
 
-        public DynamicSyntaxLanguage(Stream definition)
-        {
-            Load(definition);
-        }
-
-        public string Key { get; private set; }
-
         private void Load(Stream stream)
         {
             var doc = new XmlDocument();
             doc.Load(stream);
             XmlElement root = doc.DocumentElement;
-            Key = root.GetAttribute("Key");
             foreach (XmlElement p in root.SelectNodes("//*[local-name()='Properties']/*[local-name()='Property']"))
                 Properties.Add(new SyntaxLanguageProperty(p.GetAttribute("Key"), p.GetAttribute("Value")));
             foreach (XmlElement s in root.SelectNodes("//*[local-name()='Styles']/*[local-name()='Style']"))

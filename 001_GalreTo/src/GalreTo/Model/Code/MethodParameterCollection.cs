@@ -21,6 +21,23 @@ namespace GalreTo.Model.Code
     [TypeConverter(typeof(CollectionTypeConverter))]
     public sealed class MethodParameterCollection : ChildNodeCollection<MethodParameter>
     {
+        /// <summary>
+        /// Gets the number of parameters that are not the return value.
+        /// </summary>
+        internal int CountWithoutReturnValue
+        {
+            get
+            {
+                int count = 0;
+                foreach (MethodParameter parameter in this)
+                {
+                    if (parameter.Direction != System.Data.ParameterDirection.ReturnValue)
+                        count++;
+                }
+                return count;
+            }
+        }
+
         #region Constructor(s)
 
         /// <summary>

@@ -770,6 +770,25 @@ namespace GalreTo.Model.Packaging
         /// </summary>
 		/// <param name="pattern">The pattern.</param>
 		/// <remarks>The package parts that import the specified pattern will not be removed. Only the pattern import entries will be removed.</remarks>
+        /// <summary>
+        /// The type written on the import element of a compiled part: the class that loads it.
+        /// </summary>
+        internal static readonly string ProjectPartNodeName = typeof(ProjectPart).FullName;
+
+        /// <summary>
+        /// Loads the model document of a project reference (a model project file); null when the
+        /// reference is not a model file or the file doesn't exist.
+        /// </summary>
+        internal static XmlDocument LoadReferencedDocument(string path, string assemblyFullName)
+        {
+            if (string.IsNullOrEmpty(path) || !Reference.IsFileReference(path) || !File.Exists(path))
+                return null;
+
+            XmlDocument document = new XmlDocument();
+            document.Load(path);
+            return document;
+        }
+
         public bool RemoveImport(Pattern pattern)
         {
             return this.RemoveImport(pattern, RemoveImportOptions.None);
@@ -795,7 +814,7 @@ namespace GalreTo.Model.Packaging
                 ProjectPart pt = part as ProjectPart;
                 if (pt != null)
                 {
-                    if (pt.RemoveImport(pattern, options))
+                    if (pt.RemoveImport(pattern.PartPath, options))
                     {
                         removed = true;
                     }

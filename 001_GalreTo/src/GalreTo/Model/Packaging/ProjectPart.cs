@@ -340,7 +340,7 @@ namespace GalreTo.Model.Packaging
 
             // For a part that is a compiled pattern, the element is named Import. Otherwise it is
             // named Compiled.
-            Design.Pattern.CompiledPattern pattern = Design.Pattern.CompiledPattern.GetCompiled(part);
+            Design.Pattern.PatternInfo pattern = Design.Pattern.PatternInfo.FromPart(part);
             string localName;
             if (pattern != null)
             {
@@ -376,7 +376,7 @@ namespace GalreTo.Model.Packaging
             this.SetDirty();
             if (import != null)
             {
-                this.WritePartImport(part, import, pattern, options);
+                WritePartImport(part, import, pattern, options);
                 // An import found by its absolute path is rewritten to the portable form only when
                 // RemoveFilePath is set, and it is saved only in that case.
                 if ((options & AddImportOptions.RemoveFilePath) == AddImportOptions.RemoveFilePath)
@@ -450,7 +450,7 @@ namespace GalreTo.Model.Packaging
             }
         }
 
-        private static void WritePartImport(ProjectPart _this, XmlElement import, Design.Pattern.CompiledPattern compiled, AddImportOptions options)
+        private static void WritePartImport(ProjectPart _this, XmlElement import, Design.Pattern.PatternInfo compiled, AddImportOptions options)
         {
             EnableOrDisableImport(import, (options & AddImportOptions.EnableImport) == AddImportOptions.EnableImport);
             if (compiled == null)

@@ -444,6 +444,12 @@ namespace GalreTo.Model.Persistence
         /// Gets or sets a value indicating whether the database constraint must not be enforced.
         /// </summary>
         /// <value><b>true</b> if not enforced; otherwise, <b>false</b>.</value>
+        /// <summary>
+        /// The annotation (attribute of the elements the constraint comes from) that sets
+        /// <see cref="MustNotCheck"/> for one constraint.
+        /// </summary>
+        internal const string MustNotCheckAnnotationName = "noEnforce";
+
         [Category("Persistence")]
         [ModelLevel(GalreTo.Model.Common.Design.ModelLevel.Default)]
         [DisplayName("No Enforce")]

@@ -461,7 +461,7 @@ namespace GalreTo.Model.Persistence
                         {
                             continue;
                         }
-                        View view = View.CreateFromEntityView(this, entityView);
+                        View view = View.Create(this, entityView);
                         if (view != null)
                         {
                             Views.Add(view);

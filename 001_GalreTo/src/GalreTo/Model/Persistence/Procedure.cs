@@ -461,6 +461,37 @@ namespace GalreTo.Model.Persistence
             return procedure;
         }
 
+        /// <summary>
+        /// Creates the procedure that counts the rows of an entity or relation table.
+        /// </summary>
+        internal static Procedure CreateCountProcedure(Database database, Table table)
+        {
+            if (table == null)
+                throw new ArgumentNullException("table");
+            if (database == null)
+                throw new ArgumentNullException("database");
+
+            Procedure procedure = new Procedure();
+            procedure.Database = database;
+            procedure.Table = table;
+            procedure.ProcedureType = ProcedureType.Count;
+
+            Hashtable hashtable = new Hashtable();
+            hashtable.Add("ProcedureType", procedure.ProcedureType);
+            if (table.Entity != null)
+                hashtable.Add("Entity", table.Entity);
+            if (table.Relation != null)
+                hashtable.Add("Relation", table.Relation);
+            procedure.Name = procedure.GetName(hashtable);
+
+            ProcedureCountStatement count = new ProcedureCountStatement(procedure.Body);
+            count.Tables.Add(table);
+            procedure.Body.Statements.Add(count);
+
+            procedure.InitializeDatabaseProcedure(hashtable);
+            return procedure;
+        }
+
         internal static Procedure CreateDeleteProcedure(Database database, Table table)
         {
             if (table == null)
@@ -788,7 +819,7 @@ namespace GalreTo.Model.Persistence
                         }
 
                         if (column == null && methodParameter.PersistenceColumn != null)
-                            column = methodParameter.PersistenceColumn.GetColumn();
+                            column = methodParameter.PersistenceColumn;
 
                         parameter = new Parameter(procedure, column, procedure.GetParameterName(methodParameter.Name, null), methodParameter.DbType, methodParameter.MaxLength, methodParameter.IsNullable(false), null, null, methodParameter.Direction, methodParameter.IsReadOnly);
                         parameter.MethodParameter = methodParameter;
@@ -1845,7 +1876,7 @@ namespace GalreTo.Model.Persistence
         private void AddBodyForDeleteRelationProcedure()
         {
             this.Body.Statements.Add(new ProcedureTransactionStatement(this.Body, ProcedureTransactionOperationType.Begin));
-            RelationDeleteStatementBuilder.AddStatements(this.Body, this, null);
+            RelationDeleteStatementBuilder.AddDeleteStatements(this.Body, this, null);
             this.Body.Statements.Add(new ProcedureTransactionStatement(this.Body, ProcedureTransactionOperationType.Commit));
         }
 
@@ -2989,7 +3020,7 @@ namespace GalreTo.Model.Persistence
                     referencingDeleteStatement.AddConstraint(recursiveLevel, table.GetForeignKey(practStart, (Relation)null), null, AddConstraintOptions.None);
 
                 referencingDeleteStatement.Where = ProcedureExpressionStatement.CreateEntityPrimaryKeyWhere(referencingDeleteStatement, practStart, null, procedure, true);
-                referencingDeleteStatement.CompleteConstraints(recursiveLevel);
+                referencingDeleteStatement.Finish(recursiveLevel);
                 statement.Statements.Add(referencingDeleteStatement);
             }
 
@@ -3037,7 +3068,7 @@ namespace GalreTo.Model.Persistence
                                 if (consparent != null)
                                     deleteStatement.AddConstraint(recursiveLevel, consparent, null, AddConstraintOptions.None);
 
-                                deleteStatement.Where = ProcedureExpressionStatement.CreateColumnWhereEquals(deleteStatement, relations[relations.Count - 1], procedure);
+                                deleteStatement.Where = ProcedureExpressionStatement.CreateRelatedPropertyWhere(deleteStatement, relations[relations.Count - 1], procedure);
                             }
                             else
                             {
@@ -3101,7 +3132,7 @@ namespace GalreTo.Model.Persistence
                                 }
                             }
 
-                            d1.CompleteConstraints(recursiveLevel);
+                            d1.Finish(recursiveLevel);
 
                             // Base-table and descendant-table deletes are inserted before the main
                             // delete. Each one goes in at the same index, so the last added runs
@@ -3137,12 +3168,12 @@ namespace GalreTo.Model.Persistence
                                 }
                             }
 
-                            d2.CompleteConstraints(recursiveLevel);
+                            d2.Finish(recursiveLevel);
 
                             statement.Statements.Insert(index, d2);
                         }
 
-                        deleteStatement.CompleteConstraints(recursiveLevel);
+                        deleteStatement.Finish(recursiveLevel);
 
                         // The relation is popped so siblings start from the parent's path.
                         relations.Remove(relation);
@@ -3180,7 +3211,7 @@ namespace GalreTo.Model.Persistence
 
                     if (table != null)
                     {
-                        collection.Add(new ProcedureDeleteStatement(statement, table, ProcedureExpressionStatement.GetRelationWhereEqual(recursiveLevel, statement, table, null, procedure)));
+                        collection.Add(new ProcedureDeleteStatement(statement, table, ProcedureExpressionStatement.CreateRelationKeyWhere(recursiveLevel, statement, table, null, procedure)));
                         AddChildrenDeletion(recursiveLevel + 2, statement, collection, table, procedure);
                     }
 
@@ -3207,7 +3238,7 @@ namespace GalreTo.Model.Persistence
                         {
                             table = relation.RelatedEntity.Table;
 
-                            collection.Add(new ProcedureDeleteStatement(statement, table, ProcedureExpressionStatement.CreateColumnWhereEquals(recursiveLevel + 1, statement, relation, entity, null, procedure)));
+                            collection.Add(new ProcedureDeleteStatement(statement, table, ProcedureExpressionStatement.CreateEntityRelationPrimaryKeyWhere(recursiveLevel + 1, statement, relation, entity, null, procedure)));
 
                             AddChildrenDeletion(recursiveLevel + 2, statement, collection, table, procedure);
                         }
@@ -3360,7 +3391,7 @@ namespace GalreTo.Model.Persistence
         {
             // The blob index is passed by reference and kept per procedure, starting at 2, so name
             // clashes resolved by the table numbering go on counting across calls.
-            return GalreTo.Model.Persistence.Table.GetParameterName(this.Database.Project, Parameters, parameterName, prefix, ref _blobIndex);
+            return GalreTo.Model.Persistence.Table.GetUniqueName(this.Database.Project, Parameters, parameterName, prefix, ref _blobIndex);
         }
 
         private void SetAscendantParameters(Table table)

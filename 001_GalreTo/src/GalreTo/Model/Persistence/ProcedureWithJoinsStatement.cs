@@ -171,6 +171,47 @@ namespace GalreTo.Model.Persistence
 		/// Looks in the listed tables first, then recursively through every join's referenced
 		/// table.
 		/// </summary>
+		/// <summary>
+		/// Gets the tables the statement reads: its own tables, then the tables its joins (and their
+		/// nested joins) reach, each once.
+		/// </summary>
+		internal DistinctDictionary<Table> GetTables()
+		{
+			DistinctDictionary<Table> tables = new DistinctDictionary<Table>();
+			foreach (Table table in Tables)
+			{
+				if (!tables.Contains(table))
+					tables.Add(table);
+			}
+			_AddJoinTables(tables, null, _joins);
+			return tables;
+		}
+
+		/// <summary>
+		/// Gets the table references of the statement's joins (and their nested joins), each once.
+		/// </summary>
+		internal DistinctDictionary<TableRef> GetTableRefs()
+		{
+			DistinctDictionary<TableRef> tableRefs = new DistinctDictionary<TableRef>();
+			_AddJoinTables(null, tableRefs, _joins);
+			return tableRefs;
+		}
+
+		private static void _AddJoinTables(DistinctDictionary<Table> tables, DistinctDictionary<TableRef> tableRefs, System.Collections.IEnumerable joins)
+		{
+			if (joins == null)
+				return;
+
+			foreach (ProcedureJoinStatement join in joins)
+			{
+				if (tables != null && join.Table != null && !tables.Contains(join.Table))
+					tables.Add(join.Table);
+				if (tableRefs != null && join.TableRef != null && !tableRefs.Contains(join.TableRef))
+					tableRefs.Add(join.TableRef);
+				_AddJoinTables(tables, tableRefs, join.Joins);
+			}
+		}
+
 		internal bool ContainsTable(Table table)
 		{
 			return Tables[table.Key] != null || _ContainsTable(table, _joins);

@@ -257,6 +257,24 @@ namespace GalreTo.Model.Persistence
 		/// ignoring case, wins. Then come the entity's views, the database tables and the database
 		/// views. Returns null for no sources, or after reporting an error when nothing matches.
 		/// </summary>
+		/// <summary>
+		/// Builds the table a method's result maps to from the persistence columns its body
+		/// declares: named after the method, bound to the entity, holding those columns.
+		/// </summary>
+		internal static Table CreateTable(ColumnPersistenceOptionsCollection columns, Entity entity, Method method)
+		{
+			Table table = new Table();
+			table._isCreating = true;
+			table.Database = entity != null && entity.Project != null ? entity.Project.Database : null;
+			table._entity = entity;
+			table._rootTable = table;
+			table.Name = method != null ? method.Name : (entity != null ? entity.PersistenceName : null);
+			foreach (Column column in columns)
+				table.Columns.Add(column);
+			table._isCreating = false;
+			return table;
+		}
+
 		internal static Table CreateFromSources(SyntaxNodeCollection sources, Entity entity, Method method)
 		{
 			if (sources.Count == 0)
@@ -308,7 +326,7 @@ namespace GalreTo.Model.Persistence
 
 		private string GetUniqueColumnName(string name, string prefix)
 		{
-			return lUuOuOUuol(Database.Project, Columns, name, prefix, ref _identifierNamingSuffix);
+			return GetUniqueName(Database.Project, Columns, name, prefix, ref _identifierNamingSuffix);
 		}
 
 		/// <summary>
@@ -317,7 +335,7 @@ namespace GalreTo.Model.Persistence
 		/// across calls. Example: "Name" exists and the counter is 2, so the result is "Name2" and
 		/// the counter becomes 3. If "Name2" also existed, the loop would go on to "Name23".
 		/// </summary>
-		internal static string lUuOuOUuol(Project project, INameSet columns, string name, string prefix, ref int suffix)
+		internal static string GetUniqueName(Project project, INameSet columns, string name, string prefix, ref int suffix)
 		{
 			while (columns.Contains(name))
 			{
@@ -435,8 +453,8 @@ namespace GalreTo.Model.Persistence
 			foreach (Property property in _entity.Properties)
 			{
 				// Properties typed with a lightweight entity are expanded into columns and are not
-				// stored as a single column.
-				if (property.ProjectEntity != null && property.ProjectEntity.IsLightWeight && !property.j)
+				// stored as a single column, unless a user type maps them to one column.
+				if (property.ProjectEntity != null && property.ProjectEntity.IsLightWeight && property.UserType == null)
 				{
 					// light weight transpose
 					CreateLightWeightColumns(depth + 1, property);

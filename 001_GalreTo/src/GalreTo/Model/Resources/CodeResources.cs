@@ -35,6 +35,14 @@ namespace GalreTo.Model.Resources
             }
         }
 
+        /// <summary>
+        /// Gets the default name of a new command (text in the assembly's Strings resources).
+        /// </summary>
+        internal static string New
+        {
+            get { return GalreTo.Model.Strings.GetString("NewCommandName"); }
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         internal static CultureInfo Culture
         {

@@ -314,9 +314,9 @@ namespace GalreTo.Model.UI
                     return -1;
 
                 int index = 0;
-                foreach (Field field in Column.Fields)
+                foreach (Field item in Column.Fields)
                 {
-                    if (object.ReferenceEquals(field, this))
+                    if (object.ReferenceEquals(item, this))
                         return index;
 
                     ++index;

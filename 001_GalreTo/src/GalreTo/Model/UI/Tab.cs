@@ -394,8 +394,8 @@ namespace GalreTo.Model.UI
                 FieldCollection output = new FieldCollection(null);
                 foreach (Column column in Columns)
                 {
-                    foreach (Field field in column.Fields)
-                        output.Add(field);
+                    foreach (Field item in column.Fields)
+                        output.Add(item);
                 }
                 return output;
             }

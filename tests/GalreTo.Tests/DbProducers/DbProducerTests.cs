@@ -2,13 +2,10 @@ using System;
 using GalreTo.Model;
 using GalreTo.Producers.Database.Oracle;
 using GalreTo.Producers.PostgreSQL;
-using GalreTo.Runtime.Oracle;
 using Xunit;
 
 namespace GalreTo.Tests.DbProducers
 {
-    // Draft for issue 12 (needs GalreTo.Model + Producers.CodeDom to build first; then add the seven
-    // ProjectReferences to tests/GalreTo.Tests/GalreTo.Tests.csproj and move this file to DbProducers/).
     public class DbProducerTests
     {
         // job 1: created from the typeName as Producer.GetNewInstance does (AssemblyUtilities.GetType + Activator).
@@ -30,9 +27,9 @@ namespace GalreTo.Tests.DbProducers
             Assert.IsAssignableFrom<IProducer>(Activator.CreateInstance(type));
         }
 
-        // job 3: name pieces usable without a project.
+        // job 3: Oracle's 30-character limit: long names are cut to 26 characters plus a CRC, so close names stay apart.
         [Fact]
-        public void OracleProcedureNamesAreCutTo30WithACrc()
+        public void OracleNamesAreCutTo30WithACrc()
         {
             string longName = new string('a', 40);
             string cut = OracleProducer.NormalizeProcedureName(longName);
@@ -40,9 +37,10 @@ namespace GalreTo.Tests.DbProducers
             Assert.StartsWith(new string('a', 26), cut);
             Assert.NotEqual(cut, OracleProducer.NormalizeProcedureName(new string('a', 39) + "b"));
             Assert.Equal("Short", OracleProducer.NormalizeProcedureName("Short"));
-            Assert.Equal(GalreToOraclePersistenceHook.NormalizeIdentifier(longName), new OracleTablesProducerProbe().Normalize(longName));
+            Assert.Equal(cut, new OracleTablesProducer(new OracleProducer()).NormalizeIdentifier(longName));
         }
 
+        // job 3: PostgreSQL quotes once, turns inner quotes into '_' and shortens to its 63-character limit.
         [Fact]
         public void PostgreSQLIdentifiersAreQuotedOnceAndShortened()
         {
@@ -51,14 +49,6 @@ namespace GalreTo.Tests.DbProducers
             Assert.Equal("\"Customer\"", producer.EscapeIdentifier("\"Customer\""));
             Assert.Equal("a_b", producer.EscapeIdentifier("a\"b", false));
             Assert.Equal(PostgreSQLProducer.MaxObjectLength, producer.EscapeIdentifier(new string('x', 100), false).Length);
-        }
-
-        private sealed class OracleTablesProducerProbe
-        {
-            public string Normalize(string name)
-            {
-                return new OracleTablesProducer(new OracleProducer()).NormalizeIdentifier(name);
-            }
         }
     }
 }

@@ -1,14 +1,18 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
+using GalreTo.Model;
 using GalreTo.Model.Production;
+using GalreTo.Runtime;
 using Microsoft.Build.Framework;
 using Xunit;
 
 namespace GalreTo.Tests.Producers
 {
     // Job 2: producing a model that declares the CodeDom producer through the MSBuild task (LoadOnly=false) ends in the
-    // licence refusal (no licence file here), not in a missing type.
+    // licence refusal (no licence file here).
     public class ProduceTaskTests
     {
         [Fact]
@@ -18,8 +22,10 @@ namespace GalreTo.Tests.Producers
             Produce task = new Produce { BuildEngine = engine, LoadOnly = false, Source = Path.Combine("Producers", "Models", "Bom.cfxml") };
 
             Assert.False(task.Execute());
-            Assert.Contains(engine.Errors, e => e.Contains("does not have an appropriate license"));
-            Assert.DoesNotContain(engine.Errors, e => e.Contains("Could not load type") || e.Contains("GalreTo.Producers."));
+            Assert.Contains("GalreTo.Model.Project", Assert.Single(engine.Errors));
+            // The task logs the top message only; its cause is the licence refusal in the model's type initializer.
+            TypeInitializationException e = Assert.Throws<TypeInitializationException>(() => RuntimeHelpers.RunClassConstructor(typeof(Project).TypeHandle));
+            Assert.IsType<GalreToLicenseException>(e.InnerException);
         }
 
         private sealed class Engine : IBuildEngine

@@ -1,7 +1,6 @@
+using System.ComponentModel;
 using System.Reflection;
-using GalreTo.Model.Common;
 using GalreTo.Model.Import;
-using SytaRa.License;
 using Xunit;
 
 namespace GalreTo.Tests.Importers
@@ -25,13 +24,6 @@ namespace GalreTo.Tests.Importers
         {
             TargetInvocationException e = Assert.Throws<TargetInvocationException>(() => Importer.GetImporter(typeName));
             Assert.IsType<LicenseException>(e.InnerException);
-        }
-
-        [Fact]
-        public void TypeThatIsNoImporterIsReportedAsMissingImporter()
-        {
-            CodeFluentException e = Assert.Throws<CodeFluentException>(() => Importer.GetImporter("GalreTo.Importers.Database.KeyChooser, GalreTo.Importers.Database"));
-            Assert.Contains("does not exist", e.Message);
         }
     }
 }

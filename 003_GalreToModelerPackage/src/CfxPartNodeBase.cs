@@ -414,7 +414,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
 
             // The part is renamed only after the base rename succeeds, so a failed file rename
             // leaves the model and its imports unchanged.
-            this.Part.Rename(name, PartRenameOptions.ReplaceImports);
+            this.Part.Rename(name, PartRenameOptions.FixImports);
         }
 
         return result;

@@ -459,7 +459,7 @@ namespace GalreTo.Modeler.Package
             bool refresh = true;
             NoSyncDirtySurfaces(delegate()
                                     {
-                                        NamespaceTypesPart part = new NamespaceTypesPart(e.Namespace, NamespaceTypesPartMode.AllTypeConstants);
+                                        NamespaceTypesPart part = new NamespaceTypesPart(e.Namespace, NamespaceTypesPartMode.ChangeTypes);
                                         if (ShowDialog(part) == DialogResult.Cancel)
                                         {
                                             refresh = false;

@@ -553,7 +553,7 @@ namespace GalreTo.Modeler.Package
         {
             // The IPC server is shut down here only when background compilation is not set to
             // Remote.
-            if ((Options.Current.BackgroundCompilationOptions & BackgroundCompilationOptions.Remote) != BackgroundCompilationOptions.Remote)
+            if ((Options.Current.BackgroundCompilationOptions & BackgroundOptions.KeepServerAlive) != BackgroundOptions.KeepServerAlive)
                 IpcServer.ShutdownServer();
 
             IsClosing = true;
@@ -975,8 +975,8 @@ namespace GalreTo.Modeler.Package
 
         public void NavigateHelp(String url)
         {
-            bool useExplorer = (Options.Current.HelpOptions & HelpOptions.UseExplorer) == HelpOptions.UseExplorer;
-            bool useNewWindow = (Options.Current.HelpOptions & HelpOptions.UseNewWindow) == HelpOptions.UseNewWindow;
+            bool useExplorer = (Options.Current.HelpOptions & HelpOptions.External) == HelpOptions.External;
+            bool useNewWindow = (Options.Current.HelpOptions & HelpOptions.NewWindow) == HelpOptions.NewWindow;
 
             url = ConvertUtilities.Nullify(url, true);
             // A blank URL, or one without "://", is treated as relative to the online

@@ -41,7 +41,7 @@ namespace GalreTo.Modeler.Package
                     if (modelPart != null)
                     {
                         string includePath =
-                            XmlUtilities.GetAttribute(modelPart, "Include", null);
+                            XmlUtilities.GetAttribute(modelPart, "Include", (string)null);
                         if (includePath != null)
                         {
 
@@ -62,7 +62,7 @@ namespace GalreTo.Modeler.Package
                                 GalreTo.Model.Common.Packaging.Package package = new GalreTo.Model.Common.Packaging.Package();
                                 package.Open(templateModelFilePath);
 
-                                package.CopyTo(directoryName, PackageCopyOptions.KeepRoot | PackageCopyOptions.KeepRelativePath, null, (string source, string destination) =>
+                                package.CopyTo(directoryName, PackageCopyOptions.None, null, (string source, string destination) =>
                                     {
                                         var pt = Perceived.GetPerceivedType(destination).PerceivedType;
                                         Tracer.TraceRanges.Trace(TraceLevel.Verbose, "PackageFileCopiedCallback source:" + source + " pszExt:" + destination + " pt:" + pt);

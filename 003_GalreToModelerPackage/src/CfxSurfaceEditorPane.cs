@@ -181,7 +181,7 @@ namespace GalreTo.Modeler.Package
 		private void OnSurfaceLoaded(object sender, RoutedEventArgs e)
 		{
 			// need to re-layout once all contents are fully loaded
-			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.Monitor);
+			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
 		}
 
 		/// <summary>
@@ -289,7 +289,7 @@ namespace GalreTo.Modeler.Package
 
 		private void OnSurfaceModelNodeNavigate(object sender, ModelNodeEventArgs e)
 		{
-			Property property = e.Node.ModelNode as Property;
+			Property property = e.ModelNode as Property;
 			if (property == null)
 				return;
 			// The navigation target is resolved in order: the property's entity, then the set item
@@ -386,7 +386,7 @@ namespace GalreTo.Modeler.Package
 
 		private void OnOptionsPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.Monitor);
+			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
 		}
 
 		private void OnHostModelerSurfaceChanging(object sender, EventArgs e)
@@ -410,28 +410,28 @@ namespace GalreTo.Modeler.Package
 				{
 					switch (type)
 					{
-						case ModelerSurfaceRibbonButtonType.ModelProperties:
-						case ModelerSurfaceRibbonButtonType.SelectedObjectProperties:
-						case ModelerSurfaceRibbonButtonType.ContextObjectProperties:
-						case ModelerSurfaceRibbonButtonType.SelectedGroupProperties:
+						case ModelerSurfaceRibbonButtonType.InformationWindow:
+						case ModelerSurfaceRibbonButtonType.Properties:
+						case ModelerSurfaceRibbonButtonType.ProjectModelGrid:
+						case ModelerSurfaceRibbonButtonType.NamespaceModelGrid:
 							{
 								object selectedObject = FocusUtilities.SelectedObject;
 								// For group properties, a selected type is replaced by its
 								// namespace. For context properties, the grid opens with no
 								// object.
-								if (type == ModelerSurfaceRibbonButtonType.SelectedGroupProperties)
+								if (type == ModelerSurfaceRibbonButtonType.NamespaceModelGrid)
 								{
 									if (FocusUtilities.SelectedObject is Model.BaseType entity)
 										selectedObject = entity.GetNamespace();
 								}
-								else if (type == ModelerSurfaceRibbonButtonType.ContextObjectProperties)
+								else if (type == ModelerSurfaceRibbonButtonType.ProjectModelGrid)
 								{
 									selectedObject = null;
 								}
 								this._surfaceNode.ProjectNode.ShowModelGridToolWindow(selectedObject);
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.InferredModel:
+						case ModelerSurfaceRibbonButtonType.ViewInferredModel:
 							{
 								this._surfaceNode.ProjectNode.RunWithoutModelPartChanges(delegate
 								{
@@ -439,17 +439,17 @@ namespace GalreTo.Modeler.Package
 								});
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.NewModelPart:
+						case ModelerSurfaceRibbonButtonType.AddModelPart:
 							{
 								CfxPartsFolderNode.AddNewModelPart(this._surfaceNode.ProjectNode, this._surfaceNode.ProjectNode.Package.DirectoryPath);
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.NewProducer:
+						case ModelerSurfaceRibbonButtonType.AddProducer:
 							{
 								NewProducer.AddNewProducer(this._surfaceNode.ProjectNode, (Producer)null);
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.NewSubProducer:
+						case ModelerSurfaceRibbonButtonType.AddSubProducer:
 							{
 								// A sub producer needs a parent. With no producer an error is
 								// shown, with exactly one it is used directly, and with several
@@ -472,17 +472,17 @@ namespace GalreTo.Modeler.Package
 								}
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.NewReference:
+						case ModelerSurfaceRibbonButtonType.AddReference:
 							{
 								this._surfaceNode.ProjectNode.ReferencesNode.AddReference();
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.SearchNode:
+						case ModelerSurfaceRibbonButtonType.ShapeSearch:
 							{
 								this.SearchNode();
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.ImportSurface:
+						case ModelerSurfaceRibbonButtonType.Import:
 							{
 								this._surfaceNode.ProjectNode.Import(new[] { this._host.Host.ModelerSurface }, null);
 								break;
@@ -497,7 +497,7 @@ namespace GalreTo.Modeler.Package
 									VsUtilities.StartBuild(this._surfaceNode.ProjectNode.Site, this._surfaceNode.ProjectNode, false);
 								break;
 							}
-						case ModelerSurfaceRibbonButtonType.SaveDiagram:
+						case ModelerSurfaceRibbonButtonType.SaveLayout:
 							{
 								// The layout save is wrapped in RunWithoutFileChanges on the part
 								// file, so writing it does not raise its own file-change handling.
@@ -706,7 +706,7 @@ namespace GalreTo.Modeler.Package
 			bool refresh = true;
 			this._surfaceNode.ProjectNode.NoSyncDirtySurfaces(delegate
 			{
-				NamespaceTypesPart part = new NamespaceTypesPart(ns, NamespaceTypesPartMode.NamespacePart);
+				NamespaceTypesPart part = new NamespaceTypesPart(ns, NamespaceTypesPartMode.SetDefaultPart);
 				if (this._surfaceNode.ProjectNode.ShowDialog(part) == DialogResult.Cancel)
 				{
 					refresh = false;
@@ -1004,10 +1004,10 @@ namespace GalreTo.Modeler.Package
 								this._host.Host.ModelerSurface.Remove(FocusUtilities.SelectedObject);
 							break;
 						case 0x2029:
-							this._host.Host.ChangeLayout(ModelerSurfaceLayout.Automatic, ModelerSurfaceLayoutOptions.None);
+							this._host.Host.ChangeLayout(ModelerSurfaceLayout.Namespaces, ModelerSurfaceLayoutOptions.None);
 							break;
 						case 0x202A:
-							this._host.Host.ChangeLayout(ModelerSurfaceLayout.Manual, ModelerSurfaceLayoutOptions.None);
+							this._host.Host.ChangeLayout(ModelerSurfaceLayout.Solar, ModelerSurfaceLayoutOptions.None);
 							break;
 						case 0x202F:
 							{
@@ -1226,7 +1226,7 @@ namespace GalreTo.Modeler.Package
 			// because the label widths change.
 			o.SerializeToConfiguration();
 			this._host.Host.ModelerSurface.PropertyNameFormat = formatString.Text;
-			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.Monitor);
+			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
 		}
 
 		private void SelectEntityFormatString(FormatString formatString)
@@ -1250,7 +1250,7 @@ namespace GalreTo.Modeler.Package
 			o.EntityNameFormat = formatString.Text;
 			o.SerializeToConfiguration();
 			this._host.Host.ModelerSurface.EntityNameFormat = formatString.Text;
-			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.Monitor);
+			this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
 		}
 
 		private static int GetStandardZoomCmd(int zoom)

@@ -177,7 +177,7 @@ namespace GalreTo.Modeler.Package.Design
 
                 // Starting value comes from the owner's XML, looked up by the camel-cased property
                 // name in the modeler namespace, then converted to the property type.
-                object xmlValue = elementOwner.GetXmlValue(property.XmlName, "http://www.vendor.example/codefluent/modeler/2008/1", null, property.Property.PropertyType);
+                object xmlValue = VsUtilities.GetXmlValue(elementOwner, property.XmlName, "http://www.vendor.example/codefluent/modeler/2008/1", null, property.Property.PropertyType);
                 this.Value = xmlValue.ChangeType(property.Property.PropertyType);
             }
 

@@ -168,7 +168,7 @@ namespace GalreTo.Modeler.Package.Design
 
             // An attribute that is missing or blank reads as null, and null is returned instead of
             // resolving to the package directory itself.
-            string targetProject = element.GetAttribute<string>("targetProject", Model.Namespaces.Modeler, null, null).Nullify(true);
+            string targetProject = element.GetAttribute<string>("targetProject", Constants.CodeFluentModelerNamespaceUri, null, null).Nullify(true);
             if (targetProject == null)
             {
                 return null;
@@ -221,7 +221,7 @@ namespace GalreTo.Modeler.Package.Design
 
             // The value is stored as given; only ConfigureAugmentedProducer turns it into a
             // relative path first.
-            XmlUtilities.SetAttribute(element, "targetProject", Model.Namespaces.Modeler, targetProject);
+            XmlUtilities.SetAttribute(element, "targetProject", Constants.CodeFluentModelerNamespaceUri, targetProject);
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace GalreTo.Modeler.Package.Design
                 return defaultLayout;
             }
 
-            return element.GetAttribute<TargetProjectLayoutOptions>("targetProjectLayout", Model.Namespaces.Modeler, defaultLayout, null);
+            return element.GetAttribute<TargetProjectLayoutOptions>("targetProjectLayout", Constants.CodeFluentModelerNamespaceUri, defaultLayout, null);
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ namespace GalreTo.Modeler.Package.Design
             }
 
             // The enum is stored by name, which GetTargetProjectLayout parses back.
-            XmlUtilities.SetAttribute(element, "targetProjectLayout", Namespaces.Modeler, targetProjectLayout.ToString());
+            XmlUtilities.SetAttribute(element, "targetProjectLayout", Constants.CodeFluentModelerNamespaceUri, targetProjectLayout.ToString());
         }
 
         /// <summary>
@@ -392,11 +392,11 @@ namespace GalreTo.Modeler.Package.Design
             }
             // This runs even when targetProject is null, so an existing targetProject value is
             // overwritten.
-            XmlUtilities.SetAttribute(configurationElement, "targetProject", Namespaces.Modeler, targetProject);
+            XmlUtilities.SetAttribute(configurationElement, "targetProject", Constants.CodeFluentModelerNamespaceUri, targetProject);
 
             TargetProjectLayoutOptions targetProjectLayout = component.GetPropertyValue<TargetProjectLayoutOptions>("TargetProjectLayout", TargetProjectLayoutOptions.Default);
             // The layout is always written, falling back to Default when the property is missing.
-            XmlUtilities.SetAttribute(configurationElement, "targetProjectLayout", Namespaces.Modeler, targetProjectLayout.ToString());
+            XmlUtilities.SetAttribute(configurationElement, "targetProjectLayout", Constants.CodeFluentModelerNamespaceUri, targetProjectLayout.ToString());
         }
         
         /// <summary>
@@ -425,10 +425,10 @@ namespace GalreTo.Modeler.Package.Design
                 if (configurable != null)
                 {
                     // The stored value is read raw, so it may be relative and is resolved below.
-                    targetProject = configurable.Element.GetAttribute<string>("targetProject", Namespaces.Modeler, null, null);
+                    targetProject = configurable.Element.GetAttribute<string>("targetProject", Constants.CodeFluentModelerNamespaceUri, null, null);
                     // The layout attribute falls back to the type's declared layout, not the
                     // global default.
-                    targetProjectLayoutOptions = configurable.Element.GetAttribute<TargetProjectLayoutOptions>("targetProjectLayout", Namespaces.Modeler, layoutOptions, null);
+                    targetProjectLayoutOptions = configurable.Element.GetAttribute<TargetProjectLayoutOptions>("targetProjectLayout", Constants.CodeFluentModelerNamespaceUri, layoutOptions, null);
                 }
                 else
                 {

@@ -411,7 +411,10 @@ namespace GalreTo.Modeler.Package.Design
             {
                 get
                 {
-                    return CfqlEditorControl.IsActiProAvailable;
+                    using (CfqlEditorControl editor = new CfqlEditorControl(true))
+                    {
+                        return editor.IsActiProInstalled;
+                    }
                 }
             }
 

@@ -294,7 +294,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                     ListViewItem.ListViewSubItem subItem = new ListViewItem.ListViewSubItem(item, string.Empty);
                     // The model column always uses a NoAction state, so it displays a value but
                     // cannot be toggled. No Click handler is attached to column 1.
-                    item.SetCheckState(1, modelValue ? ListViewCheckBoxColumn.CheckState.CheckedWithNoAction : ListViewCheckBoxColumn.CheckState.UncheckedWithNoAction);
+                    item.SetCheckState(1, modelValue ? ListViewCheckBoxColumn.CheckState.CheckedDisabled : ListViewCheckBoxColumn.CheckState.UncheckedDisabled);
                     item.SubItems.Add(subItem);
 
                     // In read-only mode the per-configuration sub-item is never added, so the row
@@ -333,7 +333,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                     listViewAspects.Items.Add(item);
 
                     ListViewItem.ListViewSubItem subItem = new ListViewItem.ListViewSubItem(item, string.Empty);
-                    item.SetCheckState(1, ((Node)patternNode.ModelNode).Enabled ? ListViewCheckBoxColumn.CheckState.CheckedWithNoAction : ListViewCheckBoxColumn.CheckState.UncheckedWithNoAction);
+                    item.SetCheckState(1, ((Node)patternNode.ModelNode).Enabled ? ListViewCheckBoxColumn.CheckState.CheckedDisabled : ListViewCheckBoxColumn.CheckState.UncheckedDisabled);
                     item.SubItems.Add(subItem);
 
                     if (!disable)
@@ -399,7 +399,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                 switch (state)
                 {
                     case ListViewCheckBoxColumn.CheckState.Unchecked:
-                        spState = ListViewCheckBoxColumn.CheckState.UncheckedWithNoAction;
+                        spState = ListViewCheckBoxColumn.CheckState.UncheckedDisabled;
                         break;
                     case ListViewCheckBoxColumn.CheckState.Checked:
                         spState = ListViewCheckBoxColumn.CheckState.Checked;
@@ -425,8 +425,8 @@ namespace GalreTo.Modeler.Package.PropertyPages
                 // Checked and Unchecked toggle.
                 switch (currentState)
                 {
-                    case ListViewCheckBoxColumn.CheckState.CheckedWithNoAction:
-                    case ListViewCheckBoxColumn.CheckState.UncheckedWithNoAction:
+                    case ListViewCheckBoxColumn.CheckState.CheckedDisabled:
+                    case ListViewCheckBoxColumn.CheckState.UncheckedDisabled:
                         // nothing can be done
                         return;
                     case ListViewCheckBoxColumn.CheckState.Checked:

@@ -40,42 +40,55 @@ namespace GalreTo.Tests.Modeler
             form.Dispose();
         }
 
-        // Opens `file` in `form` through its own Reload (as File > Open does after the file dialog), answers OK to the
-        // first dialog of type `dialog` and returns its text; Application.Run returns only if the program exits.
-        private static string LoadAndAnswerError(Form form, string file, Func<Form, bool> isErrorDialog)
+        // Opens `file` in `form` through its own Reload (as File > Open does after the file dialog), with the program's
+        // own thread-exception handler where it has one; answers the first error dialog with `answer` and returns its
+        // text. Application.Run returns once the program exits (or, for a program that stays open, the test closes it).
+        private static string LoadAndAnswerError(Form form, string file, Func<Form, bool> isErrorDialog, DialogResult answer, bool closeAfter)
         {
             string text = null;
             BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
             form.GetType().GetField("_firstTime", flags).SetValue(form, false);
             form.GetType().GetField("_fileName", flags).SetValue(form, file);
+            MethodInfo handler = form.GetType().GetMethod("Application_ThreadException", flags);
+            if (handler != null)
+                Application.ThreadException += (ThreadExceptionEventHandler)Delegate.CreateDelegate(typeof(ThreadExceptionEventHandler), form, handler);
+            var reload = (Action)Delegate.CreateDelegate(typeof(Action), form, form.GetType().GetMethod("Reload", flags));
+            bool started = false;
             var timer = new System.Windows.Forms.Timer { Interval = 300 };
             timer.Tick += (s, e) =>
             {
+                if (!started)
+                {
+                    started = true;
+                    reload(); // from a message, as a menu click is, so its exceptions reach the thread-exception handler
+                    return;
+                }
                 foreach (Form open in Application.OpenForms)
                 {
                     if (text == null && isErrorDialog(open))
                     {
                         foreach (Control c in open.Controls)
                             text += c.Text + "\n";
-                        open.DialogResult = DialogResult.OK;
-                        break;
+                        open.DialogResult = answer;
+                        return;
                     }
                 }
-                if (text != null && !(form is GalreTo.View.ViewForm))
+                if (text != null && closeAfter)
                     form.Close();
             };
             timer.Start();
-            form.Shown += (s, e) => form.BeginInvoke(new Action(() => form.GetType().GetMethod("Reload", flags).Invoke(form, null)));
             Application.Run(form);
             timer.Dispose();
             return text;
         }
 
+        // The licence exception reaches ShowError inside the TypeInitializationException of Project's static
+        // constructor, so only Cancel ends the program here (ShowError exits on a bare licence exception whatever the answer).
         [Fact]
         public void ModelExplorerLoadEndsInTheLicenceErrorDialogAndExits()
         {
             string text = null;
-            RunSta(() => text = LoadAndAnswerError(new GalreTo.View.ViewForm(), WriteModel(), f => f is GalreTo.View.Error));
+            RunSta(() => text = LoadAndAnswerError(new GalreTo.View.ViewForm(), WriteModel(), f => f is GalreTo.View.Error, DialogResult.Cancel, false));
             Assert.Contains("LicenseException", text);
         }
 
@@ -85,7 +98,7 @@ namespace GalreTo.Tests.Modeler
             string model = WriteModel();
             string image = Path.ChangeExtension(model, ".png");
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GalreTo.View.exe");
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + model + "\" imgPath=\"" + image + "\"") { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + model + "\" /imgPath:\"" + image + "\"") { UseShellExecute = false };
             start.EnvironmentVariables.Remove("DISPLAY"); // no window can open: the export must not need one
             using (Process process = Process.Start(start))
             {
@@ -99,7 +112,7 @@ namespace GalreTo.Tests.Modeler
         public void PortableModelerOpensAndAModelLoadEndsInItsErrorBox()
         {
             string text = null;
-            RunSta(() => text = LoadAndAnswerError(new GalreTo.Modeler.Portable.Main(), WriteModel(), f => f.Text.EndsWith(" Error")));
+            RunSta(() => text = LoadAndAnswerError(new GalreTo.Modeler.Portable.Main(), WriteModel(), f => f.Text.EndsWith(" Error"), DialogResult.OK, true));
             Assert.NotNull(text);
         }
 
@@ -108,8 +121,9 @@ namespace GalreTo.Tests.Modeler
         {
             RunSta(() =>
             {
-                ShowAndClose(new GalreTo.Modeler.Design.OptionsForm());
-                ShowAndClose(new GalreTo.Modeler.Design.FontsAndColorsOptionsForm());
+                // the options grid's level tab reads its image through the licence handler: gated without a licence
+                Assert.IsType<System.ComponentModel.LicenseException>(Record.Exception(() => new GalreTo.Modeler.Design.OptionsForm()));
+                Assert.IsType<System.ComponentModel.LicenseException>(Record.Exception(() => new GalreTo.Modeler.Design.FontsAndColorsOptionsForm()));
                 ShowAndClose(new GalreTo.Modeler.Design.NewProject());
                 ShowAndClose(new GalreTo.Modeler.Portable.AboutBox());
                 ShowAndClose(new GalreTo.View.About());

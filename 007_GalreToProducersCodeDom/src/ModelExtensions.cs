@@ -35,7 +35,7 @@ namespace GalreTo.Model
                 long value = Convert.ToInt64(number, System.Globalization.CultureInfo.InvariantCulture);
                 foreach (EnumerationValue member in enumeration.Values)
                 {
-                    if (member.Value == value)
+                    if ((long)member.TypedValue == value)
                         return member;
                 }
                 return null;

@@ -67,6 +67,17 @@ namespace GalreTo.Modeler.Design
     }
 
     /// <summary>
+    /// Picks the name of one of the fonts and colors sets (built-in and user ones).
+    /// </summary>
+    public class FontsAndColorsSetEditor : ListDropDownEditor
+    {
+        protected override object[] GetItems()
+        {
+            return FontsAndColorsOptions.Current.AllSets.Select(s => (object)s.Name).ToArray();
+        }
+    }
+
+    /// <summary>
     /// Edits a font text (the FontOptions format: "FF=family|WE=weight|ST=style|SI=size") in the
     /// font dialog.
     /// </summary>

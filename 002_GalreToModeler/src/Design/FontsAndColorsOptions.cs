@@ -36,6 +36,14 @@ namespace GalreTo.Modeler.Design
 			}
 		}
 
+		/// <summary>
+		/// Path of the file the options are read from and written to.
+		/// </summary>
+		public static new string ConfigurationFilePath
+		{
+			get { return Serializable<FontsAndColorsOptions>.ConfigurationFilePath; }
+		}
+
 		#region PropertyChanged
 
 		public event PropertyChangedEventHandler PropertyChanged;

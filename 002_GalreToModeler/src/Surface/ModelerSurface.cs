@@ -1465,6 +1465,94 @@ namespace GalreTo.Modeler.Surface
         }
 
         /// <summary>
+        /// Renders each entity and enumeration of the types as its own shape to the image file
+        /// string.Format(filePathFormat, type); other types get none. Needs no window (runs on an
+        /// STA thread of its own when called from another one).
+        /// </summary>
+        public static void SaveAsImage(BaseTypeCollection types, string filePathFormat, SaveAsImageOptions options)
+        {
+            if (types == null)
+                throw new ArgumentNullException("types");
+
+            if (filePathFormat == null)
+                throw new ArgumentNullException("filePathFormat");
+
+            if (System.Threading.Thread.CurrentThread.GetApartmentState() != System.Threading.ApartmentState.STA)
+            {
+                Exception error = null;
+                System.Threading.Thread thread = new System.Threading.Thread(() =>
+                {
+                    try { SaveAsImage(types, filePathFormat, options); }
+                    catch (Exception e) { error = e; }
+                });
+                thread.SetApartmentState(System.Threading.ApartmentState.STA);
+                thread.Start();
+                thread.Join();
+                if (error != null)
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+
+                return;
+            }
+
+            options = options ?? new SaveAsImageOptions();
+            Project project = types.Parent;
+            GalreTo.Model.Design.Surface surface = project.Surfaces.Count > 0 ? project.Surfaces[0] : null;
+            bool temporarySurface = surface == null;
+            if (temporarySurface)
+            {
+                surface = new GalreTo.Model.Design.Surface();
+                project.Surfaces.Add(surface);
+            }
+
+            FontsAndColorsOptions fontsAndColors = FontsAndColorsOptions.Current;
+            string currentSetName = fontsAndColors.CurrentSetName;
+            if (options.FontsAndColorsSetName != null)
+            {
+                fontsAndColors.CurrentSetName = options.FontsAndColorsSetName;
+            }
+
+            try
+            {
+                NamespacesSurface modelerSurface = new NamespacesSurface(surface);
+                if (options.PropertyNameFormat != null)
+                {
+                    modelerSurface.PropertyNameFormat = options.PropertyNameFormat;
+                }
+
+                foreach (BaseType type in types)
+                {
+                    ContainerShape shape;
+                    if (type is Entity)
+                    {
+                        shape = new EntityShape(modelerSurface, (Entity)type);
+                    }
+                    else if (type is Enumeration)
+                    {
+                        shape = new EnumerationShape(modelerSurface, (Enumeration)type);
+                    }
+                    else
+                        continue;
+
+                    shape.TreeViewRenderOptions = options.TreeViewRenderOptions;
+                    shape.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                    shape.Arrange(new Rect(shape.DesiredSize));
+
+                    RenderTargetBitmap bitmap = new RenderTargetBitmap(Math.Max(1, (int)Math.Ceiling(shape.DesiredSize.Width)), Math.Max(1, (int)Math.Ceiling(shape.DesiredSize.Height)), 96, 96, PixelFormats.Pbgra32);
+                    bitmap.Render(shape);
+                    SaveBitmap(bitmap, string.Format(filePathFormat, type));
+                }
+            }
+            finally
+            {
+                fontsAndColors.CurrentSetName = currentSetName;
+                if (temporarySurface)
+                {
+                    project.Surfaces.Remove(surface);
+                }
+            }
+        }
+
+        /// <summary>
         /// Renders everything on the canvas to an image file; the extension chooses the format
         /// (png by default).
         /// </summary>
@@ -1508,7 +1596,11 @@ namespace GalreTo.Modeler.Surface
 
             RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
             bitmap.Render(visual);
+            SaveBitmap(bitmap, filePath);
+        }
 
+        private static void SaveBitmap(BitmapSource bitmap, string filePath)
+        {
             BitmapEncoder encoder;
             switch ((Path.GetExtension(filePath) ?? string.Empty).ToLowerInvariant())
             {

@@ -177,6 +177,23 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Gets the text of the number a value added after the last one takes by default.
+        /// </summary>
+        public string GetDefaultValueText()
+        {
+            long next = _values.Count == 0 ? (IsFlags ? 1 : 0) : GetNextValue(_values[_values.Count - 1].NumericValue);
+            return next.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Gets the number that follows a value: the next integer, or the next power of two for flags.
+        /// </summary>
+        internal long GetNextValue(long previous)
+        {
+            return IsFlags ? (previous <= 0 ? 1 : previous << 1) : previous + 1;
+        }
+
+        /// <summary>
         /// Gets the value with the smallest number, or null when there is none.
         /// </summary>
         [Browsable(false)]
@@ -187,7 +204,7 @@ namespace GalreTo.Model
                 EnumerationValue min = null;
                 foreach (EnumerationValue value in _values)
                 {
-                    if (min == null || value.Value < min.Value)
+                    if (min == null || value.NumericValue < min.NumericValue)
                         min = value;
                 }
                 return min;
@@ -205,7 +222,7 @@ namespace GalreTo.Model
                 EnumerationValue max = null;
                 foreach (EnumerationValue value in _values)
                 {
-                    if (max == null || value.Value > max.Value)
+                    if (max == null || value.NumericValue > max.NumericValue)
                         max = value;
                 }
                 return max;
@@ -236,7 +253,7 @@ namespace GalreTo.Model
             {
                 foreach (EnumerationValue value in _values)
                 {
-                    if (value.Value < int.MinValue || value.Value > int.MaxValue)
+                    if (value.NumericValue < int.MinValue || value.NumericValue > int.MaxValue)
                         return typeof(long);
                 }
                 return typeof(int);
@@ -307,9 +324,9 @@ namespace GalreTo.Model
             foreach (EnumerationValue value in values)
             {
                 if (!IsFlags)
-                    return value.Value;
+                    return value.NumericValue;
 
-                result |= value.Value;
+                result |= value.NumericValue;
             }
             return result;
         }
@@ -449,6 +466,14 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="EnumerationValue"/> class, not attached to an
+        /// enumeration.
+        /// </summary>
+        public EnumerationValue()
+        {
+        }
+
+        /// <summary>
         /// Gets the enumeration the value belongs to.
         /// </summary>
         /// <summary>
@@ -479,14 +504,33 @@ namespace GalreTo.Model
         public string Name
         {
             get { return XmlUtilities.GetAttribute(Element, "name", (string)null); }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "name", value);
+                OnPropertyChanged("Name");
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the value as the model writes it: the "value" attribute, else the number
+        /// <see cref="TypedValue"/> counts.
+        /// </summary>
+        [Category("Model"), DisplayName("Value")]
+        public string Value
+        {
+            get { return XmlUtilities.GetAttribute(Element, "value", (string)null) ?? NumericValue.ToString(CultureInfo.InvariantCulture); }
+            set
+            {
+                XmlUtilities.SetAttribute(Element, "value", ConvertUtilities.Nullify(value, true));
+                OnPropertyChanged("Value");
+            }
         }
 
         /// <summary>
         /// Gets the numeric value: the "value" attribute, else, counting from the previous value,
         /// the next integer (the next power of two for flags, starting at 1).
         /// </summary>
-        [Category("Model"), DisplayName("Value")]
-        public long Value
+        internal long NumericValue
         {
             get
             {
@@ -503,8 +547,7 @@ namespace GalreTo.Model
                 if (index <= 0)
                     return enumeration.IsFlags ? 1 : 0;
 
-                long previous = enumeration.Values[index - 1].Value;
-                return enumeration.IsFlags ? (previous <= 0 ? 1 : previous << 1) : previous + 1;
+                return enumeration.GetNextValue(enumeration.Values[index - 1].NumericValue);
             }
         }
 
@@ -514,7 +557,7 @@ namespace GalreTo.Model
         [Browsable(false)]
         public object TypedValue
         {
-            get { return Value; }
+            get { return NumericValue; }
         }
 
         /// <summary>

@@ -26,6 +26,15 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Gets the namespace named <see cref="DefaultNamespace"/>, made when no type lives in it yet.
+        /// </summary>
+        [Browsable(false)]
+        public Namespace DefaultNamespaceObject
+        {
+            get { return GetOrCreateNamespace(DefaultNamespace); }
+        }
+
+        /// <summary>
         /// Gets the namespace with the given full name, or null.
         /// </summary>
         internal Namespace FindNamespace(string fullName)

@@ -121,9 +121,10 @@ namespace GalreTo.Model
             return this.Entities;
         }
 
-        internal string EditorSignature
+        public string EditorSignature
         {
             get { return XmlUtilities.GetAttribute(this.Element, Handler.GetValue<string>(2385, Assembly.GetExecutingAssembly()), (string)null); }
+            set { XmlUtilities.SetAttribute(this.Element, Handler.GetValue<string>(2385, Assembly.GetExecutingAssembly()), value); }
         }
 
     }

@@ -157,6 +157,26 @@ namespace GalreTo.Model
 			}
 		}
 
+		/// <summary>
+		/// Loads the saved package in the build program without producing files, and returns the
+		/// errors it reports. The load and background options are passed on to the build program.
+		/// </summary>
+		public ErrorCollection ParseOutOfProcess(ProjectLoadOptions loadOptions, OptionsBuildPlatform buildPlatform, BackgroundOptions backgroundOptions)
+		{
+			ProductionOptions options = new ProductionOptions();
+			options.Flags = ProductionOptionsFlags.DoNotProduceFiles | ProductionOptionsFlags.DontProduceInstances;
+			ProductionResults results = ProduceOutOfProcess(options, null, buildPlatform, "/lo:" + (long)loadOptions + " /bo:" + (int)backgroundOptions);
+			ErrorCollection errors = new ErrorCollection();
+			if (results != null)
+			{
+				foreach (string error in results.Errors)
+				{
+					errors.Add(new CodeFluentException(error));
+				}
+			}
+			return errors;
+		}
+
 		public void Produce()
 		{
 			Produce(null);

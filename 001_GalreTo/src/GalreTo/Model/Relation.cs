@@ -17,7 +17,7 @@ namespace GalreTo.Model
     /// together, so removing or persisting one side can reach the other.
     /// </summary>
     [DebuggerDisplay("{DisplayName}")]
-    public sealed class Relation : IKeyable<string>, IDisplayNamedObject, IEquivalent<Relation>, INodeInfo
+    public sealed class Relation : IKeyable<string>, IDisplayNamedObject, IEquivalent<Relation>, INodeInfo, IComponentNameObject
     {
         private readonly Property _property;
         private readonly Property _relatedProperty;
@@ -311,6 +311,20 @@ namespace GalreTo.Model
             {
                 return Entity.Name + "." + Property.Name + " " + _relationType + " " + RelatedEntity.Name + "." + RelatedProperty.Name;
             }
+        }
+
+        /// <summary>
+        /// Gets the name the model gives the relation (its constraint name), or null.
+        /// </summary>
+        [Browsable(false)]
+        public string Name
+        {
+            get { return _persistenceName; }
+        }
+
+        string IComponentNameObject.ComponentName
+        {
+            get { return DisplayName; }
         }
 
         /// <summary>

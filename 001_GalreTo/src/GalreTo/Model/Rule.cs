@@ -24,6 +24,7 @@ namespace GalreTo.Model
         private readonly Node _parent;
         private BaseRule _instance;
         private bool _instanceResolved;
+        private RuleParameterCollection _parameters;
 
         internal Rule(Node parent, int index, XmlElement element)
             : base(parent, index, element)
@@ -38,6 +39,29 @@ namespace GalreTo.Model
         public Node ParentNode
         {
             get { return _parent; }
+        }
+
+        /// <summary>
+        /// Gets the parameters of the rule: its "parameter" child elements.
+        /// </summary>
+        [Browsable(false)]
+        public RuleParameterCollection Parameters
+        {
+            get
+            {
+                if (_parameters == null)
+                {
+                    _parameters = new RuleParameterCollection(this);
+                    int index = 0;
+                    foreach (XmlNode node in Element.ChildNodes)
+                    {
+                        XmlElement child = node as XmlElement;
+                        if (child != null && child.LocalName == RuleParameter.RuleParameterElementName)
+                            _parameters.Add(new RuleParameter(this, index++, child));
+                    }
+                }
+                return _parameters;
+            }
         }
 
         /// <summary>

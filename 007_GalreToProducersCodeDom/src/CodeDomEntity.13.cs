@@ -339,7 +339,7 @@ namespace GalreTo.Producers.CodeDom
 
                 if (String.IsNullOrEmpty(inline))
                 {
-                    constructors = property.ProjectEntity.ExistingType.GetConstructors(BindingFlags.Public | BindingFlags.Instance);
+                    constructors = property.ProjectEntity.ExistingType.GetConstructors(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
                     ParameterInfo[] parameters;
                     Property argProp;
                     bool ok;

@@ -192,7 +192,7 @@ namespace GalreTo.Producers.CodeDom
                 }
                 else
                 {
-                    foreach (ConstructorInfo ci in rule.RuntimeType.GetConstructors(BindingFlags.Instance | BindingFlags.Public))
+                    foreach (ConstructorInfo ci in rule.RuntimeType.GetConstructors(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
                     {
                         ParameterInfo[] parameters = ci.GetParameters();
 

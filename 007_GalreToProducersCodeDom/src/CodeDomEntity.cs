@@ -184,7 +184,7 @@ namespace GalreTo.Producers.CodeDom
                 // takes precedence over the light and standard entity interfaces.
                 if (_entity.SetType == SetType.Lazy || _entity.SetType == SetType.Full)
                 {
-                    _codeType.BaseTypes.Add(CodeDomUtilities.GetGenericType("GalreTo.Runtime.ICodeFluentCollectionEntity`1", _entity.CollectionKeyProperty.ClrFullTypeName));
+                    _codeType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(IGalreToCollectionEntity<>), _entity.CollectionKeyProperty.ClrFullTypeName));
                 }
                 else if (_entity.IsLightWeight)
                 {

@@ -291,7 +291,7 @@ namespace GalreTo.Producers.ServiceModel
             }
             else if (entity.SetType == SetType.Default || entity.SetType == SetType.Entity)
             {
-                proxyType.BaseTypes.Add(new CodeTypeReference(CollectionEntityTypeName, ResolveType(proxyType, new CodeTypeReference(entity.CollectionKeyProperty.ClrFullTypeName), TypeConversion.ProjectTypesToProxyTypes)));
+                proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(GalreTo.Runtime.ServiceModel.IGalreToCollectionEntity<>), ResolveType(proxyType, new CodeTypeReference(entity.CollectionKeyProperty.ClrFullTypeName), TypeConversion.ProjectTypesToProxyTypes)));
             }
             else if (entity.IsLightWeight)
             {

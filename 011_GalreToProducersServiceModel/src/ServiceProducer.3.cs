@@ -34,10 +34,6 @@ namespace GalreTo.Producers.ServiceModel
     /// </summary>
     public partial class ServiceProducer : CodeDomBaseProducer, ICodeDomSubProducer
     {
-        // Runtime types the generated proxies name (not in GalreTo.Runtime yet: producers-needs.md).
-        private const string CollectionEntityTypeName = "GalreTo.Runtime.ServiceModel.ICodeFluentCollectionEntity`1";
-        private const string BindingFlagsTypeName = "GalreTo.Runtime.BindingFlags";
-
         protected virtual void PatchFieldForSilverlight(CodeTypeDeclaration type, CodeMemberField field)
         {
             // Null fields and fields that are not members of the type leave the type unchanged.
@@ -171,7 +167,7 @@ namespace GalreTo.Producers.ServiceModel
             {
                 if (CodeDomUtilities.IsSame(type, typeof(GalreTo.Runtime.ServiceModel.IGalreToEntity)))
                     return true;
-                if (type.BaseType == CollectionEntityTypeName)
+                if (type.BaseType == typeof(GalreTo.Runtime.ServiceModel.IGalreToCollectionEntity<>).FullName)
                     return true;
             }
             return false;
@@ -262,7 +258,7 @@ namespace GalreTo.Producers.ServiceModel
                 invoke.ReturnType = new CodeTypeReference(typeof(string));
                 invoke.Name = "Validate";
                 invoke.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
-                invoke.Parameters.Add(new CodeParameterDeclarationExpression(BindingFlagsTypeName, "invokeFlags"));
+                invoke.Parameters.Add(new CodeParameterDeclarationExpression(typeof(BindingFlags), "invokeFlags"));
 
                 proxyType.Members.Add(invoke);
 
@@ -271,13 +267,13 @@ namespace GalreTo.Producers.ServiceModel
 
                 // A Local flag takes priority: when Local and Remote are both set, only the local
                 // validation runs. When neither is set, the dispatcher returns null.
-                test.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("invokeFlags"), new CodeTypeReference(BindingFlagsTypeName), "Local", true);
+                test.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("invokeFlags"), typeof(BindingFlags), BindingFlags.Local.ToString(), true);
                 test.TrueStatements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "ValidateLocal", new CodeArgumentReferenceExpression("culture"))));
 
                 test = new CodeConditionStatement();
                 invoke.Statements.Add(test);
 
-                test.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("invokeFlags"), new CodeTypeReference(BindingFlagsTypeName), "Remote", true);
+                test.Condition = CodeDomUtilities.CreateEnumFlagsTest(new CodeArgumentReferenceExpression("invokeFlags"), typeof(BindingFlags), BindingFlags.Remote.ToString(), true);
                 test.TrueStatements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "ValidateRemote", new CodeArgumentReferenceExpression("culture"))));
 
                 invoke.Statements.Add(new CodeMethodReturnStatement(new CodePrimitiveExpression(null)));
@@ -291,7 +287,7 @@ namespace GalreTo.Producers.ServiceModel
 
                 proxyType.Members.Add(proxyInvoke);
 
-                proxyInvoke.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Validate", new CodeArgumentReferenceExpression("culture"), CodeDomUtilities.GetEnumValueExpression(new CodeTypeReference(BindingFlagsTypeName), "Local"))));
+                proxyInvoke.Statements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Validate", new CodeArgumentReferenceExpression("culture"), CodeDomUtilities.GetEnumValueExpression(typeof(BindingFlags), BindingFlags.Local.ToString()))));
             }
 
             #endregion

@@ -67,6 +67,14 @@ namespace GalreTo.Runtime
     }
 
     /// <summary>
+    /// Defines an entity held in a keyed collection (set type Lazy or Full); TKey is the type of
+    /// its collection key property.
+    /// </summary>
+    public interface IGalreToCollectionEntity<TKey> : IGalreToEntity
+    {
+    }
+
+    /// <summary>
     /// Defines a light entity filled from a data reader.
     /// </summary>
     public interface IGalreToLightEntity
@@ -502,6 +510,24 @@ namespace GalreTo.Runtime.ServiceModel
 
         /// <summary>Gets the entity display name.</summary>
         string EntityDisplayName { get; }
+    }
+
+    /// <summary>
+    /// Defines a service client entity held in a keyed collection; TKey is the type of its
+    /// collection key property.
+    /// </summary>
+    public interface IGalreToCollectionEntity<TKey> : IGalreToEntity
+    {
+    }
+
+    /// <summary>
+    /// Where a service client entity runs a call (its validation): on the client, on the server.
+    /// </summary>
+    [Flags]
+    public enum BindingFlags
+    {
+        Local = 0x1,
+        Remote = 0x2,
     }
 
 

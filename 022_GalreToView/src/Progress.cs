@@ -100,6 +100,7 @@ namespace GalreTo.View
 
             if (!di.Exists)
             {
+                this.BeginInvoke(new Advance(AdvanceProgressBar), new object[] { 100, null });
                 return;
             }
 
@@ -217,7 +218,8 @@ namespace GalreTo.View
             _cachePath = cachePath;
 
             this.Text = "Deleting cache '" + cachePath + "' ...";
-            this.StartBackgroundThread(new ThreadStart(this.DeleteCache));
+            // started once the dialog is shown: the thread reports through BeginInvoke, which needs the window
+            this.Shown += delegate { this.StartBackgroundThread(new ThreadStart(this.DeleteCache)); };
             this.ShowDialog(owner);
         }
 
@@ -231,7 +233,8 @@ namespace GalreTo.View
             _loadOptions = loadOptions;
 
             this.Text = "Loading '" + fileName + "' ...";
-            this.StartBackgroundThread(new ThreadStart(this.LoadProject));
+            // started once the dialog is shown: the thread reports through BeginInvoke, which needs the window
+            this.Shown += delegate { this.StartBackgroundThread(new ThreadStart(this.LoadProject)); };
             this.ShowDialog(owner);
 
             // After a cancel, any project the worker produced is discarded.

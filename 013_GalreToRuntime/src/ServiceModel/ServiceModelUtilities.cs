@@ -233,7 +233,7 @@ namespace GalreTo.Runtime.ServiceModel
 			if (stream == null)
 				return null;
 
-			FieldInfo fi = stream.GetType().GetField("message", BindingFlags.NonPublic | BindingFlags.Instance);
+			FieldInfo fi = stream.GetType().GetField("message", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			if (fi == null)
 				return null;
 

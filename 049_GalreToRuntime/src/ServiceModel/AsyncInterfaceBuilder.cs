@@ -367,7 +367,7 @@ namespace GalreTo.Runtime.ServiceModel
             // too, so an existing async pair is not wrapped again.
             if (syncMethod.Name.StartsWith("end", StringComparison.OrdinalIgnoreCase))
             {
-                MethodInfo mib = syncInterfaceType.GetMethod("Begin" + syncMethod.Name.Substring(3), BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod);
+                MethodInfo mib = syncInterfaceType.GetMethod("Begin" + syncMethod.Name.Substring(3), System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod);
                 if (mib != null)
                 {
                     OperationContractAttribute opcb = GetOperationContractAttribute(mib);

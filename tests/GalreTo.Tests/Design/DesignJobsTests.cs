@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using GalreTo.Model.Design;
+using FolderNameEditor = GalreTo.Model.Design.FolderNameEditor;
 using Xunit;
 
 namespace GalreTo.Tests.Design

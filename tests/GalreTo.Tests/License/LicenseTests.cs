@@ -68,6 +68,12 @@ namespace GalreTo.Tests.License
         }
 
         [Fact]
+        public void KeyEntryDialogCannotBeBuiltWithoutItsHiddenIconKey()
+        {
+            Assert.Throws<ArgumentNullException>(() => new InputRouter());
+        }
+
+        [Fact]
         public void ActivationPromptOpensClosesAndServerRefuses()
         {
             List<string> opened = new List<string>();

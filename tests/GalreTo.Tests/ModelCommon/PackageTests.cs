@@ -7,6 +7,8 @@ using Xunit;
 
 namespace GalreTo.Tests.ModelCommon
 {
+    using Package = GalreTo.Model.Common.Packaging.Package;
+
     public class PackageTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "mc-pkg-" + Guid.NewGuid().ToString("N"));

@@ -9,6 +9,8 @@ using OfficeList = GalreTo.Runtime.Office.SharePoint.Lists.List;
 
 namespace GalreTo.Tests.Web
 {
+    using View = GalreTo.Runtime.Office.SharePoint.Lists.View;
+
     /// <summary>A list of two tasks, as generated lists are: fields set in the constructor, rows from GetData.</summary>
     public class TaskList : OfficeList
     {

@@ -177,6 +177,49 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Gets the member whose numeric value equals a typed value (or that a value text names), or null.
+        /// </summary>
+        public EnumerationValue GetValue(object typedValue)
+        {
+            if (typedValue == null)
+                return null;
+
+            string text = typedValue as string;
+            object number = text != null ? GetTypedValue(text) : typedValue;
+            if (number == null)
+                return null;
+
+            long value = Convert.ToInt64(number, CultureInfo.InvariantCulture);
+            foreach (EnumerationValue member in _values)
+            {
+                if (member.NumericValue == value)
+                    return member;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Gets a value as the enumeration's underlying integer type; null gives 0.
+        /// </summary>
+        public object GetUnderlyingTypedValue(object value)
+        {
+            return Convert.ChangeType(value ?? 0, UnderlyingType, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Gets whether the model default is the CLR default (0).
+        /// </summary>
+        [Browsable(false)]
+        public bool IsSameClrDefaultValue
+        {
+            get
+            {
+                object value = GetTypedValue(DefaultValue);
+                return value == null || Convert.ToInt64(value, CultureInfo.InvariantCulture) == 0;
+            }
+        }
+
+        /// <summary>
         /// Gets the text of the number a value added after the last one takes by default.
         /// </summary>
         public string GetDefaultValueText()

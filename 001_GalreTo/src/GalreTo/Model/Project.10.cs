@@ -131,6 +131,15 @@ namespace GalreTo.Model
         }
 
         /// <summary>
+        /// Gets the project's "expandObjectPropertiesForSerialization" setting (default false).
+        /// </summary>
+        [Browsable(false)]
+        public bool MustExpandObjectPropertiesForSerialization
+        {
+            get { return XmlUtilities.GetAttribute(Element, "expandObjectPropertiesForSerialization", false); }
+        }
+
+        /// <summary>
         /// Gets or sets a value that determines if default forms must be inferred.
         /// </summary>
         [Category("UI"), DisplayName("Create Default Forms"), ModelValue(true, NodeName = "createDefaultForms"), ModelLevel(ModelLevel.Advanced)]

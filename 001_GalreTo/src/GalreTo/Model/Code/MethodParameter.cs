@@ -31,6 +31,15 @@ namespace GalreTo.Model.Code
         private FieldCollection _fields;
         private int _childIndex;
 
+        /// <summary>
+        /// Gets the parameter name in generated code (camel-cased, as BaseType.ParameterName).
+        /// </summary>
+        [Browsable(false)]
+        public string ParameterName
+        {
+            get { return GalreTo.Runtime.Utilities.ConvertUtilities.Camel(Name); }
+        }
+
         internal MethodParameter(Method method, int index, XmlElement element, Property property)
             : base(method, index, element)
         {

@@ -83,6 +83,24 @@ namespace GalreTo.Model.Rules
         }
 
         /// <summary>
+        /// Gets the runtime type name resolved to a loaded type, or null.
+        /// </summary>
+        [Browsable(false)]
+        public Type RuntimeType
+        {
+            get { return RuntimeTypeName == null ? null : ConvertUtilities.GetType(RuntimeTypeName); }
+        }
+
+        /// <summary>
+        /// Gets the runtime type name as generated code writes it.
+        /// </summary>
+        [Browsable(false)]
+        public string ResolvedRuntimeType
+        {
+            get { return RuntimeType != null ? RuntimeType.FullName : RuntimeTypeName; }
+        }
+
+        /// <summary>
         /// Called when a message declared in the rule element has been loaded.
         /// </summary>
         internal protected virtual void OnMessageLoaded(Message message)

@@ -22,6 +22,20 @@ namespace GalreTo.Model.Design.Rules
         }
 
         /// <summary>
+        /// Gets the errors of a rule instance: a rule without its element or runtime type name.
+        /// </summary>
+        public static IEnumerable<string> ValidateRule(GalreTo.Model.Rules.BaseRule rule)
+        {
+            if (rule == null)
+                throw new ArgumentNullException("rule");
+
+            if (rule.Rule == null)
+                yield return "the rule has no model element";
+            else if (rule.RuntimeTypeName == null)
+                yield return "the rule has no runtime type name";
+        }
+
+        /// <summary>
         /// Gets or sets the project the rule is created in.
         /// </summary>
         [Browsable(false)]

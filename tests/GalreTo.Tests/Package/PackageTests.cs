@@ -1,0 +1,49 @@
+// Under Mono the package can't be sited (ThreadHelper reads WPF's Application.Current) and a project node can't be
+// built (CustomThreadPool calls kernel32's CreateIoCompletionPort): jobs 1 and 2 are followed through the code in the
+// README. Here run the package's own command target (job 1's About command), the About and Options pages (job 3)
+// and the licence report of the project's property page and the package (job 2's refusal as the package shows it).
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using GalreTo.Modeler.Package;
+using GalreTo.Modeler.Package.Design;
+using GalreTo.Modeler.Package.PropertyPages;
+using Xunit;
+using IVsInstalledProduct = Microsoft.VisualStudio.Shell.Interop.IVsInstalledProduct;
+using IOleCommandTarget = Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget;
+
+namespace GalreTo.Tests.Package
+{
+    public class PackageTests
+    {
+        [Fact]
+        public void AboutCommandOpensAboutAndOptionsPageEndsInLicenceRefusal()
+        {
+            About shown = null;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                // closes the modal About box the command opens
+                timer.Tick += (s, e) => { shown = Application.OpenForms.OfType<About>().FirstOrDefault(); if (shown != null) shown.Close(); };
+                timer.Start();
+                Guid commandSet = Constants.GuidPackageCmdSet;
+                ((IOleCommandTarget)new GalreToPackage()).Exec(ref commandSet, 8257, 0, IntPtr.Zero, IntPtr.Zero);
+            }
+            Assert.Equal(shown.BackgroundImage.Size, shown.ClientSize);
+            Assert.NotNull(shown.Icon);
+
+            // The Options page's window is an OptionsControl; its AdvancedPropertyGrid reads licence-held strings.
+            Assert.Throws<LicenseException>(() => new OptionsControl());
+        }
+
+        [Fact]
+        public void WithoutLicenceProjectPageAndProductDetailsReportNotActivated()
+        {
+            Assert.IsType<NotActivatedPropertyPageControl>(((BasePropertyPage)new GeneralPropertyPage()).Control);
+
+            string details;
+            ((IVsInstalledProduct)new GalreToPackage()).ProductDetails(out details);
+            Assert.EndsWith("Product is not activated", details);
+        }
+    }
+}

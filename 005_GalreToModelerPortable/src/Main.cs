@@ -388,6 +388,16 @@ namespace GalreTo.Modeler.Portable
 			this._propertyGrid.Visible = true;
 			this.splitContainer1.Visible = true;
 
+			this.LoadSurfaces();
+
+			this.UpdateErrors();
+		}
+
+		// Its own method: its body names the WPF surface hosts, which Mono cannot compile, so the
+		// model load above never has to.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void LoadSurfaces()
+		{
 			foreach (TabPage page in this.SurfacesTab.TabPages)
 			{
 				foreach (Control control in page.Controls)
@@ -422,8 +432,6 @@ namespace GalreTo.Modeler.Portable
 
 				page.Controls.Add(host);
 			}
-
-			this.UpdateErrors();
 		}
 
 		/// <summary>

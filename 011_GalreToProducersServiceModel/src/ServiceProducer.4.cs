@@ -224,11 +224,11 @@ namespace GalreTo.Producers.ServiceModel
 
 			// A keyed collection uses the resolved key property type as its first generic
 			// argument; for example a set whose key property is an int becomes
-			// CodeFluentEntityCollection<int, ProxyType>.
+			// GalreToEntityCollection<int, ProxyType>.
 			if (set.IsCollection)
-				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType("GalreTo.Runtime.ServiceModel.CodeFluentEntityCollection`2", ResolveType(null, set.ItemEntity.CollectionKeyProperty.ClrFullTypeName, TypeConversion.All).BaseType, set.ItemEntity.ProxyClrFullTypeName));
+				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(GalreToEntityCollection<,>), ResolveType(null, set.ItemEntity.CollectionKeyProperty.ClrFullTypeName, TypeConversion.All).BaseType, set.ItemEntity.ProxyClrFullTypeName));
 			else
-				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType("GalreTo.Runtime.ServiceModel.CodeFluentEntityList`1", set.ItemEntity.ProxyClrFullTypeName));
+				proxyType.BaseTypes.Add(CodeDomUtilities.GetGenericType(typeof(GalreToEntityList<>), set.ItemEntity.ProxyClrFullTypeName));
 
 			proxyType.BaseTypes.Add(typeof(IGalreToSet));
 			proxyType.BaseTypes.Add(typeof(ITraceable));

@@ -15,7 +15,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
     /// <summary>
     /// Represents a GalreTo data entity source control.
     /// </summary>
-    public class EntityDataSourceControl : DataSourceControl
+    public class EntityDataSourceControl : System.Web.UI.DataSourceControl
     {
         /// <summary>
         /// Sets the view name to DefaultView.

@@ -92,6 +92,48 @@ namespace GalreTo.Tests.Modeler
             Assert.Contains("LicenseException", text);
         }
 
+        // Tools > Icon Cache Tools and the templates cache clearing need no project and no licence. The clearing is run on
+        // a folder of its own (the menu clears the shared default templates cache): its dialog must close by itself, also
+        // when the folder is missing.
+        [Fact]
+        public void ModelExplorerCacheToolsRunWithoutProject()
+        {
+            RunSta(() =>
+            {
+                string cache = Path.Combine(Path.GetTempPath(), "modeler-cache-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(cache, "sub"));
+                File.WriteAllText(Path.Combine(cache, "a.cs"), "");
+                File.WriteAllText(Path.Combine(cache, "sub", "b.cs"), "");
+                new GalreTo.View.Progress().ShowDeleteCacheDialog(null, cache);
+                Assert.Empty(Directory.GetFileSystemEntries(cache));
+                Directory.Delete(cache);
+                new GalreTo.View.Progress().ShowDeleteCacheDialog(null, cache);
+
+                var form = new GalreTo.View.ViewForm();
+                form.Show();
+                bool enabled = false;
+                var answerer = new System.Windows.Forms.Timer { Interval = 300 };
+                answerer.Tick += (s, e) =>
+                {
+                    foreach (Form open in Application.OpenForms)
+                    {
+                        if (open is GalreTo.View.IconCache)
+                        {
+                            open.Controls["textBoxExtension"].Text = ".txt";
+                            enabled = open.Controls["buttonSaveAs"].Enabled && ((PictureBox)open.Controls["pictureBox1"]).Image != null;
+                            open.Close();
+                            return;
+                        }
+                    }
+                };
+                answerer.Start();
+                ((MenuItem)form.GetType().GetField("menuIconCache", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick();
+                answerer.Dispose();
+                form.Close();
+                Assert.True(enabled);
+            });
+        }
+
         [Fact]
         public void HeadlessExportEndsAtTheLicenceGateWithoutWindowOrImage()
         {

@@ -27,7 +27,7 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
         protected override void ProduceType()
         {
-            CodeType.BaseTypes.Add("GalreTo.Runtime.Web.UI.WebControls.DataSourceControl");
+            CodeType.BaseTypes.Add(typeof(GalreTo.Runtime.Web.UI.WebControls.DataSourceControl));
 
         	// The default command is set to the load-all method only when the entity has one.
         	if (Entity.LoadAllMethod != null)

@@ -18,7 +18,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
     [ParseChildren(true)]
     [PersistChildren(false)]
     [DefaultProperty("TypeName")]
-    public class EntityDataSource : DataSourceControl
+    public class EntityDataSource : System.Web.UI.DataSourceControl
     {
         /// <summary>
         /// The default page size.

@@ -510,6 +510,12 @@ namespace GalreTo.Runtime.ServiceModel
 
         /// <summary>Gets the entity display name.</summary>
         string EntityDisplayName { get; }
+
+        /// <summary>Saves the entity through the service.</summary>
+        bool Save();
+
+        /// <summary>Deletes the entity through the service.</summary>
+        bool Delete();
     }
 
     /// <summary>

@@ -110,6 +110,8 @@ namespace GalreTo.Tests.Modeler
                 new GalreTo.View.Progress().ShowDeleteCacheDialog(null, cache);
 
                 var form = new GalreTo.View.ViewForm();
+                BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                form.GetType().GetField("_firstTime", flags).SetValue(form, false); // the runner's arguments are no model
                 form.Show();
                 bool enabled = false;
                 var answerer = new System.Windows.Forms.Timer { Interval = 300 };
@@ -127,7 +129,7 @@ namespace GalreTo.Tests.Modeler
                     }
                 };
                 answerer.Start();
-                ((MenuItem)form.GetType().GetField("menuIconCache", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick();
+                ((MenuItem)form.GetType().GetField("menuIconCache", flags).GetValue(form)).PerformClick();
                 answerer.Dispose();
                 form.Close();
                 Assert.True(enabled);
@@ -150,10 +152,20 @@ namespace GalreTo.Tests.Modeler
             Assert.False(File.Exists(image));
         }
 
+        // File > Open ends in Reload's error box with this exception; the load itself names no WPF type, so Mono runs it.
         [Fact]
-        public void PortableModelerOpensItsWindowWithoutWpf()
+        public void PortableModelerOpensItsWindowAndItsLoadReachesTheLicenceGate()
         {
-            RunSta(() => ShowAndClose(new GalreTo.Modeler.Portable.Main()));
+            RunSta(() =>
+            {
+                var form = new GalreTo.Modeler.Portable.Main();
+                form.Show();
+                BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                form.GetType().GetField("_fileName", flags).SetValue(form, WriteModel());
+                var e = Assert.Throws<TargetInvocationException>(() => form.GetType().GetMethod("SafeReload", flags).Invoke(form, null));
+                Assert.IsType<GalreTo.Runtime.GalreToLicenseException>(e.InnerException.InnerException);
+                form.Close();
+            });
         }
 
         [Fact]

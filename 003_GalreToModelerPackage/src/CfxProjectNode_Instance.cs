@@ -62,7 +62,7 @@ namespace GalreTo.Modeler.Package
                                 GalreTo.Model.Common.Packaging.Package package = new GalreTo.Model.Common.Packaging.Package();
                                 package.Open(templateModelFilePath);
 
-                                package.CopyTo(directoryName, PackageCopyOptions.None, null, (string source, string destination) =>
+                                package.CopyTo(directoryName, PackageCopyOptions.KeepRoot | PackageCopyOptions.KeepRelativePath, null, (string source, string destination) =>
                                     {
                                         var pt = Perceived.GetPerceivedType(destination).PerceivedType;
                                         Tracer.TraceRanges.Trace(TraceLevel.Verbose, "PackageFileCopiedCallback source:" + source + " pszExt:" + destination + " pt:" + pt);

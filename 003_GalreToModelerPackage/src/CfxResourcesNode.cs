@@ -411,7 +411,7 @@ namespace GalreTo.Modeler.Package
             // copied file becomes an imported part of the root model part.
             if (defaultPartImportMode == PartImportMode.Merge)
             {
-                templatePackage.CopyTo(projectNode.Package.DirectoryPath, PackageCopyOptions.Overwrite, 
+                templatePackage.CopyTo(projectNode.Package.DirectoryPath, PackageCopyOptions.CopyOnlyIfNewer | PackageCopyOptions.ApplyProjectTemplateParameters | PackageCopyOptions.ApplyItemTemplateParameters, 
                     delegate(string source, string destination)
                     {
                         // This filter runs for each file before it is copied. Returning true lets
@@ -454,7 +454,7 @@ namespace GalreTo.Modeler.Package
                 // separate project, so that only selected node types are moved into the current
                 // project, one by one, and each can be assigned to a part.
                 string temporaryDirectoryPath = Path.Combine(Path.GetTempPath(), "CodeFluent.AddNewItem");
-                templatePackage.CopyTo(temporaryDirectoryPath, PackageCopyOptions.Overwrite, null, 
+                templatePackage.CopyTo(temporaryDirectoryPath, PackageCopyOptions.Overwrite | PackageCopyOptions.CopyOnlyIfNewer | PackageCopyOptions.ApplyProjectTemplateParameters | PackageCopyOptions.ApplyItemTemplateParameters, null, 
                     delegate(string source, string destination)
                     {
                         ReplaceFile(projectNode.Package.Project, name, destination);

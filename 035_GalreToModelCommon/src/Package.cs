@@ -177,6 +177,15 @@ namespace GalreTo.Model.Common
 		}
 
 		/// <summary>
+		/// Determines if a copy is left out: with CopyOnlyIfNewer and without Overwrite, a target that is not older than its source stays.
+		/// </summary>
+		protected static bool IsCopySkipped(string source, string destination, PackageCopyOptions options)
+		{
+			return (options & (PackageCopyOptions.Overwrite | PackageCopyOptions.CopyOnlyIfNewer)) == PackageCopyOptions.CopyOnlyIfNewer
+				&& File.Exists(destination) && File.GetLastWriteTimeUtc(destination) >= File.GetLastWriteTimeUtc(source);
+		}
+
+		/// <summary>
 		/// Compute a relative path to the specified <paramref name="filePath"/>.
 		/// </summary>
 		/// <param name="filePath">
@@ -1144,14 +1153,14 @@ namespace GalreTo.Model.Common
                 throw new ArgumentException(null, "directoryPath");
             }
 
-            bool overwrite = (options & PackageCopyOptions.Overwrite) == PackageCopyOptions.Overwrite;
+            bool overwrite = (options & (PackageCopyOptions.Overwrite | PackageCopyOptions.CopyOnlyIfNewer)) != 0;
             bool setWritable = (options & PackageCopyOptions.MakeWritable) == PackageCopyOptions.MakeWritable;
 
             if (this.IsArchive)
             {
                 string destinationPath = Path.Combine(directoryPath, Path.GetFileName(_filePath));
 
-                if (callback != null && !callback(this._filePath, destinationPath))
+                if ((callback != null && !callback(this._filePath, destinationPath)) || IsCopySkipped(this._filePath, destinationPath, options))
                 {
                     return;
                 }
@@ -1200,7 +1209,7 @@ namespace GalreTo.Model.Common
                 {
                     string destinationPath = CombinePartPath(directoryPath, part.RelativePath);
 
-                    if (callback == null || callback(part.AbsoluteFilePath, destinationPath))
+                    if ((callback == null || callback(part.AbsoluteFilePath, destinationPath)) && !IsCopySkipped(part.AbsoluteFilePath, destinationPath, options))
                     {
                         IOUtilities.PathCreateDirectory(destinationPath);
 
@@ -1301,7 +1310,7 @@ namespace GalreTo.Model.Common
 
                         if (IOUtilities.FileExists(source))
                         {
-                            if (callback == null || callback(source, destination))
+                            if ((callback == null || callback(source, destination)) && !IsCopySkipped(source, destination, options))
                             {
                                 IOUtilities.PathCreateDirectory(destination);
 

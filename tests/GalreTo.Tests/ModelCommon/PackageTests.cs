@@ -53,6 +53,32 @@ namespace GalreTo.Tests.ModelCommon
         }
 
         [Fact]
+        public void CopyOnlyIfNewerKeepsNewerTargetsAndOverwriteReplacesThem()
+        {
+            string src = Path.Combine(_dir, "src"), kept = Path.Combine(_dir, "kept");
+            Directory.CreateDirectory(Path.Combine(src, "Sub"));
+            File.Copy(Path.Combine(_dir, "Sample.Shared.cfp"), Path.Combine(src, "Sub", "Part.cfp"));
+            File.WriteAllText(Path.Combine(src, "Root.cfp"), "<cf:project xmlns:cf=\"http://www.sytara.com/codefluent/2005/1\"><cf:import path=\"Sub/Part.cfp\" /></cf:project>");
+            Package package = new Package();
+            package.Open(Path.Combine(src, "Root.cfp"));
+
+            package.CopyTo(kept, PackageCopyOptions.KeepRoot | PackageCopyOptions.KeepRelativePath);
+            Assert.True(File.Exists(Path.Combine(kept, "Sub", "Part.cfp")));
+
+            // CopyOnlyIfNewer keeps a target newer than its source and replaces an older one; Overwrite replaces both.
+            string root = Path.Combine(kept, "Root.cfp"), part = Path.Combine(kept, "Sub", "Part.cfp");
+            File.WriteAllText(root, "newer");
+            File.SetLastWriteTimeUtc(root, DateTime.UtcNow.AddDays(1));
+            File.WriteAllText(part, "older");
+            File.SetLastWriteTimeUtc(part, DateTime.UtcNow.AddDays(-1));
+            package.CopyTo(kept, PackageCopyOptions.KeepRoot | PackageCopyOptions.KeepRelativePath | PackageCopyOptions.CopyOnlyIfNewer);
+            Assert.Equal("newer", File.ReadAllText(root));
+            Assert.Contains("Customer", File.ReadAllText(part));
+            package.CopyTo(kept, PackageCopyOptions.KeepRoot | PackageCopyOptions.KeepRelativePath | PackageCopyOptions.CopyOnlyIfNewer | PackageCopyOptions.Overwrite);
+            Assert.Contains("Sub/Part.cfp", File.ReadAllText(root));
+        }
+
+        [Fact]
         public void MissingOrCorruptPackageRaisesIOError()
         {
             string corrupt = Path.Combine(_dir, "Corrupt.cfx");

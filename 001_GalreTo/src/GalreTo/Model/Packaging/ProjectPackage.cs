@@ -1145,7 +1145,7 @@ namespace GalreTo.Model.Packaging
                 return;
             }
 
-            bool overwrite = ((options & PackageCopyOptions.Overwrite) == PackageCopyOptions.Overwrite);
+            bool overwrite = ((options & (PackageCopyOptions.Overwrite | PackageCopyOptions.CopyOnlyIfNewer)) != 0);
 
             foreach (string referenceName in this.Project.GetProjectReferenceFileNames())
             {
@@ -1173,7 +1173,7 @@ namespace GalreTo.Model.Packaging
 
                     // A null callback copies every reference. Otherwise the callback can veto each
                     // one.
-                    if (callback == null || callback(referencePath, path))
+                    if ((callback == null || callback(referencePath, path)) && !IsCopySkipped(referencePath, path, options))
                     {
                         IOUtilities.PathCreateDirectory(path);
                         if (overwrite)
@@ -1182,7 +1182,7 @@ namespace GalreTo.Model.Packaging
                         }
                         else
                         {
-                            // Without Overwrite, File.Copy throws IOException when the target
+                            // Without Overwrite or CopyOnlyIfNewer, File.Copy throws IOException when the target
                             // already exists, and that ends the whole loop.
                             System.IO.File.Copy(referencePath, path);
                         }

@@ -18,7 +18,7 @@ using GalreTo.Model.Rules;
 using System.ServiceModel;
 using System.CodeDom.Compiler;
 using GalreTo.Runtime.BinaryServices;
-using IGalreToEntity = GalreTo.Runtime.IGalreToEntity;
+using IGalreToEntity = GalreTo.Runtime.ServiceModel.IGalreToEntity;
 
 namespace GalreTo.Producers.ServiceModel
 {

@@ -21,7 +21,7 @@ using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.ServiceModel;
 
 using GalreTo.Producers.ServiceModel.Resources;
-using IGalreToEntity = GalreTo.Runtime.IGalreToEntity;
+using IGalreToEntity = GalreTo.Runtime.ServiceModel.IGalreToEntity;
 using ConcurrencyMode = GalreTo.Model.ConcurrencyMode;
 
 namespace GalreTo.Producers.ServiceModel

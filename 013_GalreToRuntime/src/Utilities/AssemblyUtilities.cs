@@ -22,7 +22,16 @@ namespace GalreTo.Runtime.Utilities
             if (provider == null)
                 return null;
 
-            object[] attributes = provider.GetCustomAttributes(typeof(T), true);
+            object[] attributes;
+            try
+            {
+                attributes = provider.GetCustomAttributes(typeof(T), true);
+            }
+            catch (FileNotFoundException)
+            {
+                // Another attribute of the provider names an assembly that is not there (WPF under Mono): none can be read.
+                return null;
+            }
             return attributes != null && attributes.Length > 0 ? (T)attributes[0] : null;
         }
 

@@ -77,11 +77,12 @@ namespace GalreTo.Tests.License
         public void ActivationPromptOpensClosesAndServerRefuses()
         {
             List<string> opened = new List<string>();
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             using (Timer timer = new Timer { Interval = 100 })
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Except(before).ToList())
                     {
                         opened.Add(form.GetType().Name);
                         form.Close();

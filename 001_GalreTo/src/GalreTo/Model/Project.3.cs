@@ -159,13 +159,14 @@ namespace GalreTo.Model
 
 		/// <summary>
 		/// Loads the saved package in the build program without producing files, and returns the
-		/// errors it reports. The load and background options are passed on to the build program.
+		/// errors it reports. The build program loads the package as its command line gives it, so
+		/// the load and background options are not passed on.
 		/// </summary>
 		public ErrorCollection ParseOutOfProcess(ProjectLoadOptions loadOptions, OptionsBuildPlatform buildPlatform, BackgroundOptions backgroundOptions)
 		{
 			ProductionOptions options = new ProductionOptions();
 			options.Flags = ProductionOptionsFlags.DoNotProduceFiles | ProductionOptionsFlags.DontProduceInstances;
-			ProductionResults results = ProduceOutOfProcess(options, null, buildPlatform, "/lo:" + (long)loadOptions + " /bo:" + (int)backgroundOptions);
+			ProductionResults results = ProduceOutOfProcess(options, null, buildPlatform, null);
 			ErrorCollection errors = new ErrorCollection();
 			if (results != null)
 			{

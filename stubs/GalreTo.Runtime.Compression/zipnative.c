@@ -3,7 +3,7 @@
  * (GalreTo.Runtime.Compression.dll). It implements the 17 entry points over minizip and zlib
  * (Debian packages libminizip-dev and zlib1g-dev). Results are HRESULTs: 0 on success,
  * 0x8088xxxx (the facility ZipFile checks) with a minizip or local error code on failure.
- * Paths given as UTF-16 (LPWStr) are converted to UTF-8; entry names are stored as UTF-8 with
+ * Paths given as UTF-16 (LPWStr) are converted to UTF-8 with '/' for '\'; entry names are stored as UTF-8 with
  * general purpose bit 11 set.
  *
  * Build: gcc -shared -fPIC -O2 -o GalreTo.Runtime.Compression.dll zipnative.c -lminizip -lz
@@ -39,7 +39,7 @@ typedef struct
     int fileOpen;
 } ZipHandle;
 
-/* Converts a NUL-terminated UTF-16 string to a newly allocated UTF-8 string. */
+/* Converts a NUL-terminated UTF-16 file path to a newly allocated UTF-8 string; the product's '\' separators become '/'. */
 static char *utf16_to_utf8(const uint16_t *s)
 {
     size_t n = 0, i = 0, o = 0;
@@ -60,7 +60,7 @@ static char *utf16_to_utf8(const uint16_t *s)
             i++;
         }
         if (c < 0x80)
-            r[o++] = (char)c;
+            r[o++] = c == '\\' ? '/' : (char)c;
         else if (c < 0x800)
         {
             r[o++] = (char)(0xC0 | (c >> 6));

@@ -101,6 +101,13 @@ public class Item
     public string md5 { get; set; }
 
     /// <summary>
+    /// Records are equal when the fields <see cref="ItemComparer"/> compares are equal.
+    /// </summary>
+    public override bool Equals(object obj) => ItemComparer.Equals(this, obj as Item);
+
+    public override int GetHashCode() => ItemComparer.GetHashCode(this);
+
+    /// <summary>
     /// Record of a local file written by the user: its id marker (a new one when it has none), its
     /// version marker or else a new version from the user and the file's write time, its size and MD5.
     /// </summary>

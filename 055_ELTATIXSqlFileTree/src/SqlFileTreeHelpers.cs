@@ -659,8 +659,8 @@ public static class SqlFileTreeHelpers
             return false;
         }
 
-        // The record's prefix is decoded into a relative directory with '\' separators and joined
-        // to the bucket directory.
+        // The record's prefix is decoded into a relative directory with the system's separators and
+        // joined to the bucket directory.
         var fullLocalPath = Path.Combine(bucketDirectory, sourceFile.prefix.FromHexPrefix('\\'));
 
         switch (changeType)

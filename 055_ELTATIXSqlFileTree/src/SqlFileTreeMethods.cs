@@ -403,7 +403,20 @@ public static class SqlFileTreeMethods
     var newItems = new List<Item>();
     
     var deletedList = tempList.Except(lastList, Item.ItemComparer).ToList();
-    var createdList = tempList.Except(lastList, Item.ItemComparer).ToList();
+    var createdList = lastList.Except(tempList, Item.ItemComparer).ToList();
+
+    foreach (var deletedFile in createdList)
+    {
+      // a file still found under its name and prefix was changed, not deleted: it is compared below
+      if (deletedList.Any(a => a.orig_name == deletedFile.orig_name && (a.prefix ?? string.Empty) == (deletedFile.prefix ?? string.Empty)))
+      {
+        continue;
+      }
+
+      var filePath = Path.Combine(bucketDirectory, deletedFile.prefix.FromHexPrefix('\\'));
+      var fileEvent = new FileSystemEventArgs(WatcherChangeTypes.Deleted, filePath, deletedFile.orig_name);
+      s_syncList.Add(fileEvent, 0L);
+    }
     
     if (!deletedList.Any()) return newItems;
     var resetItems = new List<Item>();

@@ -71,10 +71,10 @@ public static class StringExtensions
 
     /// <summary>
     /// Relative path of a prefix: the decoded folder names joined by the separator, without a
-    /// trailing one.
+    /// trailing one; '\' asks for the system's separator.
     /// </summary>
     public static string FromHexPrefix(this string prefix, char separator = '/') =>
-        string.Join(separator, (prefix ?? string.Empty).Split(s_separators, StringSplitOptions.RemoveEmptyEntries).Select(x => x.FromHexString()));
+        string.Join(separator == '\\' ? Path.DirectorySeparatorChar : separator, (prefix ?? string.Empty).Split(s_separators, StringSplitOptions.RemoveEmptyEntries).Select(x => x.FromHexString()));
 
     /// <summary>
     /// Files directly in the directory that are worth syncing: hidden and system files, Office

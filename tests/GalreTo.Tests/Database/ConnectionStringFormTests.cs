@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Database
 {
-    // Job 7: the connection string editor dialog, shown under Xvfb, gives back the edited string.
+    // The connection string editor dialog, shown under Xvfb, gives back the edited string.
     public class ConnectionStringFormTests
     {
         private static TextBox FindTextBox(Control parent)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Database
 {
-    // Job 1: the database client exe, run as its user runs it.
+    // The database client exe, run as its user runs it: help, argument errors, and a pivot run that stops at the connection.
     public class DatabaseClientTests
     {
         private static string Run(string arguments)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Database
 {
-    // Job 5: a stored procedure call through the MySQL and PostgreSQL persistence hooks.
+    // A stored procedure call through the MySQL and PostgreSQL persistence hooks.
     public class PersistenceHookTests
     {
         // Creates the database with the script, then calls customer_LoadByName("Bob", 1) through a

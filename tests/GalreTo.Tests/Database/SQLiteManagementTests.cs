@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Database
 {
-    // Job 4: SQLite schema reading on a file made by the test.
+    // SQLite schema reading (tables, columns, keys) on a file made by the test.
     public class SQLiteManagementTests
     {
         [Fact]

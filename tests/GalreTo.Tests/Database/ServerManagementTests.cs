@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Database
 {
-    // Jobs 2 and 3: management classes against MariaDB and PostgreSQL on loopback (started by .ci/run).
+    // The management classes against MariaDB and PostgreSQL on loopback (started by .ci/run).
     public class ServerManagementTests
     {
         private static Stream Script(string text)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Database
 {
-    // Job 6: SQL Server CE and Oracle run up to the engine, which only their stand-ins provide here;
+    // SQL Server CE and Oracle run up to the engine, which only their stand-ins provide here;
     // Azure blobs go to the storage client's local-folder stand-in.
     public class StandInProviderTests
     {

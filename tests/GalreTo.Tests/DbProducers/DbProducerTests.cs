@@ -8,7 +8,7 @@ namespace GalreTo.Tests.DbProducers
 {
     public class DbProducerTests
     {
-        // job 1: created from the typeName as Producer.GetNewInstance does (AssemblyUtilities.GetType + Activator).
+        // Each database producer is created from its typeName as Producer.GetNewInstance does (AssemblyUtilities.GetType + Activator).
         [Theory]
         [InlineData("GalreTo.Producers.SqlServer.SqlServerProducer, GalreTo.Producers.SqlServer")]
         [InlineData("GalreTo.Producers.SqlServer.SqlAzureProducer, GalreTo.Producers.SqlServer")]
@@ -27,7 +27,7 @@ namespace GalreTo.Tests.DbProducers
             Assert.IsAssignableFrom<IProducer>(Activator.CreateInstance(type));
         }
 
-        // job 3: Oracle's 30-character limit: long names are cut to 26 characters plus a CRC, so close names stay apart.
+        // Oracle's 30-character limit: long names are cut to 26 characters plus a CRC, so close names stay apart.
         [Fact]
         public void OracleNamesAreCutTo30WithACrc()
         {
@@ -40,7 +40,7 @@ namespace GalreTo.Tests.DbProducers
             Assert.Equal(cut, new OracleTablesProducer(new OracleProducer()).NormalizeIdentifier(longName));
         }
 
-        // job 3: PostgreSQL quotes once, turns inner quotes into '_' and shortens to its 63-character limit.
+        // PostgreSQL quotes once, turns inner quotes into '_' and shortens to its 63-character limit.
         [Fact]
         public void PostgreSQLIdentifiersAreQuotedOnceAndShortened()
         {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GalreTo.Tests.DbProducers
 {
-    // job 2: producing a model that declares the SQL Server, MySQL and PostgreSQL producers through the MSBuild
+    // Producing a model that declares the SQL Server, MySQL and PostgreSQL producers through the MSBuild
     // task (LoadOnly=false) ends in the licence refusal (no licence file here).
     public class ProduceTaskTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Design
 {
-    // Design-time half of GalreTo.Model (issue 7). Windows run under Xvfb; no licence file exists here.
+    // Design-time half of GalreTo.Model: its forms and type editors. Windows run under Xvfb; no licence file exists here.
     public class DesignJobsTests
     {
         [Fact]

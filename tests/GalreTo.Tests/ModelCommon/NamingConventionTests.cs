@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GalreTo.Tests.ModelCommon
 {
-    // Job 2: the naming conventions turn a base name into the names their callers ask for
+    // The naming conventions turn a base name into the names their callers ask for
     // (without a project, so no format pattern of the project applies).
     public class NamingConventionTests
     {

@@ -1,4 +1,4 @@
-// Jobs of issue 14: model explorer (022), its headless export, portable modeler (005), modeler dialogs (002).
+// Model explorer (022), its headless export, portable modeler (005), modeler dialogs (002), started as users start them.
 // Without a licence file every model load ends at the licence gate: that is the expected result here.
 using System;
 using System.Diagnostics;

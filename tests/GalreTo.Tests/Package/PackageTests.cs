@@ -1,7 +1,7 @@
 // Under Mono the package can't be sited (ThreadHelper reads WPF's Application.Current) and a project node can't be
-// built (CustomThreadPool calls kernel32's CreateIoCompletionPort): jobs 1 and 2 are followed through the code in the
-// README. Here run the package's own command target (job 1's About command), the About and Options pages (job 3)
-// and the licence report of the project's property page and the package (job 2's refusal as the package shows it).
+// built (CustomThreadPool calls kernel32's CreateIoCompletionPort): siting and opening a model project are followed
+// through the code in the README. Here run the package's own command target (its About command), the About and Options
+// pages and the licence report of the project's property page and the package (the refusal as the package shows it).
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Producers
 {
-    // Job 3: a producer helper that works without a project.
+    // A producer helper that works without a project.
     public class CodeDomHelperTests
     {
         [Fact]

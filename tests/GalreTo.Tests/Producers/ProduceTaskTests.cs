@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Producers
 {
-    // Job 2: producing a model that declares the CodeDom producer through the MSBuild task (LoadOnly=false) ends in the
+    // Producing a model that declares the CodeDom producer through the MSBuild task (LoadOnly=false) ends in the
     // licence refusal (no licence file here).
     public class ProduceTaskTests
     {

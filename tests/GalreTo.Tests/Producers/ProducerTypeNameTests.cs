@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GalreTo.Tests.Producers
 {
-    // Job 1: each producer of issue 11 is created from its model typeName the way Producer.GetNewInstance does
+    // Each code, UI and documentation producer is created from its model typeName the way Producer.GetNewInstance does
     // (AssemblyUtilities.GetType, then Activator.CreateInstance): top-level ones are IProducer, the ones that run
     // under the business object model producer ICodeDomSubProducer.
     public class ProducerTypeNameTests

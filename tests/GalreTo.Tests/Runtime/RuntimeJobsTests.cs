@@ -29,7 +29,7 @@ namespace GalreTo.Tests.Runtime
             return dir;
         }
 
-        // Job 1: a folder is packed, then listed and extracted with the same bytes.
+        // A folder is packed, then listed and extracted with the same bytes.
         [Fact]
         public void Zip_CreateListExtract_RoundTrips()
         {
@@ -52,7 +52,7 @@ namespace GalreTo.Tests.Runtime
             Assert.Throws<IOException>(() => new ZipFile(Path.Combine(dir, "missing.zip"), ZipFile.Mode.Read));
         }
 
-        // Job 2: a template with code and expression parts renders with its arguments.
+        // A template with code and expression parts renders with its arguments.
         [Fact]
         public void Template_RunsCodeAndExpressions()
         {
@@ -62,7 +62,7 @@ namespace GalreTo.Tests.Runtime
             Assert.Equal("Hello World!***", text);
         }
 
-        // Job 3: validators return null for valid values and the failure message otherwise.
+        // Validators return null for valid values and the failure message otherwise.
         [Fact]
         public void Validators_ReturnMessageOnlyForInvalidValues()
         {
@@ -85,7 +85,7 @@ namespace GalreTo.Tests.Runtime
             Assert.Contains("Red, Green", lv.Validate("Color", "Blue", CultureInfo.InvariantCulture));
         }
 
-        // Job 4: a blob is saved to the file-system binary services and loaded back with its meta datas.
+        // A blob is saved to the file-system binary services and loaded back with its meta datas.
         [Fact]
         public void BinaryLargeObject_FileSystem_SavesAndLoadsWithMetaData()
         {
@@ -119,7 +119,7 @@ namespace GalreTo.Tests.Runtime
             Assert.Contains("Photo", url);
         }
 
-        // Job 5: conversions between strings, numbers, enums, GUIDs and dates; slugs and CRC-16.
+        // Conversions between strings, numbers, enums, GUIDs and dates; slugs and CRC-16.
         [Fact]
         public void Conversions_SlugAndCrc()
         {
@@ -137,7 +137,7 @@ namespace GalreTo.Tests.Runtime
             Assert.Equal(0xBB3D, Crc16.Compute(Encoding.ASCII.GetBytes("123456789")));
         }
 
-        // Job 6: XML attributes, query string edits and relative paths.
+        // XML attributes, query string edits and relative paths.
         [Fact]
         public void XmlUriAndPaths()
         {
@@ -162,7 +162,7 @@ namespace GalreTo.Tests.Runtime
             public int Rank { get; set; }
         }
 
-        // Job 7: a bindable list sorts by a property; a list is read as a data reader.
+        // A bindable list sorts by a property; a list is read as a data reader.
         [Fact]
         public void SortableListAndEnumerableReader()
         {
@@ -182,7 +182,7 @@ namespace GalreTo.Tests.Runtime
             }
         }
 
-        // Job 8: the error dialog shows (closed by a timer) and trace ranges decide what is traced.
+        // The error dialog shows (closed by a timer) and trace ranges decide what is traced.
         [Fact]
         public void Diagnostics_ErrorDialogAndTraceRanges()
         {
@@ -205,7 +205,7 @@ namespace GalreTo.Tests.Runtime
             Assert.False(ranges.MustTrace(21));
         }
 
-        // Job 9: positional and named arguments of the running process.
+        // Positional and named arguments of the running process.
         [Fact]
         public void CommandLine_ReadsProcessArguments()
         {
@@ -214,7 +214,7 @@ namespace GalreTo.Tests.Runtime
             Assert.Equal(-1, CommandLineUtilities.GetArgument("no-such-argument", -1));
         }
 
-        // Job 10: a slot gives one context with its configuration and persistence.
+        // A slot gives one context with its configuration and persistence.
         [Fact]
         public void Context_GivesConfigurationAndPersistence()
         {

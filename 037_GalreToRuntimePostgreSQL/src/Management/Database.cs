@@ -16,7 +16,7 @@ namespace GalreTo.Runtime.PostgreSQL.Management
     {
         /// <summary>
         /// Set only by ReadInformation, which runs one query and marks the database as existing
-        /// when it succeeds.
+        /// when it succeeds; Remove clears it.
         /// </summary>
         private bool _exists;
         private bool _isConnected;
@@ -393,6 +393,9 @@ namespace GalreTo.Runtime.PostgreSQL.Management
                 base.ConnectionString = builder.ConnectionString;
             }
 
+            this._exists = false;
+            this._isConnected = false;
+            this._informationRead = false;
             this.ClearPools();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using Xunit;
 
 namespace GalreTo.Tests.Database
@@ -30,12 +31,27 @@ namespace GalreTo.Tests.Database
             Assert.Contains("runpivot", unknown);
 
             string pivot = Path.Combine(Path.GetTempPath(), "pivot-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(pivot, "<pivot version=\"1.0\" productVersion=\"12.0.2000.8\"><tables /></pivot>");
-            string run = Run("runpivot \"" + pivot + "\" \"Data Source=127.0.0.1,1;Initial Catalog=PivotTest;User ID=sa;Password=x;Connect Timeout=3\"");
+            const string document = "<pivot version=\"1.0\" productVersion=\"12.0.2000.8\"><tables /></pivot>";
+            const string connection = " \"Data Source=127.0.0.1,1;Initial Catalog=PivotTest;User ID=sa;Password=x;Connect Timeout=3\"";
+            File.WriteAllText(pivot, document);
+            string run = Run("runpivot \"" + pivot + "\"" + connection);
             Assert.Contains("Pivot Runner Version: 1.0", run);
             Assert.Contains("Pivot Runner Document Version: 1.0", run);
             Assert.Contains("SqlException", run);
             File.Delete(pivot);
+
+            // The same document packed in a .parc archive is extracted and reaches the connection too.
+            string package = Path.ChangeExtension(pivot, ".parc");
+            using (var archive = new ZipArchive(File.Create(package), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry(Path.GetFileName(pivot)).Open()))
+            {
+                writer.Write(document);
+            }
+            run = Run("runpivot \"" + package + "\"" + connection);
+            Assert.Contains("Pivot Runner Document Version: 1.0", run);
+            Assert.Contains("SqlException", run);
+            File.Delete(package);
+            Directory.Delete(Path.Combine(Path.GetTempPath(), "CFPivot", Path.GetFileNameWithoutExtension(package)), true);
         }
     }
 }

@@ -50,7 +50,6 @@ namespace GalreTo.Tests.Database
         [Fact]
         public void MySqlProcedureReturnsRows()
         {
-            ServerManagementTests.LetConnectorReadUtf8mb3();
             string cs = "Server=127.0.0.1;Port=3306;Uid=galreto;Pwd=galreto;Database=galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
             List<string> names = CallThroughHook("mysql", cs, "MySql.Data.MySqlClient.MySqlConnection, MySql.Data", "GalreTo.Runtime.MySQL.CodeFluentMySQLPersistenceHook, GalreTo.Runtime.MySQL",
                 "CREATE TABLE customer (id INT NOT NULL PRIMARY KEY, name VARCHAR(50) NOT NULL, active TINYINT NOT NULL)\n//\n" +

@@ -15,7 +15,7 @@ namespace GalreTo.Tests.Database
             return new MemoryStream(Encoding.UTF8.GetBytes(text));
         }
 
-        // Creates a new database, runs a two-table script and reads the schema back.
+        // Creates a new database, runs a two-table script, reads the schema back and removes it.
         private static void CreateRunAndRead(string kind, string connectionString, string schema, string token, Action<GalreTo.Runtime.Database.Management.Database> more)
         {
             var database = GalreTo.Runtime.Database.Management.Database.Get(kind, connectionString);
@@ -42,6 +42,9 @@ namespace GalreTo.Tests.Database
             {
                 database.Remove();
             }
+
+            // The same object no longer reports the dropped database.
+            Assert.False(database.Exists);
         }
 
         private static string NewName()
@@ -49,20 +52,9 @@ namespace GalreTo.Tests.Database
             return "galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
         }
 
-        // MariaDB 10.6+ names utf8 "utf8mb3", a name MySql.Data 6.9 predates; it is the same character set.
-        internal static void LetConnectorReadUtf8mb3()
-        {
-            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            Type map = Type.GetType("MySql.Data.MySqlClient.CharSetMap, MySql.Data", true);
-            map.GetMethod("InitializeMapping", flags).Invoke(null, null);
-            var mapping = (System.Collections.IDictionary)map.GetField("mapping", flags).GetValue(null);
-            mapping["utf8mb3"] = mapping["utf8"];
-        }
-
         [Fact]
         public void MySqlCreatesRunsScriptAndReadsSchema()
         {
-            LetConnectorReadUtf8mb3();
             string name = NewName();
             CreateRunAndRead("mysql", "Server=127.0.0.1;Port=3306;Uid=galreto;Pwd=galreto;Database=" + name, name, "//", null);
         }

@@ -247,25 +247,23 @@ namespace GalreTo.Modeler.Portable
 		private bool _firstTime = true;
 
 		[DebuggerNonUserCode]
-		protected override void OnPaint(PaintEventArgs e)
+		protected override void OnShown(EventArgs e)
 		{
-			base.OnPaint(e);
+			base.OnShown(e);
 
-			// The command-line file is loaded on the first paint, so the window is already shown
-			// when loading starts. Argument 0 is the executable path, so a file argument exists
-			// only when there are at least two arguments. A path that does not exist is ignored.
+			// The command-line file is loaded once the window is first shown, so the window is
+			// already shown when loading starts (the form itself is covered by its panels and
+			// menu, so it may never get a paint of its own). Argument 0 is the executable path,
+			// so a file argument exists only when there are at least two arguments. A path that
+			// does not exist is ignored. The load is attempted only once.
 			if (_firstTime)
 			{
+				_firstTime = false;
 				if (Environment.GetCommandLineArgs().Length > 1 && File.Exists(Environment.GetCommandLineArgs()[1]))
 				{
 					_fileName = Environment.GetCommandLineArgs()[1];
 					Reload();
 				}
-
-				// When a debugger is attached, Reload lets exceptions through, so this line is
-				// skipped and the load is retried on the next paint. Otherwise the load is
-				// attempted only once.
-				_firstTime = false;
 			}
 		}
 

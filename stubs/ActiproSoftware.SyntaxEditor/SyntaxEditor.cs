@@ -152,6 +152,13 @@ namespace ActiproSoftware.SyntaxEditor
             Document = new Document();
         }
 
+        /// <summary>Lays the text box out again once created: Mono's text box cuts itself to one line when its handle is made.</summary>
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            PerformLayout();
+        }
+
         /// <summary>Images for member list items (blank placeholders).</summary>
         public static ImageList ReflectionImageList
         {

@@ -1256,11 +1256,11 @@ namespace GalreTo.Modeler.Surface
 
             if (choose.MethodType == MethodFormType.Cfql || choose.MethodType == MethodFormType.RawCfql)
             {
-                ShowDialog(new CfqlMethodForm(entity, null));
+                ShowDialog(new CfqlMethodForm(entity, choose.MethodName));
             }
             else
             {
-                ShowDialog(new SnippetMethodForm(entity, choose.MethodType, null));
+                ShowDialog(new SnippetMethodForm(entity, choose.MethodType, choose.MethodName));
             }
         }
 

@@ -1,9 +1,11 @@
 // Jobs of issue 14: model explorer (022), its headless export, portable modeler (005), modeler dialogs (002).
 // Without a licence file every model load ends at the licence gate: that is the expected result here.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -159,12 +161,84 @@ namespace GalreTo.Tests.Modeler
             RunSta(() =>
             {
                 var form = new GalreTo.Modeler.Portable.Main();
-                form.Show();
                 BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                form.GetType().GetField("_firstTime", flags).SetValue(form, false); // the runner's arguments are no model
+                form.Show();
                 form.GetType().GetField("_fileName", flags).SetValue(form, WriteModel());
                 var e = Assert.Throws<TargetInvocationException>(() => form.GetType().GetMethod("SafeReload", flags).Invoke(form, null));
                 Assert.IsType<GalreTo.Runtime.GalreToLicenseException>(e.InnerException.InnerException);
                 form.Close();
+            });
+        }
+
+        [DllImport("libX11")] private static extern IntPtr XOpenDisplay(string name);
+        [DllImport("libX11")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11")] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [DllImport("libX11")] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+        [DllImport("libX11")] private static extern int XFree(IntPtr data);
+        [DllImport("libX11")] private static extern int XCloseDisplay(IntPtr display);
+
+        // titles of the top-level windows on the display, whichever process shows them
+        private static List<string> WindowTitles()
+        {
+            var titles = new List<string>();
+            IntPtr display = XOpenDisplay(null);
+            XQueryTree(display, XDefaultRootWindow(display), out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+            for (int i = 0; i < count; i++)
+            {
+                if (XFetchName(display, Marshal.ReadIntPtr(children, i * IntPtr.Size), out IntPtr name) != 0 && name != IntPtr.Zero)
+                {
+                    titles.Add(Marshal.PtrToStringAnsi(name));
+                    XFree(name);
+                }
+            }
+            if (children != IntPtr.Zero)
+                XFree(children);
+            XCloseDisplay(display);
+            return titles;
+        }
+
+        // `GalreTo.Modeler.Portable.exe model` loads the model once its window shows (the form is covered by its panels, so
+        // it gets no paint of its own): the load ends in one licence error box.
+        [Fact]
+        public void PortableModelerStartedWithAModelShowsOneLoadError()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GalreTo.Modeler.Portable.exe");
+            using (Process process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"" + WriteModel() + "\"") { UseShellExecute = false }))
+            {
+                try
+                {
+                    Func<int> errorBoxes = () => WindowTitles().FindAll(t => t == "CodeFluent Entities - Portable Modeler Error").Count;
+                    for (int i = 0; i < 120 && errorBoxes() == 0 && !process.HasExited; i++)
+                        Thread.Sleep(500);
+                    Thread.Sleep(2000);
+                    Assert.Equal(1, errorBoxes());
+                }
+                finally
+                {
+                    if (!process.HasExited)
+                        process.Kill();
+                }
+            }
+        }
+
+        // The code editor's text box fills the editor, so a method's query shows on several lines.
+        [Fact]
+        public void CodeEditorTextBoxFillsTheEditor()
+        {
+            RunSta(() =>
+            {
+                using (Form host = new Form())
+                {
+                    var editor = new GalreTo.Model.Design.CfqlEditorControl(true) { Dock = DockStyle.Fill };
+                    host.Controls.Add(editor);
+                    host.Show();
+                    Application.DoEvents();
+                    Control box = editor;
+                    while (!(box is TextBox))
+                        box = box.Controls[0];
+                    Assert.Equal(editor.ClientSize.Height, box.Height);
+                }
             });
         }
 

@@ -208,7 +208,7 @@ namespace GalreTo.Tests.Modeler
             {
                 try
                 {
-                    Func<int> errorBoxes = () => WindowTitles().FindAll(t => t == "CodeFluent Entities - Portable Modeler Error").Count;
+                    Func<int> errorBoxes = () => WindowTitles().FindAll(t => t.EndsWith(" - Portable Modeler Error")).Count;
                     for (int i = 0; i < 120 && errorBoxes() == 0 && !process.HasExited; i++)
                         Thread.Sleep(500);
                     Thread.Sleep(2000);

@@ -68,5 +68,29 @@ namespace GalreTo.Tests.Web
             Assert.StartsWith("image/", image.Headers["Content-Type"]);
             Assert.True(image.Bytes.Length > 0);
         }
+
+        // The encrypted text rides in the image URL; every URL the control renders comes back as a JPEG of its text.
+        [Fact]
+        public void CaptchaImageIsDrawnForEveryTextTheControlRenders()
+        {
+            StringBuilder page = new StringBuilder("<%@ Page Language=\"C#\" %><%@ Register Assembly=\"GalreTo.Runtime.Web\" Namespace=\"GalreTo.Runtime.Web.UI.WebControls\" TagPrefix=\"cf\" %><html><body>");
+            for (int i = 0; i < 16; i++)
+            {
+                page.Append("<cf:CaptchaControl runat=\"server\" Width=\"120\" Height=\"40\" Text=\"AB" + i + "cd\" />");
+            }
+            page.Append("</body></html>");
+            AspNetHost host = AspNetHost.Create("<system.web><httpHandlers><add verb=\"*\" path=\"" + BinaryLargeObjectHttpHandler.HandlerPath + "\" type=\"GalreTo.Tests.Web.MemoryBlobHandler, GalreTo.Tests\"/></httpHandlers></system.web>", "captcha.aspx", page.ToString());
+            AspNetHost.Reply reply = host.Send("GET", "captcha.aspx", "", null);
+            Assert.True(reply.Status == 200, reply.Text);
+
+            string[] parts = reply.Text.Split(new[] { "src=\"" }, StringSplitOptions.None);
+            Assert.Equal(17, parts.Length);
+            for (int i = 1; i < parts.Length; i++)
+            {
+                string url = HttpUtility.HtmlDecode(parts[i].Substring(0, parts[i].IndexOf('"')));
+                AspNetHost.Reply image = host.Send("GET", BinaryLargeObjectHttpHandler.HandlerPath, url.Substring(url.IndexOf('?') + 1), null);
+                Assert.True(image.Status == 200 && image.Bytes.Length > 2 && image.Bytes[0] == 0xFF && image.Bytes[1] == 0xD8, url + ": " + image.Text);
+            }
+        }
     }
 }

@@ -66,7 +66,8 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                     byte[] all = new byte[aes.IV.Length + cipher.Length];
                     Buffer.BlockCopy(aes.IV, 0, all, 0, aes.IV.Length);
                     Buffer.BlockCopy(cipher, 0, all, aes.IV.Length, cipher.Length);
-                    return Convert.ToBase64String(all);
+                    // URL-safe base64: a '+' would come back as a space once the handler decodes the query.
+                    return Convert.ToBase64String(all).TrimEnd('=').Replace('+', '-').Replace('/', '_');
                 }
             }
         }
@@ -83,7 +84,8 @@ namespace GalreTo.Runtime.Web.UI.WebControls
             if (string.IsNullOrEmpty(value))
                 return string.Empty;
 
-            byte[] all = Convert.FromBase64String(value);
+            string base64 = value.Replace('-', '+').Replace('_', '/');
+            byte[] all = Convert.FromBase64String(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '='));
             using (Aes aes = Aes.Create())
             {
                 aes.Key = _key;

@@ -88,6 +88,7 @@ namespace GalreTo.Runtime.ServiceHost
         private static bool _stopping;
         private static Thread _startThread;
         private static Thread _startThreadMonitor;
+        private static volatile bool _startThreadExited;
         private static Encoding _oldEncoding;
         private static MultiInstanceServiceHost _host;
         private System.ComponentModel.Container components = null;
@@ -193,6 +194,13 @@ namespace GalreTo.Runtime.ServiceHost
                 }
 
                 Thread.Sleep(wait);
+            }
+
+            // SendInput exists only on Windows; elsewhere the key loop in InternalStart reads this flag as the Escape key.
+            if (!IsWindows)
+            {
+                _startThreadExited = true;
+                return;
             }
 
             // Once the start thread has ended, a synthetic Escape key press is sent. The
@@ -968,6 +976,17 @@ namespace GalreTo.Runtime.ServiceHost
 
                     try
                     {
+                        // Off Windows the monitor's Escape comes as _startThreadExited, so a key is read only once one waits.
+                        while (!IsWindows && OptionStopOnCurrentThreadExit && !_startThreadExited && !Console.KeyAvailable)
+                        {
+                            Thread.Sleep(100);
+                        }
+
+                        if (_startThreadExited)
+                        {
+                            break;
+                        }
+
                         k = Console.ReadKey(true);
                     }
                     catch (InvalidOperationException)

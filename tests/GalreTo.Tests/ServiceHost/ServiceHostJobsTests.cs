@@ -103,6 +103,24 @@ namespace GalreTo.Tests.ServiceHost
             Assert.Contains("Detached Mode. StopOnCurrentThreadExit: False", RunUntilEnter("csharp '-r:" + Exe + "' -e '" + call + "'", info));
         }
 
+        // Started with stop from a thread of another program, the host stops its services once that thread ends, and the
+        // program goes on to its own end.
+        [Fact]
+        public void DetachedMainWithStopEndsWhenItsThreadEnds()
+        {
+            string info;
+            string config = WriteConfig(out info);
+            string call = "var t = new System.Threading.Thread(() => " + typeof(MultiInstanceServiceHost).FullName + ".DetachedMain(new string[] { \"/config:" + config + "\" }, true)); t.Start(); t.Join(); System.Console.WriteLine(\"caller goes on\");";
+            Process p = Start("csharp", "'-r:" + Exe + "' -e '" + call + "'");
+            Timer hang = new Timer(_ => p.Kill(), null, 60000, Timeout.Infinite);
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            hang.Dispose();
+            Assert.True(p.ExitCode == 0, output);
+            Assert.Contains("caller goes on", output);
+            Assert.Contains("Service '" + MultiInstanceServiceHost.DefaultName + "/test1' stopped successfully", output);
+        }
+
         [Fact]
         public void MissingSectionIsReportedFromTheResources()
         {

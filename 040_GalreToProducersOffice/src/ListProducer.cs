@@ -507,7 +507,7 @@ namespace GalreTo.Producers.Office
             {
                 if (_officeServiceHostRuntimeAssemblyPath == null)
                 {
-                    string nugetPath = Path.Combine(Path.GetDirectoryName(new Uri(typeof(GalreTo.Runtime.Office.SharePoint.Lists.ListService).Assembly.CodeBase).LocalPath), "CodeFluent.Runtime.Office.ServiceHost.dll");
+                    string nugetPath = Path.Combine(Path.GetDirectoryName(new Uri(typeof(GalreTo.Runtime.Office.SharePoint.Lists.ListService).Assembly.CodeBase).LocalPath), "GalreTo.Runtime.Office.ServiceHost.dll");
 
                     _officeServiceHostRuntimeAssemblyPath = XmlUtilities.GetAttribute(this.Element, "officeServiceHostRuntimeAssemblyFilePath", nugetPath);
 
@@ -665,7 +665,7 @@ namespace GalreTo.Producers.Office
             _serviceHost = new CodeTypeDeclaration(this.DefaultServiceHostTypeName);
             Helpers.AddGeneratedCodeAttribute(_serviceHost, this.ProductionFlags);
             _serviceHost.IsPartial = true;
-            _serviceHost.BaseTypes.Add("CodeFluent.Runtime.Office.ServiceHost.OfficeService");
+            _serviceHost.BaseTypes.Add("GalreTo.Runtime.Office.ServiceHost.OfficeService");
             ns.Types.Add(_serviceHost);
 
             CreateOneTypeOverrides(_serviceHost);
@@ -784,7 +784,7 @@ namespace GalreTo.Producers.Office
                 return;
 
             CreateDirectory(this.ServiceHostTargetDirectory, this);
-            this.CopyAssemblyFile(Path.Combine(this.ServiceHostExeSourceDirectory, "CodeFluent.Runtime.ServiceHost.exe"), this.ServiceHostTargetDirectory);
+            this.CopyAssemblyFile(Path.Combine(this.ServiceHostExeSourceDirectory, "GalreTo.Runtime.ServiceHost.exe"), this.ServiceHostTargetDirectory);
             this.CopyAssemblyFile(this.RuntimeAssemblyPath, this.ServiceHostTargetDirectory);
             this.CopyAssemblyFile(this.WebRuntimeAssemblyFilePath, this.ServiceHostTargetDirectory);
             this.CopyAssemblyFile(this.OfficeServiceHostRuntimeAssemblyFilePath, this.ServiceHostTargetDirectory);

@@ -995,23 +995,23 @@ namespace GalreTo.Producers.SharePoint
 		/// </summary>
 		public static string GetRuntimeOfficeDllPath()
 		{
-			string dllPath = @"CodeFluent.Runtime.Office.dll";
+			string dllPath = @"GalreTo.Runtime.Office.SharePoint.Lists.dll";
 			if (!File.Exists(dllPath))
 			{
 				if (HttpContext.Current != null)
 				{
-					dllPath = HttpContext.Current.Request.MapPath(@"bin\CodeFluent.Runtime.Office.dll");
+					dllPath = HttpContext.Current.Request.MapPath(@"bin\GalreTo.Runtime.Office.SharePoint.Lists.dll");
 				}
 				else
 				{
-					dllPath = Path.Combine(Path.GetFullPath("."), "CodeFluent.Runtime.Office.dll");
+					dllPath = Path.Combine(Path.GetFullPath("."), "GalreTo.Runtime.Office.SharePoint.Lists.dll");
 					if (!File.Exists(dllPath))
 					{
 						Uri uri = new Uri(typeof(GalreToRuntimeOfficeException).Assembly.CodeBase);
 						string local = Path.GetDirectoryName(uri.LocalPath);
 						if (local != null)
 						{
-							dllPath = Path.Combine(local, "CodeFluent.Runtime.Office.dll");
+							dllPath = Path.Combine(local, "GalreTo.Runtime.Office.SharePoint.Lists.dll");
 						}
 					}
 				}
@@ -1021,23 +1021,23 @@ namespace GalreTo.Producers.SharePoint
 
 		public static string GetRuntimeSharePointDllPath()
 		{
-			string dllPath = @"CodeFluent.Runtime.SharePoint.dll";
+			string dllPath = @"GalreTo.Runtime.SharePoint.dll";
 			if (!File.Exists(dllPath))
 			{
 				if (HttpContext.Current != null)
 				{
-					dllPath = HttpContext.Current.Request.MapPath(@"bin\CodeFluent.Runtime.SharePoint.dll");
+					dllPath = HttpContext.Current.Request.MapPath(@"bin\GalreTo.Runtime.SharePoint.dll");
 				}
 				else
 				{
-					dllPath = Path.Combine(Path.GetFullPath("."), "CodeFluent.Runtime.SharePoint.dll");
+					dllPath = Path.Combine(Path.GetFullPath("."), "GalreTo.Runtime.SharePoint.dll");
 					if (!File.Exists(dllPath))
 					{
 						Uri uri = new Uri(typeof(GalreToRuntimeSharePointException).Assembly.CodeBase);
 						string local = Path.GetDirectoryName(uri.LocalPath);
 						if (local != null)
 						{
-							dllPath = Path.Combine(local, "CodeFluent.Runtime.SharePoint.dll");
+							dllPath = Path.Combine(local, "GalreTo.Runtime.SharePoint.dll");
 						}
 					}
 				}

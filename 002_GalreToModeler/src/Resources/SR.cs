@@ -302,13 +302,13 @@ namespace GalreTo.Modeler.Resources
 
         /// <summary>
         /// Builds a relative pack URI into this assembly's Resources folder. For example,
-        /// "arrows.xaml" becomes "/CodeFluent.Modeler;component/Resources/arrows.xaml".
+        /// "arrows.xaml" becomes "/GalreTo.Modeler;component/Resources/arrows.xaml".
         /// </summary>
         public static Uri BuildPackUri(string resourcePath)
         {
             if (resourcePath == null)
                 throw new ArgumentNullException("resourcePath");
-            return new Uri("/CodeFluent.Modeler;component/Resources/" + resourcePath, UriKind.Relative);
+            return new Uri("/GalreTo.Modeler;component/Resources/" + resourcePath, UriKind.Relative);
         }
 
         public static ImageList StateImages

@@ -671,35 +671,35 @@ namespace GalreTo.Modeler.Package.Design
             {
                 OnCreating("Adding SQL Server Producer instance to the CodeFluent Entities project.");
 
-                persistenceProducer.TypeName       = "CodeFluent.Producers.SqlServer.SqlServerProducer, CodeFluent.Producers.SqlServer";
+                persistenceProducer.TypeName       = "GalreTo.Producers.SqlServer.SqlServerProducer, GalreTo.Producers.SqlServer";
                 persistenceProducer.Name           = "SQL Server Producer";
             }
             else if (config.PersistenceType == StarterWizardPersistenceType.SqlAzure)
             {
                 OnCreating("Adding a SQL Azure Producer instance to the CodeFluent Entities project.");
 
-                persistenceProducer.TypeName = "CodeFluent.Producers.SqlServer.SqlAzureProducer, CodeFluent.Producers.SqlServer";
+                persistenceProducer.TypeName = "GalreTo.Producers.SqlServer.SqlAzureProducer, GalreTo.Producers.SqlServer";
                 persistenceProducer.Name = "SQL Azure Producer";
             }
             else if (config.PersistenceType == StarterWizardPersistenceType.Oracle)
             {
                 OnCreating("Adding an Oracle Database Producer instance to the CodeFluent Entities project.");
 
-                persistenceProducer.TypeName = "CodeFluent.Producers.Database.Oracle.OracleProducer, CodeFluent.Producers.Database";
+                persistenceProducer.TypeName = "GalreTo.Producers.Database.Oracle.OracleProducer, GalreTo.Producers.Database";
                 persistenceProducer.Name = "Oracle Database Producer";
             }
             else if (config.PersistenceType == StarterWizardPersistenceType.MySQL)
             {
                 OnCreating("Adding a MySQL Server Producer instance to the CodeFluent Entities project.");
 
-                persistenceProducer.TypeName = "CodeFluent.Producers.MySQL.MySQLProducer, CodeFluent.Producers.MySQL";
+                persistenceProducer.TypeName = "GalreTo.Producers.MySQL.MySQLProducer, GalreTo.Producers.MySQL";
                 persistenceProducer.Name = "MySQL Server Producer";
             }
             else if (config.PersistenceType == StarterWizardPersistenceType.PostgreSQL)
             {
                 OnCreating("Adding a PostgreSQL Server Producer instance to the CodeFluent Entities project.");
 
-                persistenceProducer.TypeName = "CodeFluent.Producers.PostgreSQL.PostgreSQLProducer, CodeFluent.Producers.PostgreSQL";
+                persistenceProducer.TypeName = "GalreTo.Producers.PostgreSQL.PostgreSQLProducer, GalreTo.Producers.PostgreSQL";
                 persistenceProducer.Name = "PostgreSQL Server Producer";
             }
             else
@@ -890,7 +890,7 @@ namespace GalreTo.Modeler.Package.Design
 
                 SubProducer serviceProducer = new SubProducer();
 
-                serviceProducer.TypeName       = "CodeFluent.Producers.ServiceModel.ServiceProducer, CodeFluent.Producers.ServiceModel";
+                serviceProducer.TypeName       = "GalreTo.Producers.ServiceModel.ServiceProducer, GalreTo.Producers.ServiceModel";
                 serviceProducer.Name           = "Service Producer";
                 XmlUtilities.SetAttribute(serviceProducer.Element, "compileWithVisualStudio", bool.TrueString.ToLowerInvariant());
 
@@ -964,7 +964,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 OnCreating("Adding a Microsoft SharePoint Producer instance to the CodeFluent Entities project.");
 
-                uiProducer.TypeName = "CodeFluent.Producers.SharePoint.WebPartsProducer, CodeFluent.Producers.SharePoint";
+                uiProducer.TypeName = "GalreTo.Producers.SharePoint.WebPartsProducer, GalreTo.Producers.SharePoint";
                 uiProducer.Name = "SharePoint WebParts Producer";
 
                 XmlElement uiProducerElement = uiProducer.GetConfigurationElement();
@@ -1026,7 +1026,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 OnCreating("Adding an ASP.NET Ajax Producer instance to the CodeFluent Entities project.");
 
-                uiProducer.TypeName = "CodeFluent.Producers.UI.AspNetProducer, CodeFluent.Producers.UI";
+                uiProducer.TypeName = "GalreTo.Producers.UI.AspNetProducer, GalreTo.Producers.UI";
                 uiProducer.Name = "ASP.NET Ajax Producer";
 
                 XmlElement uiProducerElement = uiProducer.GetConfigurationElement();
@@ -1047,7 +1047,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 OnCreating("Adding an ASP.NET WebForms Producer instance to the CodeFluent Entities project.");
 
-                uiProducer.TypeName = "CodeFluent.Producers.UI.AspNetProducer, CodeFluent.Producers.UI";
+                uiProducer.TypeName = "GalreTo.Producers.UI.AspNetProducer, GalreTo.Producers.UI";
                 uiProducer.Name = "ASP.NET WebForms Producer";
 
                 XmlElement uiProducerElement = uiProducer.GetConfigurationElement();
@@ -1068,7 +1068,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 OnCreating("Adding an ASP.NET MVC 3 Producer instance to the CodeFluent Entities project.");
 
-                uiProducer.TypeName = "CodeFluent.Producers.UI.AspNetProducer, CodeFluent.Producers.UI";
+                uiProducer.TypeName = "GalreTo.Producers.UI.AspNetProducer, GalreTo.Producers.UI";
                 uiProducer.Name = "ASP.NET MVC 3 Producer";
 
                 XmlElement uiProducerElement = uiProducer.GetConfigurationElement();
@@ -1089,7 +1089,7 @@ namespace GalreTo.Modeler.Package.Design
             {
                 OnCreating("Adding an ASP.NET MVC 4 Producer instance to the CodeFluent Entities project.");
 
-                uiProducer.TypeName = "CodeFluent.Producers.UI.AspNetProducer, CodeFluent.Producers.UI";
+                uiProducer.TypeName = "GalreTo.Producers.UI.AspNetProducer, GalreTo.Producers.UI";
                 uiProducer.Name = "ASP.NET MVC 4 Producer";
 
                 XmlElement uiProducerElement = uiProducer.GetConfigurationElement();
@@ -1189,11 +1189,11 @@ namespace GalreTo.Modeler.Package.Design
                             {
                                 TryAddReferenceToProject(vsProject, targetProject);
                             }
-                            TryAddReferenceToProject(vsProject, Path.Combine(CodeFluentCurrentDirectory, "CodeFluent.Runtime.dll"));
+                            TryAddReferenceToProject(vsProject, Path.Combine(CodeFluentCurrentDirectory, "GalreTo.Runtime.dll"));
                             TryAddReferenceToProject(vsProject, "WindowsBase.dll");
                             if (config.ArchitectureGroup == StarterWizardArchitectureGroup.Web)
                             {
-                                TryAddReferenceToProject(vsProject, Path.Combine(CodeFluentCurrentDirectory, "CodeFluent.Runtime.Web.dll"));
+                                TryAddReferenceToProject(vsProject, Path.Combine(CodeFluentCurrentDirectory, "GalreTo.Runtime.Web.dll"));
                             }
 
                             AddPersistenceRuntimeReference(vsProject, config); 
@@ -1232,7 +1232,7 @@ namespace GalreTo.Modeler.Package.Design
                             }
                             else
                             {
-                                TryAddReferenceToProject(vsProject, Path.Combine(CodeFluentCurrentDirectory, "CodeFluent.Runtime.dll"));
+                                TryAddReferenceToProject(vsProject, Path.Combine(CodeFluentCurrentDirectory, "GalreTo.Runtime.dll"));
                             }
                         }
 
@@ -1262,13 +1262,13 @@ namespace GalreTo.Modeler.Package.Design
             switch (config.PersistenceType)
             {
                 case StarterWizardPersistenceType.MySQL:
-                    TryAddReferenceToProject(project, Path.Combine(CodeFluentCurrentDirectory, "CodeFluent.Runtime.MySQL.dll"));
+                    TryAddReferenceToProject(project, Path.Combine(CodeFluentCurrentDirectory, "GalreTo.Runtime.MySQL.dll"));
                     break;
                 case StarterWizardPersistenceType.Oracle:
-                    TryAddReferenceToProject(project, Path.Combine(CodeFluentCurrentDirectory, "CodeFluent.Runtime.Oracle.dll"));
+                    TryAddReferenceToProject(project, Path.Combine(CodeFluentCurrentDirectory, "GalreTo.Runtime.Oracle.dll"));
                     break;
                 case StarterWizardPersistenceType.PostgreSQL:
-                    TryAddReferenceToProject(project, Path.Combine(CodeFluentCurrentDirectory, "CodeFluent.Runtime.PostgreSQL.dll"));
+                    TryAddReferenceToProject(project, Path.Combine(CodeFluentCurrentDirectory, "GalreTo.Runtime.PostgreSQL.dll"));
                     break;
                 default:
                     break;

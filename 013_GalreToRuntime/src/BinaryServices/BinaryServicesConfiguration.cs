@@ -229,12 +229,12 @@ namespace GalreTo.Runtime.BinaryServices
                     // is.
                     if (_typeName != null && string.Compare(_typeName, "azure", StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        _typeName = "CodeFluent.Runtime.Azure.AzureBinaryLargeObject, CodeFluent.Runtime.Azure";
+                        _typeName = "GalreTo.Runtime.Azure.AzureBinaryLargeObject, GalreTo.Runtime.Azure";
                     }
 
                     if (_typeName != null && string.Compare(_typeName, "azure2", StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        _typeName = "CodeFluent.Runtime.Azure.AzureBinaryLargeObject, CodeFluent.Runtime.Azure2";
+                        _typeName = "GalreTo.Runtime.Azure.AzureBinaryLargeObject, GalreTo.Runtime.Azure";
                     }
 
                     if (_typeName != null && string.Compare(_typeName, "filesystem", StringComparison.OrdinalIgnoreCase) == 0)

@@ -201,7 +201,7 @@ namespace GalreTo.Runtime.BinaryServices
             }
             if (configurationTypeName != null && string.Compare(configurationTypeName, "azure2", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                typeName = "GalreTo.Runtime.Azure.AzureBinaryServicesEntityConfiguration, GalreTo.Runtime.Azure2";
+                typeName = "GalreTo.Runtime.Azure.AzureBinaryServicesEntityConfiguration, GalreTo.Runtime.Azure";
             }
             if (configurationTypeName != null && string.Compare(configurationTypeName, "filesystem", StringComparison.OrdinalIgnoreCase) == 0)
             {

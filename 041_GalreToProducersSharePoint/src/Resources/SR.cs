@@ -401,7 +401,7 @@ namespace GalreTo.Producers.SharePoint.Resources
 			{
 				// Unlike the ResourceManager base name, this manifest name has a fixed prefix,
 				// with the name appended as given. The copy uses a 65536-byte (64 KiB) buffer.
-				BinaryServicesConfiguration.Copy(typeof(SR).Assembly.GetManifestResourceStream("CodeFluent.Producers.SharePoint.Resources." + name), fs, 65536);
+				BinaryServicesConfiguration.Copy(typeof(SR).Assembly.GetManifestResourceStream("GalreTo.Producers.SharePoint.Resources." + name), fs, 65536);
 			}
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using GalreTo.Model.Common.Templating;
+using GalreTo.Producers.CodeDom;
 using Xunit;
 
 namespace GalreTo.Tests.ModelCommon
@@ -27,6 +28,18 @@ namespace GalreTo.Tests.ModelCommon
             template.LoadText("[%= undefinedName %]", TemplateOptions.None);
 
             Assert.Throws<CodeFluentTemplateException>(() => template.Build());
+        }
+
+        // In loop mode a template with the producer parameter (as the template producers make it) writes each item's file
+        // through the CodeDom producer's GeneratedFile: the code it generates for the loop compiles.
+        [Fact]
+        public void LoopTemplateWithProducerParameterBuilds()
+        {
+            Template template = SimpleTemplateProducer.CreateTemplate(typeof(SimpleTemplateProducer), null);
+            template.AddParameterDirective("Producer", typeof(CodeDomBaseProducer).AssemblyQualifiedName);
+            template.LoadText("[%@ template enumerable=\"new string[] { &quot;a&quot; }\" enumerableTargetPathFunc=\"Item + &quot;.txt&quot;\" %]x [%= Item %]", TemplateOptions.RefreshCache);
+
+            Assert.Null(Record.Exception(() => template.Build()));
         }
     }
 }

@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using GalreTo.Model;
+using GalreTo.Modeler.Package.Design;
+using GalreTo.Runtime;
+using GalreTo.Runtime.BinaryServices;
 using GalreTo.Producers.CodeDom;
 using GalreTo.Runtime.Utilities;
 using Xunit;
@@ -32,6 +37,44 @@ namespace GalreTo.Tests.Producers
         public void ProducerIsCreatedFromItsTypeName(string typeName, Type expected)
         {
             Assert.IsAssignableFrom(expected, Activator.CreateInstance(AssemblyUtilities.GetType(typeName, true)));
+        }
+
+        // The producer typeNames that the Visual Studio starter wizard writes into the models it makes (the strings its
+        // code holds) and the blob types that the binary services' "azure" and "azure2" aliases name all load from bin/.
+        [Fact]
+        public void WizardProducersAndAzureAliasesLoad()
+        {
+            List<string> typeNames = new List<string>();
+            foreach (MethodInfo method in typeof(StarterWizardSolutionCreator).GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                MethodBody body = method.GetMethodBody();
+                byte[] il = body == null ? new byte[0] : body.GetILAsByteArray();
+                for (int i = 0; i + 4 < il.Length; i++)
+                {
+                    // ldstr (0x72) of a user string (token 0x70nnnnnn)
+                    if (il[i] == 0x72 && il[i + 4] == 0x70)
+                    {
+                        string text = method.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
+                        if (text.Contains("Producer, "))
+                        {
+                            typeNames.Add(text);
+                        }
+                    }
+                }
+            }
+            Assert.Equal(11, typeNames.Count);
+
+            foreach (string alias in new[] { "azure", "azure2" })
+            {
+                BinaryServicesConfiguration services = GalreToContext.Get("alias-" + alias).Configuration.BinaryServices;
+                services.Element.SetAttribute("binaryServicesTypeName", alias);
+                typeNames.Add(services.TypeName);
+            }
+
+            foreach (string typeName in typeNames)
+            {
+                Assert.NotNull(Type.GetType(typeName, true));
+            }
         }
     }
 }

@@ -136,7 +136,7 @@ namespace GalreTo.Model
             {
                 // Loaded on first use; later reads return the same list.
                 if (wizardImageList == null)
-                    wizardImageList = GetImageList(typeof(Strings).Assembly.GetManifestResourceStream("CodeFluent.Model.Content.WizardImages.bmp"));
+                    wizardImageList = GetImageList(typeof(Strings).Assembly.GetManifestResourceStream("GalreTo.Model.Content.WizardImages.bmp"));
 
                 return wizardImageList;
             }

@@ -2920,7 +2920,7 @@ namespace GalreTo.Model.Common.Templating
                 foreachCode.AppendLine("\tContext[\"TargetPath\"] = __targetPath;");
                 if (directive != null)
                 {
-                    foreachCode.AppendLine("\tusing (CodeFluent.Producers.CodeDom.GeneratedFile __file = new CodeFluent.Producers.CodeDom.GeneratedFile(Producer.Project, __targetPath))");
+                    foreachCode.AppendLine("\tusing (GalreTo.Producers.CodeDom.GeneratedFile __file = new GalreTo.Producers.CodeDom.GeneratedFile(Producer.Project, __targetPath))");
                     foreachCode.AppendLine("\t{");
 
                     foreachCode.AppendLine("\t\tif (__file.Skip(" + loop.ItemName + "))");
@@ -2931,7 +2931,7 @@ namespace GalreTo.Model.Common.Templating
                     // it.
                     foreachCode.AppendLine("\t\t\tcontinue;");
                     foreachCode.AppendLine("\t\t}");
-                    foreachCode.AppendLine("\t\tProducer.RaiseProduction(Producer, CodeFluent.Model.ProductionEventArgs.CreateFileTemplateGenerateEvent(__targetPath, Template.FilePath));");
+                    foreachCode.AppendLine("\t\tProducer.RaiseProduction(Producer, GalreTo.Model.ProductionEventArgs.CreateFileTemplateGenerateEvent(__targetPath, Template.FilePath));");
 
                     foreachCode.AppendLine("\t\t__file.Open(Producer, Producer.OutputEncoding);");
                     // Writer is reassigned for each item, so the statements rendered from the

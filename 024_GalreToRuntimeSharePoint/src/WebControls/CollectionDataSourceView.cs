@@ -53,10 +53,6 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         }
 
         /// <summary>
-        /// Returns a copy so the caller's options are never changed; a null options value passes
-        /// through as null.
-        /// </summary>
-        /// <summary>
         /// Selects the owner's method (its entity's LoadAll method when none is set) with the owner's values, one page of
         /// the arguments' maximum rows at a time.
         /// </summary>
@@ -83,6 +79,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             return set;
         }
 
+        /// <summary>
+        /// Returns a copy so the caller's options are never changed; a null options value passes
+        /// through as null.
+        /// </summary>
         private static PageOptions Normalize(GalreToEntityDescriptor entity, PageOptions options)
         {
             if (options == null)

@@ -549,13 +549,9 @@ namespace GalreTo.Model.Common.Packaging
                         {
                             childPart = this.Package.CreateExternalPart(originalRelativePath, absolutePath);
                         }
-                        else if (this.IsInArchive)
-                        {
-                            childPart = this.Package.CreatePart(IOUtilities.PathMakeRelative(this.DirectoryPath, absolutePath), null, absolutePath);
-                        }
                         else
                         {
-                            childPart = this.Package.CreatePart(IOUtilities.PathMakeRelative(this.FilePath, absolutePath), null, absolutePath);
+                            childPart = this.Package.CreatePart(this.Package.GetRelativePath(absolutePath), null, absolutePath);
                         }
 
                         // Parts discovered through imports are always marked as not stored in an

@@ -53,6 +53,34 @@ namespace GalreTo.Tests.ModelCommon
         }
 
         [Fact]
+        public void PartsInSubFoldersKeepTheirPackagePathsThroughSaveAndReopen()
+        {
+            // A part in a sub-folder imports a neighbour: the import is named relative to the package, and so is the new part.
+            const string ns = "xmlns:cf=\"http://www.sytara.com/codefluent/2005/1\"";
+            Directory.CreateDirectory(Path.Combine(_dir, "Parts", "Billing"));
+            File.WriteAllText(Path.Combine(_dir, "Root.cfp"), "<cf:project " + ns + "><cf:import path=\"Parts/Billing/Invoice.cfp\" /></cf:project>");
+            File.WriteAllText(Path.Combine(_dir, "Parts", "Billing", "Invoice.cfp"), "<cf:project " + ns + "><cf:import path=\"Parts/Billing/Lines.cfp\" /></cf:project>");
+            File.WriteAllText(Path.Combine(_dir, "Parts", "Billing", "Lines.cfp"), "<cf:project " + ns + "><cf:entity name=\"Line\" /></cf:project>");
+            string[] expected = { "Parts\\Billing\\Invoice.cfp", "Parts\\Billing\\Lines.cfp", "Root.cfp" };
+            string zipPath = Path.Combine(_dir, "Billing.cfx");
+
+            Package package = new Package();
+            package.Open(Path.Combine(_dir, "Root.cfp"));
+            Assert.Equal(expected, package.Parts.Cast<Part>().Select(p => p.RelativePath).OrderBy(p => p, StringComparer.Ordinal));
+            package.Save(zipPath);
+
+            // the archive, opened, saves over itself and reopens with the same parts
+            for (int i = 0; i < 2; i++)
+            {
+                Package zip = new Package();
+                zip.Open(zipPath);
+                Assert.Equal(expected, zip.Parts.Cast<Part>().Where(p => !p.IsManifest && !p.IsContentTypes).Select(p => p.RelativePath).OrderBy(p => p, StringComparer.Ordinal));
+                Assert.NotNull(zip.Parts["Parts\\Billing\\Lines.cfp"].ModelDocument.SelectSingleNode("//*[@name='Line']"));
+                zip.Save(zipPath);
+            }
+        }
+
+        [Fact]
         public void CopyOnlyIfNewerKeepsNewerTargetsAndOverwriteReplacesThem()
         {
             string src = Path.Combine(_dir, "src"), kept = Path.Combine(_dir, "kept");

@@ -874,7 +874,7 @@ namespace GalreTo.Model
         {
             get
             {
-                // Values outside 0 to PersistenceOrderByParametersCount_2 are replaced by 1 both
+                // Values outside 0 to MaxPersistenceOrderByParametersCount are replaced by 1 both
                 // on read and on write. A stored 0 is allowed.
                 int value = XmlUtilities.GetAttribute(
                     this.Element,
@@ -883,7 +883,7 @@ namespace GalreTo.Model
                     CultureInfo.CurrentCulture);
 
                 if (value < 0 ||
-                    value > ModelConstants.MaxPersistenceOrderByParametersCount)
+                    value > Entity.MaxPersistenceOrderByParametersCount)
                 {
                     value = 1;
                 }
@@ -895,7 +895,7 @@ namespace GalreTo.Model
                 // The value is checked before it is written, so an out-of-range input is saved as
                 // 1 rather than rejected.
                 if (value < 0 ||
-                    value > ModelConstants.MaxPersistenceOrderByParametersCount)
+                    value > Entity.MaxPersistenceOrderByParametersCount)
                 {
                     value = 1;
                 }

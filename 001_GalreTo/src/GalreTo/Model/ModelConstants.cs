@@ -116,11 +116,11 @@ namespace GalreTo.Model
         /// <summary>The size of a string parameter added by a CFQL parameter function.</summary>
         public const int DefaultFunctionParameterSize = 256;
 
-        /// <summary>The format of a service interface name, {0} being the entity name.</summary>
-        public const string DefaultServiceInterfaceFormat = "I{0}Service";
+        /// <summary>The format of a service interface name, the project's default ({0}: default namespace, {1}: entity namespace).</summary>
+        public const string DefaultServiceInterfaceFormat = "{1}.Services.I{0}Service";
 
-        /// <summary>The format of a proxy service interface name, {0} being the entity name.</summary>
-        public const string DefaultProxyServiceInterfaceFormat = "I{0}ServiceProxy";
+        /// <summary>The format of a proxy service interface name, the project's default ({0}: default namespace, {1}: entity namespace).</summary>
+        public const string DefaultProxyServiceInterfaceFormat = "{1}.Proxy.I{0}Service";
 
         /// <summary>The name of the column that holds the type name of a polymorphic row.</summary>
         public const string DefaultPersistenceTypeColumnName = "_typeName";
@@ -145,9 +145,6 @@ namespace GalreTo.Model
 
         /// <summary>The length of an order-by parameter.</summary>
         public const int DefaultPersistenceOrderByParameterLength = 64;
-
-        /// <summary>The highest number of order-by parameters of a procedure.</summary>
-        public const int MaxPersistenceOrderByParametersCount = 16;
 
         #endregion
 

@@ -318,9 +318,9 @@ namespace GalreTo.Model
 
         private const int MaximumEntitiesKey = -10000;
 
-        // Keys of the licence dates, next to MaximumEntitiesKey (their original ids were lost).
-        private const int FirstActivationDateKey = -10001;
-        private const int ExpirationDateKey = -10002;
+        // Keys of the licence dates, after the licensee keys (their original ids were lost; no other key uses these).
+        private const int FirstActivationDateKey = -10003;
+        private const int ExpirationDateKey = -10004;
         private const int LicenseeEmailKey = -10001;
         private const int LicenseeKey = -10002;
         private const int LicenseKey3003 = -3003;

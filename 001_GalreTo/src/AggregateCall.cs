@@ -1,6 +1,7 @@
 using System.Reflection;
 using System.Text;
 using SytaRa.License;
+using GalreTo.Model.CodeEditor;
 
 /// <summary>
 /// An aggregate function call node; it renders either as a block reference or with its filter

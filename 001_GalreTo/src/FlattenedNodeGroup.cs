@@ -41,7 +41,7 @@ internal class FlattenedNodeGroup : BinaryExpression
     private void Flatten(SyntaxNodeCollection target)
     {
         FlattenedNodeGroup group;
-        foreach (lvioIlLlul node in Nodes)
+        foreach (SyntaxNode node in Nodes)
         {
             group = node as FlattenedNodeGroup;
             if ((group != null))

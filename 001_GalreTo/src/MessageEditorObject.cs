@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 
+using GalreTo.Model;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
 

@@ -3,7 +3,7 @@ using GalreTo.Model.Code;
 /// <summary>
 /// Associates a method with one of its bodies.
 /// </summary>
-internal class MethodBodyAdapter : lvioIlLlul
+internal class MethodBodyAdapter : SyntaxNode
 {
     Body body;
     Method method;

@@ -10,7 +10,7 @@ using SytaRa.License;
 /// Reports the wrapped node's display name, so the decorator shows as whatever it wraps. It adds no
 /// text of its own.
 /// </summary>
-internal class NodeDecorator : lvioIlLlul
+internal class NodeDecorator : SyntaxNode
 {
 	
     private BinaryExpression wrappedNode;

@@ -69,8 +69,8 @@ namespace GalreTo.Tests.ModelCommon
             Assert.Equal(expected, package.Parts.Cast<Part>().Select(p => p.RelativePath).OrderBy(p => p, StringComparer.Ordinal));
             package.Save(zipPath);
 
-            // the archive, opened, saves over itself and reopens with the same parts
-            for (int i = 0; i < 2; i++)
+            // the archive, opened and saved over itself twice, reopens with the same parts
+            for (int i = 0; i < 3; i++)
             {
                 Package zip = new Package();
                 zip.Open(zipPath);

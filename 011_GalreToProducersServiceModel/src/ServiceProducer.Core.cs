@@ -65,17 +65,6 @@ namespace GalreTo.Producers.ServiceModel
             }
         }
 
-        /// <summary>
-        /// Gets the full names of the client types nested in the proxies.
-        /// </summary>
-        protected IList<string> InnerClients
-        {
-            get
-            {
-                return _innerClients;
-            }
-        }
-
         #region Settings
 
         /// <summary>Gets a value indicating whether the client proxies are produced.</summary>

@@ -46,7 +46,6 @@ namespace GalreTo.Modeler.Surface
         private string _entityNameFormat;
         private string _propertyNameFormat;
         private FormatEvaluator _entityNameFormatEvaluator;
-        private FormatEvaluator _propertyNameFormatEvaluator;
 
         public event EventHandler<LayoutChangedEventArgs> LayoutChanged;
         public event EventHandler<ModelNodeEventArgs> ModelNodeChanged;
@@ -182,16 +181,7 @@ namespace GalreTo.Modeler.Surface
         public string PropertyNameFormat
         {
             get { return _propertyNameFormat; }
-            set
-            {
-                _propertyNameFormat = value;
-                _propertyNameFormatEvaluator = string.IsNullOrEmpty(value) ? null : FormatEvaluator.Parse(value, typeof(Property), false);
-            }
-        }
-
-        public FormatEvaluator PropertyNameFormatEvaluator
-        {
-            get { return _propertyNameFormatEvaluator; }
+            set { _propertyNameFormat = value; }
         }
 
         public IEnumerable<CommentShape> CommentShapes

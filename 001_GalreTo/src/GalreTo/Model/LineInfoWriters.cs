@@ -7,10 +7,15 @@ namespace GalreTo.Model
 {
     /// <summary>
     /// A stream writer that counts the lines and the position on the current line of what it
-    /// writes, so the model file writer can record where each node starts.
+    /// writes, so the model file writer can record where each node starts; it indents every new
+    /// line it starts by <see cref="TabIndent"/> tabs and <see cref="SpaceIndent"/> spaces, so a
+    /// template run in the middle of a line lines its next lines up under its start.
     /// </summary>
     public class LineInfoStreamWriter : StreamWriter
     {
+        private bool _lineStart = true;
+        private bool _inLeadingTabs = true;
+
         /// <summary>
         /// Initializes a writer over a stream.
         /// </summary>
@@ -38,19 +43,65 @@ namespace GalreTo.Model
         public int LinePosition { get; private set; }
 
         /// <summary>
-        /// Writes a character and updates the line and position.
+        /// Gets or sets the number of spaces written at the start of each new line; -1 or 0 for none.
+        /// </summary>
+        public int SpaceIndent { get; set; }
+
+        /// <summary>
+        /// Gets or sets the number of tabs written at the start of each new line; -1 or 0 for none.
+        /// </summary>
+        public int TabIndent { get; set; }
+
+        /// <summary>
+        /// Gets the number of tabs that start the current line.
+        /// </summary>
+        public int LineTabsNumber { get; private set; }
+
+        /// <summary>
+        /// Writes a character, indenting a line that starts, and updates the line and position.
         /// </summary>
         public override void Write(char value)
         {
-            base.Write(value);
             if (value == '\n')
             {
+                base.Write(value);
                 LineNumber++;
                 LinePosition = 0;
+                LineTabsNumber = 0;
+                _lineStart = true;
+                _inLeadingTabs = true;
+                return;
             }
-            else if (value != '\r')
+
+            if (_lineStart && value != '\r')
             {
-                LinePosition++;
+                _lineStart = false;
+                for (int i = 0; i < TabIndent; i++)
+                {
+                    WriteTracked('\t');
+                }
+                for (int i = 0; i < SpaceIndent; i++)
+                {
+                    WriteTracked(' ');
+                }
+            }
+            WriteTracked(value);
+        }
+
+        private void WriteTracked(char value)
+        {
+            base.Write(value);
+            if (value == '\r')
+                return;
+
+            LinePosition++;
+            if (_inLeadingTabs && value == '\t')
+            {
+                LineTabsNumber++;
+            }
+            else
+            {
+                _inLeadingTabs = false;
             }
         }
 

@@ -40,11 +40,6 @@ namespace GalreTo.Model
             return Strings.GetString(CultureInfo.CurrentCulture, name, args);
         }
 
-        internal static string ArgumentNull_Parent
-        {
-            get { return Strings.GetString("ModelResources_ArgumentNull_Parent"); }
-        }
-
         internal static string EntityDerivedFromsCircularReferenceFormat
         {
             get { return Strings.GetString("ModelResources_EntityDerivedFromsCircularReferenceFormat"); }

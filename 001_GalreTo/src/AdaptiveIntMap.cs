@@ -97,7 +97,7 @@ internal class AdaptiveIntMap
         this.map.Add(key, value);
     }
     /// <summary>
-    /// The setter adds or updates; in slot and append-only storage each set increments Count even
+    /// The setter adds or updates; in append-only storage each set increments Count even
     /// for an existing key.
     /// </summary>
     public object this[int key]
@@ -189,8 +189,8 @@ internal class AdaptiveIntMap
         }
         internal override void Add(int key, object value)
         {
+            if (slots[key] == EmptySentinel.Instance) this.Count++;
             slots[key] = value;
-            this.Count++;
         }
     }
     /// <summary>

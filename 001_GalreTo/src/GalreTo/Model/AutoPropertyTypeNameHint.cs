@@ -259,8 +259,8 @@ namespace GalreTo.Model
             autoTypeName = (AutoPropertyTypeNameHint)Hint.CreateHint(project, project, initialModelIndex + i++, HintType.AutoPropertyTypeName);
             XmlUtilities.SetAttribute(autoTypeName.Element, @"type", @"System.Double");
             // Without a trailing $, this matches every suffix that starts with n, such as
-            // "aϙnumeric".
-            XmlUtilities.SetAttribute(autoTypeName.Element, @"expression", @"^[^ϙ]+ϙn");
+            // "aϙnumeric", except the Unicode text types nchar, nvarchar and ntext.
+            XmlUtilities.SetAttribute(autoTypeName.Element, @"expression", @"^[^ϙ]+ϙn(?!(var)?char|text)");
             hints.Add(autoTypeName);
 
             autoTypeName = (AutoPropertyTypeNameHint)Hint.CreateHint(project, project, initialModelIndex + i++, HintType.AutoPropertyTypeName);

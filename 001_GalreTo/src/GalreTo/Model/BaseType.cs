@@ -428,7 +428,7 @@ namespace GalreTo.Model
 				return null;
 
 			// Parent
-			if (expectedParentNodeType != NodeType.Undefined && GetParentNodeType(element, NodeType.Undefined) != NodeType.Project)
+			if (expectedParentNodeType != NodeType.Undefined && GetParentNodeType(element, NodeType.Undefined) != expectedParentNodeType)
 				return null;
 
 			// Name

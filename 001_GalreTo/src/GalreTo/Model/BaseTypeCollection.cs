@@ -109,17 +109,28 @@ namespace GalreTo.Model
             Entity entity = item as Entity;
             if (entity != null)
             {
-                // The index is passed unchanged as a position in the project's entity list, not as
-                // a position in this combined list.
-                this.Parent.Entities.Insert(index, entity);
+                // The index in this combined list is turned into a position in the project's
+                // entity list.
+                this.Parent.Entities.Insert(this.CountBefore<Entity>(index), entity);
                 return;
             }
             Enumeration enumeration = item as Enumeration;
             if (enumeration != null)
             {
-                this.Parent.Enumerations.Insert(index, enumeration);
+                this.Parent.Enumerations.Insert(this.CountBefore<Enumeration>(index), enumeration);
                 return;
             }
+        }
+
+        private int CountBefore<T>(int index) where T : BaseType
+        {
+            int count = 0;
+            for (int i = 0; i < index && i < this.Count; i++)
+            {
+                if (this[i] is T)
+                    count++;
+            }
+            return count;
         }
 
         /// <summary>

@@ -819,7 +819,7 @@ namespace GalreTo.Model.Code
             if (parameterNodes.Count == 1 && ((ParameterNode)parameterNodes[0]).IsWildcard && this.Entity != null)
             {
                 GalreTo.Model.Persistence.Table table = null;
-                if (view == null && select.Sources != null)
+                if (view == null && select != null && select.Sources != null)
                     table = GalreTo.Model.Persistence.Table.CreateFromSources(select.Sources, this.Entity, this);
 
                 this.AddAutoParameters(((ParameterNode)parameterNodes[0]).IncludeAllProperties, table, view);
@@ -1848,6 +1848,7 @@ namespace GalreTo.Model.Code
                     (includeParameters.Contains(methodParameter.Name) || includeParameters.Contains(Str(2943))))
                 {
                     yield return methodParameter;
+                    continue;
                 }
 
                 // A parameter passes the mask only when it has every bit of the mask. A zero mask
@@ -2820,7 +2821,8 @@ namespace GalreTo.Model.Code
 			// A trailing marker character on the stored value flags the count as a percentage. The
 			// flag is set and the marker is stripped before the number is parsed, so "25" plus the
 			// marker gives a count of 25 with IsMaxCountPercentage true. The flag is only ever set
-			// here and is never cleared.
+			// here and is cleared when the marker is absent.
+			this.IsMaxCountPercentage = false;
 			if (xmlMaxCount != null && xmlMaxCount[xmlMaxCount.Length - 1] == Val<int>(2961))
 			{
                 this.IsMaxCountPercentage = true;

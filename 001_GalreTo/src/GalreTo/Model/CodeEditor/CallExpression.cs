@@ -60,8 +60,6 @@ namespace GalreTo.Model.CodeEditor
             {
                 StringBuilder builder = new StringBuilder();
 
-                builder.Append((char)40);
-
                 // Marks the first argument so that separators are written only between arguments.
                 bool flag = true;
                 if (Arguments.Count > 0)
@@ -73,7 +71,6 @@ namespace GalreTo.Model.CodeEditor
                     {
                         if (!flag)
                         {
-                            builder.Append((char)41);
                             builder.Append((char)44);
                         }
                         else

@@ -38,9 +38,9 @@ namespace GalreTo.Model.CodeEditor
             IDataErrorInfo errorInfo = _notifier as IDataErrorInfo;
             if (errorInfo != null)
             {
-                // OK stays enabled only while Error is null. An empty string still counts as "no
-                // error" here only if it is null, so an empty message disables OK.
-                _okButton.Enabled = errorInfo.Error == null;
+                // OK stays enabled only while Error is null or empty; an empty string counts as "no
+                // error", as the error-info convention prescribes.
+                _okButton.Enabled = string.IsNullOrEmpty(errorInfo.Error);
                 return;
             }
             // A control that notifies but does not report errors never blocks OK.

@@ -63,7 +63,6 @@ namespace GalreTo.Model.CodeEditor
                     {
                         if (!flag)
                         {
-                            builder.Append((char)41);
                             builder.Append((char)44);
                         }
                         else

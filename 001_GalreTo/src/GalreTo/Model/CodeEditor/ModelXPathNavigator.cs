@@ -284,6 +284,13 @@ namespace GalreTo.Model.CodeEditor
 
         public override bool MoveToParent()
         {
+            // The parent of a property or XML attribute is the node that owns it.
+            if (_attributeIndex >= 0 || _propertyIndex >= 0)
+            {
+                _attributeIndex = -1;
+                _propertyIndex = -1;
+                return true;
+            }
             if (_node is Project)
             {
                 return false;

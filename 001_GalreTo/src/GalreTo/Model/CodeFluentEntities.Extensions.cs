@@ -52,9 +52,8 @@ namespace GalreTo.Model
                 // matching parameterless method on that type: Public if found, None if not.
                 if (IsExisting)
                 {
-                    // The lookup is made on the runtime type of ExistingType, not on the type
-                    // value it holds.
-                    MethodInfo cloneMethod = ExistingType.GetType().GetMethod(
+                    // The lookup is made on the type value held by ExistingType.
+                    MethodInfo cloneMethod = ExistingType.GetMethod(
                         SytaRa.License.Handler.GetValue<string>(247, Assembly.GetExecutingAssembly()),
                         (BindingFlags)SytaRa.License.Handler.GetValue<int>(1002, Assembly.GetExecutingAssembly()),
                         null,

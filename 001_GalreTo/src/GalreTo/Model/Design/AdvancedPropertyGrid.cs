@@ -503,7 +503,7 @@ namespace GalreTo.Model.Design
                         message = ex.Message;
                     }
 
-                    if (message != null)
+                    if (!string.IsNullOrEmpty(message))
                     {
                         Rectangle rc = _propertyGrid.GetRectangle(i);
 

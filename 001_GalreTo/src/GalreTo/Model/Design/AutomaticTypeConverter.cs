@@ -49,7 +49,13 @@ namespace GalreTo.Model.Design
         {
             // The incoming value is changed to the property's declared type, falling back to the
             // computed default when it cannot be converted.
-            return ConvertUtilities.ChangeType(value, context.PropertyDescriptor.PropertyType, GetDefaultValue(context, value));
+            Type propertyType = context.PropertyDescriptor.PropertyType;
+            object defaultValue = GetDefaultValue(context, null);
+            if (defaultValue == null && propertyType.IsValueType)
+            {
+                defaultValue = Activator.CreateInstance(propertyType);
+            }
+            return ConvertUtilities.ChangeType(value, propertyType, defaultValue);
         }
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)

@@ -402,6 +402,11 @@ namespace GalreTo.Model.Design
                         // query in Text and that language's body in RawText. Bodies are looked up
                         // first, so an existing body for the same language is updated rather than
                         // duplicated.
+                        foreach (string prefix in this.listBoxLanguage.Items)
+                        {
+                            if (!this.otherTexts.ContainsKey(prefix))
+                                this.otherTexts[prefix] = null;
+                        }
                         foreach (KeyValuePair<string, string> keyValuePair in this.otherTexts)
                         {
                             var body = this._cfqlBodies.GetBody(keyValuePair.Key, false);
@@ -781,7 +786,7 @@ namespace GalreTo.Model.Design
             // CfqlMethodForm
             // 
             this.AcceptButton = this.ButtonOK;
-            this.AutoScaleDimensions = new System.Drawing.SizeF(192F, 192F);
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(544, 589);
             this.Controls.Add(this.LayoutPanel);

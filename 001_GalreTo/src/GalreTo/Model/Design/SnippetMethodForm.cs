@@ -462,7 +462,7 @@ namespace GalreTo.Model.Design
             // SnippetMethodForm
             // 
             this.AcceptButton = this.ButtonOK;
-            this.AutoScaleDimensions = new System.Drawing.SizeF(120F, 120F);
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(650, 457);
             this.Controls.Add(this.LayoutPanel);

@@ -556,9 +556,9 @@ namespace GalreTo.Model.Design
         {
             get
             {
-                // With no attribute the value defaults to "All", which the split below turns into
-                // an excluded set holding NodeType.All.
-                return XmlUtilities.GetAttribute(Element, "excludedTargets", NodeType.All.ToString());
+                // With no attribute the value is null, which the split below turns into an empty
+                // excluded set.
+                return XmlUtilities.GetAttribute<string>(Element, "excludedTargets", null);
             }
             set
             {
@@ -611,9 +611,9 @@ namespace GalreTo.Model.Design
             {
                 return true;
             }
-            // Otherwise a type must be listed explicitly and not excluded; listing "All" beside
-            // specific types does not by itself cover other types here.
-            return _TargetNodeTypes.Contains(nodeType) && !this._ExcludedTargetNodeTypes.Contains(nodeType);
+            // Otherwise a type must be listed explicitly, or "All" must be listed, and the type
+            // must not be excluded.
+            return (_TargetNodeTypes.Contains(nodeType) || _TargetNodeTypes.Contains(NodeType.All)) && !this._ExcludedTargetNodeTypes.Contains(nodeType);
         }
 
         private DistinctDictionary<NodeType> _ExcludedTargetNodeTypes
@@ -778,10 +778,11 @@ namespace GalreTo.Model.Design
             }
             set
             {
-                // Only the string is replaced here; a typed default value already computed from
-                // the previous string stays cached.
+                // The string is replaced and the typed default value is cleared so it is
+                // computed again from the new string.
                 XmlUtilities.SetAttribute(Element, "defaultValue", value);
                 _defaultValue = value;
+                _typedDefaultValue = null;
             }
         }
         #endregion

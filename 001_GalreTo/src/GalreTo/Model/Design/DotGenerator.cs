@@ -307,11 +307,12 @@ public Project Project => _project;
 
 /// <summary>
 /// Spreads hues evenly round the colour wheel, one step per namespace, wrapping past the top.
-/// _colors.Add throws on a duplicate namespace, so this must run only once per instance. Calling
-/// Generate twice on the same generator fails here.
+/// Colours from any earlier call are cleared first, so Generate may run more than once on the same
+/// generator.
 /// </summary>
 protected virtual void ComputeNamespacesColor(IList<Namespace> namespaces)
 {
+_colors.Clear();
 float hue = FirstNamespaceHue;
 foreach (Namespace ns in namespaces)
 {

@@ -71,12 +71,11 @@ internal class InstanceBindingList : ModelPropertyGrid
 
 		InstanceDynamicObject instance = (InstanceDynamicObject)BindingSource[cell.RowIndex];
 		string newName = instance.EntityKey;
-		// Only earlier rows are compared, so a duplicate name is reported on the later row and the
-		// first occurrence stays valid.
-		for (int i = cell.RowIndex - 1; i >= 0; i--)
+		// Every other row is compared, so an edited name that matches any other row is reported.
+		for (int i = BindingSource.Count - 1; i >= 0; i--)
 		{
 			InstanceDynamicObject iinstance = (InstanceDynamicObject)BindingSource[i];
-			if (newName == iinstance.EntityKey)
+			if (i != cell.RowIndex && newName == iinstance.EntityKey)
 				return GalreTo.Model.Properties.Resources.GridInstanceNameError;
 		}
 

@@ -62,11 +62,11 @@ namespace GalreTo.Model.Design
                 InstanceWrapper wrapper = (InstanceWrapper)this.BindingSource[cell.RowIndex];
                 string key = wrapper.UniqueKey;
 
-                // Only earlier rows are compared, so the later of two duplicate rows is the one
-                // flagged, while the first keeps its value unchallenged.
-                for (int index = cell.RowIndex - 1; index >= 0; index--)
+                // Every other row is compared, so an edited key that matches any other row is
+                // flagged.
+                for (int index = this.BindingSource.Count - 1; index >= 0; index--)
                 {
-                    if (key == ((InstanceWrapper)this.BindingSource[index]).UniqueKey)
+                    if (index != cell.RowIndex && key == ((InstanceWrapper)this.BindingSource[index]).UniqueKey)
                     {
                         return Handler.GetValue<string>(309, Assembly.GetExecutingAssembly());
                     }

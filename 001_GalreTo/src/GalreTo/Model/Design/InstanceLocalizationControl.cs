@@ -245,7 +245,12 @@ namespace GalreTo.Model.Design
                 {
                   // Existing elements for the property are removed first; otherwise each commit
                   // would append duplicates.
+                  List<XmlNode> oldNodes = new List<XmlNode>();
                   foreach (XmlNode node in Instance.Element.SelectNodes("loc:"+lv.Name, InstanceLocalizationEditor.LocalizationNamespaceManager))
+                  {
+                    oldNodes.Add(node);
+                  }
+                  foreach (XmlNode node in oldNodes)
                   {
                     node.ParentNode.RemoveChild(node);
                   }
@@ -350,8 +355,10 @@ namespace GalreTo.Model.Design
                 return;
 
             localizedValuesGrid.Columns.Remove(localeColumn);
-            // Values already entered for the removed culture stay in each row's Values dictionary
-            // and are still written by Commit.
+            // Values already entered for the removed culture are dropped from each row's Values
+            // dictionary, so Commit no longer writes them.
+            foreach (LocalizedValue lv in localizedValues)
+                lv.Values.Remove(culture.Name);
             localizedValues.CultureList.Remove(culture);
 
             RefreshGrid();
@@ -591,14 +598,14 @@ namespace GalreTo.Model.Design
 
                 context = value;
 
-                // When the control already exists, only the instance is swapped; the entity and
-                // its rows are kept.
+                // When the control already exists, it is rebuilt for the new instance with the same
+                // entity, so its rows hold that instance's values.
                 if (instanceLocalizationControl != null)
                 {
                     Instance instance = TypeNameEditor.GetObject<Instance>(context);
                     if (instance != null)
                     {
-                        instanceLocalizationControl.Instance = instance;
+                        instanceLocalizationControl = new InstanceLocalizationControl(instanceLocalizationControl.Entity, instance);
                         return;
                     }
                 }

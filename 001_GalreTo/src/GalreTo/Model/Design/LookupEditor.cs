@@ -130,7 +130,20 @@ namespace GalreTo.Model.Design
 					ulong i = 0;
 					foreach (string str in l)
 					{
-						i |= ConvertUtilities.ChangeType(Parse(str, true), (uint)0);
+						object parsed = Parse(str, true);
+						string parsedName = parsed as string;
+						if (parsedName != null)
+						{
+							foreach (LookupValue e in _enums)
+							{
+								if (e.Name == parsedName)
+								{
+									parsed = e.Value;
+									break;
+								}
+							}
+						}
+						i |= ConvertUtilities.ChangeType(parsed, (uint)0);
 					}
 					base.InitialValue = i;
 				}
@@ -225,11 +238,11 @@ namespace GalreTo.Model.Design
 			{
 				this._isFlags = attribute.IsFlags;
 				// Only pairs present in both arrays are used; extra names or values are ignored.
-				int length = System.Math.Min(attribute.Values.Length, attribute.Names.Length);
+				int length = attribute.Names == null ? attribute.Values.Length : System.Math.Min(attribute.Values.Length, attribute.Names.Length);
 				for (int i = 0; i < length; i++)
 				{
 					ulong value = ConvertUtilities.EnumToUInt64(attribute.Values[i]);
-					_enums.Add(new LookupValue(attribute.Names[i], value));
+					_enums.Add(new LookupValue(attribute.Names != null ? attribute.Names[i] : attribute.Values[i].ToString(), value));
 				}
 			}
 		}

@@ -120,7 +120,7 @@ namespace GalreTo.Model.Design
 		private void OnValueChanged(object sender, EventArgs e)
 		{
 		    PartName = NormalizePartName(textBoxPartName.Text, _extension);
-			buttonOK.Enabled = PartName != null;
+			buttonOK.Enabled = PartName != null && PartName.IndexOfAny(Path.GetInvalidPathChars()) < 0;
 		}
 
 		private void OnFormClosing(object sender, FormClosingEventArgs e)

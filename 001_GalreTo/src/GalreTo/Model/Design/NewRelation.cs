@@ -680,8 +680,6 @@ namespace GalreTo.Model.Design
             // text actually changes.
             textBoxProperty.Text = entity.ClrFullTypeName;
          }
-         else
-            _entity = null;
       }
 
       private void buttonRelatedType_Click(object sender, EventArgs e)
@@ -694,8 +692,6 @@ namespace GalreTo.Model.Design
             _relatedProperty = null;
             textBoxRelatedProperty.Text = entity.ClrFullTypeName;
          }
-         else
-            _relatedEntity = null;
       }
 
       private void textBoxType_TextChanged(object sender, EventArgs e)

@@ -148,7 +148,7 @@ namespace GalreTo.Model.Design
                 FolderBrowserDialog dlg = new FolderBrowserDialog();
                 dlg.ShowNewFolderButton = true;
                 dlg.Description = SR.TargetDirectoryNameMessage;
-                dlg.RootFolder = Environment.SpecialFolder.Recent;
+                dlg.RootFolder = Environment.SpecialFolder.Desktop;
 
                 if (dlg.ShowDialog(owner) != DialogResult.OK)
                     return false;
@@ -268,6 +268,10 @@ namespace GalreTo.Model.Design
 
             if (IOUtilities.FileExists(path))
             {
+                // Without Overwrite, the existing project file is kept as is.
+                if ((CopyOptions & PackageCopyOptions.Overwrite) != PackageCopyOptions.Overwrite)
+                    return path;
+
                 IOUtilities.PathMove(path, bak, true);
 
                 // With Overwrite set, the path is deleted again after the move.

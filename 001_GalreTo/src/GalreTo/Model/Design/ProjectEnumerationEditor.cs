@@ -205,8 +205,11 @@ namespace GalreTo.Model.Design
         /// <returns>The value resolved.</returns>
         protected override object Parse(string value, bool ignoreCase)
         {
-            // Names compare ordinally ignoring case whatever ignoreCase says; an unknown name is
-            // returned unchanged as a string.
+            // Names compare ordinally ignoring case whatever ignoreCase says; an unknown name, or
+            // any name before the items are loaded, is returned unchanged as a string.
+            if (_items == null)
+                return value;
+
             foreach (EnumerationItem tag in _items)
             {
                 if (String.Compare(tag.Name, value, StringComparison.OrdinalIgnoreCase) == 0)

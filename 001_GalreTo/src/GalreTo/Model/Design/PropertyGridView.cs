@@ -347,7 +347,7 @@ namespace GalreTo.Model.Design
             private void OnMenuDownClick(object sender, EventArgs e)
             {
                 int iIndex = GetSelectedRowIndex();
-                if (iIndex < 0)
+                if (iIndex < 0 || iIndex + 1 >= _gridView._bindingSource.Count)
                     return;
                 // MoveRow swaps with the previous index, so moving down is done by swapping the
                 // next row with this one. For example, selection 2 swaps items 3 and 2 and then

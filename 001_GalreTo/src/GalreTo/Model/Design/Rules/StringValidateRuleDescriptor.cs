@@ -94,17 +94,24 @@ namespace GalreTo.Model.Design.Rules
 				// must not be localized
 				throw new System.ArgumentException(null, "rule");
 			// Values equal to their defaults are not written, which keeps the element minimal. An
-			// attribute already on the element is not removed, though, so resetting a limit to its
-			// default leaves the old value in place.
+			// attribute already on the element is removed when its value returns to the default.
 			if (this.MinLength != -1)
 				XmlUtilities.SetAttribute(rule.Rule.Element, "minLength", this.MinLength.ToString());
+			else
+				rule.Rule.Element.RemoveAttribute("minLength");
 			if (this.MaxLength != int.MaxValue)
 				XmlUtilities.SetAttribute(rule.Rule.Element, "maxLength", this.MaxLength.ToString());
+			else
+				rule.Rule.Element.RemoveAttribute("maxLength");
 			if (this.Options != default(StringValidatorOptions))
 				XmlUtilities.SetAttribute(rule.Rule.Element, "options", this.Options.ToString());
+			else
+				rule.Rule.Element.RemoveAttribute("options");
 			// Both null and an empty string mean no characters are banned, so neither is written.
 			if (!string.IsNullOrEmpty(this.InvalidCharacters))
 				XmlUtilities.SetAttribute(rule.Rule.Element, "invalidChars", this.InvalidCharacters);
+			else
+				rule.Rule.Element.RemoveAttribute("invalidChars");
 		}
 
 		#endregion

@@ -16,6 +16,8 @@ namespace GalreTo.Model.Design.Rules
 		public TransactionRuleDescriptor()
 			: base()
 		{
+			this.inherits = true;
+			this.transactionType = TransactionType.TransactionScope;
 		}
 
 		public override void Read(Rule rule)

@@ -154,22 +154,34 @@ namespace GalreTo.Model.Design.Rules
             if(rule.Rule == null)
                 throw new ArgumentException(null, "rule");
 
-            // Only non-default values are written; resetting a value to its default leaves any
-            // attribute already present on the element unchanged.
+            // Only non-default values are written; resetting a value to its default removes any
+            // attribute already present on the element.
             if (this.Kind != System.UriKind.Absolute)
                 XmlUtilities.SetAttribute(rule.Rule.Element, "kind", this.Kind.ToString());
+            else
+                rule.Rule.Element.RemoveAttribute("kind");
             if (this.Options != StringValidatorOptions.None)
                 XmlUtilities.SetAttribute(rule.Rule.Element, "options", this.Options.ToString());
+            else
+                rule.Rule.Element.RemoveAttribute("options");
             // An empty list means "all allowed", so nothing is written for it; for example an
-            // empty ValidPorts after "80,443" keeps the old "80,443" attribute.
+            // empty ValidPorts after "80,443" removes the old "80,443" attribute.
             if (!string.IsNullOrEmpty(this.ValidSchemes))
                 XmlUtilities.SetAttribute(rule.Rule.Element, "validSchemes", this.ValidSchemes);
+            else
+                rule.Rule.Element.RemoveAttribute("validSchemes");
             if (!string.IsNullOrEmpty(this.ValidPorts))
                 XmlUtilities.SetAttribute(rule.Rule.Element, "validPorts", this.ValidPorts);
+            else
+                rule.Rule.Element.RemoveAttribute("validPorts");
             if (!string.IsNullOrEmpty(this.ValidHostNames))
                 XmlUtilities.SetAttribute(rule.Rule.Element, "validHostNames", this.ValidHostNames);
+            else
+                rule.Rule.Element.RemoveAttribute("validHostNames");
             if (!string.IsNullOrEmpty(this.ValidHostNameTypes))
                 XmlUtilities.SetAttribute(rule.Rule.Element, "validHostNameTypes", this.ValidHostNameTypes);
+            else
+                rule.Rule.Element.RemoveAttribute("validHostNameTypes");
         }
     }
 }

@@ -140,7 +140,7 @@ namespace GalreTo.Model.Design
                     XmlNode languageNode = producer.Element.SelectSingleNode("Language");
                     if (languageNode != null)
                     {
-                        LanguageCode language = ConvertUtilities.ChangeType<LanguageCode>(languageNode.Value, LanguageCode.Unknown);
+                        LanguageCode language = ConvertUtilities.ChangeType<LanguageCode>(languageNode.InnerText, LanguageCode.Unknown);
                         if ((language != LanguageCode.Unknown) && (language != LanguageCode.Undefined))
                         {
                             return language;

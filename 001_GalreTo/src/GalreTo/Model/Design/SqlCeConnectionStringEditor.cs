@@ -26,9 +26,9 @@ namespace GalreTo.Model.Design
         {
             string s = base.ConvertFrom(value);
             NameValueCollectionCollection c = new NameValueCollectionCollection(s);
-            // A value without a "File Name" entry is treated as a plain file path and passed
+            // A value without a "Data Source" entry is treated as a plain file path and passed
             // through unchanged.
-            NameValueCollection n = c["File Name"];
+            NameValueCollection n = c["Data Source"];
             if (n == null)
             {
                 return s;
@@ -43,7 +43,7 @@ namespace GalreTo.Model.Design
             {
                 result = (string)n[0];
             }
-            // Set only once the stored value has held a "File Name" entry, so that ConvertTo wraps
+            // Set only once the stored value has held a "Data Source" entry, so that ConvertTo wraps
             // the chosen path back into a connection string instead of storing a bare path.
             this.isConnectionString = true;
             return result;

@@ -163,7 +163,7 @@ namespace GalreTo.Model.Design
                     }
                 case Keys.Return:
                     {
-                        if ((e.KeyData & Keys.Control) == Keys.Control)
+                        if ((e.KeyData & Keys.Control) == Keys.Control && this.ButtonOK.Enabled)
                         {
                             this.DialogResult = DialogResult.OK;
                             this.Close();

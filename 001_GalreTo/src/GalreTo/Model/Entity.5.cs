@@ -56,11 +56,14 @@ namespace GalreTo.Model
                 return null;
             }
 
-            // The stored value may hold a "{0}" placeholder for the default namespace, which is
-            // filled in here. Without a project the raw stored text is returned.
+            // The stored value may hold a "{0}" placeholder or the "[ns]" prefix for the default
+            // namespace, which is filled in here. Without a project the raw stored text is returned.
             string ns = XmlUtilities.GetAttribute(this.Element, ModelAttributeNames.BaseTypeName, (string)null);
             if (ns != null && Project != null)
             {
+                if (ns.StartsWith("[ns]", StringComparison.Ordinal))
+                    ns = "{0}." + ns.Substring(4);
+
                 // Uses string.Format, so any other brace in a stored name would throw
                 // FormatException.
                 ns = string.Format(CultureInfo.CurrentCulture, ns, Project.DefaultNamespace);
@@ -374,14 +377,16 @@ namespace GalreTo.Model
         #region Hierarchical
 
         /// <summary>
-        /// Visits entity first and then walks up from newBaseEntity, all in one shared set, so the
-        /// entity's own chain is checked before the new base's chain. Reaching an entity that was
-        /// already visited means a cycle.
+        /// Marks entity as visited and then walks up from newBaseEntity in the same set. Reaching
+        /// an entity that was already visited means a cycle.
         /// </summary>
         private static void CheckCircularDerivation(Entity newBaseEntity, Entity entity)
         {
             DistinctDictionary<Entity> list = new DistinctDictionary<Entity>();
-            CheckCircularDerivation_(entity, list);
+            if (entity != null)
+            {
+                list.Add(entity);
+            }
             CheckCircularDerivation_(newBaseEntity, list);
         }
 

@@ -507,7 +507,7 @@ namespace GalreTo.Model
                 {
                     if (property.IsPersistenceIdentity && result.Equals(property.TypedDefaultValue))
                     {
-                        key = 0;
+                        ConvertUtilities.TryChangeType(0, property.ClrFullTypeName, null, out key);
                     }
                 }
             }
@@ -548,7 +548,7 @@ namespace GalreTo.Model
                     // this property.
                     foreach (Instance instance in Instances)
                     {
-                        if (key.Equals(instance.Values[property].TypedValue))
+                        if (instance.Values[property] != null && key.Equals(instance.Values[property].TypedValue))
                         {
                             // KO, start with a new key value
                             validKeyFound = false;

@@ -25,6 +25,7 @@ namespace GalreTo.Model
         internal int m_nextValueIndex = 0;
         private object[] m_keys;
         private readonly bool m_fromModel;
+        private readonly bool m_requireDefaultKeys;
         private int m_nextChildIndex = 0;
         private string m_keyOnAttached;
         private int m_sortOrder = -1;
@@ -41,6 +42,17 @@ namespace GalreTo.Model
             this.Values = new InstanceValueCollection(this);
 
             m_fromModel = fromModel;
+            this.LoadChildNodes();
+        }
+
+        private Instance(Entity entity, int modelIndex, XmlElement element, bool fromModel, bool isNew, bool requireDefaultKeys)
+            : base(entity, modelIndex, element, isNew)
+        {
+            this.Rows = new RowCollection(this);
+            this.Values = new InstanceValueCollection(this);
+
+            m_fromModel = fromModel;
+            m_requireDefaultKeys = requireDefaultKeys;
             this.LoadChildNodes();
         }
 
@@ -546,7 +558,7 @@ namespace GalreTo.Model
                 }
             }
 
-            this.ComputeKeys(false);
+            this.ComputeKeys(m_requireDefaultKeys);
 
             if (m_fromModel)
             {
@@ -839,7 +851,7 @@ namespace GalreTo.Model
             }
 
             XmlElement element = project.Element.OwnerDocument.CreateElement("cf", "instance", "http://www.codefluent.example/model/2007/instance");
-            return new Instance(entity, modelIndex, element, requireDefaultKeys);
+            return new Instance(entity, modelIndex, element, false, false, requireDefaultKeys);
         }
         #endregion
         int IComparable.CompareTo(object obj)

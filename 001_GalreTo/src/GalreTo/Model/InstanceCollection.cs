@@ -158,7 +158,7 @@ namespace GalreTo.Model
             XmlDocument values;
 
             values = new XmlDocument();
-			values.LoadXml("<value>1</value>");
+			values.LoadXml("<value></value>");
 
             foreach (Instance instance in this)
             {

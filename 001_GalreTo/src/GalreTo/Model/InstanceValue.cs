@@ -178,7 +178,7 @@ namespace GalreTo.Model
 			// instead.
 			if (!string.IsNullOrEmpty(this.Value) && this.Value.Trim().Length > 0)
 			{
-				if (this.PreserveEscaping)
+				if (this.PreserveEscaping && XmlUtilities.GetAttribute(this.Element, NodeNames.Value, (string)null) == null)
 				{
 					// With preserved escaping the value came from InnerXml and already holds
 					// markup. Writing it raw keeps it from being escaped a second time.
@@ -394,6 +394,7 @@ namespace GalreTo.Model
 				// Dropping the cached property makes the next Property read resolve it again under
 				// the new name.
 				this._property = null;
+				this._typedValue = null;
 
 				// A name set through code is always saved as a name attribute, that is, in
 				// Normalized form.

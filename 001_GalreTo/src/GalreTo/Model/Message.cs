@@ -1156,11 +1156,11 @@ namespace GalreTo.Model
         /// <param name="writer">Writer</param>
         protected override void WriteChildNodes(XmlWriter writer, ProjectSaveOptions options)
         {
-            // An empty value writes no content. With PreserveEscaping the value is written raw, so
-            // it must already be well-formed XML.
+            // An empty value writes no content. With PreserveEscaping a value read from the content
+            // is written raw, as it already is well-formed XML; a value attribute holds plain text.
             if (!string.IsNullOrEmpty(Value))
             {
-                if (PreserveEscaping)
+                if (PreserveEscaping && XmlUtilities.GetAttribute<string>(Element, FieldDefinition.ValueName, null) == null)
                 {
                     writer.WriteRaw(Value);
                 }

@@ -227,10 +227,10 @@ namespace GalreTo.Model
             }
             set
             {
-                // The setter writes only the XML attribute and leaves the cached value as it was,
-                // so the getter keeps returning the earlier value until FixIsProxyService is
-                // called.
+                // The setter writes the XML attribute and updates the cached value, so the getter
+                // returns the value just set.
                 XmlUtilities.SetAttribute(this.Element, "proxyService", value.ToString().ToLowerInvariant());
+                this.proxyServiceValue = value ? 1 : 0;
             }
         }
 
@@ -258,9 +258,9 @@ namespace GalreTo.Model
             }
             set
             {
-                // As with IsProxyService, the cached value is not refreshed here; FixIsService
-                // does that.
+                // As with IsProxyService, the cached value is refreshed along with the attribute.
                 XmlUtilities.SetAttribute(this.Element, "service", value.ToString().ToLowerInvariant());
+                this.serviceValue = value ? 1 : 0;
             }
         }
 

@@ -1095,7 +1095,9 @@ namespace GalreTo.Model
                 throw new ArgumentNullException(nameof(parent));
             }
 
-            return CreateMessageElement(parent.Project, name, value, '!' + parent.ModelUniqueId + '!', cultureName, index);
+            XmlElement element = CreateMessageElement(parent.Project, name, null, value, cultureName, index);
+            XmlUtilities.SetAttribute(element, FieldDefinition.ExpressionName, '!' + parent.ModelUniqueId + '!');
+            return element;
         }
 
         internal static XmlElement CreateMessageElement(Project project, string name,

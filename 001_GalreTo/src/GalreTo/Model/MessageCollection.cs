@@ -199,9 +199,17 @@ namespace GalreTo.Model
                         int index = 0;
                         foreach (int i in CultureClassHashedIndex.Keys)
                         {
-                            // Each culture is recreated from its LCID, so a culture built from a
-                            // custom name comes back as the LCID's standard culture.
-                            arCultures[index++] = new CultureInfo(i);
+                            // Each culture is recreated from its LCID where the LCID names a
+                            // culture; otherwise a message's own culture with that LCID is used.
+                            CultureInfo c = GetCultureForLcid(i);
+                            if (c != null)
+                            {
+                                arCultures[index++] = c;
+                            }
+                        }
+                        if (index < arCultures.Length)
+                        {
+                            Array.Resize(ref arCultures, index);
                         }
                     }
                     else
@@ -211,6 +219,24 @@ namespace GalreTo.Model
                 }
                 return arCultures;
             }
+        }
+        private CultureInfo GetCultureForLcid(int lcid)
+        {
+            try
+            {
+                return new CultureInfo(lcid);
+            }
+            catch (ArgumentException)
+            {
+            }
+            foreach (Message m in this)
+            {
+                if (m.Culture != null && m.Culture.LCID == lcid)
+                {
+                    return m.Culture;
+                }
+            }
+            return null;
         }
         public MessageCollection GetMessages(string name)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using GalreTo.Model.Common.Design;
@@ -58,7 +59,7 @@ namespace GalreTo.Model
                 // The value is written as is, not converted to UTC; a Kind of Local writes the
                 // local offset, and Unspecified is treated as local by the zzz specifier. Four
                 // fraction digits drop sub-100-microsecond ticks.
-                XmlUtilities.SetAttribute(Element, "lastWriteTimeUtc", value.ToString("yyyy-MM-ddTHH:mm:ss.ffffzzzzzz"));
+                XmlUtilities.SetAttribute(Element, "lastWriteTimeUtc", value.ToString("yyyy-MM-ddTHH:mm:ss.ffffzzzzzz", CultureInfo.InvariantCulture));
             }
         }
 
@@ -75,7 +76,7 @@ namespace GalreTo.Model
             }
             set
             {
-                XmlUtilities.SetAttribute(Element, "lastAccessTimeUtc", value.ToString("yyyy-MM-ddTHH:mm:ss.ffffzzzzzz"));
+                XmlUtilities.SetAttribute(Element, "lastAccessTimeUtc", value.ToString("yyyy-MM-ddTHH:mm:ss.ffffzzzzzz", CultureInfo.InvariantCulture));
             }
         }
 
@@ -92,7 +93,7 @@ namespace GalreTo.Model
             }
             set
             {
-                XmlUtilities.SetAttribute(Element, "creationTimeUtc", value.ToString("yyyy-MM-ddTHH:mm:ss.ffffzzzzzz"));
+                XmlUtilities.SetAttribute(Element, "creationTimeUtc", value.ToString("yyyy-MM-ddTHH:mm:ss.ffffzzzzzz", CultureInfo.InvariantCulture));
             }
         }
 

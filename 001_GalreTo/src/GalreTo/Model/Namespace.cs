@@ -435,7 +435,7 @@ namespace GalreTo.Model
                 Entity entity = type as Entity;
                 // The set takes the entity's part so that the entity and its set are always stored
                 // in the same part.
-                if (entity != null)
+                if (entity != null && entity.Set != null)
                     entity.Set.Part = entity.Part;
 
                 type.ChildNodes.SetPart(newPart);

@@ -997,7 +997,8 @@ namespace GalreTo.Model
                 {
                     // Without an explicit short id, double quotes are swapped for single quotes,
                     // for example a"b becomes a'b.
-                    return this.ModelUniqueId.Replace('"', '\'');
+                    string id = this.ModelUniqueId;
+                    return id == null ? null : id.Replace('"', '\'');
                 }
 
                 return _modelUniqueShortId;

@@ -359,7 +359,7 @@ namespace GalreTo.Model
                     return NodeType.Enumeration;
                 }
 
-                if (attributes != null && attributes.TryGetValue("name", out name) && name != null)
+                if (attributes != null && attributes.TryGetValue("name", out name) && name != null && name.EndsWith("enum"))
                 {
                     return NodeType.Enumeration;
                 }
@@ -369,7 +369,7 @@ namespace GalreTo.Model
                     return NodeType.Set;
                 }
 
-                if (attributes != null && attributes.TryGetValue("name", out name) && name != null)
+                if (attributes != null && attributes.TryGetValue("name", out name) && name != null && name.EndsWith("set"))
                 {
                     return NodeType.Set;
                 }

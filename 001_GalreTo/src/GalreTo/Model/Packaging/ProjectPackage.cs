@@ -1230,7 +1230,7 @@ namespace GalreTo.Model.Packaging
                     return null;
                 }
 
-                if (!typeof(IProjectTemplate).IsAssignableFrom(type))
+                if (!typeof(IProjectTemplate).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
                 {
                     return null;
                 }

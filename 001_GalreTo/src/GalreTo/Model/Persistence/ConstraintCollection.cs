@@ -132,7 +132,7 @@ namespace GalreTo.Model.Persistence
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
-                    sb.Append("Constraint '" + constraint.FullName + "' for the '" + constraint.Table.Name + "' table has " + constraint.Columns.Count + " columns and references the '" + constraint.ReferencedTable.Name + "' table has " + constraint.ReferencedColumns.Count + " columns, it is invalid to add such a constraint");
+                    sb.Append("Constraint '" + constraint.FullName + "' for the '" + (constraint.Table != null ? constraint.Table.Name : null) + "' table has " + constraint.Columns.Count + " columns and references the '" + (constraint.ReferencedTable != null ? constraint.ReferencedTable.Name : null) + "' table has " + constraint.ReferencedColumns.Count + " columns, it is invalid to add such a constraint");
 
                     if (constraint.Relation != null)
                     {
@@ -233,7 +233,10 @@ namespace GalreTo.Model.Persistence
                 }
                 // The constraint is always dropped from the database-wide list when it has a
                 // table, even if this collection has no owner.
-                constraint.Table.Database.Constraints.Remove(constraint);
+                if (constraint.Table.Database.Constraints != this)
+                {
+                    constraint.Table.Database.Constraints.Remove(constraint);
+                }
             }
 
             if (owner != null)

@@ -130,8 +130,8 @@ namespace GalreTo.Model.Persistence
 				throw new ArgumentNullException("unknown");
 			}
 
-			// Only a column without a reference gets the name-only selector.
-			if (column.RefColumn == null)
+			// Only a column without a reference or without any table gets the name-only selector.
+			if (column.RefColumn == null || (column.RefColumn.TableRef == null && column.RefColumn.Column.Table == null))
 			{
 				return Handler.GetValue<string>(2347, Assembly.GetExecutingAssembly()) + column.Name + Handler.GetValue<string>(626, Assembly.GetExecutingAssembly());
 			}

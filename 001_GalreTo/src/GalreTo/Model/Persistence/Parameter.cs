@@ -93,6 +93,7 @@ namespace GalreTo.Model.Persistence
 
             Hashtable parameters = new Hashtable();
             parameters.Add("propertyName", name);
+            parameters.Add("name", name);
             parameters.Add("procedure", procedure);
             parameters.Add("column", column);
             parameters.Add("type", dbType);

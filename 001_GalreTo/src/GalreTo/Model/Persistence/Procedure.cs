@@ -1216,11 +1216,13 @@ namespace GalreTo.Model.Persistence
                                 View viewTable = parameterTable as View;
                                 if (viewTable != null)
                                 {
-                                    tableRefColumn = new TableRefColumn(viewTable.GetMatchingColumn(parameter.Column));
-                                    // A TableRefColumn created with new is never null, so the
-                                    // first view in the list always ends this search.
-                                    if (tableRefColumn != null)
+                                    Column matchingColumn = viewTable.GetMatchingColumn(parameter.Column);
+                                    // Only a view that has a matching column ends this search.
+                                    if (matchingColumn != null)
+                                    {
+                                        tableRefColumn = new TableRefColumn(matchingColumn);
                                         break;
+                                    }
                                 }
 
                                 if (parameterTable.IsEquivalent(parameter.Column.Table))
@@ -1290,7 +1292,7 @@ namespace GalreTo.Model.Persistence
 
                     if (joinsStatement.Where == null)
                         joinsStatement.Where = whereExpression;
-                    else
+                    else if (whereExpression != null)
                         joinsStatement.Where = new ProcedureExpressionStatement(joinsStatement, ProcedureOperationType.And, joinsStatement.Where, whereExpression);
                 }
             });
@@ -1355,13 +1357,13 @@ namespace GalreTo.Model.Persistence
         }
 
         /// <summary>
-        /// This also sets the entity's save procedure, so a later call for a constraint replaces
-        /// the entity's SaveProcedure reference.
+        /// This also sets the entity's save procedure when no constraint is given.
         /// </summary>
         private static Procedure CreateSaveByConstraintProcedure(Database database, Table table, Constraint constraint)
         {
             Procedure procedure = new Procedure();
-            table.Entity.SaveProcedure = procedure;
+            if (constraint == null)
+                table.Entity.SaveProcedure = procedure;
             procedure.Database = database;
             procedure.Table = table;
             procedure.SaveByConstraint = constraint;
@@ -1432,6 +1434,9 @@ namespace GalreTo.Model.Persistence
                 // Key columns were added above, except in a constraint save where they are
                 // ordinary updatable values.
                 if (n.IsPrimaryKey && constraint == null)
+                    continue;
+
+                if (keys.Contains(n))
                     continue;
 
                 // Creation user, creation time and last-write time are never passed in. The

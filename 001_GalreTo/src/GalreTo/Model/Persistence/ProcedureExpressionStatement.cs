@@ -716,14 +716,13 @@ namespace GalreTo.Model.Persistence
 			{
 				if (this._leftExpression != null)
 				{
-					// Child copies are shallow, so a deep copy reproduces only one level of
-					// operands below this node.
-					esNew._leftExpression = this._leftExpression.Copy(esNew);
+					// Child copies are deep as well, so the whole operand tree is reproduced.
+					esNew._leftExpression = this._leftExpression.Copy(esNew, true);
 				}
 
 				if (this._rightExpression != null)
 				{
-					esNew._rightExpression = this._rightExpression.Copy(esNew);
+					esNew._rightExpression = this._rightExpression.Copy(esNew, true);
 				}
 			}
 
@@ -967,9 +966,14 @@ namespace GalreTo.Model.Persistence
 				TableRefColumn c = exp1.RefColumn;
 				if (c != null)
 				{
-					// FindMatchingExpression can return null. That null then reaches the
-					// constructor as an operand, and a null left operand throws.
+					// FindMatchingExpression can return null. Here that is reported as a model
+					// error; on the other side, a null left operand makes the constructor throw.
 					exp2 = FindMatchingExpression(c, rightExpressions);
+					if (exp2 == null)
+					{
+						Project.Throw(parent.Project, new CodeFluentException(parent, SR.Key_ParametersNotMatchingParameterType(binding.ItemProperty.Entity.ClrFullTypeName, operation.ToString(), binding.DisplayName, binding.ItemProperty.Name)));
+						return null;
+					}
 				}
 				else
 				{
@@ -1066,7 +1070,7 @@ namespace GalreTo.Model.Persistence
 				}
 			}
 
-			// No candidate in any pass gives null. The caller does not check for it.
+			// No candidate in any pass gives null. The caller checks for it on the right side only.
 			return null;
 		}
 

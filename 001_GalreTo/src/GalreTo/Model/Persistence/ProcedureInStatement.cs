@@ -124,8 +124,8 @@ namespace GalreTo.Model.Persistence
         }
 
         /// <summary>
-        /// Unlike the if and insert copies, this clones the list with deep fixed to false, whatever
-        /// deep was passed in.
+        /// Like the if and insert copies, this clones the list with the deep value that was passed
+        /// in.
         /// </summary>
         public override void CopyTo(ProcedureStatement parent, bool deep)
         {
@@ -135,7 +135,7 @@ namespace GalreTo.Model.Persistence
             }
             base.CopyTo(parent, deep);
             var providerInStatement = (ProcedureInStatement)parent;
-            providerInStatement.Expressions = this.Expressions.Clone(parent, false);
+            providerInStatement.Expressions = this.Expressions.Clone(parent, deep);
         }
 
         public override void Visit<T>(Action<T> action)

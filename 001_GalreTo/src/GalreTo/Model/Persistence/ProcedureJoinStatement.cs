@@ -402,9 +402,9 @@ namespace GalreTo.Model.Persistence
 			{
 				foreach (ProcedureJoinStatement join in _joins)
 				{
-					// Every mirrored child gets newParent as its parent, not newJoin, but it is
+					// Every mirrored child gets newJoin as its parent and is
 					// stored in newJoin's join collection.
-					join.CreateSymmetricJoin(newParent, newJoin.Joins);
+					join.CreateSymmetricJoin(newJoin, newJoin.Joins);
 				}
 			}
 

@@ -293,15 +293,11 @@ namespace GalreTo.Model.Persistence
             // now add the identities or the ReadOnSave
             foreach (Column c in table.Columns)
             {
-                if (c.IsIdentity)
+                if (c.IsIdentity || (c.Property != null && c.Property.MustReadOnSave))
                 {
-                    // A column is added only when it is an identity and its property must also be
-                    // read on save. Identity columns without that flag are skipped, and so are
-                    // non-identity read-on-save columns.
-                    if (c.Property != null && c.Property.MustReadOnSave)
-                    {
-                        s.Set.Add(new ProcedureSetStatement(s, new TableRefColumn(c)));
-                    }
+                    // A column is added when it is an identity or when its property must be
+                    // read on save.
+                    s.Set.Add(new ProcedureSetStatement(s, new TableRefColumn(c)));
                 }
             }
             if (s.Set.Count == 0)

@@ -415,7 +415,7 @@ namespace GalreTo.Model.Persistence
 				// start join instead.
 				ProcedureJoinStatement start = j1 ?? startJoin;
 
-				j2 = AddConstraint(constraint2, start, options);
+				j2 = constraint2 != null ? AddConstraint(constraint2, start, options) : null;
 				if (j2 != null)
 				{
 					j2.Property = relation.RelatedProperty;

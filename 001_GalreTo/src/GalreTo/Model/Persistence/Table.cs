@@ -169,7 +169,6 @@ namespace GalreTo.Model.Persistence
 				column.SortOrder = sortOrder++;
 				Columns.Add(column);
 				RelationKeyColumns.Add(column);
-				RelationKeyColumns.Add(column);
 			}
 
 			// The foreign key to the entity table is built only from the columns collected in the
@@ -187,7 +186,6 @@ namespace GalreTo.Model.Persistence
 				column.KeyProperty = keyColumn.KeyProperty;
 				column.SortOrder = sortOrder++;
 				Columns.Add(column);
-				RelationRelatedKeyColumns.Add(column);
 				RelationRelatedKeyColumns.Add(column);
 			}
 
@@ -1320,7 +1318,7 @@ namespace GalreTo.Model.Persistence
 				_primaryKey = value;
 				foreach (Constraint constraint in Constraints)
 				{
-					if (constraint != null && constraint == value && constraint.ConstraintType == ConstraintType.PrimaryKey)
+					if (constraint != null && constraint != value && constraint.ConstraintType == ConstraintType.PrimaryKey)
 					{
 						constraint.ConstraintType = ConstraintType.Unique;
 					}
@@ -1408,7 +1406,7 @@ namespace GalreTo.Model.Persistence
 			}
 			if (referencedTable.BaseTable != null)
 			{
-				while (!referencedTable.IsEquivalent(referencedTable.BaseTable))
+				while (referencedTable.BaseTable != null && !referencedTable.IsEquivalent(referencedTable.BaseTable))
 				{
 					referencedTable = referencedTable.BaseTable;
 

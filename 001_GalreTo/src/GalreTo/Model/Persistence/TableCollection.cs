@@ -86,13 +86,18 @@ namespace GalreTo.Model.Persistence
             // Map entries are removed by the table's current Entity and Relation, which must still
             // match what they were when it was inserted.
             base.Remove(table);
-            if (table.Entity != null)
+            Table mapped;
+            if (table.Entity != null && m_entityMap.TryGetValue(table.Entity, out mapped) && mapped == table)
             {
                 m_entityMap.Remove(table.Entity);
+                foreach (Table other in this)
+                    if (Equals(other.Entity, table.Entity)) m_entityMap[table.Entity] = other;
             }
-            if (table.Relation != null)
+            if (table.Relation != null && m_relationMap.TryGetValue(table.Relation, out mapped) && mapped == table)
             {
                 m_relationMap.Remove(table.Relation);
+                foreach (Table other in this)
+                    if (Equals(other.Relation, table.Relation)) m_relationMap[table.Relation] = other;
             }
             // Detaches the table only when this collection has an owner, mirroring the adoption
             // done in InsertItem.

@@ -605,7 +605,7 @@ namespace GalreTo.Model.Persistence
                                     // stands.
                                     if (expression.StartsWith("<%") && expression.EndsWith("%>"))
                                     {
-                                        expression = GalreTo.Model.Code.Body.TransformRawNames(viewMappingProperty.Project, ModelView, expression.Substring(1, expression.Length - 2), bodyLanguage);
+                                        expression = GalreTo.Model.Code.Body.TransformRawNames(viewMappingProperty.Project, ModelView, expression.Substring(2, expression.Length - 4), bodyLanguage);
                                     }
 
                                     // Unless TreatPersistenceSnippetsAsError is set, any leftover

@@ -49,7 +49,7 @@ namespace GalreTo.Model.Production
             this.FullPath = NtfsAlternateStream.GetFullPath(path);
             this._collections = new Dictionary<string, MetaDataFilePropertyCollection>(StringComparer.CurrentCultureIgnoreCase);
             // Loading in the constructor means a new instance always reflects what is on disk; a
-            // missing non-alternate file surfaces as whatever exception XmlDocument.Load raises.
+            // missing non-alternate file starts with empty collections.
             this.Load();
         }
 
@@ -223,7 +223,10 @@ namespace GalreTo.Model.Production
                 }
                 else
                 {
-                    document.Load(this.FullPath);
+                    if (File.Exists(this.FullPath))
+                    {
+                        document.Load(this.FullPath);
+                    }
                 }
             }
             catch (XmlException xerr)
@@ -252,10 +255,10 @@ namespace GalreTo.Model.Production
                 string fileFullPath;
                 if (this.AlternateStorage)
                 {
-                    // In alternate storage the described file path is rebuilt as the stream prefix
-                    // plus ".cs:" plus the stored name, e.g. C:\gen:_cf_md.config with name a.cs
-                    // gives C:\gen.cs:a.cs.
-                    fileFullPath = this.FullPath.Substring(0, this.FullPath.Length - AlternateFileName.Length) + ".cs:" + fileName;
+                    // In alternate storage the described file path is rebuilt as the directory
+                    // combined with the stored name, e.g. C:\gen:_cf_md.config with name a.cs
+                    // gives C:\gen\a.cs.
+                    fileFullPath = Path.Combine(this.FullPath.Substring(0, this.FullPath.Length - AlternateFileName.Length), fileName);
                 }
                 else
                 {

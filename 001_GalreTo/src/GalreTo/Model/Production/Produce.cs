@@ -21,7 +21,7 @@ namespace GalreTo.Model.Production
         public Produce()
         {
             // Default values.
-            this.LoadOnly = true;
+            this.LoadOnly = false;
             this.LoadOptions = ProjectLoadOptions.ShowFullNamesWithTypes;
         }
 

@@ -1082,9 +1082,9 @@ namespace GalreTo.Model
                     }
 
                 case ValueType.DateTime:
-                    // The string was written with the invariant culture but is parsed with the
-                    // current culture.
-                    return DateTime.Parse(reader.ReadString());
+                    // The string was written with the invariant culture and is parsed with the
+                    // same culture.
+                    return DateTime.Parse(reader.ReadString(), CultureInfo.InvariantCulture);
 
                 case ValueType.DBNull:
                     return Convert.DBNull;
@@ -1297,10 +1297,10 @@ namespace GalreTo.Model
             BinaryReader reader = new BinaryReader(stream);
             ProductionEventArgs e = new ProductionEventArgs();
             e._type = (ProductionEventType)reader.ReadInt64();
-            // The date travels as an invariant-culture string but is parsed here with the current
-            // culture, so sender and receiver culture settings affect how it reads back; it has no
-            // time-zone marker, so the receiver gets the sender's local clock time as written.
-            e._date = DateTime.Parse(reader.ReadString());
+            // The date travels as an invariant-culture string and is parsed here with the same
+            // culture; it has no time-zone marker, so the receiver gets the sender's local clock
+            // time as written.
+            e._date = DateTime.Parse(reader.ReadString(), CultureInfo.InvariantCulture);
             int c = reader.ReadInt32();
             e._parameters = new Dictionary<string, object>(StringComparer.CurrentCultureIgnoreCase);
             for (int i = 0; i < c; i++)

@@ -724,7 +724,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		}
 		if (project != null)
 		{
-			if (project.DisableInference || (project.LoadOptions & ProjectLoadOptions.ThrowErrors) == ProjectLoadOptions.ThrowErrors)
+			if (project.DisableInference && (project.LoadOptions & ProjectLoadOptions.ThrowErrors) != ProjectLoadOptions.ThrowErrors)
 			{
 				foreach (System.Exception current in project.Errors)
 				{
@@ -737,8 +737,8 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 				return;
 			}
 		}
-		// A null project, or a project with neither condition set, always rethrows the exception
-		// to the caller.
+		// A null project, or a project that keeps inference or asks for errors to be thrown,
+		// always rethrows the exception to the caller.
 		throw exception;
 	}
 }

@@ -519,7 +519,7 @@ namespace GalreTo.Model
                     return UnknownBoolean.False;
                 }
 
-                bool? clrIsValueType = AssemblyUtilities.IsValueType(ClrFullTypeName + ", " + ClrAssemblyName);
+                bool? clrIsValueType = AssemblyUtilities.IsValueType(string.IsNullOrEmpty(ClrAssemblyName) ? ClrFullTypeName : ClrFullTypeName + ", " + ClrAssemblyName);
 
                 string forceValueType = GetStringValue(ModelAttributeNames.IsValueTypeName, null);
 

@@ -131,9 +131,10 @@ namespace GalreTo.Model
                     // The XML attribute is written before the caches are cleared, so any lazy
                     // re-resolution triggered by change listeners reads the new type.
                     XmlUtilities.SetAttribute(this.Element, "type", value);
-                    // Clearing also sets the backing type name to null, so the getter returns null
-                    // until it is resolved again.
+                    // Clearing also sets the backing type name to null, so the new value is
+                    // stored again afterwards.
                     ResetTypeInformation();
+                    this._typeName = value;
                     OnPropertyChanged("TypeName");
                 }
             }
@@ -430,7 +431,7 @@ namespace GalreTo.Model
 
         internal void SetDefaultSortOrder(int position)
         {
-            this._defaultSortOrder = this._sortOrder;
+            this._defaultSortOrder = position;
         }
 
         [DisplayName("Content Type"), Description("Defines the MIME content type."), ModelLevel(ModelLevel.Medium), ModelValue(DynamicDefaultValue=true), Category("Model")]

@@ -428,8 +428,7 @@ namespace GalreTo.Model
 
             // The comparison ignores case, and both namespace-qualified names and C# aliases are
             // accepted, for example "System.Int32", "int32" and "int".
-            typeName = typeName.ToLowerInvariant();
-            switch (typeName)
+            switch (typeName.ToLowerInvariant())
             {
                 case "mscorlib.system.enum":
                 case "system.enum":

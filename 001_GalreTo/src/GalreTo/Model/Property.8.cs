@@ -361,7 +361,7 @@ namespace GalreTo.Model
                 uiType == UIType.Currency || uiType == UIType.Integer || uiType == UIType.Boolean || uiType == UIType.DateTime ||
                 uiType == UIType.File)
             {
-                value = false;
+                value = true;
             }
             else if (uiType == UIType.Custom || uiType == UIType.Unspecified)
             {
@@ -371,7 +371,7 @@ namespace GalreTo.Model
                 }
                 else
                 {
-                    value = false;
+                    value = true;
                 }
             }
             else
@@ -569,10 +569,11 @@ namespace GalreTo.Model
                                     _view = View.CreateView(referencedEntity, LicenseHandler.GetValue<string>(3205, Assembly.GetExecutingAssembly()) + Name, viewMembers.ToArray());
                                     referencedEntity.Views.Add(_view);
                                 }
-                                // When the named view is missing, this call returns the entity's
-                                // default view. A view built just above is cached and returned by
-                                // later calls.
-                                return referencedEntity.DefaultView;
+                                // When the named view is missing and none was built, this call
+                                // returns the entity's default view. A view built just above is
+                                // cached and returned.
+                                if (_view == null)
+                                    return referencedEntity.DefaultView;
                             }
                         }
                     }

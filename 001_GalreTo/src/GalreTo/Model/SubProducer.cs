@@ -425,18 +425,21 @@ namespace GalreTo.Model
                     return null;
                 }
                 // The id hashes the default namespace and type name; when the project holds sub
-                // producers of this type, the count is appended so the hashed text changes with
-                // it.
+                // producers of this type, the count of those up to and including this one is
+                // appended so the hashed text changes with it.
                 string str = this.Project.DefaultNamespace + Handler.GetValue<string>(638, Assembly.GetExecutingAssembly()) + this.TypeName;
                 int count = 0;
+                bool found = false;
                 foreach (Producer producer in this.Project.Producers)
                 {
                     foreach (SubProducer subProducer in producer.SubProducers)
                     {
                         // The count includes this instance itself when it is attached, so an
                         // attached sub producer always gets a count of at least one.
-                        if (subProducer.TypeName == this.TypeName)
+                        if (!found && subProducer.TypeName == this.TypeName)
                             ++count;
+                        if (object.ReferenceEquals(subProducer, this))
+                            found = true;
                     }
                 }
                 if (count > 0)

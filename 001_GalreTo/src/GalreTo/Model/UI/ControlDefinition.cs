@@ -494,7 +494,7 @@ namespace GalreTo.Model.UI
         }
 
         /// <summary>
-        /// Name, namespace, assembly name and base name are written as the single combined "name"
+        /// Name, namespace and assembly name are written as the single combined "name"
         /// attribute, so they are excluded from the copied attributes.
         /// </summary>
         protected override void WriteAttributes(XmlWriter writer, ProjectSaveOptions options)
@@ -506,8 +506,7 @@ namespace GalreTo.Model.UI
             {
                 if (attribute.Name != "name" &&
                     attribute.Name != "namespace" &&
-                    attribute.Name != "assemblyName" &&
-                    attribute.Name != "baseName")
+                    attribute.Name != "assemblyName")
                 {
                     writer.WriteAttributeString(attribute.Prefix, attribute.LocalName, attribute.NamespaceURI, attribute.Value);
                 }

@@ -190,10 +190,19 @@ namespace GalreTo.Model.UI
             {
                 if (value)
                 {
-                    XmlUtilities.SetAttribute(this.Element, DefaultConst, value.ToString().ToLowerInvariant());
                     foreach (Culture culture in application.Cultures)
-                        culture.IsDefault = false;
+                        if (culture != this)
+                            culture.IsDefault = false;
+                    // The application's setter clears every culture's flag, this one's too, so the
+                    // flag is written after it.
                     application.DefaultCulture = this;
+                    XmlUtilities.SetAttribute(this.Element, DefaultConst, value.ToString().ToLowerInvariant());
+                    this.m_default = 1;
+                }
+                else if (this.IsDefault)
+                {
+                    XmlUtilities.SetAttribute(this.Element, DefaultConst, value.ToString().ToLowerInvariant());
+                    this.m_default = 0;
                 }
             }
         }

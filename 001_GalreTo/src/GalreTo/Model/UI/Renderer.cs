@@ -682,6 +682,7 @@ namespace GalreTo.Model.UI
 			set
 			{
 				XmlUtilities.SetAttribute(this.Element, "productionCondition", value);
+				this._expression = null;
 			}
 		}
 
@@ -695,7 +696,7 @@ namespace GalreTo.Model.UI
 			get
 			{
 				// The parsed condition is cached on first access. Changing ProductionCondition
-				// afterwards does not reset it, and an empty condition leaves Expression null.
+				// afterwards resets it, and an empty condition leaves Expression null.
 				if (this._expression == null)
 				{
 					if (!string.IsNullOrEmpty(this.ProductionCondition))

@@ -115,22 +115,24 @@ namespace GalreTo.Model.UI
 			}
 			set
             {
-				// Setting false writes nothing; a stylesheet stops being the default only when
-				// another one becomes it.
+				// The attribute is always written, last, since the application's setter clears every
+				// stylesheet's flag, this one's too; only setting true updates the siblings and the
+				// application's default.
 				if( value )
                 {
-					XmlUtilities.SetAttribute( Element, Handler.GetValue<string>( 2761, Assembly.GetExecutingAssembly() ), value.ToString().ToLowerInvariant() );
 
-					// Each sibling is told it is no longer the default. Since false writes
-					// nothing, no recursion happens, and the application's default then points to
+					// Each sibling is told it is no longer the default. Since false does not
+					// touch siblings, no recursion happens, and the application's default then points to
 					// this stylesheet.
 					foreach( Stylesheet child in parentApplication.Stylesheets )
                     {
-						child.IsDefault = false;
+						if( child != this )
+							child.IsDefault = false;
                     }
 
 					parentApplication.DefaultStylesheet = this;
 				}
+				XmlUtilities.SetAttribute( Element, Handler.GetValue<string>( 2761, Assembly.GetExecutingAssembly() ), value.ToString().ToLowerInvariant() );
             }
 		}
 
@@ -165,6 +167,8 @@ namespace GalreTo.Model.UI
                     throw new ArgumentNullException( Handler.GetValue<string>( 2802, Assembly.GetExecutingAssembly() ), ModelResources.GetString(Handler.GetValue<string>( 1262, Assembly.GetExecutingAssembly() )));
 
                 XmlUtilities.SetAttribute(Element, Handler.GetValue<string>( 2802, Assembly.GetExecutingAssembly() ), value);
+                this.name = value;
+                RecomputeUniqueIds();
             }
         }
 

@@ -689,10 +689,9 @@ namespace GalreTo.Model.UI
         {
             get
             {
-                // Stored as a percentage with 50 as the default. It is parsed with the current
-                // culture, so a value written under one culture is read back under the same
-                // culture's rules.
-                return XmlUtilities.GetAttribute(this.Element, "splitRatio", 50.0d, CultureInfo.CurrentCulture);
+                // Stored as a percentage with 50 as the default. It is parsed with the invariant
+                // culture, so a value reads back the same under any culture.
+                return XmlUtilities.GetAttribute(this.Element, "splitRatio", 50.0d, CultureInfo.InvariantCulture);
             }
             set
             {
@@ -703,7 +702,7 @@ namespace GalreTo.Model.UI
                 if (value == this.SplitRatio)
                     return;
 
-                XmlUtilities.SetAttribute(this.Element, UIConstants.AttributeSplitRatio, value.ToString());
+                XmlUtilities.SetAttribute(this.Element, UIConstants.AttributeSplitRatio, value.ToString(CultureInfo.InvariantCulture));
             }
         }
 

@@ -242,7 +242,7 @@ namespace GalreTo.Model
             // Dictionary.Add throws ArgumentException if the same index is stored twice.
             _rules.Add(ruleIndex, element);
 
-            Rule rule = new Rule(this, _ruleCount++, element);
+            Rule rule = new Rule(this, ruleIndex, element);
             this.Rules.Add(rule);
         }
 

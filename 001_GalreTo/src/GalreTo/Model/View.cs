@@ -331,7 +331,7 @@ namespace GalreTo.Model
                     case AutoLightweightMergeMode.OverwriteIfNotExist:
                         if (property.Element.Attributes[viewAttribute.LocalName, viewAttribute.NamespaceURI] == null)
                         {
-                            XmlUtilities.SetAttribute(property.Element, viewAttribute.Name, viewAttribute.Value);
+                            XmlUtilities.SetAttribute(property.Element, viewAttribute.LocalName, viewAttribute.NamespaceURI, viewAttribute.Value);
                         }
                         break;
                     default:

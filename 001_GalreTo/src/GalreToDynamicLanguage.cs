@@ -1007,7 +1007,7 @@ internal class GalreToDynamicLanguage : DynamicSyntaxLanguage
             return;
 
         // This uses the error editor, not the hovered editor, to find the underline layer.
-        SpanIndicatorLayer layer = _syntaxEditorForCompilationError.Document.SpanIndicatorLayers[Handler.GetValue<string>(748, Assembly.GetExecutingAssembly())];
+        SpanIndicatorLayer layer = _syntaxEditorForCompilationError == null ? null : _syntaxEditorForCompilationError.Document.SpanIndicatorLayers[Handler.GetValue<string>(748, Assembly.GetExecutingAssembly())];
         if (layer != null && layer.Count > 0)
         {
             // Only the first indicator is examined, matching the single underline the completion

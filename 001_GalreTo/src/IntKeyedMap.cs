@@ -118,8 +118,8 @@ internal class IntKeyedMap
             }
             else if (count <= SytaRa.License.Handler.GetValue<int>(2307, System.Reflection.Assembly.GetExecutingAssembly())) // If there are few enough entries, a plain array is used.
             {
-                // The new array is sized exactly to the current count, so this storage has no room
-                // for entries added later.
+                // The new array is sized exactly to the current count and grows when entries are
+                // added later.
                 newStorage = new IntKeyedMap.UnsortedArrayStorage(storage.Count);
             }
         }
@@ -340,7 +340,7 @@ internal class IntKeyedMap
         }
     }
 
-    /// <summary>Represents a fixed-size array of Int32 key/object value pairs. This class does not support the Remove method.</summary>
+    /// <summary>Represents an array of Int32 key/object value pairs. This class does not support the Remove method.</summary>
     private class UnsortedArrayStorage : IntKeyedMap.MapStorage
     {
         /// <summary>Array of key/value pairs.</summary>
@@ -349,8 +349,7 @@ internal class IntKeyedMap
         /// <summary>Constructs a new instance of the UnsortedArrayStorage class while specifing the array size.</summary>
         internal UnsortedArrayStorage(int size)
         {
-            // The size is fixed; adding more entries than this size goes past the end of the
-            // array.
+            // The array starts at this size and grows when more entries are added.
             entries = new IntKeyedMap.MapEntry[size];
         }
 
@@ -385,13 +384,25 @@ internal class IntKeyedMap
         }
 
         /// <summary>Adds an new key entry with its associated object value (method overrided).</summary>
-        /// <remarks>This method does not check if the specified key has already been initialized (since it is assumed from the caller).</remarks>
+        /// <remarks>If the specified key already exists, its value is overwritten.</remarks>
         internal override void Add(int key, object value)
         {
+            for(int i = Count - 1 ; i >= 0 ; i--)
+            {
+                if(entries[i].Key == key)
+                {
+                    entries[i].Value = value;
+                    return;
+                }
+            }
+
+            // Resize the array if necessary.
+            if(Count >= entries.Length)
+                Array.Resize(ref entries, Math.Max(IntKeyedMap.DefaultIndexCapacity, entries.Length * 2));
+
             // Insert the new value.
             entries[Count].Key = key;
-            // Duplicate keys are not checked here; the caller is expected to add each key only
-            // once.
+            // An existing key was overwritten above, so each key is stored only once.
             entries[Count].Value = value;
 
             Count++;

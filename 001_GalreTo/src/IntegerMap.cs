@@ -12,7 +12,7 @@ internal class IntegerMap
     private const int InitialSize = 32;
     private const int GrowthSize = 32;
     /// <summary>
-    /// A read-only map with a key above MaxIndex uses ListStorage up to this many entries; a larger
+    /// A read-only map with a key outside 0 to MaxIndex uses ListStorage up to this many entries; a larger
     /// one stays sorted.
     /// </summary>
     private const int MaxListCount = 12;
@@ -101,7 +101,7 @@ internal class IntegerMap
         if (readOnly)
         {
             SortedStorage sorted = m_storage as SortedStorage;
-            if (sorted.MaxKey <= MaxIndex)
+            if (sorted.MaxKey <= MaxIndex && (count == 0 || sorted.Entries[0].Key >= 0))
             {
                 storage = new ArrayStorage();
             }
@@ -152,7 +152,8 @@ internal class IntegerMap
                 if (key >= m_values.Length || key < 0)
                     return null;
 
-                return m_values[key];
+                object value = m_values[key];
+                return value == EmptySlot.Instance ? null : value;
             }
         }
 

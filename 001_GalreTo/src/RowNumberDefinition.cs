@@ -96,11 +96,15 @@ internal class RowNumberDefinition : lIOuOuoiQl, QIQQOluIl
                 stringBuilder.Append(ULoilQQIIl.DisplayName);
             }
             // A non-empty value here is written between two closing parentheses; with none, the
-            // OVER clause gets no closing parenthesis from this code.
+            // OVER clause gets a single closing parenthesis.
             if (!string.IsNullOrEmpty(luIOvvuovl))
             {
                 stringBuilder.Append(')');
                 stringBuilder.Append(luIOvvuovl);
+                stringBuilder.Append(')');
+            }
+            else
+            {
                 stringBuilder.Append(')');
             }
             return stringBuilder.ToString();

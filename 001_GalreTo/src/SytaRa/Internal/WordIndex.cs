@@ -140,7 +140,8 @@ namespace SytaRa.Internal {
         }
 
         /// <summary>
-        /// Results are stored per query key on first use, so later calls reuse the same list.
+        /// Results are stored per query key on first use, so later calls reuse the same list until
+        /// a document is added or removed.
         /// </summary>
         private IEnumerable<Entry> GetSimilarEntries(string key) {
             // This dictionary should speed up lookup process.
@@ -379,6 +380,8 @@ namespace SytaRa.Internal {
                 return;
             }
 
+            this.similarCache.Clear();
+
             uint documentId;
             // Ids are kept after Remove, so a re-added name keeps its old id and documentNames
             // stays valid for it.
@@ -439,6 +442,8 @@ namespace SytaRa.Internal {
             if (!this.documentKeys.TryGetValue(documentId, out keys)) {
                 return;
             }
+
+            this.similarCache.Clear();
 
             // An entry left with no documents is dropped, so entries never holds an empty key.
             foreach (string key in keys.Keys) {
@@ -621,6 +626,19 @@ namespace SytaRa.Internal {
                     }
 
                     index.documentKeys.Add(documentId, keys);
+                }
+
+                // Entry ids are rebuilt from the document keys so they match the ids handed out above.
+                foreach (Entry entry in index.entries.Values) {
+                    entry.Documents.Clear();
+                }
+                foreach (KeyValuePair<uint, Dictionary<string, string>> pair in index.documentKeys) {
+                    foreach (string key in pair.Value.Keys) {
+                        Entry entry;
+                        if (index.entries.TryGetValue(key, out entry)) {
+                            entry.Documents[pair.Key] = null;
+                        }
+                    }
                 }
             }
 

@@ -144,6 +144,8 @@ namespace GalreTo.Modeler.Controls
 
                 _nodes[index] = value;
 
+                old.Detach();
+                value.Attach(_parentNode ?? (ISimpleTreeViewParentNode)TreeView);
                 Reindex(index);
 
                 RemoveFromVisibleNodes(old);

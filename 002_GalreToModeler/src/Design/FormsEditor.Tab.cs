@@ -414,7 +414,12 @@ namespace GalreTo.Modeler.Design
             // so those selections can be restored after the rebuild.
             List<Tab> selectedTabs = GetSelectedTabs();
                 
+            Control[] oldControls = page.Controls.Cast<Control>().ToArray();
             page.Controls.Clear();
+            foreach (Control oldControl in oldControls)
+            {
+                oldControl.Dispose();
+            }
 
             // The "new tab" page has no Tag and is left empty.
             if (page.Tag == null)

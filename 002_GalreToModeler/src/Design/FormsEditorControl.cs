@@ -265,7 +265,9 @@ namespace GalreTo.Modeler.Design
                     // the available lists.
                     case FormsEditorFieldState.Deleting:
                         // remove
-                        _fieldCopy.FieldControl.Field.Column.Fields.Remove(_fieldCopy.FieldControl.Field);
+                        Column column = _fieldCopy.FieldControl.Field.Column;
+                        column.Fields.Remove(_fieldCopy.FieldControl.Field);
+                        column.Fields.Renumber();
                         _fieldCopy.FieldControl.ColumnControl.ReloadColumns();
 
                         break;

@@ -597,7 +597,7 @@ namespace GalreTo.Modeler.Design
 
             System.Xml.XmlElement[] IXmlElementOwner.Elements
             {
-                get { return new[] { FieldControl.Field.Element }; }
+                get { return FieldControl.Field == null ? new System.Xml.XmlElement[0] : new[] { FieldControl.Field.Element }; }
             }
         }
 

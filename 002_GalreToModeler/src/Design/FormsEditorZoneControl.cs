@@ -169,12 +169,13 @@ namespace GalreTo.Modeler.Design
 			}
 
 			/// <summary>
-			/// The name and split are pushed back to the zone together regardless of which property
-			/// changed. ChangeSplit then reloads the zones.
+			/// The name, tab setting and split are pushed back to the zone together regardless of
+			/// which property changed. ChangeSplit then reloads the zones.
 			/// </summary>
 			private void OnPropertyChanged(string name)
 			{
 				this.ZoneControl.Zone.Name = _name;
+				this.ZoneControl.Zone.UseTabs = _useTabs;
 				this.ZoneControl.ChangeSplit(_split, _splitRatio);
 			}
 

@@ -341,6 +341,7 @@ namespace GalreTo.Modeler.Design
                 if (base.Font == value)
                     return;
 
+                _preferredSize = Size.Empty;
                 base.Font = value;
             }
         }
@@ -402,7 +403,7 @@ namespace GalreTo.Modeler.Design
                 System.Drawing.Text.TextRenderingHint textRendering = e.Graphics.TextRenderingHint;
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
 
-                Point point = new Point(Padding.Left + 2 + _rendererImage.Width, (rect.Height - _rendererImage.Height) / 2);
+                Point point = new Point(Padding.Left + (Image != null ? Image.Width + 2 : 0), (rect.Height - _rendererImage.Height) / 2);
                 e.Graphics.DrawImage(_rendererImage, point);
 
                 string renderersCount = this.NumberOfRenderers.ToString();

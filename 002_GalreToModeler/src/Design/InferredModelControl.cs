@@ -271,10 +271,10 @@ namespace GalreTo.Modeler.Design
 
 					if (memberForms.Count > 0)
 					{
-						AddFolderNode(n2, "Methods With Forms");
+						TreeNode nodeMemberForms = AddFolderNode(n2, "Methods With Forms");
 
 						foreach (GalreTo.Model.UI.Form form in memberForms)
-							AddForm(nodeForms, form); //Same node!
+							AddForm(nodeMemberForms, form);
 					}
 				}
 			}
@@ -945,6 +945,7 @@ namespace GalreTo.Modeler.Design
 
 				_project = value;
 
+				treeViewModel.Nodes.Clear();
 				LoadTreeView();
 			}
 		}

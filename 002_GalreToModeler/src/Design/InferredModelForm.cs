@@ -479,7 +479,7 @@ namespace GalreTo.Modeler.Design
 
             DialogResult result;
 
-            if (owner != null)
+            if (owner != null || uiService == null)
                 result = MessageBox.Show(owner, "Project has been modified. Do you want to save it first?", "View Inferred Model", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button3);
             else
                 result = uiService.ShowMessage("Project has been modified. Do you want to save it first?", "View Inferred Model", MessageBoxButtons.YesNo);

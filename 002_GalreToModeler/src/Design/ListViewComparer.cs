@@ -31,8 +31,12 @@ namespace GalreTo.Modeler.Design
                 }
             }
 
-            // When x has a Tag and y does not, the cast gives a null T; the result then depends on
-            // T.CompareTo with a null argument, and for a value type T the unboxing throws.
+            // When x has a Tag and y does not, x sorts first, matching the reverse case above.
+            if (y1.Tag == null)
+            {
+                return -1;
+            }
+
             var x2 = (T)x1.Tag;
 
             return (x2.CompareTo((T)y1.Tag));

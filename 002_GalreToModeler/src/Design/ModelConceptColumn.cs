@@ -191,8 +191,10 @@ namespace GalreTo.Modeler.Design
 				// category.
 				return -1;
 			}
+			if (other.SortOrder >= 0)
+				return 1;
 			// Without custom order, a column with no category or the same category sorts by name;
-			// otherwise by category. The other column's SortOrder is not checked here.
+			// otherwise by category.
 			if (string.IsNullOrEmpty(this.Category) || this.Category == other.Category)
 				return this.Name.CompareTo(other.Name);
 			return this.Category.CompareTo(other.Category);

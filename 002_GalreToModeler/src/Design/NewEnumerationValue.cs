@@ -130,6 +130,7 @@ namespace GalreTo.Modeler.Design
 						enumValue.Value = _textBoxValue.Text;
 
 					_enumeration.Values.Add(enumValue);
+					Value = enumValue;
 				}
 			}
 		}

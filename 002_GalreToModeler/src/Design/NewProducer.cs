@@ -158,6 +158,7 @@ namespace GalreTo.Modeler.Design
                             try
                             {
                                 producer.LoadInstance(_project);
+                                selectedObject = producer.InternalInstance;
                                 producerError = producer.Instance is UnresolvedProducer;
                             }
                             catch (TargetInvocationException ex)

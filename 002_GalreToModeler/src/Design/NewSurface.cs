@@ -320,6 +320,11 @@ namespace GalreTo.Modeler.Design
                 this.Surface.Name = name;
                 this.Surface.Part = part;
                 _project.Surfaces.Add(this.Surface);
+
+                if (this.checkBoxAll.Checked)
+                {
+                    this.Surface.EnsureSelectAllSelector();
+                }
             }
            
             // Entries are split on '|' and compared ignoring case, so "Sales|sales" yields one

@@ -171,11 +171,13 @@ namespace GalreTo.Modeler.Design
 						else
 						{
 							item2 = CreateExpressionItem(vp.Name, vp.Expression);
+							item2.Checked = true;
 						}
 					}
 					else
 					{
 						item2 = CreateExpressionItem(vp.Name, vp.Expression);
+						item2.Checked = true;
 					}
 				}
 			}

@@ -703,6 +703,7 @@ namespace GalreTo.Modeler.Design
                 if (!_hs.Visible)
                     return;
                 _hs.Visible = false;
+                _hs.Value = 0;
                 _treeView.Left = 0;
                 _listView.Left = 0;
 

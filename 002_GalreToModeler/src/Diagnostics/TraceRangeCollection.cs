@@ -376,7 +376,10 @@ public class TraceRangeCollection : IEnumerable
         }
         _list.Add(range);
         // A new range can change the result for any level, so cached decisions are dropped.
-        _levels.Clear();
+        lock (_levels)
+        {
+            _levels.Clear();
+        }
     }
 
     /// <summary>
@@ -396,9 +399,12 @@ public class TraceRangeCollection : IEnumerable
         // The default is false, so a level that no range covers is not traced.
         bool mode;
 
-        if (_levels.TryGetValue(traceLevel, out mode))
+        lock (_levels)
         {
-            return mode;
+            if (_levels.TryGetValue(traceLevel, out mode))
+            {
+                return mode;
+            }
         }
 
         // Every range is checked and the last match wins, so order matters: with "1-10;!5", level
@@ -413,7 +419,10 @@ public class TraceRangeCollection : IEnumerable
 
         // Each distinct level asked for is cached until the next Add, so the cache grows by one
         // entry per level.
-        _levels[traceLevel] = mode;
+        lock (_levels)
+        {
+            _levels[traceLevel] = mode;
+        }
         return mode;
     }
 

@@ -509,7 +509,10 @@ namespace GalreTo.Runtime.Diagnostics
             _list.Add(range);
 
             // Cached answers may change once a range is added, so the cache is dropped.
-            _levels.Clear();
+            lock (_levels.SyncRoot)
+            {
+                _levels.Clear();
+            }
         }
 
         ///<remarks>
@@ -546,7 +549,11 @@ namespace GalreTo.Runtime.Diagnostics
                 }
             }
 
-            _levels[traceLevel] = ok;
+            // A Hashtable takes many readers but one writer at a time.
+            lock (_levels.SyncRoot)
+            {
+                _levels[traceLevel] = ok;
+            }
 
             return ok;
         }

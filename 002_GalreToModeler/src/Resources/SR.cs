@@ -218,7 +218,8 @@ namespace GalreTo.Modeler.Resources
                     // and cut into 32x32 images.
                     PngBitmapEncoder e = new PngBitmapEncoder();
                     e.Frames.Add(BitmapFrame.Create(bmp));
-                    using (MemoryStream ms = new MemoryStream())
+                    // The stream is left open because the strip bitmap reads from it for its lifetime.
+                    MemoryStream ms = new MemoryStream();
                     {
                         e.Save(ms);
                         ms.Position = 0;

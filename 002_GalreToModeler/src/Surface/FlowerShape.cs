@@ -46,6 +46,7 @@ namespace GalreTo.Modeler.Surface
                 {
                     // root canvas is the only that is attached to this, no need to recurse it
                     _canvas = new FlowerCanvas(this.Surface);
+                    AddVisualChild(_canvas);
                     
                     // note, we do pass the initial model node, because the canvas is build by several shape
                     ModelerSurface.SetModelNode(_canvas, ModelNode);

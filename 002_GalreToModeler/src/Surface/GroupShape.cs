@@ -321,12 +321,13 @@ namespace GalreTo.Modeler.Surface
                     if (containerShape != null)
                     {
                         Point pointTv = Mouse.GetPosition(containerShape.TreeView);
-                        treeNodeFound = containerShape.GetTreeViewNodeAt(pointTv);
+                        SimpleTreeViewNode nodeAtPoint = containerShape.GetTreeViewNodeAt(pointTv);
 
-                        // When the loop ends without a break, treeNodeFound may still hold the
-                        // source node, and the link is then created to that same node.
-                        if (treeNodeFound != null && !object.ReferenceEquals(treeNodeFound, _draggingTreeViewNode))
+                        // Only a node different from the source node is kept, so treeNodeFound
+                        // never holds the source node when the loop ends.
+                        if (nodeAtPoint != null && !object.ReferenceEquals(nodeAtPoint, _draggingTreeViewNode))
                         {
+                            treeNodeFound = nodeAtPoint;
                             WpfUtilities.BringToFront(containerShape);
                             break;
                         }

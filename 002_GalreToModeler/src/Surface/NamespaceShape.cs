@@ -89,7 +89,10 @@ namespace GalreTo.Modeler.Surface
                     Enumeration enumeration = e.RemovedChildNode as Enumeration;
 
                     if (enumeration != null)
+                    {
                         _enumerationShapes.Remove(enumeration.ClrFullTypeName);
+                        enumeration.KeyChanged -= OnBaseTypeKeyChanged;
+                    }
                 }
             }
             else if (e.AddedChildNode != null)
@@ -211,6 +214,8 @@ namespace GalreTo.Modeler.Surface
             if (this._enumerationShapes.ContainsKey(enumerationShape.Enumeration.ClrFullTypeName))
                 return;
 
+            enumerationShape.Enumeration.KeyChanged += OnBaseTypeKeyChanged;
+
             this._enumerationShapes.Add(enumerationShape.Enumeration.ClrFullTypeName, enumerationShape);
 
             this.AddShapeToGroup(enumerationShape);
@@ -243,6 +248,12 @@ namespace GalreTo.Modeler.Surface
             if (this._entityShapes.TryGetValue(clrFullTypeName, out es))
             {
                 es.Entity.KeyChanged -= OnBaseTypeKeyChanged;
+            }
+
+            EnumerationShape ens;
+            if (this._enumerationShapes.TryGetValue(clrFullTypeName, out ens))
+            {
+                ens.Enumeration.KeyChanged -= OnBaseTypeKeyChanged;
             }
 
             this._entityShapes.Remove(clrFullTypeName);

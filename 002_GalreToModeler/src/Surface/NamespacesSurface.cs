@@ -378,8 +378,13 @@ namespace GalreTo.Modeler.Surface
 
                 nsp.SetPosition(position);
 
+                // The handler may still be hooked from a box removed earlier, so it is unhooked
+                // first and never doubled.
                 if (hookEvent)
+                {
+                    ns.TypesChanged -= DispatcherOnNamespaceTypesChanged;
                     ns.TypesChanged += DispatcherOnNamespaceTypesChanged;
+                }
 
                 if (addTypes && types.Count > 0)
                 {
@@ -470,7 +475,7 @@ namespace GalreTo.Modeler.Surface
 
             // if it is a new page, or a new type added
             if (nss == null && e.RemovedChildNode == null)
-                nss = AddNamespaceShape(ns, true, false);
+                nss = AddNamespaceShape(ns, new Point(), false, true, false);
 
             if (nss != null)
                 nss.OnTypesChanged(sender, e);
@@ -581,6 +586,7 @@ namespace GalreTo.Modeler.Surface
             {
                 // Hooked for every namespace so that later type additions are seen; it is unhooked
                 // again below when no box is made.
+                ns.TypesChanged -= DispatcherOnNamespaceTypesChanged;
                 ns.TypesChanged += DispatcherOnNamespaceTypesChanged;
 
                 if (ns.BaseTypesCount == 0)
@@ -593,7 +599,7 @@ namespace GalreTo.Modeler.Surface
                     if (selection.Contains(type))
                     {
                         if (ns2 == null)
-                            ns2 = AddNamespaceShape(ns, new Point(left, top), true, false, true);
+                            ns2 = AddNamespaceShape(ns, new Point(left, top), false, false, true);
 
                         Shape shape = ns2.AddBaseTypeShape(type);
                         Surface.Shapes.Add(shape);

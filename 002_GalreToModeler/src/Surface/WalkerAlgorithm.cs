@@ -328,9 +328,9 @@ public sealed class WalkerAlgorithm
         {
             if (node.LeftSibling != null)
             {
-                // Places the node next to its left sibling, spaced by the mean size as well as its
-                // own width.
-                node.Prelim = node.LeftSibling.Prelim + node.Width + this.TreeMeanNodeSize(node.LeftSibling, node);
+                // Places the node next to its left sibling, spaced by the mean size as well as the
+                // separation.
+                node.Prelim = node.LeftSibling.Prelim + this.SubtreeSeparation + this.TreeMeanNodeSize(node.LeftSibling, node);
             }
             else
             {
@@ -351,7 +351,7 @@ public sealed class WalkerAlgorithm
             double midPoint = (n.Prelim + nl.Prelim) / 2;
             if (node.LeftSibling != null)
             {
-                node.Prelim = node.LeftSibling.Prelim + node.Width + this.TreeMeanNodeSize(node.LeftSibling, node);
+                node.Prelim = node.LeftSibling.Prelim + this.SubtreeSeparation + this.TreeMeanNodeSize(node.LeftSibling, node);
                 // The modifier records how far the subtree must move so the children stay centred
                 // under their shifted parent.
                 node.Modifier = node.Prelim - midPoint;

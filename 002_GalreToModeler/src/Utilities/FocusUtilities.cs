@@ -34,8 +34,8 @@ namespace GalreTo.Modeler.Utilities
         }
 
         /// <summary>
-        /// Removes the outline but leaves FocusedElement set, so focusing the same element again
-        /// returns early.
+        /// Removes the outline and clears FocusedElement, so focusing the same element again
+        /// draws the outline again.
         /// </summary>
         public static void Unfocus(bool notify)
         {
@@ -43,6 +43,7 @@ namespace GalreTo.Modeler.Utilities
                 return;
 
             RemoveAdorner(FocusedElement);
+            FocusedElement = null;
 
             if (notify)
                 OnSelectedNodeChanged(null);
@@ -228,10 +229,9 @@ namespace GalreTo.Modeler.Utilities
             if (element == null)
                 return;
 
-            // Having a focused element but no adorner breaks the pairing of AddAdorner and
-            // RemoveAdorner.
+            // A focused element that had no adorner layer has no outline to remove.
             if (_adorner == null)
-                throw new CodeFluentInternalException();
+                return;
 
             var layer = AdornerLayer.GetAdornerLayer(element);
             if (layer == null)

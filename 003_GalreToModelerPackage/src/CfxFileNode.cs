@@ -278,9 +278,10 @@ namespace GalreTo.Modeler.Package
             }
             else
             {
-                // This branch reads Part.FilePath, so it expects the node to have a part when its
-                // file is missing.
-                VsUtilities.ShowFileErrorMessageBox(this.ProjectNode.Site, Path.GetFileName(Part.FilePath));
+                // This branch reads Part.FilePath when the node has a part, and the node Url
+                // otherwise.
+                ProjectPart part = this.Part;
+                VsUtilities.ShowFileErrorMessageBox(this.ProjectNode.Site, Path.GetFileName(part != null ? part.FilePath : this.Url));
             }
         }
 

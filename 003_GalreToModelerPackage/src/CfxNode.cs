@@ -1530,13 +1530,13 @@ namespace GalreTo.Modeler.Package
 
         /// <summary>
         /// Aggregates status across every selected node, not just this one. Supported is set if any
-        /// node supports the command, and Invisible if any node hides it. Enabled is only ever
-        /// cleared and never set, so the result starts and stays without Enabled. Latched is
-        /// likewise cleared whenever any node reports it.
+        /// node supports the command, and Invisible if any node hides it. Enabled is kept only when
+        /// every selected node enables the command and at least one supports it. Latched is
+        /// cleared whenever any node reports it.
         /// </summary>
         private CommandStatus QueryCommandStatus(Guid commandSet, uint id, ref string newText)
         {
-            CommandStatus returnState = CommandStatus.NotSupported;
+            CommandStatus returnState = CommandStatus.Enabled;
             foreach (CfxNode node in this.ProjectNode.GetSelectedNodes())
             {
                 CommandStatus selectedState = node.QueryNodeCommandStatus(commandSet, id, ref newText);
@@ -1557,7 +1557,7 @@ namespace GalreTo.Modeler.Package
                     returnState &= ~CommandStatus.Latched;
                 }
             }
-            return returnState;
+            return (returnState & CommandStatus.Supported) == CommandStatus.Supported ? returnState : returnState & ~CommandStatus.Enabled;
         }
 
         #endregion

@@ -157,15 +157,17 @@ namespace GalreTo.Modeler.Package
             {
                 return _list[index];
             }
-            // AllNodes receives the old item, not the new value, and only when the old item is
-            // missing from it.
+            // AllNodes drops the old item and receives the new value.
             set
             {
                 CfxNode item = _list[index];
                 if (value != item)
                 {
-                    if (this.ProjectNode != null && this.ProjectNode.AllNodes[item.Id] == null)
-                        this.ProjectNode.AllNodes.Add(item);
+                    if (this.ProjectNode != null)
+                    {
+                        this.ProjectNode.AllNodes.Remove(item);
+                        this.ProjectNode.AllNodes.Add(value);
+                    }
                     _list[index] = value;
                 }
             }

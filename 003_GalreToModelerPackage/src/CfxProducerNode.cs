@@ -265,10 +265,10 @@ namespace GalreTo.Modeler.Package
                 switch (id)
                 {
                     case 8249:
-                        // The text is toggled to match the current state. NotSupported is still
-                        // returned so that resolution of this command is left to other handlers.
+                        // The text is toggled to match the current state, and the command is
+                        // reported as supported and enabled since this node executes it.
                         newText = this.ModelNode.Enabled ? "Disable" : "Enable";
-                        return CommandStatus.NotSupported;
+                        return CommandStatus.Supported | CommandStatus.Enabled;
                 }
 
                 var menus = GetProducerMenus();

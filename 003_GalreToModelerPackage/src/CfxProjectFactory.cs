@@ -151,7 +151,7 @@ namespace GalreTo.Modeler.Package
                       return 0;
                     }
                 }
-                else if ((flags & __VSCREATEPROJFLAGS.CPF_OPENFILE) == __VSCREATEPROJFLAGS.CPF_OPENFILE)
+                else if ((flags & __VSCREATEPROJFLAGS.CPF_CLONEFILE) == __VSCREATEPROJFLAGS.CPF_CLONEFILE)
                 {
                     var form = new GalreTo.Modeler.Package.Design.NewProject();
                     form.DefaultNamespace = GetDefaultNamespace(pszName);

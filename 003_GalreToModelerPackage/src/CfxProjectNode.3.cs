@@ -899,7 +899,7 @@ namespace GalreTo.Modeler.Package
                 // Only the first RootModelPart item is updated. One is added when none exists.
                 BuildItemGroup items = _msBuildProject.GetEvaluatedItemsByName("RootModelPart");
                 if (items.Count == 0)
-                    items.AddNewItem("RootModelPart", newRootModelPartName);
+                    _msBuildProject.AddNewItem("RootModelPart", newRootModelPartName);
                 else
                     items[0].Include = newRootModelPartName;
             }

@@ -317,12 +317,12 @@ namespace GalreTo.Modeler.Package {
 		}
 
 		/// <summary>
-		/// Packs the default target framework as major * 256 + minor, so major 3 and minor 5 give
-		/// 773. A minor above 255 would spill into the major part.
+		/// Packs the default target framework as major * 65536 + minor, so major 3 and minor 5 give
+		/// 196613. A minor above 65535 would spill into the major part.
 		/// </summary>
 		internal uint GetTargetFrameworkVersion() {
 			//4 byte int: 2 byte major version # + 2 byte minor version #
-			return (uint)((Package.Project.DefaultTargetFrameworkMajor * 256) + Package.Project.DefaultTargetFrameworkMinor);
+			return (uint)((Package.Project.DefaultTargetFrameworkMajor << 16) + Package.Project.DefaultTargetFrameworkMinor);
 		}
 
 		int IVsProject.AddItem(uint itemidLoc, VSADDITEMOPERATION dwAddItemOperation, string pszItemName, uint cFilesToOpen, string[] rgpszFilesToOpen, IntPtr hwndDlgOwner, VSADDRESULT[] pResult) {

@@ -105,10 +105,9 @@ namespace GalreTo.Modeler.Package
 			{
 				if (_uiDispatcher != null)
 				{
-					// The work is queued on the UI dispatcher without waiting, so this method can
-					// return before the delegate runs, and "changed" only covers the reference
-					// update done below.
-					_uiDispatcher.BeginInvoke((CrossAppDomainDelegate)delegate
+					// The work runs on the UI dispatcher and this method waits for it, so
+					// "changed" covers both the item update and the reference update below.
+					_uiDispatcher.Invoke((CrossAppDomainDelegate)delegate
 					{
 						// The AddOnly flag turns removal off: when it is set, files the producer
 						// no longer emits stay in the project.

@@ -705,7 +705,13 @@ namespace GalreTo.Modeler.Package
             }
             catch (Exception ex)
             {
-                this.OutputBackgroundTask(false, ex);
+                try
+                {
+                    this._uiDispatcher.Invoke(new Action(() => this.OutputBackgroundTask(false, ex)));
+                }
+                catch
+                {
+                }
             }
 
             if (errors != null)
@@ -716,7 +722,7 @@ namespace GalreTo.Modeler.Package
                     // still reported and the parsing flag is still cleared below.
                     try
                     {
-                        this.OutputBackgroundTask(false, ex);
+                        this._uiDispatcher.Invoke(new Action(() => this.OutputBackgroundTask(false, ex)));
                     }
                     catch
                     {

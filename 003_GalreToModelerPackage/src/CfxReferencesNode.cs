@@ -306,7 +306,7 @@ namespace GalreTo.Modeler.Package {
                                         // The project branch records success and moves on; if it
                                         // reaches the break below, the component falls through to
                                         // the cancel result at the end of the loop.
-                                        pResult[i] = VSADDCOMPRESULT.ADDCOMPRESULT_Success; // reference handled
+                                        pResult[0] = VSADDCOMPRESULT.ADDCOMPRESULT_Success; // reference handled
                                         continue;
                                     }
                                 case VSCOMPONENTTYPE.VSCOMPONENTTYPE_Custom:
@@ -325,7 +325,7 @@ namespace GalreTo.Modeler.Package {
                             string assemblyName = AssemblyUtilities.GetAssemblyFullName(selectorData.bstrFile, true); // we ignore error!
                             if (assemblyName == null) {
                                 // skip it...
-                                pResult[i] = VSADDCOMPRESULT.ADDCOMPRESULT_Cancel;
+                                pResult[0] = VSADDCOMPRESULT.ADDCOMPRESULT_Cancel;
                                 continue;
                             }
 
@@ -347,7 +347,7 @@ namespace GalreTo.Modeler.Package {
                                 ProjectNode.Package.Project.References.Add(reference);
                             }
 
-                            pResult[i] = VSADDCOMPRESULT.ADDCOMPRESULT_Success; // reference handled
+                            pResult[0] = VSADDCOMPRESULT.ADDCOMPRESULT_Success; // reference handled
                             continue;
                         }
                         else if (selectorData.type == VSCOMPONENTTYPE.VSCOMPONENTTYPE_File && IOUtilities.FileExists(selectorData.bstrFile)) {
@@ -378,12 +378,12 @@ namespace GalreTo.Modeler.Package {
                                 reference.ReferencedPath = selectorData.bstrFile;
                             }
 
-                            pResult[i] = VSADDCOMPRESULT.ADDCOMPRESULT_Success; // reference handled
+                            pResult[0] = VSADDCOMPRESULT.ADDCOMPRESULT_Success; // reference handled
                             continue;
                         }
 
                         // we'll tell the dialog that we cannot handle the type of component the user have selected
-                        pResult[i] = VSADDCOMPRESULT.ADDCOMPRESULT_Cancel;
+                        pResult[0] = VSADDCOMPRESULT.ADDCOMPRESULT_Cancel;
                     }
                 }
                 return VSConstants.S_OK;

@@ -1049,11 +1049,10 @@ namespace GalreTo.Modeler.Package
 							break;
 					}
 
-					// Only the first two context task slots are routed here. With a namespace
-					// selected, slot 0 runs rename; without one, slot 0 is project resources and
-					// slot 1 is membership entities. The menu built by AddContextTasks lists
-					// namespace items after the three fixed items, so any other slot falls through
-					// to the final not-supported return.
+					// The context task slots follow the menu built by AddContextTasks: slots 0 to 2
+					// are the three fixed items, and slots 3 to 5 are the namespace items, run only
+					// with a namespace selected. Every context task slot then falls through to the
+					// final not-supported return.
 					if (nCmdId >= ContextMenuEntryFirst && nCmdId < (ContextMenuEntryFirst + 256))
 					{
 						Model.Namespace ns = this.SelectedNamespace;
@@ -1061,22 +1060,28 @@ namespace GalreTo.Modeler.Package
 						{
 							switch (nCmdId)
 							{
-								case ContextMenuEntryFirst:
+								case ContextMenuEntryFirst + 3:
 									OnRenameNamespace(this, EventArgs.Empty);
+									break;
+								case ContextMenuEntryFirst + 4:
+									OnCreateNamespaceSurface(this, EventArgs.Empty);
+									break;
+								case ContextMenuEntryFirst + 5:
+									OnChangeNamespaceTypesPart(this, EventArgs.Empty);
 									break;
 							}
 						}
-						else
+						switch (nCmdId)
 						{
-							switch (nCmdId)
-							{
-								case ContextMenuEntryFirst:
-									OnAddGlobalResource(this, EventArgs.Empty);
-									break;
-								case ContextMenuEntryFirst + 1:
-									OnAddMembershipEntities(this, EventArgs.Empty);
-									break;
-							}
+							case ContextMenuEntryFirst:
+								OnAddGlobalResource(this, EventArgs.Empty);
+								break;
+							case ContextMenuEntryFirst + 1:
+								OnAddMembershipEntities(this, EventArgs.Empty);
+								break;
+							case ContextMenuEntryFirst + 2:
+								OnRemoveAllComments(this, EventArgs.Empty);
+								break;
 						}
 					}
 					else if (nCmdId >= 0x2051 && nCmdId <= 0x205C)

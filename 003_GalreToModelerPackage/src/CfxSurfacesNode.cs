@@ -22,7 +22,7 @@ namespace GalreTo.Modeler.Package
 	/// Virtual folder listing the surfaces; it cannot be renamed or deleted.
 	/// </summary>
 	[ComVisible(true)]
-	[Guid("00000005-000E-0000-0000-000000c0def1")]
+	[Guid("00000005-000D-0000-0000-000000c0def1")]
 	public class CfxSurfacesNode : CfxNode
 	{
 		public CfxSurfacesNode(CfxProjectNode project)

@@ -54,11 +54,7 @@ namespace GalreTo.Modeler.Package {
         public const string GuidCfxNodeString = "00000005-000A-0000-0000-000000c0def1";
         public const string GuidCfxReferencesNodeString = "00000005-000B-0000-0000-000000c0def1";
         public const string GuidCfxReferenceNodeString = "00000005-000C-0000-0000-000000c0def1";
-        /// <summary>
-        /// This value equals GuidCfxSurfaceNodeString (000E), so the two constants cannot be told
-        /// apart by GUID.
-        /// </summary>
-        public const string GuidCfxSurfacesNodeString = "00000005-000E-0000-0000-000000c0def1";
+        public const string GuidCfxSurfacesNodeString = "00000005-000D-0000-0000-000000c0def1";
         public const string GuidCfxSurfaceNodeString = "00000005-000E-0000-0000-000000c0def1";
         public const string GuidCfxModelNodeString = "00000005-000F-0000-0000-000000c0def1";
         public const string GuidCfxProducersNodeString = "00000005-0010-0000-0000-000000c0def1";

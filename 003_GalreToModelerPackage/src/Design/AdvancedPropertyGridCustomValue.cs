@@ -74,6 +74,9 @@ namespace GalreTo.Modeler.Package.Design
 
                 // xml "sister node"
                 IXmlElementOwner elementOwner = _value as IXmlElementOwner;
+                // A null value has no component to describe, so the raw value is kept.
+                if (_value == null)
+                    return;
                 
                 // Each descriptor reads its starting value from this owner's XML when it is
                 // constructed.

@@ -24,7 +24,7 @@ namespace GalreTo.Modeler.Package.Design
 
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
         {
-            if (destinationType == typeof(System.String))
+            if (value != null && destinationType == typeof(System.String))
             {
                 IDisplayable displayable = value as IDisplayable;
                 if (displayable != null)

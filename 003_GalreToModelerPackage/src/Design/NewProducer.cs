@@ -471,7 +471,7 @@ namespace GalreTo.Modeler.Package.Design
                 newComponent.AddProperty(typeof(string), "TargetProject", targetProject, "Target Project", "Defines the Visual Studio target project to update when generating files. This is a file path to the project file, such as a .csproj, etc. and is determined by the " + propertyDisplayName + " property.", (category == null) ? null : category.Category, true, null, true, GalreTo.Model.Common.Design.ModelLevel.Normal);
                 // The layout also lists the type's declared layout, shown in the grid through the
                 // enum editor.
-                newComponent.AddProperty(typeof(string), "TargetProjectLayout", targetProjectLayoutOptions, "Target Project Layout", "Defines options when updating the Visual Studio target project.", (category == null) ? null : category.Category, true, layoutOptions, false, GalreTo.Model.Common.Design.ModelLevel.Normal, typeof(GalreTo.Runtime.Design.EnumEditor));
+                newComponent.AddProperty(typeof(TargetProjectLayoutOptions), "TargetProjectLayout", targetProjectLayoutOptions, "Target Project Layout", "Defines options when updating the Visual Studio target project.", (category == null) ? null : category.Category, true, layoutOptions, false, GalreTo.Model.Common.Design.ModelLevel.Normal, typeof(GalreTo.Runtime.Design.EnumEditor));
 
                 return newComponent;
             }

@@ -337,7 +337,7 @@ namespace GalreTo.Modeler.Package.Design
 
                 // The type's default layout is passed as the default value so the grid can show
                 // when the saved layout differs from it.
-                type.AddProperty(typeof(String),
+                type.AddProperty(typeof(GalreTo.Model.Design.TargetProjectLayoutOptions),
                     "TargetProjectLayout",
                     layout,
                     "Target Project Layout", 

@@ -19,8 +19,8 @@ namespace GalreTo.Modeler.Package.Design
         /// </summary>
         protected override FolderNameEditorOptions Options
         {
-            // Clears ShowFiles and ShowProjectNameOnly from whatever the base options hold.
-            get { return (base.Options & ~FolderNameEditorOptions.ShowFiles & ~FolderNameEditorOptions.ShowProjectNameOnly); }
+            // Adds ShowFiles and clears ShowProjectNameOnly from whatever the base options hold.
+            get { return ((base.Options | FolderNameEditorOptions.ShowFiles) & ~FolderNameEditorOptions.ShowProjectNameOnly); }
         }
     }
 }

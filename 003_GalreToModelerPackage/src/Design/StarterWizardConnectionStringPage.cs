@@ -61,7 +61,7 @@ namespace GalreTo.Modeler.Package.Design
             // persistence type. Changing the type on an earlier page therefore switches to that
             // type's provider and saved string.
             this._cso = GetDefaultConnectionStringObject(this.Form.Configuration.PersistenceType);
-            this._cso.SetDefaultNamespace(this.Form.DefaultNamespace);
+            if (this._cso != null) this._cso.SetDefaultNamespace(this.Form.DefaultNamespace);
             this.ConnectionStringPropertyGrid.SelectedConnectionStringObject = this._cso;
             this.ConnectionStringTextBox.ConnectionStringObject = this._cso;
             // Next stays disabled when the persistence type maps to no database system.

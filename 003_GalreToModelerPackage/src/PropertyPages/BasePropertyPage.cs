@@ -172,8 +172,8 @@ namespace GalreTo.Modeler.Package.PropertyPages
         {
             try
             {
-                // Disposes the control, so this page cannot show it again after deactivation.
-                this.Control.Dispose();
+                // Hides the control so Activate can show the same instance again.
+                this.Control.Visible = false;
                 IsActive = false;
             }
             catch (Exception e)
@@ -283,6 +283,12 @@ namespace GalreTo.Modeler.Package.PropertyPages
         void IPropertyPage.SetPageSite(IPropertyPageSite pPageSite)
         {
             _site = pPageSite;
+            // The frame clears the site before it releases the page, so the control that
+            // Deactivate only hides is disposed here.
+            if (pPageSite == null && this.Control != null)
+            {
+                this.Control.Dispose();
+            }
         }
 
         void IPropertyPage.Show(uint nCmdShow)

@@ -60,7 +60,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                     return null;
                 }
 
-                if (Page.ProjectConfigurations == null || Page.ProjectConfigurations.Length == 0)
+                if (Page.ProjectConfigurations == null || Page.ProjectConfigurations.Length == 0 || Page.ProjectConfigurations[0] == null)
                 {
                     return null;
                 }

@@ -268,7 +268,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                 {
                     name = producerNode.Name;
                     modelValue = ((Node)producerNode.ModelNode).Enabled;
-                    configValue = Page.FirstProjectConfiguration.GetEnabled(producerNode.ModelNode);
+                    configValue = Page.FirstProjectConfiguration != null && Page.FirstProjectConfiguration.GetEnabled(producerNode.ModelNode);
                     value = producerNode.ModelNode;
                 }
                 else
@@ -278,7 +278,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                     {
                         name = subProducerNode.Name;
                         modelValue = subProducerNode.SubProducer.Enabled;
-                        configValue = Page.FirstProjectConfiguration.GetEnabled(subProducerNode.SubProducer);
+                        configValue = Page.FirstProjectConfiguration != null && Page.FirstProjectConfiguration.GetEnabled(subProducerNode.SubProducer);
                         value = subProducerNode.SubProducer;
                     }
                 }
@@ -338,7 +338,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
 
                     if (!disable)
                     {
-                        bool value = this.Page.FirstProjectConfiguration.GetEnabled(patternNode.ModelNode);
+                        bool value = this.Page.FirstProjectConfiguration != null && this.Page.FirstProjectConfiguration.GetEnabled(patternNode.ModelNode);
                         subItem = new ListViewItem.ListViewSubItem(item, string.Empty);
                         item.SetCheckState(2, value ? ListViewCheckBoxColumn.CheckState.Checked : ListViewCheckBoxColumn.CheckState.Unchecked);
                         item.SubItems.Add(subItem);
@@ -379,8 +379,8 @@ namespace GalreTo.Modeler.Package.PropertyPages
 
         /// <summary>
         /// Propagates a producer's per-configuration state to its sub-producers. An unchecked
-        /// producer locks each sub-producer as UncheckedWithNoAction. A checked producer forces
-        /// each one to Checked, whatever it held before. Any other state leaves the sub-producer
+        /// producer locks each sub-producer as UncheckedWithNoAction. A checked producer restores
+        /// each one to its stored per-configuration setting. Any other state leaves the sub-producer
         /// cells as they are. Items whose Tag is not a Producer are ignored.
         /// </summary>
         private void UpdateLinkedItems(ListViewCheckBoxColumn.ListViewCheckBoxColumnItem item)
@@ -402,7 +402,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                         spState = ListViewCheckBoxColumn.CheckState.UncheckedDisabled;
                         break;
                     case ListViewCheckBoxColumn.CheckState.Checked:
-                        spState = ListViewCheckBoxColumn.CheckState.Checked;
+                        spState = this.Page.FirstProjectConfiguration.GetEnabled(sp) ? ListViewCheckBoxColumn.CheckState.Checked : ListViewCheckBoxColumn.CheckState.Unchecked;
                         break;
                 }
                 this.GetSubProducer(sp).SetCheckState(2, spState);

@@ -20,7 +20,7 @@ namespace GalreTo.Modeler.Package.Utilities
 {
     /// <summary>
     /// Object browser library exposing the loaded model projects. Adding or removing a project
-    /// resets the change counters.
+    /// resets the stored version and bumps the update counter.
     /// </summary>
     class ModelLibrary : IVsSimpleLibrary2
     {
@@ -41,10 +41,10 @@ namespace GalreTo.Modeler.Package.Utilities
 
             _projects.Add(projectNode);
 
-            // Resetting both values makes the next UpdateCounter compare against zero, so any
-            // non-zero version sum bumps the counter and the browser refreshes.
+            // Bumping the counter makes the browser refresh, and resetting the version makes the
+            // next UpdateCounter compare against zero.
             _oldVersion = 0;
-            _counter = 0;
+            _counter++;
         }
 
         public void RemoveProject(CfxProjectNode projectNode)
@@ -55,7 +55,7 @@ namespace GalreTo.Modeler.Package.Utilities
             _projects.Remove(projectNode);
 
             _oldVersion = 0;
-            _counter = 0;
+            _counter++;
         }
 
         #region IVsSimpleLibrary2 Members

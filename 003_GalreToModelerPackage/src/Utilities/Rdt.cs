@@ -203,10 +203,14 @@ namespace GalreTo.Modeler.Package.Utilities
             uint cookie;
             var docData = FindAndLockDocument(_VSRDTFLAGS.RDT_EditLock, mkDocument, out cookie) as IVsPersistDocData2;
             // A document that is not in the table, or whose data lacks IVsPersistDocData2, is left
-            // untouched and no lock is released.
+            // untouched; any lock taken on it is released.
             if (docData == null)
             {
 				Tracer.TraceRanges.Trace(TraceLevel.TraceRanges0, "object is not a IVsPersistDocData2");
+                if (cookie != 0)
+                {
+                    UnlockDocument(_VSRDTFLAGS.RDT_EditLock, cookie);
+                }
                 return;
             }
 

@@ -186,10 +186,9 @@ namespace GalreTo.Modeler.Package.Utilities
                             m3path = m3path.Substring(0, m3path.Length - 1);
                     }
 
-                    // The path is used as a format string, with the project's default namespace as
-                    // argument {0}. Attribute values in it that contain braces are read as format
-                    // items.
-                    SelectedNode = this._node.ProjectNode.Package.Project.SelectSingleNode(string.Format(m3path, this._node.ProjectNode.Package.Project.DefaultNamespace));
+                    // Each {0} in the path is replaced by the project's default namespace. Other
+                    // braces, such as those in attribute values, are kept as they are.
+                    SelectedNode = this._node.ProjectNode.Package.Project.SelectSingleNode(m3path.Replace("{0}", this._node.ProjectNode.Package.Project.DefaultNamespace));
                 }
 
                 // The properties window is refreshed only when the selection changes by reference.
@@ -635,6 +634,8 @@ namespace GalreTo.Modeler.Package.Utilities
 
                                     if (index >= 0)
                                     {
+                                        if (condition.Length > 0)
+                                            condition.Append(" and ");
                                         condition.Append("position() = ");
                                         condition.Append(index);
                                     }
@@ -803,13 +804,16 @@ namespace GalreTo.Modeler.Package.Utilities
 
             public int GetChildIndex(XmlEditorNode child)
             {
-                int index = 0;
+                // The index is the XPath position: it starts at 1 and counts only the siblings
+                // with the child's name.
+                int index = 1;
                 foreach (XmlEditorNode n in this.ChildNodes)
                 {
-                    // Nodes are matched by reference, and -1 means not found.
-                    if (object.ReferenceEquals(n, child))
+                    // Nodes are matched by the reference of the wrapped node, and -1 means not found.
+                    if (object.ReferenceEquals(n._xmlNode, child._xmlNode))
                         return index;
-                    index++;
+                    if (n.LocalName == child.LocalName)
+                        index++;
                 }
                 return -1;
             }

@@ -100,7 +100,7 @@ namespace GalreTo.Modeler.Package
         /// <summary>
         /// Id of the CodeFluent project surfaces node.
         /// </summary>
-        public const string GuidCfxSurfacesNodeString = "00000005-000E-0000-0000-000000c0def1";
+        public const string GuidCfxSurfacesNodeString = "00000005-000D-0000-0000-000000c0def1";
 
         /// <summary>
         /// Id of the CodeFluent project surface node.

@@ -55,7 +55,7 @@ namespace GalreTo.Modeler.Package.Design
         private void OnChoiceListBoxDoubleClick(object sender, EventArgs e)
         {
             ImporterDescriptorElement importerDescriptor = (ImporterDescriptorElement)this.ChoiceListBox.SelectedItem;
-            if (importerDescriptor == null)
+            if (importerDescriptor == null || importerDescriptor.Importer is UnsupportedImporter || importerDescriptor.Importer is UnresolvedImporter)
                 return;
 
             this.OnNext();

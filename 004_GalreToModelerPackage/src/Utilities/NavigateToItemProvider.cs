@@ -42,6 +42,7 @@ namespace GalreTo.Modeler.Package.Utilities
 		}
 		
 		private readonly List<Searcher> _searchers = new List<Searcher>();
+		private INavigateToCallback _callback;
 
 		public IServiceProvider ServiceProvider
 		{
@@ -81,6 +82,7 @@ namespace GalreTo.Modeler.Package.Utilities
 			lock (SyncObject)
 			{
 				_searchers.Add(searcher);
+				_callback = callback;
 
 				// Added under the lock before queuing, so the worker cannot remove itself before
 				// it is in the list.
@@ -150,16 +152,18 @@ namespace GalreTo.Modeler.Package.Utilities
                 ThreadSearch(state.Callback, state.SearchValue);
 				
 				bool isLast;
+				INavigateToCallback doneCallback;
 
                 lock (NavigateToItemProvider.SyncObject)
                 {
                     _provider._searchers.Remove(this);
                     isLast = _provider._searchers.Count == 0;
+                    doneCallback = _provider._callback;
                 }
 
                 if (isLast)
                 {
-                    state.Callback.Done();
+                    doneCallback.Done();
                 }
 			}
 

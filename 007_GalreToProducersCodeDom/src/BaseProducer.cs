@@ -614,7 +614,10 @@ namespace GalreTo.Producers.CodeDom
             if (producer != null)
             {
                 producer.OnTemplateGenerated(template, file, culture, productionFlags, customContext);
-                producer.AddToGeneratedFiles(file.FullPath);
+                if (file != null)
+                {
+                    producer.AddToGeneratedFiles(file.FullPath);
+                }
             }
         }
 
@@ -1515,7 +1518,7 @@ namespace GalreTo.Producers.CodeDom
             // A BaseProducer is returned only once it has a configuration element; without one it
             // counts as uninitialized.
             BaseProducer baseProducer = producer as BaseProducer;
-            if (baseProducer != null && baseProducer.Element == null)
+            if (baseProducer != null && baseProducer._element == null)
             {
                 if (throwIfNotFound)
                 {
@@ -2991,6 +2994,7 @@ namespace GalreTo.Producers.CodeDom
             set
             {
                 XmlUtilities.SetAttribute(Element, "targetDirectory", value);
+                _fullTargetDirectory = null;
                 OnPropertyChanged("TargetDirectory");
             }
         }

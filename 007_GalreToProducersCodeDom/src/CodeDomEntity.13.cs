@@ -369,8 +369,8 @@ namespace GalreTo.Producers.CodeDom
                             if (ok)
                             {
                                 // Arguments are read in parameter order so they line up with the
-                                // constructor signature. When several constructors qualify, their
-                                // arguments are all appended to the same list.
+                                // constructor signature. When several constructors qualify, the
+                                // first one that takes arguments is used.
                                 foreach (ParameterInfo parameter in parameters)
                                 {
                                     argProp = property.ProjectEntity.Properties.Find(parameter.Name, StringComparison.OrdinalIgnoreCase);
@@ -382,6 +382,9 @@ namespace GalreTo.Producers.CodeDom
 
                                     args.Add(getValueStatement);
                                 }
+
+                                if (args.Count > 0)
+                                    break;
                             }
                         }
                     }

@@ -421,7 +421,7 @@ namespace GalreTo.Producers.CodeDom
 					throw new CodeFluentInternalException("Procedure cannot be found for entity '" + _entity.ClrFullTypeName + "'.");
 				}
 
-				CodeVariableDeclarationStatement command = Helpers.AddPrepareCommand(_codeDomProducer, deletem, deletem.Statements, deleteProcedure, _entity.Store.Name, _entity.Schema);
+				CodeVariableDeclarationStatement command = Helpers.AddPrepareCommand(_codeDomProducer, deletem, deletem.Statements, deleteProcedure, _entity.Store != null ? _entity.Store.Name : _entity.Project.DefaultStore.Name, _entity.Schema);
 
 				// Rows are identified by the primary key columns, read from the current property
 				// values.

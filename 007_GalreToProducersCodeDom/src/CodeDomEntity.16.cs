@@ -149,7 +149,10 @@ namespace GalreTo.Producers.CodeDom
                         new CodePropertyReferenceExpression(targetObject, propertyName + property.Name),
                         CodeBinaryOperatorType.IdentityInequality,
                         new CodePrimitiveExpression(null)));
-                copyTo.Statements.Add(copyCondition);
+                if (copyTo != null)
+                {
+                    copyTo.Statements.Add(copyCondition);
+                }
 
                 // Without a setter, the target's private field is written directly. This relies on
                 // the generated method being able to reach another instance's private members.
@@ -253,7 +256,10 @@ namespace GalreTo.Producers.CodeDom
                         new CodeArgumentReferenceExpression("deep"),
                         CodeBinaryOperatorType.ValueEquality,
                         new CodePrimitiveExpression(true));
-                copyTo.Statements.Add(copyConditionDeep);
+                if (copyTo != null)
+                {
+                    copyTo.Statements.Add(copyConditionDeep);
+                }
 
                 // A null source collection gives a null target, and Clone is called only on a
                 // non-null one.
@@ -512,7 +518,10 @@ namespace GalreTo.Producers.CodeDom
                         // Marked as not cloneable, so that later cloning of the statement tree
                         // never duplicates this direct field copy.
                         UserData.SetCloneableMode(copyStatement, UserData.ClonableMode.NotCloneable);
-                        copyTo.Statements.Add(copyStatement);
+                        if (copyTo != null)
+                        {
+                            copyTo.Statements.Add(copyStatement);
+                        }
                     }
                 }
                 else if (property.ProjectSet != null && cloneMode == PropertyCloneMode.CopyKeys &&

@@ -131,12 +131,13 @@ namespace GalreTo.Producers.CodeDom
                 property.Type = field.Type;
                 property.Attributes = MemberAttributes.Static;
 
-                // Internal runtime visibility maps to Public on the generated property. Public
-                // visibility adds no access flag, so the property keeps only the Static attribute.
+                // Each runtime visibility maps to the matching access flag on the generated
+                // property, alongside the Static attribute.
                 switch (validator.RuntimeVisibility)
                 {
                     case MemberVisibility.Private: property.Attributes |= MemberAttributes.Private; break;
-                    case MemberVisibility.Internal: property.Attributes |= MemberAttributes.Public; break;
+                    case MemberVisibility.Internal: property.Attributes |= MemberAttributes.Assembly; break;
+                    case MemberVisibility.Public: property.Attributes |= MemberAttributes.Public; break;
                     case MemberVisibility.Protected: property.Attributes |= MemberAttributes.Family; break;
                     
                     case MemberVisibility.ProtectedInternal:

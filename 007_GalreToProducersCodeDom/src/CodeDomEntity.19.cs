@@ -382,13 +382,13 @@ namespace GalreTo.Producers.CodeDom
 				{
 					if (anythingNotDefault == null)
 					{
-						// The type argument always comes from the first key slot, even for later
-						// members.
-						anythingNotDefault = Helpers.CreateEqualsValueExpression(codeDomProducer, thisKeyProperties[i], secondaryKeyPropertyDefaultValues[i], ((CodeTypeOfExpression)secondaryKeyPropertyTypes[0]).Type.BaseType);
+						// The type argument comes from the key slot at the same index as the
+						// member.
+						anythingNotDefault = Helpers.CreateEqualsValueExpression(codeDomProducer, thisKeyProperties[i], secondaryKeyPropertyDefaultValues[i], ((CodeTypeOfExpression)secondaryKeyPropertyTypes[i]).Type.BaseType);
 					}
 					else
 					{
-						anythingNotDefault = new CodeBinaryOperatorExpression(anythingNotDefault, CodeBinaryOperatorType.BooleanOr, Helpers.CreateEqualsValueExpression(codeDomProducer, thisKeyProperties[i], secondaryKeyPropertyDefaultValues[i], ((CodeTypeOfExpression)secondaryKeyPropertyTypes[0]).Type.BaseType));
+						anythingNotDefault = new CodeBinaryOperatorExpression(anythingNotDefault, CodeBinaryOperatorType.BooleanOr, Helpers.CreateEqualsValueExpression(codeDomProducer, thisKeyProperties[i], secondaryKeyPropertyDefaultValues[i], ((CodeTypeOfExpression)secondaryKeyPropertyTypes[i]).Type.BaseType));
 					}
 					if (properties == null)
 					{

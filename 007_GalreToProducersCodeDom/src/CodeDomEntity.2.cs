@@ -161,12 +161,15 @@ namespace GalreTo.Producers.CodeDom
                         CodeDomUtilities.CreateCodePrimitiveExpression(parameter.Name)));
                 }
 
-                // This dereferences the column's load procedure unconditionally, unlike the
-                // null-guarded assignments further down.
-                foreach (Parameter parameter in property.Entity.Table.Columns.GetColumn(property).BinaryLargeObjectLoadProcedure.Parameters)
+                // The column's load procedure is optional, like in the null-guarded assignments
+                // further down.
+                if (property.Entity.Table.Columns.GetColumn(property).BinaryLargeObjectLoadProcedure != null)
                 {
-                    condition.TrueStatements.Add(new CodeMethodInvokeExpression(options, "AddLoadParameterName",
-                        CodeDomUtilities.CreateCodePrimitiveExpression(parameter.Name)));
+                    foreach (Parameter parameter in property.Entity.Table.Columns.GetColumn(property).BinaryLargeObjectLoadProcedure.Parameters)
+                    {
+                        condition.TrueStatements.Add(new CodeMethodInvokeExpression(options, "AddLoadParameterName",
+                            CodeDomUtilities.CreateCodePrimitiveExpression(parameter.Name)));
+                    }
                 }
 
                 foreach (Parameter parameter in property.Entity.SaveProcedure.EntityPrimaryKeyParameters)

@@ -1066,11 +1066,14 @@ namespace GalreTo.Producers.Database
 				XmlUtilities.SetAttribute(loadNode, "Name", param.Name);
 			}
 
-			foreach (Parameter param in value.Property.Entity.Table.Columns.GetColumn(value.Property).BinaryLargeObjectLoadProcedure.Parameters)
+			if (value.Property.Entity.Table.Columns.GetColumn(value.Property).BinaryLargeObjectLoadProcedure != null)
 			{
-				XmlElement loadNode = blobs.CreateElement("LoadParameterName");
-				blobNode.AppendChild(loadNode);
-				XmlUtilities.SetAttribute(loadNode, "Name", param.Name);
+				foreach (Parameter param in value.Property.Entity.Table.Columns.GetColumn(value.Property).BinaryLargeObjectLoadProcedure.Parameters)
+				{
+					XmlElement loadNode = blobs.CreateElement("LoadParameterName");
+					blobNode.AppendChild(loadNode);
+					XmlUtilities.SetAttribute(loadNode, "Name", param.Name);
+				}
 			}
 
 			foreach (Parameter param in value.Property.Entity.SaveProcedure.EntityPrimaryKeyParameters)

@@ -122,8 +122,11 @@ namespace GalreTo.Producers.CodeDom
                     {
                         CodeMethodInvokeExpression c = GetInstanceRuleInvokeExpression((EntityEventRule)er.Instance, _entity);
                         UserData.SetRule(c, er);
-                        // _ctor is used without a null check here, unlike above.
-                        _ctor.Statements.Add(c);
+                        // _ctor is null for structs, so the rule statement is skipped for them.
+                        if (_ctor != null)
+                        {
+                            _ctor.Statements.Add(c);
+                        }
                     }
                 }
             }

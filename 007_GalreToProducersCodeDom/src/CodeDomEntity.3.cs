@@ -22,7 +22,7 @@ namespace GalreTo.Producers.CodeDom {
     {
         /// <summary>
         /// Builds "key != default" terms ANDed together into ifKeysNullCondition, recursing through
-        /// entity-typed keys. When shadow is set, each name is passed through ShadowMethodFormat.
+        /// entity-typed keys. When shadow is set, each name is passed through ShadowPropertyFormat.
         /// ifKeysNullCondition stays null if no scalar key is reached.
         /// </summary>
         private static void CreateCanBeLoadedCheckExpression(CodeDomProducer producer, ref CodeBinaryOperatorExpression ifKeysNullCondition, Entity entity, string propertyName, bool shadow)
@@ -39,7 +39,7 @@ namespace GalreTo.Producers.CodeDom {
                     // ReSharper disable once PossiblyMistakenUseOfFormatString
                     // next call is correct as it is a variable and not a real format
                     if (shadow)
-                        property = string.Format(producer.ShadowMethodFormat, propertyName + item.Name);
+                        property = string.Format(producer.ShadowPropertyFormat, propertyName + item.Name);
                     else
                         property = propertyName + item.Name;
 

@@ -139,7 +139,7 @@ namespace GalreTo.Producers.CodeDom
                                     propDef.PrivateField.Name)));
                             propDef.SetStatements.Insert(checkChangedIndex, new CodeAssignStatement(
                                 new CodeFieldReferenceExpression(new CodeThisReferenceExpression(),
-                                    ConvertUtilities.PrivateMemberCamel(string.Format(codeDomProducer.ShadowMethodFormat,
+                                    ConvertUtilities.PrivateMemberCamel(string.Format(codeDomProducer.ShadowPropertyFormat,
                                         propertyDefinition.PropertyGet.Name))),
                                 new CodePrimitiveExpression(null)));
                         }

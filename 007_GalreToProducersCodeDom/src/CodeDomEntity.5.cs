@@ -365,7 +365,7 @@ namespace GalreTo.Producers.CodeDom
 				CodePropertyReferenceExpression pr = (CodePropertyReferenceExpression)expr;
 				// The key values are read from the shadow versions of the key properties, so the
 				// shadow entity is loaded from the committed keys, not the current ones.
-				pr.PropertyName = string.Format(codeDomProducer.ShadowMethodFormat, pr.PropertyName);
+				pr.PropertyName = string.Format(codeDomProducer.ShadowPropertyFormat, pr.PropertyName);
 			}
 			if (property.ProjectRelation.IsPersistent)
 			{

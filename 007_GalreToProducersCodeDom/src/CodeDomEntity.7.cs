@@ -47,7 +47,7 @@ namespace GalreTo.Producers.CodeDom
             // call base blobs
             if (entity.IsProjectDerived && entity.BaseEntity.HasBinaryLargeObjectProperties)
             {
-                codeMethod.Statements.Add(new CodeMethodInvokeExpression(new CodeBaseReferenceExpression(), codeMethod.Name, new CodeThisReferenceExpression()));
+                codeMethod.Statements.Add(new CodeMethodInvokeExpression(new CodeBaseReferenceExpression(), codeMethod.Name, new CodeArgumentReferenceExpression("sender"), new CodeArgumentReferenceExpression("e")));
             }
 
             int done = 0;

@@ -107,7 +107,7 @@ namespace GalreTo.Producers.CodeDom
             }
 
             // parameterIndex walks codeMethod.Parameters, which leave out "this" and return
-            // parameters, so it only moves forward for non-this inputs. This keeps model
+            // parameters, so it moves forward for every declared parameter. This keeps model
             // parameters and emitted parameters aligned.
             int parameterIndex = 0;
             for (int i = 0; i < method.Parameters.Count; i++)
@@ -126,6 +126,10 @@ namespace GalreTo.Producers.CodeDom
                         // dictionary.
                         codeMethod.Statements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(arguments.Name), "Add", CodeDomUtilities.CreateCodePrimitiveExpression(method.Parameters[i].Name), new CodeArgumentReferenceExpression(codeMethod.Parameters[parameterIndex++].Name)));
                     }
+                }
+                else if (!method.Parameters[i].IsThis && (method.Parameters[i].Options & MethodParameterOptions.Return) != MethodParameterOptions.Return)
+                {
+                    parameterIndex++;
                 }
             }
 

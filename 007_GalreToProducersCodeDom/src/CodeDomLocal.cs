@@ -1396,6 +1396,7 @@ namespace GalreTo.Producers.CodeDom
             }
 
             CodeParameterDeclarationExpression expr = new CodeParameterDeclarationExpression(typeof(object[]), "args");
+            expr.CustomAttributes.Add(new CodeAttributeDeclaration(new CodeTypeReference(typeof(ParamArrayAttribute))));
             getStringCulture.Parameters.Add(expr);
 
             getStringCulture.Statements.Add(new CodeVariableDeclarationStatement(

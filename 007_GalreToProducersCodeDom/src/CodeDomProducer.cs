@@ -1106,7 +1106,7 @@ namespace GalreTo.Producers.CodeDom
         {
             CodeCompileUnit unit = new CodeCompileUnit();
             if (this.IsOptionStrict(baseType))
-                unit.UserData["AllowLateBound"] = true;
+                unit.UserData["AllowLateBound"] = false;
             if (this.IsOptionExplicit(baseType))
                 unit.UserData["RequireVariableDeclaration"] = true;
 

@@ -399,7 +399,11 @@ namespace GalreTo.Producers.CodeDom
 
                         foreach (Property property in set.ItemEntity.KeyProperties)
                         {
-                            if (property.ClrFullTypeName == typeof(string).FullName)
+                            if (property.IsCollectionKey)
+                            {
+                                keys.Add(key);
+                            }
+                            else if (property.ClrFullTypeName == typeof(string).FullName)
                             {
                                 if (string.Compare(autoAddNew, "newguid", true) == 0)
                                 {
@@ -512,8 +516,8 @@ namespace GalreTo.Producers.CodeDom
                         throw new CodeFluentCodeDomProducerException(SR.GetString(
                             "collectionKeyAddNewRuleNeeded", set.ItemEntity.ClrFullTypeName, set.ItemEntity.CollectionKeyProperty.ClrFullTypeName));
                     }
-                    // Each key property needs a generated value. An empty list means none of the
-                    // key property types were handled, or auto keys are turned off.
+                    // Each key property needs a generated value. An empty list means no key
+                    // property received a value, or auto keys are turned off.
                     if (keys.Count == 0)
                     {
                         throw new CodeFluentCodeDomProducerException(SR.GetString(
@@ -537,9 +541,10 @@ namespace GalreTo.Producers.CodeDom
                         {
                             addNew.Statements.Add(
                                 new CodeAssignStatement(
-                                    new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(add.Name), property.Name), keys[index++]));
+                                    new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(add.Name), property.Name), keys[index]));
 
                         }
+                        index++;
                     }
                 }
             }

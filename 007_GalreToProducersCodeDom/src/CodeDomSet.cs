@@ -331,10 +331,10 @@ namespace GalreTo.Producers.CodeDom
 					methodParameters.Add(new CodeArgumentReferenceExpression(codeDomProducer.IndexParameterName));
 					methodParameters.Add(new CodeArgumentReferenceExpression(codeDomProducer.SizeParameterName));
 					methodParameters.Add(new CodeArgumentReferenceExpression(codeDomProducer.PageOptionsParameterName));
-					// This argument needs readCount, which exists only under Controlled or Mixed
-					// paging; count is passed by ref so the rule can report how many entities it
+					// This argument is readCount under Controlled or Mixed paging, and count
+					// otherwise; count is passed by ref so the rule can report how many entities it
 					// added.
-					methodParameters.Add(new CodeArgumentReferenceExpression(readCountVariableDeclaration.Name));
+					methodParameters.Add(new CodeArgumentReferenceExpression(readCountVariableDeclaration != null ? readCountVariableDeclaration.Name : countVariableDeclaration.Name));
 					methodParameters.Add(new CodeDirectionExpression(FieldDirection.Ref, new CodeArgumentReferenceExpression(countVariableDeclaration.Name)));
 
 					statements.Add(CodeDomEntity.GetInstanceRuleInvokeExpression(eventRule, entity, methodParameters.ToArray()));

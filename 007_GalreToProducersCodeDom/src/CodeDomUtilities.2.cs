@@ -516,7 +516,12 @@ namespace GalreTo.Producers.CodeDom
             // Snippet members carry their own text, so no attribute line is written before them.
             if (!(member is CodeSnippetTypeMember))
             {
-                Write(writer, member.CustomAttributes, language);
+                if (member.CustomAttributes.Count > 0)
+                {
+                    writer.Write('[');
+                    Write(writer, member.CustomAttributes, language);
+                    writer.Write(']');
+                }
                 writer.WriteLine();
             }
 
@@ -539,6 +544,7 @@ namespace GalreTo.Producers.CodeDom
                     writer.Write(' ');
                 }
 
+                writer.Write("event ");
                 Write(writer, e.Type, language);
                 writer.Write(' ');
                 // Member names go through CreateEscapedIdentifier so that names which clash with
@@ -571,7 +577,12 @@ namespace GalreTo.Producers.CodeDom
 
             if (ctor != null)
             {
+                writer.Write(OutputMemberAccessModifier(ctor.Attributes));
+                writer.Write(' ');
                 writer.Write(ctor.Name);
+                writer.Write('(');
+                Write(writer, ctor.Parameters, language);
+                writer.Write(')');
 
                 // Base and chained constructor arguments are each written only when present. An
                 // empty collection adds nothing.
@@ -589,14 +600,15 @@ namespace GalreTo.Producers.CodeDom
                     writer.Write(')');
                 }
 
-                writer.Write('{');
+                writer.WriteLine();
+                writer.WriteLine('{');
                 writer.Indent++;
 
                 Write(writer, ctor.Statements, language);
 
                 writer.Indent--;
 
-                writer.Write('}');
+                writer.WriteLine('}');
 
                 return;
             }
@@ -605,12 +617,7 @@ namespace GalreTo.Producers.CodeDom
 
             if (m != null)
             {
-                if (m.PrivateImplementationType != null)
-                {
-                    Write(writer, m.PrivateImplementationType, language);
-                    writer.Write('.');
-                }
-                else
+                if (m.PrivateImplementationType == null)
                 {
                     writer.Write(OutputMemberAccessModifier(m.Attributes));
                     writer.Write(OutputVTableModifier(m.Attributes));
@@ -621,6 +628,11 @@ namespace GalreTo.Producers.CodeDom
                 Write(writer, m.ReturnType, language);
 
                 writer.Write(' ');
+                if (m.PrivateImplementationType != null)
+                {
+                    Write(writer, m.PrivateImplementationType, language);
+                    writer.Write('.');
+                }
                 writer.Write(CreateEscapedIdentifier(language, m.Name));
                 writer.Write('(');
                 Write(writer, m.Parameters, language);
@@ -720,6 +732,11 @@ namespace GalreTo.Producers.CodeDom
             {
                 // Each kind flag is checked independently and writes its keyword in this fixed
                 // order.
+                if (type.IsPartial)
+                {
+                    writer.Write("partial ");
+                }
+
                 if (type.IsClass)
                 {
                     writer.Write("class ");
@@ -733,11 +750,6 @@ namespace GalreTo.Producers.CodeDom
                 if (type.IsInterface)
                 {
                     writer.Write("interface ");
-                }
-
-                if (type.IsPartial)
-                {
-                    writer.Write("partial ");
                 }
 
                 if (type.IsStruct)
@@ -879,7 +891,8 @@ namespace GalreTo.Producers.CodeDom
             if(gotoStatement != null)
             {
                 writer.Write("goto ");
-                writer.WriteLine(gotoStatement.Label);
+                writer.Write(gotoStatement.Label);
+                writer.WriteLine(';');
 
                 return;
             }
@@ -890,12 +903,12 @@ namespace GalreTo.Producers.CodeDom
             {
                 writer.Write("for(");
                 // The init and increment parts are statements written through the statement
-                // overload. Any line break they add lands inside the for header.
-                Write(writer, iterStatement.InitStatement, language);
+                // overload, with their trailing semicolon and line break removed.
+                WriteInlineStatement(writer, iterStatement.InitStatement, language);
                 writer.Write("; ");
                 Write(writer, iterStatement.TestExpression, language);
                 writer.Write("; ");
-                Write(writer, iterStatement.IncrementStatement, language);
+                WriteInlineStatement(writer, iterStatement.IncrementStatement, language);
                 writer.WriteLine(')');
 
                 writer.WriteLine("{");
@@ -1109,7 +1122,7 @@ namespace GalreTo.Producers.CodeDom
 
                 if (parameters[i].Direction != FieldDirection.In)
                 {
-                    writer.Write(parameters[i].Direction.ToString());
+                    writer.Write(parameters[i].Direction.ToString().ToLowerInvariant());
                     writer.Write(' ');
                 }
 
@@ -1220,6 +1233,19 @@ namespace GalreTo.Producers.CodeDom
                 }
 
                 Write(writer, exprs[i], language);
+            }
+        }
+
+        private static void WriteInlineStatement(IndentedTextWriter writer, CodeStatement statement, LanguageCode language)
+        {
+            using (StringWriter sw = new StringWriter())
+            {
+                using (IndentedTextWriter inner = new IndentedTextWriter(sw))
+                {
+                    Write(inner, statement, language);
+                }
+
+                writer.Write(sw.ToString().TrimEnd().TrimEnd(';'));
             }
         }
         

@@ -19,12 +19,16 @@ namespace GalreTo.Producers.CodeDom
             {
                 throw new ArgumentNullException("attributes");
             }
-            // Every source item is added, including null results from attributes filtered out by
-            // the mode.
+            // Null results from attributes filtered out by the mode are skipped; every other
+            // source item is added.
             CodeAttributeDeclarationCollection result = new CodeAttributeDeclarationCollection();
             foreach (CodeAttributeDeclaration decl in attributes)
             {
-                result.Add(Clone(language, decl, cloneMode));
+                CodeAttributeDeclaration newDecl = Clone(language, decl, cloneMode);
+                if (newDecl != null)
+                {
+                    result.Add(newDecl);
+                }
             }
             return result;
         }
@@ -373,6 +377,7 @@ namespace GalreTo.Producers.CodeDom
             {
                 CodeParameterDeclarationExpression e = (CodeParameterDeclarationExpression)expression;
                 CodeParameterDeclarationExpression newPde = new CodeParameterDeclarationExpression(Clone(language, e.Type, cloneMode), e.Name);
+                newPde.Direction = e.Direction;
                 Copy(language, e.CustomAttributes, newPde.CustomAttributes, cloneMode);
                 newExpression = newPde;
             }
@@ -448,9 +453,8 @@ namespace GalreTo.Producers.CodeDom
                 return;
             }
             // Without DontClearFirst the target is emptied before filling. The true and false
-            // branches of a condition are copied into the same target further down, and those
-            // recursive calls should pass DontClearFirst, or each branch wipes what came before
-            // it.
+            // branches of a condition are copied into the same target further down, so those
+            // recursive calls pass DontClearFirst and keep what came before them.
             if ((cloneMode & CodeCloneMode.DontClearFirst) == 0)
             {
                 targetStatements.Clear();
@@ -478,11 +482,11 @@ namespace GalreTo.Producers.CodeDom
                         {
                             if ((mode & UserData.ClonableMode.CloneTrueStatements) == UserData.ClonableMode.CloneTrueStatements)
                             {
-                                Clone(language, cs.TrueStatements, targetStatements, cloneMode);
+                                Clone(language, cs.TrueStatements, targetStatements, cloneMode | CodeCloneMode.DontClearFirst);
                             }
                             if ((mode & UserData.ClonableMode.CloneFalseStatements) == UserData.ClonableMode.CloneFalseStatements)
                             {
-                                Clone(language, cs.FalseStatements, targetStatements, cloneMode);
+                                Clone(language, cs.FalseStatements, targetStatements, cloneMode | CodeCloneMode.DontClearFirst);
                             }
                         }
                     }

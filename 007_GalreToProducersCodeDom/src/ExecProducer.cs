@@ -119,6 +119,7 @@ namespace GalreTo.Producers.CodeDom
             set
             {
                 XmlUtilities.SetAttribute(_element, "commandLine", value);
+                Reconfigure();
             }
         }
 
@@ -133,6 +134,7 @@ namespace GalreTo.Producers.CodeDom
             set
             {
                 XmlUtilities.SetAttribute(_element, "workingDirectory", value);
+                Reconfigure();
             }
         }
 
@@ -470,9 +472,10 @@ namespace GalreTo.Producers.CodeDom
                 int exitCode;
                 try
                 {
-                    // ExitCode throws while the process is still running, which can happen when
-                    // output was not redirected, since there is no wait before this line. That
-                    // case is then reported as "Undetermined" instead of as a failure.
+                    // The wait ensures the process has finished before ExitCode is read. If no
+                    // process is associated, these calls throw, and that case is then reported
+                    // as "Undetermined" instead of as a failure.
+                    process.WaitForExit();
                     exitCode = process.ExitCode;
                 }
                 catch

@@ -87,6 +87,8 @@ namespace GalreTo.Producers.CodeDom
                         {
                             fn.Append(fileName.Substring(sb, i - sb));
                             fn.Append(']');
+                            tfn.Append(fileName.Substring(sb, i - sb));
+                            tfn.Append(']');
                         }
                     }
                     else if (c == '[')

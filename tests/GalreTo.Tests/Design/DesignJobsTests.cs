@@ -123,6 +123,43 @@ namespace GalreTo.Tests.Design
             Assert.Throws<ArgumentException>(() => new EnumComboBox(typeof(AttributeTargets)));
         }
 
+        [Fact]
+        public void NewRuleDescriptorsKeepWhatTheUserChooses()
+        {
+            // a new transaction rule starts as a TransactionScope one and takes the type chosen in the grid
+            GalreTo.Model.Design.Rules.TransactionRuleDescriptor transaction = new GalreTo.Model.Design.Rules.TransactionRuleDescriptor();
+            Assert.Equal(GalreTo.Model.Rules.TransactionType.TransactionScope, transaction.TransactionType);
+            transaction.TransactionType = GalreTo.Model.Rules.TransactionType.Ado;
+            Assert.Equal(GalreTo.Model.Rules.TransactionType.Ado, transaction.TransactionType);
+
+            // a lookup given as values only lists each value under its own text
+            Levels levels = new Levels();
+            object chosen = new LookupEditor().EditValue(new Context(levels, "Level"), new EditorService(), 2);
+            Assert.Equal("2", chosen);
+        }
+
+        private sealed class Levels
+        {
+            [LookupValues(typeof(int), 1, 2, 4)]
+            public int Level { get; set; }
+        }
+
+        private sealed class Context : ITypeDescriptorContext
+        {
+            public Context(object instance, string property)
+            {
+                Instance = instance;
+                PropertyDescriptor = TypeDescriptor.GetProperties(instance)[property];
+            }
+
+            public IContainer Container { get { return null; } }
+            public object Instance { get; private set; }
+            public PropertyDescriptor PropertyDescriptor { get; private set; }
+            public bool OnComponentChanging() { return true; }
+            public void OnComponentChanged() { }
+            public object GetService(Type serviceType) { return null; }
+        }
+
         private static Exception Unwrap(Exception e)
         {
             while ((e is TypeInitializationException || e is System.Reflection.TargetInvocationException) && e.InnerException != null)

@@ -110,6 +110,19 @@ namespace GalreTo.Tests.Design
         }
 
         [Fact]
+        public void SqlCeConnectionStringEditorGivesBackAConnectionStringForAConnectionString()
+        {
+            SqlCeEditor editor = new SqlCeEditor();
+            Assert.Equal("/srv/data/shop.sdf", editor.From("Data Source=/srv/data/shop.sdf"));
+            Assert.Equal("Data Source=/srv/data/other.sdf", editor.To("/srv/data/other.sdf"));
+
+            // a plain path stays a plain path
+            editor = new SqlCeEditor();
+            Assert.Equal("/srv/data/shop.sdf", editor.From("/srv/data/shop.sdf"));
+            Assert.Equal("/srv/data/other.sdf", editor.To("/srv/data/other.sdf"));
+        }
+
+        [Fact]
         public void EnumComboBoxSelectsByNameTextOrValue()
         {
             EnumComboBox<DayOfWeek> combo = new EnumComboBox<DayOfWeek>();
@@ -179,6 +192,12 @@ namespace GalreTo.Tests.Design
                     return found;
             }
             return null;
+        }
+
+        private sealed class SqlCeEditor : SqlCeConnectionStringEditor
+        {
+            public string From(object value) { return ConvertFrom(value); }
+            public object To(string path) { return ConvertTo(path); }
         }
 
         // the property grid's side: the editor service, which may also own the folder dialog

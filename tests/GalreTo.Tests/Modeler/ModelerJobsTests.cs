@@ -255,5 +255,44 @@ namespace GalreTo.Tests.Modeler
                 ShowAndClose(new GalreTo.View.About());
             });
         }
+
+        // A list sorted by tags puts untagged rows last, whichever side of the comparison they are on.
+        [Fact]
+        public void ListViewComparerPutsUntaggedItemsLast()
+        {
+            var comparer = new GalreTo.Modeler.Design.ListViewComparer<int>();
+            var tagged = new ListViewItem("Customer") { Tag = 1 };
+            var untagged = new ListViewItem("Order");
+            Assert.Equal(-1, comparer.Compare(tagged, untagged));
+            Assert.Equal(1, comparer.Compare(untagged, tagged));
+        }
+
+        // A tree list scrolled sideways, then widened past its columns, lays its tree out at its own width again.
+        [Fact]
+        public void TreeViewListFitsItsWidthOnceTheScrollbarHides()
+        {
+            RunSta(() =>
+            {
+                using (Form host = new Form { ClientSize = new System.Drawing.Size(700, 300) })
+                {
+                    var list = new GalreTo.Modeler.Design.TreeViewList { Height = 200 };
+                    list.Columns.Add("Name", 150);
+                    list.Columns.Add("Value", 150);
+                    host.Controls.Add(list);
+                    host.Show();
+                    list.Width = 200;
+                    Application.DoEvents();
+                    BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                    var scrollBar = (HScrollBar)list.GetType().GetField("_hs", flags).GetValue(list);
+                    var tree = (Control)list.GetType().GetField("_treeView", flags).GetValue(list);
+                    Assert.True(scrollBar.Visible);
+                    scrollBar.Value = 50;
+                    list.Width = 600;
+                    Application.DoEvents();
+                    Assert.False(scrollBar.Visible);
+                    Assert.Equal(list.Width - list.Padding.Horizontal, tree.Width);
+                }
+            });
+        }
     }
 }

@@ -12,6 +12,7 @@ using GalreTo.Modeler.Package.PropertyPages;
 using Xunit;
 using IVsInstalledProduct = Microsoft.VisualStudio.Shell.Interop.IVsInstalledProduct;
 using IOleCommandTarget = Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget;
+using IPropertyPage = Microsoft.VisualStudio.OLE.Interop.IPropertyPage;
 
 namespace GalreTo.Tests.Package
 {
@@ -44,6 +45,23 @@ namespace GalreTo.Tests.Package
             string details;
             ((IVsInstalledProduct)new GalreToPackage()).ProductDetails(out details);
             Assert.EndsWith("Product is not activated", details);
+        }
+
+        // The host deactivates a page when the user leaves its tab and activates the same page on return.
+        [Fact]
+        public void ProjectPageShowsAgainAfterItsTabIsLeftAndShowsAnUnsetValueAsEmpty()
+        {
+            var page = new GeneralPropertyPage();
+            IPropertyPage site = page;
+            site.Activate(IntPtr.Zero, null, 0);
+            site.Deactivate();
+            site.Activate(IntPtr.Zero, null, 0);
+            Assert.True(page.IsActive);
+            Assert.False(((BasePropertyPage)page).Control.IsDisposed);
+            site.SetPageSite(null);
+            Assert.True(((BasePropertyPage)page).Control.IsDisposed);
+
+            Assert.Equal(string.Empty, new DisplayTypeConverter().ConvertTo(null, null, null, typeof(string)));
         }
     }
 }

@@ -1,4 +1,6 @@
 using System.CodeDom;
+using System.Linq;
+using GalreTo.Model.Code;
 using GalreTo.Producers.CodeDom;
 using Xunit;
 
@@ -14,6 +16,38 @@ namespace GalreTo.Tests.Producers
             Assert.Equal(CodeBinaryOperatorType.BitwiseOr, or.Operator);
             Assert.Equal("Read", ((CodeFieldReferenceExpression)or.Left).FieldName);
             Assert.Equal("Write", ((CodeFieldReferenceExpression)or.Right).FieldName);
+        }
+
+        [Fact]
+        public void MethodCloneKeepsRefParameterAndBothBranchesOfACondition()
+        {
+            CodeMemberMethod method = new CodeMemberMethod { Name = "Run" };
+            method.Statements.Add(new CodeCommentStatement("first"));
+            CodeConditionStatement condition = new CodeConditionStatement(new CodePrimitiveExpression(true),
+                new CodeStatement[] { new CodeCommentStatement("true") }, new CodeStatement[] { new CodeCommentStatement("false") });
+            UserData.SetCloneableMode(condition, UserData.ClonableMode.CloneTrueStatements | UserData.ClonableMode.CloneFalseStatements);
+            method.Statements.Add(condition);
+
+            CodeMemberMethod clone = (CodeMemberMethod)CodeDomUtilities.Clone(LanguageCode.CSharp, method, CodeDomUtilities.CodeCloneMode.Statements);
+            Assert.Equal(new[] { "first", "true", "false" }, new[] { 0, 1, 2 }.Select(i => ((CodeCommentStatement)clone.Statements[i]).Comment.Text));
+
+            CodeParameterDeclarationExpression parameter = new CodeParameterDeclarationExpression(typeof(int), "count") { Direction = FieldDirection.Ref };
+            Assert.Equal(FieldDirection.Ref, ((CodeParameterDeclarationExpression)CodeDomUtilities.Clone(LanguageCode.CSharp, (CodeExpression)parameter)).Direction);
+        }
+
+        [Fact]
+        public void SourceWriterWritesPartialClassOutParameterAndGoto()
+        {
+            CodeTypeDeclaration type = new CodeTypeDeclaration("Order") { IsPartial = true };
+            CodeMemberMethod method = new CodeMemberMethod { Name = "TryRead", Attributes = MemberAttributes.Public | MemberAttributes.Final };
+            method.Parameters.Add(new CodeParameterDeclarationExpression(typeof(int), "value") { Direction = FieldDirection.Out });
+            method.Statements.Add(new CodeGotoStatement("done"));
+            type.Members.Add(method);
+
+            string code = CodeDomUtilities.Write(new CodeCompileUnit { Namespaces = { new CodeNamespace("Sales") { Types = { type } } } }, LanguageCode.CSharp);
+            Assert.Contains("partial class Order", code);
+            Assert.Contains("out System.Int32 value", code);
+            Assert.Contains("goto done;", code);
         }
     }
 }

@@ -394,9 +394,10 @@ namespace GalreTo.Producers.CodeDom
 				this.MemberType = _method.ReturnType;
                 this.Member = _method;
                 this.ModelMethod = UserData.GetMethod(_method);
+                this.MemberName = null;
                 
-                // Because MemberName is not reset before this point, a value left from an earlier
-                // member would survive when the model method is missing or has no trace name. The
+                // MemberName is reset before this point, so a value left from an earlier member
+                // does not survive when the model method is missing or has no trace name. The
                 // fallback below only applies when MemberName is null.
                 if (this.ModelMethod != null)
                 {
@@ -439,6 +440,7 @@ namespace GalreTo.Producers.CodeDom
                 this.MemberType = _property.Type;
 				this.Member = _property;
 				this.PropertyDefinition = UserData.GetPropertyDefinition(_property);
+                this.MemberName = null;
 
                 // Both the definition and its model property must exist before the trace name is
                 // read from the element.

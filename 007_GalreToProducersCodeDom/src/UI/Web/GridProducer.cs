@@ -174,14 +174,17 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 			this.AddExpressionDataBind(sourceSubscribedVariable, parentEntityVariable, pageIndexExpression, pageSizeExpression, pageOptionsExpression);
 
 			// The save method is looked up on the entity type first, then on the root entity type.
-			// If neither has one, the method returns here and the save, delete, new, set, load-set
-			// and copy-key members are not generated at all.
+			// If neither has one, only the copy-key member is generated before the method returns,
+			// and the save, delete, new, set and load-set members are not generated at all.
 			CodeMemberMethod saveMethod = this.EntityCodeType == null ? null : UserData.GetSave(this.EntityCodeType);
 			if (saveMethod == null)
 			{
 				saveMethod = this.RootEntityCodeType == null ? null : UserData.GetSave(this.RootEntityCodeType);
 				if (saveMethod == null)
+				{
+					this.AddCopyKeyValues(false);
 					return;
+				}
 			}
 
 			this.AddSave(saveMethod);

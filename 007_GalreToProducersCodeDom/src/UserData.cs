@@ -1377,7 +1377,7 @@ namespace GalreTo.Producers.CodeDom
                 type.UserData["loadBy"] = temp;
             }
 
-            SetPartOfServiceInterface(type, true);
+            SetPartOfServiceInterface(method, true);
 
             // The load-by table maps each method to itself and is used as a set, so adding a
             // method twice keeps a single entry.

@@ -109,7 +109,7 @@ namespace GalreTo.Producers.CodeDom
                         _projectPath = string.Format(CultureInfo.CurrentCulture, _projectPath,
                             this.Project.DefaultNamespace,                          // {0}
                             projectConfigurationRelativePath,                       // {1}
-                            _producer != null ? _producer.Name : _producer.GetType().Name // {2} - producer name or type name
+                            _producer != null ? _producer.Name : string.Empty // {2} - producer name, or empty without a producer
                         );
 
                         _projectPath = BaseProducer.GetFullRelativeDirectoryPath(this.Project, _projectPath, true);
@@ -480,7 +480,7 @@ namespace GalreTo.Producers.CodeDom
 
                 doc.Save(tempXml);
                 
-                BaseProducer.PathUnprotect(this.ProjectPath, _producer.Instance as BaseProducer);
+                BaseProducer.PathUnprotect(this.ProjectPath, _producer != null ? _producer.Instance as BaseProducer : null);
 
                 try
                 {

@@ -280,6 +280,10 @@ namespace GalreTo.Producers.Database
 
 			int index = 0;
 
+			Property currentRelationProperty = null;
+			object[] currentEntityKey = null;
+			int currentRelationKeyIndex = -1;
+
 			foreach (Column column in procedure.Table.RootTable.PrimaryKey.Columns)
 			{
 				if (index > 0)
@@ -289,10 +293,6 @@ namespace GalreTo.Producers.Database
 
 				Producer.ProceduresProducer.WriteColumnName(writer, column);
 				writer.Write(" = ");
-
-				Property currentRelationProperty = null;
-				object[] currentEntityKey = null;
-				int currentRelationKeyIndex = -1;
 
 				if (column.Relations.Count > 0)
 				{
@@ -699,7 +699,7 @@ namespace GalreTo.Producers.Database
 			foreach (Parameter parameter in procedure.Parameters)
 			{
 				if (parameter.Column == null || parameter.Column.Property == null)
-					return;
+					continue;
 
 				if (index > 0)
 					writer.Write(", ");

@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Generic;
 using GalreTo.Model.Persistence;
 using GalreTo.Model;
 using GalreTo.Model.Common;
@@ -128,6 +129,7 @@ namespace GalreTo.Producers.Database
 				// Drops are written for every produced view in a first pass, before any CREATE in
 				// the second pass. A view whose body selects from another view can then be created
 				// after all old definitions are gone.
+				List<View> templatedViews = new List<View>();
 				foreach (View view in this.Project.Database.Views)
 				{
 					if (!this.MustProduce(view))
@@ -139,6 +141,7 @@ namespace GalreTo.Producers.Database
 					// in this pass, so no default DROP is written.
 					if (Producer.RunTemplate(writer, view, this.ScriptType, subType))
 					{
+						templatedViews.Add(view);
 						continue;
 					}
 
@@ -155,7 +158,7 @@ namespace GalreTo.Producers.Database
 						continue;
 					}
 
-					if (Producer.RunTemplate(writer, view, this.ScriptType, subType))
+					if (templatedViews.Contains(view))
 					{
 						continue;
 					}
@@ -416,10 +419,10 @@ namespace GalreTo.Producers.Database
 						continue;
 					}
 
-					// When CanSortBy returns true for a column, a warning comment is written and
+					// When CanSortBy returns false for a column, a warning comment is written and
 					// the column is skipped. Its condition matches the message's description of
 					// columns that cannot be sorted.
-					if (orderBy.RefColumn != null && Producer.CanSortBy(orderBy.RefColumn))
+					if (orderBy.RefColumn != null && !Producer.CanSortBy(orderBy.RefColumn))
 					{
 						string message = "Column '" + orderBy.RefColumn.Column.DisplayName + "' has an invalid data type (text, ntext or image) or is an expression and therefore cannot be used in an ORDER BY clause. You should set sortable=\"false\" on the corresponding model property.";
 						Producer.WriteComment(writer, message, true);

@@ -191,8 +191,8 @@ namespace GalreTo.Producers.MySQL
         /// <param name="parameter">The parameter to write.</param>
         public override void WriteParameter(IndentedTextWriter writer, Parameter parameter)
         {
-            // Parameters are always declared as input here, with a null direction token.
-            this.WriteParameter(writer, parameter, parameter.Name, this.GetSizedDataType(parameter), null, Producer.GetDefaultValue(parameter), ParameterDirection.Input);
+            // Parameters are declared with the direction given by the model.
+            this.WriteParameter(writer, parameter, parameter.Name, this.GetSizedDataType(parameter), null, Producer.GetDefaultValue(parameter), parameter.Direction);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace GalreTo.Producers.MySQL
         /// <summary>
         /// MySQL 5.5.
         /// </summary>
-        MySQL55 = 52,
+        MySQL55 = 55,
 
         /// <summary>
         /// MariaDB 5.1.
@@ -28,6 +28,6 @@ namespace GalreTo.Producers.MySQL
         /// <summary>
         /// MariaDB 5.5.
         /// </summary>
-        MariaDB55 = 52,
+        MariaDB55 = 55,
 	}
 }

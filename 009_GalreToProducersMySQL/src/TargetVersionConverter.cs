@@ -12,7 +12,7 @@ namespace GalreTo.Producers.MySQL
         /// <returns>A double representing the <paramref name="version"/> value.</returns>
         public static double ToDoubleValue(TargetVersion version)
         {
-            // Dividing by 10.0 maps MySQL51 (51) to 5.1 and MySQL55 (52) to 5.2. The MariaDB
+            // Dividing by 10.0 maps MySQL51 (51) to 5.1 and MySQL55 (55) to 5.5. The MariaDB
             // members share these values and give the same results.
             return (int)version / 10.0;
         }

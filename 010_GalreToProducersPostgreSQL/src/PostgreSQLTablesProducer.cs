@@ -695,7 +695,10 @@ $$ LANGUAGE plpgsql;");
 
             // create primary key
 
-            WriteAlterTableAddPrimaryKey(writer, table, table.PrimaryKey);
+            if (table.PrimaryKey != null)
+            {
+                WriteAlterTableAddPrimaryKey(writer, table, table.PrimaryKey);
+            }
 
             // create unique constraint:
             foreach (Constraint constraint in table.Constraints)
@@ -1158,12 +1161,11 @@ $$ LANGUAGE plpgsql;");
             writer.Write(columnName);
             writer.Write(" TYPE ");
             writer.Write(columnDataType);
-            writer.Write(" USING ");
-
             // With ExplicitCasts set, the USING clause converts the old values with CAST(column AS
             // newtype).
             if (Producer.ExplicitCasts)
             {
+                writer.Write(" USING ");
                 writer.Write("CAST(");
                 writer.Write(columnName);
                 writer.Write(" AS ");

@@ -234,7 +234,7 @@ namespace GalreTo.Producers.ServiceModel
                 bool defined;
                 // Session mode comes from the entity first and then from the project, the same
                 // order the service contract attribute uses.
-                SessionMode sessionMode = GetDefinedArgument<SessionMode>(new XmlElement[] { entity.Element, this.Project.Element }, "SessionMode", SessionMode.Allowed, out defined);
+                SessionMode sessionMode = GetDefinedArgument<SessionMode>(new XmlElement[] { entity.Element, this.Project.Element }, ConvertUtilities.Camel("SessionMode"), SessionMode.Allowed, out defined);
                 // WCF allows IsInitiating and IsTerminating only on contracts whose SessionMode is
                 // Required, so they are emitted only then.
                 if (defined && sessionMode == SessionMode.Required)

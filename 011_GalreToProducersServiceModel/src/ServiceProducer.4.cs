@@ -54,8 +54,8 @@ namespace GalreTo.Producers.ServiceModel
 			CodeTypeMember[] entityMembers = CodeDomEntity.CreateOnPropertyChangedMembers(this.ParentProducer, entity, e);
 
 			// Index 1 is the event field and index 2 the raise method, so at least three members
-			// are needed; a result of length 0 or 1 means no property notification is emitted.
-			if (entityMembers.Length > 1)
+			// are needed; a shorter result means no property notification is emitted.
+			if (entityMembers.Length > 2)
 			{
 				members.Add(entityMembers[1]);
 				CodeMemberMethod onPropertyChanged = (CodeMemberMethod)entityMembers[2];

@@ -392,7 +392,7 @@ namespace GalreTo.Producers.ServiceModel
                         {
                             var assign = new CodeAssignStatement();
                             assign.Left = new CodeFieldReferenceExpression(new CodeVariableReferenceExpression(collection.Name), mem.Name);
-                            bool isLoadByRelation = rel.IsEquivalent(method.Relation);
+                            bool isLoadByRelation = method != null && rel.IsEquivalent(method.Relation);
                             if (isLoadByRelation)
                             {
                                 assign.Right = new CodeArgumentReferenceExpression(Helpers.GetLoadParameterName(rel));

@@ -102,7 +102,7 @@ namespace GalreTo.Producers.ServiceModel
                     {
                         Property clientP = UserData.GetModelProperty(codeProperty);
                         if (clientP != null)
-                            dataMemberAttribute.Arguments.Add(new CodeAttributeArgument("Order", new CodePrimitiveExpression(clientP.SerializationOrder - 1)));
+                            dataMemberAttribute.Arguments.Add(new CodeAttributeArgument("Order", new CodePrimitiveExpression(clientP.SerializationOrder)));
                     }
 
                     // The attribute is put on the source member too, and again on the clone

@@ -46,9 +46,9 @@ namespace GalreTo.Producers.ServiceModel
             autoSaveMethod.Attributes = method.Attributes;
             proxyType.Members.Add(autoSaveMethod);
 
-            // Enabled after-save rules are invoked at the start of the generated method, ahead of
+            // Enabled before-save rules are invoked at the start of the generated method, ahead of
             // validation.
-            foreach (GalreTo.Model.Rule eventRule in entity.Rules.GetEntityEvents(EntityEventType.OnAfterSave))
+            foreach (GalreTo.Model.Rule eventRule in entity.Rules.GetEntityEvents(EntityEventType.OnBeforeSave))
             {
                 if (IsEnabled(eventRule))
                 {

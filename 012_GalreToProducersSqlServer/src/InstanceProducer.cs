@@ -248,6 +248,9 @@ namespace GalreTo.Producers.SqlServer {
 				writer.Write("].[");
 				writer.Write(procedure.Table.RootTable.Name);
 				writer.Write("] WHERE ");
+				Property currentRelProperty = null;
+				object[] currentEntityKey = null;
+				int currentIndex = -1;
 				// Primary key columns are joined with AND, in the key's column order.
 				foreach (Column col in procedure.Table.PrimaryKey.Columns) {
 					if (index > 0) {
@@ -257,10 +260,7 @@ namespace GalreTo.Producers.SqlServer {
 					writer.Write("[" + col.Name + "]");
 					writer.Write("=");
 
-					Property currentRelProperty = null;
 					InstanceValue value;
-					object[] currentEntityKey = null;
-					int currentIndex = -1;
 
 					if (col.Relations.Count > 0) {
 						if (col.Relations[0].Property != currentRelProperty) {
@@ -493,10 +493,10 @@ namespace GalreTo.Producers.SqlServer {
 			writer.Write(procedure.Name);
 			writer.Write("] ");
 			int index = 0;
-			// The argument list ends at the first parameter not bound to a property column.
+			// Parameters not bound to a property column are left out of the argument list.
 			foreach (Parameter param in procedure.Parameters) {
 				if (param.Column == null || param.Column.Property == null) {
-					return;
+					continue;
 				}
 
 				if (index > 0) {
@@ -973,7 +973,7 @@ namespace GalreTo.Producers.SqlServer {
 							}
 						}
 						else {
-							writer.Write(value);
+							writer.Write(Convert.ToString(value, CultureInfo.InvariantCulture));
 						}
 					}
 					break;

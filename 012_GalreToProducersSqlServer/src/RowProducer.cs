@@ -50,7 +50,7 @@ namespace GalreTo.Producers.SqlServer
 				bool insertFirstComma = false;
 
 				// Key cells are left out of SET because they only select the row. If every cell is
-				// a key, SET is followed directly by WHERE.
+				// a key, the first key cell is assigned to itself so SET is never empty.
 				foreach (Cell cell in row.Cells)
 				{
 					if (!cell.IsKey)
@@ -69,6 +69,19 @@ namespace GalreTo.Producers.SqlServer
 						writer.Write("] = ");
 
 						InstanceProducer.ProduceValue(_sqlServerProducer, writer, null, cell.Value, true);
+					}
+				}
+
+				if (!insertFirstComma)
+				{
+					foreach (Cell keyCell in row.KeyCells)
+					{
+						writer.Write("[");
+						writer.Write(keyCell.Name);
+						writer.Write("] = [");
+						writer.Write(keyCell.Name);
+						writer.Write("]");
+						break;
 					}
 				}
 

@@ -36,6 +36,7 @@ namespace GalreTo.Producers.SqlServer
         #region Private fields
 
         private Database _database;
+        private bool _mustCreateDatabase;
 
         #endregion
 
@@ -149,9 +150,9 @@ namespace GalreTo.Producers.SqlServer
             }
             else
             {
-                // A non-Azure target always has creation turned on, overriding any prior value,
-                // and uses the local diff option.
-                MustCreateDatabase = true; // always create metadata
+                // A non-Azure target uses the creation value configured by the user before
+                // production, and uses the local diff option.
+                MustCreateDatabase = _mustCreateDatabase; // user value
                 MustCreateDiffs = MustCreateLocalDiffs;
             }
 
@@ -182,6 +183,8 @@ namespace GalreTo.Producers.SqlServer
             RaiseParameterValue("OnlineConnectionString", OnlineConnectionString);
             RaiseParameterValue("OnlineMustSaveInstances", OnlineMustSaveInstances);
             RaiseParameterValue("OnlineMustSaveBlobInstances", OnlineMustSaveBlobInstances);
+
+            _mustCreateDatabase = MustCreateDatabase;
 
             // Local runs before online. The online block overwrites shared settings (target
             // directory, connection, MustUpdateDatabase, MustSaveInstances,
@@ -1118,8 +1121,8 @@ namespace GalreTo.Producers.SqlServer
         {
             get
             {
-                // InitializeDatabase sets this on every pass: false for Azure, true otherwise. A
-                // user value does not survive Produce.
+                // InitializeDatabase sets this on every pass: false for Azure, the value configured
+                // before Produce otherwise.
                 return base.MustCreateDatabase;
             }
             set

@@ -242,10 +242,17 @@ namespace GalreTo.Producers.SqlServer
             {
                 foreach (SqlServerColumn existingColumn in existingTable.Columns)
                 {
-                    // The lookup uses the column collection's own indexer, not
-                    // producer.StringComparison, so a column whose name differs only in case can
-                    // be reported as undefined and dropped.
-                    column = table.Columns[existingColumn.Name];
+                    // The lookup uses producer.StringComparison, the same comparison used when
+                    // altering columns.
+                    column = null;
+                    foreach (Column candidate in table.Columns)
+                    {
+                        if (string.Equals(candidate.Name, existingColumn.Name, _sqlServerProducer.StringComparison))
+                        {
+                            column = candidate;
+                            break;
+                        }
+                    }
                     if (column == null)
                     {
                         writer.WriteLine("/* column '" + existingColumn.Name + "' is not defined */");
@@ -254,7 +261,8 @@ namespace GalreTo.Producers.SqlServer
                 }
             }
 
-            ProduceDiffsPrimaryKey(writer, existingTable, table);
+            if (table.PrimaryKey != null)
+                ProduceDiffsPrimaryKey(writer, existingTable, table);
 
             ProduceUniqueKeys(writer, _sqlServerProducer, table);
         }

@@ -106,7 +106,7 @@ namespace GalreTo.Producers.SqlServer
             bool checkOption = Utilities.GetXmlAttribute(view, "checkOption", false);
             if (checkOption)
             {
-                writer.Write(" WITH CHECK OPTION ");
+                writer.WriteLine(" WITH CHECK OPTION ");
             }
 
             ProcedureExpressionStatement expression = body as ProcedureExpressionStatement;

@@ -253,6 +253,7 @@ namespace GalreTo.Runtime.BinaryServices
                 {
                     _identifiersValues = new List<object>(value);
                 }
+                CacheFilePath = null;
                 OnPropertyChanged(new PropertyChangedEventArgs("IdentifiersValues"));
             }
         }

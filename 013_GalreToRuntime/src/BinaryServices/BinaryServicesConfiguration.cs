@@ -217,7 +217,7 @@ namespace GalreTo.Runtime.BinaryServices
                         binaryLargeObjectTypeName = typeof(SqlServerBinaryLargeObject).AssemblyQualifiedName;
                     }
 
-                    _typeName = XmlUtilities.GetAttribute(Element, "binaryServicesTypeName", binaryLargeObjectTypeName);
+                    _typeName = XmlUtilities.GetAttribute(Element, "binaryServicesTypeName", (string)null);
 
                     if (_typeName == null)
                     {

@@ -185,10 +185,9 @@ namespace GalreTo.Runtime.BinaryServices
                 typeName = typeof(BinaryServicesEntityConfiguration).AssemblyQualifiedName;
             }
 
-            // An attribute on the entity element wins over one on the root element; typeName is
-            // passed as the default, so with either list item present the result is never null and
-            // the typeName fallback below is only reached when typeName itself is null.
-            var configurationTypeName = BinaryServicesEntityConfiguration.GetXmlAttribute("binaryServicesTypeName", typeName, element, context.Configuration.BinaryServices.Element);
+            // An attribute on the entity element wins over one on the root element; when neither
+            // has it, the root element's typeName attribute is read, with typeName as its default.
+            var configurationTypeName = BinaryServicesEntityConfiguration.GetXmlAttribute("binaryServicesTypeName", (string)null, element, context.Configuration.BinaryServices.Element);
             if (configurationTypeName == null)
             {
                 configurationTypeName = XmlUtilities.GetAttribute(context.Configuration.BinaryServices.Element, "typeName", typeName);

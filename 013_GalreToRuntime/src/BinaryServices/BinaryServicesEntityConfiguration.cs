@@ -139,9 +139,9 @@ namespace GalreTo.Runtime.BinaryServices
             }
 
             XmlElement binaryServicesEntityConfigurationElement = null;
-            // Only direct binaryServices children of the root are searched; the first whose
+            // Only direct entity children of the root are searched; the first whose
             // entityFullTypeName matches exactly (case-sensitive) is taken.
-            XmlNodeList candidates = context.Configuration.BinaryServices.Element.SelectNodes("binaryServices");
+            XmlNodeList candidates = context.Configuration.BinaryServices.Element.SelectNodes("entity");
             if (candidates != null)
             {
                 foreach (XmlNode node in candidates)

@@ -226,17 +226,19 @@ namespace GalreTo.Runtime
 			DataSet dataSet = new DataSet();
 
 			// Assumes the caller has already called Read once and positioned the reader on the
-			// first row; with an empty first result set this still adds a row built from the
-			// current position.
+			// first row; an empty later result set adds no table and loading goes on with the
+			// next result set.
+			bool onRow = true;
 			do
 			{
 				// new table
 				DataTable dataTable = null;
-				// The outer loop has already advanced the reader onto a row, so each new result
-				// set's first row is consumed here before Read is called again; the table is
-				// created lazily from that row's schema.
-				do
+				// Only the first result set's first row is already current; every other row is
+				// read before its values are used; the table is created lazily from the first
+				// row's schema.
+				while (onRow || reader.Read())
 				{
+					onRow = false;
 					if (dataTable == null)
 					{
 						dataTable = new DataTable();
@@ -276,9 +278,8 @@ namespace GalreTo.Runtime
 
 					dataTable.Rows.Add(dataRow);
 				}
-				while (reader.Read());
 			}
-			while (reader.NextResult() && reader.Read());
+			while (reader.NextResult());
 
 			return dataSet;
 		}
@@ -1195,7 +1196,7 @@ namespace GalreTo.Runtime
 
 			// A plain object[] takes the array path, giving one string column named c0 instead of
 			// reflecting over the element properties.
-			if (enumType == typeof(object[]))
+			if (enumType == typeof(object[]) || (enumType.IsArray && (Type.GetTypeCode(enumType.GetElementType()) != TypeCode.Object || enumType.GetElementType() == typeof(Guid))))
 				return BuildDataTable((Array)enumerable);
 
 			DataTable returnValue = new DataTable();

@@ -210,6 +210,7 @@ namespace GalreTo.Runtime
             }
             catch (SqlException e)
             {
+                bool retried = false;
                 try
                 {
                     // Concurrency and duplicate-key errors are turned into dedicated exceptions
@@ -242,15 +243,19 @@ namespace GalreTo.Runtime
                         {
                             ClearPools();
                         }
-                        return InternalExecuteReader(behavior, false);
+                        IDataReader retryReader = InternalExecuteReader(behavior, false);
+                        retried = true;
+                        return retryReader;
                     }
                 }
                 finally
                 {
-                    // This runs on every path, including after the retry has returned its reader.
-                    // CompleteCommand is therefore called on the command the returned reader
-                    // belongs to.
-                    CompleteCommand();
+                    // This runs on every path. CompleteCommand is skipped only when the retry has
+                    // returned its reader, because the caller still reads from that command.
+                    if (!retried)
+                    {
+                        CompleteCommand();
+                    }
                 }
 
                 // This is reached only when no retry happened. It rethrows the original
@@ -259,6 +264,7 @@ namespace GalreTo.Runtime
             }
             catch (Exception e)
             {
+                bool retried = false;
                 try
                 {
                     if (_context.Configuration.PersistenceHook != null)
@@ -283,12 +289,17 @@ namespace GalreTo.Runtime
                         {
                             ClearPools();
                         }
-                        return InternalExecuteReader(behavior, false);
+                        IDataReader retryReader = InternalExecuteReader(behavior, false);
+                        retried = true;
+                        return retryReader;
                     }
                 }
                 finally
                 {
-                    CompleteCommand();
+                    if (!retried)
+                    {
+                        CompleteCommand();
+                    }
                 }
 
                 throw;
@@ -594,13 +605,14 @@ namespace GalreTo.Runtime
 
             try
             {
-                // CompleteCommand runs as soon as the reader is returned, while the caller is
-                // still reading from it.
+                // CompleteCommand runs only on failure; on success the caller still reads from
+                // the returned reader.
                 return ExecuteReader(behavior);
             }
-            finally
+            catch
             {
                 CompleteCommand();
+                throw;
             }
         }
 

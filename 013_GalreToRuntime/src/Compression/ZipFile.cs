@@ -980,7 +980,7 @@ namespace GalreTo.Runtime.Compression
 				if (keepPaths && path != null)
 					file.AddFile(fileName, Path.Combine(path, Path.GetFileName(fileName)), password, bufferSize);
 				else
-					file.AddFile(fileName, Path.GetFileName(fileName));
+					file.AddFile(fileName, Path.GetFileName(fileName), password, bufferSize);
 			}
 
 			if (recursive)
@@ -1280,6 +1280,7 @@ namespace GalreTo.Runtime.Compression
 				ZipException.Check(hr);
 
 				Int64 offset = 0;
+				if (size > 0)
 				do
 				{
 					ZipEntry entry = new ZipEntry(buffer, true, ref offset);
@@ -1321,6 +1322,7 @@ namespace GalreTo.Runtime.Compression
 				ZipException.Check(hr);
 
 				Int64 offset = 0;
+				if (size > 0)
 				do
 				{
 					ZipEntry entry = new ZipEntry(buffer, false, ref offset);

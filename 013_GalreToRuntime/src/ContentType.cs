@@ -254,7 +254,7 @@ namespace GalreTo.Runtime.Utilities
                 return true;
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -112,6 +112,15 @@ namespace GalreTo.Runtime.Design
 					image.StreamSource = blo.GetInputStream();
 					image.EndInit();
 
+					if (destinationType == typeof(System.Windows.UIElement))
+					{
+						System.Windows.Controls.Image element = new System.Windows.Controls.Image();
+
+						element.Source = image;
+
+						return element;
+					}
+
 					return image;
 				}
 				catch (IOException)

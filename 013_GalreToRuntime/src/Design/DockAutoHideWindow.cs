@@ -394,7 +394,7 @@ namespace GalreTo.Runtime.Design
                         // strip; each new size is clamped between one strip thickness and the
                         // panel size minus three.
                         newWidth = Math.Min(Math.Max(AutoHidePanel.Height * 2, Panel.Height - Height - AutoHidePanel.Height + e.Location.Y - 3), Panel.Height - AutoHidePanel.Height * 2);
-                        Location = new Point(AutoHidePanel.Left, newWidth);
+                        Location = new Point(AutoHidePanel.Left, newWidth + ParentLocation.Y);
                         Height = Math.Min(Math.Max(AutoHidePanel.Height, Height - e.Location.Y + SplitterSize), Panel.Height - AutoHidePanel.Height * 3);
                         break;
                     case DockWindowPosition.Top:
@@ -496,9 +496,8 @@ namespace GalreTo.Runtime.Design
                 throw new ArgumentNullException("item");
             }
 
-            // Clicking a tab on the strip that is already showing is ignored, even when it is
-            // another item's tab.
-            if (Visible && autoHidePanel == AutoHidePanel)
+            // Clicking the tab of the item that is already showing on this strip is ignored.
+            if (Visible && autoHidePanel == AutoHidePanel && item == Item)
             {
                 return;
             }
@@ -555,17 +554,20 @@ namespace GalreTo.Runtime.Design
             }
 
             // Owned by the panel's form so it stays above it and closes with it.
-            base.Show(Panel);
+            if (!Visible)
+            {
+                base.Show(Panel);
+            }
         }
 
         DockWindowMode IDockCaptionOwner.Mode
         {
             get { return DockWindowMode.AutoHide; }
-            // Only AutoHide is passed through to the window; other modes requested through the
-            // caption are ignored here.
+            // Modes other than AutoHide are passed through to the window; AutoHide is already
+            // the current mode and is ignored here.
             set
             {
-                if (value == DockWindowMode.AutoHide)
+                if (value != DockWindowMode.AutoHide)
                 {
                     Item.Window.Mode = value;
                 }

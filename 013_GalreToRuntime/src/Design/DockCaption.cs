@@ -348,7 +348,7 @@ namespace GalreTo.Runtime.Design
                 _tentativeCapture = Point.Empty;
                 _dropForm = Owner.Panel.CreateDropForm(e.Location);
                 _dropForm.Show();
-                _dropForm.Location = Owner.Panel.PointToScreen(Owner.Panel.Location);
+                _dropForm.Location = Owner.Panel.PointToScreen(Point.Empty);
 
                 if (Owner.Item != null)
                 {

@@ -745,13 +745,13 @@ namespace GalreTo.Runtime.Design
             // of the panel, e.g. 200 pixels of an 800-pixel height.
             if (this.OnTop(screenLocation))
             {
-                this.SetSelection(this.Panel.PointToScreen(this.Panel.Location), new Size(this.Panel.Width, this.Panel.Height / 4));
+                this.SetSelection(this.Panel.PointToScreen(Point.Empty), new Size(this.Panel.Width, this.Panel.Height / 4));
                 this.DropWindowPosition = DockWindowPosition.Top;
                 return;
             }
             else if (this.OnBottom(screenLocation))
             {
-                Point p = this.Panel.Location;
+                Point p = Point.Empty;
                 p.Y += this.Panel.Height - this.Panel.Height / 4;
                 this.SetSelection(this.Panel.PointToScreen(p), new Size(this.Panel.Width, this.Panel.Height / 4));
                 this.DropWindowPosition = DockWindowPosition.Bottom;
@@ -759,13 +759,13 @@ namespace GalreTo.Runtime.Design
             }
             else if (this.OnLeft(screenLocation))
             {
-                this.SetSelection(this.Panel.PointToScreen(this.Panel.Location), new Size(this.Panel.Width / 4, this.Panel.Height));
+                this.SetSelection(this.Panel.PointToScreen(Point.Empty), new Size(this.Panel.Width / 4, this.Panel.Height));
                 this.DropWindowPosition = DockWindowPosition.Left;
                 return;
             }
             else if (this.OnRight(screenLocation))
             {
-                Point p = this.Panel.Location;
+                Point p = Point.Empty;
                 p.X += this.Panel.Width - this.Panel.Width / 4;
                 this.SetSelection(this.Panel.PointToScreen(p), new Size(this.Panel.Width / 4, this.Panel.Height));
                 this.DropWindowPosition = DockWindowPosition.Right;

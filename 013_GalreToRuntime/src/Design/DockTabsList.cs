@@ -186,7 +186,7 @@ namespace GalreTo.Runtime.Design
                 // coordinates.
                 _dropForm = Window.Panel.CreateDropForm(new Point(e.Location.X, e.Location.Y + (Window.Height - Height)));
                 _dropForm.Show();
-                _dropForm.Location = Window.Panel.PointToScreen(Window.Panel.Location);
+                _dropForm.Location = Window.Panel.PointToScreen(Point.Empty);
 
                 if (Window.SelectedItem != null)
                 {

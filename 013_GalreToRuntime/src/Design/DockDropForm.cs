@@ -147,6 +147,7 @@ namespace GalreTo.Runtime.Design
                 this.Canceled = true;
                 this.Visible = false;
                 this.SelectionForm.Visible = false;
+                this.FloatDropForm.Visible = false;
             }
         }
 

@@ -651,11 +651,11 @@ namespace GalreTo.Runtime.Design
 
                 if (window0 != null)
                 {
-                    Point screenOrigin = window0.PointToScreen(window0.Location);
+                    Point screenOrigin = window0.PointToScreen(Point.Empty);
 
                     this.FloatDropForm.Show();
                     this.FloatDropForm.Location = screenOrigin;
-                    this.FloatDropForm.DropCenterBounds = new Rectangle(window0.Location, window0.Size);
+                    this.FloatDropForm.DropCenterBounds = new Rectangle(Point.Empty, window0.Size);
                     this.FloatDropForm.Size = window0.Size;
 
 
@@ -784,7 +784,7 @@ namespace GalreTo.Runtime.Design
 
                     // DropCenterBounds are in this overlay's client coordinates, which match the
                     // panel's since the overlay has the panel's size.
-                    this.DropCenterBounds = new Rectangle(this.Panel.PointToClient(window0.PointToScreen(window0.Location)), window0.Size);
+                    this.DropCenterBounds = new Rectangle(this.Panel.PointToClient(window0.PointToScreen(Point.Empty)), window0.Size);
 
                     if (this.OnDropCenter(screenLocation)
                         || window0.Caption.Bounds.Contains(window0.Caption.PointToClient(screenLocation))
@@ -803,32 +803,32 @@ namespace GalreTo.Runtime.Design
                         }
                         else
                         {
-                            this.SetSelection(window0.PointToScreen(window0.Location), window0.Size);
+                            this.SetSelection(window0.PointToScreen(Point.Empty), window0.Size);
                             this.DropWindowPosition = null;
                         }
                         return;
                     }
                     else if (this.OnDropLeft(screenLocation))
                     {
-                        this.SetSelection(window0.PointToScreen(window0.Location), new Size(window0.Width / 2, window0.Height));
+                        this.SetSelection(window0.PointToScreen(Point.Empty), new Size(window0.Width / 2, window0.Height));
                         this.DropWindowPosition = DockWindowPosition.Left;
                         return;
                     }
                     else if (this.OnDropRight(screenLocation))
                     {
-                        this.SetSelection(window0.PointToScreen(new Point(window0.Location.X + window0.Width / 2, window0.Location.Y)), new Size(window0.Width / 2, window0.Height));
+                        this.SetSelection(window0.PointToScreen(new Point(window0.Width / 2, 0)), new Size(window0.Width / 2, window0.Height));
                         this.DropWindowPosition = DockWindowPosition.Right;
                         return;
                     }
                     else if (this.OnDropTop(screenLocation))
                     {
-                        this.SetSelection(window0.PointToScreen(window0.Location), new Size(window0.Width, window0.Height / 2));
+                        this.SetSelection(window0.PointToScreen(Point.Empty), new Size(window0.Width, window0.Height / 2));
                         this.DropWindowPosition = DockWindowPosition.Top;
                         return;
                     }
                     else if (this.OnDropBottom(screenLocation))
                     {
-                        this.SetSelection(window0.PointToScreen(new Point(window0.Location.X, window0.Location.Y + window0.Height / 2)), new Size(window0.Width, window0.Height / 2));
+                        this.SetSelection(window0.PointToScreen(new Point(0, window0.Height / 2)), new Size(window0.Width, window0.Height / 2));
                         this.DropWindowPosition = DockWindowPosition.Bottom;
                         return;
                     }

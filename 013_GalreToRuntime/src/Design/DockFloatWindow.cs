@@ -101,7 +101,7 @@ namespace GalreTo.Runtime.Design
             // Windows is empty.
             foreach (DockWindow w in Windows)
             {
-                Rectangle r = new Rectangle(w.PointToScreen(w.Location), w.Size);
+                Rectangle r = new Rectangle(w.PointToScreen(Point.Empty), w.Size);
                 if (r.Contains(screenLocation))
                     return w;
             }
@@ -343,7 +343,7 @@ namespace GalreTo.Runtime.Design
                             // during the drag.
                             Opacity = 0.5;
 
-                            _dropForm.Location = Panel.PointToScreen(Panel.Location);
+                            _dropForm.Location = Panel.PointToScreen(Point.Empty);
                             // Capture routes the following mouse move and mouse up messages to
                             // this form.
                             Capture = true;

@@ -291,7 +291,7 @@ namespace GalreTo.Runtime.Design
                 {
                     // Only docked windows are hit-tested. Auto-hide and other modes are skipped
                     // even when they are visible under the point.
-                    Rectangle r = new Rectangle(item.PointToScreen(item.Location), item.Size);
+                    Rectangle r = new Rectangle(item.PointToScreen(Point.Empty), item.Size);
                     if (r.Contains(screenLocation))
                         return item;
                 }

@@ -106,12 +106,13 @@ namespace GalreTo.Runtime.Design
             if (Window != null)
             {
                 bool controlInside = false;
+                Control shownControl = Window.SelectedItem != null ? Window.SelectedItem.Control : Control;
 
-                // The child panel shows one control. It is kept if it is already this item's
-                // control; otherwise it is cleared, so a null Control leaves the panel empty.
+                // The child panel shows one control. It is kept if it is already the selected
+                // item's control; otherwise it is cleared, so a null Control leaves the panel empty.
                 if (Window.ChildPanel.Controls.Count > 0)
                 {
-                    if (Control != Window.ChildPanel.Controls[0])
+                    if (shownControl != Window.ChildPanel.Controls[0])
                     {
                         Window.ChildPanel.Controls.Clear();
                     }
@@ -121,8 +122,8 @@ namespace GalreTo.Runtime.Design
                     }
                 }
 
-                if (Control != null && !controlInside)
-                    Window.ChildPanel.Controls.Add(Control);
+                if (shownControl != null && !controlInside)
+                    Window.ChildPanel.Controls.Add(shownControl);
 
                 Window.PerformLayout();
                 Window.Caption.Invalidate();

@@ -103,11 +103,11 @@ namespace GalreTo.Runtime.Design
             }
 
             // The target index counts positions after the removal. In a list of three, moving the
-            // item at 0 to 2 makes it last. Moving the only item briefly empties the list, so
-            // Renumber takes the window out of its owner before Insert runs.
-            RemoveAt(item.Index);
-            Insert(index, item);
-            // Raises Item[] once more and redoes the layout after the move.
+            // item at 0 to 2 makes it last. The item stays in this window throughout, so the
+            // window is never emptied and keeps its owner.
+            _list.RemoveAt(item.Index);
+            _list.Insert(index, item);
+            // Raises Item[] and redoes the layout after the move.
             Renumber(false, false);
         }
 

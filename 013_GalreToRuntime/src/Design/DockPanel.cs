@@ -653,12 +653,16 @@ namespace GalreTo.Runtime.Design
                 do
                 {
                     placedWindow = false;
+                    missingWindow = false;
 
                     foreach (DockWindow window in windows)
                     {
                         if (window.PositionRelativeTo != null)
                         {
                             bool p1;
+                            if (defaultLayout.FindWindow(window, out p1) != null)
+                                continue;
+
                             // The anchor may be absent, for example when it is not docked. In that
                             // case the window is left out of this pass.
                             SplitLayout layout = defaultLayout.FindWindow(window.PositionRelativeTo, out p1);
@@ -669,9 +673,9 @@ namespace GalreTo.Runtime.Design
                                 continue;
                             }
 
-                            // When this loop ends, missingWindow never resets and placed windows
-                            // are found again on every pass, so this loop ends only when a whole
-                            // pass places nothing.
+                            // Windows already in the tree are skipped and missingWindow resets on
+                            // every pass, so this loop ends once a pass places nothing or misses
+                            // no anchor.
                             SplitLayout newLayout = new SplitLayout();
                             newLayout.Orientation = OrientationFromDock(window.Position);
 

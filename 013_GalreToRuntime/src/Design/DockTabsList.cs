@@ -279,6 +279,7 @@ namespace GalreTo.Runtime.Design
             foreach (DockItem item in Window.Items)
             {
                 item._dockedX = width;
+                item._reduced = false;
 
                 // Natural width is horizontal padding, plus image and left padding, plus text. For
                 // example, padding 4/4, a 16 pixel image and 50 pixels of text give 8 + 20 + 50 =

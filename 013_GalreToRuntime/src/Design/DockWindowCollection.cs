@@ -167,8 +167,9 @@ namespace GalreTo.Runtime.Design
                     }
 
                     newPositionRelative._positionRelativeTo = null;
+                    int slot = newPositionRelative.Index < window.Index ? window.Index - 1 : window.Index;
                     _list.Remove(newPositionRelative);
-                    _list.Insert(window.Index, newPositionRelative);
+                    _list.Insert(slot, newPositionRelative);
                 }
             }
             else
@@ -213,7 +214,12 @@ namespace GalreTo.Runtime.Design
                     {
                         return;
                     }
-                    Reset(_list[index]);
+                    DockWindow replaced = _list[index];
+                    Reset(replaced);
+                    // Reset may move a dependent into this slot, so the replaced window is put back
+                    // here for the assignment below to overwrite.
+                    _list.Remove(replaced);
+                    _list.Insert(index, replaced);
                 }
 
                 _list[index] = value;

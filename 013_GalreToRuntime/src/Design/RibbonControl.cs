@@ -582,6 +582,7 @@ namespace GalreTo.Runtime.Design
                 {
                     ShadowSize = _maximizedShadowSize;
                 }
+                Height = ComputedHeight;
                 ComputeBounds();
                 Invalidate();
             }
@@ -1255,14 +1256,14 @@ namespace GalreTo.Runtime.Design
                 {
                     width = 0;
                     x = FirstTabOffset;
+                    int index = 0;
 
                     foreach (RibbonTab tab in VisibleTabs)
                     {
                         tab.HeaderX = x;
                         tab.HeaderPadding = padding;
-                        // headersWidth is filled in visible-tab order but read by tab.Index, so
-                        // the two agree only when tab indexes match positions among visible tabs.
-                        tab.HeaderWidth = headersWidth[tab.Index] + tab.HeaderPadding * 2;
+                        // headersWidth is filled and read in visible-tab order.
+                        tab.HeaderWidth = headersWidth[index++] + tab.HeaderPadding * 2;
 
                         width += tab.HeaderWidth + TabHeaderSeparatorWidth;
                         x += tab.HeaderWidth + TabHeaderSeparatorWidth;
@@ -1284,9 +1285,13 @@ namespace GalreTo.Runtime.Design
                 // diff drops by 32 to -2, ending the loop.
                 do
                 {
-                    // The list is built from all tabs, while positions are assigned only to
-                    // visible ones, so hidden tabs also take part in the width ranking.
-                    var tabs = new List<RibbonTab>(Tabs);
+                    // The list is built from the visible tabs, the same ones that are assigned
+                    // positions, so hidden tabs take no part in the width ranking.
+                    var tabs = new List<RibbonTab>(VisibleTabs);
+                    if (tabs.Count == 0)
+                    {
+                        break;
+                    }
                     // TabComparer sorts widest first, so tabs[0] is the widest header.
                     tabs.Sort(new TabComparer());
 

@@ -157,7 +157,7 @@ namespace GalreTo.Runtime.Design
         }
 
         /// <summary>
-        /// Removing by item does not renumber the items that follow, unlike RemoveAt.
+        /// Removing by item renumbers the items that follow, like RemoveAt.
         /// </summary>
         public bool Remove(RibbonDropDownItem item)
         {
@@ -166,6 +166,7 @@ namespace GalreTo.Runtime.Design
             if (removed)
             {
                 item.List = null;
+                this.Renumber();
             }
 
             return removed;

@@ -177,8 +177,7 @@ namespace GalreTo.Runtime.Design
         }
 
         /// <summary>
-        /// Remove detaches the item but does not renumber or relayout, so the Index values of later
-        /// items keep their old positions.
+        /// Remove detaches the item, then renumbers the remaining items and triggers a relayout.
         /// </summary>
         public bool Remove(RibbonItem item)
         {
@@ -186,6 +185,7 @@ namespace GalreTo.Runtime.Design
             if (removed)
             {
                 item.Panel = null;
+                Renumber();
             }
 
             return removed;

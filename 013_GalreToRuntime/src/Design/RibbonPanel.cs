@@ -526,8 +526,9 @@ namespace GalreTo.Runtime.Design
                 lineIndex = 0;
 
                 ColumnsCount = 0;
-                // previousItem is not reset here. It still refers to the last item of the previous
-                // pass, which affects the first large item's column index.
+                // previousItem is reset here, so each pass assigns column indices like the first
+                // layout.
+                previousItem = null;
                 foreach (RibbonItem item in itemList)
                 {
                     switch (item.ComputedMode)
@@ -595,6 +596,8 @@ namespace GalreTo.Runtime.Design
 
                             break;
                     }
+
+                    previousItem = item;
                 }
                 x += colWidth;
 

@@ -199,7 +199,7 @@ namespace GalreTo.Runtime.Design
         }
 
         /// <summary>
-        /// Detaches the panel, but does not renumber the remaining panels or relayout.
+        /// Detaches the panel, then renumbers the remaining panels and relayouts.
         /// </summary>
         public bool Remove(RibbonPanel item)
         {
@@ -207,6 +207,7 @@ namespace GalreTo.Runtime.Design
             if (removed)
             {
                 item.Tab = null;
+                Renumber();
             }
 
             return removed;

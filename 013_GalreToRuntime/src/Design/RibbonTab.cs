@@ -571,7 +571,7 @@ namespace GalreTo.Runtime.Design
                 // StartFigure keeps the decorative arc separate so no connecting line is drawn to
                 // it.
                 path.StartFigure();
-                path.AddArc(Ribbon.FirstTabOffset - diametre, ribbonTop - diametre, diametre, diametre, 0, 90);
+                path.AddArc(HeaderX - diametre, ribbonTop - diametre, diametre, diametre, 0, 90);
                 path.StartFigure();
             }
 

@@ -246,13 +246,16 @@ namespace GalreTo.Runtime.Design
             }
 
             // The outer region is handed to SetWindowRgn, and after that the system owns it. It is
-            // still kept in _outerRegion and is later passed to DeleteObject.
+            // then cleared from _outerRegion so it is never passed to DeleteObject.
             _outerRegion = CreateRoundRectRgn(0, 0, Width, Height, _ribbon.Style.TooltipEllipseSize, _ribbon.Style.TooltipEllipseSize);
             // The inner region is inset by BorderSize on each side. The strip between the two
             // regions shows BackColor, which acts as a one-pixel grey border.
             _innerRegion = CreateRoundRectRgn(BorderSize.Width, BorderSize.Height, Width - BorderSize.Width, Height - BorderSize.Height, _ribbon.Style.TooltipEllipseSize, _ribbon.Style.TooltipEllipseSize);
 
-            SetWindowRgn(Handle, _outerRegion, true);
+            if (SetWindowRgn(Handle, _outerRegion, true) != 0)
+            {
+                _outerRegion = IntPtr.Zero;
+            }
         }
 
         [DebuggerNonUserCode]

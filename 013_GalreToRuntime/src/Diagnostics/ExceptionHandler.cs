@@ -880,8 +880,8 @@ namespace GalreTo.Runtime.Diagnostics
                 foreach (KeyValuePair<string, object> v in context)
                 {
                     _writer.Write("<tr><td>");
-                    // Keys and values from the context are HTML-encoded, unlike the system and
-                    // exception text above.
+                    // Keys and values from the context are HTML-encoded, unlike the system text
+                    // above.
                     _writer.Write(HttpUtility.HtmlEncode(v.Key));
                     _writer.Write("</td><td>");
 
@@ -909,9 +909,9 @@ namespace GalreTo.Runtime.Diagnostics
             {
                 _writer.Write("<tr><td colspan=2><b>Exception Details</b></td></tr>");
                 _writer.Write("<tr><td colspan=2><pre>");
-                // Exception text is written without encoding inside pre, so any markup characters
-                // in messages are read by the browser as HTML.
-                _writer.Write(exception.ToString());
+                // Exception text is HTML-encoded inside pre, so markup characters in messages are
+                // shown as text.
+                _writer.Write(HttpUtility.HtmlEncode(exception.ToString()));
                 _writer.Write("</pre></td></tr>");
             }
 

@@ -71,7 +71,7 @@ namespace GalreTo.Runtime.Diagnostics
                     }
                     else
                     {
-                        return xInfo.Name.CompareTo(yInfo.Name);
+                        return (yType.GetInterface(typeof(IEnumerable).Name) != null) ? -1 : xInfo.Name.CompareTo(yInfo.Name);
                     }
                 }
                 else

@@ -722,8 +722,8 @@ namespace GalreTo.Runtime
             IDbDataParameter parameter = BaseCommand.CreateParameter();
 
             parameter.ParameterName = name;
-            // The raw UInt16 overload goes through the SQL Server mapping, so values above 32767
-            // throw when the parameter is a SqlParameter.
+            // The raw UInt16 overload goes through the SQL Server mapping, so the value is sent
+            // as an Int32 when the parameter is a SqlParameter.
             SetDbTypeAndValue(parameter, DbType.UInt16, value);
 
             _baseCommand.Parameters.Add(parameter);
@@ -756,8 +756,9 @@ namespace GalreTo.Runtime
         }
 
         /// <summary>
-        /// Maps unsigned types onto the signed types of the same width, but only when the parameter
-        /// is a SqlParameter; any other provider gets the requested DbType and the value unchanged.
+        /// Maps unsigned types onto signed types (UInt16 onto Int32, the others onto the same width),
+        /// but only when the parameter is a SqlParameter; any other provider gets the requested
+        /// DbType and the value unchanged.
         /// </summary>
         private void SetDbTypeAndValue(IDbDataParameter parameter, DbType type, object value)
         {
@@ -779,15 +780,15 @@ namespace GalreTo.Runtime
                         }
                         break;
                     }
-                // Convert.ToInt16 throws OverflowException for a UInt16 above 32767. For example,
-                // 40000 fails here.
+                // A UInt16 is sent as an Int32, the int type the SQL Server producer gives such
+                // columns and parameters, so a value above 32767 such as 40000 keeps its value.
                 case DbType.UInt16:
                     {
                         SqlParameter p = parameter as SqlParameter;
                         if (p != null)
                         {
-                            p.DbType = DbType.Int16;
-                            p.Value = Convert.ToInt16(value);
+                            p.DbType = DbType.Int32;
+                            p.Value = Convert.ToInt32(value);
                             return;
                         }
                         break;
@@ -1114,10 +1115,19 @@ namespace GalreTo.Runtime
             IDbDataParameter parameter = BaseCommand.CreateParameter();
 
             parameter.ParameterName = name;
-            // Unlike the default overload, the raw SByte overload keeps DbType.SByte even for
-            // SqlParameter and does not convert the value to Byte.
-            parameter.DbType = DbType.SByte;
-            parameter.Value = value;
+            // Like the default overload, the raw SByte overload declares a SqlParameter as
+            // DbType.Byte and keeps the bit pattern of the value.
+            SqlParameter sqlParameter = parameter as SqlParameter;
+            if (sqlParameter != null)
+            {
+                sqlParameter.DbType = DbType.Byte;
+                parameter.Value = (Byte)value;
+            }
+            else
+            {
+                parameter.DbType = DbType.SByte;
+                parameter.Value = value;
+            }
 
             _baseCommand.Parameters.Add(parameter);
 

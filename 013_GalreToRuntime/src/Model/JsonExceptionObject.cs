@@ -114,9 +114,11 @@ namespace GalreTo.Runtime.Model
 				// remove the error code for a user friendly message.
 				if (this.Code != 0)
 				{
-					// Drops a 7-character code prefix, e.g. "CF12345 Not found" gives "Not found".
+					// Drops a 7-character code prefix, e.g. "CF12345 Not found" gives "Not found",
+					// or a 5-character "HTxxx" prefix for HTTP codes.
 					// Assumes any message with a non-zero code begins with such a prefix.
-					return message.Substring(7).Trim();
+					int prefixLength = message.StartsWith("HT", StringComparison.Ordinal) ? 5 : 7;
+					return message.Substring(prefixLength).Trim();
 				}
 				return message;
 			}

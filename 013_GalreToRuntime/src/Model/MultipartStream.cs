@@ -365,16 +365,16 @@ namespace GalreTo.Runtime.Model
                         _eof = true;
 
                         // remove last CR/LF
-                        if (i > 0 && buffer[i - 1] == 10)
+                        if (i > offset && buffer[i - 1] == 10)
                         {
                             i--;
-                            if (i > 0 && buffer[i - 1] == 13)
+                            if (i > offset && buffer[i - 1] == 13)
                             {
                                 i--;
                             }
                         }
 
-                        return i;
+                        return i - offset;
                     }
 
                     // try and match boundary with next block
@@ -407,16 +407,16 @@ namespace GalreTo.Runtime.Model
                             _eof = true;
 
                             // remove last CR/LF
-                            if (i > 0 && buffer[i - 1] == 10)
+                            if (i > offset && buffer[i - 1] == 10)
                             {
                                 i--;
-                                if (i > 0 && buffer[i - 1] == 13)
+                                if (i > offset && buffer[i - 1] == 13)
                                 {
                                     i--;
                                 }
                             }
 
-                            return i;
+                            return i - offset;
                         }
                     }
 
@@ -522,7 +522,8 @@ namespace GalreTo.Runtime.Model
 
             if (_readFromChunkLen == 0)
             {
-                return 0;
+                _readFromChunkOff = -1;
+                return _baseStream.Read(buffer, offset, count);
             }
 
             if (_readFromChunkLen <= count)

@@ -51,15 +51,15 @@ namespace GalreTo.Runtime.Model
         /// The data contract serializer does not run the constructor, so the non-serialized
         /// dictionaries and defaults must be rebuilt here or every later lookup would hit null.
         /// </summary>
-        [System.Runtime.Serialization.OnDeserialized]
+        [System.Runtime.Serialization.OnDeserializing]
         void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
         {
             // we don't serialize properties that are easily computed to reduce the 
             // size of the messages exchanged with the client
 
             this.PageSize = Int32.MaxValue;
-            // Created fresh on each deserialization, which replaces any sort arguments the
-            // serializer may already have set if they were read before this hook ran.
+            // Created fresh before the members are read, so any sort arguments the
+            // serializer reads afterwards replace this empty default.
             this.OrderByArguments = new OrderByArgumentCollection();
             this._parameters = new Dictionary<string, ProjectInvokeParameter>(StringComparer.OrdinalIgnoreCase);
             this._properties = new Dictionary<string, ProjectInvokeProperty>(StringComparer.OrdinalIgnoreCase);

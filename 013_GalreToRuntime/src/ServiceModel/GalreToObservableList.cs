@@ -732,11 +732,14 @@ namespace GalreTo.Runtime.ServiceModel
 
             int result = -1;
 
-            foreach (KeyValuePair<int, Page> p in _pages)
+            lock (_sync)
             {
-                if (p.Key > result)
+                foreach (KeyValuePair<int, Page> p in _pages)
                 {
-                    result = p.Key;
+                    if (p.Key > result)
+                    {
+                        result = p.Key;
+                    }
                 }
             }
 
@@ -1245,13 +1248,16 @@ namespace GalreTo.Runtime.ServiceModel
 
             // Only pages already loaded are searched, so an item on an unloaded page gives -1.
             // Dictionary order sets which duplicate is found first.
-            foreach (KeyValuePair<int, Page> p in _pages)
+            lock (_sync)
             {
-                int index = p.Value._list.IndexOf(item);
-
-                if (index >= 0)
+                foreach (KeyValuePair<int, Page> p in _pages)
                 {
-                    return p.Key * _pageSize + index;
+                    int index = p.Value._list.IndexOf(item);
+
+                    if (index >= 0)
+                    {
+                        return p.Key * _pageSize + index;
+                    }
                 }
             }
 
@@ -1371,11 +1377,14 @@ namespace GalreTo.Runtime.ServiceModel
                 return false;
             }
 
-            foreach (KeyValuePair<int, Page> p in _pages)
+            lock (_sync)
             {
-                if (p.Value._list.Contains(item))
+                foreach (KeyValuePair<int, Page> p in _pages)
                 {
-                    return true;
+                    if (p.Value._list.Contains(item))
+                    {
+                        return true;
+                    }
                 }
             }
 
@@ -1771,7 +1780,7 @@ namespace GalreTo.Runtime.ServiceModel
         /// <exception cref="T:ArgumentOutOfRangeException">startIndex is outside the range of valid indexes for the System.Collections.Generic.List&lt;T&gt;.</exception>
         public virtual int FindIndex(int startIndex, int count, Predicate<Te> match)
         {
-            if (startIndex >= Count)
+            if (startIndex > Count)
             {
                 throw new ArgumentOutOfRangeException("startIndex");
             }
@@ -2520,7 +2529,7 @@ namespace GalreTo.Runtime.ServiceModel
                     {
                         // With an exact count, reaching the page that holds the final position
                         // ends enumeration without another load.
-                        if (_page._index == _position / _list._pageSize)
+                        if (_page._index == (_list._realCount - 1) / _list._pageSize)
                         {
                             return false;
                         }

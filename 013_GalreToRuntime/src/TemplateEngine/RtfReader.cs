@@ -522,6 +522,28 @@ namespace GalreTo.Runtime.TemplateEngine
             }
             return (Char)u;
         }
+        private static String SkipFallbackChars(String text, ref Int32 count)
+        {
+            Int32 pos = 0;
+            while (count > 0 && pos < text.Length)
+            {
+                if (IsCrLf(text[pos]))
+                {
+                    pos++;
+                    continue;
+                }
+                if (text[pos] == '\\' && pos + 1 < text.Length)
+                {
+                    pos += text[pos + 1] == '\'' ? 4 : 2;
+                }
+                else
+                {
+                    pos++;
+                }
+                count--;
+            }
+            return pos < text.Length ? text.Substring(pos) : String.Empty;
+        }
         /// <summary>
         /// An opening marker n sets the depth to n, and a closing marker -n brings it back to n -
         /// 1. Callers pass currentLevel - 1, so this stops at the close of the current group.
@@ -576,8 +598,11 @@ namespace GalreTo.Runtime.TemplateEngine
             {
                 // store all those value in the stack
                 Stack<Int32> ucStack = new Stack<Int32>();
-                while (enumerator.MoveNext())
+                Stack<Int32> ucLevels = new Stack<Int32>();
+                Boolean reprocess = false;
+                while (reprocess || enumerator.MoveNext())
                 {
+                    reprocess = false;
                     // Named characters such as \tab, \emdash and \~ map straight to one character.
                     Char? unescapedChar = RtfText.GetEscapedChar(enumerator.Current);
                     if (unescapedChar.HasValue)
@@ -595,6 +620,7 @@ namespace GalreTo.Runtime.TemplateEngine
                             // is dropped.
                             case "*":
                                 SkipCurrentGroup(enumerator, currentLevel - 1);
+                                currentLevel--;
                                 break;
                         }
                         continue;
@@ -620,6 +646,7 @@ namespace GalreTo.Runtime.TemplateEngine
                         {
                             // now if we are in {\*, we skip everything until we find RtfGroup with level <= currentLevel
                             SkipCurrentGroup(enumerator, currentLevel - 1);
+                            currentLevel--;
                             continue;
                         }
 
@@ -627,9 +654,15 @@ namespace GalreTo.Runtime.TemplateEngine
                         {
                             //  http://msdn.microsoft.com/en-us/library/aakc849k(v=vs.100).aspx
                             Int32 ucValue;
-                            if (Int32.TryParse(word.Text.Substring(2), out ucValue))
+                            if (Int32.TryParse(word.Name.Substring(2), out ucValue))
                             {
+                                if (ucLevels.Count > 0 && ucLevels.Peek() == currentLevel)
+                                {
+                                    ucStack.Pop();
+                                    ucLevels.Pop();
+                                }
                                 ucStack.Push(ucValue);
+                                ucLevels.Push(currentLevel);
                             }
                             continue;
                         }
@@ -665,9 +698,27 @@ namespace GalreTo.Runtime.TemplateEngine
                                 {
                                     m = 1;
                                 }
-                                for (Int32 i = 0; i < m; i++)
+                                Int32 left = m;
+                                while (left > 0 && enumerator.MoveNext())
                                 {
-                                    enumerator.MoveNext();
+                                    RtfText fallback = enumerator.Current as RtfText;
+                                    if (fallback != null)
+                                    {
+                                        String rest = SkipFallbackChars(fallback.Text, ref left);
+                                        if (rest.Length > 0)
+                                        {
+                                            output.Write(RtfText.Unescape(rest, options));
+                                        }
+                                    }
+                                    else if (enumerator.Current is RtfGroup)
+                                    {
+                                        reprocess = true;
+                                        break;
+                                    }
+                                    else
+                                    {
+                                        left--;
+                                    }
                                 }
                             }
                         }
@@ -687,9 +738,10 @@ namespace GalreTo.Runtime.TemplateEngine
                             currentLevel = -group.Level - 1;
                             if (group.Level < 0)
                             {
-                                if (ucStack.Count > 0)
+                                while (ucLevels.Count > 0 && ucLevels.Peek() > currentLevel)
                                 {
                                     ucStack.Pop();
+                                    ucLevels.Pop();
                                 }
                             }
                         }

@@ -106,6 +106,16 @@ namespace GalreTo.Runtime.TemplateEngine
         /// </summary>
         public void ReadNextObject()
         {
+            if (_current != null)
+            {
+                _current = null;
+                if (this.PeekObject != this.CurrentObject)
+                {
+                    this.CurrentObject = this.PeekObject;
+                    this.CurrentObjectPosition = 0;
+                    return;
+                }
+            }
             this.CurrentObject = null;
             this.CurrentObjectPosition = 0;
             if (!_enumerator.MoveNext())

@@ -195,6 +195,10 @@ namespace GalreTo.Runtime.Utilities
 			{
 				return 0L;
 			}
+			if (buffer == null)
+			{
+				return value.Length;
+			}
 			if (dataOffset >= value.Length)
 			{
 				return 0L;

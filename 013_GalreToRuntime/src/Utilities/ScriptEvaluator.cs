@@ -25,13 +25,13 @@ namespace GalreTo.Runtime.Utilities
         /// </summary>
         public const string DefaultLanguage = "javascript";
 
-        private static object _scriptControl;
+        private object _scriptControl;
         private readonly string[] _argumentNames;
 
         /// <summary>
         /// Gets a COM object instance.
         /// </summary>
-        private static object ScriptControl
+        private object ScriptControl
         {
             get
             {

@@ -84,7 +84,7 @@ namespace GalreTo.Runtime.Utilities
             foreach (Group group in match.Groups)
             {
                 string replacement = this._replacements.GetValue(this._regex.GroupNameFromNumber(i), 0, null);
-                if (replacement != null)
+                if (replacement != null && group.Success)
                 {
                     // Offsets are relative to the match. For a match "ab12" at index 10 with group
                     // "12" at index 12, this copies "ab" and valueIndex becomes 4.

@@ -106,6 +106,18 @@ namespace GalreTo.Runtime.Utilities
 			int capacity = list != null ? list.Count : 0;
 
 			this._dictionary = new Dictionary<Tk, Te>(capacity, keyComparer);
+
+			if (list != null)
+			{
+				foreach (Te item in list)
+				{
+					if (item != null && item.Key != null)
+					{
+						this._dictionary[item.Key] = item;
+						item.KeyChanged += OnNodeKeyChanged;
+					}
+				}
+			}
 		}
 
 		protected override void ClearItems()
@@ -158,6 +170,7 @@ namespace GalreTo.Runtime.Utilities
 					// list.
 					throw new ArgumentException(SR.GetString("keyMatchError", item.GetType().FullName, key), "item");
 				}
+				oldValue.KeyChanged -= OnNodeKeyChanged;
 				this._dictionary[key] = item;
 				base.SetItem(i, item); // update
 				return;
@@ -172,6 +185,16 @@ namespace GalreTo.Runtime.Utilities
 		protected override void SetItem(int index, Te item)
 		{
 			Tk key = item.Key;
+
+			Te old = this[index];
+			if (old != null)
+			{
+				old.KeyChanged -= OnNodeKeyChanged;
+				if (old.Key != null)
+				{
+					this._dictionary.Remove(old.Key);
+				}
+			}
 
 			this._dictionary[key] = item;
 			base.SetItem(index, item);
@@ -300,6 +323,7 @@ namespace GalreTo.Runtime.Utilities
 					// Replaces in place at the old item's position; an unknown key appends at the
 					// end instead.
 					int i = IndexOf(old);
+					old.KeyChanged -= OnNodeKeyChanged;
 					this._dictionary[key] = value;
 					base.SetItem(i, value);
 					return;
@@ -335,6 +359,7 @@ namespace GalreTo.Runtime.Utilities
 				if (index >= 0 && index < this.Count)
 				{
 					Te item = this[index];
+					item.KeyChanged -= OnNodeKeyChanged;
 					item.KeyChanged += OnNodeKeyChanged;
 				}
 			}

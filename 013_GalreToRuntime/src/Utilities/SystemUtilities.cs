@@ -352,11 +352,11 @@ namespace GalreTo.Runtime.Utilities
             {
                 OperatingSystem os = Environment.OSVersion;
 
-                // Version 6.2 and above passes, while 6.1 does not.
+                // Version 6.1 and above passes, while 6.0 does not.
                 return os.Platform == PlatformID.Win32NT
                        &&
                        (
-                            (os.Version.Major == 6 && os.Version.Minor >= 2)
+                            (os.Version.Major == 6 && os.Version.Minor >= 1)
                             ||
                             os.Version.Major > 6
                        );

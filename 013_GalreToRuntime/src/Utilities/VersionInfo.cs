@@ -25,7 +25,7 @@ namespace GalreTo.Runtime.Utilities
         [DllImport("version.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out Translation pValue, out int len);
         [DllImport("version.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out string pValue, out int len);
+        private static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out IntPtr pValue, out int len);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="VersionInfo"/> class.
@@ -166,7 +166,7 @@ namespace GalreTo.Runtime.Utilities
 
         private static string GetInfo(byte[] bytes, Translation subBlock, string name, string defaultValue)
         {
-            string val;
+            IntPtr val;
             int l;
 
             // The sub-block key is LCID then code page, each as four hex digits; for example,
@@ -176,7 +176,7 @@ namespace GalreTo.Runtime.Utilities
                 return defaultValue;
             }
 
-            return val;
+            return Marshal.PtrToStringUni(val);
         }
 
         [StructLayout(LayoutKind.Sequential)]

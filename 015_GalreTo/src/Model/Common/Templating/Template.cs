@@ -81,6 +81,7 @@ namespace GalreTo.Model.Common.Templating
         private readonly string _xmlProcessingInstruction;
         private object _instance;
         private LoopDef _loopDef;
+        private readonly List<Directive> _parsedDirectives = new List<Directive>();
 
         #endregion
 
@@ -436,6 +437,19 @@ namespace GalreTo.Model.Common.Templating
             IsBuilt = false;
             IsLoaded = false;
 
+            TextBlocks = new BlockCollection();
+            CodeBlocks = new BlockCollection();
+            Blocks = new BlockCollection();
+            foreach (Directive parsed in _parsedDirectives)
+            {
+                Directives.Remove(parsed);
+            }
+            _parsedDirectives.Clear();
+            _templateDirective = null;
+            _language = Language.Undefined;
+            _loopDef = null;
+            _tempNamespace = null;
+
             CurrentEncoding = Encoding.Unicode;
 
             // override only if not already set
@@ -571,6 +585,7 @@ namespace GalreTo.Model.Common.Templating
                         if (directive != null)
                         {
                             Directives.Add(directive);
+                            _parsedDirectives.Add(directive);
                         }
                         else
                         {
@@ -2115,7 +2130,7 @@ namespace GalreTo.Model.Common.Templating
             // Math.Max(length, 2) keeps the substring long enough to test for a two-character
             // newline even when the block is shorter. This drops the single line break that
             // follows a directive, so directives do not leave blank lines in the output.
-            if (lastWasDirective && text.Substring(index, Math.Max(length, 2)).StartsWith(Environment.NewLine))
+            if (lastWasDirective && text.Substring(index, Math.Min(Math.Max(length, 2), text.Length - index)).StartsWith(Environment.NewLine))
             {
                 index += Environment.NewLine.Length;
                 length -= Environment.NewLine.Length;
@@ -2167,6 +2182,7 @@ namespace GalreTo.Model.Common.Templating
                 {
                     Directive d = new Directive(this, b.Text);
                     Directives.Add(d);
+                    _parsedDirectives.Add(d);
                     return true;
                 }
                 catch (XmlException)
@@ -2662,7 +2678,7 @@ namespace GalreTo.Model.Common.Templating
                 options2.CompilerOptions = compilerOptions;
             }
             options2.WarningLevel = TemplateDirective.GetAttributeValue<int>("warningLevel", -1, CultureInfo.CurrentCulture);
-            options2.TreatWarningsAsErrors = TemplateDirective.GetAttributeValue<bool>("treatWarningsAsErrors ", true);
+            options2.TreatWarningsAsErrors = TemplateDirective.GetAttributeValue<bool>("treatWarningsAsErrors", true);
             
             CompilerResults results = provider.CompileAssemblyFromFile(options2, TempFilePath);
 

@@ -1065,12 +1065,12 @@ namespace GalreTo.Runtime.Compression
 			foreach (string f in LongPath.GetFiles(directoryPath))
 			{
 				// Without keepPaths, every file is stored under its bare name, so files with the
-				// same name in different subfolders end up with the same entry path. Note that the
-				// password and buffer size are only forwarded on the keepPaths branch.
+				// same name in different subfolders end up with the same entry path. The password
+				// and buffer size are forwarded on both branches.
 				if (keepPaths && path != null)
 					file.AddFile(f, LongPath.Combine(path, LongPath.GetName(f)), password, bufferSize);
 				else
-					file.AddFile(f, LongPath.GetName(f));
+					file.AddFile(f, LongPath.GetName(f), password, bufferSize);
 			}
 
 			if (recursive)
@@ -1303,7 +1303,8 @@ namespace GalreTo.Runtime.Compression
 				hr = ZipGetEntries64(_handle, buffer, ref size);
 				ZipException.Check(hr);
 				long i = 0;
-				// The do/while reads at least one record, even when the returned size is zero.
+				// No record is read when the returned size is zero.
+				if (size > 0)
 				do
 				{
 					var entry = new ZipEntry(buffer, true, ref i);
@@ -1340,6 +1341,7 @@ namespace GalreTo.Runtime.Compression
 				hr = ZipGetEntries(_handle, buffer, ref size);
 				ZipException.Check(hr);
 				long i = 0;
+				if (size > 0)
 				do
 				{
 					var entry = new ZipEntry(buffer, false, ref i);

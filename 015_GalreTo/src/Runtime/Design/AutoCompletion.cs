@@ -700,7 +700,7 @@ namespace GalreTo.Runtime.Design
 				// posted to the text box so it is typed there asynchronously.
 				e.Handled = true;
 				// capture the key after the DOWN and post it to ourselves 
-				PostMessage(_autoCompletion._form._textBox.Handle, WM_KEYDOWN, new IntPtr((int) e.KeyData), IntPtr.Zero);
+				PostMessage(_autoCompletion._form._textBox.Handle, WM_KEYDOWN, new IntPtr((int) e.KeyCode), IntPtr.Zero);
 			}
 
             private void OnListBoxKeyDown(object sender, KeyEventArgs e)
@@ -944,7 +944,11 @@ namespace GalreTo.Runtime.Design
 
                 // If a period was typed after the snapshot was taken, it is added to the snapshot
                 // so Commit keeps the word before that period. This assumes a snapshot has already
-                // been taken.
+                // been taken, and takes one first if none exists yet.
+                if (_originalText == null)
+                {
+                    CaptureOriginalText();
+                }
                 if (_textBox.Text.EndsWith(".") && !_originalText.EndsWith("."))
                 {
                     _originalText += ".";

@@ -734,8 +734,8 @@ namespace GalreTo.Runtime.Utilities
         {
             if (string.IsNullOrEmpty(format))
             {
-                // With no format, object.ToString gives the type name, not the English name.
-                return base.ToString();
+                // With no format, the English name is returned.
+                return ToString();
             }
             else
             {

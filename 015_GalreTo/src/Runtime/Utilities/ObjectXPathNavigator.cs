@@ -329,16 +329,15 @@ namespace GalreTo.Runtime.Utilities
                 return false;
             }
 
-            // A child node is entered only the first time this navigator reaches it. A second move
-            // into the same child fails, even after moving back to the parent. Clones and the
-            // navigator that built the tree each keep their own record.
+            // Each child reached is recorded in this navigator's graph, and can be entered again
+            // after moving back to the parent. Clones and the navigator that built the tree each
+            // keep their own record.
             if (!_graph.ContainsKey(element.Children[0]))
             {
                 _graph.Add(element.Children[0], null);
-                _node = element.Children[0];
-                return true;
             }
-            return false;
+            _node = element.Children[0];
+            return true;
         }
 
         /// <summary>
@@ -790,7 +789,8 @@ namespace GalreTo.Runtime.Utilities
 
 
             /// <summary>
-            /// Returns null for a null instance or one already in the graph. Callers then skip the
+            /// Returns null for a null instance, one already in the graph, or a value-type instance
+            /// equal to the instance of an ancestor element. Callers then skip the
             /// child entirely, so null properties and repeated references produce no element and no
             /// attribute.
             /// </summary>
@@ -803,6 +803,16 @@ namespace GalreTo.Runtime.Utilities
                 if (graph.ContainsKey(instance))
                 {
                     return null;
+                }
+                if (instance is ValueType)
+                {
+                    for (Element ancestor = parent; ancestor != null; ancestor = ancestor.Parent)
+                    {
+                        if (instance.Equals(ancestor.Instance))
+                        {
+                            return null;
+                        }
+                    }
                 }
                 // The instance is registered before its children are built, so a cycle back to it
                 // stops here instead of recursing endlessly.

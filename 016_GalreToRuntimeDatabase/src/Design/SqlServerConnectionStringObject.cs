@@ -12,9 +12,12 @@ namespace GalreTo.Runtime.Database.Design
         public SqlServerConnectionStringObject(string connectionString)
             : base(connectionString)
         {
-            // The constructor turns integrated security on after the base has loaded the
-            // connection string, so it overrides whatever that string said about it.
-            this.IntegratedSecurity = true;
+            // The constructor turns integrated security on only when no connection string was
+            // given, so a loaded string keeps whatever it said about it.
+            if (String.IsNullOrEmpty(connectionString))
+            {
+                this.IntegratedSecurity = true;
+            }
         }
 
         public override void SetDefaultNamespace(string defaultNamespace)

@@ -717,28 +717,36 @@ namespace GalreTo.Runtime.Database.Management
             if (commandText == null)
                 throw new ArgumentNullException("commandText");
 
-            // Not disposed here: CloseConnection ties the connection to the reader, so the caller
+            // Not disposed on success: CloseConnection ties the connection to the reader, so the caller
             // must dispose the reader to release it.
             IDbConnection connection = NewConnection();
-            connection.Open();
-
             IDataReader dataReader;
 
-            using (IDbCommand command = connection.CreateCommand())
+            try
             {
-                if (CommandTimeout > 0)
-                    command.CommandTimeout = CommandTimeout;
+                connection.Open();
 
-                command.CommandText = commandText;
-                command.CommandType = commandType;
-
-                if (parameters != null)
+                using (IDbCommand command = connection.CreateCommand())
                 {
-                    foreach (IDbDataParameter parameter in parameters)
-                        command.Parameters.Add(parameter);
-                }
+                    if (CommandTimeout > 0)
+                        command.CommandTimeout = CommandTimeout;
 
-                dataReader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                    command.CommandText = commandText;
+                    command.CommandType = commandType;
+
+                    if (parameters != null)
+                    {
+                        foreach (IDbDataParameter parameter in parameters)
+                            command.Parameters.Add(parameter);
+                    }
+
+                    dataReader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                }
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
             }
 
             return dataReader;

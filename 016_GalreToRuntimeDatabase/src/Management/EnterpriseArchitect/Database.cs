@@ -259,8 +259,11 @@ namespace GalreTo.Runtime.Database.Management.EnterpriseArchitect
                     _allPackages.Add(package);
                     _entries[package.EaGuid] = package;
                 }
-                // Children are attached even when the row was already added through recursion, so
-                // a package can be listed twice in its parent's ChildPackages.
+                else
+                {
+                    continue;
+                }
+                // A row already added through recursion was attached to its parent there.
                 EaPackage parentPackage = GetPackage(packages, package.ParentId);
                 if (parentPackage != null)
                 {

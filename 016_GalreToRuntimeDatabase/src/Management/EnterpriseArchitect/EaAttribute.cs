@@ -196,7 +196,7 @@ namespace GalreTo.Runtime.Database.Management.EnterpriseArchitect
 
         int IComparable.CompareTo(object obj)
         {
-            return CompareTo(obj as EaAttribute);
+            return ((IComparable<EaAttribute>)this).CompareTo(obj as EaAttribute);
         }
 
         /// <summary>

@@ -49,7 +49,10 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
                 if (string.IsNullOrEmpty(other.Owner)) {
                     return -1;
                 }
-                return Owner.CompareTo(other.Owner);
+                int ownerOrder = Owner.CompareTo(other.Owner);
+                if (ownerOrder != 0) {
+                    return ownerOrder;
+                }
             }
 
             return Name.CompareTo(other.Name);

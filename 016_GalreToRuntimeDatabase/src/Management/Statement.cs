@@ -50,9 +50,10 @@ namespace GalreTo.Runtime.Database.Management {
                             }
                         }
 
-                        // ReadLine strips the line break, so the first kept line is joined
-                        // directly to the rest of the text.
-                        _commandStart = line + sr.ReadToEnd();
+                        // ReadLine strips the line break, so it is put back between the first
+                        // kept line and the rest of the text.
+                        string rest = sr.ReadToEnd();
+                        _commandStart = rest.Length > 0 ? line + Environment.NewLine + rest : line;
                     }
                 }
 

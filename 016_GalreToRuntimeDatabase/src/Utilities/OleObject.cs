@@ -101,8 +101,12 @@ namespace GalreTo.Runtime.Database.Utilities
                     Get = IntPtr.Zero;
                     Put = IntPtr.Zero;
 
-                    Get = Marshal.GetFunctionPointerForDelegate(new GetFn(OleStreamGet));
-                    Put = Marshal.GetFunctionPointerForDelegate(new PutFn(OleStreamPut));
+                    var getFn = new GetFn(OleStreamGet);
+                    var putFn = new PutFn(OleStreamPut);
+                    stream._getHandle = GCHandle.Alloc(getFn);
+                    stream._putHandle = GCHandle.Alloc(putFn);
+                    Get = Marshal.GetFunctionPointerForDelegate(getFn);
+                    Put = Marshal.GetFunctionPointerForDelegate(putFn);
                 }
 
                 private int OleStreamGet(IntPtr oleStream, byte[] pb, int cb)
@@ -126,6 +130,8 @@ namespace GalreTo.Runtime.Database.Utilities
             internal long _olePosition = -1;
 
             internal readonly Stream _stream;
+            private GCHandle _getHandle;
+            private GCHandle _putHandle;
 
             public OleStream(Stream stream)
             {
@@ -142,6 +148,12 @@ namespace GalreTo.Runtime.Database.Utilities
                     Marshal.FreeHGlobal(VTablePtr);
                     VTablePtr = IntPtr.Zero;
                 }
+
+                if (_getHandle.IsAllocated)
+                    _getHandle.Free();
+
+                if (_putHandle.IsAllocated)
+                    _putHandle.Free();
             }
         }
 
@@ -816,7 +828,15 @@ namespace GalreTo.Runtime.Database.Utilities
             var oleStream = new OleStream(_stream);
             _storage = new Storage();
 
-            var hr = OleConvertOLESTREAMToIStorageEx(oleStream, _storage, out clipFormat, out width, out height, out storageSize, out medium);
+            int hr;
+            try
+            {
+                hr = OleConvertOLESTREAMToIStorageEx(oleStream, _storage, out clipFormat, out width, out height, out storageSize, out medium);
+            }
+            finally
+            {
+                oleStream.Dispose();
+            }
 
             if (hr < 0)
             {

@@ -17,8 +17,8 @@ namespace GalreTo.Runtime.MySQL.Management
         {
             if (row != null)
             {
-                // ENGINE must be present in the row; a DBNull there throws on the cast.
-                this.Engine = (string)row["ENGINE"];
+                // ENGINE must be present in the row; a DBNull there (as for views) gives a null engine.
+                this.Engine = row["ENGINE"] as string;
             }
         }
 

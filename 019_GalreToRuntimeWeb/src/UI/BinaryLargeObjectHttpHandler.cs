@@ -449,7 +449,7 @@ namespace GalreTo.Runtime.Web.UI
 
             // If not ContentType, use the raw url one.
             string contentType = url.Parameters.GetValue<string>(BinaryLargeObjectHttpHandler.ContentTypeParameterName, null);
-            if (contentType != null)
+            if (contentType != null && !IsActiveContentType(contentType))
                 blob.ContentType = contentType;
             else if (blob.ContentType == null)
                 blob.ContentType = "application/octet-stream";
@@ -653,7 +653,11 @@ namespace GalreTo.Runtime.Web.UI
                             // Save the thumbnail. This method preserves the source image format (parameter 2 of Save).
                             using (Image thumb = img.GetThumbnailImage(width, height, new Image.GetThumbnailImageAbort(OnThumbnailImageAbort), IntPtr.Zero))
                             {
-                                thumb.Save(context.Response.OutputStream, img.RawFormat);
+                                using (MemoryStream thumbStream = new MemoryStream())
+                                {
+                                    thumb.Save(thumbStream, img.RawFormat);
+                                    thumbStream.WriteTo(context.Response.OutputStream);
+                                }
                             }
                         }
 
@@ -1066,6 +1070,12 @@ namespace GalreTo.Runtime.Web.UI
 
             url.Parameters[BinaryLargeObjectHttpHandler.IdentifiersParameterName] = identifiersValues;
             return url.ToString();
+        }
+
+        private static bool IsActiveContentType(string contentType)
+        {
+            string t = contentType.Split(';')[0].Trim().ToLowerInvariant();
+            return t.Contains("html") || t.Contains("javascript") || t.Contains("ecmascript") || t.EndsWith("/xml") || t.EndsWith("+xml");
         }
 
         private static bool IsLocalUrl(HttpContext httpContext, string url)

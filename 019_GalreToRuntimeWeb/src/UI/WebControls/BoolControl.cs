@@ -59,7 +59,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		/// </summary>
 		public override void DataBind()
 		{
-			CreateChildControls();
+			EnsureChildControls();
 			base.DataBind();
 		}
 
@@ -174,12 +174,15 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				trueItem.Attributes["style"] = "white-space:nowrap;";
 				_list.Items.Add(trueItem);
 				
-				if (!Nullable)
+				if (!Nullable && InitiallyTrue)
 					trueItem.Selected = true;
 
 				var falseItem = new ListItem(FalseText, "0");
 				falseItem.Attributes["style"] = "white-space:nowrap;";
 				_list.Items.Add(falseItem);
+
+				if (!Nullable && !InitiallyTrue)
+					falseItem.Selected = true;
 
 				_list.Enabled = !ReadOnly;
 

@@ -207,6 +207,8 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 }
             }
 
+            stringValue = HttpUtility.HtmlEncode(stringValue);
+
             if (stringValue.Length == 0)
             {
                 stringValue = "&nbsp;";
@@ -417,7 +419,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 int index = (int)de.Value;
 
                 if (item.Cells.Count > index)
-                    values[key] = item.Cells[index].Text;
+                    values[key] = HttpUtility.HtmlDecode(item.Cells[index].Text);
             }
         }
 

@@ -86,9 +86,9 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				textbox.Width = picker.Width;
 				textbox.Height = new Unit(18);
 				textbox.Font.CopyFrom(picker.Font);
-				// The substitute text box takes the picker's ID so the client script and postback
+				// The substitute text box takes the picker's client ID so the client script and postback
 				// find it like the picker itself.
-				textbox.ID = picker.ID;
+				textbox.ID = picker.ClientID;
 				// Kept at 7 to match the limit the control's own constructor sets.
 				textbox.MaxLength = 7;
 				textbox.RenderControl(writer);

@@ -55,6 +55,8 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			// when called by the framework.
 			CommandField cmdField = (CommandField)newField;
 			cmdField.ConfirmText = this.ConfirmText;
+			cmdField.EditUrl = this.EditUrl;
+			cmdField.OnClickFormat = this.OnClickFormat;
 			base.CopyProperties(newField);
 		}
 		/// <summary>

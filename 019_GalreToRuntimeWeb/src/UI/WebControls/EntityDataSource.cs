@@ -459,7 +459,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
             {
                 // DataObjectTypeName takes precedence over TypeName. Both lookups pass false for
                 // throwOnError, so an unknown name yields null rather than an exception.
-                if (objectDataSource.DataObjectTypeName != null)
+                if (!string.IsNullOrEmpty(objectDataSource.DataObjectTypeName))
                 {
                     return BuildManager.GetType(objectDataSource.DataObjectTypeName, false, false);
                 }

@@ -345,6 +345,24 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			// the private _values.
 			ExtractValuesRecursive(this, fieldValues, BindOnlyNamingContainers, BindTables);
 			ExtractValuesRecursive();
+
+			if (RemoveEmptyValues)
+			{
+				var empty = new List<object>();
+
+				foreach (DictionaryEntry de in fieldValues)
+				{
+					if (de.Value == null || Convert.IsDBNull(de.Value))
+					{
+						empty.Add(de.Key);
+					}
+				}
+
+				foreach (object key in empty)
+				{
+					fieldValues.Remove(key);
+				}
+			}
 		}
 
 		protected virtual void ExtractValuesRecursive()

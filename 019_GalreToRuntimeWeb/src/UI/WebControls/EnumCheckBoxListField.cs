@@ -172,7 +172,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				else
 				{
 					Label l = new Label();
-					l.EnableViewState = false;
+					l.EnableViewState = true;
 					this.OnInitializing(this, new ControlEventArgs(l, null));
 					cell.Controls.Add(l);
 				}

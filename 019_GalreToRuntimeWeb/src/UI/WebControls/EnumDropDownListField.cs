@@ -162,8 +162,8 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 else
                 {
                     Label lbl = new Label();
-                    // View state is off because the label text is set again on every data bind.
-                    lbl.EnableViewState = false;
+                    // View state keeps the label text across postbacks that do not bind again.
+                    lbl.EnableViewState = true;
                     OnInitializing(this, new ControlEventArgs(lbl, null));
                     cell.Controls.Add(lbl);
                 }

@@ -64,9 +64,8 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 else
                 {
                     Label l = new Label();
-                    // The label's text is set again on every data bind, so it does not need view
-                    // state.
-                    l.EnableViewState = false;
+                    // View state keeps the label text across postbacks that do not bind again.
+                    l.EnableViewState = true;
                     OnInitializing(this, new ControlEventArgs(l, null));
                     cell.Controls.Add(l);
                 }

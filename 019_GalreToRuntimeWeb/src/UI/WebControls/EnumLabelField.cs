@@ -57,6 +57,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
             // The cast relies on CreateField returning this type.
             EnumLabelField ddlf = (EnumLabelField)newField;
             ddlf.EnumTypeName = EnumTypeName;
+            ddlf.DataValueField = DataValueField;
             ddlf.CultureMappings = CultureMappings;
             ddlf.SortExpression = SortExpression;
             ddlf.DecamelizeOptions = DecamelizeOptions;

@@ -1038,6 +1038,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         {
             foreach (string key in HttpContext.Current.Request.QueryString)
             {
+                if (key == null)
+                    continue;
+
                 dictionary[key] = HttpContext.Current.Request.QueryString[key];
             }
         }

@@ -292,6 +292,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		{
 			foreach (string key in collection)
 			{
+				if ((key == null))
+				{
+					continue;
+				}
+
 				// A "cf-data" field (compared without case) is expanded into its named entries
 				// rather than stored under its own key.
 				if (((deserializeWebData)
@@ -1366,7 +1371,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			}
 			else if ((this.CurrentRedirectControl.PreserveForm == PreserveFormType.False))
 			{
-				this.Page.Server.Transfer(this.CurrentRedirectControl.Url);
+				this.Page.Server.Transfer(this.CurrentRedirectControl.Url, false);
 			}
 			else
 			{

@@ -874,9 +874,9 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("function CFEInit_");
-            // The function name uses ID, not ClientID, so two editors with the same ID in
-            // different naming containers would define the same function.
-            sb.Append(this.ID);
+            // The function name uses ClientID, so two editors with the same ID in different
+            // naming containers define distinct functions.
+            sb.Append(this.ClientID);
             sb.Append("(){CFEInit('");
             sb.Append(this.CssClass);
             sb.Append("','");
@@ -901,13 +901,13 @@ namespace GalreTo.Runtime.Web.UI.WebControls
             {
                 sb.Append("CFETrace('init:" + this.ID + "');");
                 sb.Append("CFEInit_");
-                sb.Append(this.ID);
+                sb.Append(this.ClientID);
                 sb.Append("();");
                 foreach (ColorPicker picker in colorPickers)
                 {
                     sb.Append(ColorPicker.GetInitScript(picker, true));
                 }
-                AjaxUtilities.RegisterClientScriptBlock(this, this.GetType(), this.GetType().FullName + ":" + this.ID, sb.ToString(), true);
+                AjaxUtilities.RegisterClientScriptBlock(this, this.GetType(), this.GetType().FullName + ":" + this.ClientID, sb.ToString(), true);
             }
             else
             {
@@ -916,7 +916,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 // attachEvent is used to run init on load; browsers without it will not initialise
                 // the editor.
                 writer.Write("window.attachEvent('onload',CFEInit_");
-                writer.Write(this.ID);
+                writer.Write(this.ClientID);
                 writer.Write(");");
                 writer.Write("</script>");
                 foreach (ColorPicker picker in colorPickers)

@@ -618,7 +618,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
                     TableCell tabCell = new TableCell();
                     tabsRow2.Cells.Add(tabCell);
-                    tabCell.CssClass = tabClass + tabbl;
+                    tabCell.CssClass = tabClass + "-" + tabbl;
                     tabCell.Text = Nbsp;
 
                     TableCell tabCell4 = new TableCell();

@@ -108,6 +108,10 @@ namespace GalreTo.Runtime.Web.Utilities {
                 if (uriString.StartsWith("/") || uriString.StartsWith(@"\")) {
                     return new Uri(UrlHelperScheme + "://a/" + uriString.Substring(1));
                 }
+                int queryIndex = uriString.IndexOf('?');
+                if (queryIndex >= 0) {
+                    return new Uri(UrlHelperScheme + "://r/" + uriString.Substring(0, queryIndex).Replace(".", DotToken) + uriString.Substring(queryIndex));
+                }
                 return new Uri(UrlHelperScheme + "://r/" + uriString.Replace(".", DotToken));
             }
             if (uri.Scheme == UrlHelperScheme) {
@@ -405,7 +409,7 @@ namespace GalreTo.Runtime.Web.Utilities {
             }
 
             if (url.IsAbsolute) {
-                h = new UrlHelper(ToString(false, url.AbsolutePath.Substring(1)));
+                h = new UrlHelper(FullHost + url.AbsolutePath + ToString(false).Substring(FullPath.Length));
             }
             else {
                 h = new UrlHelper(ToString(false, url.AbsolutePath));
@@ -602,7 +606,7 @@ namespace GalreTo.Runtime.Web.Utilities {
             }
             string url = HttpContext.Current.Request.Path;
             if (HttpContext.Current.Request.ApplicationPath != "/") {
-                string relativeUrl = HttpContext.Current.Request.Path.Substring(HttpContext.Current.Request.ApplicationPath.Length + 1);
+                string relativeUrl = HttpContext.Current.Request.Path.Length > HttpContext.Current.Request.ApplicationPath.Length ? HttpContext.Current.Request.Path.Substring(HttpContext.Current.Request.ApplicationPath.Length + 1) : string.Empty;
                 string[] parts = relativeUrl.Split('/');
 
                 CultureInfo culture = null;
@@ -621,7 +625,20 @@ namespace GalreTo.Runtime.Web.Utilities {
                 }
             }
             else {
-                url = HttpContext.Current.Request.ApplicationPath + cultureName + HttpContext.Current.Request.Path;
+                string[] rootParts = HttpContext.Current.Request.Path.Substring(1).Split('/');
+                CultureInfo rootCulture = null;
+                if (rootParts.Length > 1) {
+                    try {
+                        rootCulture = new CultureInfo(rootParts[0]);
+                    }
+                    catch (ArgumentException) { }
+                }
+                if (rootCulture == null) {
+                    url = HttpContext.Current.Request.ApplicationPath + cultureName + HttpContext.Current.Request.Path;
+                }
+                else {
+                    url = HttpContext.Current.Request.ApplicationPath + cultureName + HttpContext.Current.Request.Path.Substring(rootParts[0].Length + 1);
+                }
             }
 
             if (HttpContext.Current.Request.QueryString.Count == 0) {

@@ -188,7 +188,7 @@ namespace GalreTo.Runtime.Web.Utilities {
 			byte[] b = obj as byte[];
 
 			if (b != null) {
-				data = parent.OwnerDocument.CreateElement(obj.GetType().Name);
+				data = parent.OwnerDocument.CreateElement(XmlConvert.EncodeLocalName(obj.GetType().Name));
 				parent.AppendChild(data);
 
 				data.InnerText = ToHexa(b);
@@ -198,7 +198,7 @@ namespace GalreTo.Runtime.Web.Utilities {
 			Array ary = obj as Array;
 
 			if (ary != null) {
-				data = parent.OwnerDocument.CreateElement(obj.GetType().Name);
+				data = parent.OwnerDocument.CreateElement(XmlConvert.EncodeLocalName(obj.GetType().Name));
 				parent.AppendChild(data);
 
 				for (int i = 0; i < ary.Length; i++) {

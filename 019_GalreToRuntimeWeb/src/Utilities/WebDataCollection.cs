@@ -413,6 +413,12 @@ namespace GalreTo.Runtime.Web.Utilities
 					return typeof(UInt32);
 				case WebDataType.UInt64:
 					return typeof(UInt64);
+				case WebDataType.ArrayList:
+					return typeof(ArrayList);
+				case WebDataType.Hashtable:
+					return typeof(Hashtable);
+				case WebDataType.Array:
+					return typeof(Array);
 				case WebDataType.Null:
 					return typeof(Object);
 			}

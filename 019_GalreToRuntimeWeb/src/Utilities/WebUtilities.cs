@@ -526,7 +526,7 @@ namespace GalreTo.Runtime.Web.Utilities
                             }
                             else
                             {
-                                body.Append(application.Request.ServerVariables[var]);
+                                body.Append(HttpUtility.HtmlEncode(application.Request.ServerVariables[var]));
                             }
                             body.Append("</td>" +
                                 "</tr>");
@@ -652,7 +652,7 @@ namespace GalreTo.Runtime.Web.Utilities
                             }
                             else
                             {
-                                body.Append(page.Request.ServerVariables[var]);
+                                body.Append(HttpUtility.HtmlEncode(page.Request.ServerVariables[var]));
                             }
                             body.Append("</td>" +
                                 "</tr>");

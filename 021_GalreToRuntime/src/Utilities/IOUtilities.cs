@@ -111,9 +111,12 @@ namespace GalreTo.Runtime.Utilities
                         SB.Append(Environment.NewLine);
                         lastLines.Add(SB.ToString());
                     }
-                    // End of input leaves currentLine one past the last line, whether or not a
-                    // trailing partial line was kept, so it is stepped back to the last real line.
-                    --currentLine;
+                    // End of input with no trailing partial line leaves currentLine one past the
+                    // last line, so it is stepped back to the last real line.
+                    else
+                    {
+                        --currentLine;
+                    }
                     break;
                 }
                 else if (i == '\n' || i == '\r')

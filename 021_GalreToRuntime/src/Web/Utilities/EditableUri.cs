@@ -457,7 +457,7 @@ namespace GalreTo.Runtime.Web.Utilities
             {
                 // A change to Parameters since the last read rebuilds the text query from the
                 // dictionary. This only happens in relative mode, where the flag is consulted.
-                if (_queryDirty)
+                if (_queryDirty && _absolutePath != null)
                 {
                     _query = _parameters.GetQueryString();
                     _queryDirty = false;
@@ -1542,8 +1542,8 @@ namespace GalreTo.Runtime.Web.Utilities
                         }
 
                         // Values set from the query string were already decoded once in the
-                        // constructor, so this decodes them a second time.
-                        result = WebUtility.UrlDecode(value);
+                        // constructor, so they are returned as they are.
+                        result = value;
                         break;
                     case TypeCode.Empty:
                     case TypeCode.DBNull:

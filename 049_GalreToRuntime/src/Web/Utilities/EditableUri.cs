@@ -339,15 +339,15 @@ namespace GalreTo.Runtime.Web.Utilities
         }
 
         /// <summary>
-        /// When parameters have changed, the getter regenerates the query from them. A regenerated
-        /// value is null if the collection is empty, and then the wrapped Uri's query is returned
-        /// instead.
+        /// In relative mode, when parameters have changed, the getter regenerates the query from
+        /// them. A regenerated value is null if the collection is empty, and then the wrapped Uri's
+        /// query is returned instead.
         /// </summary>
         public virtual string Query
         {
             get
             {
-                if (_queryDirty)
+                if (_queryDirty && _absolutePath != null)
                 {
                     _query = _parameters.GetQueryString();
                     _queryDirty = false;
@@ -1313,8 +1313,9 @@ namespace GalreTo.Runtime.Web.Utilities
 
             /// <summary>
             /// Turns the stored string form back into the requested type. The default value is
-            /// converted to that type first, so a TimeSpan default can be passed on. Strings are
-            /// URL-decoded, and null stays null.
+            /// converted to that type first, so a TimeSpan default can be passed on. Strings were
+            /// already URL-decoded when the query was parsed and are returned as they are; null stays
+            /// null.
             /// </summary>
             private static object Deserialize(string value, Type type, object defaultValue)
             {
@@ -1325,7 +1326,7 @@ namespace GalreTo.Runtime.Web.Utilities
                     case TypeCode.String:
                         if (value == null)
                             return null;
-                        result = HttpUtility.UrlDecode(value);
+                        result = value;
                         break;
 
                     case TypeCode.Object:
@@ -1537,8 +1538,8 @@ namespace GalreTo.Runtime.Web.Utilities
                     throw new ArgumentNullException("name");
                 }
                 _dict[name] = value;
-                // Marks the owner's query as out of date, so that Query and PathAndQuery rebuild
-                // it lazily.
+                // Marks the owner's query as out of date, so that in relative mode Query and
+                // PathAndQuery rebuild it lazily.
                 _uri._queryDirty = true;
             }
 

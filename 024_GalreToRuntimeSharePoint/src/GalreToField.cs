@@ -205,9 +205,9 @@ namespace GalreTo.Runtime.SharePoint
                 case RendererType.FormFieldWrite:
                 case RendererType.FormFieldRead:
                 case RendererType.FormFieldParameter:
-                    // The enum name forms the key, so RendererType.FormFieldRead writes
-                    // "FormFieldRead Renderer Xml".
-                    this.Properties.SetPropertyValue(prefix + rendererType + " Renderer Xml", value);
+                    // The enum name without its "FormField" part forms the key, so
+                    // RendererType.FormFieldRead writes "Read Renderer Xml".
+                    this.Properties.SetPropertyValue(prefix + rendererType.ToString().Substring("FormField".Length) + " Renderer Xml", value);
                     break;
                 default:
                     this.Properties.SetPropertyValue(prefix + "Renderer Xml", value);
@@ -227,10 +227,9 @@ namespace GalreTo.Runtime.SharePoint
                 case RendererType.FormFieldWrite:
                 case RendererType.FormFieldRead:
                 case RendererType.FormFieldParameter:
-                    // The key here is built from the enum name, while ToDescriptor reads fixed
-                    // keys such as "Read Renderer Xml"; the two refer to the same entry only if
-                    // the names match.
-                    return this.Properties.GetPropertyValue<string>(rendererType + " Renderer Xml", null);
+                    // The key here is built from the enum name without its "FormField" part, so
+                    // it matches the fixed keys such as "Read Renderer Xml" that ToDescriptor reads.
+                    return this.Properties.GetPropertyValue<string>(rendererType.ToString().Substring("FormField".Length) + " Renderer Xml", null);
                 case RendererType.Grid:
                 default:
                     return this.Properties.GetPropertyValue<string>("Renderer Xml", null);

@@ -663,12 +663,14 @@ namespace GalreTo.Runtime.SharePoint
                             continue;
 
                         sb.Append(' ');
-                        // Attribute values are written raw inside single quotes, so a value that
-                        // contains a single quote breaks the markup.
+                        // A value that contains a single quote is wrapped in double quotes;
+                        // other values are written inside single quotes.
                         sb.Append(a.LocalName);
-                        sb.Append("='");
+                        char quote = a.Value.Contains("'") ? '"' : '\'';
+                        sb.Append('=');
+                        sb.Append(quote);
                         sb.Append(a.Value);
-                        sb.Append("'");
+                        sb.Append(quote);
                     }
 
                     // An empty element is closed in place; other elements recurse, so nesting
@@ -1032,8 +1034,8 @@ namespace GalreTo.Runtime.SharePoint
                 case UIType.File:
                 case UIType.Blob:
                     // Image and File show 120x120, inline or as a download; XmlDocument and Blob
-                    // show 32x32 as an image. cfProperty is read without a null check, so this
-                    // case needs a property descriptor.
+                    // show 32x32 as an image. The descriptor is read without a null check, so this
+                    // case needs a descriptor.
                     fieldType = typeof(BlobField);
                     controlType = typeof(BlobControl);
                     Web.UI.WebControls.BinaryLargeObjectUrlType urlType;
@@ -1060,7 +1062,7 @@ namespace GalreTo.Runtime.SharePoint
 
                     // "{{0:UrlProperties}}" comes out as "{0:UrlProperties}" after formatting, the
                     // format argument Eval passes on.
-                    attributes = "UIType='" + uiType + "' ContentDisposition='attachment' ImageHeight='" + imageHeight + "' ImageWidth='" + imageWidth + "' c:HttpFileName='<%# Bind(\"" + cfProperty.Name + "\") %>' c:UrlProperties='<%# Eval(\"{0:Name}\", \"{{0:UrlProperties}}\") %>' RendererType='" + rendererType + "' UrlType='" + urlType + "' HandlerPath='" + project.BlobHandlerPath + "'";
+                    attributes = "UIType='" + uiType + "' ContentDisposition='attachment' ImageHeight='" + imageHeight + "' ImageWidth='" + imageWidth + "' c:HttpFileName='<%# Bind(\"" + descriptor.Name + "\") %>' c:UrlProperties='<%# Eval(\"{0:Name}\", \"{{0:UrlProperties}}\") %>' RendererType='" + rendererType + "' UrlType='" + urlType + "' HandlerPath='" + project.BlobHandlerPath + "'";
                     break;
                 case UIType.Html:
                     if (IsWrite(rendererType))

@@ -123,11 +123,12 @@ namespace GalreTo.Runtime.SharePoint
                 return false;
             }
 
-            // Only the list positions are swapped; both Index values stay stale until Fields is
-            // reassigned.
+            // The list positions are swapped and both Index values are updated to match.
             GalreToField temp = _fields[field.Index - 1];
             _fields[field.Index - 1] = _fields[field.Index];
             _fields[field.Index] = temp;
+            temp.Index = field.Index;
+            field.Index = field.Index - 1;
 
             return true;
         }
@@ -149,10 +150,12 @@ namespace GalreTo.Runtime.SharePoint
                 return false;
             }
 
-            // As in MoveFieldUp, the Index values are not updated.
+            // As in MoveFieldUp, the Index values are updated.
             GalreToField temp = _fields[field.Index + 1];
             _fields[field.Index + 1] = _fields[field.Index];
             _fields[field.Index] = temp;
+            temp.Index = field.Index;
+            field.Index = field.Index + 1;
 
             return true;
         }
@@ -163,7 +166,12 @@ namespace GalreTo.Runtime.SharePoint
             {
                 return false;
             }
-            return _fields.Remove(field);
+            bool removed = _fields.Remove(field);
+            for (int i = 0; i < _fields.Count; i++)
+            {
+                _fields[i].Index = i;
+            }
+            return removed;
         }
 
         public GalreToField GetField(string name)
@@ -220,6 +228,7 @@ namespace GalreTo.Runtime.SharePoint
             {
                 throw new ArgumentNullException("field");
             }
+            field.Index = _fields.Count;
             _fields.Add(field);
         }
 

@@ -209,17 +209,18 @@ namespace GalreTo.Runtime.SharePoint
             }
 
             // The swap relies on tab.Index being the tab's current position in _tabs. The swap
-            // does not update Index on either tab, so Index only matches the position again once
-            // Tabs is reassigned.
+            // updates Index on both tabs so it keeps matching the position.
             if (tab.Index <= 0)
             {
                 return false;
             }
 
-            // The two tabs are exchanged in the list only; their Index values stay as they were.
+            // The two tabs are exchanged in the list and their Index values are updated.
             GalreToTab temp = _tabs[tab.Index - 1];
             _tabs[tab.Index - 1] = _tabs[tab.Index];
             _tabs[tab.Index] = temp;
+            temp.Index = tab.Index;
+            _tabs[tab.Index - 1].Index = tab.Index - 1;
 
             return true;
         }
@@ -242,11 +243,12 @@ namespace GalreTo.Runtime.SharePoint
                 return false;
             }
 
-            // As in MoveTabUp, only the list positions change; both Index values stay stale until
-            // Tabs is reassigned.
+            // As in MoveTabUp, the list positions change and both Index values are updated.
             GalreToTab temp = _tabs[tab.Index + 1];
             _tabs[tab.Index + 1] = _tabs[tab.Index];
             _tabs[tab.Index] = temp;
+            temp.Index = tab.Index;
+            _tabs[tab.Index + 1].Index = tab.Index + 1;
 
             return true;
         }
@@ -283,8 +285,9 @@ namespace GalreTo.Runtime.SharePoint
                 preferredName = preferredName + count;
             }
 
-            // The new tab's Index is left unset here; it is set only when Tabs is reassigned.
+            // The new tab's Index is set to its position at the end of the list.
             GalreToTab tabResult = new GalreToTab(preferredName);
+            tabResult.Index = _tabs.Count;
             _tabs.Add(tabResult);
 
             // Each new tab gets one empty column at index 0, so field and column lookups find a

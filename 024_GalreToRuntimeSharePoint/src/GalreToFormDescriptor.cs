@@ -479,7 +479,7 @@ namespace GalreTo.Runtime.SharePoint
             }
             // Top wins over every other position; left and right wrap the form in a one-row table,
             // and bottom applies only when no side position is set.
-            bool buttonAsSide = (options & VirtualControlOptions.FormButtonLeft) == VirtualControlOptions.FormButtonLeft || (options & VirtualControlOptions.FormButtonRight) == VirtualControlOptions.FormButtonRight;
+            bool buttonAsSide = (options & VirtualControlOptions.FormButtonTop) == 0 && ((options & VirtualControlOptions.FormButtonLeft) == VirtualControlOptions.FormButtonLeft || (options & VirtualControlOptions.FormButtonRight) == VirtualControlOptions.FormButtonRight);
 
             StartControl(sb, cfPrefix, "FreeFormView", "_cf_ff");
             sb.Append(" DecamelizeOptions=\"None\"><ItemTemplate>");

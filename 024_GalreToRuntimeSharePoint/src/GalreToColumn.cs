@@ -81,7 +81,7 @@ namespace GalreTo.Runtime.SharePoint
             {
                 // Gives the tab name and the index joined by '\0', which is the key
                 // GalreToForm.GetColumn expects. It throws if Tab is null, as it is after
-                // deserialization and AddNewColumn.
+                // deserialization.
                 return this.Tab.Name + "\0" + this.Index;
             }
         }

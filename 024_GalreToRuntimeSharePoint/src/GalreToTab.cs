@@ -168,9 +168,9 @@ namespace GalreTo.Runtime.SharePoint
         public GalreToColumn AddNewColumn()
         {
             // The new index is the current count, so it is correct only if existing indexes run
-            // from 0 with no gaps. The new column's Tab is not set, so its UniqueId throws until
-            // Tab is assigned.
+            // from 0 with no gaps. The new column's Tab is set so that UniqueId works.
             GalreToColumn newColumn = new GalreToColumn(this.Columns.Length);
+            newColumn.Tab = this;
             _columns.Add(newColumn);
             return newColumn;
         }
@@ -188,11 +188,13 @@ namespace GalreTo.Runtime.SharePoint
                 return false;
             }
 
-            // Only the list positions are swapped; both Index values stay stale, and UniqueId and
+            // The list positions are swapped and both Index values are updated, since UniqueId and
             // GetColumn use Index.
             GalreToColumn temp = _columns[column.Index - 1];
             _columns[column.Index - 1] = _columns[column.Index];
             _columns[column.Index] = temp;
+            temp.Index = column.Index;
+            _columns[temp.Index - 1].Index = temp.Index - 1;
 
             return true;
         }
@@ -210,10 +212,12 @@ namespace GalreTo.Runtime.SharePoint
                 return false;
             }
 
-            // Only the list positions are swapped; both Index values stay as they were.
+            // The list positions are swapped and both Index values are updated.
             GalreToColumn temp = _columns[column.Index + 1];
             _columns[column.Index + 1] = _columns[column.Index];
             _columns[column.Index] = temp;
+            temp.Index = column.Index;
+            _columns[temp.Index + 1].Index = temp.Index + 1;
 
             return true;
         }
@@ -227,8 +231,13 @@ namespace GalreTo.Runtime.SharePoint
 
             // Remove matches by Equals, which for columns compares Index, so the first column with
             // the same Index is removed, which may not be the column passed in. The remaining
-            // indexes are not renumbered.
-            return _columns.Remove(column);
+            // indexes are renumbered.
+            bool removed = _columns.Remove(column);
+            for (int i = 0; i < _columns.Count; i++)
+            {
+                _columns[i].Index = i;
+            }
+            return removed;
         }
 
         public void AddColumn(GalreToColumn column)

@@ -256,7 +256,7 @@ namespace GalreTo.Runtime.SharePoint
         }
 
         /// <summary>
-        /// Drops rules whose role no longer exists, matching names as returned by GetAllRoles().
+        /// Drops rules whose role no longer exists, matching names as returned by GetAllRoles(false).
         /// </summary>
         public void RemoveUnknownRoles()
         {
@@ -266,9 +266,8 @@ namespace GalreTo.Runtime.SharePoint
                 return;
             }
             DistinctDictionary<string> ds = new DistinctDictionary<string>(_accesses.Keys);
-            // GetAllRoles() uses the HTML form here, so a group with a description gives a string
-            // that does not equal its stored key, and its rule is removed.
-            foreach (string role in EntityPartAuthorization.GetAllRoles())
+            // GetAllRoles(false) gives plain names, which match the stored keys.
+            foreach (string role in EntityPartAuthorization.GetAllRoles(false))
             {
                 ds.Remove(role);
             }

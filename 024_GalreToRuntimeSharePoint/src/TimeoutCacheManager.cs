@@ -182,10 +182,11 @@ namespace GalreTo.Runtime.SharePoint
             {
                 throw new ArgumentNullException("key");
             }
-            // This dependency is not registered through AddDependency, so the timer never
+            // This dependency is registered through AddDependency, so the timer
             // invalidates it.
             TimeoutCacheDependency dependency = new TimeoutCacheDependency(part.StorageKey + "$" + key, false);
             HttpContext.Current.Cache.Insert(part.StorageKey + "$" + key, value, dependency);
+            this.AddDependency(dependency);
         }
 
         /// <summary>

@@ -111,9 +111,8 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             {
                 if (format == null)
                 {
-                    // A found null value throws here; use a format to get an empty string for
-                    // null.
-                    return value.ToString();
+                    // A found null value gives an empty string.
+                    return value == null ? string.Empty : value.ToString();
                 }
                 return string.Format(format, value);
             }

@@ -81,7 +81,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             if (string.IsNullOrEmpty(this.ChoiceMethodName) && this._grid.Entity != null && this._grid.Entity.LoadAllMethod != null)
                 this.ChoiceMethodName = this._grid.Entity.LoadAllMethod.Key;
 
-            if (string.IsNullOrEmpty(this.ViewName) && this._grid.Entity != null && this._grid.Entity.DefaultForm != null)
+            if (string.IsNullOrEmpty(this.ViewName) && this._grid.Entity != null && this._grid.Entity.DefaultView != null)
                 this.ViewName = this._grid.Entity.DefaultView.Key;
         }
 

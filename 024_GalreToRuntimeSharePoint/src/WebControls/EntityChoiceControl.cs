@@ -129,9 +129,8 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         MethodName = _gridPart.Entity.LoadAllMethod.Key;
       }
       
-      // The check is on DefaultForm but the value comes from DefaultView, so an entity with a
-      // default form and no default view fails here.
-      if (string.IsNullOrEmpty(ViewName) && _gridPart.Entity != null && _gridPart.Entity.DefaultForm != null)
+      // The view name defaults to the entity's default view, only when the entity has one.
+      if (string.IsNullOrEmpty(ViewName) && _gridPart.Entity != null && _gridPart.Entity.DefaultView != null)
       {
         ViewName = _gridPart.Entity.DefaultView.Key;
       }

@@ -113,7 +113,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
             if (useReflection) {
                 // This picks up a public Count property on types that do not implement
                 // ICollection. The value is converted to int with 0 as the fallback.
-                PropertyInfo count = enumerable.GetType().GetProperty("Count", BindingFlags.Public | BindingFlags.IgnoreCase | BindingFlags.FlattenHierarchy | BindingFlags.GetProperty);
+                PropertyInfo count = enumerable.GetType().GetProperty("Count", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase | BindingFlags.FlattenHierarchy | BindingFlags.GetProperty);
                 if (count != null && count.CanRead) {
                     return ConvertUtilities.ChangeType<int>(count.GetValue(enumerable, null), 0);
                 }

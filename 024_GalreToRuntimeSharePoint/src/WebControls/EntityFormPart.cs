@@ -318,12 +318,12 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
                         if (!string.IsNullOrEmpty(field.Format))
                         {
-                            writer.Write(" <b>" + SR.GetString("format") + "</b>: '" + field.Format + "'");
+                            writer.Write(" <b>" + SR.GetString("format") + "</b>: '" + HttpUtility.HtmlEncode(field.Format) + "'");
                         }
 
                         if ((field.Name != field.DisplayName) && field.ShowLabel)
                         {
-                            writer.Write(" <b>" + SR.GetString("label") + "</b>: '" + field.DisplayName + "'");
+                            writer.Write(" <b>" + SR.GetString("label") + "</b>: '" + HttpUtility.HtmlEncode(field.DisplayName) + "'");
                         }
 
                         if (field.IsLabel)

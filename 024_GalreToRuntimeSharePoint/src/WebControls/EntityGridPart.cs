@@ -668,11 +668,13 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                 return _fields;
             }
             // Setting the fields also rewrites SerializedFields, so the personalized setting stays
-            // in step with the array. A null value is serialized as well.
+            // in step with the array. A null value is serialized as well. The cached array is
+            // dropped, so the getter reloads it from SerializedFields.
             set
             {
                 _fields = value;
                 SerializedFields = GalreToField.SerializeArray(_fields);
+                Project.TimeoutCacheManager.Remove(this, "Fields");
             }
         }
 

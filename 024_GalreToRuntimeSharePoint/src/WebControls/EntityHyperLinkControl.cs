@@ -86,7 +86,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
       writer.Write("<input type=\"hidden\" id=\"");
       writer.Write(GetHiddenTextName());
       writer.Write("\" value=\"");
-      writer.Write(HttpUtility.HtmlEncode(Text));
+      writer.Write(HttpUtility.HtmlEncode(!string.IsNullOrEmpty(NewEntityDisplayName) && !EntityPart.IsOwnerPartValid(this) ? NewEntityDisplayName : Text));
       writer.Write("\" name=\"" + GetHiddenTextName() + "\"></input>");
 
       // The picker icon is drawn only in write mode, where the popup can change the chosen entity.

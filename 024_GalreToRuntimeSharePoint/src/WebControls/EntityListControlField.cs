@@ -285,8 +285,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
         /// <summary>
         /// The grid clones fields through CreateField and then this copy; a new ViewState-backed
-        /// property must be added here or clones lose it. DataSelectedValueFormatField is not among
-        /// the copied values.
+        /// property must be added here or clones lose it.
         /// </summary>
         protected override void CopyProperties(DataControlField newField)
         {
@@ -297,6 +296,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             field.AllowDetach = this.AllowDetach;
             field.AutoPostBack = this.AutoPostBack;
             field.DataSelectedValueField = this.DataSelectedValueField;
+            field.DataSelectedValueFormatField = this.DataSelectedValueFormatField;
             field.DataTextField = this.DataTextField;
             field.DataTextFormatField = this.DataTextFormatField;
             field.DetachedName = this.DetachedName;
@@ -392,8 +392,12 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
             this.OnSelecting(this, new ControlEventArgs(control, dataItem));
             // Evaluate gets an empty string as default when the field is missing, and the result
-            // must equal an item value already in the list.
-            control.SelectedValue = ConvertUtilities.Evaluate(dataItem, key, "", formatKey);
+            // is selected only when it equals an item value already in the list.
+            string selectedValue = ConvertUtilities.Evaluate(dataItem, key, "", formatKey);
+            if (control.Items.FindByValue(selectedValue) != null)
+            {
+                control.SelectedValue = selectedValue;
+            }
             this.OnSelected(this, new ControlEventArgs(control, dataItem));
         }
 

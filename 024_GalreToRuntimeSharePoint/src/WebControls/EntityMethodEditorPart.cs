@@ -198,9 +198,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             _options.Value = EntityPart.Options.ToString();
             _options.DataBind();
 
-            // Only the property is set here; the checkbox took its state from AlwaysShowTabs when
-            // the children were built.
+            // The property and the checkbox both take the part's current value.
             AlwaysShowTabs = EntityPart.AlwaysShowTabs;
+            _alwaysShowTabStrip.Checked = AlwaysShowTabs;
         }
 
         public override bool SafeApplyChanges()

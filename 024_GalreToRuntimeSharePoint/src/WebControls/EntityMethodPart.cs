@@ -320,11 +320,13 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                 {
                     ViewState["MethodName"] = value;
 
-                    // Choosing a different method clears the entity, which in turn clears the
-                    // cached method, form and custom forms through the Entity setter.
+                    // Choosing a different method clears the cached method, form and custom
+                    // forms, while the entity is kept.
                     if (!this.IsLoadingProperties && !this.IsSavingProperties && !IsSecurityRestricted)
                     {
-                        this.Entity = null;
+                        this.CustomForms = null;
+                        this.Method = null;
+                        this.FormName = null;
                     }
                 }
             }
@@ -660,9 +662,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                     }
                     else
                     {
-                        // Throws when the custom form list is empty or cannot be deserialized,
-                        // because GalreToCustomForms is then null.
-                        foreach (GalreToForm form in this.GalreToCustomForms)
+                        // An empty or unparsable custom form list gives no match, because
+                        // GalreToCustomForms is then null.
+                        foreach (GalreToForm form in this.GalreToCustomForms ?? new GalreToForm[0])
                         {
                             if (form.Name == customFormName)
                                 return form.ToDescriptor(this.Entity);

@@ -569,7 +569,12 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 		/// </summary>
 		public virtual void Save()
 		{
-			SaveWebPart(this.StorageId, null);
+			SaveWebPart(this.StorageId, delegate(System.Web.UI.WebControls.WebParts.WebPart part)
+			{
+				EntityPart ep = part as EntityPart;
+				if (ep != null)
+					ep.EntityClrFullTypeName = this.EntityClrFullTypeName;
+			});
 		}
 
 		public delegate void WebPartHandler(System.Web.UI.WebControls.WebParts.WebPart webPart);
@@ -1370,10 +1375,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
         protected virtual void SafeRender(HtmlTextWriter writer)
         {
-            base.Render(writer);
-            // Runs after rendering, so its messages appear in this render only if base.Render
-            // calls RenderContents afterwards; as ordered here they affect later output only.
+            // Runs before rendering, so its messages appear when base.Render calls RenderContents.
             CheckConfiguration();
+            base.Render(writer);
         }
 
         protected virtual void CheckConfiguration()
@@ -1662,9 +1666,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
 			sb.AppendLine("SharePoint Roles: " + roles);
 
-			sb.AppendLine("User Identity:" + SPContext.Current.Web.CurrentUser.Name + ", with Rights C:" + this.UserCanCreate + " R:" + this.UserCanRead + " U:" + this.UserCanWrite + " D:" + this.UserCanDelete);
+			sb.AppendLine("User Identity:" + (SPContext.Current.Web.CurrentUser != null ? SPContext.Current.Web.CurrentUser.Name : null) + ", with Rights C:" + this.UserCanCreate + " R:" + this.UserCanRead + " U:" + this.UserCanWrite + " D:" + this.UserCanDelete);
 
-			sb.AppendLine("User Roles:" + GalreTo.Runtime.Utilities.ConvertUtilities.Concatenate(EntityPartAuthorization.GetRoles(SPContext.Current.Web.CurrentUser), ","));
+			sb.AppendLine("User Roles:" + (SPContext.Current.Web.CurrentUser != null ? GalreTo.Runtime.Utilities.ConvertUtilities.Concatenate(EntityPartAuthorization.GetRoles(SPContext.Current.Web.CurrentUser), ",") : null));
 
 			sb.AppendLine("WebPart " + this.GetType().AssemblyQualifiedName);
 

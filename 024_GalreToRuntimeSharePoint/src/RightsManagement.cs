@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using GalreTo.Runtime.Utilities;
 using System.Security.Principal;
 using System.Collections;
+using System.Web;
 using System.Web.Security;
 using Microsoft.SharePoint;
 
@@ -400,14 +401,14 @@ namespace GalreTo.Runtime.SharePoint
         }
 
         /// <summary>
-        /// When htmlFormat is true, a group description is appended as HTML after the name;
-        /// NormalizeRoleName strips it off again.
+        /// When htmlFormat is true, names and descriptions are HTML-encoded and a group description
+        /// is appended as HTML after the name; NormalizeRoleName strips it off and decodes again.
         /// </summary>
         public static IEnumerable<string> GetAllRoles(bool htmlFormat)
         {
             if (Roles.Enabled)
             {
-                return Roles.GetAllRoles();
+                return htmlFormat ? Array.ConvertAll<string, string>(Roles.GetAllRoles(), HttpUtility.HtmlEncode) : Roles.GetAllRoles();
             }
 
             List<string> roles = new List<string>();
@@ -415,11 +416,11 @@ namespace GalreTo.Runtime.SharePoint
             string roleName;
             foreach (SPGroup group in SPContext.Current.Web.Groups)
             {
-                roleName = group.Name;
+                roleName = htmlFormat ? HttpUtility.HtmlEncode(group.Name) : group.Name;
                 if (htmlFormat &&
                     (!String.IsNullOrEmpty(group.Description)))
                 {
-                    roleName += "<br/><span style=\"color:#B2B2B2;\">" + group.Description + "</span>";
+                    roleName += "<br/><span style=\"color:#B2B2B2;\">" + HttpUtility.HtmlEncode(group.Description) + "</span>";
                 }
                 roles.Add(roleName);
             }
@@ -470,8 +471,8 @@ namespace GalreTo.Runtime.SharePoint
         }
 
         /// <summary>
-        /// Cuts everything from the first '&lt;', so "Editors&lt;br/&gt;..." becomes "Editors"; a
-        /// name that itself contains '&lt;' is cut as well.
+        /// Takes a name in the HTML form of GetAllRoles(true): cuts everything from the first '&lt;'
+        /// and decodes the rest, so "R&amp;amp;D&lt;br/&gt;..." becomes "R&amp;D".
         /// </summary>
         public static string NormalizeRoleName(string name)
         {
@@ -482,9 +483,9 @@ namespace GalreTo.Runtime.SharePoint
             int index = name.IndexOf('<');
             if (index >= 0)
             {
-                return name.Substring(0, index);
+                return HttpUtility.HtmlDecode(name.Substring(0, index));
             }
-            return name;
+            return HttpUtility.HtmlDecode(name);
         }
 
         private static void Merge(List<EntityPartRoleAccess> list, IEnumerable<string> roles, Dictionary<string, EntityPartRoleAccess> definedAccesses)

@@ -52,6 +52,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             BoundField field = new BoundField();
             field.DataField = "RoleName";
             field.HeaderText = SR.GetString("roleName");
+            // The names come HTML-encoded from GetAllRoles(), with their description markup.
             field.HtmlEncode = false;
             this._grid.Columns.Add(field);
 
@@ -206,11 +207,11 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
         protected override void OnPreRender(EventArgs e)
         {
-            // A read-only dialog skips the base pre-render entirely.
+            // A read-only dialog disables the anonymous checkbox.
             if (this.ReadOnly)
                 this._anonymous.Enabled = false;
-            else
-                base.OnPreRender(e);
+
+            base.OnPreRender(e);
         }
 
         private bool IsAnonymous

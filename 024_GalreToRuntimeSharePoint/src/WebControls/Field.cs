@@ -126,6 +126,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             // ReplacementString and ReadOnly are plain properties, not ViewState, so they only
             // keep their values through this copy or through markup.
             field.ReplacementString = this.ReplacementString;
+            field.ReadOnly = this.ReadOnly;
             base.CopyProperties(newField);
         }
 

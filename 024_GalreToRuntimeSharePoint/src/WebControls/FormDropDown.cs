@@ -68,6 +68,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             {
                 if (String.Compare(item.Value, UnselectName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    ClearSelection();
                     item.Selected = true;
                     return true;
                 }
@@ -95,6 +96,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             {
                 if (String.Compare(item.Value, formName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    ClearSelection();
                     item.Selected = true;
                     return true;
                 }
@@ -114,7 +116,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
             Items.Clear();
 
-            ListItem item = new ListItem(SR.GetString("editorPartNoForm", UnselectName));
+            ListItem item = new ListItem(SR.GetString("editorPartNoForm", UnselectName), UnselectName);
             Items.Add(item);
 
             // With neither entity nor method, only the "no form" item remains.

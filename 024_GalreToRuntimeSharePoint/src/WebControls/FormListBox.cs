@@ -29,6 +29,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             foreach (ListItem item in this.Items)
                 if (string.Compare(item.Value, FormListBox.UnselectValue, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    this.ClearSelection();
                     item.Selected = true;
                     return true;
                 }
@@ -61,6 +62,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             foreach (ListItem item in this.Items)
                 if (string.Compare(item.Value, formName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    this.ClearSelection();
                     item.Selected = true;
                     return true;
                 }

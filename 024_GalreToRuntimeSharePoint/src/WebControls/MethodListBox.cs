@@ -63,6 +63,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             {
                 if (string.Compare(item.Value, UnselectValue, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    ClearSelection();
                     item.Selected = true;
                     return true;
                 }
@@ -93,6 +94,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             {
                 if (string.Compare(item.Value, methodName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    ClearSelection();
                     item.Selected = true;
                     return true;
                 }

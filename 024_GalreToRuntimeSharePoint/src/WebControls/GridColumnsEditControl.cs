@@ -221,7 +221,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             column3.HeaderStyle.Font.Bold = true;
             column3.FirstIndex = 1;
             // Action fields take no position, so the range covers non-action fields only, e.g. 7
-            // fields with 2 actions gives positions 1 to 6. Reading Fields here also fills
+            // fields with 2 actions gives positions 1 to 5. Reading Fields here also fills
             // _actionsCount.
             column3.LastIndex = column3.FirstIndex + (Fields != null ? Fields.Length : 0) - this._actionsCount;
             column3.DataField = nameof(GalreToField.Index);
@@ -291,6 +291,11 @@ namespace GalreTo.Runtime.SharePoint.WebControls
 
                 foreach (Pair<int, int> swap in swaps)
                 {
+                    if (this.Fields[swap.First].Index == swap.First)
+                    {
+                        continue;
+                    }
+
                     GalreToField field = this.Fields[swap.First];
                     this.Fields[swap.First] = this.Fields[swap.Second];
                     this.Fields[swap.Second] = field;

@@ -111,7 +111,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             }
 
             IFormEntityPart formPart = properties as IFormEntityPart;
-            if (formPart != null && !(formPart is EntityMethodPart))
+            if (formPart != null && !(formPart is EntityMethodPart) && _formsListBox != null)
             {
                 formPart.FormName = _formsListBox.FormName;
             }

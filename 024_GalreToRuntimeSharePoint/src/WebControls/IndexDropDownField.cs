@@ -125,11 +125,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             // A missing or unconvertible value gives -1, which leaves the default selection in
             // place.
             int index = (int)ConvertUtilities.Evaluate(o, DataField, typeof(int), -1);
-            if (index >= 0 && list.Items.Count > 0)
+            if (index >= 0 && index < list.Items.Count)
             {
-                // The data value is used as a position in the list, not as an item's text, so it
-                // matches only when FirstIndex is 0; a value at or beyond the item count makes the
-                // assignment fail.
+                // The data value is used as a position in the list, as the callers bind a 0-based
+                // Index; a value at or beyond the item count leaves the default selection in place.
                 list.SelectedIndex = index;
             }
          }

@@ -21,7 +21,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         {
             // Holds the private event key of GridView, read through reflection, so
             // OnSelectedIndexChanged can look up the handlers under it.
-            this.EventSelectedIndexChanged = typeof(GridView).GetField("EventSelectedIndexChanged", BindingFlags.GetField | BindingFlags.Instance | BindingFlags.NonPublic);
+            this.EventSelectedIndexChanged = typeof(GridView).GetField("EventSelectedIndexChanged", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
         }
 
         public static bool Is35SP1

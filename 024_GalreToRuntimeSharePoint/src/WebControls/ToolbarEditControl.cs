@@ -50,9 +50,9 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                         _buttons = GalreToButton.DeserializeArray(this.EntityPart.TempStore, false);
                     }
 
-                    // An empty or missing working copy falls back to the saved buttons, so
-                    // deleting the last button on a redirected page brings back the saved list.
-                    if (_buttons == null || _buttons.Length == 0)
+                    // A missing working copy falls back to the saved buttons; an empty one is kept,
+                    // so deleting the last button on a redirected page leaves the list empty.
+                    if (_buttons == null)
                     {
                         _buttons = this.EntityPart.Buttons;
                     }
@@ -176,8 +176,8 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             indf.HeaderStyle.ForeColor = System.Drawing.Color.Black;
             indf.HeaderStyle.Font.Bold = true;
             indf.FirstIndex = 1;
-            // The position list runs from 1 to the button count plus one, so three buttons give
-            // choices 1 to 4.
+            // The position list runs from 1 to the button count, so three buttons give
+            // choices 1 to 3.
             indf.LastIndex = indf.FirstIndex + (this.Buttons == null ? 0 : this.Buttons.Length);
             indf.DataField = "Index";
             indf.HeaderText = Resources.SR.GetString("position");
@@ -250,6 +250,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
                 // one was, rather than the others shifting along.
                 foreach (Pair<int, int> change in changes)
                 {
+                    if (this.Buttons[change.First].Index == change.First)
+                    {
+                        continue;
+                    }
                     temp = this.Buttons[change.First];
                     this.Buttons[change.First] = this.Buttons[change.Second];
                     this.Buttons[change.Second] = temp;

@@ -65,6 +65,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             {
                 if (string.Compare(item.Value, UnselectValue, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    ClearSelection();
                     item.Selected = true;
                     return true;
                 }
@@ -98,6 +99,7 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             {
                 if (string.Compare(item.Value, ViewName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
+                    ClearSelection();
                     item.Selected = true;
                     return true;
                 }

@@ -317,11 +317,19 @@ namespace GalreTo.Runtime.ServiceHost
                 throw new InvalidOperationException();
             }
             
-            // An exception from EnsureOpenedHost propagates and leaves the status at StartPending.
-            // Later Start and Stop calls then both throw.
+            // An exception from EnsureOpenedHost propagates after the status returns to Stopped,
+            // so a later Start can try again.
             _status = ServiceControllerStatus.StartPending;
 
-            EnsureOpenedHost();
+            try
+            {
+                EnsureOpenedHost();
+            }
+            catch
+            {
+                _status = ServiceControllerStatus.Stopped;
+                throw;
+            }
 
             _status = ServiceControllerStatus.Running;
         }

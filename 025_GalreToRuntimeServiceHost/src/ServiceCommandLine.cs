@@ -94,8 +94,9 @@ namespace GalreTo.Runtime.ServiceHost {
             // "/port:8" for "port", hence name.Length + 3.
             if (arg.Length < name.Length + 3) return;
             if ('/' != arg[0] && '-' != arg[0]) return;
-            // The comparison ignores case and the separator character is never checked, so
+            // The comparison ignores case and the separator may be ':' or '=', so
             // "/port=8" matches as well as "/port:8".
+            if (':' != arg[name.Length + 1] && '=' != arg[name.Length + 1]) return;
             if (string.Compare(arg.Substring(1, name.Length), name.ToLower(), true, CultureInfo.InvariantCulture) == 0) {
                 argValue = arg.Substring(name.Length + 2, arg.Length - name.Length - 2);
             }
@@ -104,6 +105,7 @@ namespace GalreTo.Runtime.ServiceHost {
         static void GetEnumArg(string arg, string name, ref Enum argValue) {
             if (arg.Length < name.Length + 3) return;
             if ('/' != arg[0] && '-' != arg[0]) return;
+            if (':' != arg[name.Length + 1] && '=' != arg[name.Length + 1]) return;
             if (string.Compare(arg.Substring(1, name.Length), name.ToLower(), true, CultureInfo.InvariantCulture) == 0) {
                 try {
                     // A value that does not parse into the enum is ignored and the previous value
@@ -122,6 +124,7 @@ namespace GalreTo.Runtime.ServiceHost {
         static void GetBoolArg(string arg, string name, ref bool argValue) {
             if (arg.Length < name.Length + 1) return;
             if ('/' != arg[0] && '-' != arg[0]) return;
+            if (arg.Length > name.Length + 1 && ':' != arg[name.Length + 1] && '=' != arg[name.Length + 1]) return;
             if (string.Compare(arg.Substring(1, name.Length), name.ToLower(), true, CultureInfo.InvariantCulture) == 0) {
                 argValue = true;
             }
@@ -137,6 +140,7 @@ namespace GalreTo.Runtime.ServiceHost {
         static void GetIntArg(string arg, string name, ref int argValue) {
             if (arg.Length < name.Length + 3) return;
             if ('/' != arg[0] && '-' != arg[0]) return;
+            if (':' != arg[name.Length + 1] && '=' != arg[name.Length + 1]) return;
             if (string.Compare(arg.Substring(1, name.Length), name.ToLower(), true, CultureInfo.InvariantCulture) == 0) {
                 try {
                     // A value that is not a valid Int32, including one that overflows, is ignored

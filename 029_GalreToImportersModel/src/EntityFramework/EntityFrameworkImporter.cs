@@ -456,10 +456,11 @@ namespace GalreTo.Importers.Model.EntityFramework
             if (!relationship.StartsWith(DefaultNamespace) && !relationship.StartsWith(this.DefaultNamespaceAlias))
                 throw new NotSupportedException();
 
-            // The prefix length comes from the alias when one is set, otherwise from the
-            // namespace. For example, "Model.FK_Person_Organization" with namespace "Model" gives
-            // "FK_Person_Organization".
-            string associationName = relationship.Substring(((this.DefaultNamespaceAlias ?? DefaultNamespace) + ".").Length);
+            // The prefix length comes from the namespace when the value is qualified by it,
+            // otherwise from the alias. For example, "Model.FK_Person_Organization" with namespace
+            // "Model" gives "FK_Person_Organization".
+            string prefix = relationship.StartsWith(DefaultNamespace + ".") ? DefaultNamespace : (this.DefaultNamespaceAlias ?? DefaultNamespace);
+            string associationName = relationship.Substring((prefix + ".").Length);
 
             return this.ConceptualSchemaElement.SelectSingleNode("edm:Association[@Name = '"+associationName+"']", Constants.EdmxNamespaceManager(Version)) as XmlElement;
         }
@@ -554,10 +555,12 @@ namespace GalreTo.Importers.Model.EntityFramework
 
             // find the related property
             Property relatedProperty = null;
-            // The related property is the first property on the target entity whose stored element
-            // has the same Relationship value.
+            // The related property is the first other property on the target entity whose stored
+            // element has the same Relationship value.
             foreach (Property prop in toEntity.Properties)
             {
+                if (prop == property)
+                    continue;
                 object propertyElementObject;
                 if (prop.Data.TryGetValue("http://www.sytara.com/codefluent/importers.ef/2010/1:element", out propertyElementObject))
                 {

@@ -23,6 +23,27 @@ namespace GalreTo.Producers.UI
         private static Dictionary<string, TemplateDirectory> _cache = new Dictionary<string, TemplateDirectory>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
+        /// Paths whose base chain is being built on the current thread.
+        /// </summary>
+        [ThreadStatic]
+        private static List<string> _building;
+
+        private static bool IsBeingBuilt(string directoryPath)
+        {
+            if (_building != null)
+            {
+                foreach (string path in _building)
+                {
+                    if (IOUtilities.PathIsEqual(path, directoryPath))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Returns the cached instance for this path, building and storing it on first use; later
         /// changes to the manifest are not seen.
         /// </summary>
@@ -88,15 +109,26 @@ namespace GalreTo.Producers.UI
                             // The base is a sibling folder: for "C:\T\Web" with base="Core" this
                             // gives "C:\T\Core".
                             string baseDirectoryPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(directoryPath), baseName);
-                            // Only a direct self-reference is rejected; a longer loop such as A to
-                            // B to A is not caught here and recurses through the constructor.
-                            if (IOUtilities.PathIsEqual(baseDirectoryPath, this.DirectoryPath))
+                            // A self-reference, or a longer loop such as A to B to A, is rejected.
+                            if (IOUtilities.PathIsEqual(baseDirectoryPath, this.DirectoryPath) || IsBeingBuilt(baseDirectoryPath))
                             {
                                 throw new CodeFluentUIProducerException(Resources.SR.GetString("cyclicTemplateDirectory", this.DirectoryPath));
                             }
                             // Built directly rather than through the cache, so each derived
                             // template re-reads its base manifests.
-                            BaseDirectory = new TemplateDirectory(baseDirectoryPath);
+                            if (_building == null)
+                            {
+                                _building = new List<string>();
+                            }
+                            _building.Add(this.DirectoryPath);
+                            try
+                            {
+                                BaseDirectory = new TemplateDirectory(baseDirectoryPath);
+                            }
+                            finally
+                            {
+                                _building.RemoveAt(_building.Count - 1);
+                            }
                         }
 
                         // An empty or whitespace name attribute becomes null rather than falling

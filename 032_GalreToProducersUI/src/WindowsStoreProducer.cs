@@ -132,7 +132,7 @@ namespace GalreTo.Producers.UI
 #pragma warning restore 612,618
         public virtual string BaseServicesUrl {
             get {
-                return XmlUtilities.GetAttribute<string>(this.Element, "baseServicesUrl", Path.Combine(this.ServerUrl, "Services"));
+                return XmlUtilities.GetAttribute<string>(this.Element, "baseServicesUrl", this.ServerUrl.TrimEnd('/') + "/Services");
             }
             set {
                 XmlUtilities.SetAttribute(this.Element, "baseServicesUrl", value);

@@ -65,7 +65,10 @@ namespace NetworkInfoViewer
 			if (e.Url.ToString() != StringTable.GetString(1826))
 			{
 				this.wb.Visible = true;
-				this.lbl_Loading.Visible = false;
+				if (this.lbl_Loading != null)
+				{
+					this.lbl_Loading.Visible = false;
+				}
 			}
 		}
 

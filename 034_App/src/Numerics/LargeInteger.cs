@@ -782,7 +782,7 @@ namespace Numerics {
             right = NormalizeObject(right);
             if (IsLess(left, right))
             {
-                return (LargeInteger)left;
+                return leftSign ? (LargeInteger)NegateObject(left) : (LargeInteger)left;
             }
             LargeInteger quotient;
             LargeInteger remainder;

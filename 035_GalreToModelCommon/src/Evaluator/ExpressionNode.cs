@@ -453,7 +453,7 @@ namespace GalreTo.Model.Common.Evaluator
         }
 
         /// <summary>
-        /// Returns 0 when the operands are equal and the CompareTo result when they are comparable.
+        /// Returns 0 when the operands are equal and the sign of the CompareTo result when they are comparable.
         /// Returns -2 when exactly one side is null, when CompareTo throws, or when a
         /// non-comparable pair is unequal.
         /// </summary>
@@ -491,7 +491,7 @@ namespace GalreTo.Model.Common.Evaluator
             {
                 try
                 {
-                    result = comp.CompareTo(rightValue);
+                    result = Math.Sign(comp.CompareTo(rightValue));
                 }
                 catch
                 {
@@ -547,9 +547,11 @@ namespace GalreTo.Model.Common.Evaluator
                 case ExpressionType.IsGreaterThanOrEqualTo:
                     return Compare(namedObjects) >= 0;
                 case ExpressionType.IsLesserThan:
-                    return Compare(namedObjects) < 0;
+                    int lessResult = Compare(namedObjects);
+                    return lessResult < 0 && lessResult != -2;
                 case ExpressionType.IsLesserThanOrEqualTo:
-                    return Compare(namedObjects) <= 0;
+                    int lessOrEqualResult = Compare(namedObjects);
+                    return lessOrEqualResult <= 0 && lessOrEqualResult != -2;
                 // Both operands are read as strings. Two nulls count as a match, and a null left
                 // with a non-null right does not.
                 case ExpressionType.StartsWith:
@@ -563,6 +565,8 @@ namespace GalreTo.Model.Common.Evaluator
                             return true;
                         return false;
                     }
+                    if (right is null)
+                        return false;
                     // StartsWith(string) here uses current-culture comparison, not ordinal
                     // comparison.
                     return left.StartsWith(right);

@@ -134,7 +134,7 @@ namespace GalreTo.Model.Common.Evaluator
                                 else if (parser.TokenSymbol.Name == "HexLiteral")
                                 {
                                     // Create a value node for a hexadecimal literal and attach to the token ...
-                                    parser.TokenSyntaxNode = new ValueNode("0x" + ConvertUtilities.ToInt32(parser.TokenString, 0));
+                                    parser.TokenSyntaxNode = new ValueNode(Convert.ToInt32(parser.TokenString, 16));
                                 }
                                 else if (parser.TokenSymbol.Name == "DateLiteral")
                                 {

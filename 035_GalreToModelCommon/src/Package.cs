@@ -488,6 +488,7 @@ namespace GalreTo.Model.Common
 			}
 			else
 			{
+				this.IsArchive = true;
 				this.IsArchive = ExtractFiles();
 			}
 
@@ -1299,8 +1300,8 @@ namespace GalreTo.Model.Common
                             }
                             else
                             {
-                                destination = Path.Combine(directoryPath, externalPath);
-                                source = Path.Combine(part.Package.DirectoryPath, externalPath);
+                                destination = CombinePartPath(directoryPath, externalPath);
+                                source = CombinePartPath(part.Package.DirectoryPath, externalPath);
                             }
                         }
                         catch // Invalid mapping

@@ -152,10 +152,11 @@ namespace GalreTo.Model.Common.Templating
                 // exception is reported here.
                 if (exception is CodeFluentTemplateRuntimeException)
                 {
-                    // The inner exception is visited here and again at the end of this method, so
-                    // its entries appear twice in the result.
+                    // The inner exception is visited here, and the method returns so it is not
+                    // visited again at the end of this method.
                     if (exception.InnerException != null)
                         AddInformation(list, exception.InnerException);
+                    return;
                 }
                 else
                 {

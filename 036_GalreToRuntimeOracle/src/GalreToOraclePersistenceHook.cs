@@ -204,7 +204,12 @@ namespace GalreTo.Runtime.Oracle
                         // empty string, which is cached.
                         _defaultSchema = "{0}";
                     }
-                    _defaultSchema = string.Format(_defaultSchema, ConnectionStringUser);
+                    string user = ConnectionStringUser;
+                    if (user != null && !user.StartsWith("\"", StringComparison.Ordinal))
+                    {
+                        user = user.ToUpperInvariant();
+                    }
+                    _defaultSchema = string.Format(_defaultSchema, user);
                 }
                 return _defaultSchema;
             }

@@ -469,8 +469,8 @@ namespace GalreTo.Runtime.PostgreSQL
             if (Persistence.BaseCommand.Transaction == null)
             {
                 Persistence.BeginTransaction();
-                // The flag is never reset in this class, so later commands on the same hook that
-                // use another transaction are also committed.
+                // The flag is cleared when the command completes, so later commands on the same
+                // hook that use another transaction are not committed here.
                 _automaticTransaction = true;
             }
             return null;
@@ -489,6 +489,7 @@ namespace GalreTo.Runtime.PostgreSQL
                     Persistence.RollbackTransaction();
                 }
             }
+            _automaticTransaction = false;
         }
     }
 }

@@ -268,8 +268,8 @@ namespace GalreTo.Runtime.PostgreSQL.Management
                 case "tinterval":
                 case "interval":
                     sqlCodeFluentType.ClrType = typeof(TimeSpan);
-                    // Intervals map to TimeSpan but are given DbType.Int64.
-                    sqlCodeFluentType.DbType = System.Data.DbType.Int64;
+                    // Intervals map to TimeSpan; DbType.Object lets the provider infer the interval type from the value.
+                    sqlCodeFluentType.DbType = System.Data.DbType.Object;
                     sqlCodeFluentType.UIType = UIType.TimeSpan;
                     break;
                 case "xml":

@@ -88,10 +88,15 @@ namespace GalreTo.Runtime.MySQL.Management
             // Backticks in the name are doubled so the name stays one quoted identifier.
             string createDatabase = "CREATE DATABASE `" + (this.Name == null ? null : this.Name.Replace("`", "``")) + "`";
 
-            this.ExecuteNonQuery(createDatabase);
-
-            stringBuilder.Database = connectionStringDatabaseName;
-            this.ConnectionString = stringBuilder.ConnectionString;
+            try
+            {
+                this.ExecuteNonQuery(createDatabase);
+            }
+            finally
+            {
+                stringBuilder.Database = connectionStringDatabaseName;
+                this.ConnectionString = stringBuilder.ConnectionString;
+            }
 
             // Reloading the variables sets Exists to true, and clearing the pools drops
             // connections opened without the database.

@@ -361,11 +361,16 @@ namespace GalreTo.Runtime.PostgreSQL.Management
 
             // This uses Name, which was read from the connection string, and not the builder's
             // Database value.
-            this.ExecuteNonQuery("CREATE DATABASE \"" + EscapeIdentifierDouble(this.Name) + "\";");
-
-            // now we restore
-            builder.Database = database;
-            base.ConnectionString = builder.ConnectionString;
+            try
+            {
+                this.ExecuteNonQuery("CREATE DATABASE \"" + EscapeIdentifierDouble(this.Name) + "\";");
+            }
+            finally
+            {
+                // now we restore
+                builder.Database = database;
+                base.ConnectionString = builder.ConnectionString;
+            }
 
             // The refresh sets Exists and IsConnected again against the new database.
             this.ReadInformation(true);

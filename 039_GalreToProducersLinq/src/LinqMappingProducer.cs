@@ -426,9 +426,9 @@ namespace GalreTo.Producers.Linq
                                     cac.Arguments.Add(new CodeAttributeArgument("Name", new CodePrimitiveExpression("[" + column.Name + "]")));
                                     cac.Arguments.Add(new CodeAttributeArgument("Storage", new CodePrimitiveExpression(kpd.PrivateField.Name)));
 
-                                    // Nullability defaults to the key property's first column and
-                                    // can be changed with canBeNull on that property's element.
-                                    cac.Arguments.Add(new CodeAttributeArgument("CanBeNull", new CodePrimitiveExpression(XmlUtilities.GetAttribute(kpd.Property.Element, "canBeNull", Constants.LinqProducerNamespaceUri, kpd.Property.Columns[0].IsNullable))));
+                                    // Nullability defaults to the matched foreign key column and
+                                    // can be changed with canBeNull on the key property's element.
+                                    cac.Arguments.Add(new CodeAttributeArgument("CanBeNull", new CodePrimitiveExpression(XmlUtilities.GetAttribute(kpd.Property.Element, "canBeNull", Constants.LinqProducerNamespaceUri, column.IsNullable))));
 
                                     // UpdateCheck defaults to Never, so the column takes no part
                                     // in the concurrency check unless updateCheck says otherwise
@@ -461,8 +461,8 @@ namespace GalreTo.Producers.Linq
 
                             ca.Arguments.Add(new CodeAttributeArgument("ThisKey", new CodePrimitiveExpression(thisKey)));
 
-                            // IsForeignKey is only set for one-to-one relations.
-                            if (pd.Property.ProjectRelation.RelationType == RelationType.OneToOne)
+                            // IsForeignKey is set for one-to-one and many-to-one relations.
+                            if (pd.Property.ProjectRelation.RelationType == RelationType.OneToOne || pd.Property.ProjectRelation.RelationType == RelationType.ManyToOne)
                             {
                                 ca.Arguments.Add(new CodeAttributeArgument("IsForeignKey", new CodePrimitiveExpression(true)));
                             }

@@ -590,9 +590,8 @@ namespace GalreTo.Producers.Office
         {
             if (entity == null) throw new ArgumentNullException("entity");
 
-            // An entity with no key properties passes the count check and then fails here with an
-            // index error, because KeyProperties[0] does not exist.
-            if (entity.KeyProperties.Count > 1)
+            // An entity with no key properties, or with more than one, is not compatible.
+            if (entity.KeyProperties.Count != 1)
                 return false;
 
             // Only a single key of System.Int32 qualifies. The generated row ID and the

@@ -638,7 +638,7 @@ namespace GalreTo.Producers.SharePoint
 					string rt = Path.GetPathRoot(this._sharePointAssembliesReferencePath);
 					if (rt != null)
 					{
-						if (!rt.StartsWith("\\") && !Path.IsPathRooted(this._sharePointAssembliesReferencePath))
+						if (!rt.StartsWith("\\"))
 						{
 							string rt2 = Path.GetPathRoot(this.WebConfigFilePath);
 							if (rt2 != null && rt2.StartsWith("\\"))

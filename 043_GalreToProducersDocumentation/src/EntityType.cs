@@ -743,7 +743,8 @@ namespace GalreTo.Producers.Documentation
                                 if (MatchingParameters(parameters, method.Parameters))
                                 {
                                     System.Text.StringBuilder parameterNames = new System.Text.StringBuilder();
-                                    BuildTypeName(keyValuePair.Key, keyValuePair.Key, parameterNames);
+                                    Type ownerType = keyValuePair.Key.IsGenericType ? keyValuePair.Key.GetGenericTypeDefinition() : keyValuePair.Key;
+                                    BuildTypeName(ownerType, ownerType, parameterNames);
                                     parameterNames.Append('.');
                                     
                                     parameterNames.Append(methodInfo.Name);
@@ -971,11 +972,13 @@ namespace GalreTo.Producers.Documentation
                         if (parameters.Length != 0)
                         {
                             parameterNames.Append('{');
-                            // No separator is appended between generic arguments, so a type with
-                            // two or more arguments produces its argument names back to back
-                            // inside the braces.
+                            // Generic arguments are separated by commas inside the braces.
                             for (int i = 0; i < parameters.Length; i++)
                             {
+                                if (i != 0)
+                                {
+                                    parameterNames.Append(',');
+                                }
                                 BuildTypeName(baseType, parameters[i], parameterNames);
                             }
                             parameterNames.Append('}');

@@ -120,9 +120,18 @@ namespace GalreTo.Producers.WebSite
 				dictionary[ControlDefinitionMappingStackDictionaryKeyName] = stack;
 			}
 
-			// Nothing pops entries, so the stack only grows for the lifetime of the context
-			// dictionary.
+			// Entries are popped when the template run ends, so Last is the innermost template
+			// currently running.
 			stack.Add(this);
+		}
+
+		private static void Pop(IDictionary dictionary)
+		{
+			// Removed from the shared stack itself, which a copied context dictionary still holds.
+			ControlDefinitionMappingStack stack = GetStack(dictionary);
+			if (stack == null || stack.Count == 0) return;
+
+			stack.RemoveLast();
 		}
 
 		/// <summary>
@@ -162,7 +171,14 @@ namespace GalreTo.Producers.WebSite
 			// when resolving prefixes.
 			this.Push(context);
 
-			BaseProducer.RunTemplate(_producer, _controlFileMapping.Template, writer, BaseProducer.GetCultureFromContext(context), control.ProductionFlags, context);
+			try
+			{
+				BaseProducer.RunTemplate(_producer, _controlFileMapping.Template, writer, BaseProducer.GetCultureFromContext(context), control.ProductionFlags, context);
+			}
+			finally
+			{
+				Pop(context);
+			}
 		}
 
 		/// <summary>
@@ -180,6 +196,8 @@ namespace GalreTo.Producers.WebSite
 			context["ControlDefinition"] = controlDefinition;
 			this.Push(context);
 
+			try
+			{
 			using(GeneratedFile f = new GeneratedFile(_producer.Project, targetPath))
 			{
 				// A file edited since it was generated is kept unless the definition asks to
@@ -196,6 +214,11 @@ namespace GalreTo.Producers.WebSite
 
 					BaseProducer.RunTemplate(_producer, _controlFileMapping.Template, f.Writer, BaseProducer.GetCultureFromContext(context), controlDefinition.ProductionFlags, context);
 				}
+			}
+			}
+			finally
+			{
+				Pop(context);
 			}
 		}
 
@@ -533,6 +556,14 @@ namespace GalreTo.Producers.WebSite
 		internal void Add(ControlDefinitionMapping controlDefinitionMapping)
 		{
 			_list.Add(controlDefinitionMapping);
+		}
+
+		/// <summary>
+		/// Internal so only ControlDefinitionMapping.Pop can remove entries.
+		/// </summary>
+		internal void RemoveLast()
+		{
+			_list.RemoveAt(_list.Count - 1);
 		}
 
 		/// <summary>

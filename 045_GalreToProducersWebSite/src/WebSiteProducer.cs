@@ -1157,6 +1157,9 @@ namespace GalreTo.Producers.WebSite
             XmlUtilities.SetAttribute(dump1, "rendererType", rendererFileMapping.RendererType.ToString());
             XmlUtilities.SetAttribute(dump1, "redirect", rendererFileMapping.Redirect);
             XmlUtilities.SetAttribute(dump1, "key", rendererFileMapping.Key);
+            if (rendererFileMapping.Template == null)
+                return;
+
             XmlElement template = this._mappingsDump.CreateElement("template");
             dump1.AppendChild(template);
             XmlUtilities.SetAttribute(template, "tempFilePath", rendererFileMapping.Template.TempFilePath);

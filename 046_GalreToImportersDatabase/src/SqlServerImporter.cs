@@ -157,7 +157,7 @@ namespace GalreTo.Importers.Database
             standardMappers.Add(new TypeMapper("datetime2", "datetime"));
             standardMappers.Add(new TypeMapper("datetimeoffset", "datetime"));
 
-            standardMappers.Add(new TypeMapper("float", "float"));
+            standardMappers.Add(new TypeMapper("float", "double"));
             standardMappers.Add(new TypeMapper("real", "float"));
             standardMappers.Add(new TypeMapper("image", "blob"));
             standardMappers.Add(new TypeMapper("binary", "byte[]"));
@@ -169,6 +169,7 @@ namespace GalreTo.Importers.Database
             standardMappers.Add(new TypeMapper("uniqueidentifier", "guid"));
 
             standardMappers.Add(new TypeMapper("numeric", "decimal"));
+            standardMappers.Add(new TypeMapper("decimal", "decimal"));
 
             return standardMappers.ToArray();
         }

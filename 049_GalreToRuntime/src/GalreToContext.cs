@@ -9,7 +9,7 @@ namespace GalreTo.Runtime
 	public partial class GalreToContext : IDisposable
 	{
         /// <summary>
-        /// This lock is never taken; the slot dictionary below is used without any locking.
+        /// Guards access to the slot dictionary below.
         /// </summary>
         private static object _sync = new object();
 
@@ -80,11 +80,14 @@ namespace GalreTo.Runtime
 
             GalreToContext saved = null;
 
-            _slots.TryGetValue(slotName, out saved);
-            if (saved == null)
+            lock (_sync)
             {
-                saved = new GalreToContext(slotName, false);
-                _slots.Add(slotName, saved);
+                _slots.TryGetValue(slotName, out saved);
+                if (saved == null)
+                {
+                    saved = new GalreToContext(slotName, false);
+                    _slots.Add(slotName, saved);
+                }
             }
 
             return saved;

@@ -301,7 +301,7 @@ namespace GalreTo.Runtime.ServiceModel
                     type = _syncInterfaceType.Name;
                 }
 
-                action = ns + "/" + type + "/" + name;
+                action = ns + (ns.EndsWith("/") ? "" : "/") + type + "/" + name;
             }
 
             properties.Add(opc.GetType().GetProperty("Action"));

@@ -184,7 +184,7 @@ namespace GalreTo.Runtime.Web.Utilities
             }
             set
             {
-                if (value != null && value[0] != '#')
+                if (!string.IsNullOrEmpty(value) && value[0] != '#')
                 {
                     value = '#' + value;
                 }
@@ -320,7 +320,7 @@ namespace GalreTo.Runtime.Web.Utilities
                 }
                 else
                 {
-                    extra = _uri.Fragment;
+                    extra = extra ?? _uri.Fragment;
                 }
                 return extra;
             }
@@ -420,7 +420,7 @@ namespace GalreTo.Runtime.Web.Utilities
             {
                 // Splits the value at the first ':' into user name and password. Everything after
                 // it, including any later ':', becomes the password.
-                UriBuilder builder = new UriBuilder(value, _uri.Host, _uri.Port, _uri.AbsolutePath, ExtraValue);
+                UriBuilder builder = new UriBuilder(_uri.Scheme, _uri.Host, _uri.Port, _uri.AbsolutePath, ExtraValue);
 
                 // apply user/password
                 if (!string.IsNullOrEmpty(value))

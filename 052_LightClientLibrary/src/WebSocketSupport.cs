@@ -97,7 +97,8 @@ public static class WebSocketSupport
                 await InitializeWebSocketAsync(s_token).ConfigureAwait(false);
                 // Resubscribes with the last bucket list; this call also stores that list again.
                 // If no subscription was ever made, s_bucketIds is null here.
-                await SubscribeToBucketsAsync(s_bucketIds).ConfigureAwait(false);
+                if (s_bucketIds != null)
+                    await SubscribeToBucketsAsync(s_bucketIds).ConfigureAwait(false);
             }
             catch (WebSocketException ex)
             {
@@ -107,9 +108,17 @@ public static class WebSocketSupport
                 WebSocket = new ClientWebSocket() { Options = { KeepAliveInterval = TimeSpan.FromSeconds(15) } };
                 await Task.Delay(1000).ConfigureAwait(false);
 
-                // try to reconnect
-                await InitializeWebSocketAsync(s_token).ConfigureAwait(false);
-                await SubscribeToBucketsAsync(s_bucketIds).ConfigureAwait(false);
+                try
+                {
+                    // try to reconnect
+                    await InitializeWebSocketAsync(s_token).ConfigureAwait(false);
+                    if (s_bucketIds != null)
+                        await SubscribeToBucketsAsync(s_bucketIds).ConfigureAwait(false);
+                }
+                catch (Exception reconnectEx)
+                {
+                    loggingService.LogError(reconnectEx, "Websocket exception");
+                }
 
             }
             catch (Exception ex)
@@ -117,13 +126,22 @@ public static class WebSocketSupport
                 //log the generic exception
                 loggingService.LogError(ex, "Websocket exception");
 
-                // The socket is reused here, not replaced, so reconnecting through
-                // InitializeWebSocketAsync depends on its current state.
+                // The socket is replaced here, because a used ClientWebSocket cannot connect again.
+                WebSocket.Dispose();
+                WebSocket = new ClientWebSocket() { Options = { KeepAliveInterval = TimeSpan.FromSeconds(15) } };
                 await Task.Delay(1000).ConfigureAwait(false);
 
-                // try to reconnect
-                await InitializeWebSocketAsync(s_token).ConfigureAwait(false);
-                await SubscribeToBucketsAsync(s_bucketIds).ConfigureAwait(false);
+                try
+                {
+                    // try to reconnect
+                    await InitializeWebSocketAsync(s_token).ConfigureAwait(false);
+                    if (s_bucketIds != null)
+                        await SubscribeToBucketsAsync(s_bucketIds).ConfigureAwait(false);
+                }
+                catch (Exception reconnectEx)
+                {
+                    loggingService.LogError(reconnectEx, "Websocket exception");
+                }
 
             }
         }

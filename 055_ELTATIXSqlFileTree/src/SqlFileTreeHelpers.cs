@@ -121,14 +121,14 @@ public static class SqlFileTreeHelpers
                     if (!itemsWithOldPrefix.Any())
                     {
                         LoggingService.LogInfo("Not found any item from folder " + oldFullPath);
+                        await context.SaveChangesAsync().ConfigureAwait(false);
                         return;
                     }
 
                     foreach (var dependingItem in itemsWithOldPrefix)
                     {
-                        // Replace substitutes every occurrence of oldPrefix in the string, not
-                        // only the leading one.
-                        dependingItem.prefix = dependingItem.prefix.Replace(oldPrefix, newParentPrefix);
+                        // Only the leading oldPrefix is substituted.
+                        dependingItem.prefix = newParentPrefix + dependingItem.prefix.Substring(oldPrefix.Length);
                     }
 
                     await context.SaveChangesAsync().ConfigureAwait(false);
@@ -516,12 +516,18 @@ public static class SqlFileTreeHelpers
                     // the save. This is so the client's own write to the file is not picked up as
                     // a local change.
                     Item.SetFileWatcherLocker(fullPath, false);
-                    await fullPath.WriteGuidAndLocalPathMarkersIfNotTheSameAsync(response.ObjectGuid).ConfigureAwait(false);
-                    item.guid = response.ObjectGuid;
-                    item.key = response.NewKey;
-                    await context.SaveChangesAsync().ConfigureAwait(false);
-                    await connection.CloseAsync().ConfigureAwait(false);
-                    Item.ReleaseFileWatcherLocker(fullPath);
+                    try
+                    {
+                        await fullPath.WriteGuidAndLocalPathMarkersIfNotTheSameAsync(response.ObjectGuid).ConfigureAwait(false);
+                        item.guid = response.ObjectGuid;
+                        item.key = response.NewKey;
+                        await context.SaveChangesAsync().ConfigureAwait(false);
+                        await connection.CloseAsync().ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        Item.ReleaseFileWatcherLocker(fullPath);
+                    }
                 }
             }
         }
@@ -573,14 +579,17 @@ public static class SqlFileTreeHelpers
                     }
 
                     Item.SetFileWatcherLocker(fullPath, false);
-                    await new FileInfo(fullPath).WriteInfoAboutNewFileVersionAsync(newItem.version, newItem.guid).ConfigureAwait(true);
-                    // This mutates the caller's newItem before its values are copied.
-                    newItem.author_name = newItem.author_name.ToHexString().ToLower(CultureInfo.CurrentCulture);
-                    newItem.author_tel = newItem.author_tel.ToHexString().ToLower(CultureInfo.CurrentCulture);
-                    item.UpdateItemPropertiesFrom(newItem);
-                    await context.SaveChangesAsync().ConfigureAwait(false);
-                    await connection.CloseAsync().ConfigureAwait(false);
-                    Item.ReleaseFileWatcherLocker(fullPath);
+                    try
+                    {
+                        await new FileInfo(fullPath).WriteInfoAboutNewFileVersionAsync(newItem.version, newItem.guid).ConfigureAwait(true);
+                        item.UpdateItemPropertiesFrom(newItem);
+                        await context.SaveChangesAsync().ConfigureAwait(false);
+                        await connection.CloseAsync().ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        Item.ReleaseFileWatcherLocker(fullPath);
+                    }
                 }
             }
         }
@@ -726,11 +735,11 @@ public static class SqlFileTreeHelpers
         }
 
         // The loop iterates over a copy so that removing from optimizedItems is allowed. An item
-        // is dropped when another item's different prefix is a leading part of its own. An item
-        // with an empty prefix therefore removes every item with a non-empty prefix.
+        // is dropped when its prefix starts with another item's prefix followed by the hex of
+        // that item's name, that is when it lies below that item.
         foreach (Item item in optimizedItems.ToList())
         {
-            if (optimizedItems.Any(x => item.prefix.StartsWith(x.prefix, StringComparison.Ordinal) && x.prefix != item.prefix))
+            if (optimizedItems.Any(x => item.prefix.StartsWith(x.prefix + x.orig_name.ToHexPrefix(), StringComparison.Ordinal) && x.prefix != item.prefix))
             {
                 optimizedItems.Remove(item);
             }
@@ -789,9 +798,15 @@ public static class SqlFileTreeHelpers
                     if (!newItem.is_dir)
                     {
                         Item.SetFileWatcherLocker(localPath, false);
-                        FileInfo realFileInfo = new(localPath);
-                        await realFileInfo.WriteInfoAboutNewFileVersionAsync(syncedItem.version, syncedItem.guid).ConfigureAwait(false);
-                        Item.ReleaseFileWatcherLocker(localPath);
+                        try
+                        {
+                            FileInfo realFileInfo = new(localPath);
+                            await realFileInfo.WriteInfoAboutNewFileVersionAsync(syncedItem.version, syncedItem.guid).ConfigureAwait(false);
+                        }
+                        finally
+                        {
+                            Item.ReleaseFileWatcherLocker(localPath);
+                        }
                     }
 
                     await connection.CloseAsync().ConfigureAwait(false);

@@ -537,8 +537,14 @@ public static class SqlFileTreeMethods
         if (count > 0)
         {
           Item.SetFileWatcherLocker(fileName, false);
-          await fileName.WriteInAdsAsync(file.guid, AdsStreamType.FileGuid).ConfigureAwait(false);
-          Item.ReleaseFileWatcherLocker(fileName);
+          try
+          {
+            await fileName.WriteInAdsAsync(file.guid, AdsStreamType.FileGuid).ConfigureAwait(false);
+          }
+          finally
+          {
+            Item.ReleaseFileWatcherLocker(fileName);
+          }
         }
         
         sqlContext.items.Add(file);
@@ -775,11 +781,17 @@ public static class SqlFileTreeMethods
               Item.SetFileWatcherLocker(pathToLocalDir, true);
               Item.SetFileWatcherLocker(newPath, true);
               
-              Directory.Move(pathToLocalDir, newPath);
+              try
+              {
+                Directory.Move(pathToLocalDir, newPath);
 
-              await newPath.WriteGuidAndLocalPathMarkersIfNotTheSameAsync(null).ConfigureAwait(false);
-              Item.ReleaseFileWatcherLocker(newPath);
-              Item.ReleaseFileWatcherLocker(pathToLocalDir);
+                await newPath.WriteGuidAndLocalPathMarkersIfNotTheSameAsync(null).ConfigureAwait(false);
+              }
+              finally
+              {
+                Item.ReleaseFileWatcherLocker(newPath);
+                Item.ReleaseFileWatcherLocker(pathToLocalDir);
+              }
 
               LoggingService.LogInfo($"Directory {pathToLocalDir} was renamed to {possiblyRenamedOrMovedDir.orig_name} from server");
               createdList = SqlFileTreeHelpers.RemoveRedundantItems(createdList, possiblyRenamedOrMovedDir);

@@ -89,8 +89,14 @@ namespace ELTATIX.SqlFileTree
                     // The watcher lock is held around writing the folder's id so that the stream
                     // write does not raise a change event that loops back here.
                     Item.SetFileWatcherLocker(fullPath);
-                    var id = await fullPath.CheckGuidAndMakeNewIfNullAsync().ConfigureAwait(false);
-                    Item.ReleaseFileWatcherLocker(fullPath);
+                    try
+                    {
+                        var id = await fullPath.CheckGuidAndMakeNewIfNullAsync().ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        Item.ReleaseFileWatcherLocker(fullPath);
+                    }
                 }
                 else // Adding a FILE
                 {
@@ -119,8 +125,14 @@ namespace ELTATIX.SqlFileTree
                 if (string.IsNullOrEmpty(localPathMarker))
                 {
                     Item.SetFileWatcherLocker(fullPath);
-                    await fullPath.WriteGuidAndLocalPathMarkersIfNotTheSameAsync().ConfigureAwait(false);
-                    Item.ReleaseFileWatcherLocker(fullPath);
+                    try
+                    {
+                        await fullPath.WriteGuidAndLocalPathMarkersIfNotTheSameAsync().ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        Item.ReleaseFileWatcherLocker(fullPath);
+                    }
                 }
             }
             catch (Exception ex)
@@ -205,10 +217,16 @@ namespace ELTATIX.SqlFileTree
                 }
                 await context.SaveChangesAsync().ConfigureAwait(false);
                 Item.SetFileWatcherLocker(newFullPath);
-                // The local path marker is rewritten so it points to the new location after the
-                // rename.
-                await newFullPath.WriteInAdsAsync(newFullPath, AdsStreamType.LocalPathMarker).ConfigureAwait(false);
-                Item.ReleaseFileWatcherLocker(newFullPath);
+                try
+                {
+                    // The local path marker is rewritten so it points to the new location after the
+                    // rename.
+                    await newFullPath.WriteInAdsAsync(newFullPath, AdsStreamType.LocalPathMarker).ConfigureAwait(false);
+                }
+                finally
+                {
+                    Item.ReleaseFileWatcherLocker(newFullPath);
+                }
             }
             catch (Exception ex)
             {

@@ -40,5 +40,13 @@ namespace GalreTo.Tests.Database
                 form.Close();
             }
         }
+
+        // A loaded string that signs in with a user and password keeps doing so.
+        [Fact]
+        public void SqlServerStringKeepsItsSqlSignIn()
+        {
+            ConnectionStringObject value = ConnectionStringObject.CreateObject(DatabaseSystem.SqlServer, "Server=db;Database=shop;User ID=sales;Password=secret");
+            Assert.Equal("Server=db;Database=shop;User ID=sales;Password=secret", value.ToString(true));
+        }
     }
 }

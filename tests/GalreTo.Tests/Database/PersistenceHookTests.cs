@@ -13,8 +13,9 @@ namespace GalreTo.Tests.Database
     public class PersistenceHookTests
     {
         // Creates the database with the script, then calls customer_LoadByName("Bob", 1) through a
-        // persistence configured with the hook, as generated code does, and returns the names read.
-        private static List<string> CallThroughHook(string kind, string connectionString, string connectionType, string hookType, string script)
+        // persistence configured with the hook, as generated code does, and returns the names read;
+        // then runs more on the same persistence.
+        private static List<string> CallThroughHook(string kind, string connectionString, string connectionType, string hookType, string script, Action<GalreToPersistence, GalreTo.Runtime.Database.Management.Database> more = null)
         {
             var database = GalreTo.Runtime.Database.Management.Database.Get(kind, connectionString);
             database.Create();
@@ -38,6 +39,7 @@ namespace GalreTo.Tests.Database
                         names.Add(reader.GetString(reader.GetOrdinal("name")));
                 }
                 persistence.CompleteCommand();
+                more?.Invoke(persistence, database);
                 database.ClearPools();
                 return names;
             }
@@ -58,16 +60,37 @@ namespace GalreTo.Tests.Database
             Assert.Equal(new[] { "Bob" }, names);
         }
 
+        private const string PostgreSqlConnectionType = "Npgsql.NpgsqlConnection, Npgsql";
+        private const string PostgreSqlHookType = "GalreTo.Runtime.PostgreSQL.CodeFluentPostgreSQLPersistenceHook, GalreTo.Runtime.PostgreSQL";
+        private const string PostgreSqlScript =
+            "CREATE TABLE customer (id int PRIMARY KEY, name varchar(50) NOT NULL, active smallint NOT NULL)\n//\n" +
+            "INSERT INTO customer VALUES (1, 'Ann', 1), (2, 'Bob', 1), (3, 'Bob', 0)\n//\n" +
+            "CREATE FUNCTION \"customer_LoadByName\"(\"#name\" varchar, \"#active\" smallint) RETURNS TABLE(id int, name varchar)\n" +
+            "AS $$ SELECT c.id, c.name FROM customer c WHERE c.name = $1 AND c.active = $2 $$ LANGUAGE sql\n//\n";
+
         [Fact]
         public void PostgreSqlFunctionReturnsRows()
         {
             string cs = "Server=127.0.0.1;Port=5432;User Id=galreto;Password=galreto;Database=galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            List<string> names = CallThroughHook("postgresql", cs, "Npgsql.NpgsqlConnection, Npgsql", "GalreTo.Runtime.PostgreSQL.CodeFluentPostgreSQLPersistenceHook, GalreTo.Runtime.PostgreSQL",
-                "CREATE TABLE customer (id int PRIMARY KEY, name varchar(50) NOT NULL, active smallint NOT NULL)\n//\n" +
-                "INSERT INTO customer VALUES (1, 'Ann', 1), (2, 'Bob', 1), (3, 'Bob', 0)\n//\n" +
-                "CREATE FUNCTION \"customer_LoadByName\"(\"#name\" varchar, \"#active\" smallint) RETURNS TABLE(id int, name varchar)\n" +
-                "AS $$ SELECT c.id, c.name FROM customer c WHERE c.name = $1 AND c.active = $2 $$ LANGUAGE sql\n//\n");
+            List<string> names = CallThroughHook("postgresql", cs, PostgreSqlConnectionType, PostgreSqlHookType, PostgreSqlScript);
             Assert.Equal(new[] { "Bob" }, names);
+        }
+
+        // After a read that got its transaction from the hook, a transaction the caller opens is
+        // still the caller's to commit or roll back.
+        [Fact]
+        public void PostgreSqlHookLeavesTheCallersTransactionOpen()
+        {
+            string cs = "Server=127.0.0.1;Port=5432;User Id=galreto;Password=galreto;Database=galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            CallThroughHook("postgresql", cs, PostgreSqlConnectionType, PostgreSqlHookType, PostgreSqlScript, (persistence, database) =>
+            {
+                persistence.BeginTransaction();
+                persistence.CreateTextCommand("INSERT INTO customer VALUES (4, 'Cid', 1)");
+                persistence.ExecuteNonQuery();
+                persistence.CompleteCommand();
+                persistence.RollbackTransaction();
+                Assert.Equal(0L, database.ExecuteScalar<long>("SELECT count(*) FROM customer WHERE name = 'Cid'", -1L));
+            });
         }
     }
 }

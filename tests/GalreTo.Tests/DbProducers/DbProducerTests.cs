@@ -1,7 +1,11 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
 using GalreTo.Model;
 using GalreTo.Producers.Database.Oracle;
 using GalreTo.Producers.PostgreSQL;
+using GalreTo.Producers.SqlServer;
 using Xunit;
 
 namespace GalreTo.Tests.DbProducers
@@ -49,6 +53,24 @@ namespace GalreTo.Tests.DbProducers
             Assert.Equal("\"Customer\"", producer.EscapeIdentifier("\"Customer\""));
             Assert.Equal("a_b", producer.EscapeIdentifier("a\"b", false));
             Assert.Equal(PostgreSQLProducer.MaxObjectLength, producer.EscapeIdentifier(new string('x', 100), false).Length);
+        }
+
+        // Scripts written under a culture with a comma decimal separator still use a point in number literals.
+        [Fact]
+        public void SqlServerDecimalValueIsWrittenWithAPoint()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                StringWriter writer = new StringWriter();
+                InstanceProducer.ProduceValue(new SqlServerProducer(), writer, null, 1.5m, null);
+                Assert.Equal("1.5", writer.ToString());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

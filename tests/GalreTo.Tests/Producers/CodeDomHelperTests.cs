@@ -49,5 +49,15 @@ namespace GalreTo.Tests.Producers
             Assert.Contains("out System.Int32 value", code);
             Assert.Contains("goto done;", code);
         }
+
+        // A load-by method is flagged as part of the service interface, not its type.
+        [Fact]
+        public void LoadByMethodIsPartOfTheServiceInterface()
+        {
+            CodeTypeDeclaration type = new CodeTypeDeclaration("Order");
+            CodeMemberMethod method = new CodeMemberMethod { Name = "LoadByCustomer" };
+            UserData.SetLoadBy(type, method);
+            Assert.True(UserData.IsPartOfServiceInterface(method));
+        }
     }
 }

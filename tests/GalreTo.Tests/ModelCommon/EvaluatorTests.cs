@@ -18,6 +18,24 @@ namespace GalreTo.Tests.ModelCommon
             Assert.Equal(7, Parser.Evaluate("1 + 2 * 3", null));
         }
 
+        [Fact]
+        public void HexLiteralIsAnInteger()
+        {
+            Assert.Equal(31, Parser.Evaluate("0x1F", null));
+            Assert.Equal(15, Parser.Evaluate("0xFF & 15", null));
+        }
+
+        // A null operand is neither lesser nor greater than a value, and starts with nothing.
+        [Fact]
+        public void NullOperandMakesOrderingAndLikeFalse()
+        {
+            Hashtable objects = new Hashtable { { "BaseType", new Shape() } };
+
+            Assert.False(Parser.Parse("BaseType.Name < 'x'").Evaluate<bool>(objects, true));
+            Assert.False(Parser.Parse("'x' <= BaseType.Name").Evaluate<bool>(objects, true));
+            Assert.False(Parser.Parse("'x' like BaseType.Name").Evaluate<bool>(objects, true));
+        }
+
         [Theory]
         [InlineData("BaseType.Name =")]
         [InlineData("1 $ 2")]

@@ -1,7 +1,10 @@
+using System;
 using System.CodeDom;
+using System.IO;
 using System.Linq;
 using GalreTo.Model.Code;
 using GalreTo.Producers.CodeDom;
+using GalreTo.Producers.UI;
 using Xunit;
 
 namespace GalreTo.Tests.Producers
@@ -58,6 +61,27 @@ namespace GalreTo.Tests.Producers
             CodeMemberMethod method = new CodeMemberMethod { Name = "LoadByCustomer" };
             UserData.SetLoadBy(type, method);
             Assert.True(UserData.IsPartOfServiceInterface(method));
+        }
+
+        // Two UI template folders whose manifests name each other as base are refused as a cycle.
+        [Fact]
+        public void TemplateFoldersBasedOnEachOtherRaiseCyclicError()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "ui-tpl-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                foreach (string[] pair in new[] { new[] { "Web", "Core" }, new[] { "Core", "Web" } })
+                {
+                    Directory.CreateDirectory(Path.Combine(root, pair[0]));
+                    File.WriteAllText(Path.Combine(root, pair[0], TemplateDirectory.ManifestFileName), "<template base=\"" + pair[1] + "\" />");
+                }
+
+                Assert.Throws<CodeFluentUIProducerException>(() => new TemplateDirectory(Path.Combine(root, "Web")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
         }
     }
 }

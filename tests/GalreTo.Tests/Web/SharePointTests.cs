@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Web;
 using GalreTo.Runtime.SharePoint;
 using GalreTo.Runtime.SharePoint.WebControls;
 using GalreTo.Runtime.UI;
+using Microsoft.SharePoint;
 using Xunit;
 
 namespace GalreTo.Tests.Web
@@ -49,6 +51,40 @@ namespace GalreTo.Tests.Web
         }
     }
 
+    /// <summary>
+    /// On a site with the group "R&amp;D" (described "Research"), writes the group as the rights dialog lists it, the
+    /// name cut back from that, and the roles of a rule for the group left by RemoveUnknownRoles, one a line.
+    /// </summary>
+    public class RightsHandler : IHttpHandler
+    {
+        public bool IsReusable { get { return false; } }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            SPSite site = new SPSite("http://localhost/");
+            SPGroup group = new SPGroup();
+            group.Name = "R&D";
+            group.Description = "Research";
+            site.RootWeb.Groups.Add(group);
+            SPContext.Current = new SPContext(site, site.RootWeb);
+
+            foreach (string role in EntityPartAuthorization.GetAllRoles())
+            {
+                context.Response.Write(role + "\n" + EntityPartAuthorization.NormalizeRoleName(role) + "\n");
+            }
+
+            EntityPartRoleAccess rule = new EntityPartRoleAccess();
+            rule.RoleName = "R&D";
+            rule.Read = EntityPartAccess.Allow;
+            EntityPartAuthorization auth = EntityPartAuthorization.Merge(null, new Dictionary<string, EntityPartRoleAccess> { { rule.RoleName, rule } });
+            auth.RemoveUnknownRoles();
+            foreach (EntityPartRoleAccess access in auth.Accesses)
+            {
+                context.Response.Write(access.RoleName + "\n");
+            }
+        }
+    }
+
     public class SharePointTests
     {
         [Fact]
@@ -68,6 +104,14 @@ namespace GalreTo.Tests.Web
             Assert.True(text.Contains("MasterPageFile=\"~/_layouts/dialog.master\""), text);
             Assert.Contains("<cf:GridColumnsEditControl", text);
 
+        }
+
+        [Fact]
+        public void RightsKeepTheRuleOfAGroupWithADescription()
+        {
+            AspNetHost host = AspNetHost.Create("<system.web><httpHandlers><add verb=\"*\" path=\"rights.ashx\" type=\"GalreTo.Tests.Web.RightsHandler, GalreTo.Tests\"/></httpHandlers></system.web>");
+            string text = host.Send("GET", "rights.ashx", null, null).Text;
+            Assert.Equal("R&amp;D<br/><span style=\"color:#B2B2B2;\">Research</span>\nR&D\nR&D\n", text);
         }
     }
 }

@@ -30,6 +30,19 @@ namespace GalreTo.Tests.ModelCommon
             Assert.Throws<CodeFluentTemplateException>(() => template.Build());
         }
 
+        // A template that turns off warnings-as-errors builds and runs although its code raises a warning.
+        [Fact]
+        public void WarningDoesNotFailBuildWhenTemplateAllowsIt()
+        {
+            Template template = new Template();
+            template.StartToken = "<%";
+            template.EndToken = "%>";
+            template.LoadText("<%@ Template Language=\"CSharp\" treatWarningsAsErrors=\"false\" %><% int unused = 1; %>ok", TemplateOptions.RefreshCache);
+            template.Build();
+
+            Assert.Equal("ok", template.Run(new Hashtable()));
+        }
+
         // In loop mode a template with the producer parameter (as the template producers make it) writes each item's file
         // through the CodeDom producer's GeneratedFile: the code it generates for the loop compiles.
         [Fact]

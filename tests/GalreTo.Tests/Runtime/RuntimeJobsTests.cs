@@ -225,5 +225,22 @@ namespace GalreTo.Tests.Runtime
             Assert.Equal(typeof(System.Data.SqlClient.SqlConnection).AssemblyQualifiedName, context.Persistence.TypeName);
             Assert.Same(context, context.Persistence.Context);
         }
+
+        // An unsigned 16-bit value above 32767 goes into a SQL Server parameter with its value.
+        [Fact]
+        public void Persistence_SqlServerParameterKeepsLargeUInt16()
+        {
+            GalreToPersistence persistence = GalreToContext.Get("UInt16Test").Persistence;
+            persistence.CreateTextCommand("SELECT @p");
+            Assert.Equal(40000, persistence.AddRawParameter("@p", (ushort)40000).Value);
+        }
+
+        // Rich text keeps the text after a unicode character's fallback and honours an outer uc count.
+        [Fact]
+        public void Rtf_ExtractTextSkipsOnlyTheUnicodeFallback()
+        {
+            Assert.Equal("caf\u00e9 au lait", RtfReader.ExtractText(@"{\rtf1 caf\u233\'e9 au lait}"));
+            Assert.Equal("x\u2014 end", RtfReader.ExtractText(@"{\rtf1{\fonttbl{\f0 Arial;}}\uc2 {\b x}\u8212ab end}"));
+        }
     }
 }

@@ -60,6 +60,37 @@ namespace GalreTo.Tests.Database
             Assert.Equal(new[] { "Bob" }, names);
         }
 
+        // A text query's reader stays open until the caller completes the command.
+        [Fact]
+        public void MySqlTextQueryReaderReturnsRows()
+        {
+            string cs = "Server=127.0.0.1;Port=3306;Uid=galreto;Pwd=galreto;Database=galreto_" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var database = GalreTo.Runtime.Database.Management.Database.Get("mysql", cs);
+            database.Create();
+            try
+            {
+                database.RunScript(new MemoryStream(Encoding.UTF8.GetBytes("CREATE TABLE customer (id INT NOT NULL PRIMARY KEY, name VARCHAR(50) NOT NULL)\n//\nINSERT INTO customer VALUES (1, 'Ann'), (2, 'Bob')\n//\n")), StatementReaderOptions.RemoveEmptyLines);
+                GalreToContext context = GalreToContext.Get("texttest" + Guid.NewGuid().ToString("N"));
+                context.Configuration.Element.SetAttribute("connectionString", cs);
+                context.Configuration.Element.SetAttribute("persistenceTypeName", "MySql.Data.MySqlClient.MySqlConnection, MySql.Data");
+                context.Configuration.Element.SetAttribute("persistenceHookTypeName", "GalreTo.Runtime.MySQL.CodeFluentMySQLPersistenceHook, GalreTo.Runtime.MySQL");
+
+                var names = new List<string>();
+                using (IDataReader reader = context.Persistence.ExecuteReader("SELECT name FROM customer ORDER BY id"))
+                {
+                    while (reader.Read())
+                        names.Add(reader.GetString(0));
+                }
+                context.Persistence.CompleteCommand();
+                database.ClearPools();
+                Assert.Equal(new[] { "Ann", "Bob" }, names);
+            }
+            finally
+            {
+                database.Remove();
+            }
+        }
+
         private const string PostgreSqlConnectionType = "Npgsql.NpgsqlConnection, Npgsql";
         private const string PostgreSqlHookType = "GalreTo.Runtime.PostgreSQL.CodeFluentPostgreSQLPersistenceHook, GalreTo.Runtime.PostgreSQL";
         private const string PostgreSqlScript =

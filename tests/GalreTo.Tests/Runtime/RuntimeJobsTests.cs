@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -50,6 +51,24 @@ namespace GalreTo.Tests.Runtime
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "out", "a.bin")));
             Assert.Equal("hello", File.ReadAllText(Path.Combine(dir, "out", "sub", "b.txt")));
             Assert.Throws<IOException>(() => new ZipFile(Path.Combine(dir, "missing.zip"), ZipFile.Mode.Read));
+        }
+
+        // A folder packed at the archive root with a password gives encrypted entries.
+        [Fact]
+        public void Zip_FolderAddedWithPasswordIsEncrypted()
+        {
+            string dir = NewTempDir();
+            Directory.CreateDirectory(Path.Combine(dir, "src"));
+            File.WriteAllText(Path.Combine(dir, "src", "a.txt"), "secret");
+            string zip = Path.Combine(dir, "x.zip");
+            using (ZipFile file = new ZipFile(zip, ZipFile.Mode.Overwrite))
+            {
+                file.AddDirectory(Path.Combine(dir, "src"), null, false, false, "pw", ZipFile.DefaultBufferSize);
+            }
+            using (ZipFile file = new ZipFile(zip, ZipFile.Mode.Read))
+            {
+                Assert.Equal(1, Assert.Single(file.Entries).Flags & 1);
+            }
         }
 
         // A template with code and expression parts renders with its arguments.
@@ -117,6 +136,65 @@ namespace GalreTo.Tests.Runtime
             string url = loaded.BuildHttpHandlerUrl(BinaryLargeObjectUrlType.Image);
             Assert.Contains("Sample.Customer", url);
             Assert.Contains("Photo", url);
+        }
+
+        // The root typeName attribute, or an entity element, chooses where an entity's blobs are kept.
+        [Fact]
+        public void BinaryServices_TypeNameAndEntityElementChooseTheStorage()
+        {
+            GalreToContext context = GalreToContext.Get("BlobStorageTest");
+            XmlElement element = context.Configuration.BinaryServices.Element;
+            element.SetAttribute("typeName", "filesystem");
+            Assert.Equal(typeof(FileSystemBinaryLargeObject).AssemblyQualifiedName, context.Configuration.BinaryServices.TypeName);
+            Assert.IsType<FileSystemBinaryServicesEntityConfiguration>(context.Configuration.BinaryServices.GetEntityConfiguration("Sample.Invoice"));
+
+            element.RemoveAttribute("typeName");
+            string root = NewTempDir();
+            XmlElement entity = element.OwnerDocument.CreateElement("entity");
+            entity.SetAttribute("entityFullTypeName", "Sample.Order");
+            entity.SetAttribute("binaryServicesTypeName", "filesystem");
+            entity.SetAttribute("fileSystemRootPath", root);
+            element.AppendChild(entity);
+            FileSystemBinaryServicesEntityConfiguration config = Assert.IsType<FileSystemBinaryServicesEntityConfiguration>(context.Configuration.BinaryServices.GetEntityConfiguration("Sample.Order"));
+            Assert.Equal(root, config.RootPath);
+        }
+
+        // A blob given another entity's identifiers uses that entity's cache file.
+        [Fact]
+        public void BinaryLargeObject_NewIdentifiersUseTheirOwnCacheFile()
+        {
+            FileSystemBinaryLargeObject blob = new FileSystemBinaryLargeObject(GalreToContext.Get("BlobCacheTest"), null);
+            blob.EntityClrFullTypeName = "Sample.Customer";
+            blob.PropertyName = "Photo";
+            blob.IdentifiersValues = new object[] { 1 };
+            string first = blob.CacheFilePath;
+            blob.IdentifiersValues = new object[] { 2 };
+            Assert.NotNull(first);
+            Assert.NotEqual(first, blob.CacheFilePath);
+        }
+
+        // A data set is loaded, as generated code does, from a reader already on its first row,
+        // and loading goes on past an empty result set.
+        [Fact]
+        public void LoadDataSet_KeepsTheFirstRowAndGoesPastAnEmptyResultSet()
+        {
+            DataSet source = new DataSet();
+            foreach (int rows in new[] { 2, 0, 1 })
+            {
+                DataTable table = source.Tables.Add();
+                table.Columns.Add("n", typeof(int));
+                for (int i = 0; i < rows; i++)
+                {
+                    table.Rows.Add(i);
+                }
+            }
+
+            using (IDataReader reader = source.CreateDataReader())
+            {
+                Assert.True(reader.Read());
+                DataSet loaded = GalreToPersistence.LoadDataSet(reader);
+                Assert.Equal(new[] { 2, 1 }, loaded.Tables.Cast<DataTable>().Select(t => t.Rows.Count).ToArray());
+            }
         }
 
         // Conversions between strings, numbers, enums, GUIDs and dates; slugs and CRC-16.

@@ -56,5 +56,20 @@ namespace GalreTo.Tests.Web
             Assert.Contains(">Bob</span>", reply.Text);
             Assert.Contains("<td>Ann</td>", reply.Text);
         }
+
+        // A value set before DataBind stays: binding does not start the control over at its initial value.
+        [Fact]
+        public void BoolControlKeepsTheValueSetBeforeDataBind()
+        {
+            AspNetHost host = AspNetHost.Create("<system.web><compilation debug=\"false\" /></system.web>", "bool.aspx",
+                "<%@ Page Language=\"C#\" %><%@ Register Assembly=\"GalreTo.Runtime.Web\" Namespace=\"GalreTo.Runtime.Web.UI.WebControls\" TagPrefix=\"cf\" %>"
+                + "<script runat=\"server\">protected void Page_Load(object s, EventArgs e) { flag.Value = false; flag.DataBind(); }</script>"
+                + "<html><body><form runat=\"server\"><cf:BoolControl ID=\"flag\" runat=\"server\" InitiallyTrue=\"true\" /></form></body></html>");
+            AspNetHost.Reply reply = host.Send("GET", "bool.aspx", "", null);
+
+            Assert.True(reply.Status == 200, reply.Text);
+            Assert.Contains("type=\"checkbox\"", reply.Text);
+            Assert.DoesNotContain("checked", reply.Text);
+        }
     }
 }

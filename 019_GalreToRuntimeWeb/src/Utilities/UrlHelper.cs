@@ -605,40 +605,25 @@ namespace GalreTo.Runtime.Web.Utilities {
                 return null;
             }
             string url = HttpContext.Current.Request.Path;
-            if (HttpContext.Current.Request.ApplicationPath != "/") {
-                string relativeUrl = HttpContext.Current.Request.Path.Length > HttpContext.Current.Request.ApplicationPath.Length ? HttpContext.Current.Request.Path.Substring(HttpContext.Current.Request.ApplicationPath.Length + 1) : string.Empty;
-                string[] parts = relativeUrl.Split('/');
+            // At the site root the application path is "/": the culture segment is then looked for
+            // in the same place as under a virtual application.
+            string applicationPath = HttpContext.Current.Request.ApplicationPath != "/" ? HttpContext.Current.Request.ApplicationPath : string.Empty;
+            string relativeUrl = HttpContext.Current.Request.Path.Length > applicationPath.Length ? HttpContext.Current.Request.Path.Substring(applicationPath.Length + 1) : string.Empty;
+            string[] parts = relativeUrl.Split('/');
 
-                CultureInfo culture = null;
-                if (parts.Length > 1) {
-                    try {
-                        culture = new CultureInfo(parts[0]);
-                    }
-                    catch (ArgumentException) { }
+            CultureInfo culture = null;
+            if (parts.Length > 1) {
+                try {
+                    culture = new CultureInfo(parts[0]);
                 }
+                catch (ArgumentException) { }
+            }
 
-                if (culture == null) {
-                    url = HttpContext.Current.Request.ApplicationPath + "/" + cultureName + "/" + relativeUrl;
-                }
-                else {
-                    url = HttpContext.Current.Request.ApplicationPath + "/" + cultureName + relativeUrl.Substring(parts[0].Length);
-                }
+            if (culture == null) {
+                url = applicationPath + "/" + cultureName + "/" + relativeUrl;
             }
             else {
-                string[] rootParts = HttpContext.Current.Request.Path.Substring(1).Split('/');
-                CultureInfo rootCulture = null;
-                if (rootParts.Length > 1) {
-                    try {
-                        rootCulture = new CultureInfo(rootParts[0]);
-                    }
-                    catch (ArgumentException) { }
-                }
-                if (rootCulture == null) {
-                    url = HttpContext.Current.Request.ApplicationPath + cultureName + HttpContext.Current.Request.Path;
-                }
-                else {
-                    url = HttpContext.Current.Request.ApplicationPath + cultureName + HttpContext.Current.Request.Path.Substring(rootParts[0].Length + 1);
-                }
+                url = applicationPath + "/" + cultureName + relativeUrl.Substring(parts[0].Length);
             }
 
             if (HttpContext.Current.Request.QueryString.Count == 0) {

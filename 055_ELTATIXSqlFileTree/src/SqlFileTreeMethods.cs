@@ -795,10 +795,10 @@ public static class SqlFileTreeMethods
 
               LoggingService.LogInfo($"Directory {pathToLocalDir} was renamed to {possiblyRenamedOrMovedDir.orig_name} from server");
               createdList = SqlFileTreeHelpers.RemoveRedundantItems(createdList, possiblyRenamedOrMovedDir);
+              continue;
             }
           }
         }
-        else
         {
           if (objectsToIgnore.Any(relativePath => pathToLocalDir.StartsWith(relativePath.Replace("/", "\\"))))
           {
@@ -970,7 +970,7 @@ public static class SqlFileTreeMethods
         else
         {
           var prefix = Path.Combine(bucketDirectory,
-            serverFile.prefix.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).FromHexString());
+            serverFile.prefix?.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).FromHexString() ?? string.Empty);
           var newFile = new FileSystemEventArgs(WatcherChangeTypes.Created, prefix, serverFile.orig_name);
           s_syncList.Add(newFile, serverFile.bytes);
         }

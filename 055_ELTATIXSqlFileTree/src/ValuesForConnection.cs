@@ -33,9 +33,10 @@ namespace ELTATIX.SqlFileTree
                     LoggingService.LogError("SqlBasesPaths is null");
                     throw new NotImplementedException();
                 }
-                // The first registered base contained in the path and shorter than it wins, so
+                // The first registered base that the path lies under as a folder wins, so
                 // nested or overlapping bases depend on list order.
-                var dir = SqlFileTreeMethods.SqlBasesPaths!.FirstOrDefault(x => fullLocalFilePath.Contains(x) && fullLocalFilePath.Length > x.Length);
+                var dir = SqlFileTreeMethods.SqlBasesPaths!.FirstOrDefault(x => fullLocalFilePath.StartsWith(
+                    x.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal));
                 if (string.IsNullOrEmpty(dir))
                 {
                     // Paths outside every base fall back to the sync folder, and are rejected only
@@ -65,7 +66,7 @@ namespace ELTATIX.SqlFileTree
                 bucketDir ??= GetBucketDir(fullPath);
                 // The bucket path is removed wherever it appears, leaving the relative parent
                 // folder; a file directly in the bucket gets an empty prefix.
-                var localPrefix = Path.GetDirectoryName(fullPath).Replace(bucketDir, "");
+                var localPrefix = Path.GetDirectoryName(fullPath).Replace(bucketDir, "", StringComparison.OrdinalIgnoreCase);
                 if (localPrefix.StartsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
                     // Only a prefix that still starts with a separator is hex-encoded, after

@@ -238,7 +238,7 @@ namespace ELTATIX.SqlFileTree
         {
             // Separators are normalised to the alternate form and a trailing one is forced, so a
             // folder named a does not also match children of a folder named ab.
-            var oldParentPrefix = Path.Combine((item.prefix).ToHexPrefix(), item.key).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            var oldParentPrefix = Path.Combine(item.prefix, item.key).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             if (oldParentPrefix[^1] != Path.AltDirectorySeparatorChar)
             {
                 oldParentPrefix += Path.AltDirectorySeparatorChar;

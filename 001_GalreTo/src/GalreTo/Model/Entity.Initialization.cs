@@ -161,7 +161,7 @@ namespace GalreTo.Model
       CollectionKeyProperty = prop;
     }
 
-    internal void PartialUpdateCollecCollectionKeyPropertyS()
+    internal void CheckCollectionKeyIsNotSet()
     {
       if ((this.CollectionKeyProperty != null) && (this.CollectionKeyProperty.IsSet))
         Project.Throw(new CodeFluentException(this.CollectionKeyProperty, CodeFluentModelResources.FormatPropertyCannotBeIdSet(this.CollectionKeyProperty.DisplayName)));
@@ -545,7 +545,7 @@ namespace GalreTo.Model
     {
       get
       {
-        MicrosoftTryUpdateDisplayProperties(false, false);
+        TryUpdateDisplayProperties(false, false);
         // Reading this triggers display-property resolution, so the default format comes from the
         // resolved property when no attribute is set.
         return XmlUtilities.GetAttribute(Element, "displayPropertyFormat", _displayPropertyValue != null ? _displayPropertyValue.Format : null);
@@ -564,7 +564,7 @@ namespace GalreTo.Model
     {
       get
       {
-        MicrosoftTryUpdateDisplayProperties(false, false);
+        TryUpdateDisplayProperties(false, false);
         return _displayPropertyExpression;
       }
     }
@@ -580,13 +580,13 @@ namespace GalreTo.Model
     {
       get
       {
-        MicrosoftTryUpdateDisplayProperties(false, false);
+        TryUpdateDisplayProperties(false, false);
         return _displayPropertyValue;
       }
     }
 
     // find a property marked as an entity display, name or first key... otherwise throw an exception.
-    internal void MicrosoftTryUpdateDisplayProperties(bool force, bool raise)
+    internal void TryUpdateDisplayProperties(bool force, bool raise)
     {
       if ((_displayPropertyValue != null) && (!force))
         return;

@@ -639,7 +639,7 @@ namespace GalreTo.Model
 				InferIdentity();
 				PartialInitializeEntity();
                 PartialInitializeLevel();
-                PartialUpdateCollecCollectionKeyPropertyS();
+                CheckCollectionKeyIsNotSet();
 				InferRelationshipNames();
                 PartialInitializeCollectPropertiesFirstOrderShortNames();
 

@@ -685,7 +685,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		foreach (Entity current in (Collection<Entity>)this.Entities)
 		{
 			current.PartialInitializeLevel();
-			current.PartialUpdateCollecCollectionKeyPropertyS();
+			current.CheckCollectionKeyIsNotSet();
 			current.PartialInitializeSpecialProperties();
 			current.PartialInitializeCollectPropertiesFirstOrderShortNames();
 		}

@@ -355,7 +355,7 @@ namespace GalreTo.Model
 
                     // The display property may depend on the collection key, so it is reloaded
                     // after the flags of all properties have been rewritten.
-                    Entity.MicrosoftTryUpdateDisplayProperties(true, true);
+                    Entity.TryUpdateDisplayProperties(true, true);
                 }
             }
         }
@@ -568,7 +568,7 @@ namespace GalreTo.Model
                             XmlUtilities.SetAttribute(p.Element, "entityDisplay", false.ToString().ToLowerInvariant());
                     }
 
-                    Entity.MicrosoftTryUpdateDisplayProperties(true, true);
+                    Entity.TryUpdateDisplayProperties(true, true);
                 }
             }
         }

@@ -31,7 +31,7 @@ namespace GalreTo.Model
         /// </summary>
         protected internal void RecomputeUniqueIds()
         {
-            SRCH_DelModelUniqueId();
+            ClearModelUniqueId();
             _fullName = null;
             if (_nodeChildsShadow != null)
             {
@@ -185,7 +185,7 @@ namespace GalreTo.Model
             PropertyNodesInfo snapshot = PropertyNodesInfo.Build(this, true);
             if (snapshot != null)
             {
-                UpdateModeUniqueId(snapshot);
+                UpdateModelCheckSum(snapshot);
             }
         }
     }

@@ -397,7 +397,7 @@ namespace GalreTo.Model
         /// A null parameters object means there is nothing to hash and the checksum is left as it
         /// was.
         /// </summary>
-        internal void ResetModelUniqueId()
+        internal void RecomputeModelCheckSumInBackground()
         {
             bool background = true;
             bool recursive = true;
@@ -410,22 +410,22 @@ namespace GalreTo.Model
 
             if (background)
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(UpdateModeUniqueId), p);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(UpdateModelCheckSum), p);
             }
             else
             {
-                UpdateModeUniqueId(p);
+                UpdateModelCheckSum(p);
             }
         }
 
         /// <summary>
-        /// Runs on a thread-pool worker when queued by ResetModelUniqueId, so it reads only the
+        /// Runs on a thread-pool worker when queued by RecomputeModelCheckSumInBackground, so it reads only the
         /// snapshot in the parameters object. The checksum is CRC32 seeded with uint.MaxValue over
         /// the element name, then each attribute as name, a NUL separator and value, then each
         /// child's ModelCheckSum. The NUL keeps pairs such as "ab"+"c" and "a"+"bc" from hashing
         /// the same.
         /// </summary>
-        private static void UpdateModeUniqueId(object state)
+        private static void UpdateModelCheckSum(object state)
         {
             PropertyNodesInfo p = (PropertyNodesInfo)state;
             uint crc = uint.MaxValue;
@@ -444,7 +444,7 @@ namespace GalreTo.Model
             // changed child, up to the first snapshot with no parent.
             if (p.ParentInfo != null)
             {
-                UpdateModeUniqueId(p.ParentInfo);
+                UpdateModelCheckSum(p.ParentInfo);
             }
         }
 
@@ -945,7 +945,7 @@ namespace GalreTo.Model
         }
         #endregion
 
-        internal void SRCH_DelModelUniqueId()
+        internal void ClearModelUniqueId()
         {
             _modelUniqueIdText = null;
         }
@@ -958,7 +958,7 @@ namespace GalreTo.Model
         {
             // Computed once and cached. A root (its own parent) uses ModelId, and others extend
             // the parent's id with their type id and ModelId. It stays null while detached, so it
-            // is retried later. SRCH_DelModelUniqueId clears the cache and forces a rebuild.
+            // is retried later. ClearModelUniqueId clears the cache and forces a rebuild.
             get
             {
                 if (_modelUniqueIdText == null)

@@ -634,7 +634,7 @@ namespace GalreTo.Model.Design
 
 					_namespaceUri = value;
 
-					ResetModelUniqueId();
+					RecomputeModelCheckSumInBackground();
 
 					OnKeyChanged(oldKey);
 

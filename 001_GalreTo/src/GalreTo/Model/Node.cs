@@ -583,14 +583,14 @@ namespace GalreTo.Model
             Attribute attribute = child as Attribute;
             if (attribute != null)
             {
-                ((Collection<Attribute>)Attributes).Add(attribute);
+                Attributes.Add(attribute);
                 return true;
             }
 
             Message message = child as Message;
             if (message != null)
             {
-                ((Collection<Message>)Messages).Add(message);
+                Messages.Add(message);
                 return true;
             }
 
@@ -610,7 +610,7 @@ namespace GalreTo.Model
             Attribute attribute = child as Attribute;
             if (attribute != null)
             {
-                return ((Collection<Attribute>)Attributes).Remove(attribute);
+                return Attributes.Remove(attribute);
             }
 
             Message message = child as Message;

@@ -190,7 +190,7 @@ namespace GalreTo.Model.UI
                 }
             }
 			
-			((SortableBindingList<Field>)this.Fields).Sort();
+			this.Fields.Sort();
         }
 
         private void AddField(XmlElement element)

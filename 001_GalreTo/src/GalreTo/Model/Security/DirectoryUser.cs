@@ -62,7 +62,7 @@ namespace GalreTo.Model.Security
         /// property that passes is also checked for persistence and accessibility. When neither
         /// filter is given, true is returned straight away, without the accessibility check.
         /// </summary>
-        internal static bool oiILoLvoLl(Property property, string typeName, UIType uiType, bool throwIfNotFound)
+        internal static bool CheckPropertyType(Property property, string typeName, UIType uiType, bool throwIfNotFound)
         {
             // typed accessor?
             if (typeName != null)
@@ -289,7 +289,7 @@ namespace GalreTo.Model.Security
                     return null;
                 }
 
-                oiILoLvoLl(property, typeName, uiType, true);
+                CheckPropertyType(property, typeName, uiType, true);
                 return property;
             }
 
@@ -303,7 +303,7 @@ namespace GalreTo.Model.Security
                 // Any later duplicates are never seen.
                 if (String.Compare(s, name, true) == 0)
                 {
-                    oiILoLvoLl(property, typeName, uiType, true);
+                    CheckPropertyType(property, typeName, uiType, true);
                     return property;
                 }
             }
@@ -319,7 +319,7 @@ namespace GalreTo.Model.Security
                     {
                         // A name match that fails the type or UI filter does not throw here. The
                         // search continues with the remaining properties.
-                        if (oiILoLvoLl(property, typeName, uiType, false))
+                        if (CheckPropertyType(property, typeName, uiType, false))
                         {
                             return property;
                         }

@@ -5,16 +5,16 @@ using GalreTo.Runtime.Utilities;
 
 /// <summary>Associates a member with a model <see cref="Property"/>.</summary>
 [AttributeUsage(AttributeTargets.All)]
-internal class IvoioLlLI : System.Attribute
+internal class ModelPropertyAttribute : System.Attribute
 {
     #region Fields
     private Property modelProperty;
     #endregion
 
     #region Constructors
-    /// <summary>Initializes a new instance of the <see cref="IvoioLlLI"/> class.</summary>
+    /// <summary>Initializes a new instance of the <see cref="ModelPropertyAttribute"/> class.</summary>
     /// <param name="property">Indicates the value of the <see cref="ModelProperty"/> property.</param>
-    public IvoioLlLI(Property property)
+    public ModelPropertyAttribute(Property property)
         : base()
     {
         ModelProperty = property;
@@ -27,7 +27,7 @@ internal class IvoioLlLI : System.Attribute
     {
         // This throws if the descriptor has no such attribute, unlike GetPropertyFromContext,
         // which returns null.
-        return AssemblyUtilities.GetAttribute<IvoioLlLI>(descriptor).ModelProperty;
+        return AssemblyUtilities.GetAttribute<ModelPropertyAttribute>(descriptor).ModelProperty;
     }
 
     /// <summary>Gets the <see cref="Project"/> associated to the current <see cref="Property"/> of a context.</summary>
@@ -49,7 +49,7 @@ internal class IvoioLlLI : System.Attribute
         if (context == null || context.PropertyDescriptor == null)
             return null;
 
-        IvoioLlLI attribute = AssemblyUtilities.GetAttribute<IvoioLlLI>(context.PropertyDescriptor.Attributes);
+        ModelPropertyAttribute attribute = AssemblyUtilities.GetAttribute<ModelPropertyAttribute>(context.PropertyDescriptor.Attributes);
         if (attribute == null)
         {
             return null;

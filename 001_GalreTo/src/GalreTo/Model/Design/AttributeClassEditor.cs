@@ -4,7 +4,6 @@ using System.Drawing.Design;
 using System.Windows.Forms.Design;
 using System.Windows.Forms;
 using GalreTo.Runtime.Diagnostics;
-using mstr = System.String;
 using GalreTo.Model;
 using GalreTo.Runtime.Utilities;
 
@@ -122,7 +121,7 @@ namespace GalreTo.Model.Design
 
 						if(value != null)
 						{
-							mstr s = value.ToString().Trim();
+							string s = value.ToString().Trim();
 							// An empty or whitespace value selects none.
 							if(s.Length == 0)
 							{
@@ -184,7 +183,7 @@ namespace GalreTo.Model.Design
 			}
 		}
 
-		internal static string GetAttributeClassName(mstr stringValue)
+		internal static string GetAttributeClassName(string stringValue)
 		{
 			// _custom maps to null, so it never matches a typed value by enum name.
 			if(stringValue != null && String.Compare(stringValue, AttributeClass._custom.ToString(), StringComparison.OrdinalIgnoreCase) == 0)
@@ -206,9 +205,9 @@ namespace GalreTo.Model.Design
 		class AttributeClassListItem
 		{
 			private AttributeClass _Class;
-			private mstr _Name;
+			private string _Name;
 
-			public AttributeClassListItem(AttributeClass value, mstr name)
+			public AttributeClassListItem(AttributeClass value, string name)
 			{
 				this.Class = value;
 				this.Name = name;

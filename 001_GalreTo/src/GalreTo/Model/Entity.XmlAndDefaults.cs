@@ -457,7 +457,7 @@ namespace GalreTo.Model
 
 			// When there is no project the step is taken as 10. The loop above starts from 0, so
 			// negative sort orders never lower the result.
-			int step = this.Project != null ? this.Project.DefaultSortOrderStep : 10;
+			int step = this.Project != null ? this.Project.DefaultSortOrderStep : ModelConstants.DefaultSortOrderStep;
             // Rounds the highest sort order plus the step down to a multiple of 10, so the step is
             // applied in tens. With order 37 and step 10 this gives 10 * (47 / 10) = 40, and with
             // step 5 it gives 10 * (42 / 10) = 40, the same value. The result can fall below the

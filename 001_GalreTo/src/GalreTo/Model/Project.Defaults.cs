@@ -287,7 +287,7 @@ namespace GalreTo.Model
         [Category("Defaults")]
         public int DefaultSortOrderStep
         {
-            get { return XmlUtilities.GetAttribute(Element, "defaultSortOrderStep", 10, CultureInfo.InvariantCulture); }
+            get { return XmlUtilities.GetAttribute(Element, "defaultSortOrderStep", ModelConstants.DefaultSortOrderStep, CultureInfo.InvariantCulture); }
             set { XmlUtilities.SetAttribute(Element, "defaultSortOrderStep", value.ToString(CultureInfo.InvariantCulture)); }
         }
 

@@ -677,7 +677,7 @@ namespace GalreTo.Model
 
 		[DisplayName("Default Persistence Type Column Length")]
 		[Description("Defines the character length of the column that will hold an entity type name for entities hierarchy.")]
-		[ModelValue(256)]
+		[ModelValue(ModelConstants.DefaultPersistenceTypeColumnLength)]
 		[ModelLevel(ModelLevel.Advanced)]
 		[Category("Persistence")]
 		public int DefaultPersistenceTypeColumnLength
@@ -686,7 +686,7 @@ namespace GalreTo.Model
 			{
 				// A missing attribute yields 256 characters. Other values are returned unchecked,
 				// including zero or negative numbers.
-				return XmlUtilities.GetAttribute(this.Element, "defaultPersistenceTypeColumnLength", 256, CultureInfo.CurrentCulture);
+				return XmlUtilities.GetAttribute(this.Element, "defaultPersistenceTypeColumnLength", ModelConstants.DefaultPersistenceTypeColumnLength, CultureInfo.CurrentCulture);
 			}
 
 			set

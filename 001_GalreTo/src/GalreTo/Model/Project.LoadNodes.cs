@@ -231,8 +231,8 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 
 	public IEnumerable<Node> Search(string text)
 	{
-		// Uses default options, a value of 2 and no upper bound.
-		return Search(text, ProjectSearchOptions.Default, 2, int.MaxValue);
+		// Uses default options, the default minimum token size and no upper bound.
+		return Search(text, ProjectSearchOptions.Default, ModelSearchIndex.DefaultMinTokenSize, int.MaxValue);
 	}
 
 	private void LoadDirectoryEntities()

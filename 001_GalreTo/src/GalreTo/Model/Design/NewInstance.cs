@@ -422,12 +422,12 @@ namespace GalreTo.Model.Design
             try
             {
                 // Commit errors are reported to the user instead of escaping the closing event.
-                this.OC(e);
+                this.CommitOnClosing(e);
                 LayoutOptions.Current.SaveForm(this, null);
             }
-            catch (Exception step)
+            catch (Exception ex)
             {
-                ExceptionHandler.HandleException(step, this);
+                ExceptionHandler.HandleException(ex, this);
             }
         }
 
@@ -547,7 +547,7 @@ namespace GalreTo.Model.Design
             return true;
         }
 
-        private void OC(FormClosingEventArgs e)
+        private void CommitOnClosing(FormClosingEventArgs e)
         {
             // Values are committed only when the user closes with OK. Closing for other reasons,
             // or with Cancel, leaves the model untouched.

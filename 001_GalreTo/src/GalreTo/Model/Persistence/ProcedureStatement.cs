@@ -162,7 +162,7 @@ namespace GalreTo.Model.Persistence
         {
         }
 
-        internal DistinctDictionary<Table> Test()
+        internal DistinctDictionary<Table> GetJoinsTables()
         {
             var tables = new DistinctDictionary<Table>();
             Visit<ProcedureStatement>
@@ -182,7 +182,7 @@ namespace GalreTo.Model.Persistence
             return tables;
         }
 
-        internal DistinctDictionary<TableRef> Test2()
+        internal DistinctDictionary<TableRef> GetJoinTableRefs()
         {
             var tables = new DistinctDictionary<TableRef>();
             Visit<ProcedureStatement>

@@ -295,7 +295,6 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 	{
 		Node node = null;
 		NodeType nodeType = Node.GetNodeType(element, NodeType.Entity);
-		int indexGen;
 		switch (nodeType)
 		{
 			case NodeType.Entity:
@@ -303,7 +302,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 				Entity entity = new Entity(this, this.entityIndex, element);
 				// The entity is built with the current counter value and the counter is advanced
 				// afterwards, so the first entity gets index 0.
-				this.entityIndex = (indexGen = this.entityIndex) + 1;
+				this.entityIndex++;
 				// An entity whose CLR full type name is already loaded is reported and returns
 				// null without being added; in collecting mode loading continues with the next
 				// element.
@@ -351,7 +350,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 			case NodeType.Enumeration:
 			{
 				Enumeration enumeration = new Enumeration(this, this.enumerationIndex, element);
-				this.enumerationIndex = (indexGen = this.enumerationIndex) + 1;
+				this.enumerationIndex++;
 				if (this.Enumerations[enumeration.ClrFullTypeName] != null)
 				{
 					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), NodeMessages.ErrorEnumerationAlreadyExists(enumeration.ClrFullTypeName)));
@@ -370,7 +369,7 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		if (nodeType == NodeType.Producer && (this.LoadOptions & ProjectLoadOptions.DisableProducers) != ProjectLoadOptions.DisableProducers && OnLoadingNodeEvent(element, this, NodeType.Producer))
 		{
 			Producer producer = new Producer(this, this.producerIndex, element);
-			this.producerIndex = (indexGen = this.producerIndex) + 1;
+			this.producerIndex++;
 			this.Producers.Add(producer);
 			OnLoadingEvent(Handler.GetValue<int>(2626, Assembly.GetExecutingAssembly()), Handler.GetValue<string>(1193, Assembly.GetExecutingAssembly()) + producer.Name + Handler.GetValue<string>(1594, Assembly.GetExecutingAssembly()));
 			node = producer;

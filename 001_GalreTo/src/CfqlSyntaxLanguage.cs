@@ -334,9 +334,9 @@ internal class CfqlSyntaxLanguage : ActiproSoftware.SyntaxEditor.Addons.Dynamic.
 		}
 		if (Entity != null)
 		{
-			foreach (GalreTo.Model.Property item2 in (System.Collections.ObjectModel.Collection<GalreTo.Model.Property>)((GalreTo.Runtime.Utilities.SortableBindingList<GalreTo.Model.Property>)Entity.AllProperties).ToSortedList(SytaRa.License.Handler.GetValue<string>(2255, System.Reflection.Assembly.GetExecutingAssembly())))
+			foreach (GalreTo.Model.Property entityProperty in (System.Collections.ObjectModel.Collection<GalreTo.Model.Property>)((GalreTo.Runtime.Utilities.SortableBindingList<GalreTo.Model.Property>)Entity.AllProperties).ToSortedList(SytaRa.License.Handler.GetValue<string>(2255, System.Reflection.Assembly.GetExecutingAssembly())))
 			{
-				memberList.Add(new ActiproSoftware.SyntaxEditor.IntelliPromptMemberListItem(item2.Name, SytaRa.License.Handler.GetValue<int>(1754, System.Reflection.Assembly.GetExecutingAssembly()), FormatTypeName(item2.OriginalTypeName), item2.Name, ""));
+				memberList.Add(new ActiproSoftware.SyntaxEditor.IntelliPromptMemberListItem(entityProperty.Name, SytaRa.License.Handler.GetValue<int>(1754, System.Reflection.Assembly.GetExecutingAssembly()), FormatTypeName(entityProperty.OriginalTypeName), entityProperty.Name, ""));
 			}
 		}
 		AddEntities(memberList);
@@ -452,19 +452,19 @@ internal class CfqlSyntaxLanguage : ActiproSoftware.SyntaxEditor.Addons.Dynamic.
 					text = FormatTypeName(property.OriginalTypeName);
 				}
 			}
-			string text2 = pair.First;
+			string autoCompleteText = pair.First;
 			if (prefixed)
 			{
-				text2 = SytaRa.License.Handler.GetValue<string>(2092, System.Reflection.Assembly.GetExecutingAssembly()) + text2;
+				autoCompleteText = SytaRa.License.Handler.GetValue<string>(2092, System.Reflection.Assembly.GetExecutingAssembly()) + autoCompleteText;
 			}
 			// The shown name has the handler's character sequence removed; if that leaves nothing,
 			// the raw name is shown so the item is never blank.
-			string text3 = pair.First.Replace(SytaRa.License.Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()), "");
-			if (text3.Length == 0)
+			string shownName = pair.First.Replace(SytaRa.License.Handler.GetValue<string>(1657, System.Reflection.Assembly.GetExecutingAssembly()), "");
+			if (shownName.Length == 0)
 			{
-				text3 = pair.First;
+				shownName = pair.First;
 			}
-			memberList.Add(new ActiproSoftware.SyntaxEditor.IntelliPromptMemberListItem(text3, SytaRa.License.Handler.GetValue<int>(3049, System.Reflection.Assembly.GetExecutingAssembly()), text, text2, null));
+			memberList.Add(new ActiproSoftware.SyntaxEditor.IntelliPromptMemberListItem(shownName, SytaRa.License.Handler.GetValue<int>(3049, System.Reflection.Assembly.GetExecutingAssembly()), text, autoCompleteText, null));
 		}
 	}
 
@@ -499,15 +499,15 @@ internal class CfqlSyntaxLanguage : ActiproSoftware.SyntaxEditor.Addons.Dynamic.
 		while (true)
 		{
 			string propertyName;
-			int num2 = path.IndexOf((char)SytaRa.License.Handler.GetValue<int>(593, System.Reflection.Assembly.GetExecutingAssembly()));
-			if (num2 < 0)
+			int separatorIndex = path.IndexOf((char)SytaRa.License.Handler.GetValue<int>(593, System.Reflection.Assembly.GetExecutingAssembly()));
+			if (separatorIndex < 0)
 			{
 				propertyName = path;
 			}
 			else
 			{
-				propertyName = path.Substring(0, num2);
-				path = path.Substring(num2 + 1);
+				propertyName = path.Substring(0, separatorIndex);
+				path = path.Substring(separatorIndex + 1);
 			}
 			GalreTo.Model.Property property = entity.AllProperties[propertyName];
 			// A segment is followed only when it is a property of the entity reached so far that
@@ -524,13 +524,13 @@ internal class CfqlSyntaxLanguage : ActiproSoftware.SyntaxEditor.Addons.Dynamic.
 				entity = property.ProjectSet.ItemEntity;
 			}
 			// Only after the last segment are members listed, and only persistent ones.
-			if (num2 < 0)
+			if (separatorIndex < 0)
 			{
-				foreach (GalreTo.Model.Property item2 in (System.Collections.ObjectModel.Collection<GalreTo.Model.Property>)((GalreTo.Runtime.Utilities.SortableBindingList<GalreTo.Model.Property>)entity.AllProperties).ToSortedList(SytaRa.License.Handler.GetValue<string>(2255, System.Reflection.Assembly.GetExecutingAssembly())))
+				foreach (GalreTo.Model.Property entityProperty in (System.Collections.ObjectModel.Collection<GalreTo.Model.Property>)((GalreTo.Runtime.Utilities.SortableBindingList<GalreTo.Model.Property>)entity.AllProperties).ToSortedList(SytaRa.License.Handler.GetValue<string>(2255, System.Reflection.Assembly.GetExecutingAssembly())))
 				{
-					if (item2.IsPersistent)
+					if (entityProperty.IsPersistent)
 					{
-						memberList.Add(new ActiproSoftware.SyntaxEditor.IntelliPromptMemberListItem(item2.Name, SytaRa.License.Handler.GetValue<int>(1754, System.Reflection.Assembly.GetExecutingAssembly()), FormatTypeName(item2.OriginalTypeName), item2.Name, ""));
+						memberList.Add(new ActiproSoftware.SyntaxEditor.IntelliPromptMemberListItem(entityProperty.Name, SytaRa.License.Handler.GetValue<int>(1754, System.Reflection.Assembly.GetExecutingAssembly()), FormatTypeName(entityProperty.OriginalTypeName), entityProperty.Name, ""));
 					}
 				}
 				break;
@@ -944,12 +944,12 @@ internal class CfqlSyntaxLanguage : ActiproSoftware.SyntaxEditor.Addons.Dynamic.
 			// Entries are split on the separator character, and empty or blank entries are
 			// skipped.
 			string[] array = text.Split((char)SytaRa.License.Handler.GetValue<int>(2903, System.Reflection.Assembly.GetExecutingAssembly()));
-			foreach (string text2 in array)
+			foreach (string entry in array)
 			{
-				string text3 = text2.Trim();
-				if (text3.Length != 0)
+				string trimmedEntry = entry.Trim();
+				if (trimmedEntry.Length != 0)
 				{
-					string[] array2 = text3.Split(new char[4]
+					string[] words = trimmedEntry.Split(new char[4]
 					{
 						' ',
 						'\n',
@@ -958,13 +958,13 @@ internal class CfqlSyntaxLanguage : ActiproSoftware.SyntaxEditor.Addons.Dynamic.
 					}, StringSplitOptions.RemoveEmptyEntries);
 					// "int count" gives Pair("count", "int"); a bare "count" gives Pair("count",
 					// null). Words after the second are ignored.
-					if (array2.Length > 1)
+					if (words.Length > 1)
 					{
-						list.Add(new GalreTo.Runtime.Utilities.Pair<string, string>(array2[1], array2[0]));
+						list.Add(new GalreTo.Runtime.Utilities.Pair<string, string>(words[1], words[0]));
 					}
-					else if (array2.Length > 0)
+					else if (words.Length > 0)
 					{
-						list.Add(new GalreTo.Runtime.Utilities.Pair<string, string>(array2[0], null));
+						list.Add(new GalreTo.Runtime.Utilities.Pair<string, string>(words[0], null));
 					}
 				}
 			}

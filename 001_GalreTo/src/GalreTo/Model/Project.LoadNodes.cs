@@ -306,8 +306,8 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 				// An entity whose CLR full type name is already loaded is reported and returns
 				// null without being added; in collecting mode loading continues with the next
 				// element.
-				Entity entity2 = this.Entities[entity.ClrFullTypeName];
-				if (entity2 != null)
+				Entity existingEntity = this.Entities[entity.ClrFullTypeName];
+				if (existingEntity != null)
 				{
 					Throw(base.Project, new CodeFluentException(Node.CreateNodeInfo(this, element as IXmlLineInfo), NodeMessages.ErrorEntityAlreadyExists(entity.ClrFullTypeName)));
 					return node;
@@ -456,8 +456,8 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 		// Relations are loaded after standard load methods and default views exist, and before
 		// methods, rules, views and forms are loaded.
 		this.LoadEntityRelations();
-		List<Entity> list = new List<Entity>();
-		List<View> list2 = new List<View>();
+		List<Entity> lightWeightEntities = new List<Entity>();
+		List<View> lightWeightViews = new List<View>();
 		foreach (Entity entity in this.Entities)
 		{
 			entity.InferTypesStaticSteps(ImportStep.Tables);
@@ -504,13 +504,13 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 			}
 			// Lightweight entities from views are gathered in lists and added after the loop,
 			// because the entity collection cannot change while it is being enumerated.
-			foreach (View view2 in entity.Views)
+			foreach (View entityView in entity.Views)
 			{
-				if (view2.IsAutoLightWeight)
+				if (entityView.IsAutoLightWeight)
 				{
-					view2.CreateAutoLightWeight();
-					list2.Add(view2);
-					list.Add(view2.AutoLightWeightEntity);
+					entityView.CreateAutoLightWeight();
+					lightWeightViews.Add(entityView);
+					lightWeightEntities.Add(entityView.AutoLightWeightEntity);
 				}
 			}
 			if (this.DisableInference)
@@ -518,16 +518,16 @@ public sealed partial class Project : Node, IDynamicDefaultValueProvider, IDispl
 				entity.InferenceStep = ImportStep.Methods;
 			}
 		}
-		this.Entities.AddRange(list);
+		this.Entities.AddRange(lightWeightEntities);
 		// Entities generated from views missed the earlier set and interface pass, so they get it
 		// here before view properties are added.
-		foreach (Entity current2 in list)
+		foreach (Entity lightWeightEntity in lightWeightEntities)
 		{
-			this.Project.CreateUndefinedSetsAndInterfaces(current2);
+			this.Project.CreateUndefinedSetsAndInterfaces(lightWeightEntity);
 		}
-		foreach (View view3 in list2)
+		foreach (View lightWeightView in lightWeightViews)
 		{
-			view3.PrepareAutoLightWeight();
+			lightWeightView.PrepareAutoLightWeight();
 		}
 		if (!this.DisableInference)
 		{

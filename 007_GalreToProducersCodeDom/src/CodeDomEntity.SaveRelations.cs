@@ -228,7 +228,7 @@ namespace GalreTo.Producers.CodeDom
                 foreach (GalreTo.Model.Rule eentry in _entity.Rules.GetEntityEvents(EntityEventType.AfterReadOnSave))
                 {
                     if (_codeDomProducer.IsEnabled(eentry.Element))
-                        readMethod.Statements.Add(GetInstanceRuleInvokeExpression((EntityEventRule)(object)eentry.Instance, _entity, new CodeArgumentReferenceExpression("reader")));
+                        readMethod.Statements.Add(GetInstanceRuleInvokeExpression((EntityEventRule)eentry.Instance, _entity, new CodeArgumentReferenceExpression("reader")));
                 }
             }
 
@@ -284,7 +284,7 @@ namespace GalreTo.Producers.CodeDom
                 foreach (GalreTo.Model.Rule eentry in _entity.Rules.GetEntityEvents(EntityEventType.AfterLoad))
                 {
                     if (_codeDomProducer.IsEnabled(eentry.Element))
-                        readMethod.Statements.Add(GetInstanceRuleInvokeExpression((EntityEventRule)(object)eentry.Instance, _entity, new CodeArgumentReferenceExpression("reader")));
+                        readMethod.Statements.Add(GetInstanceRuleInvokeExpression((EntityEventRule)eentry.Instance, _entity, new CodeArgumentReferenceExpression("reader")));
                 }
             }
         }

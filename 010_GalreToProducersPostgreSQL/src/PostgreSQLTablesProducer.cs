@@ -634,7 +634,7 @@ $$ LANGUAGE plpgsql;");
             }
 
             // drop views...
-            foreach (string view in ((Runtime.PostgreSQL.Management.Table)(object)existingTable).GetRelatedViews())
+            foreach (string view in ((Runtime.PostgreSQL.Management.Table)existingTable).GetRelatedViews())
             {
                 WriteDropView(writer, view);
             }
@@ -688,7 +688,7 @@ $$ LANGUAGE plpgsql;");
             }
 
             // tablespace?
-            if (!string.Equals(GetTablespace(table), ((Runtime.PostgreSQL.Management.Table)(object)existingTable).GetTablespace()))
+            if (!string.Equals(GetTablespace(table), ((Runtime.PostgreSQL.Management.Table)existingTable).GetTablespace()))
             {
                 WriteAlterTableSetTablespace(writer, table);
             }

@@ -247,8 +247,7 @@ namespace GalreTo.Producers.Cache
         {
             get
             {
-                string path = CacheConfiguration.GetAssemblyPath(_node.Element, this.TypeName);
-                return path;
+                return CacheConfiguration.GetAssemblyPath(_node.Element, this.TypeName);
             }
         }
     }

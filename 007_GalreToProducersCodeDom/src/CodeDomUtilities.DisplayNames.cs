@@ -762,8 +762,7 @@ namespace GalreTo.Producers.CodeDom {
         public static CodeTypeReference Clone(LanguageCode language, CodeTypeReference type, CodeCloneMode cloneMode) {
             // This overload passes no replacement base type, so the clone keeps the source
             // BaseType.
-            CodeTypeReference clone = Clone(language, type, cloneMode, null);
-            return clone;
+            return Clone(language, type, cloneMode, null);
         }
 
         public static CodeTypeReference BuildType(string typeName) {

@@ -3981,8 +3981,7 @@ namespace GalreTo.Producers.CodeDom
 
         internal static CodeVariableDeclarationStatement GetPersistenceDeclaration(CodeDomProducer producer, CodeTypeMember member, string store)
         {
-            CodeVariableDeclarationStatement variable = CodeDomUtilities.GetUniqueVariable(member, GetPersistenceReference(producer), PersistenceVariableName, GetPersistencePropertyReference(producer.Project, store));
-            return variable;
+            return CodeDomUtilities.GetUniqueVariable(member, GetPersistenceReference(producer), PersistenceVariableName, GetPersistencePropertyReference(producer.Project, store));
         }
 
         private static CodeVariableDeclarationStatement AddPrepareCommand(CodeDomProducer producer, CodeTypeMember member, CodeStatementCollection statements, CodeExpression schemaProcedureExpression, CodeExpression packageProcedureExpression, CodeExpression intraPackageNameProcedureExpression, CodeExpression fullNameExpression, string store)

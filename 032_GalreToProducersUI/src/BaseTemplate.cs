@@ -64,8 +64,7 @@ namespace GalreTo.Producers.UI
             // Nested templates take their form mode from the root template's options, so every
             // part of one page asks the producer for ids in the same mode.
             FormMode mode = this.RootTemplate != null ? this.RootTemplate.WriterOptions.Mode : this.WriterOptions.Mode;
-            string id = Producer.GetId(obj, mode);
-            return id;
+            return Producer.GetId(obj, mode);
         }
 
         private BaseTemplate _rootTemplate;
@@ -333,8 +332,7 @@ namespace GalreTo.Producers.UI
             string name = ClassName(node, baseTypeSeparator);
             // The path is built with Path methods, then separators are turned into forward slashes
             // so the result can be used as a URL.
-            string path = Path.Combine(Path.GetDirectoryName(RelativeUrl(baseType)), name).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-            return path;
+            return Path.Combine(Path.GetDirectoryName(RelativeUrl(baseType)), name).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         }
 
 

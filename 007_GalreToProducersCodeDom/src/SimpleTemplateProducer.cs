@@ -125,7 +125,7 @@ namespace GalreTo.Producers.CodeDom
         {
             get
             {
-                return XmlUtilities.GetAttribute<TemplateOptions>(this.Producer.Element, ConvertUtilities.Camel(this.TargetName) + "TemplateOptions", (TemplateOptions)32852);
+                return XmlUtilities.GetAttribute<TemplateOptions>(this.Producer.Element, ConvertUtilities.Camel(this.TargetName) + "TemplateOptions", TemplateOptions.Default);
             }
         }
 

@@ -651,9 +651,9 @@ namespace GalreTo.Producers.CodeDom
                 }
             }
 
-            int flags = (int)constraint.ForeignKeyFlags;
+            ForeignKeyFlags flags = constraint.ForeignKeyFlags;
 
-            if ((flags & 1) == 1 && (flags & 16) != 16)
+            if ((flags & ForeignKeyFlags.Ascendant) == ForeignKeyFlags.Ascendant && (flags & ForeignKeyFlags.Indirect) != ForeignKeyFlags.Indirect)
             {
                 target.SetAttribute("Multiplicity", "1");
                 source.SetAttribute("Multiplicity", "0..1");

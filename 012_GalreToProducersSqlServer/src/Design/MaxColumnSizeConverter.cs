@@ -21,7 +21,7 @@ namespace GalreTo.Producers.SqlServer.Design
             {
                 int i = ConvertUtilities.ChangeType<int>(value, -1);
                 // Sizes up to 8000 give null, so only larger numbers are kept as text.
-                return i <= 8000 ? null : i.ToString();
+                return i <= SqlServerProducer.MaxColumnSize ? null : i.ToString();
             }
 
             return base.ConvertFrom(context, culture, value);

@@ -180,7 +180,7 @@ namespace GalreTo.Producers.CodeDom
             {
                 if (property.IsModel && property.IsIncludedInSerialization)
                 {
-                    if ((object)property.ProjectEntity != null || (object)property.ProjectSet != null)
+                    if (property.ProjectEntity != null || property.ProjectSet != null)
                     {
                         loadContentProperties.Add(property);
                     }
@@ -265,7 +265,7 @@ namespace GalreTo.Producers.CodeDom
                 throw new ArgumentNullException(nameof(codeDomProducer));
             }
 
-            if ((object)modelMethod == null)
+            if (modelMethod == null)
             {
                 throw new ArgumentNullException(nameof(modelMethod));
             }
@@ -335,7 +335,7 @@ namespace GalreTo.Producers.CodeDom
                 return null;
             }
 
-            if ((object)_entity.Table == null)
+            if (_entity.Table == null)
             {
                 return null;
             }

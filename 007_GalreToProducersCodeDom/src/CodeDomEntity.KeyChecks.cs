@@ -32,7 +32,7 @@ namespace GalreTo.Producers.CodeDom {
 
             foreach (Property item in entity.KeyProperties)
             {
-                if ((object)item.ProjectEntity != null)
+                if (item.ProjectEntity != null)
                     CreateCanBeLoadedCheckExpression(producer, ref ifKeysNullCondition, item.ProjectEntity, propertyName + item.Name, shadow);
                 else
                 {
@@ -86,7 +86,7 @@ namespace GalreTo.Producers.CodeDom {
                 // nested keys below them.
                 if (MustCheckDefaultValue(item))
                 {
-                    if ((object)item.ProjectEntity != null)
+                    if (item.ProjectEntity != null)
                         CreatePropertyKeyCheck(producer, sb, ref ifKeysNullCondition, item.ProjectEntity, propertyName + item.Name);
                     else
                     {
@@ -128,7 +128,7 @@ namespace GalreTo.Producers.CodeDom {
             CodeBinaryOperatorExpression expression;
             foreach (Property item in entity.KeyProperties)
             {
-                if ((object)item.ProjectEntity != null)
+                if (item.ProjectEntity != null)
                     CreateArgumentPropertyKeyCheck(producer, ref ifKeysNullCondition, item.ProjectEntity, propertyName + item.Name);
                 else
                 {
@@ -305,7 +305,7 @@ namespace GalreTo.Producers.CodeDom {
             if (property.ProjectRelation.IsPersistent)
             {
                 string methodName;
-                if ((object)property.LoadMethod != null)
+                if (property.LoadMethod != null)
                     methodName = property.LoadMethod.Name;
                 else
                 {
@@ -338,7 +338,7 @@ namespace GalreTo.Producers.CodeDom {
                 }
 
                 // if busy exit
-                if ((object)property.ProjectEntity != null || (object)property.ProjectSet != null)
+                if (property.ProjectEntity != null || property.ProjectSet != null)
                 {
                     // When a store is busy and serializing, the getter returns null instead of
                     // triggering a load during serialization.
@@ -346,7 +346,7 @@ namespace GalreTo.Producers.CodeDom {
                     {
                         CodeConditionStatement cachedStatement = new CodeConditionStatement();
                         Store store;
-                        if ((object)property.ProjectEntity != null)
+                        if (property.ProjectEntity != null)
                             store = property.ProjectEntity.Store;
                         else
                             store = property.ProjectSet.ItemEntity.Store;
@@ -406,7 +406,7 @@ namespace GalreTo.Producers.CodeDom {
                 // It is rewrapped with the property and entity names.
                 try
                 {
-                    if ((object)property.LoadMethod != null)
+                    if (property.LoadMethod != null)
                         children.TrueStatements.Add(new CodeAssignStatement(
                                                         new CodeFieldReferenceExpression(
                                                             new CodeThisReferenceExpression(),

@@ -775,7 +775,7 @@ namespace GalreTo.Producers.CodeDom {
         }
 
         public static CodeTypeReference BuildType(AssemblyUtilities.ParsedType parsedType) {
-            if ((object)parsedType == null)
+            if (parsedType == null)
                 return null;
 
             CodeTypeReference ctr = new CodeTypeReference();

@@ -28,7 +28,7 @@ namespace GalreTo.Producers.SqlServer
 		{
 			if (writer == null)
 				throw new ArgumentNullException("writer");
-			if ((object)schema == null)
+			if (schema == null)
 				throw new ArgumentNullException("schema");
 			string name = SqlServerProducer.GetSchemaName(schema);
 			// The Sql2000 flag is tested by mask, so it wins even when newer flags are also set;

@@ -157,7 +157,7 @@ using System.Linq;
         /// </summary>
         public static string GetOwner(GalreTo.Model.Schema schema)
         {
-            if ((object)schema == null)
+            if (schema == null)
                 throw new ArgumentNullException("schema");
 
             return ConvertUtilities.Nullify(Utilities.GetXmlAttribute<string>(schema.Element, "owner", null), true) ?? DefaultOwner;
@@ -192,7 +192,7 @@ using System.Linq;
 
         public static string GetSchemaName(GalreTo.Model.Schema schema)
         {
-            if ((object)schema == null)
+            if (schema == null)
                 throw new ArgumentNullException("schema");
 
             return schema.Name;

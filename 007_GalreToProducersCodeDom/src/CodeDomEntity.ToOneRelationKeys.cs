@@ -12,7 +12,6 @@ using GalreTo.Model.Rules;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime;
 using GalreTo.Producers.CodeDom.Resources;
-using CodeDomPlus = GalreTo.Producers.CodeDom.CodeDomUtilities;
 using GalreTo.Runtime.Web;
 
 namespace GalreTo.Producers.CodeDom
@@ -277,7 +276,7 @@ namespace GalreTo.Producers.CodeDom
             CodeBinaryOperatorType equalityOperator = CodeBinaryOperatorType.BooleanAnd;
             
             CodePropertyReferenceExpression equalityComparerDefaultProperty = new CodePropertyReferenceExpression(
-                new CodeTypeReferenceExpression(CodeDomPlus.GetGenericType(typeof(EqualityComparer<>), propertyDefinition.PropertyGet.Type)),
+                new CodeTypeReferenceExpression(CodeDomUtilities.GetGenericType(typeof(EqualityComparer<>), propertyDefinition.PropertyGet.Type)),
                 "Default");
 
             // Unchanged when the current object is not null and EqualityComparer Default reports
@@ -376,7 +375,7 @@ namespace GalreTo.Producers.CodeDom
             CodeBinaryOperatorType equalityOperator = CodeBinaryOperatorType.BooleanAnd;
             
             CodePropertyReferenceExpression equalityComparerDefaultProperty = new CodePropertyReferenceExpression(
-                new CodeTypeReferenceExpression(CodeDomPlus.GetGenericType(typeof(EqualityComparer<>), propertyDefinition.PropertyGet.Type)),
+                new CodeTypeReferenceExpression(CodeDomUtilities.GetGenericType(typeof(EqualityComparer<>), propertyDefinition.PropertyGet.Type)),
                 "Default");
 
             CodeBinaryOperatorExpression valueEquality = new CodeBinaryOperatorExpression(notEquality, equalityOperator,

@@ -18,11 +18,6 @@ using GalreTo.Runtime;
 using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Rules;
-using MethodAttributes = System.CodeDom.MemberAttributes;
-using PropertyAttributes = System.CodeDom.MemberAttributes;
-using FieldAttributes = System.CodeDom.MemberAttributes;
-using ConstructorAttributes = System.CodeDom.MemberAttributes;
-using CodeTypeAttributes = System.CodeDom.MemberAttributes;
 using System.Security.Permissions;
 using System.Diagnostics.CodeAnalysis;
 using System.Security;
@@ -331,7 +326,7 @@ namespace GalreTo.Producers.CodeDom
 			// The shadow field and property take their names from the shadow format applied to the
 			// original names, so each shadow name follows from the property it mirrors.
 			shadowPrivateField.Name = string.Format(codeDomProducer.ShadowPropertyFormat, propertyDefinition.PrivateField.Name);
-			shadowPrivateField.Attributes = FieldAttributes.Private;
+			shadowPrivateField.Attributes = MemberAttributes.Private;
 			shadowPrivateField.Type = propertyDefinition.PrivateField.Type;
 
 			CodeMemberProperty shadowPropertyGet = new CodeMemberProperty();
@@ -481,7 +476,7 @@ namespace GalreTo.Producers.CodeDom
 			}
 
 			var validateMemberError = new CodeMemberMethod();
-			validateMemberError.Attributes = MethodAttributes.Family;
+			validateMemberError.Attributes = MemberAttributes.Family;
 			validateMemberError.Name = "ValidateMember";
 			validateMemberError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(CultureInfo), "culture"));
 			validateMemberError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "memberName"));
@@ -502,7 +497,7 @@ namespace GalreTo.Producers.CodeDom
 				// A derived entity's ValidateMember runs its own by-member rules first and then
 				// calls the base; the typed checks and after-rules added below run after that base
 				// call.
-				validateMemberError.Attributes |= MethodAttributes.Override | MethodAttributes.Overloaded;
+				validateMemberError.Attributes |= MemberAttributes.Override | MemberAttributes.Overloaded;
 				validateMemberError.Statements.Add(new CodeMethodInvokeExpression(new CodeBaseReferenceExpression(), validateMemberError.Name
 					, new CodeArgumentReferenceExpression("culture"), new CodeArgumentReferenceExpression("memberName"), new CodeArgumentReferenceExpression("results")));
 			}
@@ -623,9 +618,9 @@ namespace GalreTo.Producers.CodeDom
 			// Override is used only when the base entity also has shadow tracking, because only
 			// then does the base define these methods.
 			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory))
-				commit.Attributes = MethodAttributes.Public | MethodAttributes.Override | MethodAttributes.Overloaded;
+				commit.Attributes = MemberAttributes.Public | MemberAttributes.Override | MemberAttributes.Overloaded;
 			else
-				commit.Attributes = MethodAttributes.Public;
+				commit.Attributes = MemberAttributes.Public;
 
 			UserData.SetCommitShadow(codeType, commit);
 
@@ -636,9 +631,9 @@ namespace GalreTo.Producers.CodeDom
 			rollback.Name = string.Format(codeDomProducer.ShadowMethodFormat, "Rollback");
 
 			if (entity.IsProjectDerived && ((entity.BaseEntity.TrackingModes & EntityTrackingModes.ModelHistory) == EntityTrackingModes.ModelHistory))
-				rollback.Attributes = MethodAttributes.Public | MethodAttributes.Override | MethodAttributes.Overloaded;
+				rollback.Attributes = MemberAttributes.Public | MemberAttributes.Override | MemberAttributes.Overloaded;
 			else
-				rollback.Attributes = MethodAttributes.Public;
+				rollback.Attributes = MemberAttributes.Public;
 
 			UserData.SetRollbackShadow(codeType, rollback);
 			list.Add(rollback);

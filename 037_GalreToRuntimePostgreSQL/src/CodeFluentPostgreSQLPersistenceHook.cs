@@ -258,9 +258,9 @@ namespace GalreTo.Runtime.PostgreSQL
                     text = "select pronargdefaults, pg_get_expr(proargdefaults, 'pg_catalog.pg_class'::regclass) from pg_catalog.pg_proc where proname = :proname";
                 }
 
-                short startIndex = 0;
-                string text2 = null;
-                List<object> list = new List<object>();
+                short defaultCount = 0;
+                string defaultExpressions = null;
+                List<object> defaultValues = new List<object>();
 
                 using (NpgsqlCommand npgsqlCommand2 = new NpgsqlCommand(text, npgsqlConnection))
                 {
@@ -283,21 +283,21 @@ namespace GalreTo.Runtime.PostgreSQL
                             {
                                 // pronargdefaults is the number of trailing arguments that have
                                 // defaults.
-                                startIndex = npgsqlDataReader.GetInt16(0);
+                                defaultCount = npgsqlDataReader.GetInt16(0);
                             }
                             if (!npgsqlDataReader.IsDBNull(1))
                             {
-                                text2 = npgsqlDataReader.GetString(1);
+                                defaultExpressions = npgsqlDataReader.GetString(1);
                             }
                         }
                     }
                 }
 
-                if (startIndex > 0)
+                if (defaultCount > 0)
                 {
                     // proargdefaults comes back as a comma-separated expression list; selecting it
                     // returns one column per default value.
-                    text = string.Format("select {0};", text2);
+                    text = string.Format("select {0};", defaultExpressions);
 
                     // This query runs on command.Connection, which at this point is the temporary
                     // connection.
@@ -307,15 +307,15 @@ namespace GalreTo.Runtime.PostgreSQL
                         {
                             if (npgsqlDataReader2.Read())
                             {
-                                for (short num3 = 0; num3 < startIndex; num3 += 1)
+                                for (short i = 0; i < defaultCount; i += 1)
                                 {
-                                    if (npgsqlDataReader2.IsDBNull(num3))
+                                    if (npgsqlDataReader2.IsDBNull(i))
                                     {
-                                        list.Add(null);
+                                        defaultValues.Add(null);
                                     }
                                     else
                                     {
-                                        list.Add(npgsqlDataReader2.GetValue(num3));
+                                        defaultValues.Add(npgsqlDataReader2.GetValue(i));
                                     }
                                 }
                             }
@@ -323,16 +323,16 @@ namespace GalreTo.Runtime.PostgreSQL
                     }
 
                     // Defaults belong to the last arguments. Example: 5 parameters with 2 defaults
-                    // means indexes 3 and 4 take list[0] and list[1].
-                    int num4 = command.Parameters.Count - startIndex;
-                    int num5 = 0;
-                    foreach (IDbDataParameter npgsqlParameter4 in command.Parameters)
+                    // means indexes 3 and 4 take defaultValues[0] and defaultValues[1].
+                    int firstDefaultIndex = command.Parameters.Count - defaultCount;
+                    int index = 0;
+                    foreach (IDbDataParameter parameter in command.Parameters)
                     {
-                        if (num5 >= num4)
+                        if (index >= firstDefaultIndex)
                         {
-                            npgsqlParameter4.Value = list[num5 - num4];
+                            parameter.Value = defaultValues[index - firstDefaultIndex];
                         }
-                        num5++;
+                        index++;
                     }
                 }
 

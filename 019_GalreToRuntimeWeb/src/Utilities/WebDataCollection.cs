@@ -720,43 +720,43 @@ namespace GalreTo.Runtime.Web.Utilities
 
         private static byte[] UrlEncodeToBytes(byte[] bytes, int offset, int count)
         {
-            int num = 0;
-            int num2 = 0;
+            int spaceCount = 0;
+            int unsafeCount = 0;
             for (int i = 0; i < count; i++)
             {
                 char ch = (char) bytes[offset + i];
                 if (ch == ' ')
                 {
-                    num++;
+                    spaceCount++;
                 }
                 else if (!IsSafe(ch))
                 {
-                    num2++;
+                    unsafeCount++;
                 }
             }
-            if ((num == 0) && (num2 == 0))
+            if ((spaceCount == 0) && (unsafeCount == 0))
             {
                 return bytes;
             }
-            byte[] buffer = new byte[count + (num2*2)];
-            int num4 = 0;
+            byte[] buffer = new byte[count + (unsafeCount*2)];
+            int position = 0;
             for (int j = 0; j < count; j++)
             {
-                byte num6 = bytes[offset + j];
-                char ch2 = (char) num6;
+                byte value = bytes[offset + j];
+                char ch2 = (char) value;
                 if (IsSafe(ch2))
                 {
-                    buffer[num4++] = num6;
+                    buffer[position++] = value;
                 }
                 else if (ch2 == ' ')
                 {
-                    buffer[num4++] = 0x2b;
+                    buffer[position++] = 0x2b;
                 }
                 else
                 {
-                    buffer[num4++] = 0x2c; //','
-                    buffer[num4++] = (byte) IntToHex((num6 >> 4) & 15);
-                    buffer[num4++] = (byte) IntToHex(num6 & 15);
+                    buffer[position++] = 0x2c; //','
+                    buffer[position++] = (byte) IntToHex((value >> 4) & 15);
+                    buffer[position++] = (byte) IntToHex(value & 15);
                 }
             }
             return buffer;
@@ -784,30 +784,30 @@ namespace GalreTo.Runtime.Web.Utilities
             for (int i = 0; i < count; i++)
             {
                 int index = offset + i;
-                byte num3 = bytes[index];
-                if (num3 == 0x2b)
+                byte value = bytes[index];
+                if (value == 0x2b)
                 {
-                    num3 = 0x20;
+                    value = 0x20;
                 }
-                else if(num3 == 0x25 || num3== 0x2c)
+                else if(value == 0x25 || value== 0x2c)
                 {
                     if (i < (count - 2))
                     {
-                        int num6 = HexToInt((char)bytes[index + 1]);
-                        int num7=HexToInt((char)bytes[index + 2]);
-                        if ((num6 >= 0) && (num7 >= 0))
+                        int high = HexToInt((char)bytes[index + 1]);
+                        int low=HexToInt((char)bytes[index + 2]);
+                        if ((high >= 0) && (low >= 0))
                         {
-                            byte first = num3;
-                            num3 = (byte)((num6 << 4) | num7);
-                            if (num3 == 0x2c && first == 0x25)
+                            byte first = value;
+                            value = (byte)((high << 4) | low);
+                            if (value == 0x2c && first == 0x25)
                             {
                                 if (i < (count - 4))
                                 {
-                                    num6 = HexToInt((char)bytes[index + 3]);
-                                    num7 = HexToInt((char)bytes[index + 4]);
-                                    if ((num6 >= 0) && (num7 >= 0))
+                                    high = HexToInt((char)bytes[index + 3]);
+                                    low = HexToInt((char)bytes[index + 4]);
+                                    if ((high >= 0) && (low >= 0))
                                     {
-                                        num3 = (byte)((num6 << 4) | num7);
+                                        value = (byte)((high << 4) | low);
                                         i += 2;
                                     }
                                 }
@@ -816,7 +816,7 @@ namespace GalreTo.Runtime.Web.Utilities
                         }
                     }
                 }
-                buffer[length++] = num3;
+                buffer[length++] = value;
             }
             if (length < buffer.Length)
             {

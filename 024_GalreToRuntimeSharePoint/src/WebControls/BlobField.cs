@@ -188,10 +188,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         {
             get
             {
-                object obj2 = this.ViewState["DataField"];
-                if (obj2 != null)
+                object value = this.ViewState["DataField"];
+                if (value != null)
                 {
-                    return (string)obj2;
+                    return (string)value;
                 }
                 return string.Empty;
             }

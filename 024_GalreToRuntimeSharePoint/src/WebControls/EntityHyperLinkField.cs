@@ -176,10 +176,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
     {
       get
       {
-        object obj2 = ViewState["DataTextField"];
-        if (obj2 != null)
+        object value = ViewState["DataTextField"];
+        if (value != null)
         {
-          return (string) obj2;
+          return (string) value;
         }
         return string.Empty;
       }
@@ -200,10 +200,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
     {
       get
       {
-        object obj2 = ViewState["EntityTypeName"];
-        if (obj2 != null)
+        object value = ViewState["EntityTypeName"];
+        if (value != null)
         {
-          return (string) obj2;
+          return (string) value;
         }
         return string.Empty;
       }
@@ -223,10 +223,10 @@ namespace GalreTo.Runtime.SharePoint.WebControls
     {
       get
       {
-        object obj2 = ViewState["DataTextFormatString"];
-        if (obj2 != null)
+        object value = ViewState["DataTextFormatString"];
+        if (value != null)
         {
-          return (string) obj2;
+          return (string) value;
         }
         return string.Empty;
       }

@@ -95,12 +95,12 @@ namespace GalreTo.Runtime.SharePoint.WebControls
             // no DataKeyNames, an empty key list is saved.
             if ((dsEnumerable != null) && ((dataKeyNames != null) && (dataKeyNames.Length > 0)))
             {
-                foreach (object obj2 in dsEnumerable)
+                foreach (object item in dsEnumerable)
                 {
                     OrderedDictionary keys = new OrderedDictionary(dataKeyNames.Length);
                     foreach (string str in this.DataKeyNames)
                     {
-                        keys.Add(str, DataBinder.GetPropertyValue(obj2, str));
+                        keys.Add(str, DataBinder.GetPropertyValue(item, str));
                     }
                     allKeysArrayList.Add(new DataKey(keys, dataKeyNames));
                 }

@@ -41,14 +41,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
             {
                 // Null means the property was never set, and then no value-based empty item is
                 // added by LoadItems.
-                object obj2 = ViewState["NoSelectionValue"];
+                object value = ViewState["NoSelectionValue"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return null;
                 }
 
-                return ((string)(obj2));
+                return ((string)(value));
             }
 
             set
@@ -65,14 +65,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["NoSelectionText"];
+                object value = ViewState["NoSelectionText"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return null;
                 }
 
-                return ((string)(obj2));
+                return ((string)(value));
             }
 
             set
@@ -89,14 +89,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["SelectCurrentCulture"];
+                object value = ViewState["SelectCurrentCulture"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return true;
                 }
 
-                return ((bool)(obj2));
+                return ((bool)(value));
             }
 
             set
@@ -118,14 +118,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["NeutralCulturesOnly"];
+                object value = ViewState["NeutralCulturesOnly"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return false;
                 }
 
-                return ((bool)(obj2));
+                return ((bool)(value));
             }
 
             set
@@ -146,14 +146,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["IncludeNeutralCultures"];
+                object value = ViewState["IncludeNeutralCultures"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return false;
                 }
 
-                return ((bool)(obj2));
+                return ((bool)(value));
             }
 
             set
@@ -173,11 +173,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["TextMemberName"];
+                object value = ViewState["TextMemberName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((CultureMemberName)(obj2));
+                    return ((CultureMemberName)(value));
                 }
 
                 return CultureMemberName.Name;
@@ -200,11 +200,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["ValueMemberName"];
+                object value = ViewState["ValueMemberName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((CultureMemberName)(obj2));
+                    return ((CultureMemberName)(value));
                 }
 
                 return CultureMemberName.Name;
@@ -227,11 +227,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["TitleMemberName"];
+                object value = ViewState["TitleMemberName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((CultureMemberName)(obj2));
+                    return ((CultureMemberName)(value));
                 }
 
                 return CultureMemberName.NativeName;
@@ -254,11 +254,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["ItemAttributes"];
+                object value = ViewState["ItemAttributes"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;
@@ -281,11 +281,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["CultureCookieName"];
+                object value = ViewState["CultureCookieName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return DefaultCultureCookieName;
@@ -308,11 +308,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["CultureList"];
+                object value = ViewState["CultureList"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;

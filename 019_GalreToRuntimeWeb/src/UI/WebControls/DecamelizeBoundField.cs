@@ -44,11 +44,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["DecamelizeOptions"];
+                object value = ViewState["DecamelizeOptions"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((ConvertUtilities.DecamelizeOptions)(obj2));
+                    return ((ConvertUtilities.DecamelizeOptions)(value));
                 }
 
                 return DefaultDecamelizeOptions;

@@ -170,14 +170,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["AutoBind"];
+                object value = ViewState["AutoBind"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return false;
                 }
 
-                return ((bool)(obj2));
+                return ((bool)(value));
             }
 
             set
@@ -194,11 +194,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["DetachedName"];
+                object value = ViewState["DetachedName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;
@@ -218,11 +218,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["DetachedValue"];
+                object value = ViewState["DetachedValue"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;
@@ -242,11 +242,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["EntityTypeName"];
+                object value = ViewState["EntityTypeName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;
@@ -266,11 +266,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["ChoiceMethodName"];
+                object value = ViewState["ChoiceMethodName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;

@@ -126,14 +126,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["AutoBind"];
+                object value = ViewState["AutoBind"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return false;
                 }
 
-                return ((bool)(obj2));
+                return ((bool)(value));
             }
 
             set
@@ -150,14 +150,14 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["AllowDetach"];
+                object value = ViewState["AllowDetach"];
 
-                if (obj2 == null)
+                if (value == null)
                 {
                     return true;
                 }
 
-                return ((bool)(obj2));
+                return ((bool)(value));
             }
 
             set
@@ -174,11 +174,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["DetachedName"];
+                object value = ViewState["DetachedName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;
@@ -198,11 +198,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["DetachedValue"];
+                object value = ViewState["DetachedValue"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;
@@ -222,11 +222,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["EntityTypeName"];
+                object value = ViewState["EntityTypeName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;
@@ -246,11 +246,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         {
             get
             {
-                object obj2 = ViewState["ChoiceMethodName"];
+                object value = ViewState["ChoiceMethodName"];
 
-                if (obj2 != null)
+                if (value != null)
                 {
-                    return ((string)(obj2));
+                    return ((string)(value));
                 }
 
                 return null;

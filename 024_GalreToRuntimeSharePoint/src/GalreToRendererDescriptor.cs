@@ -421,8 +421,7 @@ namespace GalreTo.Runtime.SharePoint
             // rethrown wrapped as "cannotResolveRendererField".
             try {
                 ResolveFieldType();
-                object obj2 = Activator.CreateInstance(_dataFieldType);
-                obj = obj2 as DataControlField;
+                obj = Activator.CreateInstance(_dataFieldType) as DataControlField;
                 if (obj == null) {
                     throw new GalreToRuntimeSharePointException(SR.GetString("invalidFieldTypeName", _dataFieldType.AssemblyQualifiedName));
                 }

@@ -51,8 +51,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                 // same instance.
                 if (_syncObject == null)
                 {
-                    object obj2 = new object();
-                    Interlocked.CompareExchange(ref _syncObject, obj2, null);
+                    Interlocked.CompareExchange(ref _syncObject, new object(), null);
                 }
                 return _syncObject;
             }

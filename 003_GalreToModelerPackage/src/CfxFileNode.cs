@@ -162,7 +162,7 @@ namespace GalreTo.Modeler.Package
 
                 this.ProjectNode.Package.Parts.Remove(part);
 
-                this.ProjectNode.DocumentTracker.OnFileRemoved(this.Url, (VSREMOVEFILEFLAGS)0);
+                this.ProjectNode.DocumentTracker.OnFileRemoved(this.Url, VSREMOVEFILEFLAGS.VSREMOVEFILEFLAGS_NoFlags);
 
                 this.NotifyInvalidateIcon();
             }
@@ -181,7 +181,7 @@ namespace GalreTo.Modeler.Package
 
             this.ProjectNode.Package.Parts.Add(part);
 
-            this.ProjectNode.DocumentTracker.OnFileAdded(this.Url, (VSADDFILEFLAGS)0);
+            this.ProjectNode.DocumentTracker.OnFileAdded(this.Url, VSADDFILEFLAGS.VSADDFILEFLAGS_NoFlags);
 
             this.NotifyInvalidateIcon();
         }

@@ -94,7 +94,7 @@ namespace GalreTo.Modeler.Package {
             // The document tracker is notified only on request, so bulk loads can add nodes
             // without raising file-added events.
             if (notifyAdded)
-                partsNode.ProjectNode.DocumentTracker.OnFileAdded(ret.Url, (VSADDFILEFLAGS)0);
+                partsNode.ProjectNode.DocumentTracker.OnFileAdded(ret.Url, VSADDFILEFLAGS.VSADDFILEFLAGS_NoFlags);
             return ret;
         }
     }

@@ -63,14 +63,14 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
         // other document is ignored.
         if (string.Compare(e.Url, this.Url, StringComparison.OrdinalIgnoreCase) == 0)
         {
-            Tracer.TraceRanges.Trace((TraceLevel)50142, "url:" + this.Url);
+            Tracer.TraceRanges.Trace(TraceLevel.PartNode, "url:" + this.Url);
             this.OnReloaded();
         }
     }
 
     protected virtual void OnReloaded()
     {
-        Tracer.TraceRanges.Trace((TraceLevel)50145, "Url:" + this.Url);
+        Tracer.TraceRanges.Trace(TraceLevel.DocHolder, "Url:" + this.Url);
     }
 
     private void OnBeforeDocumentWindowShow(object sender, RdiShowEventArgs e)
@@ -259,9 +259,9 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
         }
 
         ProjectSaveOptions options = (ProjectSaveOptions)780;
-        // The flag with value 256 is cleared from the preset, so the text produced here never
+        // AddImportsFromFile is cleared from the preset, so the text produced here never
         // carries it, even though the preset includes it.
-        options &= ~(ProjectSaveOptions)256;
+        options &= ~ProjectSaveOptions.AddImportsFromFile;
 
         return part.SaveAsText(options);
     }
@@ -271,7 +271,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
         if (this.Part == null)
             return;
 
-        Tracer.TraceRanges.Trace((TraceLevel)50142, "Part.IsDirty:" + this.Part.IsDirty + " Part.Version:" + this.Part.Version + " _partVersion:" + _partVersion);
+        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "Part.IsDirty:" + this.Part.IsDirty + " Part.Version:" + this.Part.Version + " _partVersion:" + _partVersion);
 
         // The buffer is rewritten only when the part is dirty and its version has moved on since
         // the last push. This keeps repeated window shows from overwriting the user's edits with
@@ -301,7 +301,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
         object docData;
         VsUtilities.ThrowOnFailure(frame.GetProperty((int)(__VSFPROPID.VSFPROPID_DocData), out docData));
 
-        Tracer.TraceRanges.Trace((TraceLevel)50142, "docData:" + docData);
+        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "docData:" + docData);
 
         TextDocDataWrapper docDataWrapper = new TextDocDataWrapper(docData);
 
@@ -439,14 +439,14 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
         if (filePath == null)
             throw new ArgumentNullException("filePath");
 
-        Tracer.TraceRanges.Trace((TraceLevel)50142, "START Url:" + this.Url + " File:" + filePath);
+        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "START Url:" + this.Url + " File:" + filePath);
 
         if (!this.CanSave(true))
             return false;
 
-        this.Part.Save(filePath, (Encoding)null, (ProjectSaveOptions)260);
+        this.Part.Save(filePath, (Encoding)null, ProjectSaveOptions.Default);
 
-        Tracer.TraceRanges.Trace((TraceLevel)50142, "END Url:" + this.Url + " File:" + filePath);
+        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "END Url:" + this.Url + " File:" + filePath);
 
         return true;
     }
@@ -455,7 +455,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
     {
         IVsWindowFrame frame = VsUtilities.IsDocumentOpen(ProjectNode.OleSite, this.Url);
 
-        Tracer.TraceRanges.Trace((TraceLevel)50142, "open? frame:" + frame);
+        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "open? frame:" + frame);
 
         // With no open window, the hidden document data is filled with the model text before
         // saving, so that the save writes the model state. When a window is open, UpdateDirtyText
@@ -465,7 +465,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
             if (!this.CanEdit(true))
                 return;
 
-            Tracer.TraceRanges.Trace((TraceLevel)50142, "docData:" + Tracer.GetComObjectTypeName(docData));
+            Tracer.TraceRanges.Trace(TraceLevel.PartNode, "docData:" + Tracer.GetComObjectTypeName(docData));
 
             TextDocDataWrapper docDataWrapper = new TextDocDataWrapper(docData);
 
@@ -477,7 +477,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
     {
         var frame = VsUtilities.IsDocumentOpen(this.ProjectNode.OleSite, this.Url);
 
-        Tracer.TraceRanges.Trace((TraceLevel)50142, "START OnSavedFile frame:" + frame + " Url:'" + this.Url + "' filePath:'" + filePath + "'");
+        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "START OnSavedFile frame:" + frame + " Url:'" + this.Url + "' filePath:'" + filePath + "'");
 
         if (frame != null && VsUtilities.IsVisible(frame))
         {
@@ -498,7 +498,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
 
                     try
                     {
-                        Tracer.TraceRanges.Trace((TraceLevel)50142, "SynchronizeXmlFromModel:" + oldValue + " SynchronizeModelFromXml:" + Options.Current.SynchronizeModelFromXml);
+                        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "SynchronizeXmlFromModel:" + oldValue + " SynchronizeModelFromXml:" + Options.Current.SynchronizeModelFromXml);
 
                         Options.Current.SynchronizeXmlFromModel = false;
                         FontsAndColorsOptions.Current.CurrentSet.ShowLinks = false;
@@ -533,7 +533,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
         if (Part != null)
             ProjectNode.Factory.Rdt.SetDirty(this.Part.AbsoluteFilePath, false);
 
-        Tracer.TraceRanges.Trace((TraceLevel)50142, "END OnSavedFile Url:" + this.Url);
+        Tracer.TraceRanges.Trace(TraceLevel.PartNode, "END OnSavedFile Url:" + this.Url);
     }
 
     protected override void Dispose(bool disposing)

@@ -369,7 +369,7 @@ public class CfxPartsFolderNode : CfxNode, IPartOwnerNode
 
     public static bool AddNewModelPart(CfxProjectNode projectNode, string folderPath)
     {
-        return AddNewModelPart(projectNode, folderPath, (AddImportOptions)20);
+        return AddNewModelPart(projectNode, folderPath, AddImportOptions.Default);
     }
 
     public static bool AddNewModelPart(CfxProjectNode projectNode, string folderPath, AddImportOptions options)

@@ -316,14 +316,14 @@ namespace GalreTo.Modeler.Package
             if (part == null)
                 return false;
 
-            Tracer.TraceRanges.Trace((TraceLevel)50476, "START Url:" + this.Url + " File:" + filePath);
+            Tracer.TraceRanges.Trace(TraceLevel.PatternNode, "START Url:" + this.Url + " File:" + filePath);
             if (this.CanSave(true) == false)
                 return false;
 
             // Saved as XML in the current project version, keeping the real imports.
             part.Save(filePath, null, ProjectSaveOptions.UseRealImports | ProjectSaveOptions.CurrentProjectVersion | ProjectSaveOptions.Xml);
 
-            Tracer.TraceRanges.Trace((TraceLevel)50142, "END Url:" + this.Url + " File:" + filePath);
+            Tracer.TraceRanges.Trace(TraceLevel.PartNode, "END Url:" + this.Url + " File:" + filePath);
             return true;
         }
 
@@ -343,7 +343,7 @@ namespace GalreTo.Modeler.Package
 
             try
             {
-                Tracer.TraceRanges.Trace((TraceLevel)50476, "flags:" + flags + " docData:" + docData + " url:" + this.Url + " silentSaveAsName:" + silentSaveAsName);
+                Tracer.TraceRanges.Trace(TraceLevel.PatternNode, "flags:" + flags + " docData:" + docData + " url:" + this.Url + " silentSaveAsName:" + silentSaveAsName);
 
                 // save to file
                 if (docData == IntPtr.Zero)
@@ -373,7 +373,7 @@ namespace GalreTo.Modeler.Package
                         IVsUIShell shell = (IVsUIShell)ProjectNode.Site.GetService(typeof(SVsUIShell));
                         if ((flags & VSSAVEFLAGS.VSSAVE_SaveCopyAs) == VSSAVEFLAGS.VSSAVE_SaveCopyAs)
                         {
-                            Tracer.TraceRanges.Trace((TraceLevel)50476, "SaveDocDataToFile ff:" + ff);
+                            Tracer.TraceRanges.Trace(TraceLevel.PatternNode, "SaveDocDataToFile ff:" + ff);
                             VsUtilities.ThrowOnFailure(shell.SaveDocDataToFile(flags, ff, silentSaveAsName, out newFile, out cancelled));
                         }
                     }
@@ -381,14 +381,14 @@ namespace GalreTo.Modeler.Package
                 else if ((flags & (VSSAVEFLAGS.VSSAVE_SilentSave | VSSAVEFLAGS.VSSAVE_SaveCopyAs)) == (VSSAVEFLAGS.VSSAVE_SilentSave | VSSAVEFLAGS.VSSAVE_SaveCopyAs))
                 {
                     // NOT implemented !!
-                    Tracer.TraceRanges.Trace((TraceLevel)50476, "E_NOTIMPL SaveCopyAs");
+                    Tracer.TraceRanges.Trace(TraceLevel.PatternNode, "E_NOTIMPL SaveCopyAs");
                 }
                 else
                 {
                     IVsPersistDocData dd = (IVsPersistDocData)d;
                     Int32 dirty;
                     dd.IsDocDataDirty(out dirty);
-                    Tracer.TraceRanges.Trace((TraceLevel)50476, "SaveDocData dd:" + Tracer.GetComObjectTypeName(dd) + " dirty:" + dirty);
+                    Tracer.TraceRanges.Trace(TraceLevel.PatternNode, "SaveDocData dd:" + Tracer.GetComObjectTypeName(dd) + " dirty:" + dirty);
                     // if the doc is dirty, dd.SaveDocData will ask to user // and will return E_ABORT: do not throw exception
                     if (dirty != 0)
                     {
@@ -400,7 +400,7 @@ namespace GalreTo.Modeler.Package
                         {
                             if (hr == unchecked((Int32)0x80041009))
                             {
-                                Tracer.TraceRanges.Trace((TraceLevel)50476, "discard in memory changes");
+                                Tracer.TraceRanges.Trace(TraceLevel.PatternNode, "discard in memory changes");
                             }
                             else
                                 VsUtilities.ThrowOnFailure(hr);
@@ -408,7 +408,7 @@ namespace GalreTo.Modeler.Package
                     }
                 }
 
-                Tracer.TraceRanges.Trace((TraceLevel)50476, "canceled:" + cancelled + " docNew:" + newFile);
+                Tracer.TraceRanges.Trace(TraceLevel.PatternNode, "canceled:" + cancelled + " docNew:" + newFile);
                 // OnSavedFile runs only when the save was not cancelled; file can still be null
                 // here.
                 if (cancelled == 0)

@@ -56,9 +56,9 @@ namespace GalreTo.Modeler.Package {
             try {
                 // can be called for us or parent project
                 string outText = null;
-                // The root item id (-3) means the call is about the project itself, so the status
+                // VSITEMID_SELECTION means the call is about the current selection, so the status
                 // comes from the selected nodes rather than from one node looked up by id.
-                if ((itemid == unchecked(((uint)((int)(-3)))))) {
+                if (itemid == VSConstants.VSITEMID_SELECTION) {
                     // we are called for our project (like close for example)
                     if (((prgCmds != null) 
                                 && (prgCmds.Length > 0))) {
@@ -156,17 +156,16 @@ namespace GalreTo.Modeler.Package {
             return ((IVsUIHierarchy)(this)).SetProperty(itemid, propid, @var);
         }
         int IVsUIHierarchy.SetProperty(uint itemid, int propid, object @var) {
-            // Properties of the root item cannot be set through this path. The caller gets
+            // Properties of the selection cannot be set through this path. The caller gets
             // not-implemented, not a failure.
-            if ((itemid == unchecked(((uint)((int)(-3)))))) {
+            if (itemid == VSConstants.VSITEMID_SELECTION) {
                 return VsUtilities.ReturnNonImplemented(TraceLevel.HierarchyError);
             }
             try {
                 CfxNode node = this.GetNode(itemid);
                 if ((node == null)) {
                     Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, "propertyId:" + VsUtilities.TracePropertyId(propid) + ". Node " + itemid + " is not found, var:" + @var);
-                    // DISP_E_MEMBERNOTFOUND
-                    return -2147352573;
+                    return VSConstants.DISP_E_MEMBERNOTFOUND;
                 }
                 Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, "propertyId:" + VsUtilities.TracePropertyId(propid) + " <- " + @var + " (" + Tracer.GetTypeName(@var) + ")");
                 // __VSHPROPID
@@ -225,24 +224,24 @@ namespace GalreTo.Modeler.Package {
         }
         int IVsUIHierarchy.Unused0() {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, null);
-            // 0x80004001 is E_NOTIMPL. The reserved slots of the interface answer only that.
-            return unchecked(((int)(0x80004001)));
+            // The reserved slots of the interface answer only E_NOTIMPL.
+            return VSConstants.E_NOTIMPL;
         }
         int IVsUIHierarchy.Unused1() {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, null);
-            return unchecked(((int)(0x80004001)));
+            return VSConstants.E_NOTIMPL;
         }
         int IVsUIHierarchy.Unused2() {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, null);
-            return unchecked(((int)(0x80004001)));
+            return VSConstants.E_NOTIMPL;
         }
         int IVsUIHierarchy.Unused3() {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, null);
-            return unchecked(((int)(0x80004001)));
+            return VSConstants.E_NOTIMPL;
         }
         int IVsUIHierarchy.Unused4() {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, null);
-            return unchecked(((int)(0x80004001)));
+            return VSConstants.E_NOTIMPL;
         }
         int IVsPersistHierarchyItem2.IsItemDirty(uint itemId, IntPtr docData, out int isDirty) {
             isDirty = 0;
@@ -284,8 +283,8 @@ namespace GalreTo.Modeler.Package {
         }
         int IVsPersistHierarchyItem2.IgnoreItemFileChanges(uint itemid, int fIgnore) {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, "itemid:" + itemid + " fIgnore:" + fIgnore);
-            // The root item does not take part in file change suppression.
-            if ((itemid == unchecked(((uint)((int)(-3)))))) {
+            // The selection does not take part in file change suppression.
+            if (itemid == VSConstants.VSITEMID_SELECTION) {
                 return VsUtilities.ReturnNonImplemented(TraceLevel.HierarchyError);
             }
             try {
@@ -314,10 +313,10 @@ namespace GalreTo.Modeler.Package {
         }
         int IVsPersistHierarchyItem2.IsItemReloadable(uint itemid, out int pfReloadable) {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, "itemid:" + itemid);
-            // pfReloadable is already 1 when returning for the root or on failure, so callers see
+            // pfReloadable is already 1 when returning for the selection or on failure, so callers see
             // "reloadable" even then.
             pfReloadable = 1;
-            if ((itemid == unchecked(((uint)((int)(-3)))))) {
+            if (itemid == VSConstants.VSITEMID_SELECTION) {
                 return VsUtilities.ReturnNonImplemented(TraceLevel.HierarchyError);
             }
             try {
@@ -336,7 +335,7 @@ namespace GalreTo.Modeler.Package {
         }
         int IVsPersistHierarchyItem2.ReloadItem(uint itemid, uint dwReserved) {
             Tracer.TraceRanges.Trace(TraceLevel.Hierarchy, "NOTIMPL itemid:" + itemid + " dwReserved:" + dwReserved);
-            if ((itemid == unchecked(((uint)((int)(-3)))))) {
+            if (itemid == VSConstants.VSITEMID_SELECTION) {
                 return VsUtilities.ReturnNonImplemented(TraceLevel.HierarchyError);
             }
             try {
@@ -399,8 +398,8 @@ namespace GalreTo.Modeler.Package {
             return ((IVsPersistHierarchyItem2)(this)).SaveItem(dwSave, pszSilentSaveAsName, itemid, punkDocData, out pfCanceled);
         }
         int IVsHierarchyDeleteHandler.DeleteItem(uint dwDelItemOp, uint itemid) {
-            // The project root cannot be deleted or removed through this handler.
-            if ((itemid == unchecked(((uint)((int)(-3)))))) {
+            // The selection cannot be deleted or removed through this handler.
+            if (itemid == VSConstants.VSITEMID_SELECTION) {
                 return VsUtilities.ReturnNonImplemented(TraceLevel.HierarchyError);
             }
             try {

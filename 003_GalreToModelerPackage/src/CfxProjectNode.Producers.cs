@@ -346,7 +346,7 @@ namespace GalreTo.Modeler.Package
                         Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " ERROR: add file (hr=0x" + cex.ErrorCode.ToString("X8") + "):" + cex);
                         // With this HRESULT, the file is skipped and the next one is tried. Any
                         // other COM error stops the whole update.
-                        if (cex.ErrorCode == unchecked((int)0x80004005))
+                        if (cex.ErrorCode == VSConstants.E_FAIL)
                         {
                             continue;
                         }
@@ -430,7 +430,7 @@ namespace GalreTo.Modeler.Package
                         Tracer.TraceRanges.Trace(TraceLevel.ProjectUpdater, " COMException:" + cex);
                         // These two HRESULTs are logged and skipped so that the remaining removals
                         // still go ahead. Any other COM error is rethrown.
-                        if (cex.ErrorCode != unchecked((int)0x80004005) && cex.ErrorCode != unchecked((int)0x8004000C))
+                        if (cex.ErrorCode != VSConstants.E_FAIL && cex.ErrorCode != unchecked((int)0x8004000C))
                         {
                             throw;
                         }

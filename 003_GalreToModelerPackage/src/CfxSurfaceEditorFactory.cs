@@ -59,7 +59,7 @@ namespace GalreTo.Modeler.Package
             if ((createEditorFlags & (VSConstants.CEF_OPENFILE | VSConstants.CEF_SILENT)) == 0)
             {
                 Tracer.TraceRanges.Trace(TraceLevel.RunRanges, "Invalid args");
-                return unchecked((int)0x80070057); // E_INVALIDARG;
+                return VSConstants.E_INVALIDARG;
             }
 
             try

@@ -69,13 +69,13 @@ namespace GalreTo.Modeler.Package
 						{
 							// Verbosity comes from the IDE's per-user registry settings and stays
 							// Normal when the value is absent or cannot be parsed.
-							Verbosity = (LoggerVerbosity)ConvertUtilities.ToEnum(key.GetValue("MSBuildLoggerVerbosity"), LoggerVerbosity.Normal);
+							Verbosity = ConvertUtilities.ToEnum(key.GetValue("MSBuildLoggerVerbosity"), LoggerVerbosity.Normal);
 						}
 					}
 				}
 			}
 
-            Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "Verbosity=" + Verbosity);
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, "Verbosity=" + Verbosity);
 
 			// Announced only when it differs from Normal, so a default build adds no extra line.
 			if (Verbosity != LoggerVerbosity.Normal)
@@ -104,7 +104,7 @@ namespace GalreTo.Modeler.Package
 					{
 						if (key != null)
 						{
-							return (Utilities.VsOnRunAction)ConvertUtilities.ToEnum(key.GetValue("OnRun"), Utilities.VsOnRunAction.SaveAllChanges);
+							return ConvertUtilities.ToEnum(key.GetValue("OnRun"), Utilities.VsOnRunAction.SaveAllChanges);
 						}
 					}
 				}
@@ -150,25 +150,25 @@ namespace GalreTo.Modeler.Package
 
 		private void OnWarningRaised(object sender, BuildWarningEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " code=" + e.Code + " lin=" + e.LineNumber + " elin=" + e.EndLineNumber + " col=" + e.ColumnNumber + " ecol=" + e.EndColumnNumber + " file=" + e.File + " subcat=" + e.Subcategory);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " code=" + e.Code + " lin=" + e.LineNumber + " elin=" + e.EndLineNumber + " col=" + e.ColumnNumber + " ecol=" + e.EndColumnNumber + " file=" + e.File + " subcat=" + e.Subcategory);
 			Output(e.Message);
 		}
 
 		private void OnTaskStarted(object sender, TaskStartedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " taskfile=" + e.TaskFile + " task=" + e.TaskName);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " taskfile=" + e.TaskFile + " task=" + e.TaskName);
 			Output(e.Message);
 		}
 
 		private void OnTaskFinished(object sender, TaskFinishedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " success=" + e.Succeeded + " taskfile=" + e.TaskFile + " task=" + e.TaskName);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " success=" + e.Succeeded + " taskfile=" + e.TaskFile + " task=" + e.TaskName);
 			Output(e.Message);
 		}
 
 		private void OnTargetFinished(object sender, TargetFinishedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " success=" + e.Succeeded + " targetfile=" + e.TargetFile + " target=" + e.TargetName);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " success=" + e.Succeeded + " targetfile=" + e.TargetFile + " target=" + e.TargetName);
 			Output(e.Message);
 		}
 
@@ -178,7 +178,7 @@ namespace GalreTo.Modeler.Package
 
 		private void OnTargetStarted(object sender, TargetStartedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " targetfile=" + e.TargetFile + " target=" + e.TargetName);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " targetfile=" + e.TargetFile + " target=" + e.TargetName);
 			Output(e.Message);
 		}
 
@@ -215,47 +215,47 @@ namespace GalreTo.Modeler.Package
 
 		private void OnProjectStarted(object sender, ProjectStartedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " properties=" + GetItems(e.Properties) + " targets=" + e.TargetNames + " item=" + GetItems(e.Items));
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " properties=" + GetItems(e.Properties) + " targets=" + e.TargetNames + " item=" + GetItems(e.Items));
 			Output(e.Message);
 		}
 
 		private void OnProjectFinished(object sender, ProjectFinishedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " success=" + e.Succeeded);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " project=" + e.ProjectFile + " success=" + e.Succeeded);
 			Output(e.Message);
 		}
 
         private void OnMessageRaised(object sender, BuildMessageEventArgs e)
 		{
-            Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " importance=" + e.Importance);
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " importance=" + e.Importance);
 			Output(e.Message);
 		}
 
 		private void OnErrorRaised(object sender, BuildErrorEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " code=" + e.Code + " lin=" + e.LineNumber + " elin=" + e.EndLineNumber + " col=" + e.ColumnNumber + " ecol=" + e.EndColumnNumber + " file=" + e.File + " subcat=" + e.Subcategory);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " code=" + e.Code + " lin=" + e.LineNumber + " elin=" + e.EndLineNumber + " col=" + e.ColumnNumber + " ecol=" + e.EndColumnNumber + " file=" + e.File + " subcat=" + e.Subcategory);
 
 			Output(e.Message);
 			// Every error is reported against the root model part's file at line 0, column 0,
 			// since the event's own file and position are not used here.
-			_project.OutputTask(true, e.Message, ((Part)_project.Package.RootModelPart).FilePath, 0, 0);
+			_project.OutputTask(true, e.Message, _project.Package.RootModelPart.FilePath, 0, 0);
 		}
 
 		private void OnCustomEventRaised(object sender, CustomBuildEventArgs e)
 		{
-            Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message);
+            Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message);
 			Output(e.Message);
 		}
 
 		private void OnBuildStarted(object sender, BuildStartedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message);
 			Output(e.Message);
 		}
 
 		private void OnBuildFinished(object sender, BuildFinishedEventArgs e)
 		{
-			Tracer.TraceRanges.Trace((Enum)TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " succes=" + e.Succeeded);
+			Tracer.TraceRanges.Trace(TraceLevel.Verbose, "sender=" + sender + " message=" + e.Message + " succes=" + e.Succeeded);
 			Output(e.Message);
 		}
 

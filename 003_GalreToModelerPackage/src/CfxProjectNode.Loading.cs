@@ -541,7 +541,7 @@ namespace GalreTo.Modeler.Package
             {
                 case ListChangedType.ItemAdded:
                     {
-                        Store store = (Store)stores[e.NewIndex];
+                        Store store = stores[e.NewIndex];
                         StoresNode.EnsureStore(store);
                         break;
                     }
@@ -550,13 +550,13 @@ namespace GalreTo.Modeler.Package
                 // before the model drops the store.
                 case ItemDeletingListChangedType:
                     {
-                        Store store = (Store)stores[e.NewIndex];
+                        Store store = stores[e.NewIndex];
                         StoresNode.RemoveStore(store);
                         break;
                     }
                 case ListChangedType.ItemChanged:
                     {
-                        Store store = (Store)stores[e.NewIndex];
+                        Store store = stores[e.NewIndex];
                         // A rename can be raised while the store is being detached; creating or
                         // renaming a node then would bring back a node for an item that is leaving
                         // the model.
@@ -587,7 +587,7 @@ namespace GalreTo.Modeler.Package
             {
                 case ListChangedType.ItemAdded:
                     {
-                        UserType type = (UserType)types[e.NewIndex];
+                        UserType type = types[e.NewIndex];
                         UserTypesNode.EnsureUserType(type);
                         break;
                     }
@@ -596,13 +596,13 @@ namespace GalreTo.Modeler.Package
                 // the end.
                 case ItemDeletingListChangedType:
                     {
-                        UserType type = (UserType)types[e.NewIndex];
+                        UserType type = types[e.NewIndex];
                         UserTypesNode.RemoveUserType(type);
                         break;
                     }
                 case ListChangedType.ItemChanged:
                     {
-                        UserType type = (UserType)types[e.NewIndex];
+                        UserType type = types[e.NewIndex];
                         // Same guard as for stores: a change on a detaching user type must not
                         // recreate its node.
                         if (type.IsDetaching || type.IsDetached)
@@ -628,7 +628,7 @@ namespace GalreTo.Modeler.Package
             {
                 case ListChangedType.ItemAdded:
                     {
-                        Surface surface = (Surface)surfaces[e.NewIndex];
+                        Surface surface = surfaces[e.NewIndex];
                         SurfacesNode.EnsureSurface(surface);
                         break;
                     }
@@ -636,13 +636,13 @@ namespace GalreTo.Modeler.Package
                 // removed; its editor and node must go before the model finishes detaching it.
                 case ItemDeletingListChangedType:
                     {
-                        Surface surface = (Surface)surfaces[e.NewIndex];
+                        Surface surface = surfaces[e.NewIndex];
                         SurfacesNode.RemoveSurface(surface);
                         break;
                     }
                 case ListChangedType.ItemChanged:
                     {
-                        Surface surface = (Surface)surfaces[e.NewIndex];
+                        Surface surface = surfaces[e.NewIndex];
 
                         // Same guard as for stores: a change on a detaching surface must not
                         // recreate its node or rename it.
@@ -682,7 +682,7 @@ namespace GalreTo.Modeler.Package
             {
                 case ListChangedType.ItemAdded:
                     {
-                        Reference reference = (Reference)references[e.NewIndex];
+                        Reference reference = references[e.NewIndex];
                         ReferencesNode.EnsureReference(reference);
                         break;
                     }
@@ -690,13 +690,13 @@ namespace GalreTo.Modeler.Package
                 // because the deleting notification is raised before removal.
                 case ItemDeletingListChangedType:
                     {
-                        Reference reference = (Reference)references[e.NewIndex];
+                        Reference reference = references[e.NewIndex];
                         ReferencesNode.RemoveReference(reference);
                         break;
                     }
                 case ListChangedType.ItemChanged:
                     {
-                        Reference reference = (Reference)references[e.NewIndex];
+                        Reference reference = references[e.NewIndex];
                         // Same guard as for stores: a change on a detaching reference must not
                         // recreate its node.
                         if (reference.IsDetaching || reference.IsDetached)

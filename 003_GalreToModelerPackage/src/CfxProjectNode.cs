@@ -426,7 +426,7 @@ namespace GalreTo.Modeler.Package
         {
             get
             {
-                return (int)VsMenus.IDM_VS_CTXT_PROJNODE;
+                return VsMenus.IDM_VS_CTXT_PROJNODE;
             }
         }
 

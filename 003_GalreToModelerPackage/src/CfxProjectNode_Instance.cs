@@ -371,7 +371,7 @@ namespace GalreTo.Modeler.Package
 
             // A node that is not found gives Guid.Empty, which is passed along.
             // OpenItemWithSpecific then fails for the unknown item.
-            return ((IVsProject3)this).OpenItemWithSpecific(itemid, unchecked((uint)0), ref editorType, null, ref rguidLogicalView, punkDocDataExisting, out ppWindowFrame);
+            return ((IVsProject3)this).OpenItemWithSpecific(itemid, 0, ref editorType, null, ref rguidLogicalView, punkDocDataExisting, out ppWindowFrame);
         }
 
         int IVsProject3.OpenItemWithSpecific(uint itemid, uint grfEditorFlags, ref Guid editorType, string physicalView, ref Guid logicalViewType, IntPtr punkDocDataExisting, out VSShellInterop.IVsWindowFrame windowFrame)

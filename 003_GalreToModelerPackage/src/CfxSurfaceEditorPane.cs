@@ -542,7 +542,7 @@ namespace GalreTo.Modeler.Package
 		// the selected object changed
 		private void UpdateSelection()
 		{
-			ModelerSurface currentSurface = WpfUtilities.GetSelfOrParent<ModelerSurface>((DependencyObject)FocusUtilities.FocusedElement);
+			ModelerSurface currentSurface = WpfUtilities.GetSelfOrParent<ModelerSurface>(FocusUtilities.FocusedElement);
 			if (currentSurface == null)
 			{
 				Tracer.TraceRanges.Trace(TraceLevel.Package, "parent surface null, current '" + this._surfaceNode.Name + "'");
@@ -1639,7 +1639,7 @@ namespace GalreTo.Modeler.Package
 			if (dwFlags == (uint)Microsoft.VisualStudio.Shell.Interop.Constants.GETOBJS_SELECTED && cObjects > 0 && this._selectables.Count > 0)
 			{
 				Tracer.TraceRanges.Trace(TraceLevel.Package, "selectables[0]:" + this._selectables[0]);
-				apUnkObjects[0] = (object)this._selectables[0];
+				apUnkObjects[0] = this._selectables[0];
 			}
 
 			// The objects are copied only when the caller's buffer size exactly equals the current
@@ -1649,7 +1649,7 @@ namespace GalreTo.Modeler.Package
 			{
 				for (int i = 0; i < this._selectables.Count; i++)
 				{
-					apUnkObjects[i] = (object)this._selectables[i];
+					apUnkObjects[i] = this._selectables[i];
 				}
 			}
 

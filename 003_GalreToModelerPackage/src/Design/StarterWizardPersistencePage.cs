@@ -104,7 +104,7 @@ namespace GalreTo.Modeler.Package.Design
         private void OnDoubleClick(object sender, EventArgs e)
         {
             OnNext();
-            SetCurrentPage((WizardPage)Form.NextPage);
+            SetCurrentPage(Form.NextPage);
         }
 
         private void OnSelectedIndexChanged(object sender, EventArgs e)

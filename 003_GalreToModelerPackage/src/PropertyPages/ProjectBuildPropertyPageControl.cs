@@ -267,7 +267,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                 if (producerNode != null)
                 {
                     name = producerNode.Name;
-                    modelValue = ((Node)producerNode.ModelNode).Enabled;
+                    modelValue = producerNode.ModelNode.Enabled;
                     configValue = Page.FirstProjectConfiguration != null && Page.FirstProjectConfiguration.GetEnabled(producerNode.ModelNode);
                     value = producerNode.ModelNode;
                 }
@@ -333,7 +333,7 @@ namespace GalreTo.Modeler.Package.PropertyPages
                     listViewAspects.Items.Add(item);
 
                     ListViewItem.ListViewSubItem subItem = new ListViewItem.ListViewSubItem(item, string.Empty);
-                    item.SetCheckState(1, ((Node)patternNode.ModelNode).Enabled ? ListViewCheckBoxColumn.CheckState.CheckedDisabled : ListViewCheckBoxColumn.CheckState.UncheckedDisabled);
+                    item.SetCheckState(1, patternNode.ModelNode.Enabled ? ListViewCheckBoxColumn.CheckState.CheckedDisabled : ListViewCheckBoxColumn.CheckState.UncheckedDisabled);
                     item.SubItems.Add(subItem);
 
                     if (!disable)

@@ -152,7 +152,7 @@ namespace GalreTo.Modeler.Package.Utilities
                 Tracer.TraceRanges.Trace(TraceLevel.Global, "pIVsOutputWindowPane: " + pIVsOutputWindowPane + " dwOptions: " + dwOptions);
                 // Bit 1 of dwOptions marks a rebuild, which is passed on as verbose output. For
                 // example, options 3 gives verbose true and options 2 gives false.
-                bool verbose = (dwOptions & (uint)1) == (uint)1; // rebuild
+                bool verbose = (dwOptions & 1) == 1; // rebuild
                 // Every registered sink is handed to the project so all of them receive build
                 // status.
                 Configuration.Provider.Project.Build(_sinks.Values, verbose);

@@ -286,7 +286,7 @@ namespace GalreTo.Modeler.Package.Utilities
                         break;
 
                     default:
-                        pgrfCatField = (uint) 0;
+                        pgrfCatField = 0;
                         break;
                 }
                 Tracer.TraceRanges.Trace(TraceLevel.ModelLibrary, "Category=" + libraryCategory + " pgrfCatField=" + pgrfCatField);
@@ -359,7 +359,7 @@ namespace GalreTo.Modeler.Package.Utilities
                 {
                     // An int sum of versions can overflow and wrap without a check, which still
                     // counts as a change.
-                    version += ((Node)projectNode.Package.Project).Version;
+                    version += projectNode.Package.Project.Version;
                 }
 
                 if (version != _oldVersion)

@@ -198,7 +198,7 @@ namespace GalreTo.Modeler.Package.Utilities
                         if (message != null)
                         {
                             // Messages return early with their own format and skip decamelization.
-                            text = ((Node)message).NodeType + " (" + message.Class + ":" + message.CultureName + "): ";
+                            text = message.NodeType + " (" + message.Class + ":" + message.CultureName + "): ";
                             if (message.IsGlobal)
                                 return "Global " + text + this.Name;
 

@@ -330,7 +330,7 @@ namespace GalreTo.Modeler.Package.Utilities
 					
 					values = new List<DescriptionRun>();
 					// Reads the part as a file-backed Part to show its absolute path.
-					values.Add(new DescriptionRun(((Part)_modelNode.Node.Part).AbsoluteFilePath + "   (Press SHIFT + OK to navigate to Xml"));
+					values.Add(new DescriptionRun(_modelNode.Node.Part.AbsoluteFilePath + "   (Press SHIFT + OK to navigate to Xml"));
 
 					di = new DescriptionItem(new ReadOnlyCollection<DescriptionRun>(texts), new ReadOnlyCollection<DescriptionRun>(values));
 					items.Add(di);
@@ -386,7 +386,7 @@ namespace GalreTo.Modeler.Package.Utilities
                 // opens in the designer.
                 if (WpfUtilities.IsShiftKeyDown)
                 {
-					INodeInfo info = (INodeInfo)_modelNode.Node;
+					INodeInfo info = _modelNode.Node;
 
 					// Does nothing when there is no line, no path, or the file is gone.
 					if (info.LineNumber < 0 || info.FilePath == null || !IOUtilities.FileExists(info.FilePath))

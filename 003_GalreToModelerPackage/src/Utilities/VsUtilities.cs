@@ -513,7 +513,7 @@ namespace GalreTo.Modeler.Package.Utilities
 			// Now see if that context is active.
 			VsUtilities.ThrowOnFailure(monitorSelection.IsCmdUIContextActive(pdwCmdUICookie, out pfActive));
 			// Any non-zero value means the context is active.
-			return (pfActive != (int)0);
+			return (pfActive != 0);
 		}
 
 		#endregion

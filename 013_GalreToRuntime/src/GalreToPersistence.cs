@@ -416,7 +416,7 @@ namespace GalreTo.Runtime
                 _context.Configuration.PersistenceHook.Persistence = this;
                 // The hook sees DbType.Object for a null enum, even though the parameter built
                 // below uses Int32 for null.
-                _context.Configuration.SetHookData("dbType", (DbType)(value == null ? DbType.Object : GetEnumDbType(value.GetType())));
+                _context.Configuration.SetHookData("dbType", value == null ? DbType.Object : GetEnumDbType(value.GetType()));
                 IDbDataParameter result = _context.Configuration.PersistenceHook.BeforeAddParameter(name, value);
                 if (result != null) return result;
             }
@@ -484,7 +484,7 @@ namespace GalreTo.Runtime
                 _context.Configuration.PersistenceHook.Persistence = this;
                 // The dbType is worked out again from value, so the After hook sees the same
                 // enum-derived type as the Before hook, not parameter.DbType.
-                _context.Configuration.SetHookData("dbType", (DbType)(value == null ? DbType.Object : GetEnumDbType(value.GetType())));
+                _context.Configuration.SetHookData("dbType", value == null ? DbType.Object : GetEnumDbType(value.GetType()));
                 _context.Configuration.PersistenceHook.AfterAddParameter(name, value, parameter);
             }
 

@@ -261,7 +261,7 @@ namespace GalreTo.Runtime.Design
         [DebuggerNonUserCode]
         protected override void WndProc(ref Message m)
         {
-            if ((Int32)m.Msg == WM_PAINT)
+            if (m.Msg == WM_PAINT)
             {
                 // The inner fill is painted straight to the window before the normal paint runs,
                 // so OnPaint's text lands on top of the brush background.
@@ -327,8 +327,8 @@ namespace GalreTo.Runtime.Design
             // The size adds twice the padding on each axis to match the doubled offsets in
             // OnPaint. A 150x30 text block with padding 4 gives a width of 166 and a height of 46
             // plus the title height.
-            Width = (Int32)size.Width + Padding.Horizontal * 2;
-            Height = (Int32)size.Height + Padding.Vertical * 2 + _titleFont.Height;
+            Width = size.Width + Padding.Horizontal * 2;
+            Height = size.Height + Padding.Vertical * 2 + _titleFont.Height;
 
             Show();
         }

@@ -33,20 +33,20 @@ namespace GalreTo.Runtime.Design
                 {
                     float[][] grayScale = new float[][]
                     {
-                        new float[] { 0.2125F, 0.2125F, 0.2125F, (Single)0.0F, (Single)0.0F },
-                        new float[] { 0.2577F, 0.2577F, 0.2577F, (Single)0.0F, (Single)0.0F },
-                        new float[] { 0.0361F, 0.0361F, 0.0361F, (Single)0.0F, (Single)0.0F },
-                        new float[] { (Single)0.0F, (Single)0.0F, (Single)0.0F, (Single)1.0F, (Single)0.0F },
-                        new float[] { 0.38F, 0.38F, 0.38F, (Single)0.0F, (Single)1.0F }
+                        new float[] { 0.2125F, 0.2125F, 0.2125F, 0.0F, 0.0F },
+                        new float[] { 0.2577F, 0.2577F, 0.2577F, 0.0F, 0.0F },
+                        new float[] { 0.0361F, 0.0361F, 0.0361F, 0.0F, 0.0F },
+                        new float[] { 0.0F, 0.0F, 0.0F, 1.0F, 0.0F },
+                        new float[] { 0.38F, 0.38F, 0.38F, 0.0F, 1.0F }
                     };
 
                     float[][] mul = new float[][]
                     {
-                        new float[] { (Single)1.0F, (Single)0.0F, (Single)0.0F, (Single)0.0F, (Single)0.0F },
-                        new float[] { (Single)0.0F, (Single)1.0F, (Single)0.0F, (Single)0.0F, (Single)0.0F },
-                        new float[] { (Single)0.0F, (Single)0.0F, (Single)1.0F, (Single)0.0F, (Single)0.0F },
-                        new float[] { (Single)0.0F, (Single)0.0F, (Single)0.0F, 0.7F, (Single)0.0F },
-                        new float[] { (Single)0.0F, (Single)0.0F, (Single)0.0F, (Single)0.0F, (Single)0.0F }
+                        new float[] { 1.0F, 0.0F, 0.0F, 0.0F, 0.0F },
+                        new float[] { 0.0F, 1.0F, 0.0F, 0.0F, 0.0F },
+                        new float[] { 0.0F, 0.0F, 1.0F, 0.0F, 0.0F },
+                        new float[] { 0.0F, 0.0F, 0.0F, 0.7F, 0.0F },
+                        new float[] { 0.0F, 0.0F, 0.0F, 0.0F, 0.0F }
                     };
 
                     // Order matters: the result is grayScale times mul, so the greyscale and

@@ -518,7 +518,7 @@ namespace GalreTo.Runtime.TemplateEngine
             }
             if (u < 0)
             {
-                return (Char)(((Int32)u) + 65536);
+                return (Char)(u + 65536);
             }
             return (Char)u;
         }

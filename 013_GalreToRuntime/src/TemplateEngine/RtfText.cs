@@ -99,7 +99,7 @@ namespace GalreTo.Runtime.TemplateEngine
 
                     // unicode
                     writer.Write("\\u");
-                    Int32 i2 = (Int32)c;
+                    Int32 i2 = c;
                     // The parameter is signed 16-bit. For example, U+F020 is 61472, which is
                     // written as 61472 - 65536 = -4064.
                     if (i2 > 32767)

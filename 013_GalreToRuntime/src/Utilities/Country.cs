@@ -118,7 +118,7 @@ namespace GalreTo.Runtime.Utilities
             // The count returned includes the terminating null, so one character is dropped; for
             // example, a count of 7 for "France" yields the 6-character name. A count of zero or
             // less means the call failed and gives null.
-            return n <= 0 ? (string) null : strgeoId.Substring(0, n - 1);
+            return n <= 0 ? null : strgeoId.Substring(0, n - 1);
         }
 
         /// <summary>

@@ -3195,7 +3195,7 @@ namespace GalreTo.Model.Common.Templating
 
             for (int i = 0; i < Blocks.Count; i++)
             {
-                Block block = (Block)Blocks[i];
+                Block block = Blocks[i];
                 if (block.IsCode)
                 {
                     if (block.IsOutputCommand)
@@ -3393,7 +3393,7 @@ namespace GalreTo.Model.Common.Templating
             // must be the same at run time.
             for (int i = 0; i < Blocks.Count; i++)
             {
-                Block block = (Block)Blocks[i];
+                Block block = Blocks[i];
                 if (block.IsCode)
                 {
                     if (block.IsOutputCommand)

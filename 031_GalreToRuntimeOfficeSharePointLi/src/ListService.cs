@@ -134,7 +134,7 @@ namespace GalreTo.Runtime.Office.SharePoint.Lists
             {
                 IListCollection collection = CreateListCollection();
                 collection.Lists = new List<List>(_lists.Values).ToArray();
-                return XmlNodeSerializer.Serialize((object)collection);
+                return XmlNodeSerializer.Serialize(collection);
             }
             catch (Exception e)
             {
@@ -150,7 +150,7 @@ namespace GalreTo.Runtime.Office.SharePoint.Lists
             {
                 IViewCollection collection = CreateViewCollection();
                 collection.Views = new List<View>(_views.Values).ToArray();
-                return XmlNodeSerializer.Serialize((object)collection);
+                return XmlNodeSerializer.Serialize(collection);
             }
             catch (Exception e)
             {
@@ -164,7 +164,7 @@ namespace GalreTo.Runtime.Office.SharePoint.Lists
         {
             try
             {
-                return XmlNodeSerializer.Serialize((object)GetListObject(listName));
+                return XmlNodeSerializer.Serialize(GetListObject(listName));
             }
             catch (Exception e)
             {
@@ -181,7 +181,7 @@ namespace GalreTo.Runtime.Office.SharePoint.Lists
                 IListAndView listAndView = CreateListAndView();
                 listAndView.List = GetListObject(listName);
                 listAndView.View = GetViewObject(listAndView.List, viewName);
-                return XmlNodeSerializer.Serialize((object)listAndView);
+                return XmlNodeSerializer.Serialize(listAndView);
             }
             catch (Exception e)
             {

@@ -232,7 +232,7 @@ namespace GalreTo.Runtime.MySQL.Management
             this._uniqueKeys = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
             DataTable dataTable = this.GetSchema("Indexes");
-            foreach (DataRow dataRow in ((DataTable)dataTable).Rows)
+            foreach (DataRow dataRow in dataTable.Rows)
             {
                 string schema = (string)dataRow["INDEX_SCHEMA"];
                 string name = (string)dataRow["INDEX_NAME"];

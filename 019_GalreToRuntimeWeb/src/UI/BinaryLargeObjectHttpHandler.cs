@@ -438,7 +438,7 @@ namespace GalreTo.Runtime.Web.UI
             BinaryLargeObject blob;
             if (this.GalreToContext.Configuration.BinaryServices.IsCacheEnabled)
             {
-                blob = (BinaryLargeObject)this.GalreToContext.Configuration.BinaryServices.CreateObject(null);
+                blob = this.GalreToContext.Configuration.BinaryServices.CreateObject(null);
             }
             else
             {

@@ -518,12 +518,12 @@ namespace GalreTo.Runtime.SharePoint.WebControls {
 
                     localArguments.EntityInstance = null;
                     byte[] rowVersion;
-                    localArguments.Keys = GetKeys((IDictionary)this.Owner.Values, out rowVersion);
+                    localArguments.Keys = GetKeys(this.Owner.Values, out rowVersion);
                     localArguments.RowVersion = rowVersion;
                     localArguments.Values = this.Owner.Values;
                     OnSelecting(localArguments);
 
-                    _instance = Load(this.Owner, this.Owner.Entity, this.Owner.Method, (IDictionary)this.Owner.Values);
+                    _instance = Load(this.Owner, this.Owner.Entity, this.Owner.Method, this.Owner.Values);
                     localArguments.EntityInstance = _instance;
                     OnSelected(localArguments);
                 }

@@ -28,8 +28,8 @@ namespace GalreTo.Runtime.SqlServerCe.Management
         /// Provider error codes compared with SqlCeException.HResult in RunStatement. HResult is a
         /// signed int, so these are stored as uint and cast unchecked where they are used.
         /// </summary>
-        private const uint DB_E_NOTABLE = (uint)0x80040E37;
-        private const uint DB_E_BADCONSTRAINTID = (uint)0x80040E8B;
+        private const uint DB_E_NOTABLE = 0x80040E37;
+        private const uint DB_E_BADCONSTRAINTID = 0x80040E8B;
 
         /// <summary>
         /// Turns server-style settings into a local file path. With a server of "Data" and a

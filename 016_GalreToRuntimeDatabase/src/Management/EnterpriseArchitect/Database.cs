@@ -254,7 +254,7 @@ namespace GalreTo.Runtime.Database.Management.EnterpriseArchitect
                 EaPackage package = new EaPackage(this, row);
                 // A package may already have been added by the recursive GetPackage while
                 // resolving an earlier row's parent, so it is added only once.
-                if (!((System.Collections.ObjectModel.KeyedCollection<string, EaPackage>)_allPackages).Contains(package.Id.ToString()))
+                if (!_allPackages.Contains(package.Id.ToString()))
                 {
                     _allPackages.Add(package);
                     _entries[package.EaGuid] = package;

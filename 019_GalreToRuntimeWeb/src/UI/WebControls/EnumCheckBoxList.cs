@@ -349,7 +349,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 					// For a flags enum, a member is hidden when one of its bits belongs to another
 					// single-bit named member. Combination members are left out this way, and so
 					// is zero unless keepZero is set.
-					ulong lastValue = (ulong)GalreTo.Runtime.Utilities.ConvertUtilities.GetEnumMaxPower(enumType);
+					ulong lastValue = GalreTo.Runtime.Utilities.ConvertUtilities.GetEnumMaxPower(enumType);
 
 					if (!keepZero)
 					{
@@ -524,7 +524,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		{
 			get
 			{
-				return GalreTo.Runtime.Utilities.ConvertUtilities.ChangeType((object)UInt64Value, EnumType);
+				return GalreTo.Runtime.Utilities.ConvertUtilities.ChangeType(UInt64Value, EnumType);
 			}
 		}
 

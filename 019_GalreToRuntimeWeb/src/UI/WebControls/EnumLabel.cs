@@ -231,7 +231,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
                     // Bits are tested from 1 upward, with p doubling each pass: 1, 2, 4 and so on.
                     // For example, a value of 5 lists the members for 1 and 4 as "A, C".
-                    ulong maxPower = ((ulong)ConvertUtilities.GetEnumMaxPower(EnumType)) - 1;
+                    ulong maxPower = ConvertUtilities.GetEnumMaxPower(EnumType) - 1;
                     ulong p = 1;
 
                     for (ulong i = 1; i < maxPower; i++) // corresponding to "none" in C#, don't take it, it's always defined as zero

@@ -67,8 +67,8 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		public FormControl()
 		{
 			// Case and redirect lookups ignore case, so "Edit" and "edit" select the same child.
-			this._cases = new Hashtable(((System.Collections.IEqualityComparer)(StringComparer.CurrentCultureIgnoreCase)));
-			this._redirects = new Hashtable(((System.Collections.IEqualityComparer)(StringComparer.CurrentCultureIgnoreCase)));
+			this._cases = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
+			this._redirects = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
 
 			if (this.Site != null && this.Site.DesignMode)
 			{
@@ -365,7 +365,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 							break;
 
 						case LoadType.Entity:
-							FormControl.LoadEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this), c.Values);
+							FormControl.LoadEntity(this.Page, this, c.Values);
 							// Loading is expected to fill Entity through SetEntity. If it does
 							// not, DataSource stays null.
 							this.DataSource = this.Entity;
@@ -1098,7 +1098,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				throw new ArgumentNullException("listControl");
 			}
 
-			Hashtable values = new Hashtable(((System.Collections.IEqualityComparer)(StringComparer.CurrentCultureIgnoreCase)));
+			Hashtable values = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
 
 			foreach (ListItem item in listControl.Items)
 			{
@@ -1284,7 +1284,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 			{
 				case GalreTo.Runtime.UI.CommandType.New:
 
-					save = FormControl.NewEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this));
+					save = FormControl.NewEntity(this.Page, this);
 
 					if (save
 								&& (this.Command != null))
@@ -1295,7 +1295,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 					break;
 
 				case GalreTo.Runtime.UI.CommandType.Update:
-					save = FormControl.SaveEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this));
+					save = FormControl.SaveEntity(this.Page, this);
 
 					if (save
 								&& (this.Command != null))
@@ -1309,7 +1309,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 				case GalreTo.Runtime.UI.CommandType.Delete:
 
-					save = FormControl.DeleteEntity(this.Page, (GalreTo.Runtime.IGalreToEntitySource)(this));
+					save = FormControl.DeleteEntity(this.Page, this);
 
 					if (save
 								&& (this.Command != null))
@@ -1951,7 +1951,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				// attribute, or to Entity.
 				if ((this._loadType == LoadType.None))
 				{
-					this._loadType = ((LoadType)(WebUtilities.GetInheritedAttribute(this, "LoadType", (Enum)LoadType.Entity)));
+					this._loadType = ((LoadType)(WebUtilities.GetInheritedAttribute(this, "LoadType", LoadType.Entity)));
 				}
 
 				return this._loadType;
@@ -2058,7 +2058,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 
 		private IDictionary GetValues(bool recursive)
 		{
-			Hashtable values = new Hashtable(((System.Collections.IEqualityComparer)(StringComparer.CurrentCultureIgnoreCase)));
+			Hashtable values = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
 
 			FormControl.GetValues(0, values, this, recursive, false);
 
@@ -2131,7 +2131,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				if ((list.Count > 0
 					   == true))
 				{
-					string[] result = ((string[])(new string[list.Count]));
+					string[] result = new string[list.Count];
 					list.CopyTo(result);
 					return new PageOptions(result);
 				}
@@ -2149,7 +2149,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 				// the next access tries again.
 				if ((this._set == null))
 				{
-					FormControl.LoadSet(this.Page, (GalreTo.Runtime.IGalreToSetSource)(this), this.Values, this.PageIndex, this.PageSize, FormControl.GetPageOptions(this.PageOptions));
+					FormControl.LoadSet(this.Page, this, this.Values, this.PageIndex, this.PageSize, FormControl.GetPageOptions(this.PageOptions));
 				}
 
 				return this._set;

@@ -121,7 +121,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                     return string.Empty;
                 }
 
-                return (string)value;
+                return value;
             }
             set
             {
@@ -152,7 +152,7 @@ namespace GalreTo.Runtime.Web.UI.WebControls
                     return string.Empty;
                 }
 
-                return (string)value;
+                return value;
             }
             set
             {

@@ -19,8 +19,7 @@ namespace GalreTo.Runtime.PostgreSQL
                 // instance even when two threads race.
                 if (_syncObject == null)
                 {
-                    object obj = new object();
-                    Interlocked.CompareExchange(ref _syncObject, obj, null);
+                    Interlocked.CompareExchange(ref _syncObject, new object(), null);
                 }
                 return _syncObject;
             }

@@ -42,8 +42,7 @@ namespace GalreTo.Runtime.Model
             {
                 if (_syncObject == null)
                 {
-                    object obj = new object();
-                    Interlocked.CompareExchange(ref _syncObject, obj, null);
+                    Interlocked.CompareExchange(ref _syncObject, new object(), null);
                 }
                 return _syncObject;
             }

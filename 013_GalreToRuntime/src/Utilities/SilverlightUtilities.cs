@@ -32,7 +32,7 @@ namespace GalreTo.Runtime.Utilities
             return Path.Combine(directory, "CodeFluent.Runtime.Silverlight.dll");
         }
 
-        private static string GetRegistryRooPath()
+        private static string GetRegistryRootPath()
         {
             // A 64-bit process reads the 32-bit registry view explicitly, because the SDK keys
             // live there.
@@ -48,7 +48,7 @@ namespace GalreTo.Runtime.Utilities
         public static IList<SilverlightSdk> GetSdks()
         {
             List<SilverlightSdk> sdks = new List<SilverlightSdk>();
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(GetRegistryRooPath()))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(GetRegistryRootPath()))
             {
                 if (key != null)
                 {
@@ -171,13 +171,13 @@ namespace GalreTo.Runtime.Utilities
                 // key name.
                 bool isMobile = sdk.Name.IndexOf("phone", StringComparison.OrdinalIgnoreCase) >= 0;
 
-                using (RegistryKey key1 = key.OpenSubKey("ReferenceAssemblies"))
+                using (RegistryKey referenceAssembliesKey = key.OpenSubKey("ReferenceAssemblies"))
                 {
                     // An SDK without ReferenceAssemblies or a runtime install version is not
                     // reported at all.
-                    if (key1 == null)
+                    if (referenceAssembliesKey == null)
                         return null;
-                    string runtimeInstallationVersion = key1.GetValue("SLRuntimeInstallVersion") as string;
+                    string runtimeInstallationVersion = referenceAssembliesKey.GetValue("SLRuntimeInstallVersion") as string;
                     if (string.IsNullOrEmpty(runtimeInstallationVersion))
                         return null;
 
@@ -190,18 +190,18 @@ namespace GalreTo.Runtime.Utilities
                     catch (Exception)
                     {
                     }
-                    sdk.RuntimeInstallationPath = key1.GetValue("SLRuntimeInstallPath") as string;
+                    sdk.RuntimeInstallationPath = referenceAssembliesKey.GetValue("SLRuntimeInstallPath") as string;
                 }
 
-                using (RegistryKey key2 = key.OpenSubKey("Install Path"))
+                using (RegistryKey installPathKey = key.OpenSubKey("Install Path"))
                 {
-                    if (key2 != null)
-                        sdk.InstallationPath = key2.GetValue("Install Path") as string;
+                    if (installPathKey != null)
+                        sdk.InstallationPath = installPathKey.GetValue("Install Path") as string;
                 }
 
-                using (RegistryKey key3 = key.OpenSubKey("AssemblyFoldersEx"))
+                using (RegistryKey assemblyFoldersKey = key.OpenSubKey("AssemblyFoldersEx"))
                 {
-                    if (key3 != null)
+                    if (assemblyFoldersKey != null)
                     {
                         string librariesKeyName;
                         // The subkey holding the client libraries path depends on version and
@@ -213,10 +213,10 @@ namespace GalreTo.Runtime.Utilities
                         else
                             librariesKeyName = "Silverlight SDK Client Libraries";
 
-                        using (RegistryKey key4 = key3.OpenSubKey(librariesKeyName))
+                        using (RegistryKey librariesKey = assemblyFoldersKey.OpenSubKey(librariesKeyName))
                         {
-                            if (key4 != null)
-                                sdk.ClientLibrariesPath = key4.GetValue(string.Empty) as string;
+                            if (librariesKey != null)
+                                sdk.ClientLibrariesPath = librariesKey.GetValue(string.Empty) as string;
                         }
                     }
                 }
@@ -235,19 +235,19 @@ namespace GalreTo.Runtime.Utilities
                             int index2 = sdk.ClientLibrariesPath.IndexOf(@"\", index + (@"\Windows Phone\").Length);
                             if (index2 >= 0)
                             {
-                                string rooPath = SilverlightUtilities.GetRegistryRooPath() + @"\WindowsPhone\";
+                                string rootPath = SilverlightUtilities.GetRegistryRootPath() + @"\WindowsPhone\";
                                 string phoneVersion = sdk.ClientLibrariesPath.Substring(index + (@"\Windows Phone\").Length, index2 - (index + (@"\Windows Phone\").Length));
-                                using (RegistryKey key2 = Registry.LocalMachine.OpenSubKey(rooPath + phoneVersion + @"\Silverlight Reference Assemblies"))
+                                using (RegistryKey referenceAssembliesKey = Registry.LocalMachine.OpenSubKey(rootPath + phoneVersion + @"\Silverlight Reference Assemblies"))
                                 {
                                     // Phone keys, when present, replace the runtime and install
                                     // paths read from the SDK key above.
-                                    if (key2 != null)
-                                        sdk.RuntimeInstallationPath = key2.GetValue(string.Empty) as string;
+                                    if (referenceAssembliesKey != null)
+                                        sdk.RuntimeInstallationPath = referenceAssembliesKey.GetValue(string.Empty) as string;
                                 }
-                                using (RegistryKey key2 = Registry.LocalMachine.OpenSubKey(rooPath + phoneVersion + @"\Install Path"))
+                                using (RegistryKey installPathKey = Registry.LocalMachine.OpenSubKey(rootPath + phoneVersion + @"\Install Path"))
                                 {
-                                    if (key2 != null)
-                                        sdk.InstallationPath = key2.GetValue("Install Path") as string;
+                                    if (installPathKey != null)
+                                        sdk.InstallationPath = installPathKey.GetValue("Install Path") as string;
                                 }
 
                                 if (string.Compare(phoneVersion, "v7.1", StringComparison.OrdinalIgnoreCase) == 0)

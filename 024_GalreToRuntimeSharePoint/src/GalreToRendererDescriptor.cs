@@ -959,7 +959,7 @@ namespace GalreTo.Runtime.SharePoint
                             if (!IsWrite(rendererType) || rendererType == RendererType.Field)
                             {
                                 string text;
-                                string text2 = cfProperty.RelationLoadMethodKey;
+                                string loadMethodKey = cfProperty.RelationLoadMethodKey;
                                 if ((mode & RelationRendererModes.Format) == RelationRendererModes.Format)
                                 {
                                     text = "c:Text='" + valueEval + "' ";
@@ -971,7 +971,7 @@ namespace GalreTo.Runtime.SharePoint
                                 fieldType = project.GetProjectObjectType(typeof(CollectionHyperLinkField));
                                 controlType = project.GetProjectObjectType(typeof(CollectionHyperLinkControl));
 
-                                attributes = "dataFieldPropertyName='DataTextField' dataFormatStringPropertyName='DataTextFormatString' " + text + " c:EntityKey='<%#Eval(\"EntityKey\")%>' ManageMethodName='" + cfProperty.ManageMethodKey + "' ChoiceMethodName='" + text2 + "' ViewName='" + cfProperty.ChoiceViewKey + "' RendererType='" + rendererType + "' PagePostfix='Popup' ShowModalPopup='true' EntityTypeName='{0:Property.Entity.EntityType.FullName}' ChoiceEntityTypeName='{0:Property.ProjectCollection.EntityType.FullName}'";
+                                attributes = "dataFieldPropertyName='DataTextField' dataFormatStringPropertyName='DataTextFormatString' " + text + " c:EntityKey='<%#Eval(\"EntityKey\")%>' ManageMethodName='" + cfProperty.ManageMethodKey + "' ChoiceMethodName='" + loadMethodKey + "' ViewName='" + cfProperty.ChoiceViewKey + "' RendererType='" + rendererType + "' PagePostfix='Popup' ShowModalPopup='true' EntityTypeName='{0:Property.Entity.EntityType.FullName}' ChoiceEntityTypeName='{0:Property.ProjectCollection.EntityType.FullName}'";
                             }
                         }
                     }

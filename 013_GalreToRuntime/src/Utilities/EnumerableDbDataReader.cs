@@ -62,11 +62,11 @@ namespace GalreTo.Runtime.Utilities
 				}
 				yield break;
 			}
-			foreach (PropertyInfo property2 in typeof(T).GetProperties())
+			foreach (PropertyInfo property in typeof(T).GetProperties())
 			{
-				if (property2.CanRead && (property2.GetIndexParameters().Length <= 0))
+				if (property.CanRead && (property.GetIndexParameters().Length <= 0))
 				{
-					yield return property2;
+					yield return property;
 				}
 			}
 		}

@@ -113,8 +113,7 @@ namespace GalreTo.Runtime.Database.Management.OleDb
         {
             var type = new GalreToMapType();
             type.DataType = dbType.ToString();
-            DBTYPE type2 = dbType;
-            switch (type2)
+            switch (dbType)
             {
                 case DBTYPE.I2:
                 type.DbType = System.Data.DbType.Int16;

@@ -149,18 +149,18 @@ namespace GalreTo.Modeler.Package
                 {
                     // Unlike the namespace version, this passes only type nodes, from the whole
                     // model.
-                    case 8222:
+                    case PkgCmdIDList.cmdidShowModelGrid:
                     {
                         this.ProjectNode.ShowModelGridToolWindow(new List<CfxBaseTypeNode>(this.AllTypeNodes).ToArray());
                         return VSConstants.S_OK;
                     }
-                    case 8223:
+                    case PkgCmdIDList.cmdidAddNewEntityFromModel:
                     {
                         // A null namespace leaves the choice of namespace to the dialog.
                         this.ProjectNode.ModelNode.AddNewEntity(null);
                         return VSConstants.S_OK;
                     }
-                    case 8224:
+                    case PkgCmdIDList.cmdidAddNewEnumerationFromModel:
                     {
                         this.ProjectNode.ModelNode.AddNewEnumeration(null);
                         return VSConstants.S_OK;

@@ -362,18 +362,18 @@ namespace GalreTo.Modeler.Package
                 switch (cmdId)
                 {
                     // Opens the grid editor on every node under this folder.
-                    case 8222:
+                    case PkgCmdIDList.cmdidShowModelGrid:
                     {
                         this.ProjectNode.ShowModelGridToolWindow(this.AllChildNodes);
                         return VSConstants.S_OK;
                     }
-                    case 8223:
+                    case PkgCmdIDList.cmdidAddNewEntityFromModel:
                     {
                         // Offers this namespace as the default in the new-entity dialog.
                         this.ProjectNode.ModelNode.AddNewEntity(this._ns.FullName);
                         return VSConstants.S_OK;
                     }
-                    case 8224:
+                    case PkgCmdIDList.cmdidAddNewEnumerationFromModel:
                     {
                         this.ProjectNode.ModelNode.AddNewEnumeration(this._ns.FullName);
                         return VSConstants.S_OK;

@@ -264,7 +264,7 @@ namespace GalreTo.Modeler.Package
             {
                 switch (id)
                 {
-                    case 8249:
+                    case PkgCmdIDList.cmdidProducerEnableDisable:
                         // The text is toggled to match the current state, and the command is
                         // reported as supported and enabled since this node executes it.
                         newText = this.ModelNode.Enabled ? "Disable" : "Enable";
@@ -276,9 +276,9 @@ namespace GalreTo.Modeler.Package
                 // Producer-supplied menus use the command ids from 196608 upward, one per menu, in
                 // the producer's enumeration order. For example, id 196610 maps to menu index 2
                 // and exists only if the producer returned at least 3 menus.
-                if (id >= 196608 && id < 196608 + menus.Count)
+                if (id >= PkgCmdIDList.cmdidProducerVsProducer && id < PkgCmdIDList.cmdidProducerVsProducer + menus.Count)
                 {
-                    int index = (int)id - 196608;
+                    int index = (int)id - PkgCmdIDList.cmdidProducerVsProducer;
                     newText = menus[index].Text;
                     if (newText == null)
                     {
@@ -307,20 +307,20 @@ namespace GalreTo.Modeler.Package
             {
                 switch (cmdId)
                 {
-                    case 8246:
+                    case PkgCmdIDList.cmdidAddNewSubProducerToProducer:
                         NewProducer.AddNewProducer(ProjectNode, this.ModelNode);
                         return VSConstants.S_OK;
 
-                    case 8249:
+                    case PkgCmdIDList.cmdidProducerEnableDisable:
                         this.ModelNode.Enabled = !this.ModelNode.Enabled;
                         return VSConstants.S_OK;
 
                     default:
                         var menus = GetProducerMenus();
 
-                        if (cmdId >= 196608 && cmdId < 196608 + menus.Count)
+                        if (cmdId >= PkgCmdIDList.cmdidProducerVsProducer && cmdId < PkgCmdIDList.cmdidProducerVsProducer + menus.Count)
                         {
-                            int index = (int)cmdId - 196608;
+                            int index = (int)cmdId - PkgCmdIDList.cmdidProducerVsProducer;
                             // The same index computed for the status query is passed back to the
                             // producer. Menus are enumerated again here, so the producer must
                             // return them in a stable order. If ExecuteMenu returns false, the

@@ -211,7 +211,7 @@ namespace GalreTo.Modeler.Package
             {
                 switch (cmdId)
                 {
-                    case 8228:
+                    case PkgCmdIDList.cmdidAddNewProducerFromModel:
                         NewProducer.AddNewProducer(this.ProjectNode, (Producer)null);
                         return VSConstants.S_OK;
                 }

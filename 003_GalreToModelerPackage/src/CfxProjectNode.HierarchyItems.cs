@@ -110,7 +110,7 @@ namespace GalreTo.Modeler.Package {
                     for (int i = 0; (i < prgCmds.Length); i = (i + 1)) {
                         // is it the Show All Files command?
                         if (((pguidCmdGroup == VSConstants.VSStd2K) 
-                                    && (prgCmds[i].cmdID == 600))) {
+                                    && (prgCmds[i].cmdID == (uint)VSConstants.VSStd2KCmdID.SHOWALLFILES))) {
                             if (this.ShowAllFiles) {
                                 prgCmds[i].cmdf = ((uint)((OLECMDF.OLECMDF_ENABLED | OLECMDF.OLECMDF_SUPPORTED) 
                                             | OLECMDF.OLECMDF_LATCHED));

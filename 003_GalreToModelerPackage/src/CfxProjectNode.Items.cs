@@ -141,13 +141,11 @@ namespace GalreTo.Modeler.Package {
 				}
 			} else if (commandSet == VsMenus.guidStandardCommandSet2K) {
 				switch ((VSConstants.VSStd2KCmdID)id) {
-					// These raw ids are Std2K commands with no named member in the enum, and they
-					// are matched by number.
-					case (VSConstants.VSStd2KCmdID)1635:
+					case VSConstants.VSStd2KCmdID.ExploreFolderInWindows:
 						return CommandStatus.Supported | CommandStatus.Enabled;
 					case VSConstants.VSStd2KCmdID.PROJSTARTDEBUG:
 					case VSConstants.VSStd2KCmdID.PROJSTEPINTO:
-					case (VSConstants.VSStd2KCmdID)12306:
+					case VSConstants.VSStd2KCmdID.Debug:
 						return CommandStatus.Invisible | CommandStatus.Supported;
 				}
 			}

@@ -1328,14 +1328,14 @@ namespace GalreTo.Modeler.Package
 							prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 						return VSConstants.S_OK;
 					}
-					else if (prgCmds[0].cmdID == 97)
+					else if (prgCmds[0].cmdID == (uint)VSConstants.VSStd97CmdID.Find)
 					{
 						prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_ENABLED | OLECMDF.OLECMDF_SUPPORTED);
 						return VSConstants.S_OK;
 					}
-					else if (prgCmds[0].cmdID == 111 || prgCmds[0].cmdID == 226)
+					else if (prgCmds[0].cmdID == (uint)VSConstants.VSStd97CmdID.SaveAs || prgCmds[0].cmdID == (uint)VSConstants.VSStd97CmdID.SaveProjectItemAs)
                     {
-						// Commands 111 and 226 are reported supported but hidden, so the shell
+						// Save As and Save Project Item As are reported supported but hidden, so the shell
 						// does not show them for this editor.
 						prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_INVISIBLE | OLECMDF.OLECMDF_SUPPORTED);
 						return VSConstants.S_OK;

@@ -266,9 +266,9 @@ namespace GalreTo.Modeler.Package
 			{
 				switch (id)
 				{
-					case 17:
-					case 150:
-					case 168:
+					case (uint)Microsoft.VisualStudio.VSConstants.VSStd97CmdID.Delete:
+					case (uint)Microsoft.VisualStudio.VSConstants.VSStd97CmdID.Rename:
+					case (uint)Microsoft.VisualStudio.VSConstants.VSStd97CmdID.Remove:
 						// These standard commands are only disabled for the default surface; other
 						// surfaces get the base handling.
 						if (this.ModelNode.IsDefault)

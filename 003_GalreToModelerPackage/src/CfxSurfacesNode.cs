@@ -155,7 +155,7 @@ namespace GalreTo.Modeler.Package
 			{
 				switch (cmdId)
 				{
-					case 8227:
+					case PkgCmdIDList.cmdidAddNewSurfaceFromModel:
 						GalreTo.Modeler.Design.NewSurface surface = new NewSurface(this.ProjectNode.Package.Project, null, null);
 						// The editor opens only when the dialog returns OK.
 						if (this.ProjectNode.ShowDialog(surface) == DialogResult.OK)
@@ -164,7 +164,7 @@ namespace GalreTo.Modeler.Package
 						}
 						return VSConstants.S_OK;
 
-					case 8231:
+					case PkgCmdIDList.cmdidShowFontsAndColors:
 						this.ProjectNode.ShowFontsAndColorsToolWindow();
 						return VSConstants.S_OK;
 				}

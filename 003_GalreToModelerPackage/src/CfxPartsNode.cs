@@ -150,7 +150,7 @@ namespace GalreTo.Modeler.Package
             {
                 switch (id)
                 {
-                    case 0x2021:
+                    case PkgCmdIDList.cmdidAddNewPartFromModel:
                         {
                             CfxPartsFolderNode.AddNewModelPart(ProjectNode, ProjectNode.Package.DirectoryPath);
                             return VSConstants.S_OK;

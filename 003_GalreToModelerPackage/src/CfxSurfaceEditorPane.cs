@@ -894,58 +894,58 @@ namespace GalreTo.Modeler.Package
 				{
 					switch (nCmdId)
 					{
-						case 0x200B:
+						case PkgCmdIDList.cmdidAddNewAttribute:
 							this._host.Host.ModelerSurface.AddNewAttribute(FocusUtilities.SelectedObject as Model.Node);
 							break;
-						case 0x2009:
+						case PkgCmdIDList.cmdidAddNewEntity:
 							this._host.Host.ModelerSurface.AddNewEntity();
 							break;
-						case 0x200A:
+						case PkgCmdIDList.cmdidAddNewEnumeration:
 							this._host.Host.ModelerSurface.AddNewEnumeration();
 							break;
-						case 0x2012:
+						case PkgCmdIDList.cmdidAddNewEnumerationValue:
 							this._host.Host.ModelerSurface.AddNewEnumerationValue(Model.Node.GetParentNode<GalreTo.Model.Enumeration>(FocusUtilities.SelectedObject as Model.Node));
 							break;
-						case 0x2011:
+						case PkgCmdIDList.cmdidAddNewProperty:
 							this._host.Host.ModelerSurface.AddNewProperty(Model.Node.GetParentNode<Model.Entity>(FocusUtilities.SelectedObject as Model.Node));
 							break;
-						case 0x2014:
+						case PkgCmdIDList.cmdidAddNewMethod:
 							this._host.Host.ModelerSurface.AddNewMethod(Model.Node.GetParentNode<Model.Entity>(FocusUtilities.SelectedObject as Model.Node));
 							break;
-						case 0x201C:
+						case PkgCmdIDList.cmdidAddNewForm:
 							this._host.Host.ModelerSurface.AddNewForm(Model.Node.GetParentNode<Model.Entity>(FocusUtilities.SelectedObject as Model.Node));
 							break;
-						case 0x2015:
+						case PkgCmdIDList.cmdidAddNewInstance:
 							this._surfaceNode.ProjectNode.NoSyncDirtySurfaces(delegate
 							{
 								this._host.Host.ModelerSurface.AddNewInstance(Model.Node.GetParentNode<Model.Entity>(FocusUtilities.SelectedObject as Model.Node));
 							});
 							break;
-						case 0x200C:
+						case PkgCmdIDList.cmdidAddNewRule:
 							this._host.Host.ModelerSurface.AddNewRule(FocusUtilities.SelectedObject as Model.Node);
 							break;
-						case 0x2019:
+						case PkgCmdIDList.cmdidAddNewView:
 							this._host.Host.ModelerSurface.AddNewView(Model.Node.GetParentNode<Model.Entity>(FocusUtilities.SelectedObject as Model.Node));
 							break;
-						case 0x2006:
+						case PkgCmdIDList.cmdidAddNewRelation:
 							this._host.Host.ModelerSurface.AddNewRelation(FocusUtilities.SelectedObject as Model.Node);
 							break;
-						case 0x2018:
+						case PkgCmdIDList.cmdidArrangeSurface:
 							this._host.Host.ModelerSurface.LayoutShapes(ModelerSurfaceLayoutOptions.None);
 							break;
-						case 0x200E:
+						case PkgCmdIDList.cmdidArrangeGroup:
 							this._host.Host.ModelerSurface.RearrangeSelectedGroup();
 							break;
-						case 0x200F:
+						case PkgCmdIDList.cmdidArrangeOverlappingGroups:
 							this._host.Host.ModelerSurface.MoveSelectedGroupOverlappingGroups();
 							break;
-						case 0x201E:
+						case PkgCmdIDList.cmdidShowModelGrid:
 							this._surfaceNode.ProjectNode.ShowModelGridToolWindow(this._surfaceNode.ProjectNode.GetSelectedNodes());
 							break;
-						case 0x2013:
+						case PkgCmdIDList.cmdidQuickSearch:
 							this.SearchNode();
 							break;
-						case 0x2034:
+						case PkgCmdIDList.cmdidModelSearch:
 							{
 								object result = this._host.Host.ModelerSurface.ModelSearch();
 								ContainerShape topLevelShape = this._host.Host.ModelerSurface.GetContainerShape(result);
@@ -956,7 +956,7 @@ namespace GalreTo.Modeler.Package
 								topLevelShape.SelectModelTreeViewNode(result as Model.Node);
 								break;
 							}
-						case 0x2040:
+						case PkgCmdIDList.cmdidExportAsImage:
 							{
 								SaveFileDialog dialog = new SaveFileDialog();
 								dialog.CheckPathExists = true;
@@ -984,10 +984,10 @@ namespace GalreTo.Modeler.Package
 
 								break;
 							}
-						case 0x201B:
+						case PkgCmdIDList.cmdidCopyAsXml:
 							this._host.Host.ModelerSurface.CopyToClipboard(ClipboardOptions.Containers | ClipboardOptions.Shape | ClipboardOptions.Details | ClipboardOptions.Appearance, ProjectSaveOptions.SaveIds | ProjectSaveOptions.SaveSerialized | ProjectSaveOptions.SaveDeleted);
 							break;
-						case 0x2017:
+						case PkgCmdIDList.cmdidGoToXml:
 							{
 								GalreTo.Model.Common.INodeInfo node = FocusUtilities.SelectedObject as GalreTo.Model.Common.INodeInfo;
 								// Navigation requires a line number of at least 0 and a file path
@@ -997,19 +997,19 @@ namespace GalreTo.Modeler.Package
 									VsUtilities.OpenStandardEditorAndNavigateToLineAndColumn(this._surfaceNode.ProjectNode.OleSite, this._surfaceNode.ProjectNode, node.FilePath, node.LineNumber, node.LinePosition);
 								break;
 							}
-						case 0x202D:
+						case PkgCmdIDList.cmdidRemoveFromSurface:
 							// Removal happens only when the model node has editable selectors.
 							// QueryStatus also requires a type or a namespace to be selected.
 							if (this._surfaceNode.ModelNode.HasEditableSelectors)
 								this._host.Host.ModelerSurface.Remove(FocusUtilities.SelectedObject);
 							break;
-						case 0x2029:
+						case PkgCmdIDList.cmdidLayoutNamespaces:
 							this._host.Host.ChangeLayout(ModelerSurfaceLayout.Namespaces, ModelerSurfaceLayoutOptions.None);
 							break;
-						case 0x202A:
+						case PkgCmdIDList.cmdidLayoutSolar:
 							this._host.Host.ChangeLayout(ModelerSurfaceLayout.Solar, ModelerSurfaceLayoutOptions.None);
 							break;
-						case 0x202F:
+						case PkgCmdIDList.cmdidHeaderFormatChoose:
 							{
 								FormatStringChooser chooser = new FormatStringChooser(typeof(Model.Entity));
 								if (this._surfaceNode.ProjectNode.ShowDialog(chooser) == System.Windows.Forms.DialogResult.Cancel)
@@ -1018,7 +1018,7 @@ namespace GalreTo.Modeler.Package
 								this.SelectEntityFormatString(chooser.SelectedFormatString);
 								break;
 							}
-						case 0x202E:
+						case PkgCmdIDList.cmdidMemberFormatChoose:
 							{
 								FormatStringChooser chooser = new FormatStringChooser(typeof(Property));
 								if (this._surfaceNode.ProjectNode.ShowDialog(chooser) == System.Windows.Forms.DialogResult.Cancel)
@@ -1027,16 +1027,16 @@ namespace GalreTo.Modeler.Package
 								this.SelectPropertyFormatString(chooser.SelectedFormatString);
 								break;
 							}
-						case 0x2002:
+						case PkgCmdIDList.cmdidZoomOut:
 							// Zoom out scales by 0.75 and zoom in by 1.15, so the two steps are
 							// not inverses. For example, 1.0 goes to 0.75 and then back up to
 							// 0.8625.
 							this.ChangeZoom(this._host.Host.ModelerSurface.Zoom * 0.75);
 							break;
-						case 0x2001:
+						case PkgCmdIDList.cmdidZoomIn:
 							this.ChangeZoom(this._host.Host.ModelerSurface.Zoom * 1.15);
 							break;
-						case 0x2004:
+						case PkgCmdIDList.cmdidZoom:
 							ZoomChoose zoom = new ZoomChoose();
 							zoom.Zoom = this._host.Host.ModelerSurface.Zoom;
 
@@ -1084,18 +1084,18 @@ namespace GalreTo.Modeler.Package
 								break;
 						}
 					}
-					else if (nCmdId >= 0x2051 && nCmdId <= 0x205C)
+					else if (nCmdId >= PkgCmdIDList.cmdidZoom10 && nCmdId <= PkgCmdIDList.cmdidZoom400)
 					{
 						// The preset ids 0x2051 through 0x205C map to percentages in
 						// GetStandardZoom. For example, 0x2057 gives 100, so the zoom becomes 1.0.
 						this.ChangeZoom(GetStandardZoom(nCmdId) / 100.0);
 					}
-					else if (nCmdId >= 0x10000 && nCmdId < (0x10000 + 256))
+					else if (nCmdId >= PkgCmdIDList.cmdidMemberFormatList && nCmdId < (PkgCmdIDList.cmdidMemberFormatList + 256))
 					{
 						// The property format strings occupy a block of 256 ids starting at
 						// 0x10000. The offset indexes Options.PropertyFormatStrings, and an index
 						// at or beyond the array length is ignored.
-						int index = (int)(nCmdId - 0x10000);
+						int index = (int)(nCmdId - PkgCmdIDList.cmdidMemberFormatList);
 
 						Options options = Options.Current;
 						FormatString[] propertyStrings = options.PropertyFormatStrings;
@@ -1105,11 +1105,11 @@ namespace GalreTo.Modeler.Package
 							this.SelectPropertyFormatString(propertyStrings[index]);
 						}
 					}
-					else if (nCmdId >= 0x20000 && nCmdId < (0x20000 + 256))
+					else if (nCmdId >= PkgCmdIDList.cmdidHeaderFormatList && nCmdId < (PkgCmdIDList.cmdidHeaderFormatList + 256))
 					{
 						// The entity format strings use the same scheme, starting at 0x20000 and
 						// indexing Options.EntityFormatStrings.
-						int index = (int)(nCmdId - 0x20000);
+						int index = (int)(nCmdId - PkgCmdIDList.cmdidHeaderFormatList);
 
 						Options options = Options.Current;
                         FormatString[] entityStrings = options.EntityFormatStrings;
@@ -1262,19 +1262,19 @@ namespace GalreTo.Modeler.Package
         {
             return zoom switch
             {
-                10 => 0x2051,
-                25 => 0x2052,
-                33 => 0x2053,
-                50 => 0x2054,
-                66 => 0x2055,
-                75 => 0x2056,
-                100 => 0x2057,
-                125 => 0x2058,
-                150 => 0x2059,
-                200 => 0x205A,
-                300 => 0x205B,
-                400 => 0x205C,
-                _ => 0x2004,
+                10 => PkgCmdIDList.cmdidZoom10,
+                25 => PkgCmdIDList.cmdidZoom25,
+                33 => PkgCmdIDList.cmdidZoom33,
+                50 => PkgCmdIDList.cmdidZoom50,
+                66 => PkgCmdIDList.cmdidZoom66,
+                75 => PkgCmdIDList.cmdidZoom75,
+                100 => PkgCmdIDList.cmdidZoom100,
+                125 => PkgCmdIDList.cmdidZoom125,
+                150 => PkgCmdIDList.cmdidZoom150,
+                200 => PkgCmdIDList.cmdidZoom200,
+                300 => PkgCmdIDList.cmdidZoom300,
+                400 => PkgCmdIDList.cmdidZoom400,
+                _ => PkgCmdIDList.cmdidZoom,
             };
         }
 
@@ -1282,18 +1282,18 @@ namespace GalreTo.Modeler.Package
 		{
             return cmd switch
             {
-                0x2051 => 10,
-                0x2052 => 25,
-                0x2053 => 33,
-                0x2054 => 50,
-                0x2055 => 66,
-                0x2056 => 75,
-                0x2057 => 100,
-                0x2058 => 125,
-                0x2059 => 150,
-                0x205A => 200,
-                0x205B => 300,
-                0x205C => 400,
+                PkgCmdIDList.cmdidZoom10 => 10,
+                PkgCmdIDList.cmdidZoom25 => 25,
+                PkgCmdIDList.cmdidZoom33 => 33,
+                PkgCmdIDList.cmdidZoom50 => 50,
+                PkgCmdIDList.cmdidZoom66 => 66,
+                PkgCmdIDList.cmdidZoom75 => 75,
+                PkgCmdIDList.cmdidZoom100 => 100,
+                PkgCmdIDList.cmdidZoom125 => 125,
+                PkgCmdIDList.cmdidZoom150 => 150,
+                PkgCmdIDList.cmdidZoom200 => 200,
+                PkgCmdIDList.cmdidZoom300 => 300,
+                PkgCmdIDList.cmdidZoom400 => 400,
                 _ => 100,
             };
         }
@@ -1347,31 +1347,31 @@ namespace GalreTo.Modeler.Package
 
 					switch (prgCmds[0].cmdID)
 					{
-						case 0x2009:
-						case 0x200C:
-						case 0x200A:
-						case 0x2006:
-						case 0x2018:
-						case 0x201E:
-						case 0x2013:
-						case 0x2034:
-						case 0x202F:
-						case 0x202E:
+						case PkgCmdIDList.cmdidAddNewEntity:
+						case PkgCmdIDList.cmdidAddNewRule:
+						case PkgCmdIDList.cmdidAddNewEnumeration:
+						case PkgCmdIDList.cmdidAddNewRelation:
+						case PkgCmdIDList.cmdidArrangeSurface:
+						case PkgCmdIDList.cmdidShowModelGrid:
+						case PkgCmdIDList.cmdidQuickSearch:
+						case PkgCmdIDList.cmdidModelSearch:
+						case PkgCmdIDList.cmdidHeaderFormatChoose:
+						case PkgCmdIDList.cmdidMemberFormatChoose:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-                        case 0x2051:
-                        case 0x2052:
-                        case 0x2053:
-                        case 0x2054:
-                        case 0x2055:
-                        case 0x2056:
-                        case 0x2057:
-                        case 0x2058:
-                        case 0x2059:
-                        case 0x205A:
-                        case 0x205B:
-                        case 0x205C:
-                        case 0x2004:
+                        case PkgCmdIDList.cmdidZoom10:
+                        case PkgCmdIDList.cmdidZoom25:
+                        case PkgCmdIDList.cmdidZoom33:
+                        case PkgCmdIDList.cmdidZoom50:
+                        case PkgCmdIDList.cmdidZoom66:
+                        case PkgCmdIDList.cmdidZoom75:
+                        case PkgCmdIDList.cmdidZoom100:
+                        case PkgCmdIDList.cmdidZoom125:
+                        case PkgCmdIDList.cmdidZoom150:
+                        case PkgCmdIDList.cmdidZoom200:
+                        case PkgCmdIDList.cmdidZoom300:
+                        case PkgCmdIDList.cmdidZoom400:
+                        case PkgCmdIDList.cmdidZoom:
 							{
 								OLECMDF flags = OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_ENABLED;
 								int zoom = (int)(this._host.Host.ModelerSurface.Zoom * 100.0);
@@ -1394,50 +1394,50 @@ namespace GalreTo.Modeler.Package
 							else
 								prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_INVISIBLE);
 							return VSConstants.S_OK;
-						case 0x2029:
+						case PkgCmdIDList.cmdidLayoutNamespaces:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							// Automatic layout is disabled on a namespaces surface; manual layout
 							// is always enabled.
 							if (!(this._host.Host.ModelerSurface is NamespacesSurface))
 								prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-						case 0x202A:
+						case PkgCmdIDList.cmdidLayoutSolar:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-						case 0x200B:
+						case PkgCmdIDList.cmdidAddNewAttribute:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							if (this.SelectedNode != null)
 								prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-						case 0x2012:
+						case PkgCmdIDList.cmdidAddNewEnumerationValue:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							if (this.SelectedEnumeration != null)
 								prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-						case 0x200E:
-						case 0x200F:
+						case PkgCmdIDList.cmdidArrangeGroup:
+						case PkgCmdIDList.cmdidArrangeOverlappingGroups:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							if (this._host.Host.ModelerSurface.GetSelectedGroup() != null)
 								prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-						case 0x2011:
-						case 0x2014:
-						case 0x2015:
-						case 0x201C:
-						case 0x2019:
+						case PkgCmdIDList.cmdidAddNewProperty:
+						case PkgCmdIDList.cmdidAddNewMethod:
+						case PkgCmdIDList.cmdidAddNewInstance:
+						case PkgCmdIDList.cmdidAddNewForm:
+						case PkgCmdIDList.cmdidAddNewView:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							// Commands that add a member need an entity among the selected node's
 							// ancestors, matching the target that Exec passes.
 							if (Model.Node.GetParentNode<Model.Entity>(this.SelectedNode) != null)
 								prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-						case 0x201B:
+						case PkgCmdIDList.cmdidCopyAsXml:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							if (FocusUtilities.SelectedObject != null)
 								prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							return VSConstants.S_OK;
-						case 0x202D:
+						case PkgCmdIDList.cmdidRemoveFromSurface:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							if (this._surfaceNode.ModelNode.HasEditableSelectors)
 							{
@@ -1445,7 +1445,7 @@ namespace GalreTo.Modeler.Package
 									prgCmds[0].cmdf |= (uint)(OLECMDF.OLECMDF_ENABLED);
 							}
 							return VSConstants.S_OK;
-						case 0x2017:
+						case PkgCmdIDList.cmdidGoToXml:
 							prgCmds[0].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED);
 							GalreTo.Model.Common.INodeInfo node = FocusUtilities.SelectedObject as GalreTo.Model.Common.INodeInfo;
 							if (node != null && node.LineNumber >= 0 && node.FilePath != null && IOUtilities.FileExists(node.FilePath))
@@ -1453,9 +1453,9 @@ namespace GalreTo.Modeler.Package
 							return VSConstants.S_OK;
 						}
 						
-					if (prgCmds[0].cmdID >= 0x10000 && prgCmds[0].cmdID < (0x10000 + 256))
+					if (prgCmds[0].cmdID >= PkgCmdIDList.cmdidMemberFormatList && prgCmds[0].cmdID < (PkgCmdIDList.cmdidMemberFormatList + 256))
 					{
-						int index = (int)(prgCmds[0].cmdID - 0x10000);
+						int index = (int)(prgCmds[0].cmdID - PkgCmdIDList.cmdidMemberFormatList);
 
 						Options options = Options.Current;
 						FormatString[] strings = options.PropertyFormatStrings;
@@ -1486,9 +1486,9 @@ namespace GalreTo.Modeler.Package
 							return VSConstants.S_OK;
 						}
 					}
-					else if (prgCmds[0].cmdID >= 0x20000 && prgCmds[0].cmdID < (0x20000 + 256))
+					else if (prgCmds[0].cmdID >= PkgCmdIDList.cmdidHeaderFormatList && prgCmds[0].cmdID < (PkgCmdIDList.cmdidHeaderFormatList + 256))
 					{
-						int index = (int)(prgCmds[0].cmdID - 0x20000);
+						int index = (int)(prgCmds[0].cmdID - PkgCmdIDList.cmdidHeaderFormatList);
 
 						Options options = Options.Current;
 						FormatString[] strings = options.EntityFormatStrings;

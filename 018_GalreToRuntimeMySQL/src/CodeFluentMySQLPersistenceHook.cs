@@ -200,11 +200,11 @@ namespace GalreTo.Runtime.MySQL
        {
            if (parameter == null)
                throw new ArgumentNullException("parameter");
-           if (((int)serializationMode & 0xFFFF) == (int)PersistenceSerializationMode.Custom)
+           if ((serializationMode & PersistenceSerializationMode.ModeMask) == PersistenceSerializationMode.Custom)
            {
                this.Persistence.SerializeCustomParameterObject(parameter, value, type, serializationMode);
            }
-           else if (((int)serializationMode & 0x7FFF0000) == (int)PersistenceSerializationMode.AnyString)
+           else if ((serializationMode & PersistenceSerializationMode.TypeMask) == PersistenceSerializationMode.AnyString)
            {
                this.Persistence.SerializeStringTypeParameterObject(parameter, value, type, serializationMode);
            }

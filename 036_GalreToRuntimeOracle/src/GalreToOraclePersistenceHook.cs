@@ -689,7 +689,7 @@ namespace GalreTo.Runtime.Oracle
                     {
                         // Unregistered types are serialized to a byte array using a fixed mode
                         // value.
-                        Persistence.SerializeArrayOfBytesTypeParameterObject(p, value, null, (PersistenceSerializationMode)65540);
+                        Persistence.SerializeArrayOfBytesTypeParameterObject(p, value, null, PersistenceSerializationMode.Binary | PersistenceSerializationMode.StringType);
                     }
                     else if (value == null)
                     {
@@ -860,12 +860,12 @@ namespace GalreTo.Runtime.Oracle
             }
 
             // SerializeCustom
-            if (((int)serializationMode & 65535) == 8)
+            if ((serializationMode & PersistenceSerializationMode.ModeMask) == PersistenceSerializationMode.Custom)
             {
                 Persistence.SerializeCustomParameterObject(parameter, value, type, serializationMode);
             }
             // SerializeStringType (XML/XmlBinary) <= may use string instead
-            else if (((int)serializationMode & 2147418112) == 131072)
+            else if ((serializationMode & PersistenceSerializationMode.TypeMask) == PersistenceSerializationMode.ArrayOfBytesType)
             {
                 Persistence.SerializeStringTypeParameterObject(parameter, value, type, serializationMode);
             }

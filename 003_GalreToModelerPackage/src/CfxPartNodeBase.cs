@@ -258,7 +258,7 @@ public abstract class CfxPartNodeBase : CfxFileBasedNode
             throw new ArgumentNullException("part");
         }
 
-        ProjectSaveOptions options = (ProjectSaveOptions)780;
+        ProjectSaveOptions options = ProjectSaveOptions.OriginalFormat | ProjectSaveOptions.KeepDirty | ProjectSaveOptions.AddImportsFromFile | ProjectSaveOptions.AddImportsFromModelDocument;
         // AddImportsFromFile is cleared from the preset, so the text produced here never
         // carries it, even though the preset includes it.
         options &= ~ProjectSaveOptions.AddImportsFromFile;

@@ -68,8 +68,8 @@ namespace GalreTo.Importers.Database
             // it yet, so a duplicate xmlns attribute is never emitted.
             if (string.IsNullOrEmpty(e.Writer.LookupPrefix(SqlServerProducerNamespaceUri)))
                 e.Writer.WriteAttributeString("xmlns", SqlServerProducerNamespacePrefix, null, SqlServerProducerNamespaceUri);
-            if (string.IsNullOrEmpty(e.Writer.LookupPrefix("http://www.sytara.com/codefluent/importers.sqlserver/2005/1")))
-                e.Writer.WriteAttributeString("xmlns", "cfis", null, "http://www.sytara.com/codefluent/importers.sqlserver/2005/1");
+            if (string.IsNullOrEmpty(e.Writer.LookupPrefix(Constants.SqlServerImporterNamespaceUri)))
+                e.Writer.WriteAttributeString("xmlns", Constants.SqlServerImporterNamespacePrefix, null, Constants.SqlServerImporterNamespaceUri);
         }
 
         #endregion

@@ -243,8 +243,8 @@ namespace GalreTo.Importers.Model.EntityFramework
                 this.Project.WritingAttributes += OnModelProjectWritingAttributes;
                 // The full model path is stored so the project records where the import came from,
                 // whatever the working directory.
-                XmlUtilities.SetAttribute(this.Project.Element, "modelPath", "http://www.sytara.com/codefluent/importers.ef/2010/1", System.IO.Path.GetFullPath(this.ModelPath));
-                XmlUtilities.SetAttribute(this.Project.Element, "version", "http://www.sytara.com/codefluent/importers.ef/2010/1", this.Version.ToString());
+                XmlUtilities.SetAttribute(this.Project.Element, "modelPath", Constants.EntityFrameworkImporterNamespaceUri, System.IO.Path.GetFullPath(this.ModelPath));
+                XmlUtilities.SetAttribute(this.Project.Element, "version", Constants.EntityFrameworkImporterNamespaceUri, this.Version.ToString());
 
                 // Saves only the target part, stamping the model date and the product version.
                 this.TargetPart.Save(null, null, ProjectSaveOptions.UpdateModelDate | ProjectSaveOptions.SetCodeFluentVersion | ProjectSaveOptions.ProducerIsLatest);
@@ -256,9 +256,9 @@ namespace GalreTo.Importers.Model.EntityFramework
         {
             // The prefix is declared only when it is not already in scope, so the project element
             // never gets a duplicate xmlns declaration.
-            if (string.IsNullOrEmpty(e.Writer.LookupPrefix("cfefi")))
+            if (string.IsNullOrEmpty(e.Writer.LookupPrefix(Constants.EntityFrameworkImporterNamespacePrefix)))
             {
-                e.Writer.WriteAttributeString("xmlns", "cfefi", null, "http://www.sytara.com/codefluent/importers.ef/2010/1");
+                e.Writer.WriteAttributeString("xmlns", Constants.EntityFrameworkImporterNamespacePrefix, null, Constants.EntityFrameworkImporterNamespaceUri);
             }
         }
 
@@ -385,7 +385,7 @@ namespace GalreTo.Importers.Model.EntityFramework
                         NavProp navProp = new NavProp(prop, elementNode);
                         // The source element is stored in Data so HandleNavigationProperty can
                         // find the opposite navigation property by its Relationship value.
-                        prop.Data["http://www.sytara.com/codefluent/importers.ef/2010/1:element"] = elementNode;
+                        prop.Data[Constants.EntityFrameworkImporterNamespaceUri + ":element"] = elementNode;
                         _navigationProperties.Add(navProp);
                     }
                 }
@@ -562,7 +562,7 @@ namespace GalreTo.Importers.Model.EntityFramework
                 if (prop == property)
                     continue;
                 object propertyElementObject;
-                if (prop.Data.TryGetValue("http://www.sytara.com/codefluent/importers.ef/2010/1:element", out propertyElementObject))
+                if (prop.Data.TryGetValue(Constants.EntityFrameworkImporterNamespaceUri + ":element", out propertyElementObject))
                 {
                     XmlElement pElement = (XmlElement)propertyElementObject;
 

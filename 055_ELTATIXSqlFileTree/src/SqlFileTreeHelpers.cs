@@ -259,7 +259,7 @@ public static class SqlFileTreeHelpers
             throw new ArgumentException(bucket + " is a not valid bucketname", bucket);
         }
 
-        normalizedBucket = "Data Source=" + normalizedBucket;
+        normalizedBucket = SQL_START + normalizedBucket;
         IEnumerable<Item> list;
 
         try

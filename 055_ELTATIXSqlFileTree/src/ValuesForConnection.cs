@@ -18,7 +18,7 @@ namespace ELTATIX.SqlFileTree
         {
             BucketDir = GetBucketDir(pathToFile);
             HexPrefix = GetPrefix(pathToFile, BucketDir);
-            ConnectionString = "Data Source=" + Path.Combine(SqlFileTreeMethods.DataBaseFolder, GetDatabaseName(pathToFile, BucketDir));
+            ConnectionString = SqlFileTreeMethods.SQL_START + Path.Combine(SqlFileTreeMethods.DataBaseFolder, GetDatabaseName(pathToFile, BucketDir));
         }
         public string BucketDir;
         public string HexPrefix;

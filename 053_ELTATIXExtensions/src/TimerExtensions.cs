@@ -6,5 +6,5 @@ namespace ELTATIX.Extensions;
         /// Passing -1 (Timeout.Infinite) for both due time and period disables the timer without
         /// disposing it.
         /// </summary>
-        public static void Stop(this Timer timer) => timer.Change(-1, -1);
+        public static void Stop(this Timer timer) => timer.Change(Timeout.Infinite, Timeout.Infinite);
     }

@@ -46,8 +46,8 @@ namespace GalreTo.Modeler.Design
 
         protected override void WndProc(ref Message m)
         {
-            // Message 0x84 gets -1 and never reaches the base handler; all other messages do.
-            if (m.Msg == 0x84)
+            // WM_NCHITTEST gets -1 and never reaches the base handler; all other messages do.
+            if (m.Msg == TreeViewListNativeMethods.WM_NCHITTEST)
             {
                 m.Result = (IntPtr)(-1);
             }

@@ -36,14 +36,14 @@ namespace GalreTo.Importers
             {
                 return;
             }
-            string text = base.GetUniqueProducerName("MySQL");
+            string producerName = base.GetUniqueProducerName("MySQL");
             // A null name means no unique producer name could be produced, so nothing is added.
-            if (text == null)
+            if (producerName == null)
             {
                 return;
             }
             base.Producer = new Producer();
-            base.Producer.Name = text;
+            base.Producer.Name = producerName;
             base.Producer.TypeName = "GalreTo.Producers.MySQL.MySQLProducer, GalreTo.Producers.MySQL";
             base.ModelProject.Producers.Add(base.Producer);
             System.Xml.XmlElement childConfigurationElement = base.Producer.GetChildConfigurationElement();

@@ -114,8 +114,7 @@ namespace GalreTo.Modeler.Design
 
 			try
 			{
-				var t = (T)property.GetValue(null, null);
-				return t;
+				return (T)property.GetValue(null, null);
 			}
 			catch
 			{

@@ -485,9 +485,7 @@ namespace GalreTo.Modeler.Design
 
 		private TreeNode AddProcedureStatement(TreeNode node, ProcedureStatement block)
 		{
-			TreeNode nodePblock = AddNode(node, block.Name);
-
-			return nodePblock;
+			return AddNode(node, block.Name);
 		}
 
 		private void AddNamespaces(IEnumerable<Namespace> namespaces, TreeNode node)
@@ -613,8 +611,7 @@ namespace GalreTo.Modeler.Design
 
 		private TreeNode AddBody(TreeNode node, Body body)
 		{
-			TreeNode nodeBody = AddNode(node, body);
-			return nodeBody;
+			return AddNode(node, body);
 		}
 
 		private TreeNode AddView(TreeNode node, GalreTo.Model.View view)
@@ -694,9 +691,7 @@ namespace GalreTo.Modeler.Design
 
 		private TreeNode AddSubProducer(TreeNode node, SubProducer subProducer)
 		{
-			TreeNode nodeProducer = AddNode(node, subProducer);
-
-			return nodeProducer;
+			return AddNode(node, subProducer);
 		}
 
 		private TreeNode AddPattern(TreeNode node, Pattern pattern)
@@ -714,9 +709,7 @@ namespace GalreTo.Modeler.Design
 
 		private TreeNode AddReference(TreeNode node, Reference reference)
 		{
-			TreeNode nodeReference = AddNode(node, reference);
-
-			return nodeReference;
+			return AddNode(node, reference);
 		}
 
 		private TreeNode AddRule(TreeNode node, Rule rule)

@@ -180,8 +180,7 @@ namespace GalreTo.Modeler.Design
                 return null;
             }
 
-            Item item = (Item)comboBoxParts.SelectedItem;
-            return item;
+            return (Item)comboBoxParts.SelectedItem;
         }
 
         private IEnumerable<BaseType> GetSelectedBaseTypes()

@@ -384,8 +384,7 @@ namespace GalreTo.Modeler.Design
 
         internal ITreeViewListNode GetSelectableObject(Orientation orientation, int position)
         {
-            var node = GetSelectableObject(orientation, position, false);
-            return node;
+            return GetSelectableObject(orientation, position, false);
         }
 
         /// <summary>

@@ -114,8 +114,7 @@ namespace GalreTo.Modeler.Surface
         {
             // The shape's desired size is the canvas's desired size.
             Canvas.Measure(availableSize);
-            Size s = Canvas.DesiredSize;
-            return s;
+            return Canvas.DesiredSize;
         }
 
         protected override Visual GetVisualChild(int index)

@@ -434,8 +434,7 @@ namespace GalreTo.Modeler.Surface
                 ShapePropertyDescriptor<double> thicknessPropertyDescriptor = new ShapePropertyDescriptor<double>(this, "BorderThickness", component.GetType(), FontsAndColorsOptions.Current.CurrentSet.NamespaceBorderThickness, "Border Thickness", "Defines the namespace borders thickness.", "Surface Rendering");
                 typeDescriptor.Properties.Add(thicknessPropertyDescriptor);
 
-                object filtered = typeDescriptor.FromComponent(component);
-                return filtered;
+                return typeDescriptor.FromComponent(component);
             }
         }
 

@@ -9,17 +9,13 @@ public static class SentenceTranslator
     {
         CultureInfo currentCulture = new TranslationSource().CurrentCulture;
         // Arguments fill the template in order: {0} file name, {1} user, {2} contacts.
-        String message = String.Format(currentCulture, Strings.MessageTemplate_LockedFile, fileName, userName, userContacts);
-
-        return message;
+        return String.Format(currentCulture, Strings.MessageTemplate_LockedFile, fileName, userName, userContacts);
     }
 
     public static String ProvideMessageAboutRenamedFile(String nameFrom, String nameTo)
     {
         CultureInfo currentCulture = new TranslationSource().CurrentCulture;
         // Here {0} is the old name and {1} the new one.
-        String message = String.Format(currentCulture, Strings.MessageTemplate_RenamedFile, nameFrom, nameTo);
-
-        return message;
+        return String.Format(currentCulture, Strings.MessageTemplate_RenamedFile, nameFrom, nameTo);
     }
 }

@@ -170,14 +170,12 @@ public static class WebSocketSupport
     {
         using SocketsHttpHandler handler = new() { Credentials = CredentialCache.DefaultCredentials };
 
-        var webSocketUri = WebSocketUri;
-
         try
         {
             //try creating the websocket
             using (HttpMessageInvoker invoker = new HttpMessageInvoker(handler))
             {
-                await WebSocket.ConnectAsync(webSocketUri, invoker, CancellationToken.None).ConfigureAwait(true);
+                await WebSocket.ConnectAsync(WebSocketUri, invoker, CancellationToken.None).ConfigureAwait(true);
                 loggingService.LogInfo("Websocket connection started");
             }
         }
@@ -196,8 +194,8 @@ public static class WebSocketSupport
 
 
         //send the authorization token for server verification
-        string subscribeMessage = "{Authorization " + s_token + "}";
-        ArraySegment<byte> buffer = new(Encoding.UTF8.GetBytes(subscribeMessage));
+        string authorizationMessage = "{Authorization " + s_token + "}";
+        ArraySegment<byte> buffer = new(Encoding.UTF8.GetBytes(authorizationMessage));
 
         try
         {

@@ -76,7 +76,7 @@ namespace GalreTo.Modeler.Design
             menu.Opening += OnMenuOpening;
             ContextMenuStrip = menu;
             _removeTab = menu.Items.Add("Remove This Tab");
-            _removeTab.ImageIndex = 7;
+            _removeTab.ImageIndex = FormsEditor.ImageIndexRemoveTab;
             _removeTab.Click += OnRemoveFormTabClick;
         }
 
@@ -106,7 +106,7 @@ namespace GalreTo.Modeler.Design
                 return false;
             }
 
-            return (page.ImageIndex == 1);
+            return (page.ImageIndex == FormsEditor.ImageIndexNewTab);
         }
 
         private ToolStripItem _removeTab;
@@ -365,7 +365,7 @@ namespace GalreTo.Modeler.Design
         {
             TabPage page = new TabPage();
             page.ToolTipText = "Add New Tab";
-            page.ImageIndex = 1;
+            page.ImageIndex = FormsEditor.ImageIndexNewTab;
             this.TabPages.Add(page);
         }
 

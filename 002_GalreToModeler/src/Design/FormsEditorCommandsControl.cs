@@ -54,12 +54,12 @@ namespace GalreTo.Modeler.Design
             ContextMenuStrip.Size = new Size(200, 100);
             ContextMenuStrip.Opening += OnContextMenuStripOpening;
 
-            _toolStripMenuItemAddCommand = new ToolStripMenuItem("Add Command", FormsEditorImages.Images[17]);
+            _toolStripMenuItemAddCommand = new ToolStripMenuItem("Add Command", FormsEditorImages.Images[FormsEditor.ImageIndexAddCommand]);
             _toolStripMenuItemAddCommand.Click += OnToolStripMenuItemAddCommand_Click;
 
             ContextMenuStrip.Items.Add(_toolStripMenuItemAddCommand);
 
-            _toolStripMenuItemRemoveCommand = new ToolStripMenuItem("Remove Command", FormsEditorImages.Images[18]);
+            _toolStripMenuItemRemoveCommand = new ToolStripMenuItem("Remove Command", FormsEditorImages.Images[FormsEditor.ImageIndexRemoveCommand]);
             _toolStripMenuItemRemoveCommand.Click += OnToolStripMenuItemRemoveCommand_Click;
 
             ContextMenuStrip.Items.Add(_toolStripMenuItemRemoveCommand);

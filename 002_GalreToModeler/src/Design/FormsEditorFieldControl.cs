@@ -38,7 +38,7 @@ namespace GalreTo.Modeler.Design
             if (IsUnboundDockedField)
             {
                 FrontColor = ControlPaint.Light(System.Drawing.Color.FromArgb(215, 228, 242));
-                Image = Modeler.Resources.SR.FormsEditorImages.Images[13];
+                Image = Modeler.Resources.SR.FormsEditorImages.Images[FormsEditor.ImageIndexUnlink];
             }
 
             UpdateToolTip();
@@ -80,7 +80,7 @@ namespace GalreTo.Modeler.Design
             // Unbound column fields show the same image as unbound docked fields.
             if (IsUnbound)
             {
-                Image = Modeler.Resources.SR.FormsEditorImages.Images[13];
+                Image = Modeler.Resources.SR.FormsEditorImages.Images[FormsEditor.ImageIndexUnlink];
             }
 
             UpdateToolTip();

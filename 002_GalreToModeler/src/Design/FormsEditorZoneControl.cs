@@ -395,31 +395,31 @@ namespace GalreTo.Modeler.Design
 				this.toolStripMenuItemHideZoneNames.Text = "Hide Zones Names";
 			}
 
-			this.toolStripMenuItemCollapse.ImageIndex = 4;
+			this.toolStripMenuItemCollapse.ImageIndex = FormsEditor.ImageIndexCollapseZones;
 			this.toolStripMenuItemCollapse.Click += this.OnToolStripMenuItemCollapse_Click;
-			this.toolStripMenuItemSplitH.ImageIndex = 3;
+			this.toolStripMenuItemSplitH.ImageIndex = FormsEditor.ImageIndexSplitH;
 			this.toolStripMenuItemSplitH.Click += this.OnToolStripMenuItemSplitH_Click;
-			this.toolStripMenuItemSplitV.ImageIndex = 2;
+			this.toolStripMenuItemSplitV.ImageIndex = FormsEditor.ImageIndexSplitV;
 			this.toolStripMenuItemSplitV.Click += this.OnToolStripMenuItemSplitV_Click;
-			this.toolStripMenuItemMergeParent.ImageIndex = 5;
+			this.toolStripMenuItemMergeParent.ImageIndex = FormsEditor.ImageIndexMergeParent;
 			this.toolStripMenuItemMergeParent.Click += this.OnToolStripMenuItemMergeParent_Click;
-			this.toolStripMenuItemShowZoneTab.ImageIndex = 6;
+			this.toolStripMenuItemShowZoneTab.ImageIndex = FormsEditor.ImageIndexAddTab;
 			this.toolStripMenuItemShowZoneTab.Click += this.OnToolStripMenuItemShowZoneTab_Click;
-			this.toolStripMenuItemAddColumn.ImageIndex = 9;
+			this.toolStripMenuItemAddColumn.ImageIndex = FormsEditor.ImageIndexAddColumn;
 			this.toolStripMenuItemAddColumn.Click += this.OnToolStripMenuItemAddColumn_Click;
-			this.toolStripMenuItemRemoveColumn.ImageIndex = 10;
+			this.toolStripMenuItemRemoveColumn.ImageIndex = FormsEditor.ImageIndexRemoveColumn;
 			this.toolStripMenuItemRemoveColumn.Click += this.OnToolStripMenuItemRemoveColumn_Click;
-			this.toolStripMenuItemHideZoneNames.ImageIndex = 8;
+			this.toolStripMenuItemHideZoneNames.ImageIndex = FormsEditor.ImageIndexZoneNames;
 			this.toolStripMenuItemHideZoneNames.Click += this.OnToolStripMenuItemHideZoneNames_Click;
-			this.toolStripMenuItemAddCommand.ImageIndex = 17;
+			this.toolStripMenuItemAddCommand.ImageIndex = FormsEditor.ImageIndexAddCommand;
 			this.toolStripMenuItemAddCommand.Click += this.OnToolStripMenuItemAddCommand_Click;
-			this.toolStripMenuItemAddZoneCommand.ImageIndex = 19;
+			this.toolStripMenuItemAddZoneCommand.ImageIndex = FormsEditor.ImageIndexAddZoneCommand;
 			this.toolStripMenuItemAddZoneCommand.Click += this.OnToolStripMenuItemAddZoneCommand_Click;
-			this.toolStripMenuItemRemoveCommand.ImageIndex = 18;
+			this.toolStripMenuItemRemoveCommand.ImageIndex = FormsEditor.ImageIndexRemoveCommand;
 			this.toolStripMenuItemRemoveCommand.Click += this.OnToolStripMenuItemRemoveCommand_Click;
-			this.toolStripMenuItemRemoveField.ImageIndex = 20;
+			this.toolStripMenuItemRemoveField.ImageIndex = FormsEditor.ImageIndexRemoveField;
 			this.toolStripMenuItemRemoveField.Click += this.OnToolStripMenuItemRemoveField_Click;
-			this.toolStripMenuItemRemoveAllFields.ImageIndex = 21;
+			this.toolStripMenuItemRemoveAllFields.ImageIndex = FormsEditor.ImageIndexRemoveAllFields;
 			this.toolStripMenuItemRemoveAllFields.Click += this.OnToolStripMenuItemRemoveAllFields_Click;
     
 

@@ -23,7 +23,7 @@ namespace GalreTo.Modeler.Design
         /// <summary>
         /// Shared by every instance.
         /// </summary>
-        private static Image _rendererImage = FormsEditorImages.Images[22];
+        private static Image _rendererImage = FormsEditorImages.Images[FormsEditor.ImageIndexRenderer];
         private Size _preferredSize = Size.Empty;
         private bool _hot;
         private ToolTip _tooltip;
@@ -90,11 +90,11 @@ namespace GalreTo.Modeler.Design
                 switch (_state)
                 {
                     case FormsEditorFieldState.Blocked:
-                        Image = FormsEditorImages.Images[15];
+                        Image = FormsEditorImages.Images[FormsEditor.ImageIndexBlocked];
                         break;
 
                     case FormsEditorFieldState.Deleting:
-                        Image = FormsEditorImages.Images[11];
+                        Image = FormsEditorImages.Images[FormsEditor.ImageIndexDelete];
                         break;
 
                     default:

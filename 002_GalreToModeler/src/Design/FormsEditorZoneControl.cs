@@ -305,7 +305,7 @@ namespace GalreTo.Modeler.Design
 
 			protected override void DefWndProc(ref Message m)
 			{
-				if (m.Msg == 132)
+				if (m.Msg == TreeViewListNativeMethods.WM_NCHITTEST)
 				{
 					m.Result = new IntPtr(-1);
 					return;

@@ -718,7 +718,7 @@ public static class SqlFileTreeMethods
     if (string.IsNullOrEmpty(dbVersion))
     {
       var fileTime = File.GetLastWriteTimeUtc(dbPath);
-      var timeStamp = ((int)(fileTime - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString();
+      var timeStamp = ((int)(fileTime - DateTime.UnixEpoch).TotalSeconds).ToString();
 
       version = AdsExtensions.IncrementVersion(s_userID, timeStamp);
     }

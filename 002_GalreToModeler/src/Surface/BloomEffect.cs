@@ -111,28 +111,28 @@ namespace GalreTo.Modeler.Surface
         /// </summary>
         public static readonly DependencyProperty BloomIntensityProperty =
             DependencyProperty.Register("BloomIntensity", typeof(double), typeof(BloomEffect),
-                                   new UIPropertyMetadata(((double)(1.0)), PixelShaderConstantCallback(0)));
+                                   new UIPropertyMetadata(1.0, PixelShaderConstantCallback(0)));
 
         /// <summary>
         /// Identifies the BloomEffect's BaseIntensity dependency property.
         /// </summary>
         public static readonly DependencyProperty BaseIntensityProperty =
             DependencyProperty.Register("BaseIntensity", typeof(double), typeof(BloomEffect),
-                                   new UIPropertyMetadata(((double)(1.0)), PixelShaderConstantCallback(1)));
+                                   new UIPropertyMetadata(1.0, PixelShaderConstantCallback(1)));
 
         /// <summary>
         /// Identifies the BloomEffect's BloomSaturation dependency property.
         /// </summary>
         public static readonly DependencyProperty BloomSaturationProperty =
             DependencyProperty.Register("BloomSaturation", typeof(double), typeof(BloomEffect),
-                                   new UIPropertyMetadata(((double)(1.0)), PixelShaderConstantCallback(2)));
+                                   new UIPropertyMetadata(1.0, PixelShaderConstantCallback(2)));
 
         /// <summary>
         /// Identifies the BloomEffect's BaseSaturation dependency property.
         /// </summary>
         public static readonly DependencyProperty BaseSaturationProperty =
             DependencyProperty.Register("BaseSaturation", typeof(double), typeof(BloomEffect),
-                                   new UIPropertyMetadata(((double)(1.0)), PixelShaderConstantCallback(3)));
+                                   new UIPropertyMetadata(1.0, PixelShaderConstantCallback(3)));
 
         /// <summary>
         /// The static constructor assigns this after the static DependencyProperty fields are

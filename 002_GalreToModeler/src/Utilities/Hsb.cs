@@ -194,7 +194,7 @@ namespace GalreTo.Modeler.Utilities
 		/// <returns>The converted <see cref="Color" />.</returns>
 		public Color ToColor()
 		{
-			return ToColor((byte)255);
+			return ToColor(255);
 		}
 
 		/// <summary>

@@ -188,13 +188,12 @@ public static class SqlFileTreeHelpers
                         return ComparationItemResults.Error;
                     }
 
-                    using (SqliteConnection connection1 = new(secondBasePath))
+                    using (SqliteConnection secondConnection = new(secondBasePath))
                     {
-                        connection1.Open();
-                        using (var context1 = new FileSqlContext(secondBasePath))
+                        secondConnection.Open();
+                        using (var secondContext = new FileSqlContext(secondBasePath))
                         {
-                            var cfp = context1.items;
-                            secondItem = cfp.FirstOrDefault(x => x.orig_name == Path.GetFileName(fullPath) && x.prefix == values.HexPrefix);
+                            secondItem = secondContext.items.FirstOrDefault(x => x.orig_name == Path.GetFileName(fullPath) && x.prefix == values.HexPrefix);
                             if (secondItem == null)
                             {
                                 return ComparationItemResults.New;
@@ -211,7 +210,7 @@ public static class SqlFileTreeHelpers
                                 result = ComparationItemResults.Changed;
                             }
 
-                            connection1.Close();
+                            secondConnection.Close();
                         }
                     }
 
@@ -367,12 +366,12 @@ public static class SqlFileTreeHelpers
 
                 using (var context = new FileSqlContext(basePath))
                 {
-                    var cfp = context.items;
+                    var items = context.items;
                     foreach (var file in fullPathesList)
                     {
                         var parentPrefix = ValuesForConnection.GetPrefix(file, currentBucketDir);
                         var fileName = Path.GetFileName(file);
-                        var item = cfp.FirstOrDefault(x => x.prefix == parentPrefix && x.orig_name == fileName);
+                        var item = items.FirstOrDefault(x => x.prefix == parentPrefix && x.orig_name == fileName);
                         // Missing records are logged and skipped, so the result can be shorter
                         // than the input. Any exception returns an empty sequence instead.
                         if (item != null)

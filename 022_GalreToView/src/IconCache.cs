@@ -45,11 +45,11 @@ namespace GalreTo.View
 		{
 			// Buttons are enabled only for a dot followed by at least one character, so "." alone
 			// keeps them disabled and ".txt" enables them.
-			bool b = (this.textBoxExtension.Text.StartsWith(".") && this.textBoxExtension.Text.Length > 1);
+			bool isExtension = (this.textBoxExtension.Text.StartsWith(".") && this.textBoxExtension.Text.Length > 1);
 
-			this.buttonSaveAs.Enabled = b;
-			this.buttonSaveLargeAs.Enabled = b;
-			this.buttonSaveASPNet.Enabled = b;
+			this.buttonSaveAs.Enabled = isExtension;
+			this.buttonSaveLargeAs.Enabled = isExtension;
+			this.buttonSaveASPNet.Enabled = isExtension;
 		}
 
 		private void textBoxExtension_TextChanged(object sender, EventArgs e)
@@ -58,7 +58,7 @@ namespace GalreTo.View
 			{
 				// Lookup errors are swallowed so typing a partial extension does not raise; on
 				// failure the picture keeps its previous image.
-				this.pictureBox1.Image = (Image)FileExtensionIcon.GetFromExtension(this.textBoxExtension.Text, false).ToBitmap();
+				this.pictureBox1.Image = FileExtensionIcon.GetFromExtension(this.textBoxExtension.Text, false).ToBitmap();
 			}
 			catch
 			{

@@ -848,16 +848,16 @@ namespace GalreTo.Modeler.Design
 				}
 			}
 			
-			Table t1 = obj as Table;
-			if (t1 != null)
+			Table table = obj as Table;
+			if (table != null)
 			{
-				if (string.IsNullOrEmpty(t1.Schema))
+				if (string.IsNullOrEmpty(table.Schema))
 				{
-					return t1.Name;
+					return table.Name;
 				}
 				else
 				{
-					return "[" + t1.Schema + "]." + t1.Name;
+					return "[" + table.Schema + "]." + table.Name;
 				}
 			}
 			

@@ -305,7 +305,7 @@ namespace GalreTo.Modeler.Design
             {
                 if (_childConcepts == null)
                 {
-                    DistinctDictionary<ModelConcept> cd = new DistinctDictionary<ModelConcept>();
+                    DistinctDictionary<ModelConcept> childConcepts = new DistinctDictionary<ModelConcept>();
 
                     foreach (ModelConceptColumn column in this.AvailableColumns)
                     {
@@ -322,16 +322,16 @@ namespace GalreTo.Modeler.Design
                                     // Cloning lets AsChildParent and AsChildColumn be set without
                                     // altering the shared known concept. The clone still shares
                                     // its column lists.
-                                    ModelConcept c2 = concept.Clone();
-                                    c2.AsChildParent = this;
-                                    c2.AsChildColumn = column;
-                                    cd.Add(c2);
+                                    ModelConcept clone = concept.Clone();
+                                    clone.AsChildParent = this;
+                                    clone.AsChildColumn = column;
+                                    childConcepts.Add(clone);
                                 }
                             }
                         }
                     }
                     // Cached, so every later call returns this same array instance.
-                    _childConcepts = cd.ToArray();
+                    _childConcepts = childConcepts.ToArray();
                 }
 
                 return _childConcepts;
@@ -606,11 +606,11 @@ namespace GalreTo.Modeler.Design
 
         public override bool Equals(object obj)
         {
-            ModelConcept m1 = obj as ModelConcept;
-            if (Object.ReferenceEquals(m1, null))
+            ModelConcept concept = obj as ModelConcept;
+            if (Object.ReferenceEquals(concept, null))
                 return false;
 
-            return this.Equals(m1);
+            return this.Equals(concept);
         }
 
         /// <summary>

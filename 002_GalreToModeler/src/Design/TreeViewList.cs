@@ -692,12 +692,12 @@ namespace GalreTo.Modeler.Design
         /// </summary>
         internal void UpdateHScrollbar()
         {
-            int w1 = _treeView.ClientSize.Width; // visible width
-            int w2 = _columns.Sum(column => column.Width);
+            int visibleWidth = _treeView.ClientSize.Width;
+            int columnsWidth = _columns.Sum(column => column.Width);
             if (_treeView.Left < 0)
-                w2 -= _treeView.Left;
+                columnsWidth -= _treeView.Left;
 
-            if (w2 < w1) // hide
+            if (columnsWidth < visibleWidth) // hide
             {
                 if (!_hs.Visible)
                     return;
@@ -711,8 +711,8 @@ namespace GalreTo.Modeler.Design
             }
 
             // else, show
-            _hs.Maximum = w2;
-            _hs.LargeChange = w1;
+            _hs.Maximum = columnsWidth;
+            _hs.LargeChange = visibleWidth;
 
             if (_hs.Visible)
                 return;

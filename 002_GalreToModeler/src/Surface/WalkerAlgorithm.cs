@@ -124,8 +124,7 @@ public sealed class WalkerAlgorithm
             }
             if (current.NextLevel == null)
             {
-                PrevNode p2 = new PrevNode();
-                current.NextLevel = p2;
+                current.NextLevel = new PrevNode();
             }
             current = current.NextLevel;
         }

@@ -258,8 +258,8 @@ namespace GalreTo.Modeler.Design
 					if (ent.Forms.Count == 0)
 						continue;
 
-					TreeNode n2 = AddNode(n, type);
-					TreeNode nodeForms = AddFolderNode(n2, "Forms");
+					TreeNode nodeEntity = AddNode(n, type);
+					TreeNode nodeForms = AddFolderNode(nodeEntity, "Forms");
 
 					foreach (GalreTo.Model.UI.Form form in ent.Forms)
 						AddForm(nodeForms, form);
@@ -271,7 +271,7 @@ namespace GalreTo.Modeler.Design
 
 					if (memberForms.Count > 0)
 					{
-						TreeNode nodeMemberForms = AddFolderNode(n2, "Methods With Forms");
+						TreeNode nodeMemberForms = AddFolderNode(nodeEntity, "Methods With Forms");
 
 						foreach (GalreTo.Model.UI.Form form in memberForms)
 							AddForm(nodeMemberForms, form);

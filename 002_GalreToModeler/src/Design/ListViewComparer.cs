@@ -15,13 +15,13 @@ namespace GalreTo.Modeler.Design
         /// </summary>
         public int Compare(object x, object y)
         {
-            var x1 = (ListViewItem)x;
-            var y1 = (ListViewItem)y;
+            var itemX = (ListViewItem)x;
+            var itemY = (ListViewItem)y;
 
             // A null Tag sorts after any non-null Tag, and two null Tags compare equal.
-            if (x1.Tag == null)
+            if (itemX.Tag == null)
             {
-                if (y1.Tag == null)
+                if (itemY.Tag == null)
                 {
                     return 0;
                 }
@@ -32,14 +32,14 @@ namespace GalreTo.Modeler.Design
             }
 
             // When x has a Tag and y does not, x sorts first, matching the reverse case above.
-            if (y1.Tag == null)
+            if (itemY.Tag == null)
             {
                 return -1;
             }
 
-            var x2 = (T)x1.Tag;
+            var tagX = (T)itemX.Tag;
 
-            return (x2.CompareTo((T)y1.Tag));
+            return (tagX.CompareTo((T)itemY.Tag));
         }
     }
 }

@@ -525,10 +525,10 @@ namespace GalreTo.Model.Design
 
                         value = new InstanceValue();
                         value.Name = p.Name;
+                        InitializeValue(pg, value, property, p);
 
                         instance.Values.Add(value);
                         value.SetPropertyValueFromValueText();
-                        InitializeValue(pg, value, property, p);
                         continue;
                     }
 

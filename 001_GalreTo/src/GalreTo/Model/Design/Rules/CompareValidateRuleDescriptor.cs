@@ -77,6 +77,8 @@ namespace GalreTo.Model.Design.Rules
             this.MinimumValue = ObjectTypeEditor.TypedValue.Read(rule.Rule.Element, Handler.GetValue<string>(1921, Assembly.GetExecutingAssembly()));
             this.MaximumValue = ObjectTypeEditor.TypedValue.Read(rule.Rule.Element, Handler.GetValue<string>(1516, Assembly.GetExecutingAssembly()));
             this.ValueToCompare = ObjectTypeEditor.TypedValue.Read(rule.Rule.Element, Handler.GetValue<string>(2724, Assembly.GetExecutingAssembly()));
+            // The array flag is stored as the value to compare's own array attribute.
+            this.IsArray = this.ValueToCompare.IsArray;
         }
 
         /// <summary>
@@ -101,6 +103,10 @@ namespace GalreTo.Model.Design.Rules
                 this.MinimumValue.Write(rule.Rule.Element, Handler.GetValue<string>(1921, Assembly.GetExecutingAssembly()));
             if (this.MaximumValue != null)
                 this.MaximumValue.Write(rule.Rule.Element, Handler.GetValue<string>(1516, Assembly.GetExecutingAssembly()));
+            // The array flag describes the literal value to compare, so it is written with that
+            // value, as the array attribute the producer reads for it.
+            if (this.ValueToCompare != null)
+                this.ValueToCompare.IsArray = this.IsArray;
             if (this.ValueToCompare != null)
                 this.ValueToCompare.Write(rule.Rule.Element, Handler.GetValue<string>(2724, Assembly.GetExecutingAssembly()));
         }

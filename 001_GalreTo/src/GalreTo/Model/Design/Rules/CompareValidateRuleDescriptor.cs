@@ -97,17 +97,17 @@ namespace GalreTo.Model.Design.Rules
                 XmlUtilities.SetAttribute((XmlNode)rule.Rule.Element, Handler.GetValue<string>(2353, Assembly.GetExecutingAssembly()), this.Options.ToString());
             if (this.Operator != CompareValidatorOperator.Equal)
                 XmlUtilities.SetAttribute((XmlNode)rule.Rule.Element, Handler.GetValue<string>(1625, Assembly.GetExecutingAssembly()), this.Operator.ToString());
-            // A null typed value writes nothing, so clearing a bound removes it from the saved
-            // element.
-            if (this.MinimumValue != null)
+            // A null typed value, or one read without a literal, writes nothing, so clearing a
+            // bound removes it from the saved element.
+            if (this.MinimumValue != null && this.MinimumValue.Literal != null)
                 this.MinimumValue.Write(rule.Rule.Element, Handler.GetValue<string>(1921, Assembly.GetExecutingAssembly()));
-            if (this.MaximumValue != null)
+            if (this.MaximumValue != null && this.MaximumValue.Literal != null)
                 this.MaximumValue.Write(rule.Rule.Element, Handler.GetValue<string>(1516, Assembly.GetExecutingAssembly()));
             // The array flag describes the literal value to compare, so it is written with that
             // value, as the array attribute the producer reads for it.
             if (this.ValueToCompare != null)
                 this.ValueToCompare.IsArray = this.IsArray;
-            if (this.ValueToCompare != null)
+            if (this.ValueToCompare != null && this.ValueToCompare.Literal != null)
                 this.ValueToCompare.Write(rule.Rule.Element, Handler.GetValue<string>(2724, Assembly.GetExecutingAssembly()));
         }
 

@@ -132,16 +132,17 @@ namespace GalreTo.Model.Design
                 // Saturation or Brightness do not refresh it.
                 if (this.complementary == null)
                 {
-                    this.hue += Handler.GetValue<float>(1106, Assembly.GetExecutingAssembly());
+                    float hue = this.hue + Handler.GetValue<float>(1106, Assembly.GetExecutingAssembly());
 
                     // The shifted hue is wrapped by subtracting the same upper bound the Hue
-                    // setter clamps to. The field is written directly, bypassing the setter.
-                    if (this.hue > Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly()))
+                    // setter clamps to. It is kept in a local, so this instance's own hue stays
+                    // as it was.
+                    if (hue > Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly()))
                     {
-                        this.hue -= Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly());
+                        hue -= Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly());
                     }
 
-                    this.complementary = new Hsb(this.hue, this.saturation, this.brightness);
+                    this.complementary = new Hsb(hue, this.saturation, this.brightness);
                 }
 
                 return this.complementary;

@@ -58,11 +58,16 @@ internal class ExtendedColumnDefinition : lIOuOuoiQl
                 stringBuilder.Append(" RANGE ");
                 stringBuilder.Append(ULoilQQIIl.DisplayName);
             }
-            // The closing parenthesis is written only when this value is non-empty.
+            // A non-empty value here is written between two closing parentheses; with none, the
+            // OVER clause gets a single closing parenthesis.
             if (!string.IsNullOrEmpty(luIOvvuovl))
             {
                 stringBuilder.Append(')');
                 stringBuilder.Append(luIOvvuovl);
+                stringBuilder.Append(')');
+            }
+            else
+            {
                 stringBuilder.Append(')');
             }
             return stringBuilder.ToString();

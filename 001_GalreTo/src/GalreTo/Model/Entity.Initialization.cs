@@ -306,9 +306,9 @@ namespace GalreTo.Model
         // meaning the base is an external type.
         IsDerived = _baseEntity == null;
 
-        // The link is undone when this entity is lightweight but its base is not. A non-derived
+        // The link is undone when the base is lightweight but this entity is not. A non-derived
         // entity always points to itself as its base.
-        if ((_baseEntity != null) && (this.IsLightWeight) && (!_baseEntity.IsLightWeight))
+        if ((_baseEntity != null) && (_baseEntity.IsLightWeight) && (!this.IsLightWeight))
         {
           Project.Throw(new CodeFluentException(this, CodeFluentModelResources.FormatMustBeLightWeightBecauseBaseEntityIsLightWeight(ClrFullTypeName, this._baseEntity.ClrFullTypeName)));
           _baseEntity = this;

@@ -301,7 +301,7 @@ namespace GalreTo.Model
             {
                 // _existingBaseTypeResolved records that resolution was attempted, so a failed lookup is not
                 // repeated on every read.
-                if ((this._existingBaseType == null) && !this._existingBaseTypeResolved)
+                if (!this._existingBaseTypeResolved)
                 {
                     string existingBaseType = this.GetBaseTypeNameAttribute();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
@@ -47,7 +48,7 @@ namespace GalreTo.Model
                 }
             }
 
-            foreach (XmlNode node in element.ChildNodes)
+            foreach (XmlNode node in element.ChildNodes.Cast<XmlNode>().ToList())
             {
                 // The retained text node is skipped so it survives the cleanup and can be updated
                 // in place.
@@ -55,9 +56,8 @@ namespace GalreTo.Model
                 {
                     if (node as XmlText != null)
                     {
-                        // Removing a child while enumerating ChildNodes can skip the sibling that
-                        // follows it, so adjacent text-like nodes may not all be removed in one
-                        // call.
+                        // The loop walks a copy of ChildNodes, so removing a child here does not
+                        // end it before the siblings that follow.
                         node.ParentNode.RemoveChild(node);
                     }
                     else if (node as XmlCDataSection != null)

@@ -614,7 +614,7 @@ namespace GalreTo.Model
 
 			if (format.StartsWith("#foreach:") && format.EndsWith("#foreach") && this.Element != null)
 			{
-				string xpath = format.Substring(8, format.Length - 8 - 1);
+				string xpath = format.Substring(9, format.Length - 9 - 8);
 
 				// An XPath that is invalid or fails to evaluate gives back the format text
 				// unchanged instead of throwing.

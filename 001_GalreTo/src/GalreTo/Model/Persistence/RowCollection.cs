@@ -55,9 +55,8 @@ namespace GalreTo.Model.Persistence
 
         protected override void InsertItem(int index, Row item)
         {
-            // The row is inserted before its table is set. If the table check throws, the row
-            // stays in the list.
-            base.InsertItem(index, item);
+            // The row's table is set before the row is inserted. If the table check throws, the
+            // row is not added to the list.
             if (Table != null)
             {
                 item.Table = Table;
@@ -66,6 +65,7 @@ namespace GalreTo.Model.Persistence
             {
                 item.Instance = Instance;
             }
+            base.InsertItem(index, item);
         }
 
         protected override void RemoveItem(int index)

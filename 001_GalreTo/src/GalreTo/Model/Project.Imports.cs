@@ -205,28 +205,24 @@ namespace GalreTo.Model
             if (copyProjectAttributes)
                 MergeAttributes(importedProject.Element, this.Element, NodeType.Project, voa);
 
-            if (copyComments)
+            // Each child element is imported into this document and appended only if the check
+            // accepts it. The comments element is skipped unless copyComments is true.
+            foreach (XmlNode child in importedProject.Element.ChildNodes)
             {
-                // Each child element is imported into this document and appended only if the check
-                // accepts it. The skip test excludes only the comments element itself, and it
-                // ignores copyComments.
-                foreach (XmlNode child in importedProject.Element.ChildNodes)
+                XmlElement e = child as XmlElement;
+
+                if (e != null)
                 {
-                    XmlElement e = child as XmlElement;
-
-                    if (e != null)
+                    if (copyComments || child.LocalName != "comments" || child.NamespaceURI != Constants.CodeFluentNamespaceUri)
                     {
-                        if (child.LocalName != "comments" || child.NamespaceURI != Constants.CodeFluentNamespaceUri)
+                        if (this.Element.OwnerDocument != null)
                         {
-                            if (this.Element.OwnerDocument != null)
-                            {
-                                XmlElement importedElement = (XmlElement)this.Element.OwnerDocument.ImportNode(e, true);
+                            XmlElement importedElement = (XmlElement)this.Element.OwnerDocument.ImportNode(e, true);
 
-                                if (MergeAttributesOfNodesWithoutMatch(importedProject, this.Element, importedElement, false, NodeType.Project))
-                                {
-                                    Node.SetPart(this, importedElement, importedProject.Part);
-                                    this.Element.AppendChild(importedElement);
-                                }
+                            if (MergeAttributesOfNodesWithoutMatch(importedProject, this.Element, importedElement, false, NodeType.Project))
+                            {
+                                Node.SetPart(this, importedElement, importedProject.Part);
+                                this.Element.AppendChild(importedElement);
                             }
                         }
                     }

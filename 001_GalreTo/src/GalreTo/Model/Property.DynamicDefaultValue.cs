@@ -180,10 +180,10 @@ namespace GalreTo.Model
                     }
                 }
 
-                // An explicit attribute overrides the computed result, and its parsed value is
-                // inverted. For example, an attribute value of "true" yields false.
+                // An explicit attribute overrides the computed result. For example, an attribute
+                // value of "true" yields true.
                 if(base.Element.Attributes["DbType"] != null)
-                    value = !ConvertUtilities.ChangeType(base.Element.Attributes["DbType"].Value, false);
+                    value = ConvertUtilities.ChangeType(base.Element.Attributes["DbType"].Value, false);
 
                 if((this.UserType != null) && (base.Element.Attributes["DbType"] == null))
                     return false;

@@ -351,7 +351,7 @@ namespace GalreTo.Model
 
             // Builds a "setting" element in the model namespace with a "Setting" prefix, owned by
             // the project's document.
-            XmlElement element = parentNode.Element.OwnerDocument.CreateElement("Setting", Constants.CodeFluentNamespaceUri, "setting");
+            XmlElement element = parentNode.Element.OwnerDocument.CreateElement("Setting", "setting", Constants.CodeFluentNamespaceUri);
 
             XmlUtilities.SetAttribute(element, "name", settingName);
             XmlUtilities.SetAttribute(element, "value", value);

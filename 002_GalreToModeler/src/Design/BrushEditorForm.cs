@@ -236,8 +236,8 @@ namespace GalreTo.Modeler.Design
                 customOptions.Opacity = drawingBrush.Opacity;
                 customOptions.Stretch = drawingBrush.Stretch;
                 customOptions.TileMode = drawingBrush.TileMode;
-                customOptions.XamlKey = GetXamlKey(drawingBrush);
                 customOptions.FilePath = GetFilePath(drawingBrush);
+                customOptions.XamlKey = GetXamlKey(drawingBrush);
                 this._options = customOptions;
                 return;
             }

@@ -62,18 +62,19 @@ namespace GalreTo.Modeler.Surface
             MinTypesPerLevel = DefaultMinTypesPerLevel;
         }
 
-        public LayoutModel(BaseType center)
-            : this(center, false, true)
+        public LayoutModel(BaseType center, LayoutModelOptions options)
+            : this(center, false, true, options)
         {
         }
 
-        public LayoutModel(BaseType center, bool useRelations, bool fillLevels)
+        public LayoutModel(BaseType center, bool useRelations, bool fillLevels, LayoutModelOptions options)
             : this()
         {
             if (center == null)
                 throw new ArgumentNullException("center");
 
             Center = center;
+            Options = options;
 
             // fill levels
             Levels = new List<LayoutModelLevel>();
@@ -520,13 +521,13 @@ namespace GalreTo.Modeler.Surface
             
             foreach (Entity entity in project.Entities)
             {
-                LayoutModel model = new LayoutModel(entity, useRelations, fillLevels);
+                LayoutModel model = new LayoutModel(entity, useRelations, fillLevels, LayoutModelOptions.None);
                 list.Add(model);
             }
 
             foreach (Enumeration enumeration in project.Enumerations)
             {
-                LayoutModel model = new LayoutModel(enumeration, useRelations, fillLevels);
+                LayoutModel model = new LayoutModel(enumeration, useRelations, fillLevels, LayoutModelOptions.None);
                 list.Add(model);
             }
 

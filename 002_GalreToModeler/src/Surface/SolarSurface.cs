@@ -232,8 +232,7 @@ namespace GalreTo.Modeler.Surface
             if (center == null)
                 return;
 
-            LayoutModel model = new LayoutModel(center);
-            model.Options = Surface.LayoutOptions;
+            LayoutModel model = new LayoutModel(center, Surface.LayoutOptions);
             double radius = 0;
             foreach (LayoutModelLevel level in model.Levels)
             {
@@ -304,8 +303,7 @@ namespace GalreTo.Modeler.Surface
             if (CenterType == null)
                 return;
 
-            LayoutModel model = new LayoutModel(CenterType);
-            model.Options = Surface.LayoutOptions;
+            LayoutModel model = new LayoutModel(CenterType, Surface.LayoutOptions);
 
             WalkerNode apex = null;
             WalkerNode parent = null;

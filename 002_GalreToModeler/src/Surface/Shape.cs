@@ -798,10 +798,10 @@ namespace GalreTo.Modeler.Surface
           {
             // Removing the clock stops the animation; the current position becomes the target, so
             // StopAnimateMove leaves the shape where it was cancelled.
+            Point p = _shape.GetLeftTop();
             AnimationClock clock = (AnimationClock)sender;
             clock.Controller.Remove();
             _canceled = true;
-            Point p = _shape.GetLeftTop();
             if (!double.IsNaN(p.X) && !double.IsNaN(p.Y))
             {
               _shape._animateMovePoint = p;

@@ -2050,16 +2050,16 @@ namespace GalreTo.Modeler.Utilities
                         return context.StartsWith(substring, StringComparison.CurrentCulture);
 
                     case ConditionOperator.GreaterThan:
-                        return Compare(left, right) < 0;
-
-                    case ConditionOperator.GreaterThanEqual:
-                        return Compare(left, right) <= 0;
-
-                    case ConditionOperator.LesserThan:
                         return Compare(left, right) > 0;
 
-                    case ConditionOperator.LesserThanEqual:
+                    case ConditionOperator.GreaterThanEqual:
                         return Compare(left, right) >= 0;
+
+                    case ConditionOperator.LesserThan:
+                        return Compare(left, right) < 0;
+
+                    case ConditionOperator.LesserThanEqual:
+                        return Compare(left, right) <= 0;
                 }
 
                 // Without an operator, a value counts as true when it is non-zero, non-empty, a

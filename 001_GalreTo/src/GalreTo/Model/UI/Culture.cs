@@ -29,7 +29,7 @@ namespace GalreTo.Model.UI
 
         private CultureInfo m_cultureInfo;
         private string m_name;
-        internal int m_default;
+        internal int m_default = -1;
         private int m_count;
         private readonly Application application;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 using GalreTo.Runtime;
 using GalreTo.Runtime.Utilities;
@@ -48,7 +47,7 @@ namespace GalreTo.Model
                 }
             }
 
-            foreach (XmlNode node in element.ChildNodes.Cast<XmlNode>().ToList())
+            foreach (XmlNode node in new List<XmlNode>(FilterNodes<XmlNode>(element.ChildNodes)))
             {
                 // The retained text node is skipped so it survives the cleanup and can be updated
                 // in place.

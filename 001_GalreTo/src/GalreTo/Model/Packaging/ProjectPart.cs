@@ -1541,7 +1541,8 @@ namespace GalreTo.Model.Packaging
                 XmlUtilities.SetAttribute(element, "filePath", updateThisPath);
 
                 // With UpdateOtherParts, the renamed part's own file on disk is reloaded and its
-                // imports are fixed too. Rename is cleared for that nested pass.
+                // imports are fixed too. Move and UpdateOtherParts are cleared for that nested pass,
+                // so it does not reload the same unsaved file again.
                 if ((renameOptions & PartRenameOptions.FixFileImports) == PartRenameOptions.FixFileImports)
                 {
                     XmlDocument d = new XmlDocument();
@@ -1550,7 +1551,7 @@ namespace GalreTo.Model.Packaging
                         oldAbsoluteFileName, 
                         renamedPart, 
                         d, 
-                        renameOptions & ~PartRenameOptions.MoveFile
+                        renameOptions & ~(PartRenameOptions.MoveFile | PartRenameOptions.FixFileImports)
                         );
                     d.Save(renamedPart.AbsoluteFilePath);
                 }

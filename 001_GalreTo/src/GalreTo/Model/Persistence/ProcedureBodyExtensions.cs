@@ -759,10 +759,10 @@ namespace GalreTo.Model.Persistence
 
 				if (relation.Table != null)
 				{
-					columns = new TableColumnCollection(null);
+					columns = new TableColumnCollection(relation.Table);
 
-					// The inner loop does not depend on kp, so its columns are added once per
-					// related key property.
+					// The inner loop does not depend on kp, so each pass offers the same columns; the
+					// relation table's collection keeps one column per name, so each is listed once.
 					foreach (Property kp in relation.RelatedEntity.KeyProperties)
 					{
 						foreach (Column jc1 in relation.Table.Columns.GetRelatedEntityColumns(relation.SymmetricRelation))

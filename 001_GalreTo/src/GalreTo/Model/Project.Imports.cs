@@ -156,7 +156,7 @@ namespace GalreTo.Model
                         }
                         else
                         {
-                            Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref)));
+                            Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", originalHref, Part.Package.FilePath, DefaultNamespace)));
                             return;
                         }
                     }
@@ -178,11 +178,11 @@ namespace GalreTo.Model
                     {
                         if (importedProject.Part.ModelDocumentError != null)
                         {
-                            Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref), importedProject.Part.ModelDocumentError));
+                            Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", originalHref, Part.Package.FilePath, DefaultNamespace), importedProject.Part.ModelDocumentError));
                             return;
                         }
 
-                        Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", Part.Package.FilePath, originalHref)));
+                        Throw(this, new CodeFluentException(Node.CreateNodeInfo(this, importNode as IXmlLineInfo), MessageFormatter.Format("Unable to find a project file named '{0}' that is part of the model package '{1}' and hosting the model '{2}'.", originalHref, Part.Package.FilePath, DefaultNamespace)));
                     }
 
                     return;

@@ -13,9 +13,9 @@ internal class RelationDeleteStatementBuilder {
 	private RelationDeleteStatementBuilder() {
 	}
 	public static void AddDeleteStatements(ProcedureBlockStatement block, Procedure procedure, TableRef tableRef) {
-		// Both collections start empty, so the recursion stops at once and emits a single delete
-		// on the relation primary key only.
-		ParameterCollection nullableParameters = new ParameterCollection(null);
+		// The procedure's nullable parameters are branched on one by one; the equalities start
+		// empty, and each parameter adds its own in the branch where it is set.
+		ParameterCollection nullableParameters = procedure.NullableParameters;
 		ParameterCollection equalParameters = new ParameterCollection(null);
 		AddNullCheckedStatements(block, procedure, tableRef, nullableParameters, equalParameters);
 	}

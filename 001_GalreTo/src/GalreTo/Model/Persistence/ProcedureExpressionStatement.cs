@@ -1474,6 +1474,13 @@ namespace GalreTo.Model.Persistence
 				Column cColumn = (Column)table.RelationKeyColumns[i];
 				Parameter pParameter = (Parameter)procedure.RelationKeyParameters[i];
 
+				// A nullable key parameter (the relation delete's) is left out here; the delete adds
+				// its equality only where the parameter is set.
+				if (pParameter.IsNullable)
+				{
+					continue;
+				}
+
 				ProcedureExpressionStatement expEquals = new ProcedureExpressionStatement(
 												parent,
 												new ProcedureExpressionStatement(parent, new TableRefColumn(cColumn, tableRef)),

@@ -25,9 +25,9 @@ internal class ProcedureBuilder
     /// <param name="table">Table reference.</param>
     public static void AppendDelete(ProcedureBlockStatement blockStatement, Procedure procedure, TableRef table)
     {
-        // The recursion starts with no optional parameters and no extra key columns, which
-        // produces a single DELETE.
-        ParameterCollection set = new ParameterCollection(null);
+        // The recursion starts with the procedure's nullable parameters and no extra key
+        // columns; each set parameter adds its own equality.
+        ParameterCollection set = procedure.NullableParameters;
         ParameterCollection primaryKey = new ParameterCollection(null);
         BuildDelete(blockStatement, procedure, table, set, primaryKey);
     }

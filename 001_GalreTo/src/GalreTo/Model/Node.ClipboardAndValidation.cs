@@ -99,7 +99,7 @@ namespace GalreTo.Model
 				return this.ModelParent;
 			}
 
-			return this.ModelParent.GetParentNode(types);
+			return this.ModelParent != null ? this.ModelParent.GetParentNode(types) : null;
 		}
 
 		/// <summary>
@@ -124,7 +124,7 @@ namespace GalreTo.Model
 				return null;
 			}
 
-			return this.ModelParent.GetParentNode<T>();
+			return this.ModelParent != null ? this.ModelParent.GetParentNode<T>() : null;
 		}
 
 		/// <summary>

@@ -951,16 +951,15 @@ namespace GalreTo.Model
         {
             if (_ids == null)
             {
-                // The cached flags are parsed with '|' as the separator, but they are written back
-                // joined with ';'. A value written with more than one flag may therefore not
-                // re-parse the same way.
+                // The cached flags are parsed with '|' as the separator, and they are written back
+                // joined with the same '|', so a value with several flags re-parses the same way.
                 _ids = ConvertUtilities.SplitToDistinctDictionary<int>(CompatibilityFlags, default(IEqualityComparer<int>), '|');
             }
 
             if (enabled) _ids.Add(code);
             else _ids.Remove(code);
 
-            XmlUtilities.SetAttribute(Element, "compatibilityFlags", ConvertUtilities.Concatenate(_ids, ";"));
+            XmlUtilities.SetAttribute(Element, "compatibilityFlags", ConvertUtilities.Concatenate(_ids, "|"));
         }
 
         /// <summary>

@@ -128,8 +128,8 @@ namespace GalreTo.Model.Design
         {
             get
             {
-                // The result is computed on first read and cached. Later changes to Hue,
-                // Saturation or Brightness do not refresh it.
+                // The result is computed on first read and cached. Setting Hue, Saturation or
+                // Brightness clears the cache, so the next read computes it again.
                 if (this.complementary == null)
                 {
                     float hue = this.hue + Handler.GetValue<float>(1106, Assembly.GetExecutingAssembly());
@@ -332,6 +332,7 @@ namespace GalreTo.Model.Design
                 // Values are clamped to the lower and upper bounds. NaN fails both comparisons, so
                 // it is stored unchanged. The same applies to the other two setters.
                 this.hue = (value > Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly())) ? Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly()) : ((value < Handler.GetValue<float>(180, Assembly.GetExecutingAssembly())) ? Handler.GetValue<float>(180, Assembly.GetExecutingAssembly()) : value);
+                this.complementary = null;
             }
         }
 
@@ -348,6 +349,7 @@ namespace GalreTo.Model.Design
             set
             {
                 this.saturation = (value > Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly())) ? Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly()) : ((value < Handler.GetValue<float>(180, Assembly.GetExecutingAssembly())) ? Handler.GetValue<float>(180, Assembly.GetExecutingAssembly()) : value);
+                this.complementary = null;
             }
         }
 
@@ -364,6 +366,7 @@ namespace GalreTo.Model.Design
             set
             {
                 this.brightness = (value > Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly())) ? Handler.GetValue<float>(2055, Assembly.GetExecutingAssembly()) : ((value < Handler.GetValue<float>(180, Assembly.GetExecutingAssembly())) ? Handler.GetValue<float>(180, Assembly.GetExecutingAssembly()) : value);
+                this.complementary = null;
             }
         }
 
@@ -391,7 +394,7 @@ namespace GalreTo.Model.Design
         }
         
         /// <summary>
-        /// This stays null until Complementary is first read.
+        /// This stays null until Complementary is read, and again after a part is set.
         /// </summary>
         Hsb complementary;
         float hue;

@@ -23,7 +23,7 @@ namespace GalreTo.Producers.CodeDom
     public sealed partial class CodeDomEntity
     {
         private static void AddToOneRelationKeyProperty(CodeDomProducer codeDomProducer, CodeTypeDeclaration codeType, CodeConstructor ctor, PropertyDefinition propertyDefinition,
-            Property property, string propertyName, Entity entity, Entity relatedEntity, CodeExpression defaultValueExpression, CodeExpression allNotNull, ArrayList allKeyFields, RelationCollection relations)
+            Property property, string propertyName, Entity entity, Entity relatedEntity, CodeExpression defaultValueExpression, ref CodeExpression allNotNull, ArrayList allKeyFields, RelationCollection relations)
         {
             // Walks every key property of the related entity; a composite key yields one generated
             // key property per part, each named reference name plus key name.
@@ -213,7 +213,7 @@ namespace GalreTo.Producers.CodeDom
                     // always holds the path from the outermost reference to the current level
                     // while its key expressions are built.
                     relations.Add(relProp.ProjectRelation);
-                    AddToOneRelationKeyProperty(codeDomProducer, codeType, ctor, propertyDefinition, relProp, propertyName + relProp.Name, entity, relProp.ProjectEntity, defaultValueExpression, allNotNull, allKeyFields, relations);
+                    AddToOneRelationKeyProperty(codeDomProducer, codeType, ctor, propertyDefinition, relProp, propertyName + relProp.Name, entity, relProp.ProjectEntity, defaultValueExpression, ref allNotNull, allKeyFields, relations);
                     relations.Remove(relProp.ProjectRelation);
                 }
             }

@@ -120,7 +120,7 @@ namespace GalreTo.Producers.CodeDom
 			}
 
 			// code pour tester si la valeur du champs privé a été définit.
-			CodeBinaryOperatorExpression propertyDefaultTest = new CodeBinaryOperatorExpression(
+			CodeExpression propertyDefaultTest = new CodeBinaryOperatorExpression(
 				new CodeFieldReferenceExpression(
 					new CodeThisReferenceExpression(),
 					propertyDefinition.PrivateField.Name),
@@ -133,7 +133,7 @@ namespace GalreTo.Producers.CodeDom
 			// key-holding property and no shadow copy are produced.
 			if (!isKey)
 			{
-				AddToOneRelationKeyProperty(CodeDomProducer, codeType, _ctor, propertyDefinition, property, property.Name, _entity, property.ProjectRelation.RelatedEntity, initExpression, propertyDefaultTest, argumentNamedExpressionsList, new RelationCollection());
+				AddToOneRelationKeyProperty(CodeDomProducer, codeType, _ctor, propertyDefinition, property, property.Name, _entity, property.ProjectRelation.RelatedEntity, initExpression, ref propertyDefaultTest, argumentNamedExpressionsList, new RelationCollection());
 
 				if ((property.TrackingModes & PropertyTrackingModes.ModelHistory) == PropertyTrackingModes.ModelHistory)
 				{
@@ -207,7 +207,7 @@ namespace GalreTo.Producers.CodeDom
 
 			// Inserted at index 0 so the lazy load runs before every other getter statement,
 			// including any return built by CreateProperty; the load happens only while the
-			// backing field still equals the field's initial value.
+			// backing field still equals the field's initial value and no key field holds its default.
 			propertyDefinition.PropertyGet.GetStatements.Insert(0, codeConditionStatement);
 
 			if (property.ProjectRelation.RelationType == RelationType.ManyToOne && !property.IsKey)

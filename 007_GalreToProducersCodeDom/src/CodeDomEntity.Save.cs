@@ -579,7 +579,7 @@ namespace GalreTo.Producers.CodeDom
                         var statements = testIfNull.TrueStatements;
                         save.Statements.Add(testIfNull);
 
-                        var methodName = "Save";
+                        var methodName = "SaveAll";
                         statements.Add(new CodeMethodInvokeExpression(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), property.Name), methodName));
                     }
                     else
@@ -591,7 +591,7 @@ namespace GalreTo.Producers.CodeDom
                         var statements = testIfNull.TrueStatements;
                         save.Statements.Add(testIfNull);
 
-                        var methodName = "SaveAll";
+                        var methodName = "Save";
                         statements.Add(new CodeMethodInvokeExpression(new CodePropertyReferenceExpression(new CodeThisReferenceExpression(), property.Name), methodName));
                     }
                 }

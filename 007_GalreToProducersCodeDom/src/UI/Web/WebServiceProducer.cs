@@ -1091,8 +1091,9 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 			if (loadByKeyMethod == null)
 				return;
 			CodeMemberMethod codeMethod = CodeDomUtilities.CopySignature(this.ModelProducer.LanguageCode, modelDelete);
-            // The entity is assumed to have a store; it is not checked for null here.
-            UserData.SetTransactionStore(codeMethod, entity.Store.Name);
+            // The transaction store is attached only when the entity has a store.
+            if (entity.Store != null)
+                UserData.SetTransactionStore(codeMethod, entity.Store.Name);
             if (appendTypeName)
                 codeMethod.Name = type.Name + modelDelete.Name + this.ByKeySuffix;
             else

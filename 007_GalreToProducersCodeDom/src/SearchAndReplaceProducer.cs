@@ -482,9 +482,6 @@ namespace GalreTo.Producers.CodeDom
             {
                 throw new ArgumentNullException("filePath");
             }
-            // The path is formatted a second time here, so braces left by the first pass in Patch,
-            // or present in enumerated file names, are interpreted again and can throw.
-            filePath = FormatArgument(project, modelProducer, filePath);
             try
             {
                 string content;

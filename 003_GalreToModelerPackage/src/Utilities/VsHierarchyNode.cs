@@ -623,7 +623,7 @@ namespace GalreTo.Modeler.Package.Utilities
                 return;
 
             object value;
-            int hresult = _hierarchy.GetProperty(Id, (int)__VSHPROPID3.VSHPROPID_TargetFrameworkVersion, out value);
+            int hresult = Hierarchy.GetProperty(Id, (int)__VSHPROPID3.VSHPROPID_TargetFrameworkVersion, out value);
             if (hresult == VSConstants.S_OK)
             {
                 int fx = value.ChangeType<int>();

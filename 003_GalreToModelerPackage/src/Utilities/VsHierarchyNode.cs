@@ -185,12 +185,16 @@ namespace GalreTo.Modeler.Package.Utilities
 
             // In a project of this type, the displayed folders are the children of the first
             // folder child, not of the project root itself. The caption says so, and says when
-            // that folder is empty.
+            // that folder is empty. A project of this type without a folder child is skipped.
             if (IsRoot && IsCodeFluent)
             {
                 caption += " Files";
 
-                childNodes = childNodes.Find(delegate (VsHierarchyNode n) { return n.IsFolder; }).ChildNodes;
+                VsHierarchyNode filesNode = childNodes.Find(delegate (VsHierarchyNode n) { return n.IsFolder; });
+                if (filesNode == null)
+                    return null;
+
+                childNodes = filesNode.ChildNodes;
 
                 if (childNodes.Count == 0)
                     caption += " (no sub folders)";

@@ -360,7 +360,7 @@ namespace GalreTo.Modeler.Utilities
                                 {
                                     if (end <= cutEnd)
                                     {
-                                        style.Length -= end - cutEnd;
+                                        style.Length -= end - cutStart;
                                     }
                                     else
                                     {
@@ -422,7 +422,7 @@ namespace GalreTo.Modeler.Utilities
                             {
                                 if (end <= cutEnd)
                                 {
-                                    style.Length -= end - cutEnd;
+                                    style.Length -= end - cutStart;
                                 }
                                 else
                                 {

@@ -1967,7 +1967,7 @@ namespace GalreTo.Producers.SqlServer
             if (ifStatement.FalseStatement != null)
             {
                 // An empty block as the false branch writes no ELSE at all. A non-block false
-                // statement is written indented but without an ELSE keyword.
+                // statement is written in an ELSE BEGIN ... END block, as the true branch is.
                 ProcedureBlockStatement blockStatement = ifStatement.FalseStatement as ProcedureBlockStatement;
                 if (blockStatement != null)
                 {
@@ -1983,9 +1983,12 @@ namespace GalreTo.Producers.SqlServer
                 }
                 else
                 {
+                    writer.WriteLine("ELSE");
+                    writer.WriteLine("BEGIN");
                     writer.Indent++;
                     this.ProduceStatement(writer, ifStatement.FalseStatement, procedure, produceSearchExpression);
                     writer.Indent--;
+                    writer.WriteLine("END");
                 }
             }
         }

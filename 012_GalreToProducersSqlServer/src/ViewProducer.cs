@@ -636,7 +636,8 @@ namespace GalreTo.Producers.SqlServer
             foreach (ProcedureStatement join in joins)
             {
                 ProcedureJoinStatement j = (ProcedureJoinStatement)join;
-                ProduceJoinStatement(writer, j, view);
+                if (j.Table.IsEquivalent(table))
+                    ProduceJoinStatement(writer, j, view);
             }
         }
 

@@ -2539,7 +2539,8 @@ namespace GalreTo.Producers.SqlServer
             foreach (ProcedureStatement statement in joins)
             {
                 ProcedureJoinStatement jstatement = (ProcedureJoinStatement)statement;
-                this.ProduceJoinStatement(writer, jstatement, procedure, produceSearchExpression);
+                if (jstatement.Table.IsEquivalent(table))
+                    this.ProduceJoinStatement(writer, jstatement, procedure, produceSearchExpression);
             }
         }
 

@@ -449,7 +449,7 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
                 {
                     // IDENTITY_INSERT can be ON for only one table per session. It must be
                     // switched off even when the copy throws.
-                    if (isIdentity)
+                    if (column.IsIdentity)
                         this.ExecuteNonQuery("SET IDENTITY_INSERT " + column.Table.FullName + " OFF", false);
                 }
 

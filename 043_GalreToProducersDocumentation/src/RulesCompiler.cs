@@ -118,11 +118,13 @@ namespace GalreTo.Producers.Documentation
 				string nodeForeachAttribute = node.Attributes[ForeachAttributeName].Value;
 				bool nodeHasCondition = node.HasAttribute(ConditionAttributeName);
 
-				// A conditional foreach node whose previous sibling has the same name and foreach
-				// expression was already grouped with that sibling, so it is skipped here.
+				// A conditional foreach node whose previous sibling has the same name, foreach
+				// expression and a condition was already grouped with that sibling, so it is
+				// skipped here.
 				if (nodeHasCondition &&
 					(node.PreviousSibling != null &&
 					node.PreviousSibling.Name == node.Name &&
+					node.PreviousSibling.Attributes[ConditionAttributeName] != null &&
 					node.PreviousSibling.Attributes[ForeachAttributeName] != null &&
 					node.PreviousSibling.Attributes[ForeachAttributeName].Value == nodeForeachAttribute
 					))
@@ -131,12 +133,13 @@ namespace GalreTo.Producers.Documentation
 				List<XmlNode> nodeToBeTransformed = new List<XmlNode>();
 
 				nodeToBeTransformed.Add(node);
-				// Only conditional nodes are grouped, so consecutive siblings with the same
-				// foreach become one loop with an if/else-if chain; unconditional foreach nodes
-				// stay single.
+				// Only conditional nodes are grouped, so consecutive conditional siblings with the
+				// same foreach become one loop with an if/else-if chain; unconditional foreach
+				// nodes stay single and end the group.
 				for (XmlNode same = node.NextSibling; nodeHasCondition &&
 					same != null &&
 					same.Name == node.Name &&
+					same.Attributes[ConditionAttributeName] != null &&
 					same.Attributes[ForeachAttributeName] != null &&
 					same.Attributes[ForeachAttributeName].Value == nodeForeachAttribute; same = same.NextSibling) // find all other nodes with the same for each to group them
 				{

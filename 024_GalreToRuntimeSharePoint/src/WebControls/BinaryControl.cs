@@ -115,8 +115,8 @@ namespace GalreTo.Runtime.SharePoint.WebControls
         /// <param name="writer">The <see cref="T:System.Web.UI.HtmlTextWriter"/> object that receives the server control content.</param>
         protected override void RenderContents(System.Web.UI.HtmlTextWriter writer)
         {
-            // Renders the field, not Value, so a value kept in view state is not shown here.
-            writer.Write(GalreTo.Runtime.SharePoint.WebControls.BinaryField.Render(this._value, this._value != null ? this._value.ToString() : null, MaxLength, Format));
+            // Renders Value, so a value kept in view state is shown as well.
+            writer.Write(GalreTo.Runtime.SharePoint.WebControls.BinaryField.Render(Value, Value != null ? Value.ToString() : null, MaxLength, Format));
         }
     }
 }

@@ -161,10 +161,10 @@ namespace GalreTo.Runtime.Web.UI.WebControls
         /// <param name="e">An <see cref="EventArgs"></see> that contains the event data.</param>
         protected override void OnSelectedIndexChanged(EventArgs e)
         {
-            base.OnSelectedIndexChanged(e);
             // SelectedValue is a numeric string; it is stored as the enum member name, for example
             // "4" becomes "Blue".
             Value = ConvertUtilities.ChangeType(SelectedValue, EnumType).ToString();
+            base.OnSelectedIndexChanged(e);
         }
 
         /// <summary>

@@ -157,11 +157,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		/// </exception>
 		protected override void OnSelectedIndexChanged(EventArgs e)
 		{
-			base.OnSelectedIndexChanged(e);
-
 			// SelectedValue holds the decimal text; converting it to the enum type stores Value as
 			// the member name when one exists.
 			Value = GalreTo.Runtime.Utilities.ConvertUtilities.ChangeType(SelectedValue, EnumType).ToString();
+
+			base.OnSelectedIndexChanged(e);
 		}
 
 		/// <summary>

@@ -441,11 +441,11 @@ namespace GalreTo.Runtime.Web.UI.WebControls
 		/// </exception>
 		protected override void OnSelectedIndexChanged(EventArgs e)
 		{
-			base.OnSelectedIndexChanged(e);
-
 			// Keeps Value in step with the boxes that are checked, stored as the enum's string
 			// form.
 			Value = TypedValue.ToString();
+
+			base.OnSelectedIndexChanged(e);
 		}
 
 		/// <summary>

@@ -164,10 +164,11 @@ namespace GalreTo.Producers.Documentation
 				if (node.HasAttribute(ForeachAttributeName))
 					continue; // already processed with the foreach nodes
 
-				// A conditional node right after a same-named conditional sibling already belongs
-				// to that sibling's if/else-if chain.
+				// A conditional node right after a same-named conditional sibling without foreach
+				// already belongs to that sibling's if/else-if chain.
 				if (node.PreviousSibling != null &&
 					node.PreviousSibling.Name == node.Name &&
+					node.PreviousSibling.Attributes[ForeachAttributeName] == null &&
 					node.PreviousSibling.Attributes[ConditionAttributeName] != null
 					)
 					continue; // already in a condition set

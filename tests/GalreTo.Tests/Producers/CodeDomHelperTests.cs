@@ -2,9 +2,11 @@ using System;
 using System.CodeDom;
 using System.IO;
 using System.Linq;
+using GalreTo.Model;
 using GalreTo.Model.Code;
 using GalreTo.Producers.CodeDom;
 using GalreTo.Producers.UI;
+using GalreTo.Runtime.Utilities;
 using Xunit;
 
 namespace GalreTo.Tests.Producers
@@ -77,6 +79,26 @@ namespace GalreTo.Tests.Producers
                 }
 
                 Assert.Throws<CodeFluentUIProducerException>(() => new TemplateDirectory(Path.Combine(root, "Web")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        // A file whose name holds braces, found in a patched directory, is patched under its own name.
+        [Fact]
+        public void PatchedDirectoryPatchesFileWithBracesInItsName()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "sar-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Directory.CreateDirectory(root);
+                string file = Path.Combine(root, "a{1}.txt");
+                File.WriteAllText(file, "old");
+
+                SearchAndReplaceProducer.PatchDirectory(null, null, null, null, ProductionFlags.ContinueOnError, new SearchAndReplace("(old)", "1=new"), root, null, null, null);
+                Assert.Equal("new", File.ReadAllText(file));
             }
             finally
             {

@@ -1,8 +1,11 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using GalreTo.Model;
+using GalreTo.Model.Persistence;
 using GalreTo.Producers.Database.Oracle;
 using GalreTo.Producers.PostgreSQL;
 using GalreTo.Producers.SqlServer;
@@ -71,6 +74,19 @@ namespace GalreTo.Tests.DbProducers
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        // An if whose false branch is one statement runs it only under ELSE, in its own BEGIN ... END.
+        [Fact]
+        public void SqlServerIfWritesASingleFalseStatementUnderElse()
+        {
+            ProcedureBlockStatement body = new ProcedureBlockStatement((ProcedureStatement)null);
+            ProcedureConditionStatement condition = new ProcedureConditionStatement(body, ProcedureOperationType.Equals, new ProcedureExpressionStatement(body, 1), new ProcedureExpressionStatement(body, 1));
+            ProcedureIfStatement ifStatement = new ProcedureIfStatement(body, condition, new ProcedureCommentStatement(body, "yes"), new ProcedureCommentStatement(body, "no"));
+            StringWriter text = new StringWriter();
+            typeof(ProcedureProducer).GetMethod("ProduceIfStatement", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(new ProcedureProducer(new SqlServerProducer()), new object[] { new IndentedTextWriter(text, " "), ifStatement, null, false });
+            Assert.Equal("IF(1 = 1)\nBEGIN\n /* yes */\nEND\nELSE\nBEGIN\n /* no */\nEND\n", text.ToString().Replace(Environment.NewLine, "\n"));
         }
     }
 }

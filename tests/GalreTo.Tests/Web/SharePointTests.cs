@@ -113,5 +113,19 @@ namespace GalreTo.Tests.Web
             string text = host.Send("GET", "rights.ashx", null, null).Text;
             Assert.Equal("R&amp;D<br/><span style=\"color:#B2B2B2;\">Research</span>\nR&D\nR&D\n", text);
         }
+
+        // A value kept in view state (StoreValueInViewState) is rendered too.
+        [Fact]
+        public void BinaryControlRendersAValueKeptInViewState()
+        {
+            BinaryControl control = new BinaryControl();
+            control.StoreValueInViewState = true;
+            control.Value = new byte[] { 10, 11 };
+            using (StringWriter text = new StringWriter())
+            {
+                control.RenderControl(new System.Web.UI.HtmlTextWriter(text));
+                Assert.Contains("0x0A0B", text.ToString());
+            }
+        }
     }
 }

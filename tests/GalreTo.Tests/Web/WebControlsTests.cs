@@ -71,5 +71,23 @@ namespace GalreTo.Tests.Web
             Assert.Contains("type=\"checkbox\"", reply.Text);
             Assert.DoesNotContain("checked", reply.Text);
         }
+
+        // On postback the enum radio and drop-down lists' Value and TypedValue already hold the new choice when SelectedIndexChanged runs.
+        [Fact]
+        public void EnumListsHoldTheNewChoiceWhenSelectedIndexChangedRuns()
+        {
+            AspNetHost host = AspNetHost.Create("<system.web><compilation debug=\"false\" /></system.web>", "enum.aspx",
+                "<%@ Page Language=\"C#\" EnableEventValidation=\"false\" EnableViewStateMac=\"false\" %><%@ Register Assembly=\"GalreTo.Runtime.Web\" Namespace=\"GalreTo.Runtime.Web.UI.WebControls\" TagPrefix=\"cf\" %>"
+                + "<script runat=\"server\">protected void Changed(object s, EventArgs e) { Response.Write(((Control)s).ID + \"=\" + DataBinder.Eval(s, \"Value\") + \"/\" + DataBinder.Eval(s, \"TypedValue\") + \";\"); }</script>"
+                + "<html><body><form runat=\"server\">"
+                + "<cf:EnumRadioButtonList ID=\"radio\" runat=\"server\" EnumTypeName=\"System.DayOfWeek\" OnSelectedIndexChanged=\"Changed\" />"
+                + "<cf:EnumDropDownList ID=\"drop\" runat=\"server\" EnumTypeName=\"System.DayOfWeek\" OnSelectedIndexChanged=\"Changed\" />"
+                + "</form></body></html>");
+            AspNetHost.Reply reply = host.Send("GET", "enum.aspx", "__VIEWSTATE=&__EVENTTARGET=&radio=2&drop=5", null);
+
+            Assert.True(reply.Status == 200, reply.Text);
+            Assert.Contains("radio=Tuesday/Tuesday;", reply.Text);
+            Assert.Contains("drop=Friday/Friday;", reply.Text);
+        }
     }
 }

@@ -1470,11 +1470,11 @@ namespace GalreTo.Model.Packaging
 
         private static void ReadImports(List<CodeFluentElement> imports, XPathDocument document)
         {
-            // Descendants of cf:Imports are read with isImport false and are written back as
-            // cf:Compiled elements. Top-level cf:Compiled and every cf:Import are read with
-            // isImport true and written back as cf:Import.
+            // Descendants of cf:Imports and top-level cf:Compiled are read with isImport false and
+            // are written back as cf:Compiled elements. Every cf:Import is read with isImport true
+            // and written back as cf:Import.
             ReadCodeFluentElements(false, imports, document.CreateNavigator().Select("/cf:CodeFluent/cf:Imports//*", Constants.CodeFluentNamespaceManager));
-            ReadCodeFluentElements(true, imports, document.CreateNavigator().Select("/cf:CodeFluent/cf:Compiled", Constants.CodeFluentNamespaceManager));
+            ReadCodeFluentElements(false, imports, document.CreateNavigator().Select("/cf:CodeFluent/cf:Compiled", Constants.CodeFluentNamespaceManager));
             // The "//" axis also matches Import elements nested anywhere in the document, not only
             // direct children of the root.
             ReadCodeFluentElements(true, imports, document.CreateNavigator().Select("//cf:Import", Constants.CodeFluentNamespaceManager));

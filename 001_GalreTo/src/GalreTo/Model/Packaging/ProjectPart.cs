@@ -1470,10 +1470,10 @@ namespace GalreTo.Model.Packaging
 
         private static void ReadImports(List<CodeFluentElement> imports, XPathDocument document)
         {
-            // Descendants of cf:Imports and top-level cf:Compiled are read with isImport false and
-            // are written back as cf:Compiled elements. Every cf:Import is read with isImport true
-            // and written back as cf:Import.
-            ReadCodeFluentElements(false, imports, document.CreateNavigator().Select("/cf:CodeFluent/cf:Imports//*", Constants.CodeFluentNamespaceManager));
+            // Descendants of cf:Imports other than cf:Import, and top-level cf:Compiled, are read
+            // with isImport false and are written back as cf:Compiled elements. Every cf:Import,
+            // inside cf:Imports or not, is read once with isImport true and written back as cf:Import.
+            ReadCodeFluentElements(false, imports, document.CreateNavigator().Select("/cf:CodeFluent/cf:Imports//*[not(self::cf:Import)]", Constants.CodeFluentNamespaceManager));
             ReadCodeFluentElements(false, imports, document.CreateNavigator().Select("/cf:CodeFluent/cf:Compiled", Constants.CodeFluentNamespaceManager));
             // The "//" axis also matches Import elements nested anywhere in the document, not only
             // direct children of the root.

@@ -53,9 +53,9 @@ namespace GalreTo.Model
 
                 if (entity != null)
                 {
-                    // Ordinal 0 and the first child element stand in for a declared property; the
+                    // Ordinal 0 and the element under cf:properties stand in for a declared property; the
                     // trailing true is passed through to the constructor.
-                    property = new Property(entity, 0, (XmlElement)document.FirstChild, true);
+                    property = new Property(entity, 0, (XmlElement)document.DocumentElement.FirstChild, true);
                 }
                 else
                 {

@@ -146,15 +146,15 @@ namespace GalreTo.Model
         {
             get
             {
-                // The name is computed once and cached until the setter clears it; an explicit
-                // name attribute is overridden by one derived from a non-empty path.
+                // The name is computed once and cached until the setter clears it; a name derived
+                // from a non-empty path is used only when there is no name attribute.
                 if (_name == null)
                 {
                     _name = XmlUtilities.GetAttribute(Element, "name", (string)null);
 
                     string path = ReferencedPath;
 
-                    if (!String.IsNullOrEmpty(path))
+                    if (String.IsNullOrEmpty(_name) && !String.IsNullOrEmpty(path))
                     {
                         if (IsAssemblyName(ReferencedPath))
                         {
@@ -218,8 +218,8 @@ namespace GalreTo.Model
 
                 string oldName = this._name;
                 XmlUtilities.SetAttribute(Element, "name", value);
-                // The cache is cleared rather than set to value because the name is recomputed and
-                // a non-empty path takes precedence over the name attribute.
+                // The cache is cleared so the name is recomputed, from the name attribute just
+                // written.
                 this._name = null;
                 this.RecomputeUniqueIds();
 

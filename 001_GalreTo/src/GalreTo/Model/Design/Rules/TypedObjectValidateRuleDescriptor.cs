@@ -20,8 +20,8 @@ namespace GalreTo.Model.Design.Rules
         public TypedObjectValidateRuleDescriptor()
         {
             Messages = new List<Message>();
-            // Protected is the default, so Write leaves the rule's visibility untouched unless it
-            // is changed from this value.
+            // Protected is the default, so Write leaves a new rule's visibility at its default
+            // unless it is changed from this value.
             this.RuntimeVisibility = MemberVisibility.Protected;
         }
 
@@ -81,10 +81,9 @@ namespace GalreTo.Model.Design.Rules
             if (!string.IsNullOrEmpty(this.FailureHandlerTypeName))
                 vrule.FailureHandlerTypeName = this.FailureHandlerTypeName;
 
-            // Setting visibility back to Protected does not overwrite a non-default value already
-            // stored on the rule.
-            if (this.RuntimeVisibility != MemberVisibility.Protected)
-                vrule.RuntimeVisibility = this.RuntimeVisibility;
+            // Written whatever its value, so setting visibility back to Protected replaces a
+            // non-default value already stored on the rule.
+            vrule.RuntimeVisibility = this.RuntimeVisibility;
 
             Write(vrule);
 

@@ -1715,11 +1715,12 @@ namespace GalreTo.Modeler.Utilities
                             _left = _expression;
                         }
 
-                        // Members are parsed without throwing. When parsing fails, the side is
-                        // evaluated at runtime from its text through Chunk.Evaluate.
-                        _leftMembers = ParseMembers(TargetType, _left, false);
+                        // Members are parsed without throwing, and only when a target type is
+                        // known. Without one, or when parsing fails, the side is evaluated at
+                        // runtime from its text through Chunk.Evaluate.
+                        _leftMembers = TargetType != null ? ParseMembers(TargetType, _left, false) : null;
 
-                        if (!String.IsNullOrEmpty(_right))
+                        if (TargetType != null && !String.IsNullOrEmpty(_right))
                         {
                             _rightMembers = ParseMembers(TargetType, _right, false);
                         }

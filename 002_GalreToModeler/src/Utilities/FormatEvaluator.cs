@@ -2484,7 +2484,7 @@ namespace GalreTo.Modeler.Utilities
 
                 string attText = text.Substring(pos + 1).Trim();
 
-                NameValueCollectionCollection nvc = new NameValueCollectionCollection(attText, new char[] { ' ' }, new char[] { '\'', '"' }, '=', true, false, false, false, false);
+                NameValueCollectionCollection nvc = new NameValueCollectionCollection(attText, new char[] { ' ' }, new char[] { '\'', '"' }, '=', true, false, true, false, false);
 
                 Attributes = UnescapeAtts(nvc.ToDictionary<string>());
             }

@@ -339,6 +339,15 @@ namespace GalreTo.Modeler.Utilities
                                         c.FalseStartIndex -= condition.FalseLength;
                                     }
                                 }
+                                else if (start >= cutStart && end <= cutEnd)
+                                {
+                                    // A condition inside the removed text is gone with it and
+                                    // must cut nothing more.
+                                    c.TrueStartIndex = cutStart;
+                                    c.TrueLength = 0;
+                                    c.FalseStartIndex = 0;
+                                    c.FalseLength = 0;
+                                }
                             }
                         }
 
@@ -403,6 +412,15 @@ namespace GalreTo.Modeler.Utilities
                                 {
                                     c.FalseStartIndex -= condition.TrueLength;
                                 }
+                            }
+                            else if (start >= cutStart && end <= cutEnd)
+                            {
+                                // A condition inside the removed text is gone with it and
+                                // must cut nothing more.
+                                c.TrueStartIndex = cutStart;
+                                c.TrueLength = 0;
+                                c.FalseStartIndex = 0;
+                                c.FalseLength = 0;
                             }
                         }
                     }

@@ -1081,8 +1081,8 @@ namespace GalreTo.Producers.CodeDom.UI.Web
 
 		internal void CreateDeleteByKeyMethod(CodeTypeDeclaration targetType, CodeTypeDeclaration type, CodeMemberMethod modelDelete, bool appendTypeName)
 		{
-			// Delete-by-key is produced even when MustProduceDeleteMethods is false, since that
-			// switch is not checked here.
+			if (!this.MustProduceDeleteMethods)
+				return;
 			if (modelDelete == null)
 				return;
 			if (!(UserData.GetBaseType(type) is Entity entity))

@@ -2904,7 +2904,7 @@ namespace GalreTo.Producers.Database
                     writer.Write("ERROR");
                     break;
                 case ProcedureFunctionType.User:
-                    writer.Write("USER");
+                    writer.Write(GetUserFunction);
                     break;
                 case ProcedureFunctionType.Identity:
                     writer.Write("IDENTITY");

@@ -1540,7 +1540,6 @@ namespace GalreTo.Producers.SqlServer
                 // Only the time of day is kept, as 'hh:mm:ss.mmm'. Example: 14:03:07.5 gives
                 // '14:03:07.500'.
                 case "time":
-                case "datetimeoffset":
                     {
                         StringBuilder builder = new StringBuilder();
                         DateTime date = Convert.ToDateTime(literal);
@@ -1556,6 +1555,13 @@ namespace GalreTo.Producers.SqlServer
 
                         return builder.ToString();
                     }
+
+                // Date, time and offset are all kept, in the ISO 8601 form that SQL Server reads
+                // the same whatever the session language. A literal without an offset is read as
+                // UTC, as SQL Server does. Example: 2020-03-05 14:03:07.5 +02:00 gives
+                // '2020-03-05T14:03:07.5000000+02:00'.
+                case "datetimeoffset":
+                    return "'" + DateTimeOffset.Parse(literal, null, DateTimeStyles.AssumeUniversal).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz", CultureInfo.InvariantCulture) + "'";
 
                 case "datetime":
                 case "datetime2":

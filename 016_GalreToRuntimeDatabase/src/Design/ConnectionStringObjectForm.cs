@@ -103,14 +103,14 @@ namespace GalreTo.Runtime.Database.Design
 
         private void textBoxConnection_TextChanged(object sender, EventArgs e)
         {
-            UpdateControls();
-
             if (Value != null)
             {
                 // The trimmed text is parsed back into the object, which keeps the grid in step
                 // with typing.
                 Value.Reset(textBoxConnection.Text.Trim());
             }
+
+            UpdateControls();
         }
 
         private void UpdateControls()

@@ -883,8 +883,8 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             Encoding encoding = null;
 
             string encodingString = instances.GetAttribute<string>("encoding");
-            if (string.IsNullOrEmpty(encodingString))
-                encoding = null;
+            if (!string.IsNullOrEmpty(encodingString))
+                encoding = Encoding.GetEncoding(encodingString);
 
             // The script is looked up in the folder of the pivot XML. For an archive, that is the
             // extraction folder.

@@ -1691,14 +1691,13 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
             if (columnName == null)
                 throw new ArgumentNullException("name");
 
-            // Every table's keys are scanned, and a key matches on column name alone. The named
-            // table only has to exist.
+            // Only the named table's keys that hold the column are returned. Foreign keys of other
+            // tables that reference one of them are dropped with it by DropConstraint.
             Table table = (Table)this.Database.GetTable(tableSchema, tableName, this.StringComparison);
             if (table != null)
-                foreach (Table t in this.Database.Tables)
-                    foreach (Key key in t.Keys)
-                        if (key.Columns.GetItem(columnName, this.StringComparison) != null)
-                            yield return key;
+                foreach (Key key in table.Keys)
+                    if (key.Columns.GetItem(columnName, this.StringComparison) != null)
+                        yield return key;
         }
 
         /// <summary>

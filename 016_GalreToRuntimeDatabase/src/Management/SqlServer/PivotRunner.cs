@@ -1150,9 +1150,10 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
                     break;
                 case PivotRunnerConstraintType.Unique:
                     sb.Append("UNIQUE ");
-                    // Appending null adds nothing. A clustered key therefore relies on the server
-                    // default for that key kind, and only NONCLUSTERED is ever written.
-                    sb.Append(constraint.IsClustered ? null : "NONCLUSTERED ");
+                    // The server default for UNIQUE is NONCLUSTERED, so a clustered key says so.
+                    // A primary key below relies on its CLUSTERED default: appending null adds
+                    // nothing.
+                    sb.Append(constraint.IsClustered ? "CLUSTERED " : "NONCLUSTERED ");
                     sb.Append(GetColumnsList(constraint, constraint.ColumnsNames));
                     break;
                 case PivotRunnerConstraintType.PrimaryKey:

@@ -815,18 +815,19 @@ namespace GalreTo.Runtime.ServiceHost
                 Log(service.StartException);
                 EventLog.WriteEntry(OptionName, "Service '" + service.GetFullName(OptionName) + "' was not started due to an error: " + service.StartException, EventLogEntryType.Error);
 
-                if (Configuration.StopOnServiceStartError)
+                if (Configuration.StopOnServiceStartError && !_stopping)
                 {
                     try
                     {
-                        // With StopOnServiceStartError, a failed start leaves the event
-                        // unsignaled, so a waiter blocks until InternalStop sets it. The retry on
-                        // AccessViolationException performs the same Reset a second time.
-                        _closed.Reset();
+                        // With StopOnServiceStartError, the first failed start stops the host,
+                        // which stops the services already running; InternalStart then returns.
+                        // The retry on AccessViolationException performs the same Stop a second
+                        // time.
+                        _host.Stop();
                     }
                     catch (AccessViolationException)
                     {
-                        _closed.Reset();
+                        _host.Stop();
                     }
                 }
             }
@@ -902,6 +903,11 @@ namespace GalreTo.Runtime.ServiceHost
                     HandleServiceStarted(service);
                 }
 
+                if (_stopping)
+                {
+                    return;
+                }
+
                 // If every asynchronous start failed, the method returns before the success entry.
                 // In console mode it also returns before the key loop, so SafeMain goes on to stop
                 // the host.
@@ -932,6 +938,11 @@ namespace GalreTo.Runtime.ServiceHost
                     }
 
                     HandleServiceStarted(service);
+
+                    if (_stopping)
+                    {
+                        return;
+                    }
                 }
             }
 

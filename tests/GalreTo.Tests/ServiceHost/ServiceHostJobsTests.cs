@@ -24,7 +24,8 @@ namespace GalreTo.Tests.ServiceHost
             return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
         }
 
-        // TestService twice (test3 throws on start) and the host-info WCF service with mex off, on a free loopback port.
+        // TestService twice (test3 throws on start, and the host is told to go on) and the host-info WCF service with
+        // mex off, on a free loopback port.
         static string WriteConfig(out string infoAddress)
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
@@ -34,7 +35,7 @@ namespace GalreTo.Tests.ServiceHost
             infoAddress = "http://127.0.0.1:" + port + "/$sys$info";
             string testService = "typeName='" + typeof(TestService).AssemblyQualifiedName + "'";
             string path = Path.Combine(Path.GetTempPath(), "servicehost-" + port + ".config");
-            File.WriteAllText(path, "<configuration><" + ServiceSection.SectionName + " baseAddress='http://127.0.0.1:" + port + "/' startsHostInfo='false'><services>" +
+            File.WriteAllText(path, "<configuration><" + ServiceSection.SectionName + " baseAddress='http://127.0.0.1:" + port + "/' startsHostInfo='false' stopOnServiceStartError='false'><services>" +
                 "<service name='$sys$info' typeName='" + typeof(HostInfo).FullName + "' addMetadataBehavior='false' />" +
                 "<service name='test1' " + testService + " /><service name='test3' " + testService + " />" +
                 "</services></" + ServiceSection.SectionName + "></configuration>");

@@ -2054,7 +2054,7 @@ namespace GalreTo.Runtime.ServiceModel
             }
             else
             {
-                _pageCount = _context.Configuration.CurrentPageCount;
+                _pageWaitTimeout = -1;
             }
 
             if (_context.Configuration.NextLastPageSearchIncrementStep > 0)

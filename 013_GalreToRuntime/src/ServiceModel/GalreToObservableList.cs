@@ -66,7 +66,7 @@ namespace GalreTo.Runtime.ServiceModel
         /// <summary>
         /// Maximum number of items. When positive and the count is not exact, it is returned by Count.
         /// </summary>
-        private int _maxCount = int.MaxValue;
+        private int _maxCount = -1;
 
         private bool _checkPagedBindingList = true;
         private bool _raiseListChangedEvents = true;

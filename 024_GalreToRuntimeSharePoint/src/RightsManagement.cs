@@ -100,7 +100,7 @@ namespace GalreTo.Runtime.SharePoint
         /// </summary>
         static bool IsInRoleProviderRole(SPUser user, string roleName)
         {
-            foreach (string r in Roles.GetRolesForUser(user.Name))
+            foreach (string r in Roles.GetRolesForUser(user.LoginName))
             {
                 if (String.Compare(r, roleName, StringComparison.CurrentCultureIgnoreCase) == 0)
                     return true;

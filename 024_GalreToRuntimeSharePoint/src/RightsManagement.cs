@@ -380,7 +380,7 @@ namespace GalreTo.Runtime.SharePoint
 
             if (Roles.Enabled)
             {
-                foreach (string role in Roles.GetRolesForUser(user.Name))
+                foreach (string role in Roles.GetRolesForUser(user.LoginName))
                 {
                     yield return role;
                 }

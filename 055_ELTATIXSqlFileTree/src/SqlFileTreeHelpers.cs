@@ -201,9 +201,9 @@ public static class SqlFileTreeHelpers
 
                             result = ItemsComparer(firstItem, secondItem, out var changeType);
 
-                            // ItemsComparer yields All only for a null item, and both items are
-                            // non-null here. So Equal and Conflict are always reported as Changed
-                            // at this point.
+                            // Both items are non-null here, so ItemsComparer yields All only when
+                            // the versions are equal and nothing differs. Equal and Conflict
+                            // are otherwise reported as Changed.
                             if ((result == ComparationItemResults.Equal || result == ComparationItemResults.Conflict)
                                 && changeType != WatcherChangeTypes.All)
                             {
@@ -894,8 +894,8 @@ public static class SqlFileTreeHelpers
             return result;
         }
 
-        // Equal sizes also give Changed, so changeType is never All for two non-null items.
-        changeType = WatcherChangeTypes.Changed;
+        // Equal sizes give Changed when the versions differ, and All when nothing differs.
+        changeType = result == ComparationItemResults.Equal ? WatcherChangeTypes.All : WatcherChangeTypes.Changed;
         return result;
     }
 

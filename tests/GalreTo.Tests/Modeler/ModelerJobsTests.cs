@@ -294,5 +294,22 @@ namespace GalreTo.Tests.Modeler
                 }
             });
         }
+
+        // A format parsed without a target type keeps its IF condition, read from the target it is evaluated on.
+        [Fact]
+        public void UntypedFormatConditionIsReadFromTheTarget()
+        {
+            var condition = Assert.Single(GalreTo.Modeler.Utilities.FormatEvaluator.Parse("a<IF condition=Length==3>b</IF>c", false).Conditions);
+            Assert.True(condition.Evaluate("Bob"));
+            Assert.False(condition.Evaluate("Al"));
+        }
+
+        // A quoted condition attribute of a format's IF tag is read without its quotes.
+        [Fact]
+        public void QuotedFormatConditionIsReadWithoutItsQuotes()
+        {
+            var condition = Assert.Single(GalreTo.Modeler.Utilities.FormatEvaluator.Parse("a<IF condition=\"Length == 3\">b</IF>c", false).Conditions);
+            Assert.True(condition.Evaluate("Bob"));
+        }
     }
 }

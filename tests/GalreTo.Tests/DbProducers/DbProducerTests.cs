@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Xml;
 using GalreTo.Model;
 using GalreTo.Model.Persistence;
 using GalreTo.Producers.Database.Oracle;
@@ -87,6 +88,27 @@ namespace GalreTo.Tests.DbProducers
             typeof(ProcedureProducer).GetMethod("ProduceIfStatement", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(new ProcedureProducer(new SqlServerProducer()), new object[] { new IndentedTextWriter(text, " "), ifStatement, null, false });
             Assert.Equal("IF(1 = 1)\nBEGIN\n /* yes */\nEND\nELSE\nBEGIN\n /* no */\nEND\n", text.ToString().Replace(Environment.NewLine, "\n"));
+        }
+
+        // A current-user function is written as the producer's configured getUserFunction.
+        [Fact]
+        public void CurrentUserIsWrittenAsTheConfiguredFunction()
+        {
+            XmlDocument configuration = new XmlDocument();
+            configuration.LoadXml("<configuration getUserFunction=\"SESSION_USER\" />");
+            OracleProducer producer = new OracleProducer { Element = configuration.DocumentElement };
+            StringWriter text = new StringWriter();
+            producer.WriteFunction(new IndentedTextWriter(text), ProcedureFunctionType.User);
+            Assert.Equal("SESSION_USER", text.ToString());
+        }
+
+        // In loose snippet mode, a snippet compared to a datetimeoffset value keeps its date, time and offset.
+        [Fact]
+        public void SqlServerLooseSnippetKeepsTheDateAndOffsetOfADateTimeOffset()
+        {
+            object value = typeof(ProcedureProducer).GetMethod("SafeGetSnippetValue", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { "datetimeoffset", "2020-03-05T14:03:07.5+02:00" });
+            Assert.Equal("'2020-03-05T14:03:07.5000000+02:00'", value);
         }
     }
 }

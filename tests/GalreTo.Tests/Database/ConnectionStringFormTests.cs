@@ -41,6 +41,23 @@ namespace GalreTo.Tests.Database
             }
         }
 
+        // Typing a string into an empty editor enables Test Connection at once, not on the next keystroke.
+        [Fact]
+        public void TypedStringEnablesTheTestButton()
+        {
+            using (var form = new ConnectionStringObjectForm())
+            {
+                form.Value = ConnectionStringObject.CreateObject(DatabaseSystem.MySQL, null);
+                form.Show();
+                Application.DoEvents();
+                Assert.False(form.buttonTest.Enabled);
+
+                FindTextBox(form).Text = "Server=127.0.0.1";
+                Assert.True(form.buttonTest.Enabled);
+                form.Close();
+            }
+        }
+
         // A loaded string that signs in with a user and password keeps doing so.
         [Fact]
         public void SqlServerStringKeepsItsSqlSignIn()

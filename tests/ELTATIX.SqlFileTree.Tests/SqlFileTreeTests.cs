@@ -1,3 +1,4 @@
+using ELTATIX.Objects.Enums;
 using ELTATIX.SqlFileTree;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -118,6 +119,19 @@ public class SqlFileTreeTests : IDisposable
         using var tenant = new FileSqlContext("Data Source=" + Path.Combine(databases, "tenant1_tenant" + SqlFileTreeMethods.LOCALBASE));
         Assert.Equal("6275636b65743278/", tenant.items.Single(x => x.orig_name == "f.txt").prefix);
         Assert.Equal("6f74686572/", tenant.items.Single(x => x.orig_name == "o.txt").prefix);
+    }
+
+    [Fact]
+    public async Task IdenticalRecordsWithOneVersionCompareEqual()
+    {
+        var bucket = Path.Combine(root, "sync", "bucket4");
+        var file = Path.Combine(bucket, "a.txt");
+        Directory.CreateDirectory(bucket);
+        File.WriteAllText(file, "a");
+        await SqlFileTreeMethods.MakeFileTreeAsync(new[] { bucket }, "user1", "tenant1");
+        File.Copy(Path.Combine(databases, "bucket4" + SqlFileTreeMethods.LOCALBASE), Path.Combine(databases, "bucket4" + SqlFileTreeMethods.SYNCEDBASE));
+
+        Assert.Equal(ComparationItemResults.Equal, SqlFileTreeHelpers.CompareItems(file, SqlFileTreeMethods.LOCALBASE, SqlFileTreeMethods.SYNCEDBASE));
     }
 
     [Fact]

@@ -5,6 +5,8 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -13,6 +15,7 @@ using GalreTo.Runtime.BinaryServices;
 using GalreTo.Runtime.Compression;
 using GalreTo.Runtime.Diagnostics;
 using GalreTo.Runtime.Rules;
+using GalreTo.Runtime.ServiceModel;
 using GalreTo.Runtime.TemplateEngine;
 using GalreTo.Runtime.Utilities;
 using GalreTo.Runtime.Web.UI.WebControls;
@@ -238,6 +241,41 @@ namespace GalreTo.Tests.Runtime
         {
             public string Name { get; set; }
             public int Rank { get; set; }
+        }
+
+        // A client channel with a page method, as a generated paged list is given.
+        private class ItemChannel : IChannel
+        {
+            public List<Item> PageItems(int pageIndex, int pageSize, PageOptions pageOptions) { return new List<Item>(); }
+            public CommunicationState State { get { return CommunicationState.Opened; } }
+            public T GetProperty<T>() where T : class { return null; }
+            public void Abort() { }
+            public void Close() { }
+            public void Close(TimeSpan timeout) { }
+            public IAsyncResult BeginClose(AsyncCallback callback, object state) { throw new NotSupportedException(); }
+            public IAsyncResult BeginClose(TimeSpan timeout, AsyncCallback callback, object state) { throw new NotSupportedException(); }
+            public void EndClose(IAsyncResult result) { }
+            public void Open() { }
+            public void Open(TimeSpan timeout) { }
+            public IAsyncResult BeginOpen(AsyncCallback callback, object state) { throw new NotSupportedException(); }
+            public IAsyncResult BeginOpen(TimeSpan timeout, AsyncCallback callback, object state) { throw new NotSupportedException(); }
+            public void EndOpen(IAsyncResult result) { }
+            public event EventHandler Closed { add { } remove { } }
+            public event EventHandler Closing { add { } remove { } }
+            public event EventHandler Faulted { add { } remove { } }
+            public event EventHandler Opened { add { } remove { } }
+            public event EventHandler Opening { add { } remove { } }
+        }
+
+        // A paged list keeps the one-shot page count it is built with, and before any page is read its count is
+        // one page.
+        [Fact]
+        public void PagedList_KeepsOneShotPageCountAndCountsOnePageAhead()
+        {
+            GalreToContext.Get("PagedListTest").Configuration.NextPageCount = 3;
+            GalreToObservableList<Item> list = new GalreToObservableList<Item>("PagedListTest", new ItemChannel(), "PageItems", null);
+            Assert.Equal(3, list.PageCount);
+            Assert.Equal(list.PageSize, list.Count);
         }
 
         // A bindable list sorts by a property; a list is read as a data reader.

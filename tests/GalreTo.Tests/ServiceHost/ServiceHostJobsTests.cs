@@ -24,9 +24,9 @@ namespace GalreTo.Tests.ServiceHost
             return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
         }
 
-        // TestService twice (test3 throws on start, and the host is told to go on) and the host-info WCF service with
-        // mex off, on a free loopback port.
-        static string WriteConfig(out string infoAddress)
+        // TestService twice (test3 throws on start, and the host goes on unless told to stop) and the host-info WCF
+        // service with mex off, on a free loopback port.
+        static string WriteConfig(out string infoAddress, bool stopOnServiceStartError = false)
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -35,7 +35,7 @@ namespace GalreTo.Tests.ServiceHost
             infoAddress = "http://127.0.0.1:" + port + "/$sys$info";
             string testService = "typeName='" + typeof(TestService).AssemblyQualifiedName + "'";
             string path = Path.Combine(Path.GetTempPath(), "servicehost-" + port + ".config");
-            File.WriteAllText(path, "<configuration><" + ServiceSection.SectionName + " baseAddress='http://127.0.0.1:" + port + "/' startsHostInfo='false' stopOnServiceStartError='false'><services>" +
+            File.WriteAllText(path, "<configuration><" + ServiceSection.SectionName + " baseAddress='http://127.0.0.1:" + port + "/' startsHostInfo='false' stopOnServiceStartError='" + (stopOnServiceStartError ? "true" : "false") + "'><services>" +
                 "<service name='$sys$info' typeName='" + typeof(HostInfo).FullName + "' addMetadataBehavior='false' />" +
                 "<service name='test1' " + testService + " /><service name='test3' " + testService + " />" +
                 "</services></" + ServiceSection.SectionName + "></configuration>");
@@ -93,6 +93,21 @@ namespace GalreTo.Tests.ServiceHost
             string info;
             string config = WriteConfig(out info);
             Assert.Contains("Console Mode", RunUntilEnter("mono '" + Exe + "' '/config:" + config + "'", info));
+        }
+
+        // Told to stop on a start error, the host stops test1 once test3 fails, with no key pressed.
+        [Fact]
+        public void FailedStartStopsTheHostWhenAsked()
+        {
+            string info;
+            string config = WriteConfig(out info, true);
+            Process p = Start("script", "-qfec \"mono '" + Exe + "' '/config:" + config + "'\" /dev/null");
+            Timer hang = new Timer(_ => p.Kill(), null, 30000, Timeout.Infinite);
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            hang.Dispose();
+            Assert.Contains("Fatal error starting hosted service 'test3'", output);
+            Assert.Contains("Service '" + MultiInstanceServiceHost.DefaultName + "/test1' stopped successfully", output);
         }
 
         [Fact]

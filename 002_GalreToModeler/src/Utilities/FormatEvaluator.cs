@@ -1934,6 +1934,19 @@ namespace GalreTo.Modeler.Utilities
 
             public bool Evaluate(object target, bool throwOnError)
             {
+                if (!throwOnError)
+                {
+                    try
+                    {
+                        return Evaluate(target, true);
+                    }
+                    catch
+                    {
+                        // discard exception if not requested, and use the condition's default value
+                        return DefaultValue;
+                    }
+                }
+
                 if (ReverseResult)
                 {
                     return !InternalEvaluate(target);

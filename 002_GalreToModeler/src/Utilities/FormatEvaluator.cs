@@ -2580,7 +2580,7 @@ namespace GalreTo.Modeler.Utilities
                 {
                     // When a quote follows the colon, Format stays null here, and GetReturnValue
                     // then falls back to "{0}".
-                    if (chunk.Expression.LastIndexOfAny(new char[] { '\'', '"' }, pos + 1) < 0)
+                    if (chunk.Expression.IndexOfAny(new char[] { '\'', '"' }, pos + 1) < 0)
                     {
                         chunk.Format = "{0:" + chunk.Expression.Substring(pos + 1) + "}";
                         chunk.Expression = chunk.Expression.Substring(0, pos);

@@ -76,10 +76,9 @@ namespace GalreTo.Model.Design.Rules
             if (vrule == null)
                 return;
 
-            // An empty or null handler name never clears a value already on the rule; it only
-            // means the default handler.
-            if (!string.IsNullOrEmpty(this.FailureHandlerTypeName))
-                vrule.FailureHandlerTypeName = this.FailureHandlerTypeName;
+            // An empty or null handler name clears a value already on the rule, so the default
+            // handler is used.
+            vrule.FailureHandlerTypeName = ConvertUtilities.Nullify(this.FailureHandlerTypeName, true);
 
             // Written whatever its value, so setting visibility back to Protected replaces a
             // non-default value already stored on the rule.

@@ -138,6 +138,9 @@ namespace GalreTo.Runtime.Database.Management.SqlServer
 
                     foreach (PivotRunnerProcedure procedure in this.Procedures)
                         _schemas.Add(new PivotRunnerSchema(procedure.SchemaOwner, procedure.Schema));
+
+                    foreach (PivotRunnerTableType type in this.TableTypes)
+                        _schemas.Add(new PivotRunnerSchema(type.SchemaOwner, type.Schema));
                 }
                 return _schemas;
             }

@@ -53,5 +53,16 @@ namespace GalreTo.Tests.Database
             File.Delete(package);
             Directory.Delete(Path.Combine(Path.GetTempPath(), "CFPivot", Path.GetFileNameWithoutExtension(package)), true);
         }
+
+        // A schema that only a table type uses is created with the others, before the type.
+        [Fact]
+        public void TableTypeSchemaIsCreated()
+        {
+            string pivot = Path.Combine(Path.GetTempPath(), "pivot-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(pivot, "<pivot version=\"1.0\"><tables><table name=\"T\" schema=\"dbo\" /></tables><types><type name=\"TT\" schema=\"tt\" /></types></pivot>");
+            var runner = new GalreTo.Runtime.Database.Management.SqlServer.PivotRunner(pivot);
+            Assert.Contains(runner.Schemas, schema => schema.Name == "tt");
+            File.Delete(pivot);
+        }
     }
 }

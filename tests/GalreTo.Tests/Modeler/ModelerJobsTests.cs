@@ -311,5 +311,14 @@ namespace GalreTo.Tests.Modeler
             var condition = Assert.Single(GalreTo.Modeler.Utilities.FormatEvaluator.Parse("a<IF condition=\"Length == 3\">b</IF>c", false).Conditions);
             Assert.True(condition.Evaluate("Bob"));
         }
+
+        // A condition that can't be evaluated gives its default value when errors aren't thrown, and a format with a trailing colon is parsed.
+        [Fact]
+        public void FormatErrorsGiveTheDefaults()
+        {
+            var condition = Assert.Single(GalreTo.Modeler.Utilities.FormatEvaluator.Parse("a<IF condition=\"Length&gt;'x'\" defaultValue=\"true\">b</IF>c", false).Conditions);
+            Assert.True(condition.Evaluate("Bob"));
+            Assert.NotNull(GalreTo.Modeler.Utilities.FormatEvaluator.Parse("x{Length:}y", true));
+        }
     }
 }
